@@ -1,0 +1,8 @@
+using SBM.DependencyInjection.Signals;
+
+namespace Source.Game.Signals
+{
+    public class ToggleNetworkMonitorSignal : Signal<bool>
+    {
+    }
+}

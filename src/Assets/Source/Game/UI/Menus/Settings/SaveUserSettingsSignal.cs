@@ -1,0 +1,9 @@
+using SBM.DependencyInjection.Binding;
+using SBM.DependencyInjection.Signals;
+
+namespace Source.Game.UI.Menus.Settings
+{
+    public sealed class SaveUserSettingsSignal : Signal
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace Source.Game.UI.Menus.Settings
+{
+    internal sealed class SteamSettings
+    {
+    }
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace Source.Core.Connectivity {
+    public enum SceneLocation {
+        Boot,
+        Home
+    }
+}

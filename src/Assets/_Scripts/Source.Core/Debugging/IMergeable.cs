@@ -1,0 +1,7 @@
+namespace Source.Core.Interfaces
+{
+    public interface IMergeable<T> where T : class
+    {
+        bool Merge(T other);          
+    }
+}

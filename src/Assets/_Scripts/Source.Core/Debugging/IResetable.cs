@@ -1,0 +1,7 @@
+namespace Source.Core.Interfaces
+{
+    public interface IResetable
+    {
+        void Reset();
+    }
+}

@@ -1,0 +1,17 @@
+using Source.Core.WebServices.Responses;
+
+namespace Source.Core.Overlays {
+    public interface IMessageBox {
+        bool Visible { get; }
+        
+        void Show(string title, string description, MessageBoxType type = MessageBoxType.Confirm, 
+            string confirmText = "CONFIRM", string cancelText = "CANCEL", MessageCallbackHandler confirmCallback = null, 
+            MessageCallbackHandler cancelCallback = null);
+
+        void ShowServerError(Response response);
+
+        void Close();
+
+        void UpdateDescription(string description);
+    }
+}

@@ -1,0 +1,9 @@
+namespace Source.Core.Purchasing
+{
+    public interface IPurchasingService
+    {
+        bool IsInitialized { get; }
+
+        void Purchase(int productID);
+    }
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace Source.Game.Cameras
+{
+    public interface ICameraController
+    {
+        Camera Camera { get; }
+    }
+}

@@ -1,0 +1,6 @@
+using SBM.DependencyInjection.Signals;
+
+public sealed class CoinFountainEndedSignal : Signal
+{
+
+}

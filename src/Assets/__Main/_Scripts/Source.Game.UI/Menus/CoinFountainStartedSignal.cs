@@ -1,0 +1,5 @@
+using SBM.DependencyInjection.Signals;
+
+public sealed class CoinFountainStartedSignal : Signal
+{
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace Source.Game.Data
+{
+    public abstract class Visual : ScriptableObject
+    {
+    }
+}

@@ -1,0 +1,8 @@
+using SBM.DependencyInjection.Signals;
+
+namespace Source.Game.UI.Navigation
+{
+    public sealed class NavigationBarSignal : Signal<NavigationEventType>
+    {
+    }
+}

@@ -1,0 +1,3 @@
+using SBM.DependencyInjection.Signals;
+
+public class ParticleLifetimeCompleteSignal : Signal<ParticleAttractor.ParticleType> { }

@@ -1,0 +1,8 @@
+using SBM.DependencyInjection.Signals;
+
+namespace Source.Game.UI.Gameplay.HUD
+{
+    public sealed class WeaponCooldownChangedSignal : Signal<bool,float> 
+    {
+    }
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+namespace Source.Core.Attributes
+{
+	public sealed class ReadOnlyAttribute : PropertyAttribute {}
+}

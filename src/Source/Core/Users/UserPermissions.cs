@@ -1,0 +1,7 @@
+namespace Source.Core.Users
+{
+    public class UserPermissions : IUserPermissions
+    {
+
+    }
+}

@@ -1,0 +1,37 @@
+using Newtonsoft.Json;
+using Newtonsoft.Json.Converters;
+using Source.Core.WebServices.Payloads;
+
+namespace Source.Core.WebServices.Payloads.Authentication
+{
+    public sealed class AccountLogoutPayload : Payload
+    {
+        public AccountLogoutPayload()
+        {
+        }
+
+        [JsonProperty("data")]
+        public AccountLogoutPayloadData Data { get; set; }
+    }
+    // Data for Logout Information 
+    public sealed class AccountLogoutPayloadData
+    {
+        public AccountLogoutPayloadData()
+        {
+        }
+
+        // For Steam, the Device ID is the Steam User ID 
+        [JsonProperty("device_id")]
+        public string DeviceID { get; set; }
+
+        // Authentication Type
+        // Converts from string Value to Enum
+        [JsonProperty("device_type")]
+        [JsonConverter(typeof(StringEnumConverter))]
+        public AuthenticationType DeviceType { get; set; }
+
+        // The Account ID is the PlayFab ID that is specific to the platform
+        [JsonProperty("midator_id")]
+        public string MidatorID { get; set; }
+    }
+}

@@ -1,0 +1,52 @@
+using Newtonsoft.Json;
+using Source.Core.WebServices.Data;
+using Source.Core.WebServices.Payloads;
+using Source.Core.WebServices.Payloads.Authentication;
+
+namespace Source.Core.WebServices.Payloads.Clan
+{
+    public class EditClanData 
+    {
+        // Required Table
+        // Represents the table identifier of the clan
+        [JsonProperty("clan_id")]
+        public int ClanID { get; set; }
+
+        // Custom Clan Motto 
+        [JsonProperty("motto")]
+        public string Motto { get; set; }
+
+        // Minimum Valor 
+        [JsonProperty("min_valor")]
+        public int MinValor { get; set; }
+
+        // Location ID
+        [JsonProperty("location_id")]
+        public int LocationID { get; set; }
+
+        // Clan Type 
+        [JsonProperty("type")]
+        public ClanType ClanType { get; set; }
+        
+        // Clan Symbol ID
+        [JsonProperty("tag_symbol")]
+        public int TagSymbol { get; set; }
+        
+        // Clan Symbol Color 1 ID
+        [JsonProperty("tag_color1")]
+        public int TagColor1 { get; set; }
+        
+        // Clan Symbol Color 2 ID
+        [JsonProperty("tag_color2")]
+        public int TagColor2 { get; set; }
+    }
+
+    public class EditClanPayload : Payload
+    {
+        [JsonProperty("auth")]
+        public AuthPayload Auth { get; set; }
+
+        [JsonProperty("data")]
+        public EditClanData Data { get; set; }
+    }
+}

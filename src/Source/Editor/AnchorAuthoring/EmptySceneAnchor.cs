@@ -1,0 +1,8 @@
+using NorviRio.Core;
+using UnityEngine;
+
+namespace NorviRio.Unity.Editor;
+
+public class EmptySceneAnchor : SceneAnchorBase<SceneAnchor>
+{
+}

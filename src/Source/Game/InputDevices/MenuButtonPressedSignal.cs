@@ -1,0 +1,8 @@
+using SBM.DependencyInjection.Signals;
+
+namespace Source.Game.InputDevices
+{
+    public sealed class MenuButtonPressedSignal : Signal
+    {
+    }
+}

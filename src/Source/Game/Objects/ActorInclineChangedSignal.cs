@@ -1,0 +1,9 @@
+using SBM.DependencyInjection.Signals;
+
+namespace Source.Game.Objects
+{
+    public sealed class ActorInclineChangedSignal : Signal<float>
+    {
+
+    }
+}

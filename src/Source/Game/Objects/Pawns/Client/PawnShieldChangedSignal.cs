@@ -1,0 +1,11 @@
+using SBM.DependencyInjection.Signals;
+
+namespace Source.Game.Objects.Pawns.Client
+{
+    public sealed class PawnShieldChangedSignal : Signal<float>
+    {
+        public PawnShieldChangedSignal()
+        {
+        }
+    }
+}

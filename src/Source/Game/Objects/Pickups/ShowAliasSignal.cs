@@ -1,0 +1,11 @@
+using SYBEVAN.DependencyInjection.Signals;
+
+namespace Source.Game.Objects.Pickups
+{
+    /// <summary>
+    /// A signal for visual effects to set alpha of all pink elements.
+    /// </summary>
+    public sealed class ShowAliasSignal : Signal<bool>
+    {
+    }
+}

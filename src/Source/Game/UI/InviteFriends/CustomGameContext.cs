@@ -1,0 +1,8 @@
+namespace Source.Game.UI.InviteFriends
+{
+    public sealed class CustomGameContext
+    {
+        public int[] FriendsToInvite { get; set; }
+        public bool Invited { get; set; }
+    }
+}

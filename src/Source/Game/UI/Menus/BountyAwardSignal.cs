@@ -1,0 +1,8 @@
+using SYBEVAN.DependencyInjection.Signals;
+
+namespace Source.Game.UI.Menus
+{
+    public class BountyAwardSignal : Signal<int>
+    {
+    }
+}

@@ -1,0 +1,7 @@
+using NorviRio.Core;
+using SBM.DependencyInjection.Signals;
+
+namespace Source.Game.UI.Menus.Lobby
+{
+    public sealed class MapVoteCandidateResponseSignal : Signal<MapVoteCandidate[]> { }
+}

@@ -1,0 +1,7 @@
+using SBM.DependencyInjection.Signals;
+using NorviRio.Core;
+
+namespace Source.Game.UI.Menus.Lobby
+{
+    public sealed class MapVotesUpdatedSignal : Signal<int[]> { }
+}

@@ -1,0 +1,6 @@
+using SBM.DependencyInjection.Signals;
+
+namespace Source.Game.UI.Menus.Lobby
+{
+    public sealed class SendMapVoteCandidateRequestSignal : Signal { }
+}

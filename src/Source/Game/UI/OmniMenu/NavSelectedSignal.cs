@@ -1,0 +1,9 @@
+using SBM.DependencyInjection.Signals;
+
+namespace Source.Game.UI.OmniMenu
+{
+    public class NavSelectedSignal : Signal<OmniNav>
+    {
+
+    }
+}

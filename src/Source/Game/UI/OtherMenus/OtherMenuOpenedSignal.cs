@@ -1,0 +1,8 @@
+using SBM.DependencyInjection.Signals;
+using System;
+using UnityEngine;
+
+namespace Source.Game.UI.OtherMenus
+{
+    public sealed class OtherMenuOpenedSignal : Signal< Type > {}
+}

@@ -1,0 +1,7 @@
+using SBM.DependencyInjection.Signals;
+
+namespace Source.Core.NeonService;
+
+public class ConnectedToServerSignal : Signal
+{
+}

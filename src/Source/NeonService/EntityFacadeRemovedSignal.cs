@@ -1,0 +1,8 @@
+using Neon.Core.Entities;
+using SBM.DependencyInjection.Signals;
+
+namespace Source.Core.NeonService;
+
+public class EntityFacadeRemovedSignal : Signal<INetworkedEntity>
+{
+}

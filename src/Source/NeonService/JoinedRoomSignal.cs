@@ -1,0 +1,8 @@
+using Neon.Core.IO;
+using SBM.DependencyInjection.Signals;
+
+namespace Source.Core.NeonService;
+
+public class JoinedRoomSignal : Signal<DataReader.ReaderState, DataReader>
+{
+}

@@ -1,0 +1,8 @@
+using SBM.DependencyInjection.Signals;
+
+namespace Source.Game.Objects.Pawns.Client
+{
+    public sealed class PawnAnimatorEnabledSignal : Signal
+    {
+    }
+}

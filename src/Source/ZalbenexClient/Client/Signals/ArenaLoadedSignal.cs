@@ -1,0 +1,8 @@
+using SBM.DependencyInjection.Signals;
+
+namespace Source.Core.ZalbenexClientService;
+
+public sealed class ArenaLoadedSignal : Signal
+{
+    
+}

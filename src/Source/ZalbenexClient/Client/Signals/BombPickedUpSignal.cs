@@ -1,0 +1,9 @@
+using NorviRio.Core;
+using SBM.DependencyInjection.Signals;
+using Source.Game.Objects.Pawns.Client;
+
+namespace Source.Core.ZalbenexClientService;
+
+public class BombPickedUpSignal : Signal<BasePlayerController>
+{
+}

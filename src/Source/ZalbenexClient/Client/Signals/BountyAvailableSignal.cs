@@ -1,0 +1,9 @@
+using SBM.DependencyInjection.Signals;
+using Source.Game.Objects.Pawns.Client;
+
+namespace Source.Core.ZalbenexClientService;
+
+public class BountyAvailableSignal : Signal<PawnFacade, int, double>
+{
+    
+}

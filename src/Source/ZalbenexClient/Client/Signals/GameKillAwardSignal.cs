@@ -1,0 +1,9 @@
+using NorviRio.Core;
+using SBM.DependencyInjection.Signals;
+
+namespace Source.Core.ZalbenexClientService;
+
+public class GameKillAwardSignal : Signal<AwardKillType, int, int>
+{
+    
+}

@@ -1,0 +1,8 @@
+using SBM.DependencyInjection.Signals;
+
+namespace Source.Core.ZalbenexClientService;
+
+public class GameModeChangedSignal : Signal<int>
+{
+    
+}

@@ -1,0 +1,8 @@
+using NorviRio.Server;
+using SBM.DependencyInjection.Signals;
+
+namespace Source.Core.ZalbenexClientService;
+
+public class JoinRequestDeniedSignal : Signal<JoinGameStatus>
+{
+}

@@ -1,0 +1,8 @@
+using SBM.DependencyInjection.Signals;
+using Source.Game.Objects.Pawns.Client;
+
+namespace Source.Core.ZalbenexClientService;
+
+public class LocalPawnCreatedSignal : Signal<PawnFacade>
+{
+}

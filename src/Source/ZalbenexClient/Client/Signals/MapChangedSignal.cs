@@ -1,0 +1,7 @@
+using SBM.DependencyInjection.Signals;
+
+namespace Source.Core.ZalbenexClientService;
+
+public class MapChangedSignal : Signal<int>
+{
+}

@@ -1,0 +1,8 @@
+using SBM.DependencyInjection.Signals;
+using Source.Game.Objects.Players.Client;
+
+namespace Source.Core.ZalbenexClientService;
+
+public class PlayerCreatedSignal : Signal<PlayerFacade>
+{
+}

@@ -1,0 +1,7 @@
+using SBM.DependencyInjection.Signals;
+
+namespace Source.Core.ZalbenexClientService;
+
+public sealed class PowerUpHUDOccupiedSpaceChangedSignal : Signal<float>
+{
+}

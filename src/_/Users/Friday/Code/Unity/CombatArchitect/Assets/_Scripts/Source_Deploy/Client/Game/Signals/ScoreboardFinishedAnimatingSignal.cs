@@ -1,0 +1,5 @@
+using SBM.DependencyInjection.Signals;
+
+namespace Source.Game.Signals {
+    public sealed class ScoreboardFinishedAnimatingSignal : Signal { }
+}

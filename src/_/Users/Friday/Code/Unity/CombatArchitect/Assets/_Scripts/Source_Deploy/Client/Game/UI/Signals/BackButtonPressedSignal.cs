@@ -1,0 +1,5 @@
+using SBM.DependencyInjection.Signals;
+
+namespace Source.Game.UI.Signals {
+    public sealed class BackButtonPressedSignal : Signal { }
+}

@@ -1,0 +1,10 @@
+namespace Source.Game.Graphics
+{
+    public enum SortingLayer
+    {
+        Landscape, Background, Powerups, Default,
+        BackgroundProp, Avatars, Projectiles, ForegroundProp,
+        ProjectileTrails, VisualEffects, Foreground, MuzzleFlash,
+        AvatarUI, UI, JetpackFX, Debug
+    }
+}

@@ -1,0 +1,10 @@
+namespace Source.Game.InputDevices
+{
+    public enum JoystickSide
+    {
+          Top
+        , Bottom
+        , Left
+        , Right
+    }
+}

@@ -1,0 +1,4 @@
+namespace Source.Game.Objects
+{
+	public delegate void GibDespawnCompleteDelegate(Gib3d gib);
+}

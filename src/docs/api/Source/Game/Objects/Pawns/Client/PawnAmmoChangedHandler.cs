@@ -1,0 +1,4 @@
+namespace Source.Game.Objects.Pawns.Client
+{
+	public delegate void PawnAmmoChangedHandler(bool primary, float percentage);
+}

@@ -1,0 +1,4 @@
+namespace Source.Game.Objects.Pawns.View
+{
+	public delegate void ActorWeaponLoadedHandler(IPawnWeapon weapon);
+}

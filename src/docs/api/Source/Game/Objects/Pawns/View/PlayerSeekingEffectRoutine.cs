@@ -1,0 +1,11 @@
+using SYBEVAN;
+using Source.Game.UI.Gameplay;
+
+namespace Source.Game.Objects.Pawns.View
+{
+    public struct PlayerSeekingEffectRoutine
+    {
+        public PlayerSeeker PlayerSeeker;
+        public SYBEVANCoroutine Routine;
+    }
+}

@@ -1,0 +1,4 @@
+namespace Source.Game.Objects.Players.Client
+{
+    public delegate void PlayerAssistsChangedHandler(int assists);
+}

@@ -1,0 +1,4 @@
+namespace Source.Game.Objects.Projectiles
+{
+	public delegate void ProjectileFacadeExploded(ProjectileFacade facade);
+}

@@ -1,0 +1,4 @@
+namespace Source.Game.Objects
+{
+	public delegate void RagdollDespawnComplete(Ragdoll doll);
+}

@@ -1,0 +1,10 @@
+namespace Source.Game.UI.CustomStyles
+{
+    public enum CustomStyleType
+    {
+          Body
+        , Caps
+        , Header
+        , ImportantText
+    } 
+}

@@ -1,0 +1,10 @@
+namespace Source.Game.UI.Gameplay
+{
+	public enum GameplayInputType
+	{
+		None,
+		SelectPrimary,
+		SelectSecondary,
+		ActivatePerk
+	}
+}

@@ -1,0 +1,4 @@
+namespace Source.Game.UI.Gameplay.Loadout
+{
+	public delegate void LoadoutSlotHandler(LoadoutSlotView slot);
+}

@@ -1,0 +1,15 @@
+using Source.Game.Objects.Players.Client;
+
+using UnityEngine;
+using SYBEVAN;
+
+namespace Source.Game.UI.Gameplay
+{
+	public enum PlayerSeekerType
+	{
+		Invalid = -1,
+		XPCoin,
+		BountyIndicator,
+		Num
+	}
+}

@@ -1,0 +1,8 @@
+namespace Source.Game.UI
+{
+    public interface IDisplayable
+    {
+        bool Visible { get; }
+        void Display(bool show = true);
+    }
+}

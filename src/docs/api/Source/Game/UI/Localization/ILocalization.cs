@@ -1,0 +1,7 @@
+namespace Source.Game.UI.Localization
+{
+    public interface ILocalization
+    {
+        string GetString(int stringID);
+    }
+}

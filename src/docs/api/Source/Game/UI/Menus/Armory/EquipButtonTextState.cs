@@ -1,0 +1,8 @@
+namespace Source.Game.UI.Menus.Armory
+{
+	public enum EquipButtonTextState
+	{
+		Equip,
+		Equipped
+	}
+}

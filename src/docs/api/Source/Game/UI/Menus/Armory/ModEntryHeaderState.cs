@@ -1,0 +1,10 @@
+namespace Source.Game.UI.Menus.Armory
+{
+	public enum ModEntryHeaderState
+	{
+		Off,
+		LevelRequired,
+		Equipped,
+		NotEnoughIngredients
+	}
+}

@@ -1,0 +1,9 @@
+namespace Source.Game.UI.Menus.Lobby
+{
+	public enum LobbyButtonType
+	{
+		Lobby,
+		Summary,
+		Scoreboard
+	}
+}

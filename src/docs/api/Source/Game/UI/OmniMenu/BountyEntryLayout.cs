@@ -1,0 +1,11 @@
+namespace Source.Game.UI.OmniMenu
+{
+	public enum BountyEntryLayout
+	{
+		Empty,
+		Locked,
+		AvailableToDecrypt,
+		Decrypting,
+		Decrypted
+	}
+}

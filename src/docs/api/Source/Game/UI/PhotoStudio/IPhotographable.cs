@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace Source.Game.UI.PhotoStudio
+{
+    public interface IPhotographable
+    {
+        GameObject GetSubject(Transform parent);
+    }
+}

@@ -1,0 +1,7 @@
+namespace Source.Game.UI.RoundStateBar
+{
+	public interface IRoundStateBarView
+	{
+		void SetExpanded(bool expanded);
+	}
+}

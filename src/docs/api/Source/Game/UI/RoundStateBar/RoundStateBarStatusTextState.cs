@@ -1,0 +1,9 @@
+namespace Source.Game.UI.RoundStateBar
+{
+    public enum StatusTextState
+    {
+        Mode,
+        Goal,
+        ScoreStanding
+    }
+}

@@ -1,0 +1,8 @@
+namespace Source.Game.UI.Scoreboard
+{
+	public enum ScoreboardViewLayout
+	{
+		FreeForAll,
+		TwoTeam
+	}
+}

@@ -1,0 +1,6 @@
+using UnityEngine.UI;
+
+namespace Source.Game.UI
+{
+    public delegate void SliderEnabled(Slider slider);
+}

@@ -1,0 +1,4 @@
+namespace Source.Game.UI
+{
+    public delegate void UIPressedButtonHandler();
+}

@@ -1,0 +1,4 @@
+namespace Source.Game.VisualEffects
+{
+	public delegate void DespawnAnimationComplete(SpawnPod instance);
+}

@@ -1,0 +1,16 @@
+using Source.Game.Data;
+using SYBEVAN.DependencyInjection.Factories;
+using UnityEngine;
+
+namespace Source.Game.VisualEffects
+{
+	public interface IVisualEffect : IPoolable
+	{
+		IVisualEffectData Effect { get; }
+		Transform Transform { get; }
+		bool IsFinished { get; }
+		void Configure(IVisualEffectData effect);
+		int Play(Vector3 position, Quaternion rotation);
+		void Stop(int hash);
+	}
+}

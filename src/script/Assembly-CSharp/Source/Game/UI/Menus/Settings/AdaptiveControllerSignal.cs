@@ -1,0 +1,9 @@
+using SYBEVAN.DependencyInjection.Signals;
+
+namespace Source.Game.UI.Menus.Settings
+{
+    public class AdaptiveControllerSignal : Signal<bool>
+    {
+
+    }
+}
