@@ -30,7 +30,7 @@ namespace Source.Game.Objects.Pawns.Client
   public delegate void TeamChangedHandler(GameTeam team);
   public delegate void PawnSelectedWeaponChangedHandler(bool isPrimary, int weaponID);
   public delegate void PawnAmmoChangedHandler(bool forPrimary, float normalizedAmmo);
-  public delegate void PawnFuelChangedHandler(int fuel);
+  public delegate void PawnFuelChangedHandler(float fuel);
 
   public sealed class PawnFacade : SBMBehaviour, IEntityFacade, IInitialize
   {
