@@ -1,0 +1,45 @@
+// THE HOST'S PART of the Unity stand-in (no Unity API names it): what the program that plays Unity's
+// role (example/Boot) calls to run frames and to feed input. Scenes: SceneManager.RegisterSceneBuilder.
+//   Host.RunFrame(deltaTime)        one frame: scene loads, Start, Update, Invoke, coroutines, LateUpdate,
+//                                   end-of-frame coroutines, then the objects destroyed during the frame go.
+//   Host.PressKey / ReleaseKey      keys (and mouse buttons as KeyCode.Mouse0..6) for the next frame;
+//   Host.SetAxis, Host.MousePosition  Input.GetAxis and Input.mousePosition.
+//   Host.ResourcesFolder            the folder Resources.Load reads; Host.AddResource registers an object.
+//   Host.PersistentDataPath         Application.persistentDataPath (default: <temp>/NorviRio/persistent).
+//   Host.QuitRequested              set by Application.Quit.
+using System;
+using System.Collections.Generic;
+using System.IO;
+
+namespace UnityEngine
+{
+    public static class Host
+    {
+        /// <summary>Runs one frame of deltaTime seconds.</summary>
+        public static void RunFrame(float deltaTime)
+        {
+            Time.Advance(deltaTime);
+            Input.BeginFrame();
+            Engine.RunFrame();
+            Input.EndFrame();
+        }
+
+        public static void PressKey(KeyCode key) => Input.Press(key);
+        public static void ReleaseKey(KeyCode key) => Input.Release(key);
+        public static void SetAxis(string axisName, float value) => Input.s_Axes[axisName] = value;
+        public static Vector3 MousePosition { get => Input.mousePosition; set => Input.mousePosition = value; }
+
+        public static string ResourcesFolder { get; set; }
+        internal static readonly Dictionary<string, Object> s_Resources = new Dictionary<string, Object>();
+        public static void AddResource(string path, Object asset) => s_Resources[path] = asset;
+
+        static string s_PersistentDataPath;
+        public static string PersistentDataPath
+        {
+            get => s_PersistentDataPath ??= Path.Combine(Path.GetTempPath(), "NorviRio", "persistent");
+            set => s_PersistentDataPath = value;
+        }
+
+        public static bool QuitRequested { get; internal set; }
+    }
+}
