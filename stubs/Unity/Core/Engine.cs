@@ -314,6 +314,7 @@ namespace UnityEngine
         internal static void RunFrame()
         {
             SceneManagement.SceneManager.ProcessPending();
+            Networking.UnityWebRequest.PollAll();
             foreach (var mb in s_Behaviours.ToArray())
                 if (Eligible(mb) && !mb.m_Started)
                 {

@@ -24,8 +24,8 @@ namespace UnityEngine
             Input.EndFrame();
         }
 
-        public static void PressKey(KeyCode key) => Input.Press(key);
-        public static void ReleaseKey(KeyCode key) => Input.Release(key);
+        public static void PressKey(KeyCode key) { Input.Press(key); Event.Enqueue(EventType.KeyDown, key); }
+        public static void ReleaseKey(KeyCode key) { Input.Release(key); Event.Enqueue(EventType.KeyUp, key); }
         public static void SetAxis(string axisName, float value) => Input.s_Axes[axisName] = value;
         public static Vector3 MousePosition { get => Input.mousePosition; set => Input.mousePosition = value; }
 
