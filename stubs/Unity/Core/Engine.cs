@@ -115,16 +115,17 @@ namespace UnityEngine
         }
 
         // Called when go has just stopped being active in the hierarchy: OnDisable down the tree.
-        internal static void Deactivate(GameObject go)
+        internal static void Deactivate(GameObject go) => Deactivate(go, true);
+        static void Deactivate(GameObject go, bool top)
         {
-            if (!go.m_ActiveSelf) return;
+            if (!top && !go.m_ActiveSelf) return;
             foreach (var c in go.m_Components.ToArray())
                 if (c is MonoBehaviour mb)
                 {
                     Disable(mb);
                     StopAllCoroutines(mb);
                 }
-            foreach (var child in go.m_Transform.m_Children.ToArray()) Deactivate(child.gameObject);
+            foreach (var child in go.m_Transform.m_Children.ToArray()) Deactivate(child.gameObject, false);
         }
 
         internal static void EnabledChanged(Behaviour b)
