@@ -121,7 +121,7 @@ namespace UnityEngine
         public static Object Load(string path) => Load(path, typeof(Object));
         public static T Load<T>(string path) where T : Object => Load(path, typeof(T)) as T;
         public static T[] FindObjectsOfTypeAll<T>() where T : Object
-            => Engine.FindObjects(typeof(T), true).Concat(Host.s_Resources.Values.Where(o => Object.IsAlive(o) && o is T)).Distinct().Cast<T>().ToArray();
+            => Engine.FindObjects(typeof(T), true, true).Concat(Host.s_Resources.Values.Where(o => Object.IsAlive(o) && o is T)).Distinct().Cast<T>().ToArray();
         public static void UnloadAsset(Object assetToUnload) { }
     }
 

@@ -1,5 +1,5 @@
 // Stand-in for Unity's player loop (internal to the stand-in): the registry of live GameObjects and
-// MonoBehaviours, the messages (Awake, OnEnable, Start, Update, LateUpdate, OnDisable, OnDestroy,
+// MonoBehaviours, the messages (Awake, OnEnable, Start, FixedUpdate, Update, LateUpdate, OnDisable, OnDestroy,
 // found by reflection on any visibility, base classes too), coroutines, Invoke, and Destroy at the
 // end of the frame. Host.RunFrame drives one frame.
 using System;
@@ -23,6 +23,13 @@ namespace UnityEngine
 
         internal static void Register(GameObject go) => s_Objects.Add(go);
 
+        // While a scene builder runs, messages wait until the whole scene is made (as when Unity loads a scene).
+        internal static int s_Loading;
+        // Prefabs the host makes (Host.CreatePrefab) live in no scene and get no messages.
+        internal const int AssetScene = -1;
+        internal static bool IsAsset(GameObject go) => go.transform.root.gameObject.m_Scene == AssetScene;
+        static bool Live(GameObject go) => s_Loading == 0 && !IsAsset(go);
+
         // ---- messages ----
         static MethodInfo FindMessage(Type type, string message)
         {
@@ -35,12 +42,12 @@ namespace UnityEngine
 
         internal static bool HasMessage(Object target, string message) => FindMessage(target.GetType(), message) != null;
 
-        internal static void SendMessage(Object target, string message)
+        internal static object SendMessage(Object target, string message)
         {
             var m = FindMessage(target.GetType(), message);
-            if (m == null) return;
-            try { m.Invoke(target, null); }
-            catch (TargetInvocationException e) { Debug.LogException(e.InnerException ?? e, target); }
+            if (m == null) return null;
+            try { return m.Invoke(target, null); }
+            catch (TargetInvocationException e) { Debug.LogException(e.InnerException ?? e, target); return null; }
         }
 
         // ---- components ----
@@ -78,7 +85,7 @@ namespace UnityEngine
             if (comp is MonoBehaviour mb)
             {
                 s_Behaviours.Add(mb);
-                if (sendMessages && go.activeInHierarchy) AwakeAndEnable(mb);
+                if (sendMessages && go.activeInHierarchy && Live(go)) AwakeAndEnable(mb);
             }
             return comp;
         }
@@ -108,7 +115,7 @@ namespace UnityEngine
         // Called when go has just become active in the hierarchy: Awake/OnEnable down the tree.
         internal static void Activate(GameObject go)
         {
-            if (!go.m_ActiveSelf || go.m_Destroyed) return;
+            if (!go.m_ActiveSelf || go.m_Destroyed || !Live(go)) return;
             foreach (var c in go.m_Components.ToArray())
                 if (c is MonoBehaviour mb) AwakeAndEnable(mb);
             foreach (var child in go.m_Transform.m_Children.ToArray()) Activate(child.gameObject);
@@ -130,7 +137,7 @@ namespace UnityEngine
 
         internal static void EnabledChanged(Behaviour b)
         {
-            if (!(b is MonoBehaviour mb) || mb.m_GameObject == null || !mb.m_GameObject.activeInHierarchy) return;
+            if (!(b is MonoBehaviour mb) || mb.m_GameObject == null || !mb.m_GameObject.activeInHierarchy || !Live(mb.m_GameObject)) return;
             if (mb.m_Enabled) AwakeAndEnable(mb);
             else Disable(mb);
         }
@@ -189,11 +196,11 @@ namespace UnityEngine
             s_Objects.Remove(go);
         }
 
-        internal static IEnumerable<Object> FindObjects(Type type, bool includeInactive)
+        internal static IEnumerable<Object> FindObjects(Type type, bool includeInactive, bool includeAssets = false)
         {
             foreach (var go in s_Objects.ToArray())
             {
-                if (go.m_Destroyed || (!includeInactive && !go.activeInHierarchy)) continue;
+                if (go.m_Destroyed || (!includeInactive && !go.activeInHierarchy) || (!includeAssets && IsAsset(go))) continue;
                 if (type.IsInstanceOfType(go)) yield return go;
                 foreach (var c in go.m_Components.ToArray())
                     if (!c.m_Destroyed && type.IsInstanceOfType(c)) yield return c;
@@ -320,8 +327,10 @@ namespace UnityEngine
                 if (Eligible(mb) && !mb.m_Started)
                 {
                     mb.m_Started = true;
-                    SendMessage(mb, "Start");
+                    // IEnumerator Start() runs as a coroutine, as in Unity
+                    if (SendMessage(mb, "Start") is IEnumerator routine) StartCoroutine(mb, routine);
                 }
+            RunFixedUpdates();
             foreach (var mb in s_Behaviours.ToArray())
                 if (Eligible(mb) && mb.m_Started) SendMessage(mb, "Update");
             RunInvokes();
@@ -330,6 +339,25 @@ namespace UnityEngine
                 if (Eligible(mb) && mb.m_Started) SendMessage(mb, "LateUpdate");
             RunCoroutines(true);
             DestroyDue();
+        }
+
+        static float s_FixedAccumulator;
+
+        // FixedUpdate as many times as whole fixed steps fit in the time that passed (at most a third of a second).
+        static void RunFixedUpdates()
+        {
+            s_FixedAccumulator += Math.Min(Time.deltaTime, 1f / 3f);
+            while (Time.fixedDeltaTime > 0f && s_FixedAccumulator >= Time.fixedDeltaTime)
+            {
+                s_FixedAccumulator -= Time.fixedDeltaTime;
+                Time.s_InFixedUpdate = true;
+                try
+                {
+                    foreach (var mb in s_Behaviours.ToArray())
+                        if (Eligible(mb) && mb.m_Started) SendMessage(mb, "FixedUpdate");
+                }
+                finally { Time.s_InFixedUpdate = false; }
+            }
         }
 
         internal static void DestroyDue()

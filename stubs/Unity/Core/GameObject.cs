@@ -132,7 +132,7 @@ namespace UnityEngine
         {
             foreach (var go in Engine.s_Objects)
             {
-                if (!go.activeInHierarchy) continue;
+                if (!go.activeInHierarchy || Engine.IsAsset(go)) continue;
                 if (name.Contains('/'))
                 {
                     if (go.transform.parent == null && name.StartsWith(go.name + "/"))
@@ -145,12 +145,5 @@ namespace UnityEngine
             }
             return null;
         }
-        public static GameObject FindWithTag(string tag)
-        {
-            foreach (var go in Engine.s_Objects) if (go.activeInHierarchy && go.tag == tag) return go;
-            return null;
-        }
-        public static GameObject[] FindGameObjectsWithTag(string tag)
-            => Engine.s_Objects.FindAll(go => go.activeInHierarchy && go.tag == tag).ToArray();
     }
 }

@@ -1,7 +1,9 @@
 // THE HOST'S PART of the Unity stand-in (no Unity API names it): what the program that plays Unity's
 // role (example/Boot) calls to run frames and to feed input. Scenes: SceneManager.RegisterSceneBuilder.
-//   Host.RunFrame(deltaTime)        one frame: scene loads, Start, Update, Invoke, coroutines, LateUpdate,
-//                                   end-of-frame coroutines, then the objects destroyed during the frame go.
+//   Host.RunFrame(deltaTime)        one frame: scene loads, web responses, Start, FixedUpdate steps, Update,
+//                                   Invoke, coroutines, LateUpdate, end-of-frame coroutines, then the objects
+//                                   destroyed during the frame go.
+//   Host.CreatePrefab(name)         a prefab root (no scene, no messages) for Object.Instantiate to copy.
 //   Host.PressKey / ReleaseKey      keys (and mouse buttons as KeyCode.Mouse0..6) for the next frame;
 //   Host.SetAxis, Host.MousePosition  Input.GetAxis and Input.mousePosition.
 //   Host.ResourcesFolder            the folder Resources.Load reads; Host.AddResource registers an object.
@@ -41,5 +43,17 @@ namespace UnityEngine
         }
 
         public static bool QuitRequested { get; internal set; }
+
+        /// <summary>
+        /// Makes the root of a prefab (what Unity keeps as an asset): it belongs to no scene, its components get
+        /// no messages and FindObjectsOfType doesn't see it; Object.Instantiate makes live copies of it.
+        /// Parent a child to it before adding the child's components, so that they don't wake up.
+        /// </summary>
+        public static GameObject CreatePrefab(string name)
+        {
+            var go = new GameObject(name);
+            go.m_Scene = Engine.AssetScene;
+            return go;
+        }
     }
 }

@@ -8,7 +8,9 @@ namespace UnityEngine
     public static class Time
     {
         static readonly Stopwatch s_Clock = Stopwatch.StartNew();
-        public static float deltaTime { get; private set; }
+        static float s_DeltaTime;
+        internal static bool s_InFixedUpdate;
+        public static float deltaTime { get => s_InFixedUpdate ? fixedDeltaTime : s_DeltaTime; private set => s_DeltaTime = value; }
         public static float unscaledDeltaTime { get; private set; }
         public static float time { get; private set; }
         public static float unscaledTime { get; private set; }

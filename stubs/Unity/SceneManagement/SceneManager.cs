@@ -3,7 +3,7 @@
 // stand-in how to build a scene's objects; LoadScene/LoadSceneAsync then, at the start of the next frame
 // (Host.RunFrame), unload the scene(s) being replaced (objects not marked DontDestroyOnLoad are destroyed),
 // make the new scene active, run its builder (the objects it creates belong to that scene; their Awake
-// and OnEnable run as they are made) and fire sceneLoaded.
+// and OnEnable run once the builder has returned, so it can fill their fields first), fire sceneLoaded.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -137,9 +137,13 @@ namespace UnityEngine.SceneManagement
                 // objects made while the builder runs belong to the new scene
                 var keepActive = s_Active;
                 s_Active = handle;
+                Engine.s_Loading++;
                 try { builder(); }
                 catch (Exception e) { Debug.LogException(e); }
+                finally { Engine.s_Loading--; }
                 s_Active = keepActive;
+                // Awake and OnEnable once the whole scene is made
+                foreach (var root in Engine.Roots(handle)) Engine.Activate(root);
                 Time.LevelLoaded();
                 if (previous != s_Active && s_Names.ContainsKey(previous)) activeSceneChanged?.Invoke(new Scene(previous), new Scene(s_Active));
                 p.op?.Complete();
