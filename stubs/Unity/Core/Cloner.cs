@@ -7,9 +7,11 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Reflection;
 using System.Runtime.CompilerServices;
+using UnityEngine;
 using UnityEngine.Events;
+using Object = UnityEngine.Object;
 
-namespace UnityEngine
+namespace UnityStandIn
 {
     internal static class Cloner
     {

@@ -7,8 +7,10 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using UnityEngine;
+using Object = UnityEngine.Object;
 
-namespace UnityEngine
+namespace UnityStandIn
 {
     internal static class Engine
     {
@@ -321,8 +323,8 @@ namespace UnityEngine
 
         internal static void RunFrame()
         {
-            SceneManagement.SceneManager.ProcessPending();
-            Networking.UnityWebRequest.PollAll();
+            UnityEngine.SceneManagement.SceneManager.ProcessPending();
+            UnityEngine.Networking.UnityWebRequest.PollAll();
             foreach (var mb in s_Behaviours.ToArray())
                 if (Eligible(mb) && !mb.m_Started)
                 {

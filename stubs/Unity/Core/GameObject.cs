@@ -2,6 +2,7 @@
 // components; SetActive sends OnEnable/OnDisable down the hierarchy (see Engine.cs).
 using System;
 using System.Collections.Generic;
+using UnityStandIn;
 
 namespace UnityEngine
 {

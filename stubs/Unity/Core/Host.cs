@@ -12,6 +12,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using UnityStandIn;
 
 namespace UnityEngine
 {

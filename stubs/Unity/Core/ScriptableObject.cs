@@ -1,5 +1,6 @@
 // Stand-in for Unity's UnityEngine.ScriptableObject (a data asset).
 using System;
+using UnityStandIn;
 
 namespace UnityEngine
 {

@@ -8,6 +8,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine.Events;
+using UnityStandIn;
 
 namespace UnityEngine.SceneManagement
 {
