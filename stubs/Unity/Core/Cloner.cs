@@ -60,7 +60,7 @@ namespace UnityStandIn
                     copy = nt;
                     go.m_Components.Add(copy);
                 }
-                else copy = Engine.AddComponentInternal(go, c.GetType(), false);
+                else copy = Engine.AddComponentInternal(go, c.GetType(), false, false);
                 if (c is Behaviour b) ((Behaviour)copy).m_Enabled = b.m_Enabled;
                 map[c] = copy;
             }

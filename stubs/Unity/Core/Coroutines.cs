@@ -1,7 +1,6 @@
 // Stand-in for Unity's yield instructions: YieldInstruction, WaitForSeconds, WaitForEndOfFrame,
 // Coroutine and AsyncOperation (Engine.cs resumes coroutines that wait on them).
 using System;
-using UnityStandIn;
 
 namespace UnityEngine
 {

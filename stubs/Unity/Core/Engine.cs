@@ -53,7 +53,7 @@ namespace UnityStandIn
         }
 
         // ---- components ----
-        internal static Component AddComponentInternal(GameObject go, Type type, bool sendMessages)
+        internal static Component AddComponentInternal(GameObject go, Type type, bool sendMessages, bool addRequired = true)
         {
             if (type == null || !typeof(Component).IsAssignableFrom(type) || type.IsAbstract)
             {
@@ -81,6 +81,12 @@ namespace UnityStandIn
                 go.m_Transform = t;
                 return t;
             }
+            // [RequireComponent] adds what the component needs first (a RectTransform for UI graphics, ...)
+            if (addRequired)
+                foreach (RequireComponent req in type.GetCustomAttributes(typeof(RequireComponent), true))
+                    foreach (var needed in new[] { req.m_Type0, req.m_Type1, req.m_Type2 })
+                        if (needed != null && !needed.IsAbstract && go.GetComponent(needed) == null)
+                            AddComponentInternal(go, needed, sendMessages);
             var comp = (Component)Activator.CreateInstance(type, true);
             comp.m_GameObject = go;
             go.m_Components.Add(comp);

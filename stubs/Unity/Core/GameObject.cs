@@ -100,7 +100,7 @@ namespace UnityEngine
         public void GetComponentsInChildren<T>(bool includeInactive, List<T> results)
         {
             results.Clear();
-            CollectInChildren(this, includeInactive, results);
+            if (includeInactive || activeInHierarchy) CollectInChildren(this, includeInactive, results);
         }
         static void CollectInChildren<T>(GameObject go, bool includeInactive, List<T> results)
         {
