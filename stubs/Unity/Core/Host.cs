@@ -8,7 +8,8 @@
 //   Host.SetAxis, Host.MousePosition  Input.GetAxis and Input.mousePosition.
 //   Host.ResourcesFolder            the folder Resources.Load reads; Host.AddResource registers an object.
 //   Host.PersistentDataPath         Application.persistentDataPath (default: <temp>/NorviRio/persistent).
-//   Host.QuitRequested              set by Application.Quit.
+//   Host.ApplicationVersion         Application.version; Host.QuitRequested is set by Application.Quit.
+//   Screen size: Screen.SetResolution, as in Unity.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -44,6 +45,9 @@ namespace UnityEngine
         }
 
         public static bool QuitRequested { get; internal set; }
+
+        /// <summary>What Application.version answers (Unity reads it from the build settings).</summary>
+        public static string ApplicationVersion { get => Application.version; set => Application.version = value; }
 
         /// <summary>
         /// Makes the root of a prefab (what Unity keeps as an asset): it belongs to no scene, its components get
