@@ -32,7 +32,7 @@ namespace UnityEngine
         internal static void LevelLoaded() => s_LevelLoadTime = time;
     }
 
-    public enum LogType { Error = 0, Assert = 1, Warning = 2, Log = 3, Exception = 4 }
+    internal enum LogType { Error = 0, Assert = 1, Warning = 2, Log = 3, Exception = 4 }
 
     public static class Debug
     {
