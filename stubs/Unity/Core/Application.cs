@@ -7,6 +7,7 @@ using System.Linq;
 using System.Net.NetworkInformation;
 using System.Reflection;
 using System.Runtime.InteropServices;
+using UnityStandIn;
 
 namespace UnityEngine
 {
@@ -26,7 +27,7 @@ namespace UnityEngine
         public static bool isPlaying => true;
         public static bool isEditor => false;
         public static bool isMobilePlatform => false;
-        public static string version { get; set; } = "1.0";
+        public static string version { get; internal set; } = "1.0";
         public static int targetFrameRate { get; set; } = -1;
         public static NetworkReachability internetReachability
             => NetworkInterface.GetIsNetworkAvailable() ? NetworkReachability.ReachableViaLocalAreaNetwork : NetworkReachability.NotReachable;
@@ -57,8 +58,8 @@ namespace UnityEngine
 
     public static class Screen
     {
-        public static int width { get; set; } = 1920;
-        public static int height { get; set; } = 1080;
+        public static int width { get; private set; } = 1920;
+        public static int height { get; private set; } = 1080;
         public static float dpi => 96f;
         public static FullScreenMode fullScreenMode { get; set; } = FullScreenMode.Windowed;
         public static bool fullScreen { get => fullScreenMode != FullScreenMode.Windowed; set => fullScreenMode = value ? FullScreenMode.FullScreenWindow : FullScreenMode.Windowed; }
@@ -121,7 +122,7 @@ namespace UnityEngine
         public static Object Load(string path) => Load(path, typeof(Object));
         public static T Load<T>(string path) where T : Object => Load(path, typeof(T)) as T;
         public static T[] FindObjectsOfTypeAll<T>() where T : Object
-            => Engine.FindObjects(typeof(T), true).Concat(Host.s_Resources.Values.Where(o => Object.IsAlive(o) && o is T)).Distinct().Cast<T>().ToArray();
+            => Engine.FindObjects(typeof(T), true, true).Concat(Host.s_Resources.Values.Where(o => Object.IsAlive(o) && o is T)).Distinct().Cast<T>().ToArray();
         public static void UnloadAsset(Object assetToUnload) { }
     }
 
