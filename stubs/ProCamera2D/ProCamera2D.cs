@@ -2,13 +2,15 @@
 // its targets (with their influences), its screen size (zoom), its post movers and size-delta changers,
 // and each frame (LateUpdate, called by the host) moves its transform towards the weighted position of
 // its targets plus the influences applied to it, plays a running cinematic, keeps the view inside the
-// numeric boundaries and adds the running shake. Nothing is rendered.
+// numeric boundaries and adds the running shake. It sits on the game's Camera (its GameCamera), whose
+// orthographic size it sets. Nothing is rendered.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
 
 namespace Com.LuisPedroFonseca.ProCamera2D
 {
+    [RequireComponent(typeof(Camera))]
     public class ProCamera2D : MonoBehaviour
     {
         // Seconds the camera takes to catch up with its targets.
@@ -50,10 +52,6 @@ namespace Com.LuisPedroFonseca.ProCamera2D
         {
             _instance = this;
             GameCamera = GetComponent<Camera>();
-            if (GameCamera == null)
-            {
-                GameCamera = GetComponentInChildren<Camera>();
-            }
             _size = GameCamera != null ? GameCamera.orthographicSize : 0f;
             _startSize = _size;
             _position = transform.position;
