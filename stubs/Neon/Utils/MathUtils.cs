@@ -1,0 +1,37 @@
+// Stand-in for the float quantisation of the Neon engine's math helpers, as the NorviRio.Data net states
+// find it (Neon.Core.Utils.MathUtils). Same algorithm as the project's NorviRio.Core.MathUtils.
+using System;
+
+namespace Neon.Core.Utils
+{
+    public static class MathUtils
+    {
+        public static int EncodeFloat(float value, float precision)
+        {
+            return (int)System.Math.Floor(value / precision);
+        }
+
+        public static int EncodeFloat(float value, float min, float max, float precision)
+        {
+            if (value < min || value > max)
+                throw new ArgumentOutOfRangeException(nameof(value));
+            if (max <= min)
+                throw new ArgumentOutOfRangeException(nameof(max));
+            value = (value - min) / (max - min);
+            return EncodeFloat(value, precision);
+        }
+
+        public static float DecodeFloat(int encoded, float precision)
+        {
+            return (float)encoded * precision;
+        }
+
+        public static float DecodeFloat(int encoded, float min, float max, float precision)
+        {
+            if (max <= min)
+                throw new ArgumentOutOfRangeException(nameof(max));
+            float temp = DecodeFloat(encoded, precision);
+            return min + (temp * (max - min));
+        }
+    }
+}
