@@ -10,7 +10,7 @@ using NorviRio.Data;
 
 using Source.Core.WebServices.Data;
 using Vector2D = Neon.Core.Utils.Vector2D;
-using AABB2D = NorviRio.Core.Utils.AABB2D;
+using AABB2D = NorviRio.Core.AABB2D;
 using Neon.Core.Entities;
 using Source.Core.WebServices;
 

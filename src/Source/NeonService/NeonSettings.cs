@@ -1,5 +1,4 @@
 using System;
-using Neon.Core.RPC;
 using NeonUnityClient;
 using UnityEngine;
 

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Neon.Multiplayer;
 using SBM;
 using SBM.DependencyInjection;
 using SBM.Logging;

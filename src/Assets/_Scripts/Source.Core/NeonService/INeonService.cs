@@ -66,7 +66,7 @@ namespace Source.Core.NeonService
          *
          * Need to complete the message first via BeginMessage().
          */
-        void EndMessage(DataWriter writer, QoSChannel qosChannel);
+        void EndMessage(DataWriter writer, QoSChannel qosChannel = QoSChannel.Reliable);
         
         /**
          * Add a message listener to the GameNetworkClient's MessageProcessor and

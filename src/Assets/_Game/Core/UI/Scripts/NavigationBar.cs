@@ -3,7 +3,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
 using Neon;
-using Neon.Signals;
 using SBM;
 using SBM.Audio;
 using SBM.DependencyInjection;

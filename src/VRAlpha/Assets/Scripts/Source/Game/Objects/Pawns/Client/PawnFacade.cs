@@ -1,6 +1,7 @@
 using NorviRio.Core;
 using NorviRio.Data;
 using Neon.Core.Entities;
+using Neon.Core.IO;
 using NeonUnityClient;
 using SBM;
 using SBM.DependencyInjection;

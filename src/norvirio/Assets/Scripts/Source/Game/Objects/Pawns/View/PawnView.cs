@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using NorviRio.Core;
 using Neon.Core.GameEngine;
-using Neon.MVVM.Views;
 using SBM;
 using SBM.DependencyInjection;
 using SBM.DependencyInjection.Signals;

@@ -1,8 +1,9 @@
-// Stand-in for the float quantisation of the Neon engine's math helpers, as the NorviRio.Data net states
-// find it (Neon.Core.Utils.MathUtils). Same algorithm as the project's NorviRio.Core.MathUtils.
+// Stand-in for the float quantisation of the Neon engine's math helpers, where the NorviRio.Data net states
+// find it (they import Neon.Core.IO and Neon.Core.Utils; Neon.Core.Utils is imported project-wide, where
+// this name would clash with NorviRio.Core.MathUtils). Same algorithm as NorviRio.Core.MathUtils.
 using System;
 
-namespace Neon.Core.Utils
+namespace Neon.Core.IO
 {
     public static class MathUtils
     {
