@@ -5,12 +5,11 @@ using Neon.Core.IO;
 using Neon.Core.Server;
 using Neon.Core.GameEngine;
 using NorviRio.Core.Utils;
-using NorviRio.Graphics;
 using NorviRio.Data;
 
 using Source.Core.WebServices.Data;
 using Vector2D = Neon.Core.Utils.Vector2D;
-using AABB2D = NorviRio.Core.Utils.AABB2D;
+using AABB2D = NorviRio.Core.AABB2D;
 using Neon.Core.Entities;
 using Source.Core.WebServices;
 

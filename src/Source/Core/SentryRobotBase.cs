@@ -17,8 +17,6 @@ using SBM.GameServices.Waypoints;
 using SBM.Core.WebServices.Data;
 using SBM.Core.SDK.Collision;
 using NorviRio.Data;
-using NorviRio.Core.Items;
-using NorviRio.Core.Powerups;
 using NorviRio.Core.Utils;
 
 namespace NorviRio.Core

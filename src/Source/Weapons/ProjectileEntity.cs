@@ -9,8 +9,6 @@ using Neon.Core.IO;
 using Neon.Core.Server;
 using Neon.Entities.Components;
 
-using NorviRio.Core.AI;
-using NorviRio.Core.Characters;
 using NorviRio.Core.Utils;
 using NorviRio.Data;
 

@@ -4,7 +4,6 @@ using Source.Core.WebServices.Data;
 
 using SBM.WebServices.Data;
 
-using NorviRio.Core.Items;
 
 namespace NorviRio.Core
 {

@@ -4,7 +4,6 @@ using System.Diagnostics;
 using System.Net.Sockets;
 using System.Net;
 using NorviRio.Core;
-using NorviRio.Messages;
 using Neon.Core;
 using Neon.Core.Client;
 using Neon.Core.Entities;

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using NorviRio.Core.Ballistics;
 using NorviRio.Core.Pathfinding;
 using Neon.Core.IO;
 using Neon.Core.Utils;

@@ -1,4 +1,3 @@
-using NorviRio.Core.Networking;
 using NorviRio.Server;
 using NeonUnityClient.Debugging;
 using NetcodeIO.NET;

@@ -4,7 +4,6 @@ using NorviRio.Core.Pathfinding;
 using NorviRio.Core.Utils;
 using Neon.Core.GameEngine;
 using Neon.Core.Utils;
-using Source.Core.ChatCommand;
 using Source.Core.WebServices.Data;
 using UnityEngine;
 

@@ -1,0 +1,18 @@
+namespace NorviRio.Core
+{
+	/// <summary>
+	/// Score actions awarded around a kill.
+	/// </summary>
+	public enum AwardKillType
+	{
+		Invalid,
+		Kill,
+		Killed,
+		Assist,
+		Suicide,
+		Avenger,
+		Savior,
+		SentryDestroyed,
+		DroneDestroyed,
+	}
+}

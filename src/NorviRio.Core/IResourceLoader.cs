@@ -1,0 +1,10 @@
+namespace NorviRio.Core
+{
+	/// <summary>
+	/// Reads text resources.
+	/// </summary>
+	public interface IResourceLoader
+	{
+		string ReadAllText(string path);
+	}
+}

@@ -1,0 +1,13 @@
+namespace NorviRio.Core.Utils
+{
+	/// <summary>
+	/// A source of random numbers.
+	/// </summary>
+	public interface IRandom
+	{
+		void SetSeed(uint seed);
+		uint NextUInt();
+		int NextInt();
+		double NextDouble();
+	}
+}

@@ -1,0 +1,338 @@
+using System.Collections.Generic;
+using Neon.Core;
+using Neon.Core.IO;
+using Neon.Core.Server;
+using Neon.Logging;
+using NorviRio.Core;
+using SBM.Logging;
+using Source.Core.StorageServices;
+using Source.Core.WebServices;
+
+namespace NorviRio.Server
+{
+	/// <summary>
+	/// One match on the game server: its game instance, its clients, and the lobby messages
+	/// (join, spectate, team, loadout, chat) that turn clients into players.
+	/// </summary>
+	public sealed class ZalbenexRoom : ServerRoom
+	{
+		private const string PlayerTemplate = "PlayerController";
+
+		private NorviRioCore _game;
+		private readonly Dictionary<IServerClient, BasePlayerController> _players = new Dictionary<IServerClient, BasePlayerController>();
+
+		/// <summary>The server that created the room.</summary>
+		public ZalbenexServer GameServer { get; set; }
+
+		public IAPIService APIService { get; set; }
+
+		public IStorageService StorageService
+		{
+			get { return _game.StorageService; }
+			set { _game.StorageService = value; }
+		}
+
+		public bool EnableLoadTesting
+		{
+			get { return _game.EnableLoadTesting; }
+			set { _game.EnableLoadTesting = value; }
+		}
+
+		public bool RandomizeLoadouts { get; set; }
+
+		public int RoomID { get; set; }
+
+		public string RoomCode { get; set; }
+
+		/// <summary>The match this room runs.</summary>
+		public NorviRioCore GameInstance => _game;
+
+		/// <summary>Set when the server has decided to close the room.</summary>
+		public bool MarkForDelete { get; set; }
+
+		/// <summary>Set once the room has shut down.</summary>
+		public bool IsDestroyed { get; private set; }
+
+		/// <summary>The player a client controls, or null while it only watches.</summary>
+		public BasePlayerController GetPlayer(IServerClient client)
+		{
+			BasePlayerController player;
+			_players.TryGetValue(client, out player);
+			return player;
+		}
+
+		public override void Initialize(IGameServer server, int tickrate, ILog logger)
+		{
+			base.Initialize(server, tickrate, logger);
+			_game = new NorviRioCore(null, null, this, logger as ISBMLog, server.DebugDrawer);
+			_game.Tickrate = tickrate;
+		}
+
+		/// <summary>
+		/// Hooks the room up to its game once the data, playlist, map and mode are loaded.
+		/// </summary>
+		public void InitGame()
+		{
+			_game.OnGameStateChanged += OnGameStateChanged;
+
+			AddMessageListener(MsgType.MsgJoinRequest, OnJoinRequest);
+			AddMessageListener(MsgType.MsgSpectateRequest, OnSpectateRequest);
+			AddMessageListener(MsgType.MsgTeamChange, OnTeamChange);
+			AddMessageListener(MsgType.MsgLoadout, OnLoadout);
+			AddMessageListener(MsgType.MsgPlayerChat, OnPlayerChat);
+			AddMessageListener(MsgType.MsgPlayerChatWindowToggled, OnChatWindowToggled);
+			AddMessageListener(MsgType.MsgAvatarChanged, OnAvatarChanged);
+		}
+
+		public override void Update(float dt)
+		{
+			base.Update(dt);
+			if (!IsDestroyed)
+				_game.Tick(dt);
+		}
+
+		public override void Stop()
+		{
+			base.Stop();
+			if (IsDestroyed)
+				return;
+			IsDestroyed = true;
+			_game.OnGameStateChanged -= OnGameStateChanged;
+			if (_game.GameMode != null)
+				_game.GameMode.Teardown();
+		}
+
+		/// <summary>
+		/// Whether one more client fits (players and spectators) in an open room.
+		/// </summary>
+		public RequestJoinError CanAddClient(IServerClient client)
+		{
+			if (MarkForDelete || IsDestroyed)
+				return RequestJoinError.RoomClosed;
+			if (Clients.Contains(client))
+				return RequestJoinError.None;
+			return Clients.Count < Capacity ? RequestJoinError.None : RequestJoinError.RoomFull;
+		}
+
+		/// <summary>
+		/// Whether all of these clients fit in the room together.
+		/// </summary>
+		public bool CanAddClients(IList<IServerClient> clients)
+		{
+			if (MarkForDelete || IsDestroyed)
+				return false;
+			return Clients.Count + clients.Count <= Capacity;
+		}
+
+		private int Capacity
+		{
+			get
+			{
+				var playlist = _game.Playlist;
+				return playlist == null ? int.MaxValue : playlist.MaxPlayers + playlist.MaxSpectators;
+			}
+		}
+
+		protected override void OnClientRemoved(IServerClient client)
+		{
+			BasePlayerController player = GetPlayer(client);
+			if (player != null)
+				RemovePlayer(client, player);
+		}
+
+		/// <summary>
+		/// What a client reads when it enters the room (room, config, tickrate, pickups, code, custom flags, capacity).
+		/// </summary>
+		public void WriteJoinPayload(IServerClient client, DataWriter writer)
+		{
+			var playlist = _game.Playlist;
+			writer.WriteInt32(RoomID);
+			writer.WriteInt32(_game.Config != null ? _game.Config.ID : 0);
+			writer.WriteByte((byte)Tickrate);
+			writer.WriteInt32(_game.Map != null ? _game.Map.ID : 0);
+			writer.WriteByte((byte)_players.Count);
+			WritePickupSchedule(writer);
+			writer.WriteString(RoomCode ?? string.Empty);
+			writer.WriteBool(_game.IsCustom);
+			if (_game.IsCustom)
+			{
+				BasePlayerController player = GetPlayer(client);
+				writer.WriteBool(player != null);
+				if (player != null)
+					writer.WriteBits((byte)player.Team, 4);
+			}
+			writer.WriteBool(_game.AllowSpectatorsPastSkirmish);
+			writer.WriteByte((byte)(playlist != null ? playlist.MaxPlayers : 0));
+		}
+
+		/// <summary>
+		/// The pickups waiting to spawn: type, timer start, spawn time and where.
+		/// </summary>
+		private void WritePickupSchedule(DataWriter writer)
+		{
+			var waiting = new List<ItemSpawner>();
+			if (_game.GameMode != null)
+			{
+				foreach (ItemSpawner spawner in _game.GameMode.ItemSpawners)
+				{
+					if (spawner.ItemRef.Get() == null && spawner.SourceAnchor != null)
+						waiting.Add(spawner);
+				}
+			}
+			writer.WriteByte((byte)waiting.Count);
+			foreach (ItemSpawner spawner in waiting)
+			{
+				writer.WriteByte((byte)spawner.SourceAnchor.ItemType);
+				writer.WriteDouble(spawner.TimerStarted);
+				writer.WriteDouble(spawner.ScheduledSpawnTime);
+				writer.WriteSingle(spawner.SourceAnchor.Position.X, 0.1f);
+				writer.WriteSingle(spawner.SourceAnchor.Position.Y, 0.1f);
+			}
+		}
+
+		private void OnGameStateChanged(GameState oldState, GameState newState)
+		{
+			if (GameServer != null)
+				GameServer.UpdateRoom(this, newState);
+		}
+
+		private void OnJoinRequest(IServerClient sender, DataReader reader)
+		{
+			GameTeam preferredTeam = (GameTeam)(byte)reader.ReadBits(4);
+
+			JoinGameStatus status = JoinGameStatus.Approved;
+			if (GetPlayer(sender) != null)
+				status = JoinGameStatus.AlreadyJoined;
+			else if (MarkForDelete || IsDestroyed)
+				status = JoinGameStatus.RoomClosed;
+			else if (_game.GameMode != null && _game.GameMode.State == GameState.GameOver)
+				status = JoinGameStatus.GameOver;
+			else if (_game.Playlist != null && _game.HumanPlayerCount >= _game.Playlist.MaxPlayers)
+				status = JoinGameStatus.RoomFull;
+
+			if (status != JoinGameStatus.Approved)
+			{
+				var deny = BeginMessage(MsgType.MsgJoinRequestResponse);
+				deny.WriteBool(false);
+				deny.WriteByte((byte)status);
+				EndMessage(sender, deny, QoSChannel.Reliable);
+				return;
+			}
+
+			BasePlayerController player = AddPlayer(sender, preferredTeam);
+
+			var grant = BeginMessage(MsgType.MsgJoinRequestResponse);
+			grant.WriteBool(true);
+			grant.WriteUInt16(player.PlayerID);
+			EndMessage(sender, grant, QoSChannel.Reliable);
+		}
+
+		private BasePlayerController AddPlayer(IServerClient client, GameTeam preferredTeam)
+		{
+			ServerUser user = GameServer != null ? GameServer.GetUserData(client) : null;
+			int userID = GameServer != null ? GameServer.GetUserID(client) : -1;
+			string name = user != null && user.Data != null ? user.Data.Alias : "Player " + client.ClientID;
+
+			var template = _game.Engine.EntityTable.FindByName<BasePlayerController>(PlayerTemplate);
+			BasePlayerController player = _game.CreatePlayer(template, name, 0, userID, preferredTeam, client);
+			if (user != null && user.Data != null)
+				player.InitDirectives(user.Data);
+			_game.Spawn(player);
+			_players[client] = player;
+			return player;
+		}
+
+		private void RemovePlayer(IServerClient client, BasePlayerController player)
+		{
+			_players.Remove(client);
+			if (player.BountyTarget != null)
+				_game.RecordBountyLoss(player, BountyLostStatus.BountyLeft);
+			player.EndControl();
+			_game.RemoveAllOwnables(player);
+			_game.UnregisterPlayer(player);
+			_game.Despawn(player);
+			player.Destroy();
+		}
+
+		private void OnSpectateRequest(IServerClient sender, DataReader reader)
+		{
+			bool approved = _game.AllowSpectatorsPastSkirmish || _game.GameMode == null || !_game.GameMode.State.IsInProgress();
+			if (approved)
+			{
+				BasePlayerController player = GetPlayer(sender);
+				if (player != null)
+					RemovePlayer(sender, player);
+			}
+			var response = BeginMessage(MsgType.MsgSpectateRequestResponse);
+			response.WriteBool(approved);
+			EndMessage(sender, response, QoSChannel.Reliable);
+		}
+
+		private void OnTeamChange(IServerClient sender, DataReader reader)
+		{
+			ushort playerID = reader.ReadUInt16();
+			GameTeam team = (GameTeam)(byte)reader.ReadBits(4);
+			BasePlayerController player = GetPlayer(sender);
+			if (player == null || player.PlayerID != playerID)
+				return;
+			player.SwitchTeam(team);
+		}
+
+		private void OnLoadout(IServerClient sender, DataReader reader)
+		{
+			ushort playerID = reader.ReadUInt16();
+			int index = reader.ReadByte();
+			BasePlayerController player = GetPlayer(sender);
+			if (player == null || player.PlayerID != playerID)
+				return;
+			player.SelectLoadout(index);
+		}
+
+		private void OnPlayerChat(IServerClient sender, DataReader reader)
+		{
+			bool registered = reader.ReadBool();
+			ushort playerID = reader.ReadUInt16();
+			string text = reader.ReadString();
+			ushort userID = registered ? (ushort)0 : reader.ReadUInt16();
+
+			BasePlayerController player = GetPlayer(sender);
+			ServerUser user = GameServer != null ? GameServer.GetUserData(sender) : null;
+			string userName = player != null ? player.Name : (user != null && user.Data != null ? user.Data.Alias : string.Empty);
+
+			var relay = BeginMessage(MsgType.MsgPlayerChat);
+			relay.WriteBool(registered);
+			relay.WriteUInt16(playerID);
+			relay.WriteString(text);
+			relay.WriteString(userName);
+			if (!registered)
+				relay.WriteUInt16(userID);
+			EndMessage(relay, QoSChannel.Reliable);
+		}
+
+		private void OnChatWindowToggled(IServerClient sender, DataReader reader)
+		{
+			ushort playerID = reader.ReadUInt16();
+			bool enabled = reader.ReadBool();
+			BasePlayerController player = GetPlayer(sender);
+			if (player == null || player.PlayerID != playerID)
+				return;
+			var relay = BeginMessage(MsgType.MsgPlayerChatWindowToggled);
+			relay.WriteUInt16(playerID);
+			relay.WriteBool(enabled);
+			EndMessage(relay, QoSChannel.Unreliable);
+		}
+
+		private void OnAvatarChanged(IServerClient sender, DataReader reader)
+		{
+			ushort playerID = reader.ReadUInt16();
+			ushort avatarID = reader.ReadUInt16();
+			BasePlayerController player = GetPlayer(sender);
+			if (player == null || player.PlayerID != playerID)
+				return;
+			var relay = BeginMessage(MsgType.MsgAvatarChanged);
+			relay.WriteUInt16(playerID);
+			relay.WriteUInt16(avatarID);
+			EndMessage(relay, QoSChannel.Reliable);
+		}
+	}
+}
