@@ -1,0 +1,12 @@
+namespace Source.Core.WebServices.Data {
+    /// <summary>
+    /// What a directive's requirement object (RequirementObjID) is.
+    /// </summary>
+    public enum DirectiveSubtype {
+        None,
+        GameModeType,
+        WeaponAffiliation,
+        WeaponType,
+        DamageType
+    }
+}
