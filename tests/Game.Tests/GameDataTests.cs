@@ -1,0 +1,68 @@
+using System;
+using NorviRio.Core;
+using Source.Core.WebServices;
+using Source.Core.WebServices.Data;
+using Xunit;
+
+namespace Game.Tests
+{
+    public class GameDataTests
+    {
+        private readonly IDataService _data = new DataService();
+
+        [Fact]
+        public void OfflineTestUserLoadoutResolvesToAPrimaryAndASecondaryWeapon()
+        {
+            // ZalbenexServer gives unauthenticated (offline) players primary 1 and secondary 21
+            LoadoutInfo loadout = new LoadoutInfo(_data.GetWeapon(1), _data.GetWeapon(21));
+
+            Assert.Equal("Blaster", loadout.PrimaryWeapon.Name);
+            Assert.True(loadout.PrimaryWeapon.WeaponType.IsPrimary);
+            Assert.Equal(120f, loadout.PrimaryWeapon.ShootInterval);
+            Assert.Equal(20, loadout.PrimaryWeapon.Ammo);
+
+            Assert.Equal(3, loadout.SecondaryWeapon.WeaponTypeID);
+            Assert.False(loadout.SecondaryWeapon.WeaponType.IsPrimary);
+            Assert.Equal(1000f, loadout.SecondaryWeapon.ShootRelease);
+            Assert.True(loadout.SecondaryWeapon.IsExploding);
+        }
+
+        [Fact]
+        public void UnknownWeaponIsNullAndNoLoadoutIsMadeOfIt()
+        {
+            Assert.Null(_data.GetWeapon(999));
+            Assert.Throws<Exception>(() => new LoadoutInfo(_data.GetWeapon(999), _data.GetWeapon(21)));
+        }
+
+        [Fact]
+        public void PerkFoundByItsPerkTypeValue()
+        {
+            Perk perk = _data.GetPerk(1);
+
+            Assert.Equal("Trigger Happy", perk.Name);
+            Assert.Equal(8f, perk.DurationTime);
+            Assert.Null(_data.GetPerk(99));
+        }
+
+        [Fact]
+        public void CustomGameTemplatePlaylistAndTheModesOfTheQuickPlayPlaylist()
+        {
+            // ZalbenexServer builds custom games from playlist 3, and rooms from the first mode of a playlist
+            Playlist custom = _data.GetPlaylist(3);
+            Assert.False(custom.IsVisible);
+            Assert.Equal(1, custom.ConfigID);
+            Assert.NotNull(_data.GetRoomConfig(custom.ConfigID));
+
+            Playlist quickPlay = _data.GetPlaylist(1);
+            Assert.Equal("1,2", quickPlay.GameModeList);
+            GameMode ffa = _data.GetGameMode(1);
+            GameMode tdm = _data.GetGameMode(2);
+            Assert.False(ffa.IsTeamBased);
+            Assert.True(tdm.IsTeamBased);
+            Assert.Equal(new[] { 2, 1 }, tdm.ParsedMapIDs);
+            Assert.Equal("arena_skyline", _data.GetMap(tdm.ParsedMapIDs[0]).Asset);
+
+            Assert.Null(_data.GetPlaylist(42));
+        }
+    }
+}
