@@ -1,11 +1,11 @@
 using Neon.Core.Entities;
-using SYBEVAN;
+using SBM;
 using UnityEngine;
 
 /// <summary>
 /// Serves as a root for all pickup visuals.
 /// </summary>
-public class PickupVisualController : SYBEVANBehaviour
+public class PickupVisualController : SBMBehaviour
 {
     private bool _waitingToSpawn;
     private bool _waitingToDespawn;

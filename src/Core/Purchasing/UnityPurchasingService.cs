@@ -13,14 +13,12 @@ using UnityEngine;
 
 using SBM.Utility;
 using SBM.WebServices.Data;
-using SBM.WebServices.Responses;
 
 using IDs = UnityEngine.Purchasing.IDs;
 using PurchaseFailureDescription = UnityEngine.Purchasing.Extension.PurchaseFailureDescription;
 
 using SBM.DependencyInjection;
 using UnityEngine.Purchasing;
-using File = SBM.Files.File;
 
 namespace Source.Core.Purchasing
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Text;
-using SBM.Tween;
 using SBM.Dispatching;
 using SBM.Logging;
 using Neon.Core.Client;

@@ -2,7 +2,6 @@ using NorviRio.Data;
 using Neon.Core.IO;
 using Neon.Core.Server;
 using Newtonsoft.Json;
-using SBMCore.Utils.MathUtils;
 using Neon.Core.Entities;
 using Neon.Core;
 using Neon.Core.GameEngine;

@@ -1,4 +1,3 @@
-using SBM.StatePersistence.Components;
 using UnityEngine;
 
 using Source.Core.Audio;

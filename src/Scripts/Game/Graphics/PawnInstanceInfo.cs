@@ -1,7 +1,5 @@
 using SBM.DependencyInjection.Containers;
 using SBM.DependencyInjection.Installers;
-using SBM.StatePersistence.Components;
-using SBM.StatePersistence.Graph;
 using UnityEngine;
 
 namespace Source.Game.Graphics

@@ -8,7 +8,6 @@ using Source.Core.WebServices.Payloads.Server;
 using Source.Game.UI.Menus.Settings;
 using SBM.DependencyInjection;
 using SBM.Logging;
-using SBM.Utils;
 using UnityEngine;
 using UserData = Source.Core.WebServices.Data.UserData;
 

@@ -1,6 +1,5 @@
 using SBM.DependencyInjection.Containers;
 using SBM.DependencyInjection.Installers;
-using SBM.DependencyInjection.Resources;
 using Source.Core.Debugging;
 using UnityEngine;
 

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using NorviRio.Core;
 using Neon.Core.Client;
 using Neon.Core.Entities;
-using SYBEVAN.Logging;
+using SBM.Logging;
 using Source.Core.NeonService;
 
 namespace Source.Core.ZalbenexClientService

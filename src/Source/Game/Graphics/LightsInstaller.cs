@@ -1,6 +1,5 @@
 using SBM.DependencyInjection.Containers;
 using SBM.DependencyInjection.Installers;
-using SBM.Signals;
 using UnityEngine;
 
 namespace Source.Game.Graphics {

@@ -1,4 +1,4 @@
-using SYBEVAN.DependencyInjection.Factories;
+using SBM.DependencyInjection.Factories;
 using UnityEngine;
 
 namespace Source.Game.Objects

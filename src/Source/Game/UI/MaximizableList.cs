@@ -5,14 +5,14 @@ using UnityEngine.UI;
 
 namespace Source.Game.UI
 {
-	public class MaximizableList<T> where T : Source.SBM.DependencyInjection.Factories.MonoPoolable, IMaximizableListElement
+	public class MaximizableList<T> where T : SBM.DependencyInjection.Factories.MonoPoolable, IMaximizableListElement
 	{
 		private readonly Transform _transform = default;
 		private readonly List<T> _entries = default;
-		private readonly Source.SBM.DependencyInjection.Factories.IFactory<T> _factory = default;
-		private readonly Source.SBM.Logging.ISBMLog _logger = default;
+		private readonly SBM.DependencyInjection.Factories.IFactory<T> _factory = default;
+		private readonly SBM.Logging.ISBMLog _logger = default;
 
-		public MaximizableList(Source.SBM.Logging.ISBMLog logger, Transform contentRoot, Source.SBM.DependencyInjection.Factories.IFactory<T> factory)
+		public MaximizableList(SBM.Logging.ISBMLog logger, Transform contentRoot, SBM.DependencyInjection.Factories.IFactory<T> factory)
 		{
 			_logger = logger;
 			_transform = contentRoot;

@@ -1,7 +1,5 @@
 using Source.Game.Network;
 using SBM;
-using SBM.Sessions;
-using SBMUnity;
 using UnityEngine;
 
 namespace Source.Game.Util

@@ -1,8 +1,8 @@
 using System;
 using JetBrains.Annotations;
-using SYBEVAN.DependencyInjection.Factories;
-using SYBEVAN.Logging;
-using SYBEVAN.Tickers;
+using SBM.DependencyInjection.Factories;
+using SBM.Logging;
+using SBM.Tickers;
 using Source.Core.Audio;
 using Source.Core.ResourceServices;
 using Source.Core.Util;

@@ -6,8 +6,8 @@ using Neon.Core.Entities;
 using Neon.Core.GameEngine;
 using Neon.Core.IO;
 using NeonUnityClient;
-using SYBEVAN;
-using SYBEVAN.DependencyInjection;
+using SBM;
+using SBM.DependencyInjection;
 using Source.Core.ZalbenexClientService;
 using Source.Core.NeonService;
 
@@ -20,7 +20,7 @@ namespace Source.Game.Objects.Players.Client
     /// Only used for remote players
     /// For local player, see: NorviRioCore.LocalPlayerProxy()
     /// </summary>
-    public sealed class PlayerFacade : SYBEVANBehaviour, IInitialize, IEntityFacade
+    public sealed class PlayerFacade : SBMBehaviour, IInitialize, IEntityFacade
     {
         #region Variables
         private BasePlayerController _entity;

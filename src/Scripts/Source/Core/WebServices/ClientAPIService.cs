@@ -1,8 +1,8 @@
 using System;
 using System.Collections;
 using System.Security.Cryptography.X509Certificates;
-using SYBEVAN.DependencyInjection;
-using SYBEVAN.Logging;
+using SBM.DependencyInjection;
+using SBM.Logging;
 using Source.Core.Caches;
 using Source.Core.Settings;
 using Source.Core.WebServices.Data;
@@ -782,7 +782,7 @@ namespace Source.Core.WebServices
 			_apiService.Post<GenericAuthPayload, Source.Core.WebServices.Responses.Response>(endpoint, payload, onResponse, WebRequestTimeout * 1000);
 		}
 
-		public void PurchaseWithGameCurrency(SYBEVAN.WebServices.Data.StoreBundleItemType currencyType, int bundleID, ResponseHandler<PurchaseWithGameCurrencyResponse> callback)
+		public void PurchaseWithGameCurrency(SBM.WebServices.Data.StoreBundleItemType currencyType, int bundleID, ResponseHandler<PurchaseWithGameCurrencyResponse> callback)
 		{
 			var payload = new PurchaseWithGameCurrencyPayload();
 			payload.Auth = _authenticationPayload;

@@ -2,7 +2,6 @@ using System;
 using NorviRio.Core;
 using SBM;
 using SBM.DependencyInjection;
-using SBM.DependencyInjection.Services;
 using Source.Core.ZalbenexClientService;
 using Source.Core.Audio;
 using Source.Core.Configurations;

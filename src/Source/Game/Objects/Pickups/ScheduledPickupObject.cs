@@ -1,8 +1,8 @@
 using NorviRio.Core;
-using SYBEVAN;
-using SYBEVAN.DependencyInjection;
-using SYBEVAN.DependencyInjection.Factories;
-using SYBEVAN.Tickers;
+using SBM;
+using SBM.DependencyInjection;
+using SBM.DependencyInjection.Factories;
+using SBM.Tickers;
 using Source.Core.ZalbenexClientService;
 using Source.Core.NeonService;
 using Source.Core.Util;
@@ -13,7 +13,7 @@ namespace Source.Game.Objects.Pickups
     /// <summary>
     /// A preview item to show when an item will spawn
     /// </summary>
-    public class ScheduledPickupObject : SYBEVANBehaviour, IInitialize, IPoolable, ITickable
+    public class ScheduledPickupObject : SBMBehaviour, IInitialize, IPoolable, ITickable
     {
         #region Variables
         private static int _wipeProperty = Shader.PropertyToID("_Wipe");

@@ -3,7 +3,7 @@ using UnityEngine.EventSystems;
 
 namespace Source.Game.UI.Login
 {
-    public sealed class VerifyCode : Source.SBM.SBMBehaviour, IUpdateSelectedHandler, IDeselectHandler
+    public sealed class VerifyCode : SBM.SBMBehaviour, IUpdateSelectedHandler, IDeselectHandler
     {
         public delegate void VerifyCodeHandler();
 

@@ -6,7 +6,7 @@ using UnityEngine.EventSystems;
 
 namespace Source.Game.UI.Login
 {
-    public sealed class VerifyCodeEntry : Source.SBM.SBMBehaviour, IPointerClickHandler
+    public sealed class VerifyCodeEntry : SBM.SBMBehaviour, IPointerClickHandler
     {
         public delegate void VerifyCodeEntryHandler(VerifyCodeEntry entry);
 

@@ -1,7 +1,7 @@
 using System.Collections;
 using UnityEngine;
-using SYBEVAN;
-using SYBEVAN.DependencyInjection.Factories;
+using SBM;
+using SBM.DependencyInjection.Factories;
 using Source.Core.Util;
 
 namespace Source.Game.UI.Overlay
@@ -15,8 +15,8 @@ namespace Source.Game.UI.Overlay
 
         /* Internal Fields */
         private Vector3 _indicatorRotation;
-        private SYBEVANCoroutine _blinkRoutine;
-        private SYBEVANCoroutine _fadeRoutine;
+        private SBMCoroutine _blinkRoutine;
+        private SBMCoroutine _fadeRoutine;
 
         /* Unity Lifecycle */
 
@@ -142,7 +142,7 @@ namespace Source.Game.UI.Overlay
                 {
                     _blinkRoutine.Stop();
                 }
-                _blinkRoutine = SYBEVANStartCoroutine(BlinkRoutine());
+                _blinkRoutine = SBMStartCoroutine(BlinkRoutine());
             }
         }
 
@@ -154,7 +154,7 @@ namespace Source.Game.UI.Overlay
                 {
                     _fadeRoutine.Stop();
                 }
-                _fadeRoutine = SYBEVANStartCoroutine(FadeOutRoutine());
+                _fadeRoutine = SBMStartCoroutine(FadeOutRoutine());
             }
         }
 

@@ -4,9 +4,9 @@ using UnityEngine;
 using NorviRio.Core;
 using Neon.Core.Entities;
 using Neon.Core.GameEngine;
-using SYBEVAN.DependencyInjection;
-using SYBEVAN.Logging;
-using SYBEVAN.Tickers;
+using SBM.DependencyInjection;
+using SBM.Logging;
+using SBM.Tickers;
 using Source.Core.ZalbenexClientService;
 using Source.Core.NeonService;
 using Source.Core.ResourceServices;
@@ -31,7 +31,7 @@ namespace Source.Game.UI.Overlay
 
         private Source.Core.ZalbenexClientService.IZalbenexClientService _client;
         private ISBMLog _logger;
-        private SYBEVANScreenRect _canvas;
+        private SBMScreenRect _canvas;
         private ICameraController _cameraController;
         private ICoroutine _coroutineService;
         private IResourceService _resourceService;
@@ -75,7 +75,7 @@ namespace Source.Game.UI.Overlay
             CustomColors customColors,
             PawnKilledSignal pawnKilledSignal,
             IZalbenexClientService client,
-            SYBEVANScreenRect sybevanScreenRect,
+            SBMScreenRect sybevanScreenRect,
             Transform parent,
             RectTransform canvas,
             PostFacadeSpawnedSignal postEntitySpawnedSignal,

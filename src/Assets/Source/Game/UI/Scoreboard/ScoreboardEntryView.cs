@@ -1,5 +1,4 @@
 using Source.Core.Util;
-using Source.DependencyInjection;
 using Source.Game.Atlases;
 using Source.Game.UI.Menus.Clan;
 using SBM.DependencyInjection.Factories;

@@ -1,5 +1,4 @@
 using SBM;
-using Source.DependencyInjection;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

@@ -4,7 +4,6 @@ using SBM.DependencyInjection;
 using Source.Core.ZalbenexClientService;
 using Source.Core.Settings;
 using Source.Core.Util;
-using Source.DependencyInjection;
 using Source.Game.Atlases;
 using Source.Game.Gameplay;
 using Source.Game.Objects.Players.Client;

@@ -5,7 +5,6 @@ using TMPro;
 using Neon;
 using Neon.Signals;
 using SBM;
-using SBM.Audio;
 using SBM.DependencyInjection;
 using SBM.DependencyInjection.Containers;
 using NorviRio.Core;

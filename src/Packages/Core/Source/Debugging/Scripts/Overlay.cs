@@ -10,7 +10,6 @@ using Source.Core.WebServices;
 using Debug = UnityEngine.Debug;
 using Source.Core.Caches;
 using Source.Game.UI.Gameplay;
-using SBM.Utilities;
 using Source.Game.UI.Menus.Settings;
 
 namespace Source.Core.Debugging
@@ -160,7 +159,7 @@ namespace Source.Core.Debugging
 
 		public void Tick()
 		{
-			if (_tween.State == ETweenState.Started)
+			if (_tween.State == TweenState.Running)
 			{
 				_tween.Update();
 				_menuFade.color = _tween.Value;

@@ -10,19 +10,19 @@ using Source.Core.WebServices.Data;
 using Source.Core.WebServices.Responses.User;
 using Source.Game.Atlases;
 using Source.Game.UI.Menus.Armory;
-using SYBEVAN;
-using SYBEVAN.DependencyInjection;
-using SYBEVAN.Logging;
-using SYBEVAN.Tickers;
+using SBM;
+using SBM.DependencyInjection;
+using SBM.Logging;
+using SBM.Tickers;
 using System.Collections.Generic;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using Data = SYBEVAN.WebServices.Data;
+using Data = SBM.WebServices.Data;
 
 namespace Source.Game.UI.OmniMenu
 {
-    public sealed class DirectivesTray : SYBEVANBehaviour, IInitialize, ILateTickable
+    public sealed class DirectivesTray : SBMBehaviour, IInitialize, ILateTickable
     {
         private const int MaxDifficulty = 3;
         

@@ -3,10 +3,10 @@ using Source.Core.Caches;
 using Source.Core.WebServices;
 using Source.Core.WebServices.Data;
 using Source.Core.WebServices.Responses.User;
-using SYBEVAN.DependencyInjection;
-using SYBEVAN.Logging;
-using SYBEVAN.Tickers;
-using SYBEVAN.WebServices.Data;
+using SBM.DependencyInjection;
+using SBM.Logging;
+using SBM.Tickers;
+using SBM.WebServices.Data;
 using UnityEngine;
 
 namespace Source.Game.UI.OmniMenu

@@ -1,14 +1,14 @@
 using System;
 using Source.Core.Caches;
 using System.Collections.Generic;
-using SYBEVAN;
-using SYBEVAN.DependencyInjection;
+using SBM;
+using SBM.DependencyInjection;
 using TMPro;
 using UnityEngine;
 
 namespace Source.Game.UI.OmniMenu
 {
-    public sealed class FriendAlertBadge : SYBEVANBehaviour, IInitialize, IDisposable
+    public sealed class FriendAlertBadge : SBMBehaviour, IInitialize, IDisposable
     {
         [Inject] private RemoteCache RemoteCache { get; set; }
 

@@ -1,8 +1,8 @@
 using Source.Core.Caches;
 using Source.Core.Util;
 using Source.Core.WebServices.Data;
-using SYBEVAN;
-using SYBEVAN.DependencyInjection.Factories;
+using SBM;
+using SBM.DependencyInjection.Factories;
 using Source.Game.Atlases;
 using TMPro;
 using UnityEngine;

@@ -1,5 +1,5 @@
-using SYBEVAN.DependencyInjection.Containers;
-using SYBEVAN.DependencyInjection.Installers;
+using SBM.DependencyInjection.Containers;
+using SBM.DependencyInjection.Installers;
 using Source.Game.Data;
 using UnityEngine;
 

@@ -6,7 +6,7 @@ using UnityEngine.UI;
 
 namespace Source.Game.UI.Menus.Armory
 {
-	public sealed class ButtonCost : Source.SBM.SBMBehaviour
+	public sealed class ButtonCost : SBM.SBMBehaviour
 	{
 		[SerializeField]
 		private Image _icon = default;

@@ -7,7 +7,7 @@ using SBM.Utility;
 
 namespace Source.Game.UI.Menus.Armory
 {
-	public sealed class CraftEntry : Source.SBM.SBMBehaviour
+	public sealed class CraftEntry : SBM.SBMBehaviour
 	{
 		public delegate void CraftEntrySelectedHandler(CraftEntry craftEntry);
 

@@ -5,7 +5,6 @@ using Source.Core.Caches;
 using Source.Core.Settings;
 using Source.Core.Tweens;
 
-using SBM = Source.SBM;
 using TMPro;
 
 using UnityEngine;

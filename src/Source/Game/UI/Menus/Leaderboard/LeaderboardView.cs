@@ -1,5 +1,4 @@
 using SBM.DependencyInjection;
-using SBM.SceneManagement;
 using Source.Core.Caches;
 using Source.Core.Settings;
 using Source.Core.Util;

@@ -1,5 +1,5 @@
 using System;
-using SYBEVAN.DependencyInjection;
+using SBM.DependencyInjection;
 using UnityEngine;
 
 namespace Source.Game.VisualEffects

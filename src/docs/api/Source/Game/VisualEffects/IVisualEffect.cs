@@ -1,5 +1,5 @@
 using Source.Game.Data;
-using SYBEVAN.DependencyInjection.Factories;
+using SBM.DependencyInjection.Factories;
 using UnityEngine;
 
 namespace Source.Game.VisualEffects

@@ -1,4 +1,4 @@
-using SYBEVAN;
+using SBM;
 using UnityEngine;
 using System;
 using System.Collections.ObjectModel;

@@ -1,5 +1,3 @@
-using SYBEVAN.Bezier;
-using SYBEVAN.Tweening;
 using UnityEngine;
 
 namespace Source.Game.VisualEffects

@@ -3,7 +3,6 @@ namespace Source.Game.UI.PhotoStudio
     using UnityEngine;
     using SBM;
     using SBM.Logging;
-    using SBM.ObjectTypes;
     using SBM.DependencyInjection;
 
     public class Photographer : SBMBehaviour, IInitialize

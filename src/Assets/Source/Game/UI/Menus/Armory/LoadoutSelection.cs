@@ -6,7 +6,6 @@ using Source.Core.Caches;
 using Source.Core.WebServices.Data;
 using Source.Game.UI.Gameplay.Loadout;
 using Source.Game.UI.Signals;
-using Source.Core.DependencyInjection;
 
 namespace Source.Game.UI.Menus.Armory
 {

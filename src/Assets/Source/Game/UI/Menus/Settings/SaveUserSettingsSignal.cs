@@ -1,4 +1,3 @@
-using SBM.DependencyInjection.Binding;
 using SBM.DependencyInjection.Signals;
 
 namespace Source.Game.UI.Menus.Settings

@@ -1,5 +1,4 @@
 using SBM.DependencyInjection.Signals;
-using SBM.DependencyInjection.Binding;
 
 namespace Source.Game.UI.Menus.Settings
 {

@@ -1,7 +1,7 @@
 using Source.Game.Objects.Players.Client;
 
 using UnityEngine;
-using SYBEVAN;
+using SBM;
 
 namespace Source.Game.UI.Gameplay
 {

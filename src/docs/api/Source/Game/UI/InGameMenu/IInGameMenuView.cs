@@ -1,4 +1,4 @@
-using SYBEVAN.DependencyInjection;
+using SBM.DependencyInjection;
 
 namespace Source.Game.UI.InGameMenu
 {

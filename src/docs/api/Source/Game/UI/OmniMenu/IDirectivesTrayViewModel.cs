@@ -1,7 +1,7 @@
 using Source.Core.WebServices.Data;
 using Source.Core.WebServices.Responses.User;
 
-using SYBEVAN.WebServices.Data;
+using SBM.WebServices.Data;
 
 namespace Source.Game.UI.OmniMenu
 {

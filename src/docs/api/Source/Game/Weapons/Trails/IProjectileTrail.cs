@@ -1,4 +1,3 @@
-using SYBEVAN.Bezier;
 using UnityEngine;
 
 namespace Source.Game.Weapons.Trails

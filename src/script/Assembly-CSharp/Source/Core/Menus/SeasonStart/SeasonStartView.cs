@@ -1,6 +1,6 @@
-using SYBEVAN;
-using SYBEVAN.DependencyInjection;
-using SYBEVAN.Tickers;
+using SBM;
+using SBM.DependencyInjection;
+using SBM.Tickers;
 using Source.Core.WebServices.Responses.User;
 using Source.Core.Caches;
 using Source.Game.UI.Menus.Leaderboard;

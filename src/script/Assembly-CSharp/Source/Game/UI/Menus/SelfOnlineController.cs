@@ -1,5 +1,5 @@
-using SYBEVAN.DependencyInjection;
-using SYBEVAN.Logging;
+using SBM.DependencyInjection;
+using SBM.Logging;
 using Source.Core.ZalbenexClientService;
 using Source.Core.Connectivity;
 using Source.Core.NeonService;

@@ -9,7 +9,6 @@ using Source.Game.Data;
 using Source.Game.UI.Signals;
 using SBM;
 using SBM.DependencyInjection;
-using SBM.Interfaces;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;

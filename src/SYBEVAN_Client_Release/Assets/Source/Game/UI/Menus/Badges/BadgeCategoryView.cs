@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using SYBEVAN;
+using SBM;
 using Source.Core.WebServices;
 using Source.Core.WebServices.Data;
 using TMPro;
@@ -10,7 +10,7 @@ using UnityEngine;
 
 namespace Source.Game.UI.Menus.Badges
 {
-    public class BadgeCategoryView : SYBEVANBehaviour
+    public class BadgeCategoryView : SBMBehaviour
     {
         private List<BadgeEntry> _badgeEntries;
         private BadgesView _badgesView;

@@ -1,4 +1,4 @@
-using SYBEVAN.DependencyInjection.Factories;
+using SBM.DependencyInjection.Factories;
 using Source.Core.WebServices.Data;
 using TMPro;
 using Source.Game.Atlases;

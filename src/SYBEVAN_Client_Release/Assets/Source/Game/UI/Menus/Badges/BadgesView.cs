@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using SYBEVAN.DependencyInjection;
+using SBM.DependencyInjection;
 using Source.Core;
 using Source.Core.Caches;
 using Source.Core.Util;

@@ -1,4 +1,4 @@
-using SYBEVAN.DependencyInjection;
+using SBM.DependencyInjection;
 using Source.Core.ResourceServices;
 using Source.Core.WebServices;
 using Source.Core.WebServices.Data;

@@ -1,11 +1,11 @@
-using SYBEVAN;
+using SBM;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 
 namespace Source.Game.UI.Menus.BountyBoxOpen
 {
-    public sealed class BountyBoxBadge : SYBEVANBehaviour
+    public sealed class BountyBoxBadge : SBMBehaviour
     {
         private static readonly int RarityParam = Animator.StringToHash("Rarity");
 

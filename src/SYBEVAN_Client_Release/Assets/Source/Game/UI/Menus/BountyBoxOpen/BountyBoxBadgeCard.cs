@@ -1,4 +1,4 @@
-using SYBEVAN;
+using SBM;
 using Source.Core.WebServices.Data;
 using TMPro;
 using UnityEngine;
@@ -6,7 +6,7 @@ using UnityEngine.UI;
 
 namespace Source.Game.UI.Menus.BountyBoxOpen
 {
-    public sealed class BountyBoxBadgeCard : SYBEVANBehaviour
+    public sealed class BountyBoxBadgeCard : SBMBehaviour
     {
         private static readonly int RarityParam = Animator.StringToHash("Rarity");
 

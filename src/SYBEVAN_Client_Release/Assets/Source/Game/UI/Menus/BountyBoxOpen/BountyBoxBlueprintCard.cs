@@ -1,4 +1,4 @@
-using SYBEVAN;
+using SBM;
 using Source.Core.WebServices.Data;
 using TMPro;
 using UnityEngine;
@@ -6,7 +6,7 @@ using UnityEngine.UI;
 
 namespace Source.Game.UI.Menus.BountyBoxOpen
 {
-    public sealed class BountyBoxBlueprintCard : SYBEVANBehaviour
+    public sealed class BountyBoxBlueprintCard : SBMBehaviour
     {
         private const string PrimaryVariant = "PRIMARY BLUEPRINT";
         private const string SecondaryVariant = "SECONDARY BLUEPRINT";

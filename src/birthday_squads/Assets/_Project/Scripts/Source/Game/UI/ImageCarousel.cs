@@ -1,11 +1,11 @@
 using System;
-using SYBEVAN;
+using SBM;
 using UnityEngine;
 using UnityEngine.UI;
 
 namespace Source.Game.UI
 {
-    public sealed class ImageCarousel: SYBEVANBehaviour
+    public sealed class ImageCarousel: SBMBehaviour
     {
         private static readonly int ActiveParam = Animator.StringToHash("Active");
 

@@ -1,4 +1,4 @@
-using SYBEVAN;
+using SBM;
 using Source.Game.UI.Gameplay;
 
 namespace Source.Game.Objects.Pawns.View
@@ -6,6 +6,6 @@ namespace Source.Game.Objects.Pawns.View
     public struct PlayerSeekingEffectRoutine
     {
         public PlayerSeeker PlayerSeeker;
-        public SYBEVANCoroutine Routine;
+        public SBMCoroutine Routine;
     }
 }

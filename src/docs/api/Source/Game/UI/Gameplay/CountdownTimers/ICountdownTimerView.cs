@@ -1,6 +1,6 @@
-using SYBEVAN;
-using SYBEVAN.DependencyInjection;
-using SYBEVAN.Tickers;
+using SBM;
+using SBM.DependencyInjection;
+using SBM.Tickers;
 
 namespace Source.Game.UI.Gameplay.CountdownTimers
 {

@@ -1,5 +1,5 @@
-using SYBEVAN;
-using SYBEVAN.DependencyInjection;
+using SBM;
+using SBM.DependencyInjection;
 using Source.Core.Account;
 using Source.Core.Audio;
 using Source.Core.Connectivity;
@@ -14,7 +14,7 @@ using System;
 
 namespace Source.Game.UI.Menus.Settings
 {
-    internal sealed class AccountSettingsView : SYBEVANBehaviour, IInitialize, IDisposable
+    internal sealed class AccountSettingsView : SBMBehaviour, IInitialize, IDisposable
     {
 		[Inject]
 		private IPlayerCache PlayerCache { get; set; }

@@ -1,4 +1,4 @@
-using SYBEVAN.DependencyInjection.Signals;
+using SBM.DependencyInjection.Signals;
 
 namespace Source.Game.UI.Menus.Settings
 {

@@ -1,11 +1,11 @@
-using SYBEVAN;
-using SYBEVAN.DependencyInjection;
+using SBM;
+using SBM.DependencyInjection;
 using Source.Core.Audio;
 using UnityEngine;
 
 namespace Source.Game.UI.Menus.Settings
 {
-	public sealed class AudioSettingsView : SYBEVANBehaviour, IInitialize
+	public sealed class AudioSettingsView : SBMBehaviour, IInitialize
 	{
 		[Inject]
 		private IAudioService AudioService

@@ -10,14 +10,14 @@ using Source.Game.Data;
 using Source.Game.UI.Gameplay;
 using Source.Game.Util;
 using Source.Game.VisualEffects;
-using SYBEVAN;
-using SYBEVAN.DependencyInjection;
-using SYBEVAN.DependencyInjection.Factories;
+using SBM;
+using SBM.DependencyInjection;
+using SBM.DependencyInjection.Factories;
 using UnityEngine;
 
 namespace Source.Game.Objects.Projectiles
 {
-	public sealed class ProjectileFacade : SYBEVANBehaviour, IPoolable, NeonUnityClient.IEntityFacade, IInitialize, IDisposable
+	public sealed class ProjectileFacade : SBMBehaviour, IPoolable, NeonUnityClient.IEntityFacade, IInitialize, IDisposable
 	{
 		[InjectAttribute]
 		public PawnStuckChangedSignal PawnStuckChangedSignal
@@ -152,7 +152,7 @@ namespace Source.Game.Objects.Projectiles
 		private float _currentTime;
 		private Vector2 _spawnPosition;
 		private float _animatorStartSpeed;
-		private List<SYBEVAN.Tuples.Tuple<float, float>> _trailStartWidths;
+		private List<SBM.Tuples.Tuple<float, float>> _trailStartWidths;
 		private ProjectileDestroyedSignal _projectileDestroyedSignal;
 		private float _damageRadius;
 		private float _hitKnockback;
@@ -210,12 +210,12 @@ namespace Source.Game.Objects.Projectiles
 
 				if (_scaleTrail)
 				{
-					_trailStartWidths = new List<SYBEVAN.Tuples.Tuple<float, float>>();
+					_trailStartWidths = new List<SBM.Tuples.Tuple<float, float>>();
 
 					for (int i = 0; i < _numTrails; ++i)
 					{
 						TrailRenderer trailRenderer = _trailRenderer[i];
-						SYBEVAN.Tuples.Tuple<float, float> tuple = new SYBEVAN.Tuples.Tuple<float, float>(trailRenderer.startWidth, trailRenderer.endWidth);
+						SBM.Tuples.Tuple<float, float> tuple = new SBM.Tuples.Tuple<float, float>(trailRenderer.startWidth, trailRenderer.endWidth);
 						_trailStartWidths.Add(tuple);
 					}
 				}
@@ -520,7 +520,7 @@ namespace Source.Game.Objects.Projectiles
 			{
 				for (int i = 0; i < _numTrails; ++i)
 				{
-					SYBEVAN.Tuples.Tuple<float, float> startWidth = _trailStartWidths[i];
+					SBM.Tuples.Tuple<float, float> startWidth = _trailStartWidths[i];
 					TrailRenderer trailRenderer = _trailRenderer[i];
 					trailRenderer.startWidth = startWidth.First;
 					trailRenderer.endWidth = startWidth.Second;

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using SYBEVAN.DependencyInjection.Factories;
+using SBM.DependencyInjection.Factories;
 using UnityEngine;
 
 namespace Source.Game.Objects.Projectiles

@@ -1,8 +1,8 @@
 using System;
 using NorviRio.Core;
 using Neon.Core.Entities;
-using SYBEVAN.DependencyInjection.Factories;
-using SYBEVAN.Logging;
+using SBM.DependencyInjection.Factories;
+using SBM.Logging;
 using Source.Game.Data;
 using UnityEngine;
 

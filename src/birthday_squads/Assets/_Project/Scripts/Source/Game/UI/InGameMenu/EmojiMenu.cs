@@ -1,12 +1,12 @@
 using Source.Core.ZalbenexClientService;
 using Source.Game.Audio;
-using SYBEVAN.DependencyInjection;
+using SBM.DependencyInjection;
 using UnityEngine;
 using UnityEngine.UI;
 
 namespace Source.Game.UI.InGameMenu
 {
-	public sealed class EmojiMenu : SYBEVAN.SYBEVANBehaviour, IDisplayable, IInitialize
+	public sealed class EmojiMenu : SBM.SBMBehaviour, IDisplayable, IInitialize
 	{
 		private const string HappyFace = "<sprite name=\"EmojiThumbsUp\">";
 		private const string LoveFace = "<sprite name=\"EmojiLove\">";

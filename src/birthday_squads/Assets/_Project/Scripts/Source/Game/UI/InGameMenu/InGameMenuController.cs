@@ -10,7 +10,7 @@ using Source.Game.UI.Chat;
 using Source.Game.UI.Menus.Settings;
 using Source.Game.UI.Navigation;
 using Source.Game.UI.Scoreboard;
-using SYBEVAN.Logging;
+using SBM.Logging;
 using UnityEngine;
 
 namespace Source.Game.UI.InGameMenu

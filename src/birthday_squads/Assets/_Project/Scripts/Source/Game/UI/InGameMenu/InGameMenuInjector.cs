@@ -1,10 +1,10 @@
 using Source.Game.UI.Chat;
-using SYBEVAN.DependencyInjection;
+using SBM.DependencyInjection;
 using UnityEngine;
 
 namespace Source.Game.UI.InGameMenu
 {
-	public sealed class InGameMenuInjector : SYBEVAN.SYBEVANBehaviour, ILateInitialize
+	public sealed class InGameMenuInjector : SBM.SBMBehaviour, ILateInitialize
 	{
 		private IInGameMenuController _ingameController;
 		private IChatMenuController _chatmenuController;

@@ -2,7 +2,7 @@ using Source.Game.UI.InviteFriends;
 using Source.Game.UI.Menus.Settings;
 using Source.Game.UI.Navigation;
 using Source.Game.UI.Scoreboard;
-using SYBEVAN.DependencyInjection.Installers;
+using SBM.DependencyInjection.Installers;
 using UnityEngine;
 
 namespace Source.Game.UI.InGameMenu
@@ -30,7 +30,7 @@ namespace Source.Game.UI.InGameMenu
 		[SerializeField]
 		private FriendInviteEntry _friendInviteEntry;
 
-		public override void InstallBindings(SYBEVAN.DependencyInjection.Containers.IContainer container)
+		public override void InstallBindings(SBM.DependencyInjection.Containers.IContainer container)
 		{
 			container.Bind<GameplaySettingsView>().AsSingle<GameplaySettingsView>(_gameplaySettingsView);
 			
@@ -39,7 +39,7 @@ namespace Source.Game.UI.InGameMenu
 
 			container.Bind<NavigationBarSignal>().AsSingle<NavigationBarSignal>();
 			var scoreboardEntryFactory = new ScoreboardEntryFactory(_scoreboardElementPrefab, _scoreboardElementPoolSize);
-			container.Bind<SYBEVAN.DependencyInjection.Factories.IFactory<ScoreboardEntryView>>().AsSingle<ScoreboardEntryFactory>(scoreboardEntryFactory);
+			container.Bind<SBM.DependencyInjection.Factories.IFactory<ScoreboardEntryView>>().AsSingle<ScoreboardEntryFactory>(scoreboardEntryFactory);
 			container.Bind<ScoreboardHeaderView>().AsSingle<ScoreboardHeaderView>(_scoreboardHeaderView);
 			container.Bind<ScoreboardView>().AsSingle<ScoreboardView>(_scoreboardContentView);
 			container.Bind<IInGameMenuView>().AsSingle<InGameMenuView>(_inGameMenuView);

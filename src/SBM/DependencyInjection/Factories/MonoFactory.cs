@@ -1,0 +1,136 @@
+using System;
+using System.Collections.Generic;
+using SBM.DependencyInjection.Containers;
+using UnityEngine;
+using Object = UnityEngine.Object;
+
+namespace SBM.DependencyInjection.Factories
+{
+    /// <summary>
+    /// A pool of copies of a prefab. Initialize makes the first <c>_initialSize</c> copies and releases them;
+    /// Spawn hands out a released copy, making a new one when all are out. Copies are instantiated and injected
+    /// through the container that injected the factory.
+    /// </summary>
+    public class MonoFactory<T> : IFactory<T>, IInitialize, IDisposable where T : Component, IPoolable
+    {
+        protected T _prefab;
+        protected List<T> _objects;
+        protected int _initialSize;
+        protected int _poolSize;
+
+        private DiContainer _container;
+
+        public MonoFactory(T prefab, int initialSizeArg = 10)
+        {
+            _prefab = prefab;
+            _initialSize = initialSizeArg;
+            _poolSize = initialSizeArg;
+            _objects = new List<T>(Math.Max(initialSizeArg, 0));
+        }
+
+        public List<T> Objects => _objects;
+
+        public int PoolSize => _poolSize;
+
+        [Inject]
+        private IContainer Container
+        {
+            set => _container = value as DiContainer;
+        }
+
+        public virtual void Initialize()
+        {
+            while (_objects.Count < _initialSize)
+            {
+                T value = NewObject();
+                if (value == null)
+                {
+                    break;
+                }
+
+                value.Release();
+            }
+
+            _poolSize = _objects.Count;
+        }
+
+        public virtual T Spawn()
+        {
+            T value = null;
+            foreach (T candidate in _objects)
+            {
+                if (candidate != null && !candidate.Active)
+                {
+                    value = candidate;
+                    break;
+                }
+            }
+
+            if (value == null)
+            {
+                value = NewObject();
+                if (value == null)
+                {
+                    return null;
+                }
+
+                _poolSize++;
+            }
+
+            value.Create();
+            return value;
+        }
+
+        public virtual void Despawn(T value)
+        {
+            if (value != null)
+            {
+                value.Release();
+            }
+        }
+
+        /// <summary>
+        /// Returns every copy to the pool.
+        /// </summary>
+        public virtual void Clear()
+        {
+            foreach (T value in _objects)
+            {
+                if (value != null && value.Active)
+                {
+                    value.Release();
+                }
+            }
+        }
+
+        /// <summary>
+        /// Destroys every copy.
+        /// </summary>
+        public virtual void Dispose()
+        {
+            foreach (T value in _objects)
+            {
+                if (value != null)
+                {
+                    Object.Destroy(value.gameObject);
+                }
+            }
+
+            _objects.Clear();
+            _poolSize = 0;
+        }
+
+        private T NewObject()
+        {
+            if (_prefab == null)
+            {
+                Debug.LogError("MonoFactory<" + typeof(T).Name + "> has no prefab");
+                return null;
+            }
+
+            T value = _container != null ? _container.Instantiate(_prefab) : Object.Instantiate(_prefab);
+            _objects.Add(value);
+            return value;
+        }
+    }
+}

@@ -1,0 +1,13 @@
+namespace SBM.Logging
+{
+    /// <summary>
+    /// The least severe message a logger writes.
+    /// </summary>
+    public enum LogLevel
+    {
+        All,
+        Warning,
+        Error,
+        None
+    }
+}

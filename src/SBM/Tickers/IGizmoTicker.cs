@@ -1,0 +1,10 @@
+namespace SBM.Tickers
+{
+    /// <summary>
+    /// Called from the context's OnDrawGizmos.
+    /// </summary>
+    public interface IGizmoTicker : IBaseTicker
+    {
+        void OnDrawGizmos();
+    }
+}
