@@ -45,11 +45,10 @@ namespace SBM.WebServices.Data {
         public string ITunesID { get; set; }
 
         /// <summary>
-        /// Whether the bundle can be shown and bought: it holds items and has a price.
+        /// Whether the bundle can be shown: it has an ID and an asset or an item to show.
         /// </summary>
         public bool IsValid() {
-            bool hasPrice = PriceGold > 0 || PriceParagon > 0 || !string.IsNullOrEmpty(PriceUSD);
-            return Items != null && Items.Count > 0 && hasPrice;
+            return ID > 0 && (AssetID != 0 || (Items != null && Items.Count > 0));
         }
     }
 }
