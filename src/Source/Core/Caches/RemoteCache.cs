@@ -11,6 +11,7 @@ using Source.Core.WebServices;
 using Source.Core.WebServices.Data;
 using Source.Core.WebServices.Responses.Clan;
 using Source.Core.WebServices.Responses.Friend;
+using Source.Core.WebServices.Responses;
 using Source.Core.WebServices.Responses.User;
 using Source.Game.UI.Menus.Settings;
 

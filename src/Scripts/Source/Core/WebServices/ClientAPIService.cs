@@ -641,7 +641,7 @@ namespace Source.Core.WebServices
 		{
 			var payload = new SearchUserPayload();
 			payload.Auth = _authenticationPayload;
-			payload.Data = new SearchUserData();
+			payload.Data = new Payloads.User.SearchUserData();
 			payload.Data.Alias = alias;
 			_apiService.Post<SearchUserPayload, SearchUserResponse>("/user/search", payload, onResponse, WebRequestTimeout * 1000);
 		}
@@ -650,7 +650,7 @@ namespace Source.Core.WebServices
 		{
 			var payload = new SearchClanPayload();
 			payload.Auth = _authenticationPayload;
-			payload.Data = new SearchClanData();
+			payload.Data = new Payloads.Clan.SearchClanData();
 			payload.Data.ClanName = searchQuery;
 			_apiService.Post<SearchClanPayload, SearchClanResponse>("/clan/search", payload, onSearched, WebRequestTimeout * 1000);
 		}
@@ -659,7 +659,7 @@ namespace Source.Core.WebServices
 		{
 			var payload = new CreateClanPayload();
 			payload.Auth = _authenticationPayload;
-			payload.Data = new CreateClanData();
+			payload.Data = new Payloads.Clan.CreateClanData();
 			payload.Data.Name = clan.Name;
 			payload.Data.Motto = clan.Motto;
 			payload.Data.Tag = clan.tag;
@@ -678,7 +678,7 @@ namespace Source.Core.WebServices
 		{
 			var payload = new EditClanPayload();
 			payload.Auth = _authenticationPayload;
-			payload.Data = new EditClanData();
+			payload.Data = new Payloads.Clan.EditClanData();
 			payload.Data.ClanID = clan.ClanID;
 			payload.Data.Motto = clan.Motto;
 			payload.Data.MinValor = clan.MinValor;
