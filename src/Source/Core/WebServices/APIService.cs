@@ -129,7 +129,7 @@ namespace Source.Core.WebServices
                 return response;
             }
 
-            response.Initialize(statusCode >= 200 && statusCode < 300 && response.APISuccess, statusCode);
+            response.Initialize(response.APISuccess, statusCode);
             return response;
         }
 

@@ -21,7 +21,7 @@ namespace Source.Core.WebServices.Responses
         public ErrorResponse Error { get; set; }
 
         /// <summary>
-        /// True when the request went through and the backend accepted it.
+        /// True when the request went through (a 2xx status) and the backend accepted it.
         /// </summary>
         [JsonIgnore]
         public bool Success { get; private set; }
@@ -38,9 +38,13 @@ namespace Source.Core.WebServices.Responses
         [JsonIgnore]
         public bool HasData { get; internal set; }
 
+        /// <summary>
+        /// Sets the outcome of an answer that was read: success is the backend's verdict, which only counts
+        /// with a 2xx status.
+        /// </summary>
         public void Initialize(bool success, int statusCode)
         {
-            Success = success;
+            Success = success && statusCode >= 200 && statusCode < 300;
             StatusCode = statusCode;
             HasData = true;
         }
