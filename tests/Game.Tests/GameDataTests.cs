@@ -2,6 +2,7 @@ using System;
 using NorviRio.Core;
 using Source.Core.WebServices;
 using Source.Core.WebServices.Data;
+using Source.Game.UI.Menus.Armory;
 using Xunit;
 
 namespace Game.Tests
@@ -32,6 +33,20 @@ namespace Game.Tests
         {
             Assert.Null(_data.GetWeapon(999));
             Assert.Throws<Exception>(() => new LoadoutInfo(_data.GetWeapon(999), _data.GetWeapon(21)));
+        }
+
+        [Fact]
+        public void WeaponTypeLevelGoalsDriveTheArmoryXPBar()
+        {
+            WeaponType blaster = _data.GetWeaponType(_data.GetWeapon(2).WeaponTypeID);
+
+            WeaponUtils.CalculateDisplayXPForLevel(blaster, 2, 800, out int numerator, out int denominator);
+            Assert.Equal(300, numerator);
+            Assert.Equal(1500, denominator);
+            Assert.Equal(5000, WeaponUtils.GetXPToCompleteLevel(blaster, 5));
+
+            WeaponUtils.CalculateDisplayXPForLevel(_data.GetWeaponType(99), 2, 800, out numerator, out denominator);
+            Assert.Equal(0, denominator);
         }
 
         [Fact]
