@@ -10,12 +10,6 @@ using Neon.Core.Server;
 using Neon.Core.SDK;
 using Neon.Core.SDK.DebugOverlay;
 using Neon.Core.Attributes;
-using SBM.GameServices;
-using SBM.GameServices.Entities;
-using SBM.GameServices.SDK;
-using SBM.GameServices.Waypoints;
-using SBM.Core.WebServices.Data;
-using SBM.Core.SDK.Collision;
 using NorviRio.Data;
 using NorviRio.Core.Utils;
 
