@@ -2,7 +2,6 @@ using NorviRio.Data;
 using Source.Core.WebServices.Data;
 using Neon.Core;
 using Neon.Core.Entities;
-using Neon.Core.Graphics;
 using Neon.Core.IO;
 using Neon.Core.Server;
 using System.Collections.Generic;

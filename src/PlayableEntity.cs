@@ -1,9 +1,7 @@
 using Neon.Core;
 using Neon.Core.Entities;
-using Neon.Core.Graphics;
 using Neon.Core.GameEngine;
 using Neon.Core.IO;
-using Neon.Core.MessageHandling;
 using Neon.Core.Server;
 using Neon.Core.Utils;
 using Newtonsoft.Json;

@@ -1,4 +1,5 @@
 using Neon.Core.Entities;
+using Neon.Core.GameEngine;
 using Neon.Core.IO;
 using Neon.Core.Utils;
 using Source.Core.WebServices.Data;
@@ -27,6 +28,7 @@ namespace NorviRio.Core
 	/// </summary>
 	public interface IMoveableEntity
 	{
+		NetworkEntityID NetworkID { get; }
 		Vector2D Position { get; }
 		Vector2D Velocity { get; }
 	}
@@ -55,7 +57,6 @@ namespace NorviRio.Core
 	public interface IPlayableEntity : ILogicalEntity, IMoveableEntity, IRewindableEntity, IOwnableEntity
 	{
 		float Angle { get; }
-		NetworkEntityID NetworkID { get; }
 		bool DisableRewinding { get; set; }
 		int InputQueueCount { get; }
 		void AddForce(Vector2D force);
@@ -69,7 +70,7 @@ namespace NorviRio.Core
 	/// <summary>
 	/// Something with health.
 	/// </summary>
-	public interface IDamageable
+	public interface IDamageable : IMessageHandler<DamageMessage>
 	{
 		event TookDamageHandler OnTookDamage;
 		bool IsAlive { get; }

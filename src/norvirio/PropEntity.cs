@@ -6,7 +6,6 @@ using Neon.Core.Server;
 using Neon.Core.Utils;
 using Neon.Core.IO;
 
-using Source.Core.Pickups;
 using Source.Core.WebServices;
 using Source.Core.WebServices.Data;
 

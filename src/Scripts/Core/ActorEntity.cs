@@ -2,7 +2,6 @@ using NorviRio.Data;
 using Neon.Core.Entities;
 using Neon.Core.GameEngine;
 using Neon.Core.IO;
-using Neon.Core.IO.WireProtocols;
 using Neon.Core.Server;
 using Source.Core.WebServices.Data;
 

@@ -5,8 +5,6 @@ using System.Text;
 using SBM.Dispatching;
 using SBM.Logging;
 using Neon.Core.Client;
-using Neon.Core.Network;
-using Neon.Core.Network.Messages;
 using Neon.Core.Server;
 using Neon.Debug;
 using NetcodeIO.NET;

@@ -1,9 +1,7 @@
 using Source.Core.WebServices.Data;
-using Neon.Core.Data;
 using Neon.Core.Entities;
 using Neon.Core.GameEngine;
 using Neon.Core.Server;
-using Neon.Core.Math;
 using NorviRio.Data;
 using Newtonsoft.Json;
 

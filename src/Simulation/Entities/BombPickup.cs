@@ -3,7 +3,6 @@ using Neon.Core;
 using Neon.Core.GameEngine;
 using Neon.Core.Utils;
 using Neon.Core.IO;
-using Neon.Core.Math;
 using System.Collections.Generic;
 
 namespace NorviRio.Core

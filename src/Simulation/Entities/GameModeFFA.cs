@@ -1,6 +1,5 @@
 using Source.Core.WebServices.Data;
 using Neon.Core.Server;
-using Neon.Core.Data;
 using Neon.Core.GameEngine;
 
 namespace NorviRio.Core

@@ -3,8 +3,6 @@ using System.Text;
 using System.Linq;
 using NorviRio.Data;
 using Source.Core.WebServices.Data;
-using Neon.Core.Math;
-using Neon.Core.Data;
 using Neon.Core.Entities;
 using Neon.Core.GameEngine;
 using Neon.Core.Server;

@@ -2,7 +2,6 @@ using Source.Core.WebServices.Data;
 using Neon.Core.Entities;
 using Neon.Core.GameEngine;
 using Neon.Core.Server;
-using Neon.Core.Data;
 using System;
 
 namespace NorviRio.Core

@@ -2,7 +2,6 @@ using Neon.Core.Entities;
 using Neon.Core.GameEngine;
 using Neon.Core.IO;
 using Neon.Core.Server;
-using Neon.Apps.GameServer;
 using Newtonsoft.Json;
 using NorviRio.Data;
 

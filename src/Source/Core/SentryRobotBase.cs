@@ -4,11 +4,8 @@ using System.Collections.Concurrent;
 using Newtonsoft.Json;
 using Source.Core.WebServices.Data;
 using Neon.Core.GameEngine;
-using Neon.Core.Networking;
 using Neon.Core.Entities;
 using Neon.Core.Server;
-using Neon.Core.SDK;
-using Neon.Core.SDK.DebugOverlay;
 using Neon.Core.Attributes;
 using NorviRio.Data;
 using NorviRio.Core.Utils;
@@ -144,7 +141,7 @@ namespace NorviRio.Core
 
             _lastScan = -100;
             _hitscanFilter = HitscanFilter;
-            _slopeLimitSin = MathUtils.Sin(SlopeLimit * Source.Core.Core.RadPerDeg);
+            _slopeLimitSin = MathUtils.Sin(SlopeLimit * MathUtils.DegreeToRadian);
             _ghosted = false;
         }
 
@@ -541,7 +538,7 @@ namespace NorviRio.Core
 
             // iterative twice
             float deltaX = adjustedTargetPos.X - myPos.X;
-            float deltaT = MathUtils.Abs(deltaX) / ((projectileVelocity) * MathUtils.Cos(launchAngle * Source.Core.Core.RadPerDeg));
+            float deltaT = MathUtils.Abs(deltaX) / ((projectileVelocity) * MathUtils.Cos(launchAngle * MathUtils.DegreeToRadian));
             adjustedTargetPos += targetDelta * deltaT;
             if (!GetLaunchAngle(adjustedTargetPos, projectileVelocity, projectileGravity, out float newLaunchAngle))
                 return true;

@@ -7,7 +7,6 @@ using Neon.Core.Entities;
 using Neon.Core.GameEngine;
 using Neon.Core.IO;
 using Neon.Core.Server;
-using Neon.Entities.Components;
 
 using NorviRio.Core.Utils;
 using NorviRio.Data;
@@ -444,7 +443,7 @@ namespace NorviRio.Core
 
 			if(this._shouldDestroyOnPredict)
 			{
-				GameMode gameMode = GameInstance.GameMode;
+				IGameMode gameMode = GameInstance.GameMode;
 
 				if(gameMode.State == GameState.Starting || gameMode.State == GameState.GameOver)
 				{
@@ -1094,7 +1093,7 @@ namespace NorviRio.Core
 				closeFlame.Destroy();
 			}
 
-			FlameEntity newFlame = NorviRio.GameInstance.Instantiate<FlameEntity>(this._flameEntityTemplate);
+			FlameEntity newFlame = GameInstance.Instantiate<FlameEntity>(this._flameEntityTemplate);
 			newFlame.Position = pos;
 			newFlame.Owner = this.Owner;
 			newFlame.WeaponInfo = this.KillWeaponInfo;
@@ -1248,7 +1247,7 @@ namespace NorviRio.Core
 
 				Vector2D newVelocity = velocity + BA * ran1 + vTan * ran2;
 
-				var newProj = NorviRio.GameInstance.Instantiate(this.Engine.EntityTable.FindBySpawnID(this.SpawnID) as ProjectileEntity);
+				var newProj = GameInstance.Instantiate(this.Engine.EntityTable.FindBySpawnID(this.SpawnID) as ProjectileEntity);
 
 				newProj.Position = this.Position;
 
@@ -1407,7 +1406,7 @@ namespace NorviRio.Core
 
 			this._instigator = instigator;
 
-			this._fireTime = NorviRio.GameInstance.Engine.NetworkTime;
+			this._fireTime = GameInstance.Engine.NetworkTime;
 			this._velocity = Vector2D.Rotate(new Vector2D(1, 0), angle) * force * UNITS_PER_PIXEL * 1f;
 			this.Angle = angle;
 			this._wasFiredByCharacter = firedByCharacter;

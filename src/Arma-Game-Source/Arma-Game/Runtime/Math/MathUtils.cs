@@ -8,6 +8,10 @@ namespace NorviRio.Core
         public const float PI = 3.14159274f;
         public const float Deg2Rad = 0.0174532924f;
         public const float Rad2Deg = 1 / Deg2Rad;
+        public const float DegreeToRadian = Deg2Rad;
+        public const float DegPerRad = Rad2Deg;
+        public const float ToDegrees = Rad2Deg;
+        public const float ToRadians = Deg2Rad;
 
         public const float Infinity = float.PositiveInfinity;
 
@@ -105,7 +109,7 @@ namespace NorviRio.Core
             return (float) Math.Acos(input);
         }
 
-        public static float Sin(float input)
+        public static float Sin(this float input)
         {
             return (float) Math.Sin(input);
         }
@@ -120,7 +124,7 @@ namespace NorviRio.Core
             return (float) Math.Atan2(y, x);
         }
 
-        public static float WrapAngle(float angle)
+        public static float WrapAngle(this float angle)
         {
             while (angle < 0.0f)
             {
@@ -190,12 +194,12 @@ namespace NorviRio.Core
             return vector * precision;
         }
 
-        public static bool NonZero(float value)
+        public static bool NonZero(this float value)
         {
             return (value > EPSILON || value < -EPSILON);
         }
 
-        public static bool ApproximatelyZero(float value)
+        public static bool ApproximatelyZero(this float value)
         {
             return (value <= EPSILON && value >= -EPSILON);
         }

@@ -266,7 +266,7 @@ namespace NorviRio.Core
 
                     float fireDelay = 0;
 
-                    if (_gameInstance.Engine.ContextType == GameEngine.GameContext.Client && _gameInstance.Engine.ClientContext.RTT > 150)
+                    if (_gameInstance.Engine.ContextType == Neon.Core.GameEngine.GameContext.Client && _gameInstance.Engine.ClientContext.RTT > 150)
                         fireDelay = SHOT_DELAY_COMPENSATION;
 
                     _fireQueue.Enqueue(new WeaponQueuedProjectile
@@ -275,7 +275,7 @@ namespace NorviRio.Core
                         Force = force,
                         ShootAngle = shootAngle,
                         ShootPos = shootPos,
-                        ScheduledFireTime = _gameInstance.Engine.ContextType == GameEngine.GameContext.Client ? _gameInstance.Engine.NetworkTime + fireDelay : 0
+                        ScheduledFireTime = _gameInstance.Engine.ContextType == Neon.Core.GameEngine.GameContext.Client ? _gameInstance.Engine.NetworkTime + fireDelay : 0
                     });
                 }
             }
