@@ -5,7 +5,6 @@ using Neon.Core.IO;
 using Neon.Core.Server;
 using Neon.Core.GameEngine;
 using NorviRio.Core.Utils;
-using NorviRio.Graphics;
 using NorviRio.Data;
 
 using Source.Core.WebServices.Data;

@@ -7,15 +7,7 @@ using Neon.Core.GameEngine;
 using Neon.Core.Entities;
 using Neon.Core.Server;
 using Neon.Core.Attributes;
-using SBM.GameServices;
-using SBM.GameServices.Entities;
-using SBM.GameServices.SDK;
-using SBM.GameServices.Waypoints;
-using SBM.Core.WebServices.Data;
-using SBM.Core.SDK.Collision;
 using NorviRio.Data;
-using NorviRio.Core.Items;
-using NorviRio.Core.Powerups;
 using NorviRio.Core.Utils;
 
 namespace NorviRio.Core
@@ -149,7 +141,7 @@ namespace NorviRio.Core
 
             _lastScan = -100;
             _hitscanFilter = HitscanFilter;
-            _slopeLimitSin = MathUtils.Sin(SlopeLimit * Source.Core.Core.RadPerDeg);
+            _slopeLimitSin = MathUtils.Sin(SlopeLimit * MathUtils.DegreeToRadian);
             _ghosted = false;
         }
 
@@ -546,7 +538,7 @@ namespace NorviRio.Core
 
             // iterative twice
             float deltaX = adjustedTargetPos.X - myPos.X;
-            float deltaT = MathUtils.Abs(deltaX) / ((projectileVelocity) * MathUtils.Cos(launchAngle * Source.Core.Core.RadPerDeg));
+            float deltaT = MathUtils.Abs(deltaX) / ((projectileVelocity) * MathUtils.Cos(launchAngle * MathUtils.DegreeToRadian));
             adjustedTargetPos += targetDelta * deltaT;
             if (!GetLaunchAngle(adjustedTargetPos, projectileVelocity, projectileGravity, out float newLaunchAngle))
                 return true;

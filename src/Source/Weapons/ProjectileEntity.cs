@@ -8,8 +8,6 @@ using Neon.Core.GameEngine;
 using Neon.Core.IO;
 using Neon.Core.Server;
 
-using NorviRio.Core.AI;
-using NorviRio.Core.Characters;
 using NorviRio.Core.Utils;
 using NorviRio.Data;
 
@@ -445,7 +443,7 @@ namespace NorviRio.Core
 
 			if(this._shouldDestroyOnPredict)
 			{
-				GameMode gameMode = GameInstance.GameMode;
+				IGameMode gameMode = GameInstance.GameMode;
 
 				if(gameMode.State == GameState.Starting || gameMode.State == GameState.GameOver)
 				{

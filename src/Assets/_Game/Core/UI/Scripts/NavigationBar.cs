@@ -4,7 +4,6 @@ using UnityEngine.UI;
 using TMPro;
 using Neon;
 using SBM;
-using SBM.Audio;
 using SBM.DependencyInjection;
 using SBM.DependencyInjection.Containers;
 using NorviRio.Core;
