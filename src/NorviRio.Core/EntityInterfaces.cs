@@ -45,7 +45,7 @@ namespace NorviRio.Core
 	/// <summary>
 	/// An entity that can be moved back to a past time for lag compensation, and restored.
 	/// </summary>
-	public interface IRewindableEntity
+	public interface IRewindableEntity : Neon.Core.GameEngine.IRewindable
 	{
 		bool Rewind(double toTime);
 		void Restore();
@@ -54,7 +54,7 @@ namespace NorviRio.Core
 	/// <summary>
 	/// An entity a player controls with input.
 	/// </summary>
-	public interface IPlayableEntity : ILogicalEntity, IMoveableEntity, IRewindableEntity, IOwnableEntity
+	public interface IPlayableEntity : ILogicalEntity, IMoveableEntity, IRewindableEntity, IOwnableEntity, INetworkedEntity
 	{
 		float Angle { get; }
 		bool DisableRewinding { get; set; }

@@ -5,7 +5,7 @@ namespace SBM.Logging
     /// <summary>
     /// The framework's logger; the message is a composite format string when args are given.
     /// </summary>
-    public interface ISBMLog
+    public interface ISBMLog : Neon.Logging.ILog
     {
         void Log(string message, params object[] args);
 

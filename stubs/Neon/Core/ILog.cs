@@ -11,5 +11,8 @@ namespace Neon.Logging
         void LogWarning(string message, params object[] args);
         void LogError(string message, params object[] args);
         void LogException(Exception e);
+
+        /// <summary>An exception described by a format string; logged as an error unless the logger does better.</summary>
+        void LogException(string message, params object[] args) => LogError(message, args);
     }
 }

@@ -143,6 +143,8 @@ namespace Neon.Core.GameEngine
             _generation = entity != null ? entity.Generation : 0;
         }
 
+        public static implicit operator GameEntityReference<T>(T entity) => new GameEntityReference<T>(entity);
+
         public T Get()
         {
             if (_entity == null || _entity.Generation != _generation)
