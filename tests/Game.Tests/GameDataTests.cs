@@ -24,7 +24,7 @@ namespace Game.Tests
 
             Assert.Equal(3, loadout.SecondaryWeapon.WeaponTypeID);
             Assert.False(loadout.SecondaryWeapon.WeaponType.IsPrimary);
-            Assert.Equal(1000f, loadout.SecondaryWeapon.ShootRelease);
+            Assert.Equal(1000, loadout.SecondaryWeapon.ShootRelease);
             Assert.True(loadout.SecondaryWeapon.IsExploding);
         }
 

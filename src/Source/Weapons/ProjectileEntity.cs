@@ -446,7 +446,7 @@ namespace NorviRio.Core
 
 			if(this._shouldDestroyOnPredict)
 			{
-				GameMode gameMode = GameInstance.GameMode;
+				IGameMode gameMode = GameInstance.GameMode;
 
 				if(gameMode.State == GameState.Starting || gameMode.State == GameState.GameOver)
 				{

@@ -38,6 +38,12 @@ namespace SBM.WebServices.Data {
         [JsonProperty("price_usd")]
         public string PriceUSD { get; set; }
 
+        /// <summary>
+        /// The product's stock keeping unit, reported with purchases.
+        /// </summary>
+        [JsonProperty("sku")]
+        public string SKU { get; set; }
+
         [JsonProperty("google_id")]
         public string GoogleID { get; set; }
 

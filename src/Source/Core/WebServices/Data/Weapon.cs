@@ -38,6 +38,15 @@ namespace Source.Core.WebServices.Data {
         [JsonProperty("level_id")]
         public int LevelID { get; set; }
 
+        /// <summary>
+        /// How much carrying the weapon slows its holder (pixels per second).
+        /// </summary>
+        [JsonProperty("weight")]
+        public int Weight { get; set; }
+
+        [JsonProperty("can_aim")]
+        public bool CanAim { get; set; }
+
         [JsonProperty("ammo")]
         public int Ammo { get; set; }
 
@@ -51,7 +60,7 @@ namespace Source.Core.WebServices.Data {
         public float ShootDelay { get; set; }
 
         [JsonProperty("shoot_release")]
-        public float ShootRelease { get; set; }
+        public int ShootRelease { get; set; }
 
         [JsonProperty("shoot_cooldown")]
         public float ShootCooldown { get; set; }
@@ -94,6 +103,12 @@ namespace Source.Core.WebServices.Data {
 
         [JsonProperty("recoil")]
         public float Recoil { get; set; }
+
+        /// <summary>
+        /// The camera shake of a shot; 0 for none.
+        /// </summary>
+        [JsonProperty("shoot_knockback")]
+        public float ShootKnockback { get; set; }
 
         [JsonProperty("projectile_size")]
         public float ProjectileSize { get; set; }

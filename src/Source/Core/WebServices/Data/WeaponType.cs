@@ -11,8 +11,17 @@ namespace Source.Core.WebServices.Data {
         [JsonProperty("name")]
         public string Name { get; set; }
 
+        [JsonProperty("description")]
+        public string Description { get; set; }
+
         [JsonProperty("is_primary")]
         public bool IsPrimary { get; set; }
+
+        /// <summary>
+        /// How the weapon is held: 0 and 1 are shot from the shoulder, 2 is thrown.
+        /// </summary>
+        [JsonProperty("stance_id")]
+        public int StanceID { get; set; }
 
         [JsonProperty("level_id")]
         public int LevelID { get; set; }

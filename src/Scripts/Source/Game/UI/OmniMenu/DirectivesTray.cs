@@ -126,7 +126,7 @@ namespace Source.Game.UI.OmniMenu
                         RefreshDirectives();
                     }
 
-                    Data.DirectiveData directiveData = DirectivesTrayViewModel.GetDirectiveData(assignedDirective.ID);
+                    SBM.WebServices.Data.DirectiveData directiveData = DirectivesTrayViewModel.GetDirectiveData(assignedDirective.ID);
                     int entryIndex = _directiveEntries.Count - difficulty;
                     if (0 <= entryIndex && entryIndex < _directiveEntries.Count)
                     {
