@@ -1,3 +1,4 @@
+using SBM;
 using Source.Core.WebServices.Data;
 using UnityEngine;
 using UnityEngine.UI;

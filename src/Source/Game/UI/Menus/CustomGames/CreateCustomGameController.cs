@@ -7,6 +7,7 @@ namespace Source.Game.UI.Menus.CustomGames
     using Source.Core.WebServices.Data;
     using Source.Core.WebServices.Responses.Game;
     using Source.Game.UI.InviteFriends;
+    using SBM;
     using SBM.DependencyInjection;
     using System.Collections.Generic;
     using TMPro;

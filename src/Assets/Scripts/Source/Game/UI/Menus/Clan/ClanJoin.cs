@@ -1,3 +1,4 @@
+using SBM;
 using SBM.DependencyInjection;
 using Source.Core.Caches;
 using Source.Game.UI.Signals;

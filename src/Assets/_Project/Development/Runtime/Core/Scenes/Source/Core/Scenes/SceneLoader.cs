@@ -3,6 +3,7 @@ using Source.Core.ThirdParty.Telemetry;
 using Source.Core.Debugging;
 using Source.Game.UI.Menus;
 using Source.Game.UI.Signals;
+using SBM;
 using SBM.DependencyInjection;
 using SBM.Logging;
 using System;

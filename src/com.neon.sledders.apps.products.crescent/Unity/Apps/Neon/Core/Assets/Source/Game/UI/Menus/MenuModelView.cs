@@ -1,3 +1,4 @@
+using SBM;
 using Source.Game.Manager;
 using Source.Game.UI.Menus.Armory;
 using Source.Game.World.Weapons;
