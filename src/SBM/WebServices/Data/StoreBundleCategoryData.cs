@@ -1,15 +1,16 @@
+using Newtonsoft.Json;
 using System;
 
-namespace SBM.WebServices.Data
-{
+namespace SBM.WebServices.Data {
     /// <summary>
-    /// A category of the store.
+    /// A category (tab) of the store.
     /// </summary>
     [Serializable]
-    public class StoreBundleCategoryData
-    {
+    public sealed class StoreBundleCategoryData {
+        [JsonProperty("id")]
         public int ID { get; set; }
 
+        [JsonProperty("name")]
         public string Name { get; set; }
     }
 }
