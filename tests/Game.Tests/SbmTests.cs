@@ -1,0 +1,242 @@
+using System.Collections.Generic;
+using System.Reflection;
+using SBM.DependencyInjection;
+using SBM.DependencyInjection.Containers;
+using SBM.DependencyInjection.Context;
+using SBM.DependencyInjection.Installers;
+using SBM.Logging;
+using SBM.Tickers;
+using Source.Core.ResourceServices;
+using Source.Core.ZalbenexClientService;
+using Source.Game.Installers;
+using Source.Game.Signals;
+using Source.Game.UI.Gameplay;
+using Source.Game.UI.Gameplay.HUD;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+using Game.UI.Overlay;
+
+namespace Game.Tests
+{
+    [Collection("Unity engine")]
+    public class SbmTests
+    {
+        [Fact]
+        public void SceneContextInjectsConstructorsAndPropertiesFromItsInstallers()
+        {
+            SceneContext context = null;
+            HUDView hud = null;
+            GameObject weaponButtons = null;
+            LoadScene("SbmTests.Injection", () =>
+            {
+                context = NewSceneContext(typeof(SignalsInstaller));
+                hud = NewView<HUDView>("HUD");
+                weaponButtons = new GameObject("WeaponButtons");
+                weaponButtons.transform.SetParent(hud.transform);
+                SetField(hud, "_weaponButtonsRootObj", weaponButtons);
+            });
+
+            DiContainer container = context.Container;
+            var cache = container.Resolve<ResourceCache>();
+            Assert.NotNull(cache);
+            Assert.Same(cache, container.Resolve<ResourceCache>());
+            cache.CacheAsset("missing", null); // logs through the constructor-injected ISBMLog
+
+            // HUDView got both signals through its private [Inject] setters and registered in Initialize.
+            container.Resolve<GameplayUIStateChangeSignal>().Fire(GameplayUIState.Spawned);
+            Assert.True(weaponButtons.activeSelf);
+            container.Resolve<ShowHUDSignal>().Fire(false);
+            Assert.False(weaponButtons.activeSelf);
+
+            // Nothing binds this: it resolves to null instead of failing.
+            Assert.Null(container.Resolve<IVirtualJoystickLayoutUnbound>());
+            UnloadScene("SbmTests.Injection");
+        }
+
+        [Fact]
+        public void LifecycleRunsInstallInjectInitializeTicksThenEarlyDisposeAndDispose()
+        {
+            var log = new List<string>();
+            SceneContext context = null;
+            LoadScene("SbmTests.Lifecycle", () =>
+            {
+                context = NewSceneContext(typeof(GameplaySceneSignalInstaller), typeof(ProbeInstaller));
+                context.GetComponent<ProbeInstaller>().Log = log;
+            });
+
+            var probe = context.Container.Resolve<LifecycleProbe>();
+            Assert.NotNull(probe.VisibleSignal); // bound by the first commit's GameplaySceneSignalInstaller
+            Assert.Equal(new[] { "install", "construct", "inject", "Initialize", "LateInitialize", "Tick", "LateTick" }, log);
+
+            log.Clear();
+            probe.Rate = true;
+            Host.RunFrame(0.02f);
+            Assert.Equal(new[] { "Tick", "VariableTick", "LateTick" }, log);
+
+            log.Clear();
+            UnloadScene("SbmTests.Lifecycle");
+            Assert.Equal(new[] { "EarlyDispose", "Dispose" }, log);
+        }
+
+        [Fact]
+        public void SignalReachesEveryRegisteredViewAndNoneAfterTheyUnRegister()
+        {
+            SceneContext context = null;
+            HUDView hud = null;
+            SpectateTextView spectate = null;
+            GameObject weaponButtons = null;
+            LoadScene("SbmTests.Signal", () =>
+            {
+                context = NewSceneContext(typeof(SignalsInstaller));
+                hud = NewView<HUDView>("HUD");
+                weaponButtons = new GameObject("WeaponButtons");
+                weaponButtons.transform.SetParent(hud.transform);
+                SetField(hud, "_weaponButtonsRootObj", weaponButtons);
+                spectate = NewView<SpectateTextView>("SpectateText");
+                SetField(spectate, "_spectateTextObject", new GameObject("Text"));
+            });
+            var signal = context.Container.Resolve<GameplayUIStateChangeSignal>();
+
+            signal.Fire(GameplayUIState.Spectating);
+            Assert.True(spectate.gameObject.activeSelf);
+            Assert.False(weaponButtons.activeSelf);
+
+            signal.Fire(GameplayUIState.Spawned);
+            Assert.False(spectate.gameObject.activeSelf);
+            Assert.True(weaponButtons.activeSelf);
+
+            // Both views UnRegister in OnDestroy; the objects they drove stay as they were.
+            GameObject spectateObject = spectate.gameObject;
+            Object.Destroy(hud);
+            Object.Destroy(spectate);
+            Host.RunFrame(0.02f);
+            signal.Fire(GameplayUIState.Pending);
+            Assert.False(spectateObject.activeSelf);
+            Assert.True(weaponButtons.activeSelf);
+            UnloadScene("SbmTests.Signal");
+        }
+
+        // ---- scene plumbing: what the host (example/Boot) does for a scene ----
+
+        private static void LoadScene(string name, System.Action build)
+        {
+            SceneManager.RegisterSceneBuilder(name, build);
+            SceneManager.LoadScene(name, LoadSceneMode.Additive);
+            Host.RunFrame(0.02f);
+        }
+
+        private static void UnloadScene(string name)
+        {
+            SceneManager.UnloadSceneAsync(name);
+            Host.RunFrame(0.02f);
+        }
+
+        private static SceneContext NewSceneContext(params System.Type[] installers)
+        {
+            var gameObject = new GameObject("SceneContext");
+            var context = gameObject.AddComponent<SceneContext>();
+            foreach (System.Type type in installers)
+            {
+                context.Installers.Add((MonoInstaller)gameObject.AddComponent(type));
+            }
+
+            return context;
+        }
+
+        private static T NewView<T>(string name) where T : Component
+        {
+            return new GameObject(name).AddComponent<T>();
+        }
+
+        private static void SetField(object target, string field, object value)
+        {
+            for (System.Type type = target.GetType(); type != null; type = type.BaseType)
+            {
+                FieldInfo info = type.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
+                if (info != null)
+                {
+                    info.SetValue(target, value);
+                    return;
+                }
+            }
+
+            throw new System.ArgumentException(field);
+        }
+
+        // ---- bindings that no first-commit installer that compiles today makes ----
+
+        public interface IVirtualJoystickLayoutUnbound
+        {
+        }
+
+        /// <summary>What GameplayUISignalInstaller and ZalbenexServiceInstaller bind (they don't compile yet), plus a cache.</summary>
+        public sealed class SignalsInstaller : MonoInstaller
+        {
+            public override void InstallBindings(IContainer container)
+            {
+                container.BindSelf<GameplayUIStateChangeSignal>();
+                container.BindSelf<ShowHUDSignal>();
+                container.BindSelf<JoinRequestGrantedSignal>();
+                container.Bind<ResourceCache>().AsSingle();
+            }
+        }
+
+        public sealed class ProbeInstaller : MonoInstaller
+        {
+            public List<string> Log { get; set; }
+
+            public override void InstallBindings(IContainer container)
+            {
+                Log.Add("install");
+                container.Bind<LifecycleProbe>().AsSingle().WithArguments(Log).NonLazy();
+            }
+        }
+
+        /// <summary>Records the calls the framework makes on a bound object.</summary>
+        public sealed class LifecycleProbe : IInitialize, ILateInitialize, ITickable, ILateTickable, IVariableTickable,
+            IEarlyDisposable, System.IDisposable
+        {
+            private readonly List<string> _log;
+
+            public LifecycleProbe(GameplaySceneVisibleSignal visibleSignal, List<string> log)
+            {
+                VisibleSignal = visibleSignal;
+                _log = log;
+                _log.Add("construct");
+            }
+
+            public GameplaySceneVisibleSignal VisibleSignal { get; }
+
+            public bool Rate { get; set; }
+
+            [Inject]
+            private ISBMLog Logger
+            {
+                set
+                {
+                    if (value != null)
+                    {
+                        _log.Add("inject");
+                    }
+                }
+            }
+
+            public bool ConditionalRate => Rate;
+
+            public void Initialize() => _log.Add("Initialize");
+
+            public void LateInitialize() => _log.Add("LateInitialize");
+
+            public void Tick() => _log.Add("Tick");
+
+            public void VariableTick() => _log.Add("VariableTick");
+
+            public void LateTick() => _log.Add("LateTick");
+
+            public void EarlyDispose() => _log.Add("EarlyDispose");
+
+            public void Dispose() => _log.Add("Dispose");
+        }
+    }
+}
