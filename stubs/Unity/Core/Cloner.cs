@@ -7,9 +7,11 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Reflection;
 using System.Runtime.CompilerServices;
+using UnityEngine;
 using UnityEngine.Events;
+using Object = UnityEngine.Object;
 
-namespace UnityEngine
+namespace UnityStandIn
 {
     internal static class Cloner
     {
@@ -58,7 +60,7 @@ namespace UnityEngine
                     copy = nt;
                     go.m_Components.Add(copy);
                 }
-                else copy = Engine.AddComponentInternal(go, c.GetType(), false);
+                else copy = Engine.AddComponentInternal(go, c.GetType(), false, false);
                 if (c is Behaviour b) ((Behaviour)copy).m_Enabled = b.m_Enabled;
                 map[c] = copy;
             }

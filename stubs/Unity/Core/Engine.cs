@@ -7,8 +7,10 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using UnityEngine;
+using Object = UnityEngine.Object;
 
-namespace UnityEngine
+namespace UnityStandIn
 {
     internal static class Engine
     {
@@ -51,7 +53,7 @@ namespace UnityEngine
         }
 
         // ---- components ----
-        internal static Component AddComponentInternal(GameObject go, Type type, bool sendMessages)
+        internal static Component AddComponentInternal(GameObject go, Type type, bool sendMessages, bool addRequired = true)
         {
             if (type == null || !typeof(Component).IsAssignableFrom(type) || type.IsAbstract)
             {
@@ -79,6 +81,12 @@ namespace UnityEngine
                 go.m_Transform = t;
                 return t;
             }
+            // [RequireComponent] adds what the component needs first (a RectTransform for UI graphics, ...)
+            if (addRequired)
+                foreach (RequireComponent req in type.GetCustomAttributes(typeof(RequireComponent), true))
+                    foreach (var needed in new[] { req.m_Type0, req.m_Type1, req.m_Type2 })
+                        if (needed != null && !needed.IsAbstract && go.GetComponent(needed) == null)
+                            AddComponentInternal(go, needed, sendMessages);
             var comp = (Component)Activator.CreateInstance(type, true);
             comp.m_GameObject = go;
             go.m_Components.Add(comp);
@@ -321,8 +329,8 @@ namespace UnityEngine
 
         internal static void RunFrame()
         {
-            SceneManagement.SceneManager.ProcessPending();
-            Networking.UnityWebRequest.PollAll();
+            UnityEngine.SceneManagement.SceneManager.ProcessPending();
+            UnityEngine.Networking.UnityWebRequest.PollAll();
             foreach (var mb in s_Behaviours.ToArray())
                 if (Eligible(mb) && !mb.m_Started)
                 {

@@ -2,6 +2,7 @@
 // components; SetActive sends OnEnable/OnDisable down the hierarchy (see Engine.cs).
 using System;
 using System.Collections.Generic;
+using UnityStandIn;
 
 namespace UnityEngine
 {
@@ -99,7 +100,7 @@ namespace UnityEngine
         public void GetComponentsInChildren<T>(bool includeInactive, List<T> results)
         {
             results.Clear();
-            CollectInChildren(this, includeInactive, results);
+            if (includeInactive || activeInHierarchy) CollectInChildren(this, includeInactive, results);
         }
         static void CollectInChildren<T>(GameObject go, bool includeInactive, List<T> results)
         {
