@@ -134,6 +134,12 @@ namespace Source.Core.WebServices.Data {
         [JsonProperty("child_weapon_id")]
         public int ChildWeaponID { get; set; }
 
+        /// <summary>
+        /// The weapon this projectile comes from (a fragment's launcher); 0 for none.
+        /// </summary>
+        [JsonProperty("parent_weapon_id")]
+        public int ParentWeaponID { get; set; }
+
         [JsonProperty("is_sticky")]
         public bool IsSticky { get; set; }
 
