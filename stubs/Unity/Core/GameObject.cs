@@ -2,6 +2,7 @@
 // components; SetActive sends OnEnable/OnDisable down the hierarchy (see Engine.cs).
 using System;
 using System.Collections.Generic;
+using UnityStandIn;
 
 namespace UnityEngine
 {
@@ -99,7 +100,7 @@ namespace UnityEngine
         public void GetComponentsInChildren<T>(bool includeInactive, List<T> results)
         {
             results.Clear();
-            CollectInChildren(this, includeInactive, results);
+            if (includeInactive || activeInHierarchy) CollectInChildren(this, includeInactive, results);
         }
         static void CollectInChildren<T>(GameObject go, bool includeInactive, List<T> results)
         {
@@ -132,7 +133,7 @@ namespace UnityEngine
         {
             foreach (var go in Engine.s_Objects)
             {
-                if (!go.activeInHierarchy) continue;
+                if (!go.activeInHierarchy || Engine.IsAsset(go)) continue;
                 if (name.Contains('/'))
                 {
                     if (go.transform.parent == null && name.StartsWith(go.name + "/"))
@@ -145,12 +146,5 @@ namespace UnityEngine
             }
             return null;
         }
-        public static GameObject FindWithTag(string tag)
-        {
-            foreach (var go in Engine.s_Objects) if (go.activeInHierarchy && go.tag == tag) return go;
-            return null;
-        }
-        public static GameObject[] FindGameObjectsWithTag(string tag)
-            => Engine.s_Objects.FindAll(go => go.activeInHierarchy && go.tag == tag).ToArray();
     }
 }
