@@ -63,13 +63,8 @@ namespace UnityEngine
         /// <summary>CRC-32 of the name: the same name always gives the same id.</summary>
         public static int StringToHash(string name)
         {
-            uint crc = 0xFFFFFFFFu;
-            foreach (byte b in System.Text.Encoding.UTF8.GetBytes(name ?? string.Empty))
-            {
-                crc ^= b;
-                for (int k = 0; k < 8; k++) crc = (crc & 1) != 0 ? (crc >> 1) ^ 0xEDB88320u : crc >> 1;
-            }
-            return unchecked((int)~crc);
+            byte[] bytes = System.Text.Encoding.UTF8.GetBytes(name ?? string.Empty);
+            return unchecked((int)ImageConversion.Crc32(bytes, 0, bytes.Length));
         }
 
         private void Set(int id, float value) => m_Params = new Dictionary<int, float>(m_Params) { [id] = value };

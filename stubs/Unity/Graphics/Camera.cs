@@ -13,7 +13,6 @@ namespace UnityEngine
 
     public class Camera : Behaviour
     {
-        private static readonly List<Camera> s_Enabled = new List<Camera>();
         private readonly List<(CameraEvent evt, CommandBuffer buffer)> m_CommandBuffers = new List<(CameraEvent, CommandBuffer)>();
         private float? m_Aspect;
         private Matrix4x4? m_Projection;
@@ -23,13 +22,10 @@ namespace UnityEngine
         {
             get
             {
-                foreach (Camera c in s_Enabled) if (c != null && c.isActiveAndEnabled && c.gameObject.tag == "MainCamera") return c;
+                foreach (Camera c in FindObjectsOfType<Camera>()) if (c.isActiveAndEnabled && c.CompareTag("MainCamera")) return c;
                 return null;
             }
         }
-
-        private void OnEnable() { if (!s_Enabled.Contains(this)) s_Enabled.Add(this); }
-        private void OnDisable() => s_Enabled.Remove(this);
 
         public Color backgroundColor { get; set; } = new Color(0.19f, 0.3f, 0.47f, 0f);
         public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
@@ -133,6 +129,7 @@ namespace UnityEngine
         public float range { get; set; } = 10f;
     }
 
+    [RequireComponent(typeof(RectTransform))]
     public sealed class Canvas : Behaviour
     {
         public RenderMode renderMode { get; set; }

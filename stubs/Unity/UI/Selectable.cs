@@ -166,6 +166,7 @@ namespace UnityEngine.UI
     }
 
     /// <summary>Keeps its scroll state; a drag moves the normalized position by the drag delta over the view size.</summary>
+    [RequireComponent(typeof(RectTransform))]
     public class ScrollRect : UIBehaviour, IBeginDragHandler, IDragHandler, IEndDragHandler
     {
         [SerializeField] private bool m_Horizontal = true;
