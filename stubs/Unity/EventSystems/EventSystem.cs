@@ -18,12 +18,7 @@ namespace UnityEngine.EventSystems
         public virtual bool IsActive() => isActiveAndEnabled;
     }
 
-    public abstract class AbstractEventData
-    {
-        protected bool m_Used;
-        public virtual void Use() => m_Used = true;
-        public virtual bool used => m_Used;
-    }
+    public abstract class AbstractEventData { }
 
     public class BaseEventData : AbstractEventData
     {
@@ -41,8 +36,6 @@ namespace UnityEngine.EventSystems
         public GameObject gameObject;
         public BaseRaycaster module;
         public float distance;
-        public int index;
-        public Vector2 screenPosition;
         public bool isValid => module != null && gameObject != null;
     }
 
@@ -55,16 +48,11 @@ namespace UnityEngine.EventSystems
         public int pointerId { get; set; } = -1;
         public Vector2 position { get; set; }
         public Vector2 delta { get; set; }
-        public Vector2 pressPosition { get; set; }
         public InputButton button { get; set; }
         public GameObject pointerEnter { get; set; }
         public GameObject pointerPress { get; set; }
-        public GameObject pointerDrag { get; set; }
         public RaycastResult pointerCurrentRaycast { get; set; }
         public RaycastResult pointerPressRaycast { get; set; }
-        public bool dragging { get; set; }
-        public int clickCount { get; set; }
-        public float clickTime { get; set; }
     }
 
     public interface IEventSystemHandler { }
@@ -132,11 +120,7 @@ namespace UnityEngine.EventSystems
         private GameObject m_Selected;
         private bool m_Selecting;
 
-        public static EventSystem current
-        {
-            get => s_Systems.Count > 0 ? s_Systems[0] : null;
-            set { if (value != null && s_Systems.Remove(value)) s_Systems.Insert(0, value); }
-        }
+        public static EventSystem current => s_Systems.Count > 0 ? s_Systems[0] : null;
 
         public GameObject currentSelectedGameObject => m_Selected;
 

@@ -13,7 +13,6 @@ namespace UnityEngine
         public bool isKinematic { get; set; }
         public Vector3 velocity { get; set; }
         public Vector3 angularVelocity { get; set; }
-        public bool isSleeping { get; private set; }
 
         /// <summary>Impulse and VelocityChange change the velocity at once; Force and Acceleration over one fixed step (0.02 s).</summary>
         public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force)
@@ -27,10 +26,10 @@ namespace UnityEngine
                 case ForceMode.Force: velocity += force * (0.02f / m); break;
                 case ForceMode.Acceleration: velocity += force * 0.02f; break;
             }
-            isSleeping = false;
         }
 
-        public void Sleep() => isSleeping = true;
+        /// <summary>A sleeping body stays still until a force wakes it.</summary>
+        public void Sleep() { velocity = Vector3.zero; angularVelocity = Vector3.zero; }
     }
 
     public class Collider : Component

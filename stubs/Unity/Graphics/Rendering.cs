@@ -137,11 +137,8 @@ namespace UnityEngine
         public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain) : this(width, height, textureFormat, mipChain, false) { }
         public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain, bool linear)
         {
-            format = textureFormat;
             Resize(width, height);
         }
-
-        public TextureFormat format { get; private set; }
 
         private void Resize(int w, int h)
         {
@@ -207,13 +204,9 @@ namespace UnityEngine
         {
             this.width = width;
             this.height = height;
-            this.depth = depth;
-            this.format = format;
         }
 
         public static RenderTexture active { get; set; }
-        public int depth { get; set; }
-        public RenderTextureFormat format { get; set; }
         public int antiAliasing { get; set; } = 1;
 
         public static RenderTexture GetTemporary(int width, int height, int depthBuffer) => new RenderTexture(width, height, depthBuffer);
@@ -227,10 +220,10 @@ namespace UnityEngine
         private Sprite() { }
 
         public Texture2D texture { get; private set; }
-        public Rect rect { get; private set; }
+        internal Rect rect { get; private set; }
         public Rect textureRect => rect;
-        public Vector2 pivot { get; private set; }
-        public float pixelsPerUnit { get; private set; }
+        internal Vector2 pivot { get; private set; }
+        internal float pixelsPerUnit { get; private set; }
 
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit = 100f, uint extrude = 0, SpriteMeshType meshType = SpriteMeshType.Tight)
             => new Sprite { texture = texture, rect = rect, pivot = pivot, pixelsPerUnit = pixelsPerUnit };

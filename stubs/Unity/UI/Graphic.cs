@@ -14,7 +14,7 @@ namespace UnityEngine.UI
         [SerializeField] private Color m_Color = Color.white;
         [SerializeField] protected Material m_Material;
 
-        public static Material defaultGraphicMaterial => s_DefaultMaterial ??= new Material(Shader.Find("UI/Default"));
+        private static Material defaultGraphicMaterial => s_DefaultMaterial ??= new Material(Shader.Find("UI/Default"));
 
         public virtual Color color { get => m_Color; set => m_Color = value; }
         public virtual bool raycastTarget { get; set; } = true;
@@ -62,7 +62,7 @@ namespace UnityEngine.UI
                 g.rectTransform.GetWorldCorners(corners);
                 Vector2 p = eventData.position;
                 if (p.x < corners[0].x || p.x > corners[2].x || p.y < corners[0].y || p.y > corners[2].y) continue;
-                resultAppendList.Add(new RaycastResult { gameObject = g.gameObject, module = this, distance = depth++, screenPosition = p });
+                resultAppendList.Add(new RaycastResult { gameObject = g.gameObject, module = this, distance = depth++ });
             }
         }
     }
