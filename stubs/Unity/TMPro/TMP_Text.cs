@@ -48,7 +48,7 @@ namespace TMPro
     public class TextMeshProUGUI : TMP_Text { }
     public class TextMeshPro : TMP_Text { }
 
-    public class TMP_InputField : Selectable
+    public class TMP_InputField : Selectable, IUpdateSelectedHandler
     {
         [Serializable] public class SubmitEvent : UnityEvent<string> { }
         [Serializable] public class OnChangeEvent : UnityEvent<string> { }
@@ -98,6 +98,29 @@ namespace TMPro
         {
             int lineStart = m_CaretPosition > 0 ? m_Text.LastIndexOf('\n', m_CaretPosition - 1) + 1 : 0;
             m_CaretPosition = ctrl ? 0 : lineStart;
+        }
+
+        /// <summary>While focused and selected, takes the frame's key presses: characters, Backspace, Return (ends editing).</summary>
+        public virtual void OnUpdateSelected(BaseEventData eventData)
+        {
+            if (!m_Focused) return;
+            var e = new Event();
+            while (m_Focused && Event.PopEvent(e))
+            {
+                if (e.rawType != EventType.KeyDown) continue;
+                if (e.keyCode == KeyCode.Return || e.keyCode == KeyCode.KeypadEnter) DeactivateInputField();
+                else if (e.keyCode == KeyCode.Backspace && m_CaretPosition > 0)
+                {
+                    int at = --m_CaretPosition;
+                    text = m_Text.Remove(at, 1);
+                }
+                else if (e.character != '\0' && !char.IsControl(e.character))
+                {
+                    int at = m_CaretPosition;
+                    text = m_Text.Insert(at, e.character.ToString());
+                    m_CaretPosition = at + 1;
+                }
+            }
         }
 
         public override void OnSelect(BaseEventData eventData)
