@@ -8,10 +8,12 @@ using SBM.Logging;
 using SBM.Tickers;
 using Source.Core.ResourceServices;
 using Source.Core.ZalbenexClientService;
+using Source.Game.Factories;
 using Source.Game.Installers;
 using Source.Game.Signals;
 using Source.Game.UI.Gameplay;
 using Source.Game.UI.Gameplay.HUD;
+using Source.Game.VisualEffects;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -117,6 +119,38 @@ namespace Game.Tests
             UnloadScene("SbmTests.Signal");
         }
 
+        [Fact]
+        public void FactoryHandsOutAReleasedObjectAgainAndGrowsWhenAllAreOut()
+        {
+            SceneContext context = null;
+            LoadScene("SbmTests.Pool", () =>
+            {
+                context = NewSceneContext(typeof(BloodSpurtBindings));
+                context.GetComponent<BloodSpurtBindings>().Prefab = Host.CreatePrefab("BloodSquib").AddComponent<BloodSquib>();
+            });
+
+            // Built by the container from WithArguments(prefab, 2), then filled in Initialize.
+            var factory = context.Container.Resolve<BloodSpurtFactory>();
+            Assert.Equal(2, factory.PoolSize);
+            Assert.All(factory.Objects, squib => Assert.False(squib.gameObject.activeSelf));
+
+            BloodSquib first = factory.Spawn();
+            Assert.True(first.Active);
+            Assert.True(first.gameObject.activeSelf);
+            factory.Despawn(first);
+            Assert.False(first.Active);
+            Assert.False(first.gameObject.activeSelf);
+            Assert.Same(first, factory.Spawn());
+
+            BloodSquib second = factory.Spawn();
+            BloodSquib third = factory.Spawn();
+            Assert.NotSame(first, second);
+            Assert.NotSame(second, third);
+            Assert.Equal(3, factory.PoolSize);
+            Assert.Equal(3, factory.Objects.Count);
+            UnloadScene("SbmTests.Pool");
+        }
+
         // ---- scene plumbing: what the host (example/Boot) does for a scene ----
 
         private static void LoadScene(string name, System.Action build)
@@ -179,6 +213,19 @@ namespace Game.Tests
                 container.BindSelf<ShowHUDSignal>();
                 container.BindSelf<JoinRequestGrantedSignal>();
                 container.Bind<ResourceCache>().AsSingle();
+            }
+        }
+
+        /// <summary>The factory binding of BloodSpurtInstaller (which doesn't compile yet: its BloodSquibService needs Vector2D).</summary>
+        public sealed class BloodSpurtBindings : MonoInstaller
+        {
+            public BloodSquib Prefab { get; set; }
+
+            public override void InstallBindings(IContainer container)
+            {
+                container.Bind<BloodSpurtFactory>()
+                    .AsSingle<BloodSpurtFactory>()
+                    .WithArguments(Prefab, 2);
             }
         }
 
