@@ -10,6 +10,11 @@ namespace SBM.DependencyInjection.Installers
     public abstract class MonoInstaller : MonoBehaviour
     {
         /// <summary>
+        /// The installer's transform, under the name SBM behaviours use.
+        /// </summary>
+        protected Transform _transform => transform;
+
+        /// <summary>
         /// Adds this installer's bindings to <paramref name="container"/>.
         /// </summary>
         public virtual void InstallBindings(IContainer container)
