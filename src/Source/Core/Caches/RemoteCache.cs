@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Neon.Multiplayer;
 using SBM;
 using SBM.DependencyInjection;
 using SBM.Logging;
@@ -11,6 +10,7 @@ using Source.Core.WebServices;
 using Source.Core.WebServices.Data;
 using Source.Core.WebServices.Responses.Clan;
 using Source.Core.WebServices.Responses.Friend;
+using Source.Core.WebServices.Responses;
 using Source.Core.WebServices.Responses.User;
 using Source.Game.UI.Menus.Settings;
 
