@@ -68,5 +68,21 @@ namespace Source.Game
                 transform.GetChild(i).gameObject.SetLayerRecursively(layer);
             }
         }
+
+        /// <summary>
+        /// True when the value is zero, give or take float precision.
+        /// </summary>
+        public static bool IsZero(this float value)
+        {
+            return Mathf.Approximately(value, 0f);
+        }
+
+        /// <summary>
+        /// Maps the value from the range [from1, to1] onto [from2, to2], linearly and without clamping.
+        /// </summary>
+        public static float Remap(this float value, float from1, float to1, float from2, float to2)
+        {
+            return from2 + (value - from1) * (to2 - from2) / (to1 - from1);
+        }
     }
 }

@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+
 namespace SBM.DependencyInjection.Factories
 {
     /// <summary>
@@ -5,10 +7,20 @@ namespace SBM.DependencyInjection.Factories
     /// </summary>
     public interface IFactory<T>
     {
+        /// <summary>
+        /// Every object of the pool, out or not.
+        /// </summary>
+        List<T> Objects { get; }
+
         T Spawn();
 
         void Despawn(T value);
 
         void Clear();
+
+        /// <summary>
+        /// How many objects are out of the pool.
+        /// </summary>
+        int GetTotalActive();
     }
 }

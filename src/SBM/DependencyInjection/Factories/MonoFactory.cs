@@ -89,6 +89,20 @@ namespace SBM.DependencyInjection.Factories
             }
         }
 
+        public int GetTotalActive()
+        {
+            int count = 0;
+            foreach (T value in _objects)
+            {
+                if (value != null && value.Active)
+                {
+                    count++;
+                }
+            }
+
+            return count;
+        }
+
         /// <summary>
         /// Returns every copy to the pool.
         /// </summary>

@@ -66,6 +66,20 @@ namespace SBM.DependencyInjection.Factories
             value?.Release();
         }
 
+        public int GetTotalActive()
+        {
+            int count = 0;
+            foreach (T value in _objects)
+            {
+                if (value.Active)
+                {
+                    count++;
+                }
+            }
+
+            return count;
+        }
+
         /// <summary>
         /// Returns every object to the pool.
         /// </summary>
