@@ -550,13 +550,18 @@ namespace SBM.DependencyInjection.Containers
             for (int i = 0; i < parameters.Length; i++)
             {
                 Type parameterType = parameters[i].ParameterType;
-                if (HasBinding(parameterType))
+                int arg = NextArgument(args, used, parameterType, false);
+                if (arg < 0 && HasBinding(parameterType))
                 {
                     values[i] = Resolve(parameterType);
                     continue;
                 }
 
-                int arg = NextArgument(args, used, parameterType);
+                if (arg < 0)
+                {
+                    arg = NextArgument(args, used, parameterType, true);
+                }
+
                 if (arg >= 0)
                 {
                     used[arg] = true;
@@ -583,7 +588,11 @@ namespace SBM.DependencyInjection.Containers
             }
         }
 
-        private static int NextArgument(object[] args, bool[] used, Type parameterType)
+        /// <summary>
+        /// The first unused argument of the parameter's type, or with <paramref name="nulls"/> the first unused null
+        /// (an argument left empty, which fills a reference parameter the container can't).
+        /// </summary>
+        private static int NextArgument(object[] args, bool[] used, Type parameterType, bool nulls)
         {
             for (int i = 0; i < args.Length; i++)
             {
@@ -592,7 +601,7 @@ namespace SBM.DependencyInjection.Containers
                     continue;
                 }
 
-                if (args[i] == null ? !parameterType.IsValueType : parameterType.IsInstanceOfType(args[i]))
+                if (nulls ? args[i] == null && !parameterType.IsValueType : parameterType.IsInstanceOfType(args[i]))
                 {
                     return i;
                 }

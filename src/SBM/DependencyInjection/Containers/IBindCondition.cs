@@ -6,7 +6,7 @@ namespace SBM.DependencyInjection.Containers
     public interface IBindCondition
     {
         /// <summary>
-        /// Values for the constructor's parameters that the container cannot resolve, matched by type in order.
+        /// Values for the constructor's parameters, matched by type in order; they come before the container's bindings.
         /// </summary>
         IBindCondition WithArguments(params object[] args);
 
