@@ -22,7 +22,8 @@ namespace SBM.DependencyInjection.Installers
 
         /// <summary>
         /// Fills the running <typeparamref name="TTarget"/>'s delay-injected properties (with the
-        /// <typeparamref name="TSource"/> this installer provides, among others), then calls its DelayedInitialize.
+        /// <typeparamref name="TSource"/> this installer provides, among others), then calls its DelayedInitialize
+        /// unless it already had those values (contexts hand new bindings to every listener when they start).
         /// </summary>
         protected void DelayInject<TSource, TTarget>()
         {
@@ -35,7 +36,7 @@ namespace SBM.DependencyInjection.Installers
                     return;
                 }
 
-                DiContainer.DelayInject(target, Container, DiContainer.OwnerOf(target), true);
+                DiContainer.DelayInject(target, Container, DiContainer.OwnerOf(target), false);
             });
         }
 
