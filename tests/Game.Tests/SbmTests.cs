@@ -21,7 +21,15 @@ using Game.UI.Overlay;
 
 namespace Game.Tests
 {
-    [Collection("Unity engine")]
+    /// <summary>
+    /// The Unity stand-in runs frames for every test at once; these tests count frames, so they run alone.
+    /// </summary>
+    [CollectionDefinition("SBM scenes", DisableParallelization = true)]
+    public class SbmScenesCollection
+    {
+    }
+
+    [Collection("SBM scenes")]
     public class SbmTests
     {
         [Fact]
@@ -155,6 +163,15 @@ namespace Game.Tests
 
         private static void LoadScene(string name, System.Action build)
         {
+            // A scene that stays loaded, so the test scenes never become the active scene (objects other tests
+            // make outside a scene would otherwise land in them and go when they are unloaded).
+            if (!SceneManager.GetSceneByName("SbmTests.Base").IsValid())
+            {
+                SceneManager.RegisterSceneBuilder("SbmTests.Base", () => { });
+                SceneManager.LoadScene("SbmTests.Base", LoadSceneMode.Additive);
+                Host.RunFrame(0.02f);
+            }
+
             SceneManager.RegisterSceneBuilder(name, build);
             SceneManager.LoadScene(name, LoadSceneMode.Additive);
             Host.RunFrame(0.02f);
