@@ -7,6 +7,8 @@ using NorviRio.Core;
 using SBM.Logging;
 using Source.Core.StorageServices;
 using Source.Core.WebServices;
+using Source.Core.WebServices.Data;
+using Source.Core.WebServices.Payloads.Server;
 
 namespace NorviRio.Server
 {
@@ -234,12 +236,67 @@ namespace NorviRio.Server
 			string name = user != null && user.Data != null ? user.Data.Alias : "Player " + client.ClientID;
 
 			var template = _game.Engine.EntityTable.FindByName<BasePlayerController>(PlayerTemplate);
-			BasePlayerController player = _game.CreatePlayer(template, name, 0, userID, preferredTeam, client);
+			int avatarID = user != null && user.Data != null ? user.Data.AvatarID : 0;
+			BasePlayerController player = _game.CreatePlayer(template, name, avatarID, userID, preferredTeam, client);
 			if (user != null && user.Data != null)
+			{
 				player.InitDirectives(user.Data);
+				AddLoadouts(player, user.Data.Loadout);
+			}
 			_game.Spawn(player);
 			_players[client] = player;
+			SendLoadouts(player);
 			return player;
+		}
+
+		/// <summary>
+		/// The player's loadouts: the user's own, or random weapons when the server randomizes them.
+		/// </summary>
+		private void AddLoadouts(BasePlayerController player, List<UserLoadoutData> loadouts)
+		{
+			if (loadouts == null)
+				return;
+			IDataService data = _game.GameData;
+			foreach (UserLoadoutData loadout in loadouts)
+			{
+				Weapon primary = data.GetWeapon(loadout.PrimaryID);
+				Weapon secondary = data.GetWeapon(loadout.SecondaryID);
+				if (RandomizeLoadouts)
+				{
+					primary = RandomWeapon(data, true) ?? primary;
+					secondary = RandomWeapon(data, false) ?? secondary;
+				}
+				if (primary != null && secondary != null)
+					player.Loadouts.Add(new LoadoutInfo(primary, secondary));
+			}
+		}
+
+		private Weapon RandomWeapon(IDataService data, bool primary)
+		{
+			var candidates = new List<Weapon>();
+			foreach (Weapon weapon in data.Weapons)
+			{
+				if (weapon.WeaponType != null && weapon.WeaponType.IsPrimary == primary)
+					candidates.Add(weapon);
+			}
+			return candidates.Count == 0 ? null : candidates[_game.RNG.Next(candidates.Count)];
+		}
+
+		/// <summary>
+		/// Tells every client a player's loadouts (primary and secondary weapon of each).
+		/// </summary>
+		private void SendLoadouts(BasePlayerController player)
+		{
+			var writer = BeginMessage(MsgType.MsgPlayerLoadout);
+			writer.WriteUInt16(1);
+			writer.WriteUInt16(player.PlayerID);
+			writer.WriteVarInt16((short)player.Loadouts.Count);
+			foreach (LoadoutInfo loadout in player.Loadouts)
+			{
+				writer.WriteInt32(loadout.PrimaryWeapon.ID);
+				writer.WriteInt32(loadout.SecondaryWeapon.ID);
+			}
+			EndMessage(writer, QoSChannel.Reliable);
 		}
 
 		private void RemovePlayer(IServerClient client, BasePlayerController player)
