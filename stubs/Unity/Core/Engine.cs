@@ -1,5 +1,5 @@
 // Stand-in for Unity's player loop (internal to the stand-in): the registry of live GameObjects and
-// MonoBehaviours, the messages (Awake, OnEnable, Start, Update, LateUpdate, OnDisable, OnDestroy,
+// MonoBehaviours, the messages (Awake, OnEnable, Start, FixedUpdate, Update, LateUpdate, OnDisable, OnDestroy,
 // found by reflection on any visibility, base classes too), coroutines, Invoke, and Destroy at the
 // end of the frame. Host.RunFrame drives one frame.
 using System;
@@ -7,8 +7,10 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using UnityEngine;
+using Object = UnityEngine.Object;
 
-namespace UnityEngine
+namespace UnityStandIn
 {
     internal static class Engine
     {
@@ -23,6 +25,13 @@ namespace UnityEngine
 
         internal static void Register(GameObject go) => s_Objects.Add(go);
 
+        // While a scene builder runs, messages wait until the whole scene is made (as when Unity loads a scene).
+        internal static int s_Loading;
+        // Prefabs the host makes (Host.CreatePrefab) live in no scene and get no messages.
+        internal const int AssetScene = -1;
+        internal static bool IsAsset(GameObject go) => go.transform.root.gameObject.m_Scene == AssetScene;
+        static bool Live(GameObject go) => s_Loading == 0 && !IsAsset(go);
+
         // ---- messages ----
         static MethodInfo FindMessage(Type type, string message)
         {
@@ -35,16 +44,16 @@ namespace UnityEngine
 
         internal static bool HasMessage(Object target, string message) => FindMessage(target.GetType(), message) != null;
 
-        internal static void SendMessage(Object target, string message)
+        internal static object SendMessage(Object target, string message)
         {
             var m = FindMessage(target.GetType(), message);
-            if (m == null) return;
-            try { m.Invoke(target, null); }
-            catch (TargetInvocationException e) { Debug.LogException(e.InnerException ?? e, target); }
+            if (m == null) return null;
+            try { return m.Invoke(target, null); }
+            catch (TargetInvocationException e) { Debug.LogException(e.InnerException ?? e, target); return null; }
         }
 
         // ---- components ----
-        internal static Component AddComponentInternal(GameObject go, Type type, bool sendMessages)
+        internal static Component AddComponentInternal(GameObject go, Type type, bool sendMessages, bool addRequired = true)
         {
             if (type == null || !typeof(Component).IsAssignableFrom(type) || type.IsAbstract)
             {
@@ -72,13 +81,19 @@ namespace UnityEngine
                 go.m_Transform = t;
                 return t;
             }
+            // [RequireComponent] adds what the component needs first (a RectTransform for UI graphics, ...)
+            if (addRequired)
+                foreach (RequireComponent req in type.GetCustomAttributes(typeof(RequireComponent), true))
+                    foreach (var needed in new[] { req.m_Type0, req.m_Type1, req.m_Type2 })
+                        if (needed != null && !needed.IsAbstract && go.GetComponent(needed) == null)
+                            AddComponentInternal(go, needed, sendMessages);
             var comp = (Component)Activator.CreateInstance(type, true);
             comp.m_GameObject = go;
             go.m_Components.Add(comp);
             if (comp is MonoBehaviour mb)
             {
                 s_Behaviours.Add(mb);
-                if (sendMessages && go.activeInHierarchy) AwakeAndEnable(mb);
+                if (sendMessages && go.activeInHierarchy && Live(go)) AwakeAndEnable(mb);
             }
             return comp;
         }
@@ -108,7 +123,7 @@ namespace UnityEngine
         // Called when go has just become active in the hierarchy: Awake/OnEnable down the tree.
         internal static void Activate(GameObject go)
         {
-            if (!go.m_ActiveSelf || go.m_Destroyed) return;
+            if (!go.m_ActiveSelf || go.m_Destroyed || !Live(go)) return;
             foreach (var c in go.m_Components.ToArray())
                 if (c is MonoBehaviour mb) AwakeAndEnable(mb);
             foreach (var child in go.m_Transform.m_Children.ToArray()) Activate(child.gameObject);
@@ -130,7 +145,7 @@ namespace UnityEngine
 
         internal static void EnabledChanged(Behaviour b)
         {
-            if (!(b is MonoBehaviour mb) || mb.m_GameObject == null || !mb.m_GameObject.activeInHierarchy) return;
+            if (!(b is MonoBehaviour mb) || mb.m_GameObject == null || !mb.m_GameObject.activeInHierarchy || !Live(mb.m_GameObject)) return;
             if (mb.m_Enabled) AwakeAndEnable(mb);
             else Disable(mb);
         }
@@ -189,11 +204,11 @@ namespace UnityEngine
             s_Objects.Remove(go);
         }
 
-        internal static IEnumerable<Object> FindObjects(Type type, bool includeInactive)
+        internal static IEnumerable<Object> FindObjects(Type type, bool includeInactive, bool includeAssets = false)
         {
             foreach (var go in s_Objects.ToArray())
             {
-                if (go.m_Destroyed || (!includeInactive && !go.activeInHierarchy)) continue;
+                if (go.m_Destroyed || (!includeInactive && !go.activeInHierarchy) || (!includeAssets && IsAsset(go))) continue;
                 if (type.IsInstanceOfType(go)) yield return go;
                 foreach (var c in go.m_Components.ToArray())
                     if (!c.m_Destroyed && type.IsInstanceOfType(c)) yield return c;
@@ -314,14 +329,16 @@ namespace UnityEngine
 
         internal static void RunFrame()
         {
-            SceneManagement.SceneManager.ProcessPending();
-            Networking.UnityWebRequest.PollAll();
+            UnityEngine.SceneManagement.SceneManager.ProcessPending();
+            UnityEngine.Networking.UnityWebRequest.PollAll();
             foreach (var mb in s_Behaviours.ToArray())
                 if (Eligible(mb) && !mb.m_Started)
                 {
                     mb.m_Started = true;
-                    SendMessage(mb, "Start");
+                    // IEnumerator Start() runs as a coroutine, as in Unity
+                    if (SendMessage(mb, "Start") is IEnumerator routine) StartCoroutine(mb, routine);
                 }
+            RunFixedUpdates();
             foreach (var mb in s_Behaviours.ToArray())
                 if (Eligible(mb) && mb.m_Started) SendMessage(mb, "Update");
             RunInvokes();
@@ -330,6 +347,25 @@ namespace UnityEngine
                 if (Eligible(mb) && mb.m_Started) SendMessage(mb, "LateUpdate");
             RunCoroutines(true);
             DestroyDue();
+        }
+
+        static float s_FixedAccumulator;
+
+        // FixedUpdate as many times as whole fixed steps fit in the time that passed (at most a third of a second).
+        static void RunFixedUpdates()
+        {
+            s_FixedAccumulator += Math.Min(Time.deltaTime, 1f / 3f);
+            while (Time.fixedDeltaTime > 0f && s_FixedAccumulator >= Time.fixedDeltaTime)
+            {
+                s_FixedAccumulator -= Time.fixedDeltaTime;
+                Time.s_InFixedUpdate = true;
+                try
+                {
+                    foreach (var mb in s_Behaviours.ToArray())
+                        if (Eligible(mb) && mb.m_Started) SendMessage(mb, "FixedUpdate");
+                }
+                finally { Time.s_InFixedUpdate = false; }
+            }
         }
 
         internal static void DestroyDue()
