@@ -64,7 +64,6 @@ namespace NorviRio.Core
 		void ProcessInput(PlayerInputState input, float dt);
 		void OnControlBegin(BasePlayerController controller);
 		void OnControlEnd(BasePlayerController controller);
-		void SetOwner(BasePlayerController owner);
 	}
 
 	/// <summary>

@@ -8,8 +8,6 @@ namespace NorviRio.Core
 		bool IsControllerConnected { get; }
 		float Angle { get; }
 		bool IsFiring { get; }
-		bool IsMoving { get; }
 		PlayerInputState GetInput();
-		void ShowDevice(bool visible = true);
 	}
 }

@@ -6,8 +6,6 @@ namespace NorviRio.Core.Utils
 	public interface IRandom
 	{
 		void SetSeed(uint seed);
-		uint NextUInt();
-		int NextInt();
 		double NextDouble();
 	}
 }
