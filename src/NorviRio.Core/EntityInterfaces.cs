@@ -26,9 +26,8 @@ namespace NorviRio.Core
 	/// <summary>
 	/// An entity with a position and a velocity.
 	/// </summary>
-	public interface IMoveableEntity
+	public interface IMoveableEntity : INetworkedEntity
 	{
-		NetworkEntityID NetworkID { get; }
 		Vector2D Position { get; }
 		Vector2D Velocity { get; }
 	}
@@ -45,16 +44,14 @@ namespace NorviRio.Core
 	/// <summary>
 	/// An entity that can be moved back to a past time for lag compensation, and restored.
 	/// </summary>
-	public interface IRewindableEntity : Neon.Core.GameEngine.IRewindable
+	public interface IRewindableEntity : IRewindable
 	{
-		bool Rewind(double toTime);
-		void Restore();
 	}
 
 	/// <summary>
 	/// An entity a player controls with input.
 	/// </summary>
-	public interface IPlayableEntity : ILogicalEntity, IMoveableEntity, IRewindableEntity, IOwnableEntity, INetworkedEntity
+	public interface IPlayableEntity : ILogicalEntity, IMoveableEntity, IRewindableEntity, IOwnableEntity
 	{
 		float Angle { get; }
 		bool DisableRewinding { get; set; }
