@@ -1,7 +1,6 @@
 using SBM.DependencyInjection;
 using SBM.DependencyInjection.Containers;
 using Source.Core.ZalbenexClientService;
-using Player = NorviRio.Core.NeonBattlePlayer;
 
 namespace Source.Game.Objects.Robots.Client
 {

@@ -11,7 +11,7 @@ using SBM.Tickers;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using Spinner = Source.Core.Util.Spinner;
+using Spinner = Source.Game.UI.Spinner;
 
 namespace Source.Game.UI.Menus.Leaderboard
 {
