@@ -7,12 +7,7 @@ namespace Source.Core.ZalbenexClientService
 	/// </summary>
 	public interface IZalbenexLoopbackService
 	{
-		string ListenAddress { get; }
-		int ListenPort { get; }
-
 		void Start();
-		void Start(string addressv4, string addressv6, int port);
-		void Stop();
 
 		byte[] GetConnectToken(int roomID = -1);
 		byte[] GetConnectToken(string addressv4, string addressv6, int port, int timeout = 10, int roomID = -1);
