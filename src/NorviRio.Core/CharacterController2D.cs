@@ -13,6 +13,8 @@ namespace NorviRio.Core
 		/// <summary>Normals whose Y exceeds this count as ground (below minus this: ceiling).</summary>
 		private const float GroundNormalY = 0.1f;
 		private const int MaxIterations = 4;
+		/// <summary>Characters collide with every layer of the world.</summary>
+		private const int Mask = ~0;
 
 		private readonly ICircleSweepTest _world;
 
@@ -27,9 +29,6 @@ namespace NorviRio.Core
 
 		/// <summary>Radius of the circle.</summary>
 		public float Radius { get; set; }
-
-		/// <summary>Collision mask used when sweeping the world.</summary>
-		public int Mask { get; set; } = ~0;
 
 		/// <summary>The displacement the last move actually applied.</summary>
 		public Vector2D Velocity { get; private set; }

@@ -128,11 +128,9 @@ namespace Game.Tests
         }
 
         // A room of the game server as ZalbenexServer.CreateRoom sets it up: quick play (FFA) on map 1,
-        // whose arena file is the small scene.
+        // whose arena file (shipped with the application) is the small scene.
         private static ZalbenexRoom CreateRoom(IDataService data, SceneInfo scene)
         {
-            string shipped = Path.Combine(Path.GetTempPath(), "NorviRioSimTests", Guid.NewGuid().ToString("N"));
-            Host.ResourcesFolder = shipped;
             Map map = data.GetMap(1);
             string arenaFile = Path.Combine(Application.streamingAssetsPath, "Arena", map.Asset + ".dat");
             Directory.CreateDirectory(Path.GetDirectoryName(arenaFile));
