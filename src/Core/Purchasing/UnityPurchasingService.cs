@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Source.Core.WebServices;
 using Source.Core.WebServices.Responses;
-using Source.Core.WebServices.Responses.Socket;
 using Source.Core.WebServices.Responses.Store;
 using Source.Core.WebServices.Responses.User;
 using Source.Core.Caches;

@@ -6,7 +6,6 @@ using Source.Core.Scenes;
 using Source.Core.Sessions;
 using Source.Core.Util;
 using Source.Core.WebServices.Data;
-using Source.Core.WebServices.Profile;
 using Source.Game.Arena;
 using Source.Game.Data;
 using Source.Game.InputDevices;

@@ -1,6 +1,5 @@
 using Source.Core.Testing;
 using Source.Core.WebServices.Data;
-using Source.Core.WebServices.Requests.User;
 
 namespace Source.Game.UI.Menus
 {
