@@ -1,3 +1,4 @@
+using Source.Core.WebServices;
 using Source.Core.WebServices.Data;
 using Source.Core.WebServices.Responses;
 using Source.Core.Caches;
