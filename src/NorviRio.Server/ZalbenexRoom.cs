@@ -140,6 +140,12 @@ namespace NorviRio.Server
 			BasePlayerController player = GetPlayer(client);
 			if (player != null)
 				RemovePlayer(client, player);
+			if (GameServer == null)
+				return;
+			if (MarkForDelete && Clients.Count == 0)
+				GameServer.ShutdownRoom(this);
+			else if (!_game.IsCustom)
+				GameServer.ScaleRooms(_game.Playlist);
 		}
 
 		/// <summary>
@@ -194,8 +200,40 @@ namespace NorviRio.Server
 
 		private void OnGameStateChanged(GameState oldState, GameState newState)
 		{
-			if (GameServer != null)
-				GameServer.UpdateRoom(this, newState);
+			if (GameServer == null)
+				return;
+			GameServer.UpdateRoom(this, newState);
+			if (newState != GameState.GameOver)
+				return;
+			if (MarkForDelete)
+				GameServer.MergeRoom(this);
+			else if (GameServer.Authenticated)
+				GameServer.RefreshUserData(this, OnUserDataRefreshed);
+		}
+
+		/// <summary>
+		/// After a round the platform's view of the users (directives, loadouts) is taken over by their players.
+		/// </summary>
+		private void OnUserDataRefreshed(bool success)
+		{
+			if (!success || IsDestroyed)
+				return;
+			foreach (var pair in _players)
+			{
+				ServerUser user = GameServer.GetUserData(pair.Key);
+				if (user == null || user.Data == null)
+					continue;
+				pair.Value.InitDirectives(user.Data);
+				pair.Value.Loadouts.Clear();
+				AddLoadouts(pair.Value, user.Data.Loadout);
+				SendLoadouts(pair.Value);
+			}
+		}
+
+		protected override void OnClientAdded(IServerClient client)
+		{
+			if (GameServer != null && !_game.IsCustom)
+				GameServer.ScaleRooms(_game.Playlist);
 		}
 
 		private void OnJoinRequest(IServerClient sender, DataReader reader)
