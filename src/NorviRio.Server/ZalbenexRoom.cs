@@ -7,6 +7,8 @@ using NorviRio.Core;
 using SBM.Logging;
 using Source.Core.StorageServices;
 using Source.Core.WebServices;
+using Source.Core.WebServices.Data;
+using Source.Core.WebServices.Payloads.Server;
 
 namespace NorviRio.Server
 {
@@ -138,6 +140,12 @@ namespace NorviRio.Server
 			BasePlayerController player = GetPlayer(client);
 			if (player != null)
 				RemovePlayer(client, player);
+			if (GameServer == null)
+				return;
+			if (MarkForDelete && Clients.Count == 0)
+				GameServer.ShutdownRoom(this);
+			else if (!_game.IsCustom)
+				GameServer.ScaleRooms(_game.Playlist);
 		}
 
 		/// <summary>
@@ -192,8 +200,40 @@ namespace NorviRio.Server
 
 		private void OnGameStateChanged(GameState oldState, GameState newState)
 		{
-			if (GameServer != null)
-				GameServer.UpdateRoom(this, newState);
+			if (GameServer == null)
+				return;
+			GameServer.UpdateRoom(this, newState);
+			if (newState != GameState.GameOver)
+				return;
+			if (MarkForDelete)
+				GameServer.MergeRoom(this);
+			else if (GameServer.Authenticated)
+				GameServer.RefreshUserData(this, OnUserDataRefreshed);
+		}
+
+		/// <summary>
+		/// After a round the platform's view of the users (directives, loadouts) is taken over by their players.
+		/// </summary>
+		private void OnUserDataRefreshed(bool success)
+		{
+			if (!success || IsDestroyed)
+				return;
+			foreach (var pair in _players)
+			{
+				ServerUser user = GameServer.GetUserData(pair.Key);
+				if (user == null || user.Data == null)
+					continue;
+				pair.Value.InitDirectives(user.Data);
+				pair.Value.Loadouts.Clear();
+				AddLoadouts(pair.Value, user.Data.Loadout);
+				SendLoadouts(pair.Value);
+			}
+		}
+
+		protected override void OnClientAdded(IServerClient client)
+		{
+			if (GameServer != null && !_game.IsCustom)
+				GameServer.ScaleRooms(_game.Playlist);
 		}
 
 		private void OnJoinRequest(IServerClient sender, DataReader reader)
@@ -234,12 +274,67 @@ namespace NorviRio.Server
 			string name = user != null && user.Data != null ? user.Data.Alias : "Player " + client.ClientID;
 
 			var template = _game.Engine.EntityTable.FindByName<BasePlayerController>(PlayerTemplate);
-			BasePlayerController player = _game.CreatePlayer(template, name, 0, userID, preferredTeam, client);
+			int avatarID = user != null && user.Data != null ? user.Data.AvatarID : 0;
+			BasePlayerController player = _game.CreatePlayer(template, name, avatarID, userID, preferredTeam, client);
 			if (user != null && user.Data != null)
+			{
 				player.InitDirectives(user.Data);
+				AddLoadouts(player, user.Data.Loadout);
+			}
 			_game.Spawn(player);
 			_players[client] = player;
+			SendLoadouts(player);
 			return player;
+		}
+
+		/// <summary>
+		/// The player's loadouts: the user's own, or random weapons when the server randomizes them.
+		/// </summary>
+		private void AddLoadouts(BasePlayerController player, List<UserLoadoutData> loadouts)
+		{
+			if (loadouts == null)
+				return;
+			IDataService data = _game.GameData;
+			foreach (UserLoadoutData loadout in loadouts)
+			{
+				Weapon primary = data.GetWeapon(loadout.PrimaryID);
+				Weapon secondary = data.GetWeapon(loadout.SecondaryID);
+				if (RandomizeLoadouts)
+				{
+					primary = RandomWeapon(data, true) ?? primary;
+					secondary = RandomWeapon(data, false) ?? secondary;
+				}
+				if (primary != null && secondary != null)
+					player.Loadouts.Add(new LoadoutInfo(primary, secondary));
+			}
+		}
+
+		private Weapon RandomWeapon(IDataService data, bool primary)
+		{
+			var candidates = new List<Weapon>();
+			foreach (Weapon weapon in data.Weapons)
+			{
+				if (weapon.WeaponType != null && weapon.WeaponType.IsPrimary == primary)
+					candidates.Add(weapon);
+			}
+			return candidates.Count == 0 ? null : candidates[_game.RNG.Next(candidates.Count)];
+		}
+
+		/// <summary>
+		/// Tells every client a player's loadouts (primary and secondary weapon of each).
+		/// </summary>
+		private void SendLoadouts(BasePlayerController player)
+		{
+			var writer = BeginMessage(MsgType.MsgPlayerLoadout);
+			writer.WriteUInt16(1);
+			writer.WriteUInt16(player.PlayerID);
+			writer.WriteVarInt16((short)player.Loadouts.Count);
+			foreach (LoadoutInfo loadout in player.Loadouts)
+			{
+				writer.WriteInt32(loadout.PrimaryWeapon.ID);
+				writer.WriteInt32(loadout.SecondaryWeapon.ID);
+			}
+			EndMessage(writer, QoSChannel.Reliable);
 		}
 
 		private void RemovePlayer(IServerClient client, BasePlayerController player)
