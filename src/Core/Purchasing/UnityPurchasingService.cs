@@ -5,8 +5,6 @@ using Source.Core.WebServices.Responses;
 using Source.Core.WebServices.Responses.Store;
 using Source.Core.WebServices.Responses.User;
 using Source.Core.Caches;
-using Source.Core.Play;
-using Source.Core.Utility;
 using SBM.Logging;
 using UnityEngine;
 

@@ -5,7 +5,6 @@ using SBM.DependencyInjection;
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Source.Core.Layer;
 using UnityEngine;
 using UnityEngine.EventSystems;
 

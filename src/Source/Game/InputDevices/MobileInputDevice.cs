@@ -324,6 +324,11 @@ namespace Source.Game.InputDevices
             }
         }
 
+        protected override void TickImplementation()
+        {
+            // Touch input arrives through the joystick events, and the auto-aim runs in LateTick: nothing to poll
+        }
+
         public override void ShowDevice(bool visible = true)
         {
             _moveJoystick.EnableJoystick(visible);

@@ -2,8 +2,6 @@ using SBM.DependencyInjection;
 using SBM.DependencyInjection.Signals;
 using SBM.Logging;
 using Source.Core.Connectivity;
-using Source.Core.ConsoleSystem.Core;
-using Source.Core.ConsoleSystem.Types;
 using Source.Core.NeonService;
 using Source.Game.Cameras;
 using Source.Game.Objects.Pawns.Client;

@@ -7,8 +7,6 @@ using SBM.Utility;
 using Source.Core.WebServices;
 using Source.Core.WebServices.Data;
 using Source.Game.Data;
-using Source.Game.Movement.Data;
-using Source.Game.Objects.Pawns.Common.Events;
 using Source.Game.Objects.Pawns.View;
 using TMPro;
 using UnityEngine;

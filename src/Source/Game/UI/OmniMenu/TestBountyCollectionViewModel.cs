@@ -8,7 +8,6 @@ using Source.Core.WebServices.Data;
 using Source.Core.WebServices.Payloads.Server;
 using Source.Core.WebServices.Responses;
 using Source.Core.WebServices.Responses.User;
-using Source.Game.Gameplay.InGame.View.WorldSpace;
 using System;
 using System.Linq;
 using UnityEngine;

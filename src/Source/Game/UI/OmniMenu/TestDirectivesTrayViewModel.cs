@@ -14,7 +14,6 @@ using System.Collections.Generic;
 using Source.Game.UI.OtherMenus;
 using Source.Game.UI.Login;
 using Source.Core.WebServices.Payloads;
-using Source.Core.Timing;
 using UnityEngine;
 using System;
 

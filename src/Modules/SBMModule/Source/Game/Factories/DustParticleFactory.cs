@@ -1,5 +1,4 @@
 using Source.Core.ZalbenexClientService;
-using Source.Game.PlayerServices;
 using SBM.DependencyInjection.Factories;
 using Source.Game.VisualEffects;
 using UnityEngine;

@@ -1,12 +1,8 @@
 using SBM.DependencyInjection.Containers;
 using Source.Core.ZalbenexClientService;
-using Source.Game.Controller.Common;
-using Source.Game.Controller.Common.Local;
-using Source.Game.Controller.Common.Replicated;
 using Source.Game.Gameplay;
 using Source.Game.Objects.Pawns.View;
 using Source.Game.Weapons;
-using Source.Game.Weapons.Projectiles;
 
 namespace Source.Game.Objects.Pawns.Client
 {

@@ -1,12 +1,10 @@
 using NorviRio.Core;
 using Source.Core.ZalbenexClientService;
 using Source.Core.Audio;
-using Source.Core.ModeTypes;
 using Source.Core.Scenes;
-using Source.Core.Sessions;
 using Source.Core.Util;
 using Source.Core.WebServices.Data;
-using Source.Game.Arena;
+using Source.Game.Arenas;
 using Source.Game.Data;
 using Source.Game.InputDevices;
 using SBM;

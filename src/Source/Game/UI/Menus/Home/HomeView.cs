@@ -6,7 +6,6 @@ using Source.Core.Caches;
 using Source.Core.Overlays;
 using Source.Core.ResourceServices;
 using Source.Core.Scenes;
-using Source.Core.UI;
 using Source.Core.WebServices;
 using Source.Core.WebServices.Data;
 using Source.Game.Data;

@@ -1,7 +1,6 @@
 using SBM;
 using SBM.DependencyInjection;
 using SBM.Tickers;
-using Source.Core.Timer;
 using Source.Game.Objects;
 using Source.Game.Objects.Pawns.View;
 using Source.Game.UI.Chat;

@@ -5,7 +5,6 @@ using System;
 using System.Collections.Generic;
 using Source.Core.Audio;
 using Source.Game.UI.Menus.CustomGames;
-using Source.Player;
 using UnityEngine;
 
 namespace Source.Game.UI.Menus.Settings

@@ -1,7 +1,6 @@
 using SBM;
 using UnityEngine;
 using Source.Core.UI;
-using Source.Core.Cameras;
 using Source.Core.Scenes;
 using Source.Game.UI.Menus.CustomGames;
 using Source.Game.UI.Menus.MainMenu;

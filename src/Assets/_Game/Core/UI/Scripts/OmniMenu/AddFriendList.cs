@@ -12,7 +12,6 @@ using Source.Core.WebServices.Responses.Friend;
 using System;
 using Source.Core.WebServices.Responses;
 using Source.Game.UI.Menus;
-using Source.Game.UI.Social;
 using Source.Game.UI.OtherMenus;
 
 namespace Source.Game.UI.OmniMenu

@@ -2,7 +2,6 @@ using NorviRio.Core;
 using SBM.DependencyInjection;
 using SBM.DependencyInjection.Installers;
 using Source.Core.ZalbenexClientService;
-using Source.Game.PlatformConfig;
 using Source.Game.UI.Menus.Settings;
 using UnityEngine;
 
@@ -21,15 +20,18 @@ namespace Source.Game.InputDevices
             container.Bind<IInputService>().AsSingle<InputService>().NonLazy();
             container.Bind<InputDeviceSignals>().AsSingle<InputDeviceSignals>();
             
-            bool isMobile = false;
+            bool isMobile = Application.isMobilePlatform;
             
             if (isMobile == true)
             {
+                container.Bind<IInputDevice>().AsSingle<MobileInputDevice>()
+                    .WithArguments(playerInputState, _left, _right, _virtualController)
+                    .NonLazy();
             }
             else
             {
-                container.Bind<IInputDevice>().AsSingle<MobileInputDevice>()
-                    .WithArguments(playerInputState, _left, _right, _virtualController)
+                container.Bind<IInputDevice>().AsSingle<DesktopInputDevice>()
+                    .WithArguments(playerInputState, _reticle)
                     .NonLazy();
             }
 

@@ -1,7 +1,6 @@
 using System;
 using SBM.Tickers;
 using Source.Core.Audio;
-using Source.Core.MeshGeneration;
 using Source.Core.Util;
 using Source.Core.WebServices;
 using Source.Core.WebServices.Data;

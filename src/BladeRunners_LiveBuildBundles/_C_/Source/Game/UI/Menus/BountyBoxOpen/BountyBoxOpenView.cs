@@ -1,5 +1,4 @@
 using System;
-using Source.Core.UI;
 using Source.Core.WebServices;
 using Source.Core.WebServices.Data;
 using UnityEngine;

@@ -3,7 +3,6 @@ using Source.Core.WebServices;
 using Source.Core.WebServices.Data;
 using UnityEngine;
 using Source.Game.Atlases;
-using Source.Core.UI;
 using TMPro;
 using SBM;
 

@@ -1,5 +1,4 @@
 using Source.Core.ZalbenexClientService;
-using Source.Game.Audio;
 using SBM.DependencyInjection;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,6 +1,5 @@
 using System;
 using NorviRio.Core;
-using NorviRio.Core.Layers;
 using Source.Core.ZalbenexClientService;
 using Source.Core.NeonService;
 using Source.Core.Scenes;

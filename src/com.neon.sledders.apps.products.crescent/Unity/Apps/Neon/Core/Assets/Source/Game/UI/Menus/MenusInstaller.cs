@@ -1,7 +1,5 @@
 using Source.Core.Audio;
-using Source.Core.Presenters;
 using Source.Game.Atlases;
-using Source.Game.Manager;
 using Source.Game.UI;
 using Source.Game.UI.Menus;
 using Source.Game.UI.Menus.Armory;
@@ -11,7 +9,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.U2D;
 using UnityEngine.UI;
-using Source.Game.Challenges.Data;
 using SBM.DependencyInjection.Installers;
 using SBM.DependencyInjection.Containers;
 using Source.Game.UI.Signals;

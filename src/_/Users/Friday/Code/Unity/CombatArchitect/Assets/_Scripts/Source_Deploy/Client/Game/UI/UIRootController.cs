@@ -1,4 +1,3 @@
-using Source.Game.Managers;
 using UnityEngine;
 
 namespace Source.Game.UI {
