@@ -25,7 +25,6 @@ namespace Source.Game.UI.PhotoStudio
 
         }
 
-        [HideInInspector]
         public PhotoSettingsData PhotoSettings { get => _settings; }
         public RenderTexture RenderTexture { get => _renderTexture; }
         public Texture2D Texture2D
