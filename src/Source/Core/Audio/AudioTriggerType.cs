@@ -1,0 +1,10 @@
+namespace Source.Core.Audio
+{
+	public enum AudioTriggerType
+	{
+		OnAwake,
+		OnEnable,
+		OnDisable,
+		OnDestory
+	}
+}
