@@ -3,9 +3,10 @@ using SBM.DependencyInjection.Signals;
 namespace Source.Core.GenericSignals
 {
     /// <summary>
-    /// Fired with the new target frame rate when the player changes it in the settings
+    /// Fired with the frame rate the player picked in the gameplay settings.
     /// </summary>
     public sealed class FrameRateChangedSignal : Signal<float>
     {
+
     }
 }

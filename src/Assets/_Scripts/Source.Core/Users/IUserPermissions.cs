@@ -1,9 +1,10 @@
 namespace Source.Core.Users
 {
     /// <summary>
-    /// Set of permissions granted to a user, consulted by <see cref="IUser.CanPerform"/>
+    /// The set of actions a user is allowed to perform
     /// </summary>
     public interface IUserPermissions
     {
+
     }
 }

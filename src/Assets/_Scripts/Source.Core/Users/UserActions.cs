@@ -3,7 +3,7 @@ using System;
 namespace Source.Core.Users
 {
     /// <summary>
-    /// Bitmask of the actions a user may perform
+    /// Bitmask of the actions a user can be asked to perform (see IUser.CanPerform)
     /// </summary>
     [Flags]
     public enum UserActions
