@@ -886,7 +886,7 @@ namespace Source.Core.ZalbenexClientService
 
         private void OnPredictedProjectileCreated(ProjectileEntity projectile)
         {
-            var facade = ((_neonService as NeonService) as NeonService).SpawnFakeProjectile(projectile);
+            var facade = (_neonService as Source.Core.NeonService.NeonService).SpawnFakeProjectile(projectile);
             _predictedProjectileFacades.Add(projectile.ShotSequence, facade);
 
             PredictedProjectileSpawnedSignal.Fire(projectile);

@@ -7,11 +7,11 @@ namespace Source.Game.UI.PhotoStudio
     {
         [Header("Subject Data")]
         [SerializeField]
-        private SBMOrientation _subjectOrientation;
+        private SYBEVANOrientation _subjectOrientation;
 
         [Header("Camera Data")]
         [SerializeField]
-        private SBMOrientation _cameraOrientation;
+        private SYBEVANOrientation _cameraOrientation;
 
         [SerializeField]
         private RenderTextureFormat _format;
@@ -38,10 +38,10 @@ namespace Source.Game.UI.PhotoStudio
         [SerializeField]
         private int _depth = 16;
 
-        public SBMOrientation SubjectOrientation { get => _subjectOrientation; set => _subjectOrientation = value; }
+        public SYBEVANOrientation SubjectOrientation { get => _subjectOrientation; set => _subjectOrientation = value; }
         public Vector3 Scale { get => _scale; set => _scale = value; }
 
-        public SBMOrientation CameraOrientation { get => _cameraOrientation; set => _cameraOrientation = value; }
+        public SYBEVANOrientation CameraOrientation { get => _cameraOrientation; set => _cameraOrientation = value; }
         public float FieldOfView { get => _fieldOfView; set => _fieldOfView = value; }
         public float NearClipPlane { get => _nearClipPlane; set => _nearClipPlane = value; }
         public float FarClipPlane { get => _farClipPlane; set => _farClipPlane = value; }

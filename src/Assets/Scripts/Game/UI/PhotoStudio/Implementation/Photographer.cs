@@ -219,7 +219,7 @@ namespace Source.Game.UI.PhotoStudio
 
             Transform subjectTransform = _subject.transform;
 
-            _settings.SubjectOrientation = new SBMOrientation
+            _settings.SubjectOrientation = new SYBEVANOrientation
             {
                 Position = subjectTransform.position,
                 Rotation = subjectTransform.rotation
@@ -229,7 +229,7 @@ namespace Source.Game.UI.PhotoStudio
 
             Transform cameraTransform = _camera.transform;
 
-            _settings.CameraOrientation = new SBMOrientation
+            _settings.CameraOrientation = new SYBEVANOrientation
             {
                 Position = cameraTransform.position,
                 Rotation = cameraTransform.rotation

@@ -1,6 +1,5 @@
 using SBM.DependencyInjection;
 using SBM.Logging;
-using Source.Core.Utilities;
 using Source.Core.AssetBundleServices;
 using System;
 using System.Collections;

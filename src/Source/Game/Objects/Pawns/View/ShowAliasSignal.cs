@@ -1,6 +1,6 @@
 using SBM.DependencyInjection.Signals;
 
-namespace Source.Game.Objects.Pickups
+namespace Source.Game.Objects.Pawns.View
 {
     /// <summary>
     /// A signal for visual effects to set alpha of all pink elements.
