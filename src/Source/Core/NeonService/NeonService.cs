@@ -20,11 +20,6 @@ using Source.Core.WebServices.Responses.Game;
 using Source.Game.Objects.GameMode;
 using Source.Game.Objects.Projectiles;
 using Source.Game.Signals;
-using Source.Input.Mapping;
-using Source.MainMenu.Data.PS4;
-using Source.MainMenu.Scripts.MenuScreen;
-using Source.MainMenu.VR.Data;
-using Source.MatchServices.MatchAPI;
 using UnityEngine;
 
 namespace Source.Core.NeonService

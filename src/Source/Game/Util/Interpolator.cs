@@ -1,4 +1,3 @@
-using Source.Game.Network;
 using SBM;
 using UnityEngine;
 

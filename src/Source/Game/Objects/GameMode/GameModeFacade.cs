@@ -9,8 +9,6 @@ using SBM.Logging;
 using System;
 using Neon.Core.IO;
 using NeonUnityClient;
-using NorviRio.Data.NetStates;
-using Source.Core.Timer;
 using Source.Game.Factories;
 using UnityEngine;
 

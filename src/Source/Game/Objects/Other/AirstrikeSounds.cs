@@ -4,7 +4,6 @@ using SBM;
 using SBM.DependencyInjection;
 using Source.Core.ZalbenexClientService;
 using Source.Core.Audio;
-using Source.Core.Configurations;
 using Source.Core.GenericSignals;
 using Source.Game.Factories;
 using UnityEngine;

@@ -2,9 +2,7 @@ using UnityEngine;
 
 using SBM.DependencyInjection;
 
-using Source.Core.ObjectPooling;
 using Source.Core.WebServices;
-using Source.Game.UI.Menus.Transition;
 using Source.Game.UI.Signals;
 using Source.Game.UI.Overlay;
 using Source.Core.Settings;

@@ -1,4 +1,3 @@
-using Source.Core.Enums;
 using Source.Core.Util;
 using NorviRio.Core;
 using SBM;

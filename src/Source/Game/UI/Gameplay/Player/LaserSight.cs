@@ -1,5 +1,3 @@
-using Source.Game.Physics;
-using Source.Core.Enums;
 using Source.Core.Util;
 using NorviRio.Core;
 using System.Runtime.CompilerServices;

@@ -1,7 +1,5 @@
 using Source.Core.Tweens;
 using Source.Core.Util;
-using Source.Game.Physics;
-using Source.Core.Enums;
 using NorviRio.Core;
 using System;
 using SBM;

@@ -1,7 +1,5 @@
 using SBM;
-using Source.Game.Manager;
 using Source.Game.UI.Menus.Armory;
-using Source.Game.World.Weapons;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
