@@ -65,6 +65,8 @@ namespace Source.Core.WebServices
 
         void EditBadge(int badgeID, ResponseHandler<EditBadgeResponse> onEditBadge);
 
+        void EditAlias(string alias, ResponseHandler<UserEditAliasResponse> onEditAlias);
+
         void UnlockBounty(int slotID, ResponseHandler<UnlockBountyResponse> onUnlockBountyComplete);
 
         void CollectBounty(int slotID, ResponseHandler<UnlockBountyResponse> onCollectBountyComplete);

@@ -1,4 +1,3 @@
-using Source.Game.UI.EdgeIndicator;
 
 using UnityEngine;
 

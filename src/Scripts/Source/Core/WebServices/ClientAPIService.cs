@@ -326,6 +326,16 @@ namespace Source.Core.WebServices
 			_apiService.Post<EditBadgePayload, EditBadgeResponse>("/user/edit/badge", payload, onEditBadge, WebRequestTimeout * 1000);
 		}
 
+		public void EditAlias(string alias, ResponseHandler<UserEditAliasResponse> onEditAlias)
+		{
+			var payload = new EditAliasPayload();
+			payload.Data = new EditData();
+			payload.Data.Alias = alias;
+			payload.Auth = _authenticationPayload;
+
+			_apiService.Post<EditAliasPayload, UserEditAliasResponse>("/user/edit/alias", payload, onEditAlias, WebRequestTimeout * 1000);
+		}
+
 		public void UnlockBounty(int slotID, ResponseHandler<UnlockBountyResponse> onUnlockBountyComplete)
 		{
 			var payload = new UnlockBountyPayload();

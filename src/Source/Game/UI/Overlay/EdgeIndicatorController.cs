@@ -12,7 +12,6 @@ using Source.Core.NeonService;
 using Source.Core.ResourceServices;
 using Source.Core.Util;
 using Source.Game.Cameras;
-using Source.Game.UI.EdgeIndicator;
 
 namespace Source.Game.UI.Overlay
 {
