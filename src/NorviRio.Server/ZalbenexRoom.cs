@@ -151,7 +151,7 @@ namespace NorviRio.Server
 		/// <summary>
 		/// What a client reads when it enters the room (room, config, tickrate, pickups, code, custom flags, capacity).
 		/// </summary>
-		public void WriteJoinPayload(IServerClient client, DataWriter writer)
+		public override void WriteJoinPayload(IServerClient client, DataWriter writer)
 		{
 			var playlist = _game.Playlist;
 			writer.WriteInt32(RoomID);

@@ -81,7 +81,7 @@ namespace NetcodeIO.NET
         }
     }
 
-    /// <summary>A connect token read back by a server that holds the private key.</summary>
+    /// <summary>A connect token read back by a server that holds the private key (or its public part by a client).</summary>
     public class ConnectToken
     {
         internal static readonly byte[] Version = Encoding.ASCII.GetBytes("NETCODE 1.02\0");
@@ -139,6 +139,43 @@ namespace NetcodeIO.NET
             result = t;
             return true;
         }
+
+        /// <summary>Reads the public part of a token, as a client does: times, timeout, server addresses, keys.</summary>
+        public static bool TryReadPublic(byte[] token, out ConnectToken result)
+        {
+            result = null;
+            if (token == null || token.Length != TokenFactory.ConnectTokenBytes)
+                return false;
+            var t = new ConnectToken();
+            using (var r = ByteArrayReaderWriter.Get(token))
+            {
+                byte[] version = r.ReadBytes(Version.Length);
+                for (int i = 0; i < Version.Length; ++i)
+                    if (version[i] != Version[i])
+                        return false;
+                t.ProtocolID = r.ReadUInt64();
+                t.CreateTimestamp = r.ReadUInt64();
+                t.ExpireTimestamp = r.ReadUInt64();
+                t.Sequence = r.ReadUInt64();
+                r.ReadBytes(TokenFactory.PrivateBytes);
+                t.TimeoutSeconds = r.ReadInt32();
+                try
+                {
+                    t.ServerAddresses = ReadAddresses(r);
+                }
+                catch (FormatException)
+                {
+                    return false;
+                }
+                t.ClientToServerKey = r.ReadBytes(TokenFactory.KeyBytes);
+                t.ServerToClientKey = r.ReadBytes(TokenFactory.KeyBytes);
+            }
+            result = t;
+            return true;
+        }
+
+        /// <summary>True once the token's expiry time has passed.</summary>
+        public bool IsExpired => ExpireTimestamp != ulong.MaxValue && ExpireTimestamp < (ulong)DateTimeOffset.UtcNow.ToUnixTimeSeconds();
 
         internal static void WriteAddresses(ByteArrayReaderWriter w, IPEndPoint[] addresses)
         {

@@ -1,7 +1,9 @@
 // Stand-in for the Neon engine's client side (Neon.Core.Client): ConnectionStatus (netcode.io's client
-// states), the message handler delegate, IGameClient (what the simulation sees) and GameClient. The
-// in-process transport behind Connect() is a later issue; listeners, events, entities and the message
-// queues are here.
+// states), the message handler delegate, IGameClient (what the simulation sees) and GameClient, which
+// connects over the in-process network (LocalNetwork) to the first server of its connect token that
+// listens. What the server sends waits in a queue until PumpMessageQueue, on the caller's thread: the
+// connection events, the room's join payload, messages to their listeners, and entities created from
+// their spawn id's template (EntityTable) and updated from snapshots.
 using System;
 using System.Collections.Generic;
 using Neon.Core.Entities;
@@ -9,6 +11,7 @@ using Neon.Core.GameEngine;
 using Neon.Core.IO;
 using Neon.Core.Utils;
 using Neon.Logging;
+using NetcodeIO.NET;
 
 namespace Neon.Core.Client
 {
@@ -43,10 +46,17 @@ namespace Neon.Core.Client
 
     public class GameClient : IGameClient
     {
+        /// <summary>Seconds NetworkTime may drift from the server's snapshot time before it is set to it.</summary>
+        private const double MaxClockDrift = 0.25;
+
         private readonly Dictionary<ushort, GameClientMessageHandler> _listeners = new Dictionary<ushort, GameClientMessageHandler>();
         private readonly Dictionary<DataWriter, (ushort, ByteBuffer)> _open = new Dictionary<DataWriter, (ushort, ByteBuffer)>();
-        private readonly Queue<(ushort, byte[])> _incoming = new Queue<(ushort, byte[])>();
+        private readonly Queue<Packet> _incoming = new Queue<Packet>();
         private readonly List<INetworkedEntity> _entities = new List<INetworkedEntity>();
+        private readonly Dictionary<uint, ISerializable> _lastStates = new Dictionary<uint, ISerializable>();
+        private LocalConnection _connection;
+        private bool _inRoom;
+        private double _serverTime;
 
         public GameClient(bool isMatchmakingClient) : this(isMatchmakingClient, null) { }
 
@@ -60,6 +70,7 @@ namespace Neon.Core.Client
         public ILog Logger { get; }
 
         public ConnectionStatus Status { get; protected set; } = ConnectionStatus.Disconnected;
+        /// <summary>Round-trip time in milliseconds (0 in-process).</summary>
         public float RTT { get; protected set; }
         public double NetworkTime { get; set; }
         public bool ProcessSnapshots { get; set; } = true;
@@ -73,9 +84,6 @@ namespace Neon.Core.Client
         /// <summary>The token of the last Connect call.</summary>
         public byte[] ConnectToken { get; private set; }
 
-        /// <summary>Messages ended and not yet taken by the transport.</summary>
-        public Queue<(ushort MessageType, QoSChannel Channel, byte[] Data)> Outgoing { get; } = new Queue<(ushort, QoSChannel, byte[])>();
-
         public event Action OnConnected;
         public event Action<ConnectionStatus, string> OnConnectionFailed;
         public event Action<ConnectionStatus, string> OnDisconnected;
@@ -86,27 +94,62 @@ namespace Neon.Core.Client
         public event Action<INetworkedEntity> OnEntityDespawned;
         public event Action<INetworkedEntity> OnEntitySnapshotReceived;
         public event Action<INetworkedEntity, ISerializable, ISerializable> OnPreSnapshotReceived;
+        // Raised by a transport that resumes dropped connections; the in-process one never drops them
+#pragma warning disable 67
         public event Action OnReconnecting;
         public event Action OnReconnected;
+#pragma warning restore 67
 
+        /// <summary>
+        /// Asks the token's servers, in order, for a connection; OnConnected or OnConnectionFailed
+        /// follows from PumpMessageQueue.
+        /// </summary>
         public virtual void Connect(byte[] connectToken)
         {
             ConnectToken = connectToken ?? throw new ArgumentNullException(nameof(connectToken));
+            if (_connection != null)
+                Disconnect();
+            lock (_incoming)
+                _incoming.Clear();
+
+            if (!NetcodeIO.NET.ConnectToken.TryReadPublic(connectToken, out ConnectToken token))
+            {
+                Status = ConnectionStatus.InvalidConnectToken;
+                Queue(new Packet { Kind = PacketKind.ConnectionDenied, Reason = "Invalid connect token" });
+                return;
+            }
+            if (token.IsExpired)
+            {
+                Status = ConnectionStatus.ConnectTokenExpired;
+                Queue(new Packet { Kind = PacketKind.ConnectionDenied, Reason = "Connect token expired" });
+                return;
+            }
             Status = ConnectionStatus.SendingConnectionRequest;
+            _connection = LocalNetwork.Connect(connectToken, token.ServerAddresses, token.TimeoutSeconds);
         }
 
         public virtual void Disconnect()
         {
-            if (Status == ConnectionStatus.Disconnected)
+            if (_connection == null && Status == ConnectionStatus.Disconnected)
                 return;
             bool wasConnected = Status == ConnectionStatus.Connected;
+            if (_connection != null)
+            {
+                _connection.SendToServer(new Packet { Kind = PacketKind.Disconnected, Reason = "Disconnected by client" });
+                _connection.Close();
+                _connection = null;
+            }
+            LeaveRoom();
             Status = ConnectionStatus.Disconnected;
             if (wasConnected)
                 OnDisconnected?.Invoke(ConnectionStatus.Disconnected, "Disconnected by client");
         }
 
-        /// <summary>Re-syncs NetworkTime with the server's clock (the transport sets the offset).</summary>
-        public virtual void UpdateNetworkTime() { }
+        /// <summary>Re-syncs NetworkTime with the server's clock (the time of the last snapshot).</summary>
+        public virtual void UpdateNetworkTime()
+        {
+            NetworkTime = _serverTime + RTT / 2000.0;
+        }
 
         public INetworkedEntity FindEntityByID(NetworkEntityID id)
         {
@@ -151,49 +194,167 @@ namespace Neon.Core.Client
             byte[] data = new byte[open.Item2.Length];
             Buffer.BlockCopy(open.Item2.InternalBuffer, 0, data, 0, data.Length);
             open.Item2.Dispose();
-            lock (Outgoing)
-                Outgoing.Enqueue((open.Item1, channel, data));
+            _connection?.SendToServer(new Packet { Kind = PacketKind.Message, MessageType = open.Item1, Channel = channel, Data = data });
         }
 
-        /// <summary>Queues a message received from the server; PumpMessageQueue hands it out.</summary>
+        /// <summary>Queues a message as if the server had sent it; PumpMessageQueue hands it out.</summary>
         public void QueueIncoming(ushort messageType, byte[] data)
         {
-            lock (_incoming)
-                _incoming.Enqueue((messageType, data));
+            Queue(new Packet { Kind = PacketKind.Message, MessageType = messageType, Data = data });
         }
 
-        /// <summary>Hands every queued message to its listeners, on the caller's thread.</summary>
+        private void Queue(Packet p)
+        {
+            lock (_incoming)
+                _incoming.Enqueue(p);
+        }
+
+        private bool Next(out Packet p)
+        {
+            lock (_incoming)
+            {
+                if (_incoming.TryDequeue(out p))
+                    return true;
+            }
+            LocalConnection c = _connection;
+            return c != null && c.ReceiveOnClient(out p);
+        }
+
+        /// <summary>Handles everything the server sent, in order, on the caller's thread.</summary>
         public virtual void PumpMessageQueue()
         {
-            while (true)
+            while (Next(out Packet p))
+                Handle(p);
+        }
+
+        private void Handle(Packet p)
+        {
+            switch (p.Kind)
             {
-                (ushort, byte[]) msg;
-                lock (_incoming)
-                {
-                    if (_incoming.Count == 0)
-                        return;
-                    msg = _incoming.Dequeue();
-                }
-                if (!_listeners.TryGetValue(msg.Item1, out GameClientMessageHandler h) || h == null)
-                    continue;
-                using (DataReader r = DataReader.Get(msg.Item2, msg.Item2.Length))
-                    h(r);
+                case PacketKind.ConnectionAccepted:
+                    Status = ConnectionStatus.Connected;
+                    OnConnected?.Invoke();
+                    break;
+                case PacketKind.ConnectionDenied:
+                case PacketKind.ConnectionTimedOut:
+                    _connection = null;
+                    if (Status == ConnectionStatus.SendingConnectionRequest)
+                        Status = p.Kind == PacketKind.ConnectionDenied ? ConnectionStatus.ConnectionDenied : ConnectionStatus.ConnectionRequestTimeout;
+                    OnConnectionFailed?.Invoke(Status, p.Reason);
+                    break;
+                case PacketKind.Disconnected:
+                    _connection = null;
+                    LeaveRoom();
+                    Status = ConnectionStatus.Disconnected;
+                    OnDisconnected?.Invoke(ConnectionStatus.Disconnected, p.Reason);
+                    break;
+                case PacketKind.JoinedRoom:
+                    LeaveRoom();
+                    _inRoom = true;
+                    _serverTime = p.Timestamp;
+                    UpdateNetworkTime();
+                    using (DataReader r = DataReader.Get(p.Data, p.Data.Length))
+                        OnJoinedRoom?.Invoke(r.State, r);
+                    break;
+                case PacketKind.LeftRoom:
+                    LeaveRoom();
+                    break;
+                case PacketKind.Spawn:
+                    Spawn(p);
+                    break;
+                case PacketKind.Despawn:
+                    Despawn(FindEntityByID(new NetworkEntityID(p.NetworkID)));
+                    break;
+                case PacketKind.Snapshot:
+                    if (ProcessSnapshots)
+                        ApplySnapshot(p);
+                    break;
+                case PacketKind.Message:
+                    if (_listeners.TryGetValue(p.MessageType, out GameClientMessageHandler h) && h != null)
+                    {
+                        using (DataReader r = DataReader.Get(p.Data, p.Data.Length))
+                            h(r);
+                    }
+                    break;
             }
         }
 
-        // Raisers for the transport (a later issue)
-        protected void RaiseConnected() { Status = ConnectionStatus.Connected; OnConnected?.Invoke(); }
-        protected void RaiseConnectionFailed(ConnectionStatus s, string m) { Status = s; OnConnectionFailed?.Invoke(s, m); }
-        protected void RaiseJoinedRoom(DataReader.ReaderState s, DataReader r) => OnJoinedRoom?.Invoke(s, r);
-        protected void RaiseLeftRoom() => OnLeftRoom?.Invoke();
-        protected void RaiseEntitySpawned(INetworkedEntity e) { _entities.Add(e); OnEntitySpawned?.Invoke(e); OnPostEntitySpawned?.Invoke(e); }
-        protected void RaiseEntityDespawned(INetworkedEntity e) { _entities.Remove(e); OnEntityDespawned?.Invoke(e); }
-        protected void RaiseSnapshot(INetworkedEntity e, ISerializable prev, ISerializable next)
+        private ISerializable ReadState(GameEntity entity, byte[] data)
         {
-            OnPreSnapshotReceived?.Invoke(e, prev, next);
-            OnEntitySnapshotReceived?.Invoke(e);
+            ISerializable state = entity.CreateState();
+            using (DataReader r = DataReader.Get(data, data.Length))
+                state.Deserialize(r);
+            return state;
         }
-        protected void RaiseReconnecting() => OnReconnecting?.Invoke();
-        protected void RaiseReconnected() => OnReconnected?.Invoke();
+
+        /// <summary>
+        /// Creates the entity from its spawn id's template: OnEntitySpawned (the game registers it),
+        /// its full state, then OnPostEntitySpawned.
+        /// </summary>
+        private void Spawn(Packet p)
+        {
+            if (!(EntityTable.FindBySpawnID(p.SpawnID)?.Clone() is GameEntity entity))
+            {
+                Logger?.LogError("No entity template for spawn id {0}", p.SpawnID);
+                return;
+            }
+            entity.NetworkID = new NetworkEntityID(p.NetworkID);
+            entity.SpawnID = p.SpawnID;
+            _entities.Add(entity);
+            OnEntitySpawned?.Invoke(entity);
+            ISerializable state = ReadState(entity, p.Data);
+            entity.ApplyState(state, p.Timestamp);
+            _lastStates[p.NetworkID] = state;
+            entity.OnSpawned();
+            OnPostEntitySpawned?.Invoke(entity);
+        }
+
+        private void Despawn(INetworkedEntity entity)
+        {
+            if (entity == null || !_entities.Remove(entity))
+                return;
+            if (_lastStates.Remove(entity.NetworkID.Value, out ISerializable last))
+                (last as IDisposable)?.Dispose();
+            var ge = entity as GameEntity;
+            if (ge != null && ge.SilenceDestruction)
+            {
+                ge.OnSilentDespawn();
+                return;
+            }
+            ge?.OnDespawn();
+            OnEntityDespawned?.Invoke(entity);
+        }
+
+        private void ApplySnapshot(Packet p)
+        {
+            _serverTime = p.Timestamp;
+            if (Math.Abs(NetworkTime - _serverTime) > MaxClockDrift)
+                UpdateNetworkTime();
+            foreach (EntityStateData s in p.States)
+            {
+                if (!(FindEntityByID(new NetworkEntityID(s.NetworkID)) is GameEntity entity))
+                    continue;
+                ISerializable next = ReadState(entity, s.State);
+                _lastStates.TryGetValue(s.NetworkID, out ISerializable prev);
+                OnPreSnapshotReceived?.Invoke(entity, prev, next);
+                entity.ApplyState(next, p.Timestamp);
+                OnEntitySnapshotReceived?.Invoke(entity);
+                _lastStates[s.NetworkID] = next;
+                if (prev != null && prev != next)
+                    (prev as IDisposable)?.Dispose();
+            }
+        }
+
+        /// <summary>Leaving the room despawns its entities, then OnLeftRoom.</summary>
+        private void LeaveRoom()
+        {
+            if (!_inRoom)
+                return;
+            _inRoom = false;
+            for (int i = _entities.Count - 1; i >= 0; --i)
+                if (i < _entities.Count)
+                    Despawn(_entities[i]);
+            OnLeftRoom?.Invoke();
+        }
     }
 }

@@ -87,6 +87,9 @@ namespace Neon.Core.GameEngine
         /// <summary>Applies a net state received with the given server timestamp.</summary>
         public abstract void ApplyState(ISerializable state, double timestamp);
 
+        /// <summary>An empty net state of the entity's type, for a received one to be read into.</summary>
+        public abstract ISerializable CreateState();
+
         internal void CopyIdentityTo(GameEntity clone)
         {
             clone.Name = Name;
@@ -129,6 +132,8 @@ namespace Neon.Core.GameEngine
         {
             SetEntityState((U)state, timestamp);
         }
+
+        public override ISerializable CreateState() => ObjectPool<U>.Get();
     }
 
     /// <summary>A handle to an entity that resolves to null once the entity has left its engine.</summary>

@@ -1,7 +1,8 @@
 // Stand-in for the Neon engine's Neon.Core.Server.IGameServer / GameServer: accepts netcode.io
 // connections (tokens sealed with the server's private key), asks the game to approve each client,
-// owns the rooms. The in-process transport behind Start() is a later issue; rooms, approval and
-// client bookkeeping are here.
+// owns the rooms. Start() listens on the in-process network (LocalNetwork); each time the network
+// runs, the server takes connection requests (approval, then the connect event that routes the client
+// into a room), reads what its clients sent and runs its rooms.
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -37,6 +38,8 @@ namespace Neon.Core.Server
         private readonly List<IServerClient> _clients = new List<IServerClient>();
         private readonly Dictionary<ushort, string> _messageNames = new Dictionary<ushort, string>();
         private readonly ReadOnlyCollection<IServerRoom> _roomsView;
+        private readonly List<LocalConnection> _requests = new List<LocalConnection>();
+        private int _approving;
 
         public GameServer(int maxConnections, string address, int port, ulong protocolID, byte[] privateKey)
         {
@@ -73,15 +76,87 @@ namespace Neon.Core.Server
             return _messageNames.TryGetValue(messageType, out string n) ? n : messageType.ToString();
         }
 
-        public virtual void Start() => IsRunning = true;
+        /// <summary>Listens on the address and port (port 0: a free one, then Port tells which).</summary>
+        public virtual void Start()
+        {
+            if (IsRunning)
+                return;
+            Port = LocalNetwork.Listen(this, Address, Port);
+            IsRunning = true;
+        }
 
         public virtual void Stop()
         {
+            if (!IsRunning)
+                return;
             IsRunning = false;
+            LocalNetwork.Close(this);
             foreach (IServerClient c in _clients.ToArray())
-                c.Disconnect("Server stopped");
+                DisconnectClient(c, "Server stopped");
             foreach (IServerRoom r in _rooms)
                 r.Stop();
+            lock (_requests)
+            {
+                foreach (LocalConnection c in _requests)
+                    c.SendToClient(new Packet { Kind = PacketKind.ConnectionDenied, Reason = "Server stopped" });
+                _requests.Clear();
+            }
+        }
+
+        /// <summary>A connection request that reached this server; handled on its next Update.</summary>
+        public void QueueConnectionRequest(LocalConnection connection)
+        {
+            lock (_requests)
+                _requests.Add(connection);
+        }
+
+        /// <summary>
+        /// Runs the server for dt seconds: connection requests, the clients' packets, then each
+        /// started room's ticks at its tickrate.
+        /// </summary>
+        public void Update(float dt)
+        {
+            if (!IsRunning)
+                return;
+
+            LocalConnection[] requests;
+            lock (_requests)
+            {
+                requests = _requests.ToArray();
+                _requests.Clear();
+            }
+            foreach (LocalConnection c in requests)
+                Accept(c);
+
+            foreach (IServerClient client in _clients.ToArray())
+            {
+                if (client is ServerClient sc && !sc.Receive())
+                    DisconnectClient(sc, "Disconnected by client");
+            }
+
+            foreach (IServerRoom room in _rooms.ToArray())
+                (room as ServerRoom)?.Run(dt);
+
+            foreach (IServerClient client in _clients.ToArray())
+                (client as ServerClient)?.Flush();
+        }
+
+        private void Accept(LocalConnection connection)
+        {
+            if (connection.Closed)
+                return;
+            if (_clients.Count + _approving >= MaxConnections)
+            {
+                connection.SendToClient(new Packet { Kind = PacketKind.ConnectionDenied, Reason = "Server full" });
+                connection.Close();
+                return;
+            }
+            ServerClientApproval approval = RequestConnection(connection.ConnectToken, connection);
+            if (approval == null)
+            {
+                connection.SendToClient(new Packet { Kind = PacketKind.ConnectionDenied, Reason = "Invalid connect token" });
+                connection.Close();
+            }
         }
 
         public TRoom AddRoom<TRoom>(int tickrate, ILog roomLog) where TRoom : IServerRoom, new()
@@ -101,20 +176,29 @@ namespace Neon.Core.Server
 
         /// <summary>
         /// Opens a connect token, asks OnApproveClient, and returns the approval (still pending when
-        /// the game suspended it). An approved client is connected once the decision is made.
+        /// the game suspended it); null when the token doesn't open with this server's keys. An
+        /// approved client is told so and connected (OnClientConnected); a denied one is told so.
         /// </summary>
-        public ServerClientApproval RequestConnection(byte[] connectToken)
+        public ServerClientApproval RequestConnection(byte[] connectToken, LocalConnection connection = null)
         {
             if (!ConnectToken.TryDecode(connectToken, ProtocolID, PrivateKey, out ConnectToken token))
                 return null;
-            var client = new ServerClient(token.ClientID, token.UserData);
+            var client = new ServerClient(token.ClientID, token.UserData, this, connection);
             var approval = new ServerClientApproval(client);
+            _approving++;
             approval.OnDecided += a =>
             {
-                if (a.State != ApprovalState.Approved)
+                _approving--;
+                if (a.State != ApprovalState.Approved || !IsRunning || (connection != null && connection.Closed))
+                {
+                    connection?.SendToClient(new Packet { Kind = PacketKind.ConnectionDenied, Reason = "Connection denied" });
+                    connection?.Close();
                     return;
+                }
                 _clients.Add(a.Client);
+                client.Send(new Packet { Kind = PacketKind.ConnectionAccepted });
                 OnClientConnected?.Invoke(a.Client);
+                client.Flush();
             };
             OnApproveClient?.Invoke(approval);
             if (!approval.IsSuspended && approval.State == ApprovalState.Pending)
@@ -122,13 +206,13 @@ namespace Neon.Core.Server
             return approval;
         }
 
-        /// <summary>Drops a connected client: it leaves its room and the game is told.</summary>
+        /// <summary>Drops a connected client: it leaves its room, is told why, and the game is told.</summary>
         public void DisconnectClient(IServerClient client, string reason)
         {
-            if (!_clients.Remove(client))
-                return;
-            client.Disconnect(reason);
-            OnClientDisconnected?.Invoke(client);
+            bool connected = _clients.Remove(client);
+            (client as ServerClient)?.Drop(reason);
+            if (connected)
+                OnClientDisconnected?.Invoke(client);
         }
 
         public void DrawDebugDisplay() { }

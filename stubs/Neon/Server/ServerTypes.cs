@@ -1,7 +1,8 @@
 // Stand-in for the Neon engine's server side (Neon.Core.Server): the client seen by the server
 // (IServerClient), rooms (IServerRoom, with the ServerRoom base a game's room extends), the approval
-// of a connecting client and the message handler delegate. The in-process transport that feeds them
-// is a later issue; what is here keeps the state the callers read and write.
+// of a connecting client and the message handler delegate. Rooms tick at their tickrate when their
+// server runs (LocalNetwork), replicate spawned entities to their clients (spawn with the full state,
+// then a snapshot of every entity each tick) and hand the clients' messages to their listeners.
 using System;
 using System.Collections.Generic;
 using Neon.Core.Entities;
@@ -48,22 +49,16 @@ namespace Neon.Core.Server
         void Despawn(INetworkedEntity entity);
     }
 
-    /// <summary>A message a room hands to the transport.</summary>
-    public struct OutgoingMessage
-    {
-        public IServerClient Target;   // null: every client of the room
-        public ushort MessageType;
-        public QoSChannel Channel;
-        public byte[] Data;
-    }
-
     public class ServerRoom : IServerRoom
     {
+        private const int MaxTicksPerRun = 8;
+
         private readonly List<IServerClient> _clients = new List<IServerClient>();
         private readonly Dictionary<ushort, ServerMessageHandler> _listeners = new Dictionary<ushort, ServerMessageHandler>();
         private readonly Dictionary<DataWriter, (ushort, ByteBuffer)> _open = new Dictionary<DataWriter, (ushort, ByteBuffer)>();
         private readonly List<GameEntity> _spawned = new List<GameEntity>();
         private uint _nextNetworkID = 1;
+        private float _accumulator;
 
         public IGameServer Server { get; private set; }
         public int Tickrate { get; private set; }
@@ -71,13 +66,13 @@ namespace Neon.Core.Server
         public ILog Logger { get; private set; }
         public bool IsRunning { get; private set; }
 
+        /// <summary>Seconds of game time the room has ticked; snapshots carry it as the server time.</summary>
+        public double Time { get; private set; }
+
         public IList<IServerClient> Clients => _clients;
 
         /// <summary>Entities spawned in this room and not despawned yet.</summary>
         public IList<GameEntity> SpawnedEntities => _spawned;
-
-        /// <summary>Messages ended and not yet taken by the transport.</summary>
-        public Queue<OutgoingMessage> Outgoing { get; } = new Queue<OutgoingMessage>();
 
         public virtual void Initialize(IGameServer server, int tickrate, ILog logger)
         {
@@ -93,13 +88,117 @@ namespace Neon.Core.Server
         /// <summary>One room tick; a game's room overrides it.</summary>
         public virtual void Update(float dt) { }
 
+        /// <summary>What a client reads when it enters the room (GameClient.OnJoinedRoom); a game's room writes it.</summary>
+        public virtual void WriteJoinPayload(IServerClient client, DataWriter writer) { }
+
+        /// <summary>Runs a started room for dt seconds: as many ticks as whole timesteps fit (at most 8).</summary>
+        public void Run(float dt)
+        {
+            if (!IsRunning || Timestep <= 0f)
+                return;
+            _accumulator += dt;
+            int ticks = 0;
+            while (_accumulator >= Timestep && ticks < MaxTicksPerRun)
+            {
+                _accumulator -= Timestep;
+                Tick();
+                ticks++;
+            }
+            if (_accumulator >= Timestep)
+                _accumulator = 0f;
+        }
+
+        /// <summary>One tick: the messages the clients sent, Update, then a snapshot to every client.</summary>
+        public void Tick()
+        {
+            foreach (IServerClient client in _clients.ToArray())
+            {
+                if (!(client is ServerClient sc))
+                    continue;
+                foreach (Packet p in sc.TakeReceived())
+                {
+                    if (sc.Room != this)
+                        break;
+                    using (DataReader reader = DataReader.Get(p.Data, p.Data.Length))
+                    {
+                        try
+                        {
+                            DispatchMessage(sc, p.MessageType, reader);
+                        }
+                        catch (Exception e)
+                        {
+                            if (Logger == null)
+                                throw;
+                            Logger.LogException(e);
+                        }
+                    }
+                }
+            }
+
+            Update(Timestep);
+            Time += Timestep;
+            SendSnapshot();
+        }
+
+        private void SendSnapshot()
+        {
+            foreach (IServerClient client in _clients)
+            {
+                if (!(client is ServerClient sc) || !sc.IsConnected)
+                    continue;
+                var states = new List<EntityStateData>();
+                for (int i = 0; i < _spawned.Count; ++i)
+                {
+                    GameEntity e = _spawned[i];
+                    if (!sc.KnownEntities.Contains(e.NetworkID.Value))
+                    {
+                        SpawnTo(sc, e);
+                        continue;
+                    }
+                    if (e.IsDestroyed || e.GetUpdatePriority(sc) < 0 || !e.IsRelevantTo(sc))
+                        continue;
+                    states.Add(new EntityStateData { NetworkID = e.NetworkID.Value, State = CaptureState(e, sc, false) });
+                }
+                sc.Send(new Packet { Kind = PacketKind.Snapshot, Timestamp = Time, States = states });
+                sc.Flush();
+            }
+        }
+
+        /// <summary>The entity's net state for the client, as bytes.</summary>
+        internal static byte[] CaptureState(GameEntity entity, IServerClient target, bool isInitialState)
+        {
+            ISerializable state = entity.CaptureState(target, isInitialState);
+            ByteBuffer buffer = ByteBuffer.Get();
+            using (DataWriter writer = DataWriter.Get(buffer))
+                state.Serialize(writer);
+            byte[] data = new byte[buffer.Length];
+            Buffer.BlockCopy(buffer.InternalBuffer, 0, data, 0, data.Length);
+            buffer.Dispose();
+            (state as IDisposable)?.Dispose();
+            return data;
+        }
+
         public virtual void AddClient(IServerClient client)
         {
             if (_clients.Contains(client))
                 return;
+            var sc = client as ServerClient;
+            if (sc != null && sc.Room != null)
+                sc.Room.RemoveClient(sc);
             _clients.Add(client);
-            if (client is ServerClient sc)
+            if (sc != null)
+            {
                 sc.Room = this;
+                ByteBuffer buffer = ByteBuffer.Get();
+                using (DataWriter writer = DataWriter.Get(buffer))
+                    WriteJoinPayload(client, writer);
+                byte[] data = new byte[buffer.Length];
+                Buffer.BlockCopy(buffer.InternalBuffer, 0, data, 0, data.Length);
+                buffer.Dispose();
+                sc.Send(new Packet { Kind = PacketKind.JoinedRoom, Data = data, Timestamp = Time });
+                foreach (GameEntity e in _spawned)
+                    SpawnTo(sc, e);
+            }
             OnClientAdded(client);
         }
 
@@ -107,9 +206,16 @@ namespace Neon.Core.Server
         {
             if (!_clients.Remove(client))
                 return;
-            if (client is ServerClient sc && sc.Room == this)
+            var sc = client as ServerClient;
+            if (sc != null && sc.Room == this)
                 sc.Room = null;
             OnClientRemoved(client);
+            if (sc != null)
+            {
+                sc.KnownEntities.Clear();
+                sc.Send(new Packet { Kind = PacketKind.LeftRoom });
+                sc.Flush();
+            }
         }
 
         protected virtual void OnClientAdded(IServerClient client) { }
@@ -162,10 +268,17 @@ namespace Neon.Core.Server
             byte[] data = new byte[open.Item2.Length];
             Buffer.BlockCopy(open.Item2.InternalBuffer, 0, data, 0, data.Length);
             open.Item2.Dispose();
-            lock (Outgoing)
-                Outgoing.Enqueue(new OutgoingMessage { Target = target, MessageType = open.Item1, Channel = channel, Data = data });
+            var packet = new Packet { Kind = PacketKind.Message, MessageType = open.Item1, Channel = channel, Data = data };
+            if (target != null)
+            {
+                (target as ServerClient)?.Send(packet);
+                return;
+            }
+            foreach (IServerClient client in _clients)
+                (client as ServerClient)?.Send(packet);
         }
 
+        /// <summary>Gives the entity a network id; each client (to which it is relevant) creates it from its spawn id and full state.</summary>
         public void Spawn(GameEntity entity)
         {
             if (entity.NetworkID.Value != 0)
@@ -173,22 +286,47 @@ namespace Neon.Core.Server
             entity.NetworkID = new NetworkEntityID(_nextNetworkID++);
             _spawned.Add(entity);
             entity.OnSpawned();
+            foreach (IServerClient client in _clients)
+                if (client is ServerClient sc)
+                    SpawnTo(sc, entity);
+        }
+
+        private void SpawnTo(ServerClient client, GameEntity entity)
+        {
+            if (entity.IsDestroyed || !entity.IsRelevantTo(client))
+                return;
+            client.KnownEntities.Add(entity.NetworkID.Value);
+            client.SendSpawn(entity, Time);
         }
 
         public void Despawn(INetworkedEntity entity)
         {
-            if (entity is GameEntity ge && _spawned.Remove(ge))
-                ge.NetworkID = new NetworkEntityID();
+            if (!(entity is GameEntity ge) || !_spawned.Remove(ge))
+                return;
+            uint id = ge.NetworkID.Value;
+            ge.NetworkID = new NetworkEntityID();
+            foreach (IServerClient client in _clients)
+            {
+                if (client is ServerClient sc && sc.KnownEntities.Remove(id) && !sc.CancelSpawn(id))
+                    sc.Send(new Packet { Kind = PacketKind.Despawn, NetworkID = id, Timestamp = Time });
+            }
         }
     }
 
-    /// <summary>The server's record of one connected client.</summary>
+    /// <summary>The server's record of one client, and its end of the connection.</summary>
     public class ServerClient : IServerClient
     {
-        public ServerClient(ulong clientID, byte[] userData)
+        private readonly List<(Packet Packet, GameEntity Spawned)> _outbox = new List<(Packet, GameEntity)>();
+        private readonly List<Packet> _received = new List<Packet>();
+
+        public ServerClient(ulong clientID, byte[] userData) : this(clientID, userData, null, null) { }
+
+        public ServerClient(ulong clientID, byte[] userData, GameServer server, LocalConnection connection)
         {
             ClientID = clientID;
             UserData = userData;
+            GameServer = server;
+            Connection = connection;
         }
 
         public ulong ClientID { get; }
@@ -197,14 +335,97 @@ namespace Neon.Core.Server
         public float RTT { get; set; }
         public bool IsConnected { get; private set; } = true;
         public string DisconnectReason { get; private set; }
+        public GameServer GameServer { get; }
+        public LocalConnection Connection { get; }
+
+        /// <summary>Network ids of the entities this client has been told to create.</summary>
+        public HashSet<uint> KnownEntities { get; } = new HashSet<uint>();
 
         public void Disconnect(string reason)
         {
             if (!IsConnected)
                 return;
+            if (GameServer != null)
+                GameServer.DisconnectClient(this, reason);
+            else
+                Drop(reason);
+        }
+
+        /// <summary>Closes the connection: the client leaves its room and is told why.</summary>
+        internal void Drop(string reason)
+        {
+            if (!IsConnected)
+                return;
+            Room?.RemoveClient(this);
+            Send(new Packet { Kind = PacketKind.Disconnected, Reason = reason });
+            Flush();
             IsConnected = false;
             DisconnectReason = reason;
-            Room?.RemoveClient(this);
+            Connection?.Close();
+        }
+
+        /// <summary>Queues a packet for the client; Flush puts it on the wire.</summary>
+        public void Send(Packet packet)
+        {
+            if (Connection != null && IsConnected)
+                _outbox.Add((packet, null));
+        }
+
+        internal void SendSpawn(GameEntity entity, double time)
+        {
+            if (Connection == null || !IsConnected)
+                return;
+            var packet = new Packet { Kind = PacketKind.Spawn, NetworkID = entity.NetworkID.Value, SpawnID = entity.SpawnID, Timestamp = time };
+            _outbox.Add((packet, entity));
+        }
+
+        /// <summary>Drops a spawn not sent yet; true if there was one.</summary>
+        internal bool CancelSpawn(uint networkID)
+        {
+            int i = _outbox.FindIndex(o => o.Spawned != null && o.Packet.NetworkID == networkID);
+            if (i < 0)
+                return false;
+            _outbox.RemoveAt(i);
+            return true;
+        }
+
+        /// <summary>Sends what was queued, in order; a spawn carries the entity's full state as it is now.</summary>
+        public void Flush()
+        {
+            if (Connection == null)
+            {
+                _outbox.Clear();
+                return;
+            }
+            foreach ((Packet packet, GameEntity spawned) in _outbox)
+            {
+                if (spawned != null)
+                    packet.Data = ServerRoom.CaptureState(spawned, this, true);
+                Connection.SendToClient(packet);
+            }
+            _outbox.Clear();
+        }
+
+        /// <summary>Takes the client's packets off the wire: messages wait for the room's tick; false once the client has hung up.</summary>
+        internal bool Receive()
+        {
+            if (Connection == null)
+                return true;
+            while (Connection.ReceiveOnServer(out Packet p))
+            {
+                if (p.Kind == PacketKind.Disconnected)
+                    return false;
+                if (p.Kind == PacketKind.Message && Room != null)
+                    _received.Add(p);
+            }
+            return true;
+        }
+
+        internal Packet[] TakeReceived()
+        {
+            Packet[] packets = _received.ToArray();
+            _received.Clear();
+            return packets;
         }
     }
 

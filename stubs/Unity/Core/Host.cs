@@ -2,7 +2,9 @@
 // role (example/Boot) calls to run frames and to feed input. Scenes: SceneManager.RegisterSceneBuilder.
 //   Host.RunFrame(deltaTime)        one frame: scene loads, web responses, Start, FixedUpdate steps, Update,
 //                                   Invoke, coroutines, LateUpdate, end-of-frame coroutines, then the objects
-//                                   destroyed during the frame go.
+//                                   destroyed during the frame go. Before it, what runs beside Unity in the
+//                                   process for the same time: the Neon stand-in's in-process network, whose
+//                                   servers (the loopback match) tick their rooms.
 //   Host.CreatePrefab(name)         a prefab root (no scene, no messages) for Object.Instantiate to copy.
 //   Host.PressKey / ReleaseKey      keys (and mouse buttons as KeyCode.Mouse0..6) for the next frame;
 //   Host.SetAxis, Host.MousePosition  Input.GetAxis and Input.mousePosition.
@@ -23,6 +25,7 @@ namespace UnityEngine
         public static void RunFrame(float deltaTime)
         {
             Time.Advance(deltaTime);
+            Neon.Core.LocalNetwork.Run(deltaTime);
             Input.BeginFrame();
             Engine.RunFrame();
             Input.EndFrame();
