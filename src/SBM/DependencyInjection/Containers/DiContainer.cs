@@ -492,7 +492,17 @@ namespace SBM.DependencyInjection.Containers
                         binding.Resolving = true;
                         try
                         {
-                            Create(binding.Implementation, binding.Arguments, binding);
+                            // A contract bound to an implementation that this container also binds shares its instance
+                            if (binding.Implementation != binding.Contract && binding.Arguments.Length == 0 &&
+                                _bindings.TryGetValue(binding.Implementation, out Binding own) && own != binding)
+                            {
+                                binding.Instance = Produce(own);
+                                binding.Created = true;
+                            }
+                            else
+                            {
+                                Create(binding.Implementation, binding.Arguments, binding);
+                            }
                         }
                         finally
                         {

@@ -1,0 +1,66 @@
+using Newtonsoft.Json;
+using SBM.DependencyInjection.Containers;
+using SBM.DependencyInjection.Installers;
+using Source.Core.Account;
+using Source.Core.Caches;
+using Source.Core.Settings;
+using Source.Core.StorageServices;
+using Source.Core.ThirdParty;
+using Source.Core.WebServices;
+using Source.Core.WebServices.Payloads.Authentication;
+using Source.Game.InputDevices;
+using Source.Game.UI.Menus.Settings;
+using UnityEngine;
+
+namespace Source.Core.Installers
+{
+    /// <summary>
+    /// The project-wide services: build settings, storage, static data, user settings, the web API and its
+    /// caches, the account and Steam. The framework's own services (ISBMLog, ICoroutine, CallbackDispatcher)
+    /// come with the project context's container.
+    /// </summary>
+    public sealed class ProjectInstaller : MonoInstaller
+    {
+        private const string BuildSettingsResource = "BuildSettings";
+
+        [SerializeField]
+        private InputDeviceSettings _inputDeviceSettings;
+
+        public override void InstallBindings(IContainer container)
+        {
+            BuildSettings buildSettings = LoadBuildSettings();
+            container.Bind<BuildSettings>().AsSingle(buildSettings);
+            container.Bind<APISettings>().AsSingle(buildSettings.APISettings);
+            container.Bind<InputDeviceSettings>().AsSingle(_inputDeviceSettings);
+
+            container.Bind<IStorageService>().AsSingle<StorageService>();
+            container.Bind<IDataService>().AsSingle<DataService>();
+            container.BindSelf<SaveUserSettingsSignal>();
+            container.BindSelf<UserSettingsData>();
+
+            container.BindSelf<Pathing>();
+            container.BindSelf<ServerTime>();
+            container.BindSelf<GameCache>();
+            container.BindSelf<CurrencyUpdatedSignal>();
+            container.BindSelf<RequestingGameSignal>();
+            container.BindSelf<RequestingGameFailedSignal>();
+            container.Bind<AccountAccessPayload>().AsSingle(new AccountAccessPayload(new ClientAuthenticationPayload()));
+            container.Bind<IAPIService>().AsSingle<APIService>();
+            container.BindSelf<ClientAPIService>();
+            container.Bind<IClientAPIService>().AsSingle<ClientAPIService>();
+            container.BindSelf<AccountService>();
+            container.BindSelf<SteamService>().NonLazy();
+        }
+
+        /// <summary>
+        /// The build's settings from the resource BuildSettings (JSON), else the defaults (no backend named).
+        /// </summary>
+        private static BuildSettings LoadBuildSettings()
+        {
+            TextAsset file = Resources.Load<TextAsset>(BuildSettingsResource);
+            BuildSettings settings = file != null ? JsonConvert.DeserializeObject<BuildSettings>(file.text) : new BuildSettings();
+            settings.FeatureSettings = settings.FeatureSettings ?? new FeatureSettings();
+            return settings;
+        }
+    }
+}
