@@ -1,4 +1,3 @@
-using Source.Core.Testing;
 using Source.Core.WebServices.Data;
 
 namespace Source.Game.UI.Menus
