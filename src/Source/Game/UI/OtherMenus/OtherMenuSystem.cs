@@ -123,7 +123,7 @@ namespace Source.Game.UI.OtherMenus
 
         void OnApplicationReloaded(SceneLocation sceneLocation)
         {
-            if(sceneLocation == SceneLocation.MainMenu)
+            if(sceneLocation == SceneLocation.Home)
             {
                 Close();
             }
