@@ -1,0 +1,6 @@
+namespace Source.Core.ResourceServices
+{
+  public interface IAtlasLoader
+  {
+  }
+}

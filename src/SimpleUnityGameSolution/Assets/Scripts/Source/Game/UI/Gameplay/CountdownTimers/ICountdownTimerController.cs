@@ -1,0 +1,6 @@
+namespace Source.Game.UI.Gameplay.CountdownTimers
+{
+    public interface ICountdownTimerController
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace Source.Game.Atlases
+{
+    public interface IGameSummaryAtlas
+    {
+    }
+}

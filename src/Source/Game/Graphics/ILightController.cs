@@ -1,0 +1,4 @@
+namespace Source.Game.Graphics {
+    public interface ILightController {
+    }
+}

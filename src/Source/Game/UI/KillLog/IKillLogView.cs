@@ -1,0 +1,6 @@
+namespace Source.Game.UI.KillLog
+{
+    public interface IKillLogView
+    {
+    }
+}

@@ -1,0 +1,4 @@
+namespace Source.Game.UI.Title {
+    public interface IGameModeTitle {
+    }
+}
