@@ -25,5 +25,9 @@ namespace NorviRio.Core
 		Team2Covenant = Team2,
 		NotSet = None,
 		Invalid = None,
+		A = Team1,
+		B = Team2,
+		C = Team3,
+		D = Team4,
 	}
 }

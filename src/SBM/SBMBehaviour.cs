@@ -45,6 +45,8 @@ namespace SBM
             return new SBMCoroutine(this, routine);
         }
 
+        protected ISBMLog Logger => CurrentLogger;
+
         private ISBMLog CurrentLogger => _logger ?? (_logger = new SBMLog(GetType().Name));
     }
 }

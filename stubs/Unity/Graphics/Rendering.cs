@@ -317,3 +317,12 @@ namespace UnityEngine
         public static void Blit(Texture source, RenderTexture dest, Material mat) { }
     }
 }
+
+namespace UnityEngine
+{
+    // The immediate-mode GUI's texture call (the rest of GUI is in Core/Misc.cs); nothing is drawn.
+    public partial class GUI
+    {
+        public static void DrawTexture(Rect position, Texture image) { }
+    }
+}

@@ -17,6 +17,34 @@ namespace Source.Core.Util
 			return Mathf.Sin(radians);
 		}
 
+		public static float Tan(float radians)
+		{
+			return Mathf.Tan(radians);
+		}
+
+		public static float Atan2(float y, float x)
+		{
+			return Mathf.Atan2(y, x);
+		}
+
+		public static float ToSeconds(this int milliseconds)
+		{
+			return milliseconds * 0.001f;
+		}
+
+		public static float ToDegrees(float radians)
+		{
+			return radians * Mathf.Rad2Deg;
+		}
+
+		/// <summary>
+		/// Maps a value from one range onto another, linearly (not clamped).
+		/// </summary>
+		public static float RemapNumber(float value, float fromMin, float fromMax, float toMin, float toMax)
+		{
+			return toMin + (value - fromMin) / (fromMax - fromMin) * (toMax - toMin);
+		}
+
 		/// <summary>
 		/// The direction of a vector, in radians counter-clockwise from +X.
 		/// </summary>
@@ -26,10 +54,18 @@ namespace Source.Core.Util
 		}
 
 		/// <summary>
+		/// The angle from one direction to another, in degrees, counter-clockwise positive.
+		/// </summary>
+		public static float GetAngle(Vector2 from, Vector2 to)
+		{
+			return (Mathf.Atan2(to.y, to.x) - Mathf.Atan2(from.y, from.x)) * Mathf.Rad2Deg;
+		}
+
+		/// <summary>
 		/// A simulation angle (degrees counter-clockwise from +X; the simulation's Y axis points up, as its
 		/// gravity pulls towards -Y) as a Y-up view angle in [0, 360).
 		/// </summary>
-		public static float ConvertNeonToYUpAngle(float angle)
+		public static float ConvertNeonToYUpAngle(this float angle)
 		{
 			angle %= 360f;
 			return angle < 0f ? angle + 360f : angle;

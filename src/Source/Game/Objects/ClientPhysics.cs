@@ -82,6 +82,21 @@ namespace Source.Game.Objects
             return ret;
         }
 
+        /// <summary>
+        /// Casts a ray against the static geometry from start along angle (degrees, Y up); end is where it hits,
+        /// or where it ends when it hits nothing.
+        /// </summary>
+        public bool Raycast(UnityEngine.Vector2 start, float angle, out UnityEngine.Vector2 end, float distance = MaxRaycastLength)
+        {
+            float radians = angle * UnityEngine.Mathf.Deg2Rad;
+            var rayStart = new Vector2D(start.x, start.y);
+            var rayEnd = new Vector2D(start.x + UnityEngine.Mathf.Cos(radians) * distance, start.y + UnityEngine.Mathf.Sin(radians) * distance);
+            bool ret = RaycastStaticGeo(ref rayStart, ref rayEnd, -1, out RayHit2D hit);
+            Vector2D point = ret ? hit.Point : rayEnd;
+            end = new UnityEngine.Vector2(point.X, point.Y);
+            return ret;
+        }
+
         private void OnFrameRateChangedSignal(float newFrameRate)
         {
             FrameRate = (int)newFrameRate;

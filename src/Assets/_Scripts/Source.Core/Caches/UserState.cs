@@ -4,6 +4,10 @@ namespace Source.Core.Caches {
         Shallow, // AccountAccess data only, not sufficient for rendering UI
         FullFresh, // Full User data, just cached
         FullStale, // Full User data, previously cached
+
+        // Names other copies of the client use for the same values.
+        Added = Shallow,
+        Cached = FullFresh,
     }
     
     public struct PathToken {

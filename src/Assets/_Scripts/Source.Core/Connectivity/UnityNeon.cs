@@ -3,6 +3,10 @@ using UnityEngine;
 namespace Source.Core.Connectivity {
     public enum SceneLocation {
         Boot,
-        Home
+        Home,
+
+        // Names other copies of the client use for the same values.
+        Login = Boot,
+        MainMenu = Home,
     }
 }

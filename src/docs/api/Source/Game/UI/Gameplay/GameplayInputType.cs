@@ -5,6 +5,10 @@ namespace Source.Game.UI.Gameplay
 		None,
 		SelectPrimary,
 		SelectSecondary,
-		ActivatePerk
+		ActivatePerk,
+
+		// Names other copies of the client use for the same values.
+		PrimaryWeapon = SelectPrimary,
+		SecondaryWeapon = SelectSecondary,
 	}
 }

@@ -9,6 +9,9 @@ namespace Source.Game.UI.Gameplay
 		Dead,
 		Pending,
 		Spectating,
-		RoundOver
+		RoundOver,
+
+		// Names other copies of the client use for the same values.
+		Invalid = None,
 	}
 }

@@ -39,5 +39,12 @@ namespace Source.Game.UI.Localization
 		CTN_mode = 117,
 		CTN_goal = 118,
 
+		//Versus
+		VS = 100,
+
+		// Names other copies of the client use for the standings.
+		WINNING = standing_winning,
+		LOSING = standing_losing,
+		TIED = standing_tied,
 	}
 }

@@ -18,8 +18,12 @@ namespace Source.Game.UI.Menus
 
 		ClanSearch = 22, ClanEdit = 23, ClanTagEdit = 24,
 		ClanNameChange = 25, ClanRoster = 26,
+
+		// No screen: names other copies of the client use.
+		None = -1,
+		Invalid = None,
 	}
-	public enum ScreenPlacement { InView, Above, Right, Below, Left }
+	public enum ScreenPlacement { InView, Above, Right, Below, Left, Center = InView, StageCenter = InView }
 
 	public struct MenuChangeData
 	{

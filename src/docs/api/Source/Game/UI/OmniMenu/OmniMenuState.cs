@@ -5,7 +5,10 @@ namespace Source.Game.UI.OmniMenu
 		OpenRequested,
 		Opened,
 		CloseRequested,
-		Closed
+		Closed,
+
+		// Names other copies of the client use for the same values.
+		Open = Opened,
 	}
 	public enum OmniNav { GuidedPlay, Inbox, Friends }
 }

@@ -24,6 +24,9 @@ namespace Source.Game.Objects.Pawns.Client
 		IsSuperShield,
 		IsSelfHeal,
 		IsTriggerHappy,
-		IsCarryingBomb
+		IsCarryingBomb,
+
+		// Names other copies of the client use for the same values.
+		None = Still,
 	}
 }
