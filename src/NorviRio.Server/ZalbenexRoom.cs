@@ -279,6 +279,7 @@ namespace NorviRio.Server
 			if (user != null && user.Data != null)
 			{
 				player.InitDirectives(user.Data);
+				player.EquippedPerk = _game.GameData.GetPerk(user.Data.PerkID);
 				AddLoadouts(player, user.Data.Loadout);
 			}
 			_game.Spawn(player);
@@ -381,6 +382,9 @@ namespace NorviRio.Server
 			if (player == null || player.PlayerID != playerID)
 				return;
 			player.SelectLoadout(index);
+			// A player who picks a loadout while the match is being played enters it at once
+			if (player.ControlledEntity == null && _game.GameMode != null && _game.GameMode.State.IsGameplay())
+				_game.CreatePawn(player);
 		}
 
 		private void OnPlayerChat(IServerClient sender, DataReader reader)

@@ -19,7 +19,7 @@ namespace Game.Tests
     public class SimulationTests
     {
         // A small arena: a floor whose top is y = 0 from x = -10 to 10, and a wall from x = 3 to 4 standing on it.
-        private static SceneInfo SmallScene()
+        internal static SceneInfo SmallScene()
         {
             var geometry = new StaticPolygonShapeInfo();
             geometry.Polygons.Add(Box(-10f, -1f, 10f, 0f));
@@ -94,7 +94,7 @@ namespace Game.Tests
         }
 
         // The entity manifest the server loads its templates from: name, type and the serialised template.
-        private static string Manifest(params (string Name, object Template)[] templates)
+        internal static string Manifest(params (string Name, object Template)[] templates)
         {
             var settings = new JsonSerializerSettings
             {
@@ -127,14 +127,20 @@ namespace Game.Tests
             return bytes;
         }
 
+        // The map's arena file, shipped with the application.
+        internal static void WriteArena(Map map, SceneInfo scene)
+        {
+            string arenaFile = Path.Combine(Application.streamingAssetsPath, "Arena", map.Asset + ".dat");
+            Directory.CreateDirectory(Path.GetDirectoryName(arenaFile));
+            File.WriteAllBytes(arenaFile, SceneBytes(scene));
+        }
+
         // A room of the game server as ZalbenexServer.CreateRoom sets it up: quick play (FFA) on map 1,
         // whose arena file (shipped with the application) is the small scene.
         private static ZalbenexRoom CreateRoom(IDataService data, SceneInfo scene)
         {
             Map map = data.GetMap(1);
-            string arenaFile = Path.Combine(Application.streamingAssetsPath, "Arena", map.Asset + ".dat");
-            Directory.CreateDirectory(Path.GetDirectoryName(arenaFile));
-            File.WriteAllBytes(arenaFile, SceneBytes(scene));
+            WriteArena(map, scene);
 
             var server = new GameServer(8, "127.0.0.1", 0, 1UL, new byte[32]);
             server.EntityTable.LoadTypes(Manifest(

@@ -213,6 +213,7 @@ namespace Neon.Core.Server
             if (sc != null)
             {
                 sc.KnownEntities.Clear();
+                sc.CancelSpawns();
                 sc.Send(new Packet { Kind = PacketKind.LeftRoom });
                 sc.Flush();
             }
@@ -389,6 +390,8 @@ namespace Neon.Core.Server
             return true;
         }
 
+        internal void CancelSpawns() => _outbox.RemoveAll(o => o.Spawned != null);
+
         /// <summary>Sends what was queued, in order; a spawn carries the entity's full state as it is now.</summary>
         public void Flush()
         {
@@ -399,6 +402,8 @@ namespace Neon.Core.Server
             }
             foreach ((Packet packet, GameEntity spawned) in _outbox)
             {
+                if (spawned != null && spawned.NetworkID.Value != packet.NetworkID)
+                    continue;
                 if (spawned != null)
                     packet.Data = ServerRoom.CaptureState(spawned, this, true);
                 Connection.SendToClient(packet);
