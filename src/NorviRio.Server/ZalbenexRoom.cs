@@ -19,8 +19,10 @@ namespace NorviRio.Server
 	public sealed class ZalbenexRoom : ServerRoom
 	{
 		private const string PlayerTemplate = "PlayerController";
+		private const string BotTemplate = "BotPlayerController";
 
 		private NorviRioCore _game;
+		private int _nextBotNumber = 1;
 		private readonly Dictionary<IServerClient, BasePlayerController> _players = new Dictionary<IServerClient, BasePlayerController>();
 
 		/// <summary>The server that created the room.</summary>
@@ -265,6 +267,8 @@ namespace NorviRio.Server
 			grant.WriteBool(true);
 			grant.WriteUInt16(player.PlayerID);
 			EndMessage(sender, grant, QoSChannel.Reliable);
+
+			BalanceBots();
 		}
 
 		private BasePlayerController AddPlayer(IServerClient client, GameTeam preferredTeam)
@@ -341,6 +345,12 @@ namespace NorviRio.Server
 		private void RemovePlayer(IServerClient client, BasePlayerController player)
 		{
 			_players.Remove(client);
+			RemoveFromGame(player);
+			BalanceBots();
+		}
+
+		private void RemoveFromGame(BasePlayerController player)
+		{
 			if (player.BountyTarget != null)
 				_game.RecordBountyLoss(player, BountyLostStatus.BountyLeft);
 			player.EndControl();
@@ -348,6 +358,59 @@ namespace NorviRio.Server
 			_game.UnregisterPlayer(player);
 			_game.Despawn(player);
 			player.Destroy();
+		}
+
+		/// <summary>
+		/// Keeps a match that humans play at its playlist's minimum of players: bots take the places
+		/// no human has taken, and leave as humans come (all of them once the last human has left).
+		/// </summary>
+		private void BalanceBots()
+		{
+			var playlist = _game.Playlist;
+			if (playlist == null || IsDestroyed)
+				return;
+			int humans = _game.HumanPlayerCount;
+			int wanted = humans > 0 ? System.Math.Max(0, playlist.MinPlayers - humans) : 0;
+			var bots = new List<BotPlayerController>();
+			foreach (BasePlayerController player in _game.Players)
+			{
+				if (player is BotPlayerController bot)
+					bots.Add(bot);
+			}
+			for (int i = bots.Count; i < wanted; i++)
+			{
+				if (!AddBot())
+					break;
+			}
+			for (int i = bots.Count - 1; i >= wanted; i--)
+				RemoveFromGame(bots[i]);
+		}
+
+		/// <summary>
+		/// A bot player with a random loadout and perk, in the match at once when it is being played.
+		/// </summary>
+		private bool AddBot()
+		{
+			var template = _game.Engine.EntityTable.FindByName<BotPlayerController>(BotTemplate);
+			if (template == null)
+			{
+				Logger?.LogWarning("No {0} entity template: the room has no bots", BotTemplate);
+				return false;
+			}
+			IDataService data = _game.GameData;
+			int avatarID = data.Avatars.Count > 0 ? data.Avatars[_game.RNG.Next(data.Avatars.Count)].ID : 0;
+			BotPlayerController bot = _game.CreatePlayer(template, "Bot " + _nextBotNumber++, avatarID, -1, GameTeam.None);
+			if (data.Perks.Count > 0)
+				bot.EquippedPerk = data.Perks[_game.RNG.Next(data.Perks.Count)];
+			Weapon primary = RandomWeapon(data, true);
+			Weapon secondary = RandomWeapon(data, false);
+			if (primary != null && secondary != null)
+				bot.Loadouts.Add(new LoadoutInfo(primary, secondary));
+			_game.Spawn(bot);
+			SendLoadouts(bot);
+			if (_game.GameMode != null && _game.GameMode.State.IsGameplay())
+				_game.CreatePawn(bot);
+			return true;
 		}
 
 		private void OnSpectateRequest(IServerClient sender, DataReader reader)

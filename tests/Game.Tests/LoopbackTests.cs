@@ -34,6 +34,7 @@ namespace Game.Tests
                 ("GameModeFFA", new GameModeFFA()),
                 ("GameModeTDM", new GameModeTDM()),
                 ("PlayerController", new BasePlayerController()),
+                ("BotPlayerController", new BotPlayerController()),
                 ("PlayerCharacter", new CharacterEntity { ServerInputBufferMin = 2, ServerInputBufferMax = 8 }),
                 ("ProjectileTemplate", new ProjectileEntity()));
         }
@@ -166,10 +167,12 @@ namespace Game.Tests
                 w.WriteByte(0);
                 client.EndMessage(w, QoSChannel.Reliable);
                 CharacterEntity pawn = null;
-                loop.Run(() => (pawn = client.NetworkedEntities.OfType<CharacterEntity>().FirstOrDefault()) != null, 10);
+                loop.Run(() => (pawn = client.NetworkedEntities.OfType<CharacterEntity>().FirstOrDefault(p => p.IsOwner)) != null, 10);
                 Assert.NotNull(pawn);
-                Assert.True(pawn.IsOwner);
-                BasePlayerController player = client.NetworkedEntities.OfType<BasePlayerController>().Single();
+                // A bot makes up the playlist's minimum of players, and plays with a pawn of its own
+                BotPlayerController bot = client.NetworkedEntities.OfType<BotPlayerController>().Single();
+                Assert.Contains(client.NetworkedEntities, e => e is CharacterEntity c && !c.IsOwner && c.Owner == bot);
+                BasePlayerController player = client.NetworkedEntities.OfType<BasePlayerController>().Single(p => !(p is BotPlayerController));
                 Assert.Equal(room.GetPlayer(room.Clients[0]).PlayerID, playerID);
                 Assert.Equal(playerID, player.PlayerID);
                 Assert.True(player.IsOwner);
