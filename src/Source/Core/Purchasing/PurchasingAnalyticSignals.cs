@@ -1,7 +1,4 @@
 using SBM.DependencyInjection.Signals;
-using Source.Core.Analytics;
-using Source.Game.Store;
-using Source.Game.Methods.StoreMethods;
 
 namespace Source.Core.Purchasing 
 {

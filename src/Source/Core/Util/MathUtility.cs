@@ -25,6 +25,11 @@ namespace Source.Core.Util
 			return Mathf.Atan2(direction.y, direction.x);
 		}
 
+		public static float ToDegrees(float radians)
+		{
+			return radians * Mathf.Rad2Deg;
+		}
+
 		/// <summary>
 		/// A simulation angle (degrees counter-clockwise from +X; the simulation's Y axis points up, as its
 		/// gravity pulls towards -Y) as a Y-up view angle in [0, 360).
