@@ -82,6 +82,21 @@ namespace Source.Game.Objects
             return ret;
         }
 
+        /// <summary>
+        /// Casts a ray from start along angle (degrees) against the arena's static geometry;
+        /// end is the hit point, or the ray's end when nothing is hit within distance.
+        /// </summary>
+        public bool Raycast(UnityEngine.Vector2 start, float angle, out UnityEngine.Vector2 end, float distance)
+        {
+            var rayStart = new Vector2D(start.x, start.y);
+            var rayEnd = new Vector2D(start.x + (float)Math.Cos(angle * UnityEngine.Mathf.Deg2Rad) * distance,
+                                      start.y + (float)Math.Sin(angle * UnityEngine.Mathf.Deg2Rad) * distance);
+            RayHit2D hit;
+            bool ret = RaycastStaticGeo(ref rayStart, ref rayEnd, -1, out hit);
+            end = ret ? new UnityEngine.Vector2(hit.Point.X, hit.Point.Y) : new UnityEngine.Vector2(rayEnd.X, rayEnd.Y);
+            return ret;
+        }
+
         private void OnFrameRateChangedSignal(float newFrameRate)
         {
             FrameRate = (int)newFrameRate;

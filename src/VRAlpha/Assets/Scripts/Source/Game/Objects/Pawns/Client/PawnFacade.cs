@@ -887,7 +887,7 @@ namespace Source.Game.Objects.Pawns.Client
             }
             else
             {
-              Logger.LogError("Factory for Jetpack Death Not Yet Created.");
+              _logger.LogError("Factory for Jetpack Death Not Yet Created.");
             }
             Despawn(_cachedVelocity, _isGibbed, _isJetpackDeath);
           }

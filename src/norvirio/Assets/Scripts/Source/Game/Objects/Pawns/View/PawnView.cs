@@ -1294,7 +1294,7 @@ namespace Source.Game.Objects.Pawns.View
                     var forcePercent = 1f;
                     if (_equippedWeapon.ForceBase != 0)
                     {
-                        forcePercent = _shootTime / _equippedWeapon.ShootRelease.ToSeconds();
+                        forcePercent = _shootTime / (_equippedWeapon.ShootRelease * 0.001f);
                         if (_isTriggerHappy)
                         {
                             forcePercent /= 0.6f;
