@@ -5,7 +5,6 @@ using System.Net;
 using System.Security.Cryptography;
 using Neon.Core;
 using Neon.Core.Client;
-using Neon.Core.Entities;
 using Neon.Core.GameEngine;
 using Neon.Core.IO;
 using Neon.Core.Utils;
@@ -18,7 +17,6 @@ using SBM.Dispatching;
 using SBM.Logging;
 using Source.Core.StorageServices;
 using Source.Core.WebServices;
-using Source.Core.WebServices.Data;
 using UnityEngine;
 using Xunit;
 
