@@ -320,7 +320,7 @@ namespace Source.Game.Home.Play
         /// <param name="playlist">Playlist that was selected</param>
         private void OnPlaylistSelected(Playlist playlist)
         {
-            NeonService.QuickMatchConnect(playlist.ID);
+            NeonService.QuickMatchConnect(playlist.ID, null);
         }
     }
 }

@@ -279,7 +279,7 @@ namespace Source.Game.UI.Menus
             }
             else if(gameContext != null)
             {
-                NeonService.ConnectWithRoomCode(gameContext.RoomCode);
+                NeonService.ConnectWithRoomCode(gameContext.RoomCode, null);
             }
 
             if(DeepLinkContext.OpenRazerPopup)

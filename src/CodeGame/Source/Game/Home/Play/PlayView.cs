@@ -243,7 +243,7 @@ namespace Source.Game.Home.Play
         private void OnStartMatchClicked()
         {
             AudioService.Play(_playButtonPressed);
-            NeonService.QuickMatchConnect(3);
+            NeonService.QuickMatchConnect(3, null);
         }
 
         private void OnCustomGamesButtonPressed()
