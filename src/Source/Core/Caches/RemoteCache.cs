@@ -13,6 +13,8 @@ using Source.Core.WebServices.Responses.Friend;
 using Source.Core.WebServices.Responses;
 using Source.Core.WebServices.Responses.User;
 using Source.Game.UI.Menus.Settings;
+using Message = Source.Core.WebServices.InviteType;
+using PusherEvent = Source.Core.WebServices.InviteType;
 
 namespace Source.Core.Caches
 {
@@ -1141,8 +1143,8 @@ namespace Source.Core.Caches
         {
             switch (eventName)
             {
-                case PusherEvent.MemberWentOnline:
-                case PusherEvent.FriendWentOnline:
+                case PusherEvent.MemberOnline:
+                case PusherEvent.FriendOnline:
                 {
                     if (eventData is not UserPresenceUpdate presenceUpdate)
                     {
@@ -1152,7 +1154,7 @@ namespace Source.Core.Caches
                     {
                         _logger.LogError($"Received status update from someone who is not in our user list");
                     }
-                    else if (eventName == PusherEvent.FriendWentOnline && !_friends.Contains(presenceUpdate.Presence.UserID))
+                    else if (eventName == PusherEvent.FriendOnline && !_friends.Contains(presenceUpdate.Presence.UserID))
                     {
                         _logger.LogError($"Received status update from someone who is not in our friend list");
                     }
@@ -1200,7 +1202,7 @@ namespace Source.Core.Caches
                     ProcessInboxMessage(inboxData);
                 }
                     break;
-                case PusherEvent.SelfWentOnline:
+                case PusherEvent.SelfOnline:
                     break;
                 default:
                     _logger.LogError($"Unsupported event: {eventName}");

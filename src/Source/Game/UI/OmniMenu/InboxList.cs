@@ -319,7 +319,7 @@ namespace Source.Game.UI.OmniMenu
             if (!_isJoining)
             {
                 _isJoining = true;
-                NeonService.ConnectWithRoomID(roomID);
+                NeonService.ConnectWithRoomID(roomID, null);
             }
             else
             {

@@ -157,7 +157,7 @@ namespace Source.Game.UI.Menus.Clan
 
         private void JoinGame(int roomID)
         {
-            NeonService.ConnectWithRoomID(roomID);
+            NeonService.ConnectWithRoomID(roomID, null);
         }
 
         private void OnViewProfilePressed(ClanRosterEntry entry)

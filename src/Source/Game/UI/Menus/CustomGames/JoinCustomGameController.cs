@@ -157,7 +157,7 @@ namespace Source.Game.UI.Menus.CustomGames
                 return;
             }
 
-            NeonService.ConnectWithRoomCode(_codeEntry.text);
+            NeonService.ConnectWithRoomCode(_codeEntry.text, null);
         }
 
         /// <summary>
