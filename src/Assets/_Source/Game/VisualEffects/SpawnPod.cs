@@ -89,12 +89,12 @@ namespace Source.Game.VisualEffects
 
 				_positionTweener.Start(from: startPosition,
 				                       to: position,
-				                       easingType: Source.Core.Tweens.EasingTypes.CubicIn,
+				                       type: Source.Core.Tweens.EasingTypes.CubicIn,
 				                       duration: RoutineDuration);
 				
 				_alphaTweener.Start(from: 0f,
 				                    to: 1f,
-				                    easingType: Source.Core.Tweens.EasingTypes.LinearIn,
+				                    type: Source.Core.Tweens.EasingTypes.LinearIn,
 				                    duration: RoutineDuration);
 
 				float angle = MathUtility.Atan2(y: normal.y, x: normal.x) * Mathf.Rad2Deg - 90f - (22.5f * Mathf.Deg2Rad);
@@ -155,12 +155,12 @@ namespace Source.Game.VisualEffects
 				
 				_positionTweener.Start(from: position,
 				                       to: startPosition,
-				                       easingType: Source.Core.Tweens.EasingTypes.CubicIn,
+				                       type: Source.Core.Tweens.EasingTypes.CubicIn,
 				                       duration: RoutineDuration);
 				
 				_alphaTweener.Start(from: 1f,
 				                    to: 0f,
-				                    easingType: Source.Core.Tweens.EasingTypes.CubicInOut,
+				                    type: Source.Core.Tweens.EasingTypes.CubicInOut,
 				                    duration: RoutineDuration);
 				
 				while (_positionTweener.State.Equals(obj: TweenState.Running).Equals(obj: true))
@@ -174,7 +174,7 @@ namespace Source.Game.VisualEffects
 				
 				if (DespawnAnimationComplete != null)
 				{
-					DespawnAnimationComplete(obj: this);
+					DespawnAnimationComplete(instance: this);
 				}
 			}
 

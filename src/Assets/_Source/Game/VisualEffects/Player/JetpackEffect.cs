@@ -132,14 +132,14 @@ namespace Source.Game.VisualEffects.Player
 						if (isLocalPlayer.Equals(obj: true))
 						{
 							_jetpackAudioID = _audioService.Play(audioEvent: _localPlayerJetpackAudio,
-							                                     parent: _transform,
-							                                     isLocalPlayer: true);
+							                                     transformToFollow: _transform,
+							                                     isLocalPlayerOutput: true);
 						}
 						else
 						{
 							_jetpackAudioID = _audioService.Play(audioEvent: _enemyJetpackAudio,
-							                                     parent: _transform,
-							                                     isLocalPlayer: false);
+							                                     transformToFollow: _transform,
+							                                     isLocalPlayerOutput: false);
 						}
 					}
 				}
@@ -149,7 +149,7 @@ namespace Source.Game.VisualEffects.Player
 
 					if (_jetpackAudioID.Equals(obj: -1).Equals(obj: false))
 					{
-						_audioService.Stop(hash: _jetpackAudioID);
+						_audioService.Stop(id: _jetpackAudioID);
 
 						_jetpackAudioID = -1;
 					}
@@ -187,7 +187,7 @@ namespace Source.Game.VisualEffects.Player
 		{
 			_dodgeEffect.Play();
 			
-			_audioService.Play(audioEvent: _dodgeAudio, parent: _transform, isLocalPlayer: isLocalPlayer);
+			_audioService.Play(audioEvent: _dodgeAudio, transformToFollow: _transform, isLocalPlayerOutput: isLocalPlayer);
 		}
 
 		public void ShowJetpackEffect(bool show)
