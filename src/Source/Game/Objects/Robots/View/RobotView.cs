@@ -204,8 +204,8 @@ namespace Source.Game.Objects.Robots.View
 
         public void FireWeapon(float angle)
         {
-            Weapon.PlayFireSoundEffect();
-            Weapon.DisplayMuzzleEffect(angle);
+            Weapon.PlayFireSoundEffect(false);
+            Weapon.DisplayMuzzleEffect(angle, false);
             Weapon.DisplayLightningEffect(angle);
 
             _trailBurstTimer = MinimumTrailEffectDuration;
@@ -285,7 +285,7 @@ namespace Source.Game.Objects.Robots.View
         {
             if (visualData != null)
             {
-                AssetType assetType = (AssetType)(friendlyToLocalPlayer ? AssetType.BlueUpgradeMaterial : AssetType.RedUpgradeMaterial);
+                AssetType assetType = (AssetType)(friendlyToLocalPlayer ? AssetType.MaterialTeamOne : AssetType.MaterialTeamTwo);
                 if (visualData.PerkVisualData != null)
                 {
                     _visualDataService.GetAsset<Material>(visualData.PerkVisualData, assetType, material =>
