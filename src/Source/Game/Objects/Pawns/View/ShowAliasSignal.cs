@@ -1,9 +1,9 @@
 using SBM.DependencyInjection.Signals;
 
-namespace Source.Game.Objects.Pickups
+namespace Source.Game.Objects.Pawns.View
 {
     /// <summary>
-    /// A signal for visual effects to set alpha of all pink elements.
+    /// Shows or hides the players' aliases above their characters (the Player Names setting).
     /// </summary>
     public sealed class ShowAliasSignal : Signal<bool>
     {
