@@ -241,7 +241,7 @@ namespace Source.Game.InputDevices
                 }
             }
 
-            if (_titleTween.State == LoopEvents.Begin)
+            if (_titleTween.State == TweenState.Running)
             {
                 _titleTween.Update();
                 _title.alpha = _titleTween.Value;
