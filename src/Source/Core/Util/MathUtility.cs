@@ -17,6 +17,34 @@ namespace Source.Core.Util
 			return Mathf.Sin(radians);
 		}
 
+		public static float Tan(float radians)
+		{
+			return Mathf.Tan(radians);
+		}
+
+		/// <summary>
+		/// The angle of the point (x, y), in radians counter-clockwise from +X.
+		/// </summary>
+		public static float Atan2(float y, float x)
+		{
+			return Mathf.Atan2(y, x);
+		}
+
+		public static float ToDegrees(float radians)
+		{
+			return radians * Mathf.Rad2Deg;
+		}
+
+		/// <summary>
+		/// The direction of to, in degrees counter-clockwise from +X in [0, 360) (the simulation's angles):
+		/// the direction of from plus the signed turn from from to to. Callers pass Vector2.up as from.
+		/// </summary>
+		public static float GetAngle(Vector2 from, Vector2 to)
+		{
+			float turn = Mathf.Atan2(from.x * to.y - from.y * to.x, from.x * to.x + from.y * to.y);
+			return ConvertNeonToYUpAngle((GetAngle(from) + turn) * Mathf.Rad2Deg);
+		}
+
 		/// <summary>
 		/// The direction of a vector, in radians counter-clockwise from +X.
 		/// </summary>
@@ -29,7 +57,7 @@ namespace Source.Core.Util
 		/// A simulation angle (degrees counter-clockwise from +X; the simulation's Y axis points up, as its
 		/// gravity pulls towards -Y) as a Y-up view angle in [0, 360).
 		/// </summary>
-		public static float ConvertNeonToYUpAngle(float angle)
+		public static float ConvertNeonToYUpAngle(this float angle)
 		{
 			angle %= 360f;
 			return angle < 0f ? angle + 360f : angle;
