@@ -46,7 +46,7 @@ namespace Source.Game.Graphics
         {
             if (_blending)
             {
-                if (_colorTweener.State == TweenStates.Tweening && _intensityTweener.State == TweenStates.Tweening)
+                if (_colorTweener.State == TweenState.Running && _intensityTweener.State == TweenState.Running)
                 {
                     _light.color = _colorTweener.Value;
                     _light.intensity = _intensityTweener.Value;
@@ -58,7 +58,7 @@ namespace Source.Game.Graphics
                 {
                     HideLight();
                 }
-                else if (_colorTweener.State != TweenStates.Tweening && _intensityTweener.State != TweenStates.Tweening)
+                else if (_colorTweener.State != TweenState.Running && _intensityTweener.State != TweenState.Running)
                 {
                     _blending = false;
                 }

@@ -52,7 +52,7 @@ namespace Source.Game.Graphics
                     {
                         base.Update();
 
-                        if (_colorTweener.State != TweenStates.Tweening)
+                        if (_colorTweener.State != TweenState.Running)
                         {
                             _flameLightCurrentState = FlameLightState.Flickering;
                         }
@@ -64,7 +64,7 @@ namespace Source.Game.Graphics
                     {
                         base.Update();
 
-                        if (_colorTweener.State != TweenStates.Tweening)
+                        if (_colorTweener.State != TweenState.Running)
                         {
                             _blending = false;
                         }

@@ -108,7 +108,7 @@ namespace Source.Game.Objects
 
                 _scaleTweener.Start(Vector2.one, Vector2.zero, EasingTypes.CubicIn, 0.75f);
 
-                while (_scaleTweener.State == TweeningState.Running)
+                while (_scaleTweener.State == TweenState.Running)
                 {
                     if (transform != null)
                         transform.localScale = _scaleTweener.Value;

@@ -405,7 +405,7 @@ namespace Source.Game.UI
             {
                 _balanceTweener.Start(_currentBalance, newTotal, EasingTypes.CubicOut, TweenDuration);
 
-                while (_balanceTweener.State == TweenState.NOT_STARTED)
+                while (_balanceTweener.State == TweenState.Running)
                 {
                     _modBalance.text = _balanceTweener.Value.GetIntStringFromLUT();
                     yield return null;

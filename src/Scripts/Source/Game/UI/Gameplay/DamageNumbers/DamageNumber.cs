@@ -51,7 +51,7 @@ namespace Source.Game.UI.Gameplay.DamageNumbers
         protected override void OnDestroy()
         {
             base.OnDestroy();
-            if (_tweener != null && _tweener.State == TweenState.Forward)
+            if (_tweener != null && _tweener.State == TweenState.Running)
                 _tweener.Stop();
             _tweener = null;
         }
@@ -99,7 +99,7 @@ namespace Source.Game.UI.Gameplay.DamageNumbers
                 float currentTimer = 0;
 
                 //Slowly fades out and scales down 
-                while (_tweener.State == TweenState.Forward)
+                while (_tweener.State == TweenState.Running)
                 {
                     float progress = currentTimer / _tweenTime;
                     float scaleSize = Mathf.Max(EndScale, StartScale - progress * 3);

@@ -96,7 +96,7 @@ namespace Source.Game.UI.Gameplay.CountdownTimers
             if (_alphaTweener != null)
             {
                 _alphaTweener.Update();
-                if (_timerText != null && _alphaTweener.State == TweenState.Delayed)
+                if (_timerText != null && _alphaTweener.State == TweenState.Running)
                 {
                     _timerText.alpha = _alphaTweener.Value;
                 }
