@@ -30,11 +30,6 @@ namespace Source.Core.Util
 			return Mathf.Atan2(y, x);
 		}
 
-		public static float ToDegrees(float radians)
-		{
-			return radians * Mathf.Rad2Deg;
-		}
-
 		/// <summary>
 		/// The direction of to, in degrees counter-clockwise from +X in [0, 360) (the simulation's angles):
 		/// the direction of from plus the signed turn from from to to. Callers pass Vector2.up as from.

@@ -82,26 +82,6 @@ namespace Source.Game.Objects
             return ret;
         }
 
-        /// <summary>
-        /// Casts a ray against the arena's static geometry from start along angle (degrees counter-clockwise
-        /// from +X) for at most distance units; end is where it hits, or the end of the ray if nothing is hit.
-        /// </summary>
-        public bool Raycast(UnityEngine.Vector2 start, float angle, out UnityEngine.Vector2 end, float distance = MaxRaycastLength)
-        {
-            float radians = angle * UnityEngine.Mathf.Deg2Rad;
-            float length = Math.Min(distance, MaxRaycastLength);
-            end = start + new UnityEngine.Vector2(UnityEngine.Mathf.Cos(radians), UnityEngine.Mathf.Sin(radians)) * length;
-
-            Vector2D rayStart = new Vector2D(start.x, start.y);
-            Vector2D rayEnd = new Vector2D(end.x, end.y);
-            if (RaycastStaticGeo(ref rayStart, ref rayEnd, -1, out RayHit2D hit))
-            {
-                end = new UnityEngine.Vector2(hit.Point.X, hit.Point.Y);
-                return true;
-            }
-            return false;
-        }
-
         private void OnFrameRateChangedSignal(float newFrameRate)
         {
             FrameRate = (int)newFrameRate;

@@ -38,7 +38,7 @@ namespace Source.Core.Tweens {
     public interface ITween<T> : ITween, IDisposable {
         T Value { get; }
 
-        void Start(T from, T to, EasingTypes easingType, float duration);
+        void Start(T from, T to, EasingTypes type, float duration);
         
         void Delay(float delay, T from, T to, EasingTypes types, float duration);
     }
