@@ -271,7 +271,7 @@ namespace Source.Game.InputDevices
                 if (_enabled == true && _currentSwitchWeaponPressed == true && _prevSwitchWeaponPressed == false)
                 {
                     OnGameplayInput
-                        (_currentState.IsSecondary ? GameplayInputType.PrimaryWeapon : GameplayInputType.SecondaryWeapon);
+                        (_currentState.IsSecondary ? GameplayInputType.SelectPrimary : GameplayInputType.SelectSecondary);
                 }
             }
             else
