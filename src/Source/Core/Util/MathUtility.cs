@@ -22,22 +22,27 @@ namespace Source.Core.Util
 			return Mathf.Tan(radians);
 		}
 
-		/// <summary>
-		/// The angle of the point (x, y), in radians counter-clockwise from +X.
-		/// </summary>
 		public static float Atan2(float y, float x)
 		{
 			return Mathf.Atan2(y, x);
 		}
 
-		/// <summary>
-		/// The direction of to, in degrees counter-clockwise from +X in [0, 360) (the simulation's angles):
-		/// the direction of from plus the signed turn from from to to. Callers pass Vector2.up as from.
-		/// </summary>
-		public static float GetAngle(Vector2 from, Vector2 to)
+		public static float ToSeconds(this int milliseconds)
 		{
-			float turn = Mathf.Atan2(from.x * to.y - from.y * to.x, from.x * to.x + from.y * to.y);
-			return ConvertNeonToYUpAngle((GetAngle(from) + turn) * Mathf.Rad2Deg);
+			return milliseconds * 0.001f;
+		}
+
+		public static float ToDegrees(float radians)
+		{
+			return radians * Mathf.Rad2Deg;
+		}
+
+		/// <summary>
+		/// Maps a value from one range onto another, linearly (not clamped).
+		/// </summary>
+		public static float RemapNumber(float value, float fromMin, float fromMax, float toMin, float toMax)
+		{
+			return toMin + (value - fromMin) / (fromMax - fromMin) * (toMax - toMin);
 		}
 
 		/// <summary>
@@ -46,6 +51,14 @@ namespace Source.Core.Util
 		public static float GetAngle(Vector2 direction)
 		{
 			return Mathf.Atan2(direction.y, direction.x);
+		}
+
+		/// <summary>
+		/// The angle from one direction to another, in degrees, counter-clockwise positive.
+		/// </summary>
+		public static float GetAngle(Vector2 from, Vector2 to)
+		{
+			return (Mathf.Atan2(to.y, to.x) - Mathf.Atan2(from.y, from.x)) * Mathf.Rad2Deg;
 		}
 
 		/// <summary>
