@@ -54,11 +54,14 @@ namespace Source.Core.Util
 		}
 
 		/// <summary>
-		/// The angle from one direction to another, in degrees, counter-clockwise positive.
+		/// The direction of to, in degrees counter-clockwise from +X in [0, 360): the direction of from turned by
+		/// the signed angle from from to to. The input devices pass Vector2.up as from and hand the result to the
+		/// simulation as the aim angle, which it applies as Vector2D.Rotate(+X, angle).
 		/// </summary>
 		public static float GetAngle(Vector2 from, Vector2 to)
 		{
-			return (Mathf.Atan2(to.y, to.x) - Mathf.Atan2(from.y, from.x)) * Mathf.Rad2Deg;
+			float turn = Mathf.Atan2(from.x * to.y - from.y * to.x, from.x * to.x + from.y * to.y);
+			return ConvertNeonToYUpAngle((GetAngle(from) + turn) * Mathf.Rad2Deg);
 		}
 
 		/// <summary>
