@@ -740,7 +740,7 @@ namespace Source.Core.Caches
             
             switch (data.Type)
             {
-                case Message.FriendRequestAccepted:
+                case InviteType.FriendRequestAccepted:
                 {
                     if (!initialUpdate)
                     {
@@ -748,7 +748,7 @@ namespace Source.Core.Caches
                     }
                 }
                     break;
-                case Message.MemberJoined:
+                case InviteType.MemberJoined:
                 {
                     if (!initialUpdate)
                     {
@@ -756,7 +756,7 @@ namespace Source.Core.Caches
                     }
                 }
                     break;
-                case Message.GameInviteReceived:
+                case InviteType.GameInviteReceived:
                 {
                     // Here we want to remove all game invites that do not have a user to back it up,
                     // this should only happen upon application starting, so we want to clean up in case one existed while
@@ -768,15 +768,15 @@ namespace Source.Core.Caches
                         var userSettings = GetOrCreateSettings();
                         var read = userSettings.ReadMessages.Contains(data.ID);
                         
-                        if (data.Type == Message.GameInviteReceived && user.Presence == null && !read)
+                        if (data.Type == InviteType.GameInviteReceived && user.Presence == null && !read)
                         {
                             MarkAsReadInternal(data);
                         }
                     }
                 }
                     break;
-                case Message.MemberRequestAccepted:
-                case Message.ClanInviteAccepted:
+                case InviteType.MemberRequestAccepted:
+                case InviteType.ClanInviteAccepted:
                 {
                     ProcessMemberOrClanRequestAccepted(data);
                 }
@@ -829,8 +829,8 @@ namespace Source.Core.Caches
                 var entry = _inbox[i];
                 var entryType = entry.Type;
 
-                if (entryType == Message.FriendRequestSent ||
-                    entryType == Message.FriendRequestReceived)
+                if (entryType == InviteType.FriendRequestSent ||
+                    entryType == InviteType.FriendRequestReceived)
                 {
                     // If friendship was accepted we remove messages regarding sent or received requests.
                     if (entry.Profile != null)
@@ -841,7 +841,7 @@ namespace Source.Core.Caches
                             {
                                 MarkAsReadInternal(entry);
 
-                                if (entryType == Message.FriendRequestReceived)
+                                if (entryType == InviteType.FriendRequestReceived)
                                 {
                                     removeRequestMessage = true;
                                 }
@@ -886,8 +886,8 @@ namespace Source.Core.Caches
                 var entry = _inbox[i];
                 var entryType = entry.Type;
 
-                if (entryType == Message.MemberRequestSent ||
-                    entryType == Message.ClanInviteReceived)
+                if (entryType == InviteType.MemberRequestSent ||
+                    entryType == InviteType.ClanInviteReceived)
                 {
                     // If membership was accepted we remove messages regarding sent requests or received invites.
                     if (entry.Profile != null)
@@ -915,7 +915,7 @@ namespace Source.Core.Caches
                 return;
             }
                 
-            MarkAllAsRead(entry => entry.Type == Message.GameInviteReceived && entry.Presence != null && entry.Presence.RoomID == expiredData.RoomID);
+            MarkAllAsRead(entry => entry.Type == InviteType.GameInviteReceived && entry.Presence != null && entry.Presence.RoomID == expiredData.RoomID);
         }
 
         private void ProcessMemberJoined(InboxData data)
@@ -959,7 +959,7 @@ namespace Source.Core.Caches
                  * When a member joins the clan we must mark as read any ongoing clan inboxes
                  * requests both from and to that user.
                  */
-                MarkAllAsRead(entry => entry.Profile != null && entry.Profile.UserID == user.Profile.UserID && (entry.Type == Message.ClanInviteSent || entry.Type == Message.MemberRequestReceived));
+                MarkAllAsRead(entry => entry.Profile != null && entry.Profile.UserID == user.Profile.UserID && (entry.Type == InviteType.ClanInviteSent || entry.Type == InviteType.MemberRequestReceived));
                     
                 // Get and cache message
                 var userSettings = GetOrCreateSettings();
@@ -1124,12 +1124,12 @@ namespace Source.Core.Caches
         {
             switch (inboxMessageType)
             {
-                case Message.FriendRequestSent:
-                case Message.ClanInviteSent:
-                case Message.MemberRequestSent:
-                case Message.GameInviteSent:
-                case Message.MemberKicked:
-                case Message.MemberJoined:
+                case InviteType.FriendRequestSent:
+                case InviteType.ClanInviteSent:
+                case InviteType.MemberRequestSent:
+                case InviteType.GameInviteSent:
+                case InviteType.MemberKicked:
+                case InviteType.MemberJoined:
                     return true;
             }
 
@@ -1141,8 +1141,8 @@ namespace Source.Core.Caches
         {
             switch (eventName)
             {
-                case PusherEvent.MemberWentOnline:
-                case PusherEvent.FriendWentOnline:
+                case InviteType.MemberOnline:
+                case InviteType.FriendOnline:
                 {
                     if (eventData is not UserPresenceUpdate presenceUpdate)
                     {
@@ -1152,7 +1152,7 @@ namespace Source.Core.Caches
                     {
                         _logger.LogError($"Received status update from someone who is not in our user list");
                     }
-                    else if (eventName == PusherEvent.FriendWentOnline && !_friends.Contains(presenceUpdate.Presence.UserID))
+                    else if (eventName == InviteType.FriendOnline && !_friends.Contains(presenceUpdate.Presence.UserID))
                     {
                         _logger.LogError($"Received status update from someone who is not in our friend list");
                     }
@@ -1164,43 +1164,43 @@ namespace Source.Core.Caches
                     }
                 }
                     break;
-                case PusherEvent.FriendRemoved:
+                case InviteType.FriendRemoved:
                 {
                     var friendData = eventData as FriendRemovedData;
                     ProcessFriendRemoved(friendData);
                 }
                     break;
-                case PusherEvent.MemberLeft:
-                case PusherEvent.MemberKicked:
+                case InviteType.MemberLeft:
+                case InviteType.MemberKicked:
                 {
                     var memberData = eventData as FriendRemovedData;
                     ProcessMemberLeft(memberData);
                 }
                     break;
-                case PusherEvent.GameInviteExpired:
+                case InviteType.GameInviteExpired:
                 {
                     var gameInviteExpiredData = eventData as GameInviteExpiredData;
                     ProcessGameInviteExpired(gameInviteExpiredData);
                 }
                     break;
-                case Message.FriendRequestAccepted:        
-                case Message.FriendRequestSent:				
-                case Message.FriendRequestReceived:			
-                case Message.MemberRequestSent:				
-                case Message.MemberRequestReceived:			
-                case Message.MemberRequestAccepted:			
-                case Message.ClanInviteSent:					
-                case Message.ClanInviteReceived:				
-                case Message.ClanInviteAccepted:				
-                case Message.GameInviteSent:					
-                case Message.GameInviteReceived:				
-                case Message.MemberJoined:			
+                case InviteType.FriendRequestAccepted:        
+                case InviteType.FriendRequestSent:				
+                case InviteType.FriendRequestReceived:			
+                case InviteType.MemberRequestSent:				
+                case InviteType.MemberRequestReceived:			
+                case InviteType.MemberRequestAccepted:			
+                case InviteType.ClanInviteSent:					
+                case InviteType.ClanInviteReceived:				
+                case InviteType.ClanInviteAccepted:				
+                case InviteType.GameInviteSent:					
+                case InviteType.GameInviteReceived:				
+                case InviteType.MemberJoined:			
                 {
                     var inboxData = eventData as InboxData;
                     ProcessInboxMessage(inboxData);
                 }
                     break;
-                case PusherEvent.SelfWentOnline:
+                case InviteType.SelfOnline:
                     break;
                 default:
                     _logger.LogError($"Unsupported event: {eventName}");
@@ -1302,9 +1302,9 @@ namespace Source.Core.Caches
             {
                 // When a user leaves the clan we must mark as read any ongoing clan inboxes
                 // requests both from and to that user.
-                MarkAllAsRead(entry => entry.Type == Message.ClanInviteSent
-                                        || entry.Type == Message.ClanInviteAccepted
-                                        || entry.Type == Message.MemberRequestReceived);
+                MarkAllAsRead(entry => entry.Type == InviteType.ClanInviteSent
+                                        || entry.Type == InviteType.ClanInviteAccepted
+                                        || entry.Type == InviteType.MemberRequestReceived);
             }
 
             _leaveClanCallback?.Invoke(response);

@@ -1,7 +1,6 @@
 using SBM;
 using SBM.DependencyInjection;
 using Source.Core.UI;
-using Source.Game.UI.Menus.MainMenu;
 
 namespace Source.Game.UI.Menus.Settings
 {

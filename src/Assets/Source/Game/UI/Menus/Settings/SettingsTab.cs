@@ -4,7 +4,6 @@ using Source.Core.UI;
 using Source.Core.Cameras;
 using Source.Core.Scenes;
 using Source.Game.UI.Menus.CustomGames;
-using Source.Game.UI.Menus.MainMenu;
 using UnityEngine.SceneManagement;
 
 namespace Source.Game.UI.Menus.Settings
