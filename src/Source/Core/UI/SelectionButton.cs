@@ -35,7 +35,7 @@ namespace Source.Core.UI
 
             if (_button != null)
             {
-                _button.onClick.AddListener(OnButtonClicked);
+                _button.onClick.AddListener(OnButtonPressed);
             }
             else
             {
@@ -49,7 +49,7 @@ namespace Source.Core.UI
 
             if (_button != null)
             {
-                _button.onClick.RemoveListener(OnButtonClicked);
+                _button.onClick.RemoveListener(OnButtonPressed);
             }
         }
 
@@ -69,7 +69,10 @@ namespace Source.Core.UI
             }
         }
 
-        private void OnButtonClicked()
+        /// <summary>
+        /// Called when the button is pressed; raises ButtonPressed.
+        /// </summary>
+        protected virtual void OnButtonPressed()
         {
             ButtonPressed?.Invoke(this);
         }
