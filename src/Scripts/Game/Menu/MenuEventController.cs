@@ -222,7 +222,7 @@ namespace Source.Game.UI.Menus
                             if (response.Data.User != null)
                             {
                                 if (response.Data.User.UserID != PlayerCache.UserData.Profile.UserID)
-                                    RemoteCache.SetUser(response.Data.User);
+                                    RemoteCache.SetUser(response.Data.User, false);
 
                                 RequestActiveMenuSignal?.Fire(screenContext.TransitionType, screenContext.ID, true, response.Data.User.UserID);
                             }

@@ -28,11 +28,11 @@ namespace Source.Core.NeonService
 
         void CreateCustomGame(Region region, CustomGameParameters customGameParams, ResponseHandler<CreateGameResponse> callback);
 
-        void QuickMatchConnect(int playlistID, ResponseHandler<JoinGameResponse> callback);
+        void QuickMatchConnect(int playlistID, ResponseHandler<JoinGameResponse> callback = null);
 
-        void ConnectWithRoomID(int roomID, ResponseHandler<JoinGameResponse> callback);
+        void ConnectWithRoomID(int roomID, ResponseHandler<JoinGameResponse> callback = null);
 
-        void ConnectWithRoomCode(string roomCode, ResponseHandler<JoinGameResponse> callback);
+        void ConnectWithRoomCode(string roomCode, ResponseHandler<JoinGameResponse> callback = null);
 
         void ConnectViaMatchmaking(Region region);
 

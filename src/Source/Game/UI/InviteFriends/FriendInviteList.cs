@@ -151,7 +151,7 @@ namespace Source.Game.UI.InviteFriends
 				{
 					var friendID = friendIDs[i];
 					var state = _remoteCache.GetUserState(friendID);
-					if (state >= UserStorageState.Cached)
+					if (state >= UserStorageState.Shallow)
 					{
 						var entry = SpawnEntry();
 						PopulateFriend(_remoteCache.GetCachedUser(friendID), entry);

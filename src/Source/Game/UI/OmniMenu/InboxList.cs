@@ -178,7 +178,7 @@ namespace Source.Game.UI.OmniMenu
         {
             var userID = data.Profile.UserID;
             var state = RemoteCache.GetUserState(userID);
-            if ((int)state >= (int)UserStorageState.Added)
+            if ((int)state >= (int)UserStorageState.Shallow)
             {
                 var entry = SpawnEntry();
                 PopulateEntry(data, RemoteCache.GetCachedUser(userID), entry);

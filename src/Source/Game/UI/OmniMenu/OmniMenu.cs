@@ -117,7 +117,7 @@ namespace Source.Game.UI.OmniMenu
     
         private void OmniStateSignalHandler(OmniMenuState state)
         {
-            if (state == OmniMenuState.Open)
+            if (state == OmniMenuState.OpenRequested)
             {
                 _backgroundBlockerImage.raycastTarget = true;
             }

@@ -145,7 +145,7 @@ namespace Source.Game.UI.OmniMenu
 
                 if (_tweening)
                 {
-                    if (_tween.State == TweenState.RUNNING)
+                    if (_tween.State == TweenState.Running)
                     {
                         TweenTray(_tween.Value);
                     }

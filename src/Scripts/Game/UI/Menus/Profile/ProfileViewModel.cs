@@ -355,7 +355,7 @@ namespace Source.Game.UI.Menus.Profile
             if (_friendRequestMessage == null)
             {
                 Logger.LogError("Trying to accept a friend without a friend request");
-                onResponse(APIService.PrepareResponse<Source.Core.WebServices.Responses.Response>());
+                onResponse(APIService.PrepareResponse<Source.Core.WebServices.Responses.Response>(null, -1));
             }
 
             APIService.AcceptFriend(_profile.UserID, delegate (RequestFriendResponse r)
@@ -373,7 +373,7 @@ namespace Source.Game.UI.Menus.Profile
             if (_friendRequestMessage == null)
             {
                 Logger.LogError("Trying to accept a friend without a friend request");
-                onResponse(APIService.PrepareResponse<Source.Core.WebServices.Responses.Response>());
+                onResponse(APIService.PrepareResponse<Source.Core.WebServices.Responses.Response>(null, -1));
             }
 
             APIService.DenyFriend(_profile.UserID, delegate (RequestFriendResponse r)
@@ -404,7 +404,7 @@ namespace Source.Game.UI.Menus.Profile
                 roomID = _user.Presence.RoomID;
             }
 
-            NeonService.ConnectWithRoomID(roomID, onResponse);
+            NeonService.ConnectWithRoomID(roomID, r => onResponse(r));
         }
         #endregion Public methods
 

@@ -58,7 +58,7 @@ namespace Source.Game.UI.OmniMenu
         public int TimeUntilNextSkip => DirectivesTrayViewModel.TimeUntilNextSkip;
         private void OnInitialParticleDeath(ParticleAttractor attractor)
         {
-            CurrencyView.Refresh(doAnimate: true);
+            CurrencyView.Refresh(tween: true);
             attractor.InitialParticleDeathEvent -= OnInitialParticleDeath;
         }
 
@@ -195,7 +195,7 @@ namespace Source.Game.UI.OmniMenu
 
             _isWaitingForAPIResponse = true;
 
-            clickedEntry.SetCollectSpinner(Spinner, show: true);
+            clickedEntry.SetCollectSpinner(Spinner, newIsActive: true);
             DirectivesTrayViewModel.CollectDirective(directiveID, OnCollectResponse);
 
             AudioService.Play(_collectAudioEvent);
@@ -218,7 +218,7 @@ namespace Source.Game.UI.OmniMenu
 
             _isWaitingForAPIResponse = true;
 
-            _clickedEntry.SetSkipSpinner(Spinner, show: true);
+            _clickedEntry.SetSkipSpinner(Spinner, newIsActive: true);
             DirectivesTrayViewModel.SkipDirective(directiveID, OnSkipResponse);
             
             AudioService.Play(_skipAudioEvent);
@@ -245,25 +245,25 @@ namespace Source.Game.UI.OmniMenu
             {
                 UpdateLocalNotification();
                 
-                CoinFactory.StartNewCoinFountain(Transform, _clickedEntry.CollectButtonLocator.position, CurrencyView.GoldLocator, amount: _clickedEntry.RewardAmount, particleType: ParticleAttractor.ParticleType.Coin, onInitialParticleDeath: OnInitialParticleDeath);
+                CoinFactory.StartNewCoinFountain(Transform, _clickedEntry.CollectButtonLocator.position, CurrencyView.GoldLocator, emissionRate: _clickedEntry.RewardAmount, particleType: ParticleAttractor.ParticleType.Coin, onInitialParticleDeath: OnInitialParticleDeath);
                 TelemetryService.CollectDirective(_clickedEntry.DirectiveID);
             }
             else
             {
                 MessageBox.Show(
-                    header: "Failed to collect",
-                    message: "Please try again later!",
+                    "Failed to collect",
+                    "Please try again later!",
                     MessageBoxType.Confirm,
-                    affirmativeText: "CONFIRM",
-                    negativeText: "CANCEL",
-                    affirmativeAction: null,
-                    negativeAction: null);
+                    confirmText: "CONFIRM",
+                    cancelText: "CANCEL",
+                    confirmCallback: null,
+                    cancelCallback: null);
             }
 
             _onAPIResponse?.Invoke();
             _onAPIResponse = null;
 
-            _clickedEntry.SetCollectSpinner(Spinner, show: false);
+            _clickedEntry.SetCollectSpinner(Spinner, newIsActive: false);
             _clickedEntry = null;
         }
 
@@ -274,19 +274,19 @@ namespace Source.Game.UI.OmniMenu
             if (!response.Success)
             {
                 MessageBox.Show(
-                    header: "Failed to skip",
-                    message: "Please try again later!",
+                    "Failed to skip",
+                    "Please try again later!",
                     MessageBoxType.Confirm,
-                    affirmativeText: "CONFIRM",
-                    negativeText: "CANCEL",
-                    affirmativeAction: null,
-                    negativeAction: null);
+                    confirmText: "CONFIRM",
+                    cancelText: "CANCEL",
+                    confirmCallback: null,
+                    cancelCallback: null);
             }
 
             _onAPIResponse?.Invoke();
             _onAPIResponse = null;
 
-            _clickedEntry.SetSkipSpinner(Spinner, show: false);
+            _clickedEntry.SetSkipSpinner(Spinner, newIsActive: false);
             _clickedEntry = null;
         }
     }

@@ -386,7 +386,7 @@ namespace Source.Game.UI.Menus.Armory
 
             PlaceScreen(to);
 
-            if (to == ScreenPlacement.StageCenter)
+            if (to == ScreenPlacement.InView)
             {
                 OnMenuActive();
             }

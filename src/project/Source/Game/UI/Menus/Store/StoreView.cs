@@ -303,7 +303,7 @@ namespace Source.Game.UI.Menus.Store
             }
             PlaceScreen(to);
 
-            if (to == ScreenPlacement.Center)
+            if (to == ScreenPlacement.InView)
             {
                 OnMenuActive();
             }
@@ -337,12 +337,12 @@ namespace Source.Game.UI.Menus.Store
 			if (currency == StoreBundleItemType.Gold)
 			{
 				PlayerCache.UserData.Profile.Gold = currencyAmountLeft;
-				CurrencyView.Refresh(animate: true);
+				CurrencyView.Refresh(tween: true);
 			}
 			else
 			{
 				PlayerCache.UserData.Profile.Paragon = currencyAmountLeft;
-				CurrencyView.Refresh(animate: true);
+				CurrencyView.Refresh(tween: true);
 			}
 			
 			PlayerCache.ProcessInventoryUpdates(response.InventoryUpdates);
@@ -393,7 +393,7 @@ namespace Source.Game.UI.Menus.Store
 
 		private void OnParticleAttractorInitialParticleDeath(ParticleAttractor attractor)
 		{
-			CurrencyView.Refresh(animate: true);
+			CurrencyView.Refresh(tween: true);
 			
 			// No longer need our delegate if we spawned a new one.
 			attractor.InitialParticleDeathEvent -= _attractorOnInitialParticleDeath;

@@ -98,7 +98,7 @@ namespace Source.Game.UI.Menus
         /// <param name="data"></param>
         public void MenuChangeHandler(MenuChangeData data)
         {
-            if(_menu == ScreenId.Invalid)
+            if(_menu == ScreenId.Back)
             {
                 return;
             }
