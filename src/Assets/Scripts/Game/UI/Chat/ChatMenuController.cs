@@ -352,7 +352,7 @@ namespace Source.Game.UI.Chat
 
                         if (entry != null)
                         {
-                            entry.Display();
+                            entry.Display(true);
                             entry.PauseTimer();
                         }
                     }
@@ -528,9 +528,9 @@ namespace Source.Game.UI.Chat
                     _messageBuilder.Append(playerController.Name);
                     _messageBuilder.Append(SpaceSeparator);
 
-                    if ((playerController.Team & Team.Alpha) != 0)
+                    if ((playerController.Team & GameTeam.Alpha) != 0)
                         _messageBuilder.Append(JoinAlphaMessage);
-                    else if ((playerController.Team & Team.Bravo) != 0)
+                    else if ((playerController.Team & GameTeam.Bravo) != 0)
                         _messageBuilder.Append(JoinBravoMessage);
                     else
                         _messageBuilder.Append(GenericJoinMessage);
