@@ -151,7 +151,7 @@ namespace Source.Game.UI.InviteFriends
 				{
 					var friendID = friendIDs[i];
 					var state = _remoteCache.GetUserState(friendID);
-					if (state >= UserStorageState.Shallow)
+					if (state >= UserStorageState.Cached)
 					{
 						var entry = SpawnEntry();
 						PopulateFriend(_remoteCache.GetCachedUser(friendID), entry);

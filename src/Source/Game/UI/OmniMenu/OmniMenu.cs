@@ -117,7 +117,7 @@ namespace Source.Game.UI.OmniMenu
     
         private void OmniStateSignalHandler(OmniMenuState state)
         {
-            if (state == OmniMenuState.OpenRequested)
+            if (state == OmniMenuState.Open)
             {
                 _backgroundBlockerImage.raycastTarget = true;
             }

@@ -386,7 +386,7 @@ namespace Source.Game.UI.Menus.Armory
 
             PlaceScreen(to);
 
-            if (to == ScreenPlacement.InView)
+            if (to == ScreenPlacement.StageCenter)
             {
                 OnMenuActive();
             }

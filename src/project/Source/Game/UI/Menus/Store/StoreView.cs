@@ -303,7 +303,7 @@ namespace Source.Game.UI.Menus.Store
             }
             PlaceScreen(to);
 
-            if (to == ScreenPlacement.InView)
+            if (to == ScreenPlacement.Center)
             {
                 OnMenuActive();
             }
