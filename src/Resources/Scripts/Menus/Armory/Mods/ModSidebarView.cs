@@ -84,7 +84,7 @@ namespace Source.Game.UI.Menus.Armory
             
             if (_statsView != null)
             {
-                _statsView.SetWeapon(weapon);
+                _statsView.SetWeapon(weapon, true);
             }
 
             if (_shortDescriptionText != null && weapon.WeaponType != null)

@@ -198,7 +198,7 @@ namespace Source.Game.UI.Menus.Armory
 
                 if (_setActiveMenuSignal != null)
                 {
-                    _setActiveMenuSignal.Fire(ScreenTransitionType.Push, ScreenId.WeaponSelection, force: true);
+                    _setActiveMenuSignal.Fire(ScreenTransitionType.Push, ScreenId.WeaponSelection, true);
                 }
             }
         }
@@ -210,7 +210,7 @@ namespace Source.Game.UI.Menus.Armory
                 SetArmoryContext(slot.ID, false);
                 if (_setActiveMenuSignal != null)
                 {
-                    _setActiveMenuSignal.Fire(ScreenTransitionType.Push, ScreenId.WeaponSelection, force: true);
+                    _setActiveMenuSignal.Fire(ScreenTransitionType.Push, ScreenId.WeaponSelection, true);
                 }
             }
         }
@@ -223,7 +223,7 @@ namespace Source.Game.UI.Menus.Armory
 
                 if (_setActiveMenuSignal != null)
                 {
-                    _setActiveMenuSignal.Fire(ScreenTransitionType.Push, ScreenId.PerkSelection, force: true);
+                    _setActiveMenuSignal.Fire(ScreenTransitionType.Push, ScreenId.PerkSelection, true);
                 }
             }
         }
@@ -236,7 +236,7 @@ namespace Source.Game.UI.Menus.Armory
 
                 if (_setActiveMenuSignal != null)
                 {
-                    _setActiveMenuSignal.Fire(ScreenTransitionType.Push, ScreenId.FlightSuitSelection, force: true);
+                    _setActiveMenuSignal.Fire(ScreenTransitionType.Push, ScreenId.FlightSuitSelection, true);
                 }
             }
         }

@@ -136,7 +136,7 @@ namespace Source.Game.UI.Menus.BountyBoxOpen
 
             if (_visualDataService != null)
             {
-                _visualDataService.ReleaseMenuWeapon(_menuAvatarWeapon, _equippableVisualData);
+                _visualDataService.ReleaseMenuWeapon(_menuAvatarWeapon, _equippableVisualData, true);
             }
         }
 
