@@ -3,7 +3,6 @@ using UnityEngine;
 using Source.Core.UI;
 using Source.Core.Scenes;
 using Source.Game.UI.Menus.CustomGames;
-using Source.Game.UI.Menus.MainMenu;
 using UnityEngine.SceneManagement;
 
 namespace Source.Game.UI.Menus.Settings
