@@ -19,6 +19,13 @@ namespace UnityEngine.Audio
             return true;
         }
 
+        /// <summary>Reads an exposed parameter; false when it was never set.</summary>
+        public bool GetFloat(string name, out float value)
+        {
+            value = 0f;
+            return !string.IsNullOrEmpty(name) && m_Parameters.TryGetValue(name, out value);
+        }
+
         /// <summary>The groups whose path matches subPath: here the one group of that name.</summary>
         public AudioMixerGroup[] FindMatchingGroups(string subPath)
         {
