@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using SBM.DependencyInjection.Containers;
+using SBM.DependencyInjection.Context;
 using UnityEngine;
 using Object = UnityEngine.Object;
 
@@ -9,7 +10,7 @@ namespace SBM.DependencyInjection.Factories
     /// <summary>
     /// A pool of copies of a prefab. Initialize makes the first <c>_initialSize</c> copies and releases them;
     /// Spawn hands out a released copy, making a new one when all are out. Copies are instantiated and injected
-    /// through the container that injected the factory.
+    /// through the container that injected the factory (those a subclass instantiated itself, when first spawned).
     /// </summary>
     public class MonoFactory<T> : IFactory<T>, IInitialize, IDisposable where T : Component, IPoolable
     {
@@ -75,6 +76,14 @@ namespace SBM.DependencyInjection.Factories
                 }
 
                 _poolSize++;
+            }
+            else if (_container != null && DiContainer.OwnerOf(value) == null)
+            {
+                // A copy that a subclass made with a plain Instantiate joins the container when first handed out.
+                foreach (ContextBehaviour context in _container.InjectGameObject(value.gameObject))
+                {
+                    context.Run(_container);
+                }
             }
 
             value.Create();
