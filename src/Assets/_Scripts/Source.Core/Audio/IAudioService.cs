@@ -29,43 +29,43 @@ namespace Source.Core.Audio
         /// Play the loaded audio event of a given type at a given position
         /// </summary>
         /// <param name="audioEventType">type of the audio event to play</param>
-        /// <param name="positionToFollow">position to play the sound at</param>
-        /// <param name="isLocalPlayerOutput">true to play through the event's local player output</param>
+        /// <param name="position">position to play the sound at</param>
+        /// <param name="isLocalPlayer">true to play through the event's local player output</param>
         /// <returns>id of the playing event, negative if it could not be played</returns>
-        int Play(AudioEventType audioEventType, Vector3 positionToFollow, bool isLocalPlayerOutput = false);
+        int Play(AudioEventType audioEventType, Vector3 position, bool isLocalPlayer = false);
 
         /// <summary>
         /// Play the loaded audio event of a given type, following a transform (if any)
         /// </summary>
         /// <param name="audioEventType">type of the audio event to play</param>
-        /// <param name="transformToFollow">transform the sound follows, null for none</param>
-        /// <param name="isLocalPlayerOutput">true to play through the event's local player output</param>
+        /// <param name="parent">transform the sound follows, null for none</param>
+        /// <param name="isLocalPlayer">true to play through the event's local player output</param>
         /// <returns>id of the playing event, negative if it could not be played</returns>
-        int Play(AudioEventType audioEventType, Transform transformToFollow = null, bool isLocalPlayerOutput = false);
+        int Play(AudioEventType audioEventType, Transform parent = null, bool isLocalPlayer = false);
 
         /// <summary>
         /// Play an audio event, following a transform (if any)
         /// </summary>
         /// <param name="audioEvent">audio event to play</param>
-        /// <param name="transformToFollow">transform the sound follows, null for none</param>
-        /// <param name="isLocalPlayerOutput">true to play through the event's local player output</param>
+        /// <param name="parent">transform the sound follows, null for none</param>
+        /// <param name="isLocalPlayer">true to play through the event's local player output</param>
         /// <returns>id of the playing event, negative if it could not be played</returns>
-        int Play(IAudioEvent audioEvent, Transform transformToFollow = null, bool isLocalPlayerOutput = false);
+        int Play(IAudioEvent audioEvent, Transform parent = null, bool isLocalPlayer = false);
 
         /// <summary>
         /// Play an audio event at a given position
         /// </summary>
         /// <param name="audioEvent">audio event to play</param>
-        /// <param name="positionToFollow">position to play the sound at</param>
-        /// <param name="isLocalPlayerOutput">true to play through the event's local player output</param>
+        /// <param name="position">position to play the sound at</param>
+        /// <param name="isLocalPlayer">true to play through the event's local player output</param>
         /// <returns>id of the playing event, negative if it could not be played</returns>
-        int Play(IAudioEvent audioEvent, Vector3 positionToFollow, bool isLocalPlayerOutput = false);
+        int Play(IAudioEvent audioEvent, Vector3 position, bool isLocalPlayer = false);
 
         /// <summary>
         /// Stop a playing event by the id that Play returned
         /// </summary>
-        /// <param name="id">id of the playing event</param>
-        void Stop(int id);
+        /// <param name="hash">id of the playing event</param>
+        void Stop(int hash);
 
         /// <summary>
         /// Stop every playing event of the same type as the given audio event
