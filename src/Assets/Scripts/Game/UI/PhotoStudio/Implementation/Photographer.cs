@@ -25,7 +25,6 @@ namespace Source.Game.UI.PhotoStudio
 
         }
 
-        [HideInInspector]
         public PhotoSettingsData PhotoSettings { get => _settings; }
         public RenderTexture RenderTexture { get => _renderTexture; }
         public Texture2D Texture2D
@@ -219,7 +218,7 @@ namespace Source.Game.UI.PhotoStudio
 
             Transform subjectTransform = _subject.transform;
 
-            _settings.SubjectOrientation = new SBMOrientation
+            _settings.SubjectOrientation = new SYBEVANOrientation
             {
                 Position = subjectTransform.position,
                 Rotation = subjectTransform.rotation
@@ -229,7 +228,7 @@ namespace Source.Game.UI.PhotoStudio
 
             Transform cameraTransform = _camera.transform;
 
-            _settings.CameraOrientation = new SBMOrientation
+            _settings.CameraOrientation = new SYBEVANOrientation
             {
                 Position = cameraTransform.position,
                 Rotation = cameraTransform.rotation
