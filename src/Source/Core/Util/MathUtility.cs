@@ -3,7 +3,7 @@ using UnityEngine;
 namespace Source.Core.Util
 {
 	/// <summary>
-	/// Angle and range helpers for the client's views.
+	/// Angle helpers for the client's views of the simulation.
 	/// </summary>
 	public static class MathUtility
 	{
@@ -69,14 +69,6 @@ namespace Source.Core.Util
 		{
 			angle %= 360f;
 			return angle < 0f ? angle + 360f : angle;
-		}
-
-		/// <summary>
-		/// Maps a value from the range [fromMin, fromMax] onto [toMin, toMax], linearly and without clamping.
-		/// </summary>
-		public static float RemapNumber(float value, float fromMin, float fromMax, float toMin, float toMax)
-		{
-			return toMin + (value - fromMin) * (toMax - toMin) / (fromMax - fromMin);
 		}
 	}
 }

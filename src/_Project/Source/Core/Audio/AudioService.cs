@@ -713,7 +713,7 @@ namespace Source.Core.Audio
 
             _removeAudioEventHashList.Clear();
 
-            if (location == SceneLocation.Home)
+            if (location == SceneLocation.MainMenu)
             {
                 _udidGenerator = 0;
             }
