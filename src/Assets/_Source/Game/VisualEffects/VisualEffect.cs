@@ -195,7 +195,7 @@ namespace Source.Game.VisualEffects
 					            y: _visualEffectTransform.up.y * 1.8f,
 					            z: 0f);
 				
-				_explosionLightInstance.ShowLight(immediate: true);
+				_explosionLightInstance.ShowLight(hideAutomatically: true);
 			}
 			
 			_startTime = Time.time;

@@ -151,8 +151,8 @@ namespace Source.Game.VisualEffects
 		{
 			if (_resourceService != null)
 			{
-				_resourceService.GetAllAssets<VisualEffectData>(assetBundle: AssetBundleUtility.GetAssetBundleName(assetBundleType: AssetBundleType.data), 
-				                                                audiosFound: OnAssetLoaded);
+				_resourceService.GetAllAssets<VisualEffectData>(assetBundleName: AssetBundleUtility.GetAssetBundleName(type: AssetBundleType.data, asset: string.Empty), 
+				                                                onAssetLoaded: OnAssetLoaded);
 			}
 		}
 
@@ -197,7 +197,7 @@ namespace Source.Game.VisualEffects
 			{
 				playingEffect.Transform.SetParent(p: transformToFollow);
 
-				hash = playingEffect.Play(localPosition: localPosition, rotation: localRotation);
+				hash = playingEffect.Play(position: localPosition, rotation: localRotation);
 				
 				if (_spawnedEffects != null && _spawnedEffects.Contains(item: playingEffect).Equals(obj: false))
 				{
@@ -287,7 +287,7 @@ namespace Source.Game.VisualEffects
 			{
 				for (var i = 0; i < effects.Length; ++i)
 				{
-					VisualEffectData visualEffect = effects[index: i];
+					VisualEffectData visualEffect = effects[i];
 							
 					_loadedEffectsData.Add(item: visualEffect);
 				}

@@ -103,7 +103,7 @@ namespace Source.Game.Data
 		{
 			if (_resourceService != null)
 			{
-				string assetBundleName = AssetBundleUtility.GetAssetBundleName(AssetBundleType.data);
+				string assetBundleName = AssetBundleUtility.GetAssetBundleName(AssetBundleType.data, string.Empty);
 				_resourceService.GetAllAssets<AvatarVisualData>(assetBundleName, OnAvatarDataLoaded);
 				_resourceService.GetAllAssets<RobotVisualData>(assetBundleName, OnRobotDataLoaded);
 				_resourceService.GetAllAssets<PerkVisualData>(assetBundleName, OnPerkDataLoaded);
