@@ -1,5 +1,5 @@
 // Stand-in for smaller parts of Unity's UnityEngine: AnimationCurve (evaluates for real), Gizmos (keeps
-// its colour, draws nothing), GUI.Label/GUIStyle (nothing on screen), Event (the key presses the host
+// its colour, draws nothing), GUI.Label/DrawTexture/GUIStyle (nothing on screen), Event (the key presses the host
 // sends), TouchScreenKeyboard (not supported on this platform), AssetBundle, AssetBundleManifest and
 // Caching (Unity's bundle format can't be read here: a loaded bundle holds no assets).
 using System;
@@ -74,6 +74,7 @@ namespace UnityEngine
     {
         public static void Label(Rect position, string text) { }
         public static void Label(Rect position, string text, GUIStyle style) { }
+        public static void DrawTexture(Rect position, Texture image) { }
     }
 
     public enum EventType { MouseDown = 0, MouseUp = 1, MouseMove = 2, MouseDrag = 3, KeyDown = 4, KeyUp = 5, ScrollWheel = 6, Repaint = 7, Layout = 8 }
