@@ -20,6 +20,10 @@ namespace NorviRio.Core
 		// Names other copies of the client use for the same teams.
 		Alpha = Team1,
 		Bravo = Team2,
+		A = Team1,
+		B = Team2,
+		C = Team3,
+		D = Team4,
 		Blue = Team1,
 		Team1UNSC = Team1,
 		Team2Covenant = Team2,

@@ -443,7 +443,7 @@ namespace Source.Game.UI.Scoreboard
             }
 
             // Content
-            ScoreboardViewLayout layout = _isTeamBased ? ScoreboardViewLayout.TwoPanel : ScoreboardViewLayout.OnePanel;
+            ScoreboardViewLayout layout = _isTeamBased ? ScoreboardViewLayout.TwoTeam : ScoreboardViewLayout.FreeForAll;
             _contentView.SetLayout(layout);
             
             // Button activenesses
