@@ -83,17 +83,17 @@ namespace Source.Game.Objects
         }
 
         /// <summary>
-        /// Casts a ray from start along angle (degrees) against the arena's static geometry;
-        /// end is the hit point, or the ray's end when nothing is hit within distance.
+        /// Casts a ray against the static geometry from start along angle (degrees, Y up); end is where it hits,
+        /// or where it ends when it hits nothing.
         /// </summary>
-        public bool Raycast(UnityEngine.Vector2 start, float angle, out UnityEngine.Vector2 end, float distance)
+        public bool Raycast(UnityEngine.Vector2 start, float angle, out UnityEngine.Vector2 end, float distance = MaxRaycastLength)
         {
+            float radians = angle * UnityEngine.Mathf.Deg2Rad;
             var rayStart = new Vector2D(start.x, start.y);
-            var rayEnd = new Vector2D(start.x + (float)Math.Cos(angle * UnityEngine.Mathf.Deg2Rad) * distance,
-                                      start.y + (float)Math.Sin(angle * UnityEngine.Mathf.Deg2Rad) * distance);
-            RayHit2D hit;
-            bool ret = RaycastStaticGeo(ref rayStart, ref rayEnd, -1, out hit);
-            end = ret ? new UnityEngine.Vector2(hit.Point.X, hit.Point.Y) : new UnityEngine.Vector2(rayEnd.X, rayEnd.Y);
+            var rayEnd = new Vector2D(start.x + UnityEngine.Mathf.Cos(radians) * distance, start.y + UnityEngine.Mathf.Sin(radians) * distance);
+            bool ret = RaycastStaticGeo(ref rayStart, ref rayEnd, -1, out RayHit2D hit);
+            Vector2D point = ret ? hit.Point : rayEnd;
+            end = new UnityEngine.Vector2(point.X, point.Y);
             return ret;
         }
 
