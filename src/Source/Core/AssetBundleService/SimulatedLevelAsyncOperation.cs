@@ -16,7 +16,8 @@ namespace Source.Core.AssetBundleServices
 
 		public SimulatedLevelAsyncOperation(string assetbundleName, string sceneName, bool isAdditive, bool allowSceneActivation)
 		{
-			_operation = null;
+			_operation = SceneManager.LoadSceneAsync(sceneName, isAdditive ? LoadSceneMode.Additive : LoadSceneMode.Single);
+			_operation.allowSceneActivation = allowSceneActivation;
 		}
 
 		#endregion
