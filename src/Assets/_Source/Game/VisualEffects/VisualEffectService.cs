@@ -209,14 +209,14 @@ namespace Source.Game.VisualEffects
 					if (transformToFollow != null)
 					{
 						_audioService.Play(audioEvent: playingEffect.Effect.AudioEvent, 
-						                   transformToFollow: transformToFollow,
-						                   isLocalPlayerOutput: isLocalPlayer);
+						                   parent: transformToFollow,
+						                   isLocalPlayer: isLocalPlayer);
 					}
 					else
 					{
 						_audioService.Play(audioEvent: playingEffect.Effect.AudioEvent,
-						                   positionToFollow: localPosition,
-						                   isLocalPlayerOutput: isLocalPlayer);
+						                   position: localPosition,
+						                   isLocalPlayer: isLocalPlayer);
 					}
 				}
 			}

@@ -132,14 +132,14 @@ namespace Source.Game.VisualEffects.Player
 						if (isLocalPlayer.Equals(obj: true))
 						{
 							_jetpackAudioID = _audioService.Play(audioEvent: _localPlayerJetpackAudio,
-							                                     transformToFollow: _transform,
-							                                     isLocalPlayerOutput: true);
+							                                     parent: _transform,
+							                                     isLocalPlayer: true);
 						}
 						else
 						{
 							_jetpackAudioID = _audioService.Play(audioEvent: _enemyJetpackAudio,
-							                                     transformToFollow: _transform,
-							                                     isLocalPlayerOutput: false);
+							                                     parent: _transform,
+							                                     isLocalPlayer: false);
 						}
 					}
 				}
@@ -149,7 +149,7 @@ namespace Source.Game.VisualEffects.Player
 
 					if (_jetpackAudioID.Equals(obj: -1).Equals(obj: false))
 					{
-						_audioService.Stop(id: _jetpackAudioID);
+						_audioService.Stop(hash: _jetpackAudioID);
 
 						_jetpackAudioID = -1;
 					}
@@ -187,7 +187,7 @@ namespace Source.Game.VisualEffects.Player
 		{
 			_dodgeEffect.Play();
 			
-			_audioService.Play(audioEvent: _dodgeAudio, transformToFollow: _transform, isLocalPlayerOutput: isLocalPlayer);
+			_audioService.Play(audioEvent: _dodgeAudio, parent: _transform, isLocalPlayer: isLocalPlayer);
 		}
 
 		public void ShowJetpackEffect(bool show)
