@@ -2,6 +2,7 @@
 // the event data classes, the handler interfaces and ExecuteEvents, which delivers an event to the
 // handlers of one GameObject. The host (example/Boot) plays Unity's input module: it builds a
 // PointerEventData and sends it with ExecuteEvents.Execute.
+using System;
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -87,7 +88,7 @@ namespace UnityEngine.EventSystems
         public static EventFunction<IUpdateSelectedHandler> updateSelectedHandler { get; } = (h, e) => h.OnUpdateSelected(e);
         public static EventFunction<ISubmitHandler> submitHandler { get; } = (h, e) => h.OnSubmit(e);
 
-        /// <summary>Calls functor on each handler of T on target; true when at least one handled it.</summary>
+        /// <summary>Calls functor on each handler of T on target (logging what a handler throws); true when at least one handled it.</summary>
         public static bool Execute<T>(GameObject target, BaseEventData eventData, EventFunction<T> functor) where T : IEventSystemHandler
         {
             if (target == null) return false;
@@ -96,7 +97,12 @@ namespace UnityEngine.EventSystems
             {
                 if (c is T h && (!(c is Behaviour b) || b.isActiveAndEnabled)) handlers.Add(h);
             }
-            foreach (T h in handlers) functor(h, eventData);
+            // As in Unity, a handler that throws is logged and the others still run
+            foreach (T h in handlers)
+            {
+                try { functor(h, eventData); }
+                catch (Exception e) { Debug.LogException(e); }
+            }
             return handlers.Count > 0;
         }
     }

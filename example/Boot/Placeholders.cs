@@ -1,0 +1,261 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using SBM.DependencyInjection.Context;
+using UnityEngine;
+using Object = UnityEngine.Object;
+
+namespace Boot
+{
+    /// <summary>
+    /// Fills the serialized fields that a scene would fill, with blank objects named after their fields:
+    /// a child GameObject holding a component of the field's type (a UI element, a view), a prefab (a GameObject
+    /// that belongs to no scene) for prefab fields and for lists of views, a default instance for settings
+    /// assets and serializable classes, an empty string or list otherwise. A field of one of the game's types
+    /// takes the object of that type that the scene already holds, if any.
+    /// </summary>
+    internal static class Placeholders
+    {
+        private const int MaxDepth = 4;
+
+        private static readonly Assembly Game = typeof(SceneContext).Assembly;
+        private static readonly Type[] GameTypes = Game.GetTypes();
+
+        /// <summary>
+        /// Fills the component's blank serialized fields; with a scope, fields of the game's types take the objects
+        /// of those types under it (an installer naming its scene's views).
+        /// </summary>
+        public static void Fill(Component target, Transform scope = null)
+        {
+            Fill(target, target.gameObject, scope, 0);
+        }
+
+        private static void Fill(object target, GameObject owner, Transform scope, int depth)
+        {
+            if (depth > MaxDepth)
+            {
+                return;
+            }
+
+            foreach (FieldInfo field in SerializedFields(target.GetType()))
+            {
+                if (IsBlank(field.GetValue(target)))
+                {
+                    object value = Make(field.FieldType, field.Name.TrimStart('_'), owner, scope, depth, IsPrefabField(field));
+                    if (value != null)
+                    {
+                        field.SetValue(target, value);
+                    }
+                }
+            }
+        }
+
+        private static object Make(Type type, string name, GameObject owner, Transform scope, int depth, bool prefab)
+        {
+            if (type == typeof(string))
+            {
+                return string.Empty;
+            }
+
+            if (type == typeof(GameObject))
+            {
+                return prefab || owner == null ? Host.CreatePrefab(name) : Child(name, owner);
+            }
+
+            if (typeof(Component).IsAssignableFrom(type))
+            {
+                return MakeComponent(Concrete(type), name, owner, scope, depth, prefab || owner == null);
+            }
+
+            if (typeof(ScriptableObject).IsAssignableFrom(type))
+            {
+                if (type.IsAbstract)
+                {
+                    return null;
+                }
+
+                ScriptableObject asset = ScriptableObject.CreateInstance(type);
+                asset.name = name;
+                Fill(asset, null, null, depth + 1);
+                return asset;
+            }
+
+            if (typeof(Object).IsAssignableFrom(type))
+            {
+                return MakeAsset(type, name);
+            }
+
+            if (type.IsArray || type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
+            {
+                return MakeList(type, name, depth);
+            }
+
+            if (type.IsClass && !type.IsAbstract && type.IsSerializable && !typeof(Delegate).IsAssignableFrom(type) &&
+                type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null)
+            {
+                object value = Activator.CreateInstance(type, true);
+                Fill(value, owner, scope, depth + 1);
+                return value;
+            }
+
+            return null;
+        }
+
+        private static Component MakeComponent(Type type, string name, GameObject owner, Transform scope, int depth, bool prefab)
+        {
+            if (type == null)
+            {
+                return null;
+            }
+
+            bool game = type.Assembly == Game;
+            if (game && !prefab && scope != null)
+            {
+                Component existing = scope.gameObject.GetComponentInChildren(type, true);
+                if (existing != null)
+                {
+                    return existing;
+                }
+            }
+
+            GameObject gameObject = prefab ? Host.CreatePrefab(name) : Child(name, owner);
+            Component component = type == typeof(Transform) ? gameObject.transform : gameObject.AddComponent(type);
+            if (game)
+            {
+                NameScreen(component);
+                Fill(component, gameObject, null, depth + 1);
+            }
+
+            return component;
+        }
+
+        /// <summary>
+        /// A list of one of the game's abstract behaviours (the menu screens) holds a prefab of each kind; other
+        /// lists start empty.
+        /// </summary>
+        private static object MakeList(Type type, string name, int depth)
+        {
+            Type element = type.IsArray ? type.GetElementType() : type.GetGenericArguments()[0];
+            var items = new List<object>();
+            if (element.IsAbstract && element.Assembly == Game && typeof(Component).IsAssignableFrom(element))
+            {
+                foreach (Type kind in GameTypes.Where(t => element.IsAssignableFrom(t) && !t.IsAbstract && !t.IsGenericType).OrderBy(t => t.Name))
+                {
+                    items.Add(MakeComponent(kind, kind.Name, null, null, depth, true));
+                }
+            }
+
+            if (type.IsArray)
+            {
+                Array array = Array.CreateInstance(element, items.Count);
+                for (int i = 0; i < items.Count; i++)
+                {
+                    array.SetValue(items[i], i);
+                }
+
+                return array;
+            }
+
+            var list = (IList)Activator.CreateInstance(type);
+            foreach (object item in items)
+            {
+                list.Add(item);
+            }
+
+            return list;
+        }
+
+        private static Object MakeAsset(Type type, string name)
+        {
+            if (type.IsAbstract)
+            {
+                return null;
+            }
+
+            try
+            {
+                var asset = (Object)Activator.CreateInstance(type, true);
+                asset.name = name;
+                return asset;
+            }
+            catch (MissingMethodException)
+            {
+                return null;
+            }
+        }
+
+        /// <summary>
+        /// A menu view's screen is set in the scene: the screen named like the view (HomeView: Home).
+        /// </summary>
+        private static void NameScreen(Component component)
+        {
+            FieldInfo id = Fields(component.GetType()).FirstOrDefault(f => f.Name == "_id" && f.FieldType.IsEnum);
+            if (id == null)
+            {
+                return;
+            }
+
+            string screen = component.GetType().Name;
+            foreach (string suffix in new[] { "View", "Menu" })
+            {
+                if (screen.EndsWith(suffix) && Enum.IsDefined(id.FieldType, screen.Substring(0, screen.Length - suffix.Length)))
+                {
+                    screen = screen.Substring(0, screen.Length - suffix.Length);
+                }
+            }
+
+            if (Enum.IsDefined(id.FieldType, screen))
+            {
+                id.SetValue(component, Enum.Parse(id.FieldType, screen));
+            }
+        }
+
+        private static GameObject Child(string name, GameObject owner)
+        {
+            var gameObject = new GameObject(name);
+            gameObject.transform.SetParent(owner.transform, false);
+            return gameObject;
+        }
+
+        private static Type Concrete(Type type)
+        {
+            if (!type.IsAbstract)
+            {
+                return type;
+            }
+
+            return GameTypes.Where(t => type.IsAssignableFrom(t) && !t.IsAbstract && !t.IsGenericType).OrderBy(t => t.Name).FirstOrDefault();
+        }
+
+        private static bool IsPrefabField(FieldInfo field)
+        {
+            return field.Name.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) >= 0;
+        }
+
+        private static bool IsBlank(object value)
+        {
+            return value == null || value is Object unityObject && unityObject == null || value is ICollection collection && collection.Count == 0;
+        }
+
+        /// <summary>
+        /// The fields Unity serializes, declared by the game's own classes.
+        /// </summary>
+        private static IEnumerable<FieldInfo> SerializedFields(Type type)
+        {
+            return Fields(type).Where(f => !f.IsInitOnly && !f.IsNotSerialized && (f.IsPublic || f.IsDefined(typeof(SerializeField), true)));
+        }
+
+        private static IEnumerable<FieldInfo> Fields(Type type)
+        {
+            for (Type t = type; t != null && t.Assembly == Game; t = t.BaseType)
+            {
+                foreach (FieldInfo field in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    yield return field;
+                }
+            }
+        }
+    }
+}

@@ -1,0 +1,144 @@
+using System;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using TMPro;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Object = UnityEngine.Object;
+
+namespace Boot
+{
+    /// <summary>
+    /// Starts the game as Unity would: loads the Boot scene and runs frames. Its standard input stands in for
+    /// Unity's input and display, one command a line:
+    ///   frames N          run N frames
+    ///   click NAME        a pointer click on the active button or toggle on the GameObject named NAME
+    ///   type NAME TEXT    enter TEXT into the active input field NAME and end the edit
+    ///   key KEY           hold the key (a KeyCode name) for one frame
+    ///   screen            print what the loaded scenes show
+    ///   quit              stop (as does the end of the input)
+    /// Options: --data DIR (the persistent data folder, where UserSettings.dat is read), --resources DIR (the
+    /// folder Resources.Load reads, e.g. BuildSettings.json).
+    /// </summary>
+    public static class Program
+    {
+        private const float FrameTime = 1f / 60f;
+
+        public static int Main(string[] args)
+        {
+            for (int i = 0; i + 1 < args.Length; i += 2)
+            {
+                switch (args[i])
+                {
+                    case "--data":
+                        Host.PersistentDataPath = Path.GetFullPath(args[i + 1]);
+                        break;
+                    case "--resources":
+                        Host.ResourcesFolder = Path.GetFullPath(args[i + 1]);
+                        break;
+                    default:
+                        Console.Error.WriteLine($"Unknown option {args[i]}");
+                        return 2;
+                }
+            }
+
+            Directory.CreateDirectory(Host.PersistentDataPath);
+            Scenes.Register();
+            SceneManager.LoadScene(Scenes.Boot);
+            Host.RunFrame(FrameTime);
+
+            string line;
+            while (!Host.QuitRequested && (line = Console.In.ReadLine()) != null)
+            {
+                if (!Run(line.Trim()))
+                {
+                    break;
+                }
+            }
+
+            return 0;
+        }
+
+        /// <summary>
+        /// Runs one command; false when the program should stop.
+        /// </summary>
+        private static bool Run(string line)
+        {
+            string[] parts = line.Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
+            if (parts.Length == 0 || parts[0].StartsWith("#"))
+            {
+                return true;
+            }
+
+            switch (parts[0])
+            {
+                case "frames" when parts.Length > 1 && int.TryParse(parts[1], NumberStyles.Integer, CultureInfo.InvariantCulture, out int count):
+                    RunFrames(count);
+                    break;
+                case "click" when parts.Length > 1:
+                    Click(line.Substring(line.IndexOf(' ') + 1).Trim());
+                    break;
+                case "type" when parts.Length > 1:
+                    Type(parts[1], parts.Length > 2 ? parts[2] : string.Empty);
+                    break;
+                case "key" when parts.Length > 1 && Enum.TryParse(parts[1], true, out KeyCode key):
+                    Host.PressKey(key);
+                    RunFrames(1);
+                    Host.ReleaseKey(key);
+                    RunFrames(1);
+                    break;
+                case "screen":
+                    ScreenPrinter.Print(Console.Out);
+                    break;
+                case "quit":
+                    return false;
+                default:
+                    Console.Error.WriteLine($"Unknown command: {line}");
+                    break;
+            }
+
+            return true;
+        }
+
+        private static void RunFrames(int count)
+        {
+            for (int i = 0; i < count && !Host.QuitRequested; i++)
+            {
+                Host.RunFrame(FrameTime);
+            }
+        }
+
+        private static void Click(string name)
+        {
+            Selectable target = Object.FindObjectsOfType<Selectable>()
+                .FirstOrDefault(s => s.gameObject.name == name && (s is Button || s is Toggle) && s.IsInteractable());
+            if (target == null)
+            {
+                Console.Error.WriteLine($"No active button or toggle named {name}");
+                return;
+            }
+
+            ExecuteEvents.Execute(target.gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
+            RunFrames(1);
+        }
+
+        private static void Type(string name, string text)
+        {
+            TMP_InputField field = Object.FindObjectsOfType<TMP_InputField>()
+                .FirstOrDefault(f => f.gameObject.name == name && f.IsInteractable());
+            if (field == null)
+            {
+                Console.Error.WriteLine($"No active input field named {name}");
+                return;
+            }
+
+            field.ActivateInputField();
+            field.text = text;
+            field.DeactivateInputField();
+            RunFrames(1);
+        }
+    }
+}

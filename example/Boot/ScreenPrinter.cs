@@ -1,0 +1,91 @@
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using SBM.DependencyInjection.Context;
+using TMPro;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Object = UnityEngine.Object;
+
+namespace Boot
+{
+    /// <summary>
+    /// Prints what the loaded scenes show: the active objects that display something (texts, buttons, toggles,
+    /// sliders, input fields, the game's views), indented by their place in the hierarchy.
+    /// </summary>
+    internal static class ScreenPrinter
+    {
+        public static void Print(TextWriter output)
+        {
+            var scenes = Enumerable.Range(0, SceneManager.sceneCount).Select(i => SceneManager.GetSceneAt(i).name);
+            output.WriteLine($"--- screen (scenes: {string.Join(", ", scenes)}) ---");
+
+            IEnumerable<Transform> roots = Object.FindObjectsOfType<Transform>().Where(t => t.parent == null);
+            foreach (Transform root in roots)
+            {
+                Print(root, 0, output);
+            }
+
+            output.WriteLine("---");
+        }
+
+        private static void Print(Transform node, int indent, TextWriter output)
+        {
+            if (!node.gameObject.activeInHierarchy)
+            {
+                return;
+            }
+
+            string shown = Describe(node.gameObject);
+            if (shown != null)
+            {
+                output.WriteLine($"{new string(' ', indent * 2)}{node.name}: {shown}");
+                indent++;
+            }
+
+            for (int i = 0; i < node.childCount; i++)
+            {
+                Print(node.GetChild(i), indent, output);
+            }
+        }
+
+        private static string Describe(GameObject gameObject)
+        {
+            var parts = new List<string>();
+            foreach (Component component in gameObject.GetComponents<Component>())
+            {
+                switch (component)
+                {
+                    case TMP_Text text:
+                        parts.Add($"text \"{text.text}\"");
+                        break;
+                    case Button button:
+                        parts.Add(button.IsInteractable() ? "button" : "button (disabled)");
+                        break;
+                    case Toggle toggle:
+                        parts.Add(toggle.isOn ? "toggle on" : "toggle off");
+                        break;
+                    case Slider slider:
+                        parts.Add("slider " + slider.value.ToString("0.00", CultureInfo.InvariantCulture));
+                        break;
+                    case TMP_InputField field:
+                        parts.Add($"input \"{field.text}\"");
+                        break;
+                    case MonoBehaviour behaviour when IsView(behaviour):
+                        parts.Add(behaviour.GetType().Name);
+                        break;
+                }
+            }
+
+            return parts.Count > 0 ? string.Join(", ", parts) : null;
+        }
+
+        private static bool IsView(MonoBehaviour behaviour)
+        {
+            string name = behaviour.GetType().Name;
+            return behaviour.GetType().Assembly == typeof(SceneContext).Assembly && (name.EndsWith("View") || name.EndsWith("Menu"));
+        }
+    }
+}
