@@ -4,7 +4,7 @@ namespace Source.Core.Overlays {
     public interface IMessageBox {
         bool Visible { get; }
         
-        void Show(string title, string description, MessageBoxType type = MessageBoxType.Confirm, 
+        void Show(string title, string message, MessageBoxType type = MessageBoxType.Confirm, 
             string confirmText = "CONFIRM", string cancelText = "CANCEL", MessageCallbackHandler confirmCallback = null, 
             MessageCallbackHandler cancelCallback = null);
 

@@ -1,4 +1,5 @@
 using Source.Core.Caches;
+using Source.Game.UI;
 using SBM;
 using SBM.DependencyInjection;
 using SBM.Logging;
