@@ -492,17 +492,7 @@ namespace SBM.DependencyInjection.Containers
                         binding.Resolving = true;
                         try
                         {
-                            // A contract bound to an implementation that this container also binds shares its instance
-                            if (binding.Implementation != binding.Contract && binding.Arguments.Length == 0 &&
-                                _bindings.TryGetValue(binding.Implementation, out Binding own) && own != binding)
-                            {
-                                binding.Instance = Produce(own);
-                                binding.Created = true;
-                            }
-                            else
-                            {
-                                Create(binding.Implementation, binding.Arguments, binding);
-                            }
+                            Create(binding.Implementation, binding.Arguments, binding);
                         }
                         finally
                         {

@@ -11,7 +11,7 @@ namespace SBM.DependencyInjection.Containers
         /// <summary>The given instance, injected once.</summary>
         IBindCondition AsSingle(TContract instance);
 
-        /// <summary>One instance of <typeparamref name="TImpl"/>, built by the container (the one bound to <typeparamref name="TImpl"/> when the container also binds it).</summary>
+        /// <summary>One instance of <typeparamref name="TImpl"/>, built by the container.</summary>
         IBindCondition AsSingle<TImpl>();
 
         /// <summary>The given instance, injected once.</summary>

@@ -1,22 +1,30 @@
 using Newtonsoft.Json;
 using SBM.DependencyInjection.Containers;
+using SBM.DependencyInjection.Factories;
 using SBM.DependencyInjection.Installers;
 using Source.Core.Account;
+using Source.Core.AssetBundleServices;
 using Source.Core.Caches;
+using Source.Core.LocalNotifications;
+using Source.Core.ResourceServices;
 using Source.Core.Settings;
 using Source.Core.StorageServices;
 using Source.Core.ThirdParty;
+using Source.Core.Users;
 using Source.Core.WebServices;
 using Source.Core.WebServices.Payloads.Authentication;
 using Source.Game.InputDevices;
+using Source.Game.Settings;
+using Source.Game.UI.Menus;
 using Source.Game.UI.Menus.Settings;
 using UnityEngine;
 
 namespace Source.Core.Installers
 {
     /// <summary>
-    /// The project-wide services: build settings, storage, static data, user settings, the web API and its
-    /// caches, the account and Steam. The framework's own services (ISBMLog, ICoroutine, CallbackDispatcher)
+    /// The project-wide services: build and game settings, storage, static data, user settings, the web API and
+    /// its caches, users, the account, resources and asset bundles (simulated: the game's assets are at hand),
+    /// local notifications and Steam. The framework's own services (ISBMLog, ICoroutine, CallbackDispatcher)
     /// come with the project context's container.
     /// </summary>
     public sealed class ProjectInstaller : MonoInstaller
@@ -26,12 +34,16 @@ namespace Source.Core.Installers
         [SerializeField]
         private InputDeviceSettings _inputDeviceSettings;
 
+        [SerializeField]
+        private GameSettings _gameSettings;
+
         public override void InstallBindings(IContainer container)
         {
             BuildSettings buildSettings = LoadBuildSettings();
             container.Bind<BuildSettings>().AsSingle(buildSettings);
             container.Bind<APISettings>().AsSingle(buildSettings.APISettings);
             container.Bind<InputDeviceSettings>().AsSingle(_inputDeviceSettings);
+            container.Bind<GameSettings>().AsSingle(_gameSettings);
 
             container.Bind<IStorageService>().AsSingle<StorageService>();
             container.Bind<IDataService>().AsSingle<DataService>();
@@ -46,9 +58,16 @@ namespace Source.Core.Installers
             container.BindSelf<RequestingGameFailedSignal>();
             container.Bind<AccountAccessPayload>().AsSingle(new AccountAccessPayload(new ClientAuthenticationPayload()));
             container.Bind<IAPIService>().AsSingle<APIService>();
-            container.BindSelf<ClientAPIService>();
             container.Bind<IClientAPIService>().AsSingle<ClientAPIService>();
             container.BindSelf<AccountService>();
+            container.Bind<IFactory<IUser>>().AsSingle<UserFactory>();
+            container.Bind<IUserController>().AsSingle<UserController>();
+
+            container.Bind<IAssetBundleService>().AsSingle<SimulatedAssetBundleService>();
+            container.BindSelf<ResourceCache>();
+            container.Bind<IResourceService>().AsSingle<ResourceService>();
+            container.BindSelf<StartScreenContext>();
+            container.BindSelf<LocalNotificationService>();
             container.BindSelf<SteamService>().NonLazy();
         }
 
