@@ -5,6 +5,7 @@ using Source.Core.Account;
 using Source.Core.Caches;
 using Source.Core.Scenes;
 using Source.Core.WebServices;
+using Source.Core.WebServices.Data;
 using Source.Core.WebServices.Responses;
 using Source.Core.WebServices.Responses.Game;
 using Source.Core.WebServices.Responses.User;
@@ -13,13 +14,15 @@ using Source.Game.UI.Menus;
 using Source.Game.UI.Menus.Settings;
 using Source.Game.UI.OtherMenus;
 using UnityEngine;
+using AvatarData = Source.Core.WebServices.Data.AvatarData;
 
 namespace Source.Core.Boot
 {
     /// <summary>
     /// Drives the boot screen: logs the player in (as this device's guest, or with the MIDATOR login in use),
     /// loads the player's data into the player cache and opens the menus on the Home screen. In offline mode
-    /// the login stays local. A failure is shown on the boot screen, with the login buttons to try again.
+    /// the login stays local, and with no backend the player plays as the last login or as a new player.
+    /// A failure is shown on the boot screen, with the login buttons to try again.
     /// </summary>
     public sealed class BootController : IInitialize, IDisposable
     {
@@ -131,8 +134,7 @@ namespace Source.Core.Boot
 
             if (_userSettings.OfflineMode)
             {
-                var profile = _userSettings.LastLoggedUserData?.Profile;
-                _apiService.AuthenticateOffline(profile != null ? profile.UserID : 0, OnAuthenticated);
+                _apiService.AuthenticateOffline(_userSettings.LastLoggedUserData?.Profile?.UserID ?? 0, OnAuthenticated);
                 return;
             }
 
@@ -164,11 +166,11 @@ namespace Source.Core.Boot
                 return;
             }
 
-            // Offline, the player plays with the data of the last login when the backend can't be reached
-            if (!response.Success && _userSettings.OfflineMode && _userSettings.LastLoggedUserData?.Profile != null)
+            // Offline, with no answer from the backend, the player plays as the last login, else as a new player
+            if (!response.Success && _userSettings.OfflineMode)
             {
-                _logger.LogWarning("Offline: playing with the last login's data ({0})", response.Error);
-                _playerCache.UserData = _userSettings.LastLoggedUserData;
+                _logger.LogWarning("Offline: no player data from the backend ({0})", response.Error);
+                _playerCache.UserData = _userSettings.LastLoggedUserData?.Profile != null ? _userSettings.LastLoggedUserData : NewPlayer(0);
             }
             else if (!response.Success || _playerCache.UserData == null)
             {
@@ -178,6 +180,40 @@ namespace Source.Core.Boot
 
             _view.UpdateProgress("LOADING", "Entering the menus...", 1.0f);
             _sceneLoader.LoadMenuScene(ScreenId.Home);
+        }
+
+        /// <summary>
+        /// A player with no progress yet, as the game server makes one for a player without a token: level 1, the
+        /// first avatar, perk and badge, and loadouts of the first primary and secondary weapons.
+        /// </summary>
+        private static UserData NewPlayer(int userID)
+        {
+            var loadouts = new LoadoutData[3];
+            for (int i = 0; i < loadouts.Length; i++)
+            {
+                loadouts[i] = new LoadoutData { ID = i, PrimaryID = 1, SecondaryID = 21 };
+            }
+
+            return new UserData
+            {
+                Profile = new ProfileData { UserID = userID, Alias = "Player" + userID, LevelID = 1, Valor = 1000, BadgeID = 1, AvatarID = 1, PerkID = 1 },
+                Loadouts = loadouts,
+                Weapons = new[] { new PlayerWeaponData { ID = 1, Amount = 1 }, new PlayerWeaponData { ID = 21, Amount = 1 } },
+                WeaponTypes = new PlayerWeaponType[0],
+                Avatars = new AvatarData[0],
+                Badges = new UserBadgeData[0],
+                Challenges = new UserChallengeData[0],
+                Directives = new AssignedDirectiveData[0],
+                Medals = new UserMedalData[0],
+                Perks = new PlayerPerkData[0],
+                BountySlots = new BountySlot[0],
+                Friends = new ProfileData[0],
+                FriendPresences = new UserPresenceData[0],
+                FriendClans = new ClanData[0],
+                ClanMemberPresences = new UserPresenceData[0],
+                Inbox = new InboxData[0],
+                UnredeemedOrderIDs = new uint[0]
+            };
         }
 
         private void Fail(string title, Response response)
