@@ -61,7 +61,7 @@ namespace Boot
 
             if (type == typeof(GameObject))
             {
-                return prefab || owner == null ? Host.CreatePrefab(name) : Child(name, owner);
+                return Create(name, owner, prefab || owner == null);
             }
 
             if (typeof(Component).IsAssignableFrom(type))
@@ -120,8 +120,14 @@ namespace Boot
                 }
             }
 
-            GameObject gameObject = prefab ? Host.CreatePrefab(name) : Child(name, owner);
-            Component component = type == typeof(Transform) ? gameObject.transform : gameObject.AddComponent(type);
+            GameObject gameObject = Create(name, owner, prefab);
+            Component component = typeof(Transform).IsAssignableFrom(type) ? gameObject.transform : gameObject.AddComponent(type);
+            if (component is Animator animator)
+            {
+                // An animator's controller holds its clips; a blank one holds one empty clip
+                animator.runtimeAnimatorController = new RuntimeAnimatorController { name = name, animationClips = new[] { new AnimationClip { name = name } } };
+            }
+
             if (game)
             {
                 NameScreen(component);
@@ -219,6 +225,16 @@ namespace Boot
             return gameObject;
         }
 
+        /// <summary>
+        /// The scenes are mostly UI: placeholder objects get a RectTransform (harmless on the others).
+        /// </summary>
+        private static GameObject Create(string name, GameObject owner, bool prefab)
+        {
+            GameObject gameObject = prefab ? Host.CreatePrefab(name) : Child(name, owner);
+            gameObject.AddComponent<RectTransform>();
+            return gameObject;
+        }
+
         private static Type Concrete(Type type)
         {
             if (!type.IsAbstract)
@@ -229,9 +245,12 @@ namespace Boot
             return GameTypes.Where(t => type.IsAssignableFrom(t) && !t.IsAbstract && !t.IsGenericType).OrderBy(t => t.Name).FirstOrDefault();
         }
 
+        /// <summary>
+        /// Prefabs: fields named so, and the entries (rows) that factories copy.
+        /// </summary>
         private static bool IsPrefabField(FieldInfo field)
         {
-            return field.Name.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) >= 0;
+            return field.Name.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) >= 0 || field.FieldType.Name.EndsWith("Entry");
         }
 
         private static bool IsBlank(object value)
