@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using SBM.DependencyInjection;
 using SBM.DependencyInjection.Context;
 using UnityEngine;
 using Object = UnityEngine.Object;
@@ -14,7 +15,8 @@ namespace Boot
     /// a child GameObject holding a component of the field's type (a UI element, a view), a prefab (a GameObject
     /// that belongs to no scene) for prefab fields and for lists of views, a default instance for settings
     /// assets and serializable classes, an empty string or list otherwise. A field of one of the game's types
-    /// takes the object of that type that the scene already holds, if any.
+    /// takes the object of that type that the scene already holds, if any. A prefab of a behaviour that has
+    /// injected members holds a GameObjectContext, so that a plain copy of it is injected.
     /// </summary>
     internal static class Placeholders
     {
@@ -128,6 +130,12 @@ namespace Boot
                 animator.runtimeAnimatorController = new RuntimeAnimatorController { name = name, animationClips = new[] { new AnimationClip { name = name } } };
             }
 
+            if (game && prefab && NeedsInjection(type))
+            {
+                // The game copies its prefabs with plain Instantiate too: their context injects the copy
+                gameObject.AddComponent<GameObjectContext>();
+            }
+
             if (game)
             {
                 NameScreen(component);
@@ -216,6 +224,20 @@ namespace Boot
             {
                 id.SetValue(component, Enum.Parse(id.FieldType, screen));
             }
+        }
+
+        private static bool NeedsInjection(Type type)
+        {
+            const BindingFlags Members = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
+            for (Type t = type; t != null && t.Assembly == Game; t = t.BaseType)
+            {
+                if (t.GetProperties(Members | BindingFlags.DeclaredOnly).Any(p => p.IsDefined(typeof(InjectAttribute), true)))
+                {
+                    return true;
+                }
+            }
+
+            return false;
         }
 
         private static GameObject Child(string name, GameObject owner)
