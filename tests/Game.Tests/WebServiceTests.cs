@@ -192,12 +192,12 @@ namespace Game.Tests
             }
         }
 
-        private static APISettings Settings(string url)
+        internal static APISettings Settings(string url)
         {
             return new APISettings(url, url, "https://cdn.default/", url, "server-key", GameVersion, AuthenticationType.Computer);
         }
 
-        private static ClientAPIService NewClient(string url, IPlayerCache playerCache, ServerTime serverTime, ICoroutine coroutine)
+        internal static ClientAPIService NewClient(string url, IPlayerCache playerCache, ServerTime serverTime, ICoroutine coroutine)
         {
             var settings = Settings(url);
             var api = new APIService(new SBMLog("test"), null, new GameCache(), null, settings, new CallbackDispatcher());
@@ -205,7 +205,7 @@ namespace Game.Tests
                 playerCache, serverTime, api, coroutine, new RequestingGameSignal(), new RequestingGameFailedSignal());
         }
 
-        private static void RunFramesUntil(Func<bool> done)
+        internal static void RunFramesUntil(Func<bool> done)
         {
             DateTime deadline = DateTime.UtcNow.AddSeconds(20);
             while (!done())
@@ -236,7 +236,7 @@ namespace Game.Tests
             return "http://127.0.0.1:" + port;
         }
 
-        private sealed class Request
+        internal sealed class Request
         {
             public string Method;
             public string Path;
@@ -247,7 +247,7 @@ namespace Game.Tests
         /// <summary>
         /// A web backend on 127.0.0.1 that records each request and gives the answer set last.
         /// </summary>
-        private sealed class Backend : IDisposable
+        internal sealed class Backend : IDisposable
         {
             private readonly HttpListener _listener = new HttpListener();
             private readonly Thread _thread;

@@ -1,0 +1,138 @@
+using System;
+using System.IO;
+using Newtonsoft.Json.Linq;
+using SBM.DependencyInjection.Containers;
+using Source.Core.Caches;
+using Source.Core.Connectivity;
+using Source.Core.Settings;
+using Source.Core.StorageServices;
+using Source.Core.ThirdParty;
+using Source.Core.WebServices;
+using Source.Core.WebServices.Data;
+using Source.Core.WebServices.Payloads.Authentication;
+using Source.Core.WebServices.Responses.Clan;
+using Source.Game.UI.Menus.Settings;
+using UnityEngine;
+using Xunit;
+using static Game.Tests.WebServiceTests;
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// The menu features backed by the web API, through the caches and services as the project's container joins them,
+    /// against a local backend.
+    /// </summary>
+    public class MenuJobTests : IDisposable
+    {
+        private const int UserID = 42;
+
+        private readonly string _folder = Path.Combine(Path.GetTempPath(), "MenuJobTests-" + Guid.NewGuid().ToString("N"));
+        private readonly string _previousDataPath = Host.PersistentDataPath;
+        private readonly Backend _backend = new Backend();
+        private readonly DiContainer _container = new DiContainer();
+
+        public MenuJobTests()
+        {
+            Host.PersistentDataPath = _folder;
+
+            // The bindings of ProjectInstaller that the menus' caches rest on, with the backend's address
+            var buildSettings = new BuildSettings(null, null, Settings(_backend.URL), new FeatureSettings { Clan = true }, null, null);
+            _container.Bind<BuildSettings>().AsSingle(buildSettings);
+            _container.Bind<APISettings>().AsSingle(buildSettings.APISettings);
+            _container.Bind<IStorageService>().AsSingle<StorageService>();
+            _container.Bind<IDataService>().AsSingle<DataService>();
+            _container.BindSelf<SaveUserSettingsSignal>();
+            _container.BindSelf<UserSettingsData>();
+            _container.BindSelf<Pathing>();
+            _container.BindSelf<ServerTime>();
+            _container.BindSelf<GameCache>();
+            _container.BindSelf<CurrencyUpdatedSignal>();
+            _container.BindSelf<RequestingGameSignal>();
+            _container.BindSelf<RequestingGameFailedSignal>();
+            _container.Bind<AccountAccessPayload>().AsSingle(new AccountAccessPayload(new ClientAuthenticationPayload()));
+            _container.Bind<IAPIService>().AsSingle<APIService>();
+            _container.Bind<IClientAPIService>().AsSingle<ClientAPIService>();
+            _container.Bind<IPlayerCache>().AsSingle<PlayerCache>();
+            _container.BindSelf<PusherEventReceivedSignal>();
+            _container.BindSelf<ApplicationReloadSignal>();
+            _container.BindSelf<RemoteCache>();
+        }
+
+        private IClientAPIService API => _container.Resolve<IClientAPIService>();
+
+        private IPlayerCache PlayerCache => _container.Resolve<IPlayerCache>();
+
+        private RemoteCache RemoteCache => _container.Resolve<RemoteCache>();
+
+        [Fact]
+        public void ClanSearchCachesTheClansFoundAndCreatingAClanMakesItThePlayersAndPaysForIt()
+        {
+            StartAs("{\"user_id\":42,\"alias\":\"Ace\",\"gold\":1000}");
+
+            Answer("{\"success\":true,\"data\":{\"clans\":[{\"clan_id\":7,\"name\":\"Wolves\",\"owner_id\":9,\"member_amount\":5}]}}");
+            SearchClanResponse found = null;
+            RemoteCache.SearchClan("Wol", r => found = r);
+            RunFramesUntil(() => found != null);
+
+            Assert.Equal("/clan/search", LastRequest().Path);
+            Assert.Equal("Wol", (string)LastBody()["data"]["name"]);
+            Assert.Equal("Wolves", RemoteCache.GetClan(7).Clan.Name);
+
+            Answer("{\"success\":true,\"data\":{\"clan\":{\"clan\":{\"clan_id\":8,\"name\":\"Hawks\",\"tag\":\"HWK\",\"owner_id\":42,\"member_amount\":1},"
+                   + "\"members\":[{\"user_id\":42,\"alias\":\"Ace\",\"clan_id\":8}]}},\"inventory\":[{\"path\":\"profile.gold\",\"amount\":500}]}");
+            CreateClanResponse created = null;
+            RemoteCache.CreateClan(new ClanData { Name = "Hawks", tag = "HWK", ClanType = ClanType.Open }, r => created = r);
+            RunFramesUntil(() => created != null);
+
+            Assert.Equal("/clan/create", LastRequest().Path);
+            Assert.Equal("Hawks", (string)LastBody()["data"]["name"]);
+            Assert.Equal("HWK", (string)LastBody()["data"]["tag"]);
+            Assert.Equal(8, PlayerCache.UserData.Profile.ClanID);
+            Assert.Equal(500, PlayerCache.UserData.Profile.Gold);
+            Assert.Contains(UserID, RemoteCache.GetClan(8).Members);
+        }
+
+        /// <summary>
+        /// Signs in offline as the test user and loads the user's data from the backend, as the boot does.
+        /// </summary>
+        private void StartAs(string profile, string lists = "")
+        {
+            string userData = "{\"profile\":" + profile + ",\"weapons\":[],\"weapon_types\":[],\"friends\":[],\"friend_presence\":[],"
+                              + "\"clan_member_presence\":[],\"inbox\":[]" + lists + "}";
+            RemoteCache cache = RemoteCache;
+            API.AuthenticateOffline(UserID, null);
+            Answer("{\"success\":true,\"data\":" + userData + "}");
+            bool initialized = false;
+            API.Initialize(r => initialized = r.Success);
+            RunFramesUntil(() => initialized);
+            Assert.NotNull(cache.GetCachedUser(UserID));
+        }
+
+        private void Answer(string body)
+        {
+            _backend.Answer(200, body);
+        }
+
+        private Request LastRequest()
+        {
+            var requests = _backend.Requests;
+            return requests[requests.Count - 1];
+        }
+
+        private JObject LastBody()
+        {
+            return JObject.Parse(LastRequest().Body);
+        }
+
+        public void Dispose()
+        {
+            _container.Dispose();
+            _backend.Dispose();
+            Host.PersistentDataPath = _previousDataPath;
+            if (Directory.Exists(_folder))
+            {
+                Directory.Delete(_folder, true);
+            }
+        }
+    }
+}
