@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using Newtonsoft.Json.Linq;
 using SBM.DependencyInjection.Containers;
 using Source.Core.Caches;
@@ -10,6 +11,7 @@ using Source.Core.ThirdParty;
 using Source.Core.WebServices;
 using Source.Core.WebServices.Data;
 using Source.Core.WebServices.Payloads.Authentication;
+using Source.Core.WebServices.Responses;
 using Source.Core.WebServices.Responses.Clan;
 using Source.Game.UI.Menus.Settings;
 using UnityEngine;
@@ -62,6 +64,8 @@ namespace Game.Tests
 
         private IPlayerCache PlayerCache => _container.Resolve<IPlayerCache>();
 
+        private PusherEventReceivedSignal Pusher => _container.Resolve<PusherEventReceivedSignal>();
+
         private RemoteCache RemoteCache => _container.Resolve<RemoteCache>();
 
         [Fact]
@@ -90,6 +94,50 @@ namespace Game.Tests
             Assert.Equal(8, PlayerCache.UserData.Profile.ClanID);
             Assert.Equal(500, PlayerCache.UserData.Profile.Gold);
             Assert.Contains(UserID, RemoteCache.GetClan(8).Members);
+        }
+
+        [Fact]
+        public void ClanRosterLoadsTheMembersAndFollowsKicksAndJoinsPushedByTheBackend()
+        {
+            StartAs("{\"user_id\":42,\"alias\":\"Ace\",\"clan_id\":8}");
+            int removed = 0;
+            RemoteUserData added = null;
+            RemoteCache.ClanMemberRemoved += userID => removed = userID;
+            RemoteCache.ClanMemberAdded += user => added = user;
+
+            // The roster screen asks for its clan with members
+            Answer("{\"success\":true,\"data\":{\"clan\":{\"clan_id\":8,\"name\":\"Hawks\",\"owner_id\":42,\"member_amount\":2},"
+                   + "\"members\":[{\"user_id\":42,\"alias\":\"Ace\",\"clan_id\":8},{\"user_id\":43,\"alias\":\"Bo\",\"clan_id\":8}]}}");
+            RemoteClanData roster = null;
+            RemoteCache.RequestFullClanWithMembers(8, clan => roster = clan);
+            RunFramesUntil(() => roster != null);
+
+            Assert.Equal("/clan/8/data", LastRequest().Path);
+            Assert.Equal(new[] { 42, 43 }, roster.Members.OrderBy(id => id));
+            Assert.Equal("Bo", RemoteCache.GetCachedUser(43).Profile.Alias);
+
+            // The owner kicks Bo; the backend confirms and pushes the kick
+            Answer("{\"success\":true}");
+            Response kicked = null;
+            API.RemoveClanMember(43, r => kicked = r);
+            RunFramesUntil(() => kicked != null);
+            Assert.Equal("/clan/members/43/remove", LastRequest().Path);
+
+            Pusher.Fire(InviteType.MemberKicked, new FriendRemovedData { UserID = 43 });
+            Assert.Equal(43, removed);
+            Assert.DoesNotContain(43, roster.Members);
+            Assert.Equal(1, roster.Clan.MemberAmount);
+            Assert.Equal(0, RemoteCache.GetCachedUser(43).Profile.ClanID);
+
+            // Cy joins: the roster gets a new member
+            Pusher.Fire(InviteType.MemberJoined, new InboxData
+            {
+                ID = "join-1", Type = InviteType.MemberJoined, Clan = roster.Clan,
+                Profile = new ProfileData { UserID = 44, Alias = "Cy", ClanID = 8 }
+            });
+            Assert.Equal("Cy", added.Profile.Alias);
+            Assert.Contains(44, roster.Members);
+            Assert.Equal(2, roster.Clan.MemberAmount);
         }
 
         /// <summary>
