@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Newtonsoft.Json.Linq;
@@ -13,6 +14,8 @@ using Source.Core.WebServices.Data;
 using Source.Core.WebServices.Payloads.Authentication;
 using Source.Core.WebServices.Responses;
 using Source.Core.WebServices.Responses.Clan;
+using Source.Core.WebServices.Responses.Friend;
+using Source.Core.WebServices.Responses.User;
 using Source.Game.UI.Menus.Settings;
 using UnityEngine;
 using Xunit;
@@ -140,6 +143,43 @@ namespace Game.Tests
             Assert.Equal(2, roster.Clan.MemberAmount);
         }
 
+        [Fact]
+        public void AddingAFriendFoundBySearchWaitsForTheRequestToBeAcceptedBeforeListingThem()
+        {
+            StartAs("{\"user_id\":42,\"alias\":\"Ace\"}", ",\"friends\":[{\"user_id\":50,\"alias\":\"Dee\"}],\"friend_presence\":[{\"user_id\":50,\"room_id\":3}]");
+            Assert.Equal(new List<int> { 50 }, RemoteCache.GetFriends());
+            Assert.Equal(3, RemoteCache.GetCachedUser(50).Presence.RoomID);
+            int friendListChanges = 0;
+            RemoteCache.FriendListChanged += () => friendListChanges++;
+
+            Answer("{\"success\":true,\"data\":{\"user\":{\"user_id\":51,\"alias\":\"Eve\"}}}");
+            SearchUserResponse found = null;
+            API.SearchUser("Eve", r => found = r);
+            RunFramesUntil(() => found != null);
+            Assert.Equal("/user/search", LastRequest().Path);
+            Assert.Equal("Eve", (string)LastBody()["data"]["alias"]);
+            Assert.Equal(51, found.Data.User.UserID);
+
+            Answer("{\"success\":true,\"data\":{\"friend_id\":51}}");
+            RequestFriendResponse requested = null;
+            API.AddFriend(51, r => requested = r);
+            RunFramesUntil(() => requested != null);
+            Assert.Equal("/friend/51/add", LastRequest().Path);
+            Assert.Equal(42, (int)LastBody()["auth"]["user_id"]);
+
+            // The backend tells of the sent request (the add button stays off), then of its acceptance
+            Eve(InviteType.FriendRequestSent, "sent-1");
+            Assert.NotNull(RemoteCache.GetMessageFromUserOfType(51, InviteType.FriendRequestSent));
+            Assert.False(RemoteCache.IsFriend(51));
+            Assert.Empty(RemoteCache.GetInbox());
+
+            Eve(InviteType.FriendRequestAccepted, "accepted-1");
+            Assert.True(RemoteCache.IsFriend(51));
+            Assert.Equal(1, friendListChanges);
+            Assert.Null(RemoteCache.GetMessageFromUserOfType(51, InviteType.FriendRequestSent));
+            Assert.Equal("accepted-1", Assert.Single(RemoteCache.GetInbox()).ID);
+        }
+
         /// <summary>
         /// Signs in offline as the test user and loads the user's data from the backend, as the boot does.
         /// </summary>
@@ -154,6 +194,11 @@ namespace Game.Tests
             API.Initialize(r => initialized = r.Success);
             RunFramesUntil(() => initialized);
             Assert.NotNull(cache.GetCachedUser(UserID));
+        }
+
+        private void Eve(string type, string inboxID)
+        {
+            Pusher.Fire(type, new InboxData { ID = inboxID, Type = type, Profile = new ProfileData { UserID = 51, Alias = "Eve" } });
         }
 
         private void Answer(string body)
