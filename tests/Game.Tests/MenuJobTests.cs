@@ -180,6 +180,44 @@ namespace Game.Tests
             Assert.Equal("accepted-1", Assert.Single(RemoteCache.GetInbox()).ID);
         }
 
+        [Fact]
+        public void InboxShowsRequestsAndInvitesAndDropsThemOnceAnsweredOrStale()
+        {
+            StartAs("{\"user_id\":42,\"alias\":\"Ace\"}", ",\"inbox\":["
+                    + "{\"id\":\"r-1\",\"type\":\"friend-request-received\",\"user\":{\"user_id\":60,\"alias\":\"Fay\"}},"
+                    + "{\"id\":\"c-1\",\"type\":\"clan-invite-received\",\"user\":{\"user_id\":61},\"clan\":{\"clan_id\":9,\"name\":\"Owls\"}},"
+                    + "{\"id\":\"s-1\",\"type\":\"friend-request-sent\",\"user\":{\"user_id\":62}},"
+                    + "{\"id\":\"g-1\",\"type\":\"game-invite-received\",\"user\":{\"user_id\":63},\"presence\":{\"user_id\":63,\"room_id\":5}}]");
+
+            // Sent requests are kept but not shown; a game invite from someone not online is stale
+            Assert.Equal(new[] { "r-1", "c-1" }, RemoteCache.GetInbox().Select(message => message.ID));
+            var removed = new List<string>();
+            RemoteCache.InboxMessageRemoved += removed.Add;
+
+            Answer("{\"success\":true,\"data\":{\"friend_id\":60}}");
+            RequestFriendResponse accepted = null;
+            API.AcceptFriend(60, r => accepted = r);
+            RunFramesUntil(() => accepted != null);
+            Assert.Equal("/friend/60/request/accept", LastRequest().Path);
+
+            Pusher.Fire(InviteType.FriendRequestAccepted, new InboxData
+            {
+                ID = "a-1", Type = InviteType.FriendRequestAccepted, Profile = new ProfileData { UserID = 60, Alias = "Fay" }
+            });
+            Assert.True(RemoteCache.IsFriend(60));
+            Assert.Equal(new[] { "r-1", "a-1" }, removed);
+
+            Answer("{\"success\":true}");
+            Response denied = null;
+            API.DenyClanInvite(9, r => denied = r);
+            RunFramesUntil(() => denied != null);
+            Assert.Equal("/clan/9/deny-invite", LastRequest().Path);
+
+            RemoteCache.MarkAsRead(RemoteCache.GetMessageFromClanOfType(9, InviteType.ClanInviteReceived));
+            Assert.Empty(RemoteCache.GetInbox());
+            Assert.Null(RemoteCache.GetMessageFromClanOfType(9, InviteType.ClanInviteReceived));
+        }
+
         /// <summary>
         /// Signs in offline as the test user and loads the user's data from the backend, as the boot does.
         /// </summary>
