@@ -16,6 +16,7 @@ using Source.Core.WebServices.Responses;
 using Source.Core.WebServices.Responses.Clan;
 using Source.Core.WebServices.Responses.Friend;
 using Source.Core.WebServices.Responses.User;
+using Source.Game.UI.Menus.Leaderboard;
 using Source.Game.UI.Menus.Settings;
 using UnityEngine;
 using Xunit;
@@ -30,6 +31,8 @@ namespace Game.Tests
     public class MenuJobTests : IDisposable
     {
         private const int UserID = 42;
+
+        private const long Now = 1700000000;
 
         private readonly string _folder = Path.Combine(Path.GetTempPath(), "MenuJobTests-" + Guid.NewGuid().ToString("N"));
         private readonly string _previousDataPath = Host.PersistentDataPath;
@@ -218,15 +221,49 @@ namespace Game.Tests
             Assert.Null(RemoteCache.GetMessageFromClanOfType(9, InviteType.ClanInviteReceived));
         }
 
+        [Fact]
+        public void LeaderboardRanksPlayersClansAndFriendsAndIsFetchedAgainOnlyAfterTenMinutes()
+        {
+            StartAs("{\"user_id\":42,\"alias\":\"Ace\",\"valor\":200}", ",\"friends\":[{\"user_id\":50,\"alias\":\"Dee\",\"valor\":300}]");
+            _container.Bind<ILeaderboardContext>().AsSingle<LeaderboardContext>();
+            var leaderboard = _container.Resolve<ILeaderboardContext>();
+            LeaderboardContextData shown = null;
+            int updates = 0;
+            leaderboard.RegisterForLeaderboardUpdates(data => { shown = data; updates++; });
+
+            Answer("{\"success\":true,\"data\":{\"season\":{\"id\":3,\"name\":\"Spring\",\"end_date\":" + (Now + 86400) + "},"
+                   + "\"users\":[{\"rank\":2,\"user_id\":71,\"alias\":\"Gus\",\"valor\":900},{\"rank\":1,\"user_id\":70,\"alias\":\"Hal\",\"valor\":950}],"
+                   + "\"clans\":[{\"rank\":2,\"clan_id\":9,\"name\":\"Owls\"},{\"rank\":1,\"clan_id\":7,\"name\":\"Wolves\",\"member_amount\":12}]}}");
+            leaderboard.UpdateLeaderboard();
+            RunFramesUntil(() => updates == 1);
+
+            Assert.Equal("/leaderboard/current-season", LastRequest().Path);
+            Assert.Equal("Spring", shown.SeasonData.Name);
+            Assert.Equal(new[] { "Hal", "Gus" }, shown.Users.Select(user => user.Alias));
+            Assert.Equal(new[] { "Wolves", "Owls" }, shown.Clans.Select(clan => clan.Name));
+            Assert.Equal(12, shown.Clans[0].MemberAmount);
+            Assert.Equal(new[] { "Dee", "Ace" }, shown.Friends.Select(user => user.Alias));
+
+            // Opened again soon after: the same board, without asking the backend
+            int requests = _backend.Requests.Count;
+            leaderboard.UpdateLeaderboard();
+            Assert.Equal(2, updates);
+            Assert.Same(shown, leaderboard.CachedLeaderboardData);
+            Assert.Equal(requests, _backend.Requests.Count);
+        }
+
         /// <summary>
-        /// Signs in offline as the test user and loads the user's data from the backend, as the boot does.
+        /// Signs in as the test user and loads the user's data from the backend, as the boot does.
         /// </summary>
         private void StartAs(string profile, string lists = "")
         {
             string userData = "{\"profile\":" + profile + ",\"weapons\":[],\"weapon_types\":[],\"friends\":[],\"friend_presence\":[],"
                               + "\"clan_member_presence\":[],\"inbox\":[]" + lists + "}";
             RemoteCache cache = RemoteCache;
-            API.AuthenticateOffline(UserID, null);
+            Answer("{\"success\":true,\"data\":{\"auth\":{\"user_id\":42,\"user_token\":\"tok-42\"},\"current_time\":" + Now + "}}");
+            bool authenticated = false;
+            API.Authenticate("device-1", null, null, r => authenticated = r.Success);
+            RunFramesUntil(() => authenticated);
             Answer("{\"success\":true,\"data\":" + userData + "}");
             bool initialized = false;
             API.Initialize(r => initialized = r.Success);
