@@ -4,8 +4,10 @@ using System.IO;
 using System.Linq;
 using Newtonsoft.Json.Linq;
 using SBM.DependencyInjection.Containers;
+using SBM.WebServices.Data;
 using Source.Core.Caches;
 using Source.Core.Connectivity;
+using Source.Core.Purchasing;
 using Source.Core.Settings;
 using Source.Core.StorageServices;
 using Source.Core.ThirdParty;
@@ -64,6 +66,13 @@ namespace Game.Tests
             _container.BindSelf<PusherEventReceivedSignal>();
             _container.BindSelf<ApplicationReloadSignal>();
             _container.BindSelf<RemoteCache>();
+
+            // PurchasingServiceInstaller and the store's signals
+            _container.Bind<IPurchasingService>().AsSingle<UnityPurchasingService>();
+            _container.BindSelf<PurchaseSuccessSignal>();
+            _container.BindSelf<PurchaseFailureSignal>();
+            _container.BindSelf<PurchaseDeferredSignal>();
+            _container.Initialize();
         }
 
         private IClientAPIService API => _container.Resolve<IClientAPIService>();
@@ -250,6 +259,37 @@ namespace Game.Tests
             Assert.Equal(2, updates);
             Assert.Same(shown, leaderboard.CachedLeaderboardData);
             Assert.Equal(requests, _backend.Requests.Count);
+        }
+
+        [Fact]
+        public void StorePurchasesAreNotGrantedWhenNoStoreTakesThePaymentAndGoldPurchasesPostTheBundle()
+        {
+            StartAs("{\"user_id\":42,\"alias\":\"Ace\",\"gold\":700}");
+            var failures = new List<PurchaseFailState>();
+            StoreBundleData granted = null;
+            _container.Resolve<PurchaseFailureSignal>().Register(failures.Add);
+            _container.Resolve<PurchaseSuccessSignal>().Register(bundle => granted = bundle);
+            int requests = _backend.Requests.Count;
+
+            // "Sack of Gold" costs real money: no app store on this machine takes it
+            _container.Resolve<IPurchasingService>().Purchase(1);
+            Host.RunFrame(0.02f);
+
+            Assert.Equal(new[] { PurchaseFailState.PurchasingServiceNotInitialized }, failures);
+            Assert.Null(granted);
+            Assert.Equal(requests, _backend.Requests.Count);
+            Assert.Equal(700, PlayerCache.UserData.Profile.Gold);
+
+            // "Scattergun Mk III" costs gold: the backend is asked
+            Answer("{\"success\":true,\"data\":{\"bundle_id\":2,\"currency\":" + (int)StoreBundleItemType.Gold + ",\"currency_amount_left\":200}}");
+            PurchaseWithGameCurrencyResponse bought = null;
+            API.PurchaseWithGameCurrency(StoreBundleItemType.Gold, 2, r => bought = r);
+            RunFramesUntil(() => bought != null);
+
+            Assert.Equal("/user/purchase/with-game-currency", LastRequest().Path);
+            Assert.Equal(2, (int)LastBody()["data"]["bundle_id"]);
+            Assert.Equal((int)StoreBundleItemType.Gold, (int)LastBody()["data"]["currency"]);
+            Assert.Equal(200, bought.Data.CurrencyAmountLeft);
         }
 
         /// <summary>
