@@ -19,6 +19,7 @@ using Source.Core.WebServices.Responses.Clan;
 using Source.Core.WebServices.Responses.Friend;
 using Source.Core.WebServices.Responses.User;
 using Source.Game.UI.Menus.Leaderboard;
+using Source.Game.UI.OmniMenu;
 using Source.Game.UI.Menus.Settings;
 using UnityEngine;
 using Xunit;
@@ -290,6 +291,64 @@ namespace Game.Tests
             Assert.Equal(2, (int)LastBody()["data"]["bundle_id"]);
             Assert.Equal((int)StoreBundleItemType.Gold, (int)LastBody()["data"]["currency"]);
             Assert.Equal(200, bought.Data.CurrencyAmountLeft);
+        }
+
+        [Fact]
+        public void CollectingAChallengeLevelAppliesTheRewardAndTheLevelTheBackendSends()
+        {
+            StartAs("{\"user_id\":42,\"alias\":\"Ace\",\"gold\":100}",
+                    ",\"challenges\":[{\"id\":5,\"progress_amount\":30,\"current_level\":2,\"last_level_collected\":1}]");
+            int currencyUpdates = 0;
+            _container.Resolve<CurrencyUpdatedSignal>().Register(() => currencyUpdates++);
+
+            Answer("{\"success\":true,\"data\":[{\"path\":\"challenges(5).last_level_collected\",\"amount\":2},"
+                   + "{\"path\":\"challenges(6).progress_amount\",\"amount\":1},{\"path\":\"profile.gold\",\"amount\":350}]}");
+            CollectChallengeResponse collected = null;
+            API.CollectChallenge(5, r => collected = r);
+            RunFramesUntil(() => collected != null);
+            Assert.Equal("/user/challenge/collect", LastRequest().Path);
+            Assert.Equal(5, (int)LastBody()["data"]["challenge_id"]);
+
+            // What ChallengesView does with a successful answer
+            PlayerCache.ProcessInventoryUpdates(collected.InventoryUpdates);
+
+            UserChallengeData[] challenges = PlayerCache.UserData.Challenges;
+            Assert.Equal(2, challenges.Single(challenge => challenge.ID == 5).LastLevelCollected);
+            Assert.Equal(1, challenges.Single(challenge => challenge.ID == 6).ProgressAmount);
+            Assert.Equal(350, PlayerCache.UserData.Profile.Gold);
+            Assert.Equal(1, currencyUpdates);
+        }
+
+        [Fact]
+        public void DirectivesTrayOffersCompleteDirectivesAndTheSkipOnlyOnceItsTimeHasCome()
+        {
+            StartAs("{\"user_id\":42,\"alias\":\"Ace\",\"date_next_directive_skip\":" + (Now + 3600) + "}", ",\"directives\":["
+                    + "{\"id\":7,\"difficulty\":1,\"completed\":true,\"is_active\":true},{\"id\":8,\"difficulty\":2,\"is_active\":true}]");
+            _container.Bind<IDirectivesTrayViewModel>().AsSingle<DirectivesTrayViewModel>();
+            var tray = _container.Resolve<IDirectivesTrayViewModel>();
+            _container.Tick();
+
+            Assert.True(tray.IsActionable);
+            Assert.False(tray.CanSkipDirective);
+            Assert.InRange(tray.TimeUntilNextSkip, 3590, 3600);
+
+            Answer("{\"success\":true,\"data\":[{\"path\":\"directives(7).is_collected\",\"amount\":true}]}");
+            DirectiveResponse collected = null;
+            tray.CollectDirective(7, r => collected = r);
+            RunFramesUntil(() => collected != null);
+            Assert.Equal("/user/directive/collect", LastRequest().Path);
+            Assert.Equal(7, (int)LastBody()["data"]["directive_id"]);
+            _container.Tick();
+            Assert.False(tray.IsActionable);
+
+            // A refresh retires the assigned directives; the backend sends the new ones
+            Answer("{\"success\":true,\"data\":[{\"path\":\"directives(9).is_active\",\"amount\":true},{\"path\":\"directives(9).difficulty\",\"amount\":2}]}");
+            DirectiveResponse refreshed = null;
+            tray.RefreshDirectives(r => refreshed = r);
+            RunFramesUntil(() => refreshed != null);
+            Assert.Equal("/user/directive/refresh", LastRequest().Path);
+            Assert.Equal(9, tray.GetAssignedDirective(2).ID);
+            Assert.Null(tray.GetAssignedDirective(1));
         }
 
         /// <summary>
