@@ -19,6 +19,7 @@ using Source.Core.WebServices.Responses.Clan;
 using Source.Core.WebServices.Responses.Friend;
 using Source.Core.WebServices.Responses.User;
 using Source.Game.UI.Menus.Leaderboard;
+using Source.Game.UI.Menus.Profile;
 using Source.Game.UI.OmniMenu;
 using Source.Game.UI.Menus.Settings;
 using UnityEngine;
@@ -349,6 +350,50 @@ namespace Game.Tests
             Assert.Equal("/user/directive/refresh", LastRequest().Path);
             Assert.Equal(9, tray.GetAssignedDirective(2).ID);
             Assert.Null(tray.GetAssignedDirective(1));
+        }
+
+        [Fact]
+        public void ProfileOfAPlayerAskingToBeFriendsLoadsTheFullProfileAndAnswersTheRequest()
+        {
+            StartAs("{\"user_id\":42,\"alias\":\"Ace\"}",
+                    ",\"inbox\":[{\"id\":\"r-1\",\"type\":\"friend-request-received\",\"user\":{\"user_id\":60,\"alias\":\"Fay\"}}]");
+            _container.Bind<IProfileViewModel>().AsSingle<ProfileViewModel>();
+            var profile = _container.Resolve<IProfileViewModel>();
+
+            profile.SetBasicProfile(60);
+            Assert.False(profile.IsSelf);
+            Assert.True(profile.IsRequestingToBeFriend);
+
+            Answer("{\"success\":true,\"data\":{\"profile\":{\"user_id\":60,\"alias\":\"Fay\",\"valor\":640,\"total_kills\":30}}}");
+            RemoteUserData full = null;
+            profile.RequestFullUser(user => full = user);
+            RunFramesUntil(() => full != null);
+            Assert.Equal("/user/60/data", LastRequest().Path);
+            Assert.Equal(640, profile.Valor);
+            Assert.Equal(30, profile.TotalKills);
+
+            // A refusal reaches the view (which shows it) and the request stays
+            var answers = new List<Response>();
+            _backend.Answer(200, "{\"success\":false,\"error\":{\"code\":12,\"message\":\"Friend list full\"}}");
+            profile.AcceptFriend(answers.Add);
+            RunFramesUntil(() => answers.Count == 1);
+            Assert.Equal("Friend list full", answers[0].Error.Message);
+            Assert.True(profile.IsRequestingToBeFriend);
+
+            Answer("{\"success\":true,\"data\":{\"friend_id\":60}}");
+            profile.AcceptFriend(answers.Add);
+            RunFramesUntil(() => answers.Count == 2);
+            Assert.Equal("/friend/60/request/accept", LastRequest().Path);
+            Assert.True(answers[1].Success);
+            Assert.False(profile.IsRequestingToBeFriend);
+
+            // Without a request there is nothing to accept: the backend is not asked
+            int requests = _backend.Requests.Count;
+            profile.AcceptFriend(answers.Add);
+            Host.RunFrame(0.02f);
+            Assert.False(answers[2].Success);
+            Assert.Equal(3, answers.Count);
+            Assert.Equal(requests, _backend.Requests.Count);
         }
 
         /// <summary>

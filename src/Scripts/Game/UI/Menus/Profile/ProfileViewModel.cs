@@ -356,6 +356,7 @@ namespace Source.Game.UI.Menus.Profile
             {
                 Logger.LogError("Trying to accept a friend without a friend request");
                 onResponse(APIService.PrepareResponse<Source.Core.WebServices.Responses.Response>(null, -1));
+                return;
             }
 
             APIService.AcceptFriend(_profile.UserID, delegate (RequestFriendResponse r)
@@ -363,8 +364,8 @@ namespace Source.Game.UI.Menus.Profile
                 if (r.Success)
                 {
                     _friendRequestMessage = null;
-                    onResponse(r);
                 }
+                onResponse(r);
             });
         }
 
@@ -374,6 +375,7 @@ namespace Source.Game.UI.Menus.Profile
             {
                 Logger.LogError("Trying to accept a friend without a friend request");
                 onResponse(APIService.PrepareResponse<Source.Core.WebServices.Responses.Response>(null, -1));
+                return;
             }
 
             APIService.DenyFriend(_profile.UserID, delegate (RequestFriendResponse r)
