@@ -5,6 +5,7 @@ using System.Linq;
 using System.Reflection;
 using SBM.DependencyInjection;
 using SBM.DependencyInjection.Context;
+using Source.Core.WebServices;
 using UnityEngine;
 using Object = UnityEngine.Object;
 
@@ -24,6 +25,7 @@ namespace Boot
 
         private static readonly Assembly Game = typeof(SceneContext).Assembly;
         private static readonly Type[] GameTypes = Game.GetTypes();
+        private static readonly Lazy<IDataService> Data = new Lazy<IDataService>(() => new DataService());
 
         /// <summary>
         /// Fills the component's blank serialized fields; with a scope, fields of the game's types take the objects
@@ -52,6 +54,9 @@ namespace Boot
                     }
                 }
             }
+
+            // As Unity does once it has read an object's serialized fields
+            (target as ISerializationCallbackReceiver)?.OnAfterDeserialize();
         }
 
         private static object Make(Type type, string name, GameObject owner, Transform scope, int depth, bool prefab)
@@ -91,7 +96,7 @@ namespace Boot
 
             if (type.IsArray || type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
             {
-                return MakeList(type, name, depth);
+                return MakeList(type, name, owner, depth);
             }
 
             if (type.IsClass && !type.IsAbstract && type.IsSerializable && !typeof(Delegate).IsAssignableFrom(type) &&
@@ -122,6 +127,12 @@ namespace Boot
                 }
             }
 
+            // A view's canvas and canvas group are on the view's own object
+            if ((type == typeof(Canvas) || type == typeof(CanvasGroup)) && owner != null)
+            {
+                return owner.GetComponent(type) ?? owner.AddComponent(type);
+            }
+
             GameObject gameObject = Create(name, owner, prefab);
             Component component = typeof(Transform).IsAssignableFrom(type) ? gameObject.transform : gameObject.AddComponent(type);
             if (component is Animator animator)
@@ -146,18 +157,27 @@ namespace Boot
         }
 
         /// <summary>
-        /// A list of one of the game's abstract behaviours (the menu screens) holds a prefab of each kind; other
-        /// lists start empty.
+        /// A list of one of the game's abstract behaviours (the menu screens) holds a prefab of each kind; a list
+        /// of category views holds a view for each category of that kind in the game's data; other lists start
+        /// empty.
         /// </summary>
-        private static object MakeList(Type type, string name, int depth)
+        private static object MakeList(Type type, string name, GameObject owner, int depth)
         {
             Type element = type.IsArray ? type.GetElementType() : type.GetGenericArguments()[0];
             var items = new List<object>();
-            if (element.IsAbstract && element.Assembly == Game && typeof(Component).IsAssignableFrom(element))
+            bool view = element.Assembly == Game && typeof(Component).IsAssignableFrom(element);
+            if (view && element.IsAbstract)
             {
                 foreach (Type kind in GameTypes.Where(t => element.IsAssignableFrom(t) && !t.IsAbstract && !t.IsGenericType).OrderBy(t => t.Name))
                 {
                     items.Add(MakeComponent(kind, kind.Name, null, null, depth, true));
+                }
+            }
+            else if (view && owner != null)
+            {
+                for (int i = 0; i < CategoryCount(name); i++)
+                {
+                    items.Add(MakeComponent(element, name + i, owner, null, depth, false));
                 }
             }
 
@@ -179,6 +199,24 @@ namespace Boot
             }
 
             return list;
+        }
+
+        /// <summary>
+        /// The number of categories the game's data lists for a field named after them (badgeCategoryViews: the
+        /// badge categories), else 0.
+        /// </summary>
+        private static int CategoryCount(string name)
+        {
+            int at = name.IndexOf("Category", StringComparison.OrdinalIgnoreCase);
+            if (at <= 0)
+            {
+                return 0;
+            }
+
+            string kind = name.Substring(0, at);
+            PropertyInfo categories = typeof(IDataService).GetProperties()
+                .FirstOrDefault(p => p.Name.StartsWith(kind, StringComparison.OrdinalIgnoreCase) && p.Name.Contains("Categ"));
+            return categories?.GetValue(Data.Value) is ICollection list ? list.Count : 0;
         }
 
         private static Object MakeAsset(Type type, string name)

@@ -13,7 +13,8 @@ namespace Boot
 {
     /// <summary>
     /// Prints what the loaded scenes show: the active objects that display something (texts, buttons, toggles,
-    /// sliders, input fields, the game's views), indented by their place in the hierarchy.
+    /// sliders, input fields, the game's views), indented by their place in the hierarchy; the objects under a
+    /// disabled canvas or a transparent canvas group are hidden.
     /// </summary>
     internal static class ScreenPrinter
     {
@@ -33,7 +34,9 @@ namespace Boot
 
         private static void Print(Transform node, int indent, TextWriter output)
         {
-            if (!node.gameObject.activeInHierarchy)
+            // Inactive objects, disabled canvases and transparent groups show nothing
+            if (!node.gameObject.activeInHierarchy || node.GetComponent<Canvas>() is Canvas canvas && !canvas.enabled ||
+                node.GetComponent<CanvasGroup>() is CanvasGroup group && group.enabled && group.alpha <= 0f)
             {
                 return;
             }

@@ -10,6 +10,7 @@ using Source.Core.ResourceServices;
 using Source.Core.Settings;
 using Source.Core.StorageServices;
 using Source.Core.ThirdParty;
+using Source.Core.Tweens;
 using Source.Core.Users;
 using Source.Core.WebServices;
 using Source.Core.WebServices.Payloads.Authentication;
@@ -17,6 +18,7 @@ using Source.Game.InputDevices;
 using Source.Game.Settings;
 using Source.Game.UI.Menus;
 using Source.Game.UI.Menus.Settings;
+using Source.Game.UI.Signals;
 using UnityEngine;
 
 namespace Source.Core.Installers
@@ -24,8 +26,9 @@ namespace Source.Core.Installers
     /// <summary>
     /// The project-wide services: build and game settings, storage, static data, user settings, the web API and
     /// its caches, users, the account, resources and asset bundles (simulated: the game's assets are at hand),
-    /// local notifications and Steam. The framework's own services (ISBMLog, ICoroutine, CallbackDispatcher)
-    /// come with the project context's container.
+    /// scene loading, telemetry, local notifications, Steam, the UI's tweens and the signals nobody else binds.
+    /// The framework's own services (ISBMLog, ICoroutine, CallbackDispatcher) come with the project context's
+    /// container.
     /// </summary>
     public sealed class ProjectInstaller : MonoInstaller
     {
@@ -59,7 +62,9 @@ namespace Source.Core.Installers
             container.Bind<AccountAccessPayload>().AsSingle(new AccountAccessPayload(new ClientAuthenticationPayload()));
             container.Bind<IAPIService>().AsSingle<APIService>();
             container.Bind<IClientAPIService>().AsSingle<ClientAPIService>();
+            container.BindSelf<PusherEventReceivedSignal>();
             container.BindSelf<AccountService>();
+            container.Bind<IUser>().AsTransient<User>();
             container.Bind<IFactory<IUser>>().AsSingle<UserFactory>();
             container.Bind<IUserController>().AsSingle<UserController>();
 
@@ -67,8 +72,17 @@ namespace Source.Core.Installers
             container.BindSelf<ResourceCache>();
             container.Bind<IResourceService>().AsSingle<ResourceService>();
             container.BindSelf<StartScreenContext>();
+            container.BindSelf<RequestActiveMenuSignal>();
             container.BindSelf<LocalNotificationService>();
             container.BindSelf<SteamService>().NonLazy();
+
+            container.Bind<ITween<int>>().AsTransient<IntTweener>();
+            container.Bind<ITween<float>>().AsTransient<FloatTweener>();
+            container.Bind<ITween<Color>>().AsTransient<ColorTweener>();
+            container.Bind<ITween<Vector2>>().AsTransient<Vector2Tweener>();
+            container.Bind<ITween<Vector3>>().AsTransient<Vector3Tweener>();
+            container.BindSelf<BackButtonPressedSignal>();
+            container.BindSelf<ResolutionChangedSignal>();
         }
 
         /// <summary>
