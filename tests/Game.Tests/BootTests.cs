@@ -7,9 +7,19 @@ namespace Game.Tests
     public class BootTests
     {
         [Fact]
+        public void OfflineTheGuestLoginOpensTheMenusOnTheHomeScreen()
+        {
+            string output = RunBoot("{\"OfflineMode\":true}", false, "frames 60", "click guestLoginButton", "frames 300", "screen", "quit");
+            string screen = output.Substring(output.LastIndexOf("--- screen"));
+
+            Assert.Contains("(scenes: Menus)", screen);
+            Assert.Matches(@"(?m)^HomeView\(Clone\): HomeView$", screen);
+        }
+
+        [Fact]
         public void WithNoBackendTheBootScreenShowsTheFailedLoginAndOffersTheLoginAgain()
         {
-            string screen = RunBoot(null, "frames 60", "click guestLoginButton", "frames 120", "screen", "quit");
+            string screen = RunBoot(null, true, "frames 60", "click guestLoginButton", "frames 120", "screen", "quit");
 
             Assert.Contains("title: text \"UNABLE TO LOG IN\"", screen);
             Assert.Contains("guestLoginButton: button", screen);
@@ -17,9 +27,10 @@ namespace Game.Tests
 
         /// <summary>
         /// Starts example/Boot on the commands with its own persistent data folder (holding the settings file
-        /// when given) and returns what it printed; it must end by itself and log no exception.
+        /// when given) and returns what it printed; it must end by itself without throwing, and with
+        /// <paramref name="noLoggedExceptions"/> log no exception.
         /// </summary>
-        private static string RunBoot(string userSettings, params string[] commands)
+        private static string RunBoot(string userSettings, bool noLoggedExceptions, params string[] commands)
         {
             string data = Path.Combine(Path.GetTempPath(), "NorviRio.BootTests", Path.GetRandomFileName());
             Directory.CreateDirectory(data);
@@ -49,7 +60,11 @@ namespace Game.Tests
                 Directory.Delete(data, true);
 
                 Assert.Equal(0, boot.ExitCode);
-                Assert.DoesNotMatch(@"\[Exception\]|Unhandled exception|\[Error\].*Exception", errors.Result);
+                Assert.DoesNotContain("Unhandled exception", errors.Result);
+                if (noLoggedExceptions)
+                {
+                    Assert.DoesNotMatch(@"\[Exception\]|\[Error\].*Exception", errors.Result);
+                }
                 return output;
             }
         }

@@ -7,9 +7,11 @@ using Source.Core.AssetBundleServices;
 using Source.Core.Caches;
 using Source.Core.LocalNotifications;
 using Source.Core.ResourceServices;
+using Source.Core.Scenes;
 using Source.Core.Settings;
 using Source.Core.StorageServices;
 using Source.Core.ThirdParty;
+using Source.Core.ThirdParty.Telemetry;
 using Source.Core.Tweens;
 using Source.Core.Users;
 using Source.Core.WebServices;
@@ -61,8 +63,11 @@ namespace Source.Core.Installers
             container.BindSelf<RequestingGameFailedSignal>();
             container.Bind<AccountAccessPayload>().AsSingle(new AccountAccessPayload(new ClientAuthenticationPayload()));
             container.Bind<IAPIService>().AsSingle<APIService>();
+            // The player cache first: it and the API service reach each other through the telemetry
+            container.Bind<IPlayerCache>().AsSingle<PlayerCache>().NonLazy();
             container.Bind<IClientAPIService>().AsSingle<ClientAPIService>();
             container.BindSelf<PusherEventReceivedSignal>();
+            container.BindSelf<RemoteCache>();
             container.BindSelf<AccountService>();
             container.Bind<IUser>().AsTransient<User>();
             container.Bind<IFactory<IUser>>().AsSingle<UserFactory>();
@@ -72,7 +77,10 @@ namespace Source.Core.Installers
             container.BindSelf<ResourceCache>();
             container.Bind<IResourceService>().AsSingle<ResourceService>();
             container.BindSelf<StartScreenContext>();
+            container.BindSelf<DeepLinkContext>();
             container.BindSelf<RequestActiveMenuSignal>();
+            container.Bind<ISceneLoader>().AsSingle<SceneLoader>();
+            container.BindSelf<TelemetryService>();
             container.BindSelf<LocalNotificationService>();
             container.BindSelf<SteamService>().NonLazy();
 
