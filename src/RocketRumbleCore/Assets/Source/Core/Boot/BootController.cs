@@ -63,7 +63,7 @@ namespace Source.Core.Boot
 
             if (_accountService != null && _accountService.IsMidatorLoggedIn)
             {
-                LogIn();
+                LogIn(_accountService.MidatorLogin);
             }
             else
             {
@@ -96,7 +96,7 @@ namespace Source.Core.Boot
 
         private void OnGuestLoginPressed()
         {
-            LogIn();
+            LogIn(null);
         }
 
         private void OnMidatorLoginPressed()
@@ -114,14 +114,14 @@ namespace Source.Core.Boot
         {
             if (_accountService.IsMidatorLoggedIn)
             {
-                LogIn();
+                LogIn(_accountService.MidatorLogin);
             }
         }
 
         /// <summary>
-        /// Authenticates with the MIDATOR login in use, if any, else as this device's guest.
+        /// Authenticates with the MIDATOR login, or as this device's guest when there is none.
         /// </summary>
-        private void LogIn()
+        private void LogIn(ProfileSettingsData login)
         {
             if (_loggingIn)
             {
@@ -138,7 +138,6 @@ namespace Source.Core.Boot
                 return;
             }
 
-            var login = _accountService != null && _accountService.IsMidatorLoggedIn ? _accountService.MidatorLogin : null;
             _apiService.Authenticate(SystemInfo.deviceUniqueIdentifier, login?.ID, login?.Token, OnAuthenticated);
         }
 
