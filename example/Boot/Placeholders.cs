@@ -13,11 +13,18 @@ namespace Boot
 {
     /// <summary>
     /// Fills the serialized fields that a scene would fill, with blank objects named after their fields:
-    /// a child GameObject holding a component of the field's type (a UI element, a view), a prefab (a GameObject
-    /// that belongs to no scene) for prefab fields and for lists of views, a default instance for settings
-    /// assets and serializable classes, an empty string or list otherwise. A field of one of the game's types
-    /// takes the object of that type that the scene already holds, if any. A prefab of a behaviour that has
-    /// injected members holds a GameObjectContext, so that a plain copy of it is injected.
+    /// - a component field: a child GameObject (with a RectTransform) holding a component of the field's type
+    ///   (a UI element, a view); a view's Canvas and CanvasGroup are on its own object; an Animator gets a blank
+    ///   controller with one clip;
+    /// - a prefab field (named so, or an entry that a factory copies), a GameObject field with no owner, a list
+    ///   of one of the game's abstract behaviours (the menu screens: one of each kind): a prefab, i.e. a
+    ///   GameObject in no scene; a prefab of a behaviour with injected members holds a GameObjectContext, so
+    ///   that a plain copy of it is injected;
+    /// - a list of category views: one view for each category of that kind in the game's data;
+    /// - a settings asset or serializable class: a default instance; another asset: a blank one if it can be
+    ///   made; a string: empty; other lists: empty.
+    /// A field of one of the game's types takes the object of that type that the scope already holds (an
+    /// installer naming its scene's views). Filled objects get OnAfterDeserialize, as Unity calls it.
     /// </summary>
     internal static class Placeholders
     {
