@@ -1,9 +1,14 @@
+using System.Collections.Generic;
 using System.Reflection;
 using SBM.DependencyInjection.Containers;
 using SBM.DependencyInjection.Context;
 using SBM.DependencyInjection.Installers;
+using SBM.Logging;
 using Source.Game.UI.InGameMenu;
+using Source.Game.UI.Menus;
 using Source.Game.UI.Menus.Settings;
+using Source.Game.UI.Signals;
+using Source.Test.UI;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
@@ -45,6 +50,61 @@ namespace Game.Tests
 
             SceneManager.UnloadSceneAsync("MenuTests.PressedButton");
             Host.RunFrame(0.02f);
+        }
+
+        [Fact]
+        public void MenuControllerPushesAndPopsScreensOnRequestActiveMenuSignal()
+        {
+            var requestActiveMenu = new RequestActiveMenuSignal();
+            var menuChanged = new MenuChangedSignal();
+            var changes = new List<MenuChangeData>();
+            menuChanged.Register(changes.Add);
+
+            var screens = new List<MenuView>
+            {
+                NewScreen(ScreenId.Home), NewScreen(ScreenId.Profile), NewScreen(ScreenId.ClanRoster),
+            };
+            var backButton = new GameObject("BackButton");
+
+            var controller = new MenuController(new StartScreenContext { Screen = ScreenId.Home }, screens,
+                requestActiveMenu, menuChanged, null, new SBMLog("MenuTests"), null, backButton,
+                null, null, null, null, null, null, new NavigationToggleSignal());
+            controller.LateInitialize();
+
+            // The start screen is the root: the others are closed and there is nothing to go back to.
+            Assert.Equal(ScreenId.Home, changes[0].NewScreen);
+            Assert.False(screens[1].gameObject.activeSelf);
+            Assert.False(backButton.activeSelf);
+
+            requestActiveMenu.Fire(ScreenTransitionType.Push, ScreenId.Profile, false, 42);
+            requestActiveMenu.Fire(ScreenTransitionType.Push, ScreenId.ClanRoster, false, 7);
+            Assert.Equal(ScreenId.Profile, changes[2].OldScreen);
+            Assert.Equal(ScreenId.ClanRoster, changes[2].NewScreen);
+            Assert.Equal(7, changes[2].Context);
+            Assert.True(backButton.activeSelf);
+
+            // Back pops to the screen below, with the context it was pushed with.
+            requestActiveMenu.Fire(ScreenTransitionType.Pop, ScreenId.Back, false);
+            Assert.Equal(ScreenId.Profile, changes[3].NewScreen);
+            Assert.Equal(42, changes[3].Context);
+
+            requestActiveMenu.Fire(ScreenTransitionType.Pop, ScreenId.Back, false);
+            Assert.Equal(ScreenId.Home, changes[4].NewScreen);
+            Assert.False(backButton.activeSelf);
+
+            // The root can't be popped.
+            requestActiveMenu.Fire(ScreenTransitionType.Pop, ScreenId.Back, false);
+            Assert.Equal(5, changes.Count);
+
+            controller.Dispose();
+        }
+
+        private static MenuView NewScreen(ScreenId id)
+        {
+            var screen = new GameObject(id.ToString()).AddComponent<FakeMenuView>();
+            SetField(screen, "_id", id);
+            SetField(screen, "_registered3d", new List<GameObject>()); // a serialized list, filled by the scene
+            return screen;
         }
 
         private static void PointerDown(GameObject target)
