@@ -121,7 +121,11 @@ namespace Boot
                 return;
             }
 
-            ExecuteEvents.Execute(target.gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
+            // As Unity sends a pointer press: down, up, then click
+            var pointer = new PointerEventData(EventSystem.current);
+            ExecuteEvents.Execute(target.gameObject, pointer, ExecuteEvents.pointerDownHandler);
+            ExecuteEvents.Execute(target.gameObject, pointer, ExecuteEvents.pointerUpHandler);
+            ExecuteEvents.Execute(target.gameObject, pointer, ExecuteEvents.pointerClickHandler);
             RunFrames(1);
         }
 

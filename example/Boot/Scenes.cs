@@ -61,7 +61,8 @@ namespace Boot
         /// </summary>
         private static readonly Dictionary<string, string[]> SceneViews = new Dictionary<string, string[]>
         {
-            [Boot] = new[] { "BootView" }
+            [Boot] = new[] { "BootView" },
+            [Menus] = new[] { "PlayView" }
         };
 
         private static readonly Type[] GameTypes = typeof(SceneContext).Assembly.GetTypes();
