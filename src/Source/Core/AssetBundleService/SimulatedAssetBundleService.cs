@@ -47,6 +47,8 @@ namespace Source.Core.AssetBundleServices
 
 		public void GetAllAssets<T>(string assetBundleName, AssetsFoundHandler<T> onAssetLoaded) where T : UnityEngine.Object
 		{
+			// Without bundles, the assets of that type that the game has loaded
+			onAssetLoaded?.Invoke(UnityEngine.Resources.FindObjectsOfTypeAll<T>());
 		}
 
 		public void UnloadAssetBundle(string assetbundleName)

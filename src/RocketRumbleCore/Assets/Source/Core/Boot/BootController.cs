@@ -1,14 +1,20 @@
 using System;
+using System.Collections;
 using SBM.DependencyInjection;
 using SBM.Logging;
 using Source.Core.Account;
+using Source.Core.AssetBundleServices;
+using Source.Core.Audio;
 using Source.Core.Caches;
+using Source.Core.ResourceServices;
 using Source.Core.Scenes;
+using Source.Core.Util;
 using Source.Core.WebServices;
 using Source.Core.WebServices.Data;
 using Source.Core.WebServices.Responses;
 using Source.Core.WebServices.Responses.Game;
 using Source.Core.WebServices.Responses.User;
+using Source.Game.Data;
 using Source.Game.UI.Login;
 using Source.Game.UI.Menus;
 using Source.Game.UI.Menus.Settings;
@@ -34,11 +40,19 @@ namespace Source.Core.Boot
         private AccountService _accountService;
         private ISceneLoader _sceneLoader;
         private OtherMenuSystem _otherMenuSystem;
+        private IAPIService _webService;
+        private IAudioService _audioService;
+        private IAssetBundleService _assetBundleService;
+        private IResourceService _resourceService;
+        private IVisualDataService _visualDataService;
+        private ICoroutine _coroutine;
 
         private bool _loggingIn;
 
         public BootController(ISBMLog logger, BootView view, IClientAPIService apiService, IPlayerCache playerCache,
-            UserSettingsData userSettings, AccountService accountService, ISceneLoader sceneLoader, OtherMenuSystem otherMenuSystem)
+            UserSettingsData userSettings, AccountService accountService, ISceneLoader sceneLoader, OtherMenuSystem otherMenuSystem,
+            IAPIService webService, IAudioService audioService, IAssetBundleService assetBundleService, IResourceService resourceService,
+            IVisualDataService visualDataService, ICoroutine coroutine)
         {
             _logger = logger;
             _view = view;
@@ -48,10 +62,17 @@ namespace Source.Core.Boot
             _accountService = accountService;
             _sceneLoader = sceneLoader;
             _otherMenuSystem = otherMenuSystem;
+            _webService = webService;
+            _audioService = audioService;
+            _assetBundleService = assetBundleService;
+            _resourceService = resourceService;
+            _visualDataService = visualDataService;
+            _coroutine = coroutine;
         }
 
         public void Initialize()
         {
+            _audioService?.LoadAudioData();
             _view.GuestLoginPressed += OnGuestLoginPressed;
             _view.MidatorLoginPressed += OnMidatorLoginPressed;
             if (_accountService != null)
@@ -92,6 +113,12 @@ namespace Source.Core.Boot
             _accountService = null;
             _sceneLoader = null;
             _otherMenuSystem = null;
+            _webService = null;
+            _audioService = null;
+            _assetBundleService = null;
+            _resourceService = null;
+            _visualDataService = null;
+            _coroutine = null;
         }
 
         private void OnGuestLoginPressed()
@@ -178,6 +205,22 @@ namespace Source.Core.Boot
             }
 
             _view.UpdateProgress("LOADING", "Entering the menus...", 1.0f);
+            _coroutine.StartCoroutine(LoadServicesThenMenus());
+        }
+
+        /// <summary>
+        /// The asset bundles, resources and visual data the menus show, then the menus on the Home screen.
+        /// </summary>
+        private IEnumerator LoadServicesThenMenus()
+        {
+            yield return _assetBundleService.Initialize(PlatformUtility.GetCurrentPlatformName(), _webService.GetCDNLocation());
+            yield return _resourceService.Initialize();
+            _visualDataService.LoadVisualData();
+            while (!_visualDataService.Loaded)
+            {
+                yield return null;
+            }
+
             _sceneLoader.LoadMenuScene(ScreenId.Home);
         }
 
