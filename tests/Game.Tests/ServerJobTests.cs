@@ -5,6 +5,8 @@ using System.Net;
 using System.Security.Cryptography;
 using System.Text;
 using Neon.Core.Server;
+using Neon.Core.IO;
+using Neon.Core.Utils;
 using NetcodeIO.NET;
 using NetcodeIO.NET.Utils.IO;
 using NorviRio.Core;
@@ -36,6 +38,86 @@ namespace Game.Tests
             }
             var endpoints = new[] { new IPEndPoint(IPAddress.Loopback, 0) };
             return new TokenFactory(protocolID, key).GenerateConnectToken(endpoints, -1, 10, (ulong)userID, (ulong)userID, userData);
+        }
+
+        // Every template the rooms of these tests use, as the server's entity manifest names them.
+        private static readonly string Manifest = SimulationTests.Manifest(
+            ("GameModeFFA", new GameModeFFA()), ("GameModeTDM", new GameModeTDM()), ("GameModeCaptureTheNuke", new GameModeCaptureTheNuke()),
+            ("PlayerController", new BasePlayerController()), ("BotPlayerController", new BotPlayerController()),
+            ("PlayerCharacter", new CharacterEntity()), ("ProjectileTemplate", new ProjectileEntity()),
+            ("NeutralBombPickup", new BombPickup()), ("BombCapturePoint", new BombCapturePointEntity()),
+            ("DoubleDamagePickup", new DoubleDamagePickup { Duration = 2f }));
+
+        // A room of the game server as ZalbenexServer.CreateRoom sets it up, on map 1; maps 1 and 2 are the scene.
+        private static ZalbenexRoom CreateRoom(IDataService data, Playlist playlist, GameMode mode, SceneInfo scene)
+        {
+            SimulationTests.WriteArena(data.GetMap(1), scene);
+            SimulationTests.WriteArena(data.GetMap(2), scene);
+            var server = new GameServer(8, "127.0.0.1", 0, 1UL, new byte[32]);
+            server.EntityTable.LoadTypes(Manifest);
+            ZalbenexRoom room = server.AddRoom<ZalbenexRoom>(30, new SBMLog("room"));
+            room.StorageService = new StorageService();
+            room.RoomID = 1;
+            room.GameInstance.InitDataService(data);
+            room.GameInstance.LoadPlaylist(playlist);
+            room.GameInstance.LoadMap(1);
+            room.GameInstance.InitGameMode(mode);
+            room.InitGame();
+            room.Start();
+            return room;
+        }
+
+        // A floor from x = -10 to 10 (top at y = 0) with player spawns at its two ends.
+        private static SceneInfo Floor(params SceneAnchor[] anchors)
+        {
+            SceneInfo scene = SimulationTests.SmallScene();
+            ((StaticPolygonShapeInfo)scene.StaticCollision[0]).Polygons.RemoveAt(1);
+            scene.Anchors.Add(new PlayerSpawnAnchor { Position = new Vector2D(-8f, 1f) });
+            scene.Anchors.Add(new PlayerSpawnAnchor { Position = new Vector2D(8f, 1f) });
+            scene.Anchors.AddRange(anchors);
+            return scene;
+        }
+
+        private static void Step(ZalbenexRoom room) => room.Update(1f / room.Tickrate);
+
+        // A client's vote for a candidate of the map vote.
+        private static void Vote(ZalbenexRoom room, BasePlayerController player, byte slot)
+        {
+            ByteBuffer buffer = ByteBuffer.Get();
+            using (DataWriter writer = DataWriter.Get(buffer))
+            {
+                writer.WriteInt32(player.PlayerID);
+                writer.WriteByte(slot);
+            }
+            using (DataReader reader = DataReader.Get(buffer))
+                room.DispatchMessage(player.OwnerClient, MsgType.MsgMapVote, reader);
+        }
+
+        [Fact]
+        public void AtGameOverTheMostVotedCandidateDecidesTheNextModeAndMap()
+        {
+            IDataService data = new DataService();
+            ZalbenexRoom room = CreateRoom(data, data.GetPlaylist(1), data.GetGameMode(1), Floor());
+            NorviRioCore game = room.GameInstance;
+            BasePlayerController alice = SimulationTests.Join(room, 1);
+            BasePlayerController bob = SimulationTests.Join(room, 2);
+            BasePlayerController carol = SimulationTests.Join(room, 3);
+            SimulationTests.RunUntil(room, () => game.GameMode.State == GameState.Progress, 30 * 60);
+            ((GameModeFFA)game.GameMode).EndGame();
+
+            // Candidate 0 is another map of the mode just played (FFA); candidate 1 is of the playlist's other mode (TDM).
+            Vote(room, alice, 1);
+            Vote(room, bob, 1);
+            Vote(room, carol, 0);
+            Vote(room, bob, 0); // a second vote doesn't count
+            Assert.IsType<GameModeFFA>(game.GameMode);
+            SimulationTests.RunUntil(room, () => game.GameMode.ModeInfo.ID != 1, 30 * 60);
+
+            Assert.IsType<GameModeTDM>(game.GameMode);
+            Assert.Equal(2, game.GameMode.ModeInfo.ID);
+            Assert.Equal(game.Map.ID, game.GameMode.MapID);
+            Assert.Equal(3, game.Players.Count);
+            Assert.All(game.Players, p => Assert.NotEqual(GameTeam.None, p.Team));
         }
 
         [Fact]

@@ -163,7 +163,7 @@ namespace Game.Tests
         }
 
         // A client connects to the room and asks to join the match.
-        private static BasePlayerController Join(ZalbenexRoom room, ulong clientID)
+        internal static BasePlayerController Join(ZalbenexRoom room, ulong clientID)
         {
             var client = new ServerClient(clientID, new byte[256]);
             room.AddClient(client);
@@ -175,7 +175,7 @@ namespace Game.Tests
             return room.GetPlayer(client);
         }
 
-        private static void RunUntil(ZalbenexRoom room, Func<bool> done, int maxTicks)
+        internal static void RunUntil(ZalbenexRoom room, Func<bool> done, int maxTicks)
         {
             for (int i = 0; i < maxTicks && !done(); i++)
                 room.Update(1f / room.Tickrate);
@@ -224,7 +224,7 @@ namespace Game.Tests
         }
 
         // A client picks a loadout (index 0 of its player's loadouts).
-        private static void SelectLoadout(ZalbenexRoom room, BasePlayerController player)
+        internal static void SelectLoadout(ZalbenexRoom room, BasePlayerController player)
         {
             ByteBuffer buffer = ByteBuffer.Get();
             using (DataWriter writer = DataWriter.Get(buffer))
