@@ -80,6 +80,18 @@ namespace Game.Tests
 
         private static void Step(ZalbenexRoom room) => room.Update(1f / room.Tickrate);
 
+        // The players pick a loadout (blaster and pistol) during the countdown, and the round starts with their pawns.
+        private static void StartRound(ZalbenexRoom room, IDataService data, params BasePlayerController[] players)
+        {
+            NorviRioCore game = room.GameInstance;
+            foreach (BasePlayerController player in players)
+                player.Loadouts.Add(new LoadoutInfo(data.GetWeapon(1), data.GetWeapon(21)));
+            SimulationTests.RunUntil(room, () => game.GameMode.State == GameState.Starting, 30 * 60);
+            foreach (BasePlayerController player in players)
+                SimulationTests.SelectLoadout(room, player);
+            SimulationTests.RunUntil(room, () => game.GameMode.State == GameState.Progress, 30 * 60);
+        }
+
         // A client's vote for a candidate of the map vote.
         private static void Vote(ZalbenexRoom room, BasePlayerController player, byte slot)
         {
@@ -118,6 +130,39 @@ namespace Game.Tests
             Assert.Equal(game.Map.ID, game.GameMode.MapID);
             Assert.Equal(3, game.Players.Count);
             Assert.All(game.Players, p => Assert.NotEqual(GameTeam.None, p.Team));
+        }
+
+        [Fact]
+        public void ANukeGrabbedAndCarriedToTheCapturePointScoresForTheCarriersTeam()
+        {
+            IDataService data = new DataService();
+            var nuke = new GameMode { ID = 3, Key = "NUKE", Asset = "GameModeCaptureTheNuke", GoalLimit = 3, TimeLimit = 8, IsTeamBased = true, MapList = "1" };
+            // The nuke appears at the left spawn, the capture point three steps to the right of it.
+            SceneInfo scene = Floor(new SceneAnchor("nuke", "BombSpawn", new Vector2D(-8f, 0.6f)), new BombCaptureAnchor { Position = new Vector2D(-5f, 1f) });
+            ZalbenexRoom room = CreateRoom(data, data.GetPlaylist(2), nuke, scene);
+            NorviRioCore game = room.GameInstance;
+            BasePlayerController alice = SimulationTests.Join(room, 1);
+            BasePlayerController bob = SimulationTests.Join(room, 2);
+            Assert.NotEqual(alice.Team, bob.Team);
+            StartRound(room, data, alice, bob);
+            var pawns = game.Players.Select(p => (CharacterEntity)p.ControlledEntity).ToList();
+            CharacterEntity carrier = pawns.Single(p => p.Position.X < 0f);
+            var nukes = new List<BombPickup>();
+            double start = game.Engine.NetworkTime;
+
+            // No nuke for the first seconds of the round, then one at the nuke spawn; the pawn standing there takes it.
+            SimulationTests.RunUntil(room, () => { nukes.Clear(); game.GetEntitiesOfType(nukes); return nukes.Count > 0; }, 30 * 10);
+            Assert.InRange(game.Engine.NetworkTime - start, GameModeCaptureTheNuke.BOMB_SPAWN_TIME, GameModeCaptureTheNuke.BOMB_SPAWN_TIME + 0.2);
+            Assert.Equal(0, game.GameMode.Team1Score + game.GameMode.Team2Score);
+            Step(room);
+            Assert.True(carrier.IsCarryingBomb);
+
+            // Walking it to the capture point scores once for the carrier's team.
+            carrier.Position = new Vector2D(-5.5f, carrier.Position.Y);
+            Step(room);
+            Assert.False(carrier.IsCarryingBomb);
+            Assert.Equal(1, carrier.Owner.Team == GameTeam.Team1 ? game.GameMode.Team1Score : game.GameMode.Team2Score);
+            Assert.Equal(0, carrier.Owner.Team == GameTeam.Team1 ? game.GameMode.Team2Score : game.GameMode.Team1Score);
         }
 
         [Fact]
