@@ -166,6 +166,38 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void APawnTouchingAPickupGetsItsTimedEffectAndThePickupComesBackAfterItsRespawnTime()
+        {
+            IDataService data = new DataService();
+            // Double damage (2 s, as its template says) at the left spawn, back 4 s after it was taken.
+            var spawner = new ItemSpawnAnchor { ItemType = SpawnItemType.DoubleDamage, Position = new Vector2D(-8f, 0.6f), MinInitialSpawnTime = 0f, MaxInitialSpawnTime = 0f, RespawnTime = 4f };
+            ZalbenexRoom room = CreateRoom(data, data.GetPlaylist(1), data.GetGameMode(1), Floor(spawner));
+            NorviRioCore game = room.GameInstance;
+            BasePlayerController alice = SimulationTests.Join(room, 1);
+            BasePlayerController bob = SimulationTests.Join(room, 2);
+            StartRound(room, data, alice, bob);
+            CharacterEntity taker = game.Players.Select(p => (CharacterEntity)p.ControlledEntity).Single(p => p.Position.X < 0f);
+            CharacterEntity other = game.Players.Select(p => (CharacterEntity)p.ControlledEntity).Single(p => p.Position.X > 0f);
+
+            // The times at which the pawn standing on the spawner gains and loses double damage.
+            var changes = new List<double>();
+            bool had = taker.DoubleDamageEnabled;
+            for (int i = 0; i < 30 * 7; i++)
+            {
+                Step(room);
+                if (taker.DoubleDamageEnabled != had)
+                    changes.Add(game.Engine.NetworkTime);
+                had = taker.DoubleDamageEnabled;
+            }
+
+            // Taken at once, worn off after its duration, taken again once it has respawned.
+            Assert.Equal(4, changes.Count);
+            Assert.InRange(changes[1] - changes[0], 2.0, 2.1);
+            Assert.InRange(changes[2] - changes[0], 4.0, 4.1);
+            Assert.False(other.DoubleDamageEnabled);
+        }
+
+        [Fact]
         public void GameServerOpensARoomForEachPlaylistAndAdmitsOnlyUsersTheBackendAuthenticates()
         {
             IDataService data = new DataService();
