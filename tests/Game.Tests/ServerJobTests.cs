@@ -67,11 +67,15 @@ namespace Game.Tests
             return room;
         }
 
-        // A floor from x = -10 to 10 (top at y = 0) with player spawns at its two ends.
+        // A closed room: a floor from x = -10 to 10 (top at y = 0), walls, a ceiling at y = 12, and player spawns at both ends.
         private static SceneInfo Floor(params SceneAnchor[] anchors)
         {
             SceneInfo scene = SimulationTests.SmallScene();
-            ((StaticPolygonShapeInfo)scene.StaticCollision[0]).Polygons.RemoveAt(1);
+            var polygons = ((StaticPolygonShapeInfo)scene.StaticCollision[0]).Polygons;
+            polygons[1] = SimulationTests.Box(-11f, -1f, -10f, 13f);
+            polygons.Add(SimulationTests.Box(10f, -1f, 11f, 13f));
+            polygons.Add(SimulationTests.Box(-11f, 12f, 11f, 13f));
+            scene.Bounds.FromMinMax(new Vector2D(-11f, -1f), new Vector2D(11f, 13f));
             scene.Anchors.Add(new PlayerSpawnAnchor { Position = new Vector2D(-8f, 1f) });
             scene.Anchors.Add(new PlayerSpawnAnchor { Position = new Vector2D(8f, 1f) });
             scene.Anchors.AddRange(anchors);
@@ -195,6 +199,35 @@ namespace Game.Tests
             Assert.InRange(changes[1] - changes[0], 2.0, 2.1);
             Assert.InRange(changes[2] - changes[0], 4.0, 4.1);
             Assert.False(other.DoubleDamageEnabled);
+        }
+
+        [Fact]
+        public void ABotMakingUpTheNumbersHuntsAndShootsTheHumanPlayer()
+        {
+            IDataService data = new DataService();
+            ZalbenexRoom room = CreateRoom(data, data.GetPlaylist(1), data.GetGameMode(1), Floor());
+            NorviRioCore game = room.GameInstance;
+            BasePlayerController alice = SimulationTests.Join(room, 1);
+            // Quick play needs two players: a bot takes the empty place.
+            BotPlayerController bot = game.Players.OfType<BotPlayerController>().Single();
+            alice.Loadouts.Add(new LoadoutInfo(data.GetWeapon(1), data.GetWeapon(21)));
+            SimulationTests.RunUntil(room, () => game.GameMode.State == GameState.Skirmish, 30);
+            SimulationTests.SelectLoadout(room, alice);
+            SimulationTests.RunUntil(room, () => alice.ControlledEntity != null && bot.ControlledEntity != null, 30 * 5);
+            var target = (CharacterEntity)alice.ControlledEntity;
+            var pawn = (CharacterEntity)bot.ControlledEntity;
+            Assert.NotNull(pawn);
+            Vector2D spawn = pawn.Position;
+
+            // Alice stands still; the bot comes for her and fires until she is hit.
+            var hits = new List<DamageMessage>();
+            target.OnTookDamage += dmg => hits.Add(dmg);
+            SimulationTests.RunUntil(room, () => hits.Count > 0, 30 * 30);
+            Assert.NotEmpty(hits);
+            Assert.Same(bot, hits[0].Instigator);
+            Assert.NotNull(hits[0].Projectile);
+            Assert.True(hits[0].Damage > 0);
+            Assert.True((pawn.Position - spawn).Magnitude > 1f || !pawn.IsAlive, "the bot never moved");
         }
 
         [Fact]

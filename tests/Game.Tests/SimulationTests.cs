@@ -33,7 +33,7 @@ namespace Game.Tests
             return scene;
         }
 
-        private static PolygonShapeInfo Box(float minX, float minY, float maxX, float maxY)
+        internal static PolygonShapeInfo Box(float minX, float minY, float maxX, float maxY)
         {
             return new PolygonShapeInfo
             {

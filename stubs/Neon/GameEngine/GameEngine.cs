@@ -128,10 +128,10 @@ namespace Neon.Core.GameEngine
                     if (Logger == null) throw;
                     Logger.LogException(ex);
                 }
-                e.Engine = null;
                 e.Enabled = false;
                 e.Generation++;
                 e.Release();
+                e.Engine = null;
             }
         }
 

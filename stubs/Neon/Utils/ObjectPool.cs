@@ -1,5 +1,5 @@
 // Stand-in for the Neon engine's Neon.Core.Utils.ObjectPool<T>: one shared pool per type. Objects
-// handed out again are Reset() first when they are IPoolable.
+// given back are Reset() when they are IPoolable (an entity while it still has its engine).
 using System.Collections.Generic;
 using Neon.Core.IO;
 
@@ -18,8 +18,6 @@ namespace Neon.Core.Utils
                     return new T();
                 item = _items.Pop();
             }
-            if (item is IPoolable p)
-                p.Reset();
             return item;
         }
 
@@ -27,6 +25,8 @@ namespace Neon.Core.Utils
         {
             if (item == null)
                 return;
+            if (item is IPoolable p)
+                p.Reset();
             lock (_items)
             {
                 if (!_items.Contains(item))
