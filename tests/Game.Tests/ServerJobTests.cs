@@ -10,6 +10,7 @@ using Neon.Core.Utils;
 using NetcodeIO.NET;
 using NetcodeIO.NET.Utils.IO;
 using NorviRio.Core;
+using NorviRio.Core.Pathfinding;
 using NorviRio.Server;
 using SBM.Dispatching;
 using SBM.Logging;
@@ -228,6 +229,43 @@ namespace Game.Tests
             Assert.NotNull(hits[0].Projectile);
             Assert.True(hits[0].Damage > 0);
             Assert.True((pawn.Position - spawn).Magnitude > 1f || !pawn.IsAlive, "the bot never moved");
+        }
+
+        [Fact]
+        public void AMapsArenaFileLoadsItsAnchorsNavigationAndCollisionIntoTheArena()
+        {
+            IDataService data = new DataService();
+            NorviRioCore game = CreateRoom(data, data.GetPlaylist(1), data.GetGameMode(1), Floor()).GameInstance;
+            // Map 2's arena: the small scene's floor and wall, a team spawn, an item spawner, a jumper, a kill height, two linked waypoints.
+            SceneInfo scene = SimulationTests.SmallScene();
+            scene.Anchors.Add(new PlayerSpawnAnchor { Position = new Vector2D(-5f, 1f), Team = GameTeam.Team2 });
+            scene.Anchors.Add(new ItemSpawnAnchor { Position = new Vector2D(0f, 1f), ItemType = SpawnItemType.Shields, RespawnTime = 25f });
+            scene.Anchors.Add(new JumpAnchor { Position = new Vector2D(6f, 0.5f), Force = 20f, Angle = 80f });
+            scene.Anchors.Add(new KillHeightAnchor { Position = new Vector2D(0f, -5f) });
+            scene.Navigation.Waypoints.Add(new SceneNavigationWaypoint { WaypointID = 0, IsGrounded = true, Position = new Vector2D(-5f, 1f), Neighbors = { 1 } });
+            scene.Navigation.Waypoints.Add(new SceneNavigationWaypoint { WaypointID = 1, IsGrounded = false, Position = new Vector2D(2f, 6f), Neighbors = { 0 } });
+            SimulationTests.WriteArena(data.GetMap(2), scene);
+
+            game.LoadMap(2);
+            Arena arena = game.GameArena;
+            Assert.Equal(GameTeam.Team2, Assert.IsType<PlayerSpawnAnchor>(arena.Anchors[0]).Team);
+            var item = Assert.IsType<ItemSpawnAnchor>(arena.Anchors[1]);
+            Assert.Equal((SpawnItemType.Shields, 25f), (item.ItemType, item.RespawnTime));
+            var jumpers = new List<JumpAnchor>();
+            arena.QueryJumpers(jumpers, new AABB2D { Center = new Vector2D(6f, 0f), Extents = new Vector2D(2f, 2f) });
+            Assert.Equal(20f, Assert.Single(jumpers).Force);
+            Assert.Equal(-5f, arena.KillHeightAnchor.Position.Y);
+            GraphNode ground = arena.NavGraph.GetClosestNode(new Vector2D(-4f, 1f));
+            Assert.True(ground.IsGrounded);
+            Assert.False(Assert.Single(ground.Neighbors).IsGrounded);
+            Vector2D from = new Vector2D(0f, 2f), to = new Vector2D(9f, 2f);
+            Assert.True(arena.Raycast(ref from, ref to, ~0, out RayHit2D hit));
+            Assert.Equal(3f, hit.Distance, 3);
+
+            // Map 1 has no kill height: none is left over from map 2.
+            game.LoadMap(1);
+            Assert.Equal(2, game.GameArena.Anchors.Count);
+            Assert.Null(game.GameArena.KillHeightAnchor);
         }
 
         [Fact]

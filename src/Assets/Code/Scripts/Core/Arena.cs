@@ -278,8 +278,7 @@ namespace NorviRio.Core
 			List<KillHeightAnchor> khas = new List<KillHeightAnchor>();
 			FindAnchorsOfType<KillHeightAnchor>(khas);
 
-			if (khas.Count > 0)
-				_killHeightAnchor = khas[0];
+			_killHeightAnchor = khas.Count > 0 ? khas[0] : null;
 		}
 		#endregion
 	}
