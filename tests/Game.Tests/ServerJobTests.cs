@@ -1,11 +1,10 @@
-using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Security.Cryptography;
 using System.Text;
-using Neon.Core.Server;
 using Neon.Core.IO;
+using Neon.Core.Server;
 using Neon.Core.Utils;
 using NetcodeIO.NET;
 using NetcodeIO.NET.Utils.IO;
@@ -85,7 +84,7 @@ namespace Game.Tests
 
         private static void Step(ZalbenexRoom room) => room.Update(1f / room.Tickrate);
 
-        // The players pick a loadout (blaster and pistol) during the countdown, and the round starts with their pawns.
+        // The players pick a loadout (blaster and grenade launcher) during the countdown, and the round starts with their pawns.
         private static void StartRound(ZalbenexRoom room, IDataService data, params BasePlayerController[] players)
         {
             NorviRioCore game = room.GameInstance;
@@ -122,7 +121,7 @@ namespace Game.Tests
             SimulationTests.RunUntil(room, () => game.GameMode.State == GameState.Progress, 30 * 60);
             ((GameModeFFA)game.GameMode).EndGame();
 
-            // Candidate 0 is another map of the mode just played (FFA); candidate 1 is of the playlist's other mode (TDM).
+            // Candidate 0 is a map of the mode just played (FFA), candidate 1 one of the playlist's other mode (TDM).
             Vote(room, alice, 1);
             Vote(room, bob, 1);
             Vote(room, carol, 0);
