@@ -1,0 +1,318 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.Security.Cryptography;
+using System.Text;
+using Neon.Core.IO;
+using Neon.Core.Server;
+using Neon.Core.Utils;
+using NetcodeIO.NET;
+using NetcodeIO.NET.Utils.IO;
+using NorviRio.Core;
+using NorviRio.Core.Pathfinding;
+using NorviRio.Server;
+using SBM.Dispatching;
+using SBM.Logging;
+using Source.Core.Settings;
+using Source.Core.StorageServices;
+using Source.Core.WebServices;
+using Source.Core.WebServices.Data;
+using Xunit;
+
+namespace Game.Tests
+{
+    public class ServerJobTests
+    {
+        // A connect token as a client gets one: user id, user token, join as player, any room (-1).
+        private static byte[] ConnectToken(ulong protocolID, byte[] key, int userID, string userToken)
+        {
+            byte[] token = Encoding.UTF8.GetBytes(userToken);
+            byte[] userData = new byte[256];
+            using (ByteArrayReaderWriter w = ByteArrayReaderWriter.Get(userData))
+            {
+                w.Write(userID);
+                w.Write(token.Length);
+                w.Write(token);
+                w.Write((ushort)0);
+                w.Write(-1);
+            }
+            var endpoints = new[] { new IPEndPoint(IPAddress.Loopback, 0) };
+            return new TokenFactory(protocolID, key).GenerateConnectToken(endpoints, -1, 10, (ulong)userID, (ulong)userID, userData);
+        }
+
+        // Every template the rooms of these tests use, as the server's entity manifest names them.
+        private static readonly string Manifest = SimulationTests.Manifest(
+            ("GameModeFFA", new GameModeFFA()), ("GameModeTDM", new GameModeTDM()), ("GameModeCaptureTheNuke", new GameModeCaptureTheNuke()),
+            ("PlayerController", new BasePlayerController()), ("BotPlayerController", new BotPlayerController()),
+            ("PlayerCharacter", new CharacterEntity()), ("ProjectileTemplate", new ProjectileEntity()),
+            ("NeutralBombPickup", new BombPickup()), ("BombCapturePoint", new BombCapturePointEntity()),
+            ("DoubleDamagePickup", new DoubleDamagePickup { Duration = 2f }));
+
+        // A room of the game server as ZalbenexServer.CreateRoom sets it up, on map 1; maps 1 and 2 are the scene.
+        private static ZalbenexRoom CreateRoom(IDataService data, Playlist playlist, GameMode mode, SceneInfo scene)
+        {
+            SimulationTests.WriteArena(data.GetMap(1), scene);
+            SimulationTests.WriteArena(data.GetMap(2), scene);
+            var server = new GameServer(8, "127.0.0.1", 0, 1UL, new byte[32]);
+            server.EntityTable.LoadTypes(Manifest);
+            ZalbenexRoom room = server.AddRoom<ZalbenexRoom>(30, new SBMLog("room"));
+            room.StorageService = new StorageService();
+            room.RoomID = 1;
+            room.GameInstance.InitDataService(data);
+            room.GameInstance.LoadPlaylist(playlist);
+            room.GameInstance.LoadMap(1);
+            room.GameInstance.InitGameMode(mode);
+            room.InitGame();
+            room.Start();
+            return room;
+        }
+
+        // A closed room: a floor from x = -10 to 10 (top at y = 0), walls, a ceiling at y = 12, and player spawns at both ends.
+        private static SceneInfo Floor(params SceneAnchor[] anchors)
+        {
+            SceneInfo scene = SimulationTests.SmallScene();
+            var polygons = ((StaticPolygonShapeInfo)scene.StaticCollision[0]).Polygons;
+            polygons[1] = SimulationTests.Box(-11f, -1f, -10f, 13f);
+            polygons.Add(SimulationTests.Box(10f, -1f, 11f, 13f));
+            polygons.Add(SimulationTests.Box(-11f, 12f, 11f, 13f));
+            scene.Bounds.FromMinMax(new Vector2D(-11f, -1f), new Vector2D(11f, 13f));
+            scene.Anchors.Add(new PlayerSpawnAnchor { Position = new Vector2D(-8f, 1f) });
+            scene.Anchors.Add(new PlayerSpawnAnchor { Position = new Vector2D(8f, 1f) });
+            scene.Anchors.AddRange(anchors);
+            return scene;
+        }
+
+        private static void Step(ZalbenexRoom room) => room.Update(1f / room.Tickrate);
+
+        // The players pick a loadout (blaster and grenade launcher) during the countdown, and the round starts with their pawns.
+        private static void StartRound(ZalbenexRoom room, IDataService data, params BasePlayerController[] players)
+        {
+            NorviRioCore game = room.GameInstance;
+            foreach (BasePlayerController player in players)
+                player.Loadouts.Add(new LoadoutInfo(data.GetWeapon(1), data.GetWeapon(21)));
+            SimulationTests.RunUntil(room, () => game.GameMode.State == GameState.Starting, 30 * 60);
+            foreach (BasePlayerController player in players)
+                SimulationTests.SelectLoadout(room, player);
+            SimulationTests.RunUntil(room, () => game.GameMode.State == GameState.Progress, 30 * 60);
+        }
+
+        // A client's vote for a candidate of the map vote.
+        private static void Vote(ZalbenexRoom room, BasePlayerController player, byte slot)
+        {
+            ByteBuffer buffer = ByteBuffer.Get();
+            using (DataWriter writer = DataWriter.Get(buffer))
+            {
+                writer.WriteInt32(player.PlayerID);
+                writer.WriteByte(slot);
+            }
+            using (DataReader reader = DataReader.Get(buffer))
+                room.DispatchMessage(player.OwnerClient, MsgType.MsgMapVote, reader);
+        }
+
+        [Fact]
+        public void AtGameOverTheMostVotedCandidateDecidesTheNextModeAndMap()
+        {
+            IDataService data = new DataService();
+            ZalbenexRoom room = CreateRoom(data, data.GetPlaylist(1), data.GetGameMode(1), Floor());
+            NorviRioCore game = room.GameInstance;
+            BasePlayerController alice = SimulationTests.Join(room, 1);
+            BasePlayerController bob = SimulationTests.Join(room, 2);
+            BasePlayerController carol = SimulationTests.Join(room, 3);
+            SimulationTests.RunUntil(room, () => game.GameMode.State == GameState.Progress, 30 * 60);
+            ((GameModeFFA)game.GameMode).EndGame();
+
+            // Candidate 0 is a map of the mode just played (FFA), candidate 1 one of the playlist's other mode (TDM).
+            Vote(room, alice, 1);
+            Vote(room, bob, 1);
+            Vote(room, carol, 0);
+            Vote(room, bob, 0); // a second vote doesn't count
+            Assert.IsType<GameModeFFA>(game.GameMode);
+            SimulationTests.RunUntil(room, () => game.GameMode.ModeInfo.ID != 1, 30 * 60);
+
+            Assert.IsType<GameModeTDM>(game.GameMode);
+            Assert.Equal(2, game.GameMode.ModeInfo.ID);
+            Assert.Equal(game.Map.ID, game.GameMode.MapID);
+            Assert.Equal(3, game.Players.Count);
+            Assert.All(game.Players, p => Assert.NotEqual(GameTeam.None, p.Team));
+        }
+
+        [Fact]
+        public void ANukeGrabbedAndCarriedToTheCapturePointScoresForTheCarriersTeam()
+        {
+            IDataService data = new DataService();
+            var nuke = new GameMode { ID = 3, Key = "NUKE", Asset = "GameModeCaptureTheNuke", GoalLimit = 3, TimeLimit = 8, IsTeamBased = true, MapList = "1" };
+            // The nuke appears at the left spawn, the capture point three steps to the right of it.
+            SceneInfo scene = Floor(new SceneAnchor("nuke", "BombSpawn", new Vector2D(-8f, 0.6f)), new BombCaptureAnchor { Position = new Vector2D(-5f, 1f) });
+            ZalbenexRoom room = CreateRoom(data, data.GetPlaylist(2), nuke, scene);
+            NorviRioCore game = room.GameInstance;
+            BasePlayerController alice = SimulationTests.Join(room, 1);
+            BasePlayerController bob = SimulationTests.Join(room, 2);
+            Assert.NotEqual(alice.Team, bob.Team);
+            StartRound(room, data, alice, bob);
+            var pawns = game.Players.Select(p => (CharacterEntity)p.ControlledEntity).ToList();
+            CharacterEntity carrier = pawns.Single(p => p.Position.X < 0f);
+            var nukes = new List<BombPickup>();
+            double start = game.Engine.NetworkTime;
+
+            // No nuke for the first seconds of the round, then one at the nuke spawn; the pawn standing there takes it.
+            SimulationTests.RunUntil(room, () => { nukes.Clear(); game.GetEntitiesOfType(nukes); return nukes.Count > 0; }, 30 * 10);
+            Assert.InRange(game.Engine.NetworkTime - start, GameModeCaptureTheNuke.BOMB_SPAWN_TIME, GameModeCaptureTheNuke.BOMB_SPAWN_TIME + 0.2);
+            Assert.Equal(0, game.GameMode.Team1Score + game.GameMode.Team2Score);
+            Step(room);
+            Assert.True(carrier.IsCarryingBomb);
+
+            // Walking it to the capture point scores once for the carrier's team.
+            carrier.Position = new Vector2D(-5.5f, carrier.Position.Y);
+            Step(room);
+            Assert.False(carrier.IsCarryingBomb);
+            Assert.Equal(1, carrier.Owner.Team == GameTeam.Team1 ? game.GameMode.Team1Score : game.GameMode.Team2Score);
+            Assert.Equal(0, carrier.Owner.Team == GameTeam.Team1 ? game.GameMode.Team2Score : game.GameMode.Team1Score);
+        }
+
+        [Fact]
+        public void APawnTouchingAPickupGetsItsTimedEffectAndThePickupComesBackAfterItsRespawnTime()
+        {
+            IDataService data = new DataService();
+            // Double damage (2 s, as its template says) at the left spawn, back 4 s after it was taken.
+            var spawner = new ItemSpawnAnchor { ItemType = SpawnItemType.DoubleDamage, Position = new Vector2D(-8f, 0.6f), MinInitialSpawnTime = 0f, MaxInitialSpawnTime = 0f, RespawnTime = 4f };
+            ZalbenexRoom room = CreateRoom(data, data.GetPlaylist(1), data.GetGameMode(1), Floor(spawner));
+            NorviRioCore game = room.GameInstance;
+            BasePlayerController alice = SimulationTests.Join(room, 1);
+            BasePlayerController bob = SimulationTests.Join(room, 2);
+            StartRound(room, data, alice, bob);
+            CharacterEntity taker = game.Players.Select(p => (CharacterEntity)p.ControlledEntity).Single(p => p.Position.X < 0f);
+            CharacterEntity other = game.Players.Select(p => (CharacterEntity)p.ControlledEntity).Single(p => p.Position.X > 0f);
+
+            // The times at which the pawn standing on the spawner gains and loses double damage.
+            var changes = new List<double>();
+            bool had = taker.DoubleDamageEnabled;
+            for (int i = 0; i < 30 * 7; i++)
+            {
+                Step(room);
+                if (taker.DoubleDamageEnabled != had)
+                    changes.Add(game.Engine.NetworkTime);
+                had = taker.DoubleDamageEnabled;
+            }
+
+            // Taken at once, worn off after its duration, taken again once it has respawned.
+            Assert.Equal(4, changes.Count);
+            Assert.InRange(changes[1] - changes[0], 2.0, 2.1);
+            Assert.InRange(changes[2] - changes[0], 4.0, 4.1);
+            Assert.False(other.DoubleDamageEnabled);
+        }
+
+        [Fact]
+        public void ABotMakingUpTheNumbersHuntsAndShootsTheHumanPlayer()
+        {
+            IDataService data = new DataService();
+            ZalbenexRoom room = CreateRoom(data, data.GetPlaylist(1), data.GetGameMode(1), Floor());
+            NorviRioCore game = room.GameInstance;
+            BasePlayerController alice = SimulationTests.Join(room, 1);
+            // Quick play needs two players: a bot takes the empty place.
+            BotPlayerController bot = game.Players.OfType<BotPlayerController>().Single();
+            alice.Loadouts.Add(new LoadoutInfo(data.GetWeapon(1), data.GetWeapon(21)));
+            SimulationTests.RunUntil(room, () => game.GameMode.State == GameState.Skirmish, 30);
+            SimulationTests.SelectLoadout(room, alice);
+            SimulationTests.RunUntil(room, () => alice.ControlledEntity != null && bot.ControlledEntity != null, 30 * 5);
+            var target = (CharacterEntity)alice.ControlledEntity;
+            var pawn = (CharacterEntity)bot.ControlledEntity;
+            Assert.NotNull(pawn);
+            Vector2D spawn = pawn.Position;
+
+            // Alice stands still; the bot comes for her and fires until she is hit.
+            var hits = new List<DamageMessage>();
+            target.OnTookDamage += dmg => hits.Add(dmg);
+            SimulationTests.RunUntil(room, () => hits.Count > 0, 30 * 30);
+            Assert.NotEmpty(hits);
+            Assert.Same(bot, hits[0].Instigator);
+            Assert.NotNull(hits[0].Projectile);
+            Assert.True(hits[0].Damage > 0);
+            Assert.True((pawn.Position - spawn).Magnitude > 1f || !pawn.IsAlive, "the bot never moved");
+        }
+
+        [Fact]
+        public void AMapsArenaFileLoadsItsAnchorsNavigationAndCollisionIntoTheArena()
+        {
+            IDataService data = new DataService();
+            NorviRioCore game = CreateRoom(data, data.GetPlaylist(1), data.GetGameMode(1), Floor()).GameInstance;
+            // Map 2's arena: the small scene's floor and wall, a team spawn, an item spawner, a jumper, a kill height, two linked waypoints.
+            SceneInfo scene = SimulationTests.SmallScene();
+            scene.Anchors.Add(new PlayerSpawnAnchor { Position = new Vector2D(-5f, 1f), Team = GameTeam.Team2 });
+            scene.Anchors.Add(new ItemSpawnAnchor { Position = new Vector2D(0f, 1f), ItemType = SpawnItemType.Shields, RespawnTime = 25f });
+            scene.Anchors.Add(new JumpAnchor { Position = new Vector2D(6f, 0.5f), Force = 20f, Angle = 80f });
+            scene.Anchors.Add(new KillHeightAnchor { Position = new Vector2D(0f, -5f) });
+            scene.Navigation.Waypoints.Add(new SceneNavigationWaypoint { WaypointID = 0, IsGrounded = true, Position = new Vector2D(-5f, 1f), Neighbors = { 1 } });
+            scene.Navigation.Waypoints.Add(new SceneNavigationWaypoint { WaypointID = 1, IsGrounded = false, Position = new Vector2D(2f, 6f), Neighbors = { 0 } });
+            SimulationTests.WriteArena(data.GetMap(2), scene);
+
+            game.LoadMap(2);
+            Arena arena = game.GameArena;
+            Assert.Equal(GameTeam.Team2, Assert.IsType<PlayerSpawnAnchor>(arena.Anchors[0]).Team);
+            var item = Assert.IsType<ItemSpawnAnchor>(arena.Anchors[1]);
+            Assert.Equal((SpawnItemType.Shields, 25f), (item.ItemType, item.RespawnTime));
+            var jumpers = new List<JumpAnchor>();
+            arena.QueryJumpers(jumpers, new AABB2D { Center = new Vector2D(6f, 0f), Extents = new Vector2D(2f, 2f) });
+            Assert.Equal(20f, Assert.Single(jumpers).Force);
+            Assert.Equal(-5f, arena.KillHeightAnchor.Position.Y);
+            GraphNode ground = arena.NavGraph.GetClosestNode(new Vector2D(-4f, 1f));
+            Assert.True(ground.IsGrounded);
+            Assert.False(Assert.Single(ground.Neighbors).IsGrounded);
+            Vector2D from = new Vector2D(0f, 2f), to = new Vector2D(9f, 2f);
+            Assert.True(arena.Raycast(ref from, ref to, ~0, out RayHit2D hit));
+            Assert.Equal(3f, hit.Distance, 3);
+
+            // Map 1 has no kill height: none is left over from map 2.
+            game.LoadMap(1);
+            Assert.Equal(2, game.GameArena.Anchors.Count);
+            Assert.Null(game.GameArena.KillHeightAnchor);
+        }
+
+        [Fact]
+        public void GameServerOpensARoomForEachPlaylistAndAdmitsOnlyUsersTheBackendAuthenticates()
+        {
+            IDataService data = new DataService();
+            foreach (int mapID in new[] { 1, 2 })
+                SimulationTests.WriteArena(data.GetMap(mapID), SimulationTests.SmallScene());
+            var dispatcher = new CallbackDispatcher();
+            var api = new APIService(null, null, null, data, new APISettings { ServerURL = "https://backend" }, dispatcher);
+            // The backend knows user 7 by the token tok-7 and no one else.
+            api.RedirectPost((url, json, onAnswer, timeout) => onAnswer(json.Contains("\"tok-7\"")
+                ? "{\"success\":true,\"data\":[{\"user_id\":7,\"alias\":\"Alice\"}]}" : "{\"success\":true,\"data\":[]}", 200));
+            ulong protocolID = 0x4E52;
+            byte[] key = RandomNumberGenerator.GetBytes(32);
+            var server = new ZalbenexServer(4, 30, api, data, false, 1, SimulationTests.Manifest(("GameModeFFA", new GameModeFFA()),
+                ("GameModeTDM", new GameModeTDM()), ("PlayerController", new BasePlayerController()), ("PlayerCharacter", new CharacterEntity())),
+                protocolID, key, "127.0.0.1", string.Empty, 0, 0, null, null, 0, new StorageService(), dispatcher, new SBMLog("server"), null, null);
+            server.Start(false);
+            try
+            {
+                // One room for each visible playlist, playing its first mode on that mode's first map.
+                var rooms = server.Server.Rooms.Cast<ZalbenexRoom>().ToList();
+                Assert.Equal(new[] { 1, 2 }, rooms.Select(r => r.GameInstance.Playlist.ID));
+                Assert.Equal(new[] { "GameModeFFA", "GameModeTDM" }, rooms.Select(r => r.GameInstance.GameMode.ModeInfo.Asset));
+                Assert.Equal(new[] { 1, 2 }, rooms.Select(r => r.GameInstance.Map.ID));
+
+                var gameServer = (GameServer)server.Server;
+                ServerClientApproval alice = gameServer.RequestConnection(ConnectToken(protocolID, key, 7, "tok-7"));
+                ServerClientApproval mallory = gameServer.RequestConnection(ConnectToken(protocolID, key, 8, "forged"));
+                // Both wait for the backend's answer, which reaches the server on its main loop.
+                Assert.Equal(ApprovalState.Pending, alice.State);
+                Assert.Equal(ApprovalState.Pending, mallory.State);
+                dispatcher.Update();
+
+                Assert.Equal(ApprovalState.Approved, alice.State);
+                Assert.Same(rooms[0], alice.Client.Room);
+                Assert.Equal(7, server.GetUserID(alice.Client));
+                Assert.Equal("Alice", server.GetUserData(alice.Client).Data.Alias);
+                Assert.True(server.GetUserData(alice.Client).IsAuthenticated);
+                Assert.Equal(ApprovalState.Denied, mallory.State);
+                Assert.Null(mallory.Client.Room);
+                Assert.Null(server.GetUserData(mallory.Client));
+            }
+            finally
+            {
+                server.Stop();
+            }
+        }
+    }
+}
