@@ -233,7 +233,7 @@ namespace NorviRio.Core
                 {
                     if (!this.GameInstance.IsCustom)
                     {
-	                    if (this.GameInstance.HumanPlayerCount >= this.GameInstance.Playlist.MinPlayers)
+	                    if (this.GameInstance.Players.Count >= this.GameInstance.Playlist.MinPlayers)
 	                    {
 		                    this.BeginStarting();
 	                    }
@@ -321,7 +321,7 @@ namespace NorviRio.Core
 		                    ShuffleTeams();
 		                    BeginStarting();
 	                    }
-	                    else if (this.GameInstance.HumanPlayerCount >= this.GameInstance.Playlist.MinPlayers)
+	                    else if (this.GameInstance.Players.Count >= this.GameInstance.Playlist.MinPlayers)
 	                    {
 		                    ShuffleTeams();
 		                    this.BeginStarting();

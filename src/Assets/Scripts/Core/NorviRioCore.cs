@@ -700,9 +700,9 @@ namespace NorviRio.Core
                 Players[i].EndControl();
             }
 
-            while(Pawns.Count > 0)
+            for(int i = Pawns.Count - 1; i >= 0; --i)
             {
-                var entity = Pawns[0] as GameEntity;
+                var entity = Pawns[i] as GameEntity;
                 this.Despawn(entity); // initiate network despawn (requests removal from all clients)
                 entity.Destroy();
             }

@@ -11,6 +11,7 @@ using Neon.Core.IO;
 using NeonUnityClient;
 using SBM.DependencyInjection;
 using SBM.Logging;
+using SBM.Tickers;
 using Source.Core.ZalbenexClientService;
 using Source.Core.Connectivity;
 using Source.Core.Scenes;
@@ -24,7 +25,7 @@ using UnityEngine;
 
 namespace Source.Core.NeonService
 {
-    public sealed class NeonService : INeonService
+    public sealed class NeonService : INeonService, ITickable, IDisposable
     {
         [Inject] MatchmakingService MatchmakingService { get; set; }
 
