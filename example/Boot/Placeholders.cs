@@ -5,8 +5,10 @@ using System.Linq;
 using System.Reflection;
 using SBM.DependencyInjection;
 using SBM.DependencyInjection.Context;
+using Source.Core.UI;
 using Source.Core.WebServices;
 using UnityEngine;
+using UnityEngine.UI;
 using Object = UnityEngine.Object;
 
 namespace Boot
@@ -134,8 +136,8 @@ namespace Boot
                 }
             }
 
-            // A view's canvas and canvas group are on the view's own object
-            if ((type == typeof(Canvas) || type == typeof(CanvasGroup)) && owner != null)
+            // A view's canvas and canvas group, and a selection button's button (it looks there), are on its own object
+            if ((type == typeof(Canvas) || type == typeof(CanvasGroup) || type == typeof(Button) && owner?.GetComponent<SelectionButton>() != null) && owner != null)
             {
                 return owner.GetComponent(type) ?? owner.AddComponent(type);
             }
@@ -246,7 +248,17 @@ namespace Boot
         }
 
         /// <summary>
-        /// A menu view's screen is set in the scene: the screen named like the view (HomeView: Home).
+        /// The screens whose views are named otherwise.
+        /// </summary>
+        private static readonly Dictionary<string, string> ScreenViews = new Dictionary<string, string>
+        {
+            ["LoadoutSelection"] = "Armory",
+            ["MenuSetingsView"] = "Settings"
+        };
+
+        /// <summary>
+        /// A menu view's screen is set in the scene: the screen named like the view (HomeView: Home), or as listed; and
+        /// its vertical offset.
         /// </summary>
         private static void NameScreen(Component component)
         {
@@ -256,7 +268,7 @@ namespace Boot
                 return;
             }
 
-            string screen = component.GetType().Name;
+            string screen = ScreenViews.TryGetValue(component.GetType().Name, out string other) ? other : component.GetType().Name;
             foreach (string suffix in new[] { "View", "Menu" })
             {
                 if (screen.EndsWith(suffix) && Enum.IsDefined(id.FieldType, screen.Substring(0, screen.Length - suffix.Length)))
@@ -268,6 +280,9 @@ namespace Boot
             if (Enum.IsDefined(id.FieldType, screen))
             {
                 id.SetValue(component, Enum.Parse(id.FieldType, screen));
+
+                // The screens the nav bar scrolls between sit one below the other, in the order of their ids
+                Fields(component.GetType()).FirstOrDefault(f => f.Name == "_verticalOffset")?.SetValue(component, (int)id.GetValue(component));
             }
         }
 
@@ -333,7 +348,7 @@ namespace Boot
             return Fields(type).Where(f => !f.IsInitOnly && !f.IsNotSerialized && (f.IsPublic || f.IsDefined(typeof(SerializeField), true)));
         }
 
-        private static IEnumerable<FieldInfo> Fields(Type type)
+        public static IEnumerable<FieldInfo> Fields(Type type)
         {
             for (Type t = type; t != null && t.Assembly == Game; t = t.BaseType)
             {

@@ -15,7 +15,7 @@ namespace Boot
     /// Starts the game as Unity would: loads the Boot scene and runs frames. Its standard input stands in for
     /// Unity's input and display, one command a line:
     ///   frames N          run N frames
-    ///   click NAME        a pointer click on the active button or toggle on the GameObject named NAME
+    ///   click NAME        a pointer click on the active button or toggle on the GameObject named NAME (or PARENT/NAME)
     ///   type NAME TEXT    enter TEXT into the active input field NAME and end the edit
     ///   key KEY           hold the key (a KeyCode name) for one frame
     ///   screen            print what the loaded scenes show
@@ -114,7 +114,7 @@ namespace Boot
         private static void Click(string name)
         {
             Selectable target = Object.FindObjectsOfType<Selectable>()
-                .FirstOrDefault(s => s.gameObject.name == name && (s is Button || s is Toggle) && s.IsInteractable());
+                .FirstOrDefault(s => Named(s.transform, name) && (s is Button || s is Toggle) && s.IsInteractable());
             if (target == null)
             {
                 Console.Error.WriteLine($"No active button or toggle named {name}");
@@ -127,6 +127,20 @@ namespace Boot
             ExecuteEvents.Execute(target.gameObject, pointer, ExecuteEvents.pointerUpHandler);
             ExecuteEvents.Execute(target.gameObject, pointer, ExecuteEvents.pointerClickHandler);
             RunFrames(1);
+        }
+
+        /// <summary>
+        /// An object is named by its name, or by the end of its path (parent/child).
+        /// </summary>
+        private static bool Named(Transform node, string name)
+        {
+            string path = node.name;
+            for (Transform parent = node.parent; parent != null && path.Length < name.Length; parent = parent.parent)
+            {
+                path = parent.name + "/" + path;
+            }
+
+            return path == name;
         }
 
         private static void Type(string name, string text)

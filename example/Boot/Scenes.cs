@@ -57,12 +57,17 @@ namespace Boot
         };
 
         /// <summary>
-        /// The views a scene holds besides those its installers' fields name.
+        /// The views a scene holds besides those its installers' fields name; "Type:Value" is a view whose enum field
+        /// is set to that value in the scene (a nav button's screen), on an object named so.
         /// </summary>
         private static readonly Dictionary<string, string[]> SceneViews = new Dictionary<string, string[]>
         {
             [Boot] = new[] { "BootView" },
-            [Menus] = new[] { "PlayView" }
+            [Menus] = new[]
+            {
+                "PlayView", "MenusNavButton:Home", "MenusNavButton:Armory", "MenusNavButton:Store", "MenusNavButton:Profile",
+                "MenusNavButton:Clan", "MenusNavButton:Settings", "MenusBackButton"
+            }
         };
 
         private static readonly Type[] GameTypes = typeof(SceneContext).Assembly.GetTypes();
@@ -88,11 +93,21 @@ namespace Boot
             SceneContext context = CreateContext("SceneContext", SceneInstallers[scene]);
             if (SceneViews.TryGetValue(scene, out string[] views))
             {
-                foreach (Type type in views.Select(Find).Where(t => t != null))
+                foreach (string entry in views)
                 {
-                    var view = new GameObject(type.Name);
+                    string[] parts = entry.Split(':');
+                    Type type = Find(parts[0]);
+                    if (type == null)
+                    {
+                        continue;
+                    }
+
+                    var view = new GameObject(entry);
                     view.transform.SetParent(context.transform, false);
-                    Placeholders.Fill(view.AddComponent(type));
+                    Component component = view.AddComponent(type);
+                    FieldInfo field = parts.Length > 1 ? Placeholders.Fields(type).FirstOrDefault(f => f.FieldType.IsEnum && Enum.IsDefined(f.FieldType, parts[1])) : null;
+                    field?.SetValue(component, Enum.Parse(field.FieldType, parts[1]));
+                    Placeholders.Fill(component);
                 }
             }
 

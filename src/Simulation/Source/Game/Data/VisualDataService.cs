@@ -319,6 +319,7 @@ namespace Source.Game.Data
 
 		public void GetCardSprite(IEquippable equippable, AssetLoadedHandler<Sprite> assetLoadedHandler)
 		{
+			if (equippable == null) return; // no visual data loaded for it: no card art
 			_resourceService.GetAsset(equippable.AssetBundleName, equippable.CardSpriteAtlas, delegate(SpriteAtlas spriteAtlas)
 			{
 				string name = Path.GetFileNameWithoutExtension(equippable.CardSprite);
@@ -439,6 +440,7 @@ namespace Source.Game.Data
 
 		public void GetCardBackground(IEquippable equippable, AssetLoadedHandler<Sprite> onCardBackgroundLoaded)
 		{
+			if (equippable == null) return; // no visual data loaded for it: no card art
 			BaseData data = GetData(equippable);
 			string text = equippable.AssetBundleName;
 			if (equippable is WeaponVisualData)
