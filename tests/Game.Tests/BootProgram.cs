@@ -1,0 +1,66 @@
+using System.Diagnostics;
+using System.IO;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// Runs example/Boot as its own process, as the tests that drive the game from its start do.
+    /// </summary>
+    internal static class BootProgram
+    {
+        /// <summary>
+        /// Starts example/Boot on the commands with its own persistent data folder (holding the settings file
+        /// when given) and, with build settings, its own resources folder (BuildSettings.json); returns what it
+        /// printed and the settings file it left. It must end by itself without throwing, and with
+        /// <paramref name="noLoggedExceptions"/> log no exception.
+        /// </summary>
+        public static (string Output, string Settings) Run(string userSettings, string buildSettings, bool noLoggedExceptions, params string[] commands)
+        {
+            string data = Path.Combine(Path.GetTempPath(), "NorviRio.BootTests", Path.GetRandomFileName());
+            string resources = Path.Combine(data, "Resources");
+            Directory.CreateDirectory(resources);
+            if (userSettings != null)
+            {
+                File.WriteAllText(Path.Combine(data, "UserSettings.dat"), userSettings);
+            }
+
+            var start = new ProcessStartInfo("dotnet")
+            {
+                RedirectStandardInput = true,
+                RedirectStandardOutput = true,
+                RedirectStandardError = true,
+                UseShellExecute = false
+            };
+            start.ArgumentList.Add(Path.Combine(System.AppContext.BaseDirectory, "Boot.dll"));
+            start.ArgumentList.Add("--data");
+            start.ArgumentList.Add(data);
+            if (buildSettings != null)
+            {
+                File.WriteAllText(Path.Combine(resources, "BuildSettings.json"), buildSettings);
+                start.ArgumentList.Add("--resources");
+                start.ArgumentList.Add(resources);
+            }
+
+            using (Process boot = Process.Start(start))
+            {
+                var errors = boot.StandardError.ReadToEndAsync();
+                boot.StandardInput.Write(string.Join("\n", commands) + "\n");
+                boot.StandardInput.Close();
+                string output = boot.StandardOutput.ReadToEnd();
+                Assert.True(boot.WaitForExit(60000), "Boot did not stop");
+                string settingsFile = Path.Combine(data, "UserSettings.dat");
+                string settings = File.Exists(settingsFile) ? File.ReadAllText(settingsFile) : null;
+                Directory.Delete(data, true);
+
+                Assert.Equal(0, boot.ExitCode);
+                Assert.DoesNotContain("Unhandled exception", errors.Result);
+                if (noLoggedExceptions)
+                {
+                    Assert.DoesNotMatch(@"\[Exception\]|\[Error\].*Exception", errors.Result);
+                }
+                return (output, settings);
+            }
+        }
+    }
+}
