@@ -3,8 +3,10 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using SBM.DependencyInjection;
 using SBM.DependencyInjection.Context;
+using SBM.Tickers;
 using Source.Core.UI;
 using Source.Core.WebServices;
 using UnityEngine;
@@ -20,7 +22,7 @@ namespace Boot
     ///   controller with one clip;
     /// - a prefab field (named so, or an entry that a factory copies), a GameObject field with no owner, a list
     ///   of one of the game's abstract behaviours (the menu screens: one of each kind): a prefab, i.e. a
-    ///   GameObject in no scene; a prefab of a behaviour with injected members holds a GameObjectContext, so
+    ///   GameObject in no scene; a prefab of a behaviour with injected members (or ticked) holds a GameObjectContext, so
     ///   that a plain copy of it is injected;
     /// - a list of category views: one view for each category of that kind in the game's data;
     /// - a settings asset or serializable class: a default instance; another asset: a blank one if it can be
@@ -77,7 +79,17 @@ namespace Boot
 
             if (type == typeof(GameObject))
             {
-                return Create(name, owner, prefab || owner == null);
+                GameObject made = Create(name, owner, prefab || owner == null);
+                if (PrefabViews.TryGetValue(name, out string[] views))
+                {
+                    made.AddComponent<GameObjectContext>();
+                    foreach (Type view in views.Select(v => GameTypes.First(t => t.Name == v)))
+                    {
+                        MakeComponent(view, view.Name, made, null, depth, false);
+                    }
+                }
+
+                return made;
             }
 
             if (typeof(Component).IsAssignableFrom(type))
@@ -108,10 +120,12 @@ namespace Boot
                 return MakeList(type, name, owner, depth);
             }
 
-            if (type.IsClass && !type.IsAbstract && type.IsSerializable && !typeof(Delegate).IsAssignableFrom(type) &&
-                type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null)
+            if (type.IsClass && !type.IsAbstract && type.IsSerializable && !typeof(Delegate).IsAssignableFrom(type))
             {
-                object value = Activator.CreateInstance(type, true);
+                // As Unity, which makes a serializable class with no constructor without arguments all the same
+                object value = type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
+                    ? Activator.CreateInstance(type, true)
+                    : RuntimeHelpers.GetUninitializedObject(type);
                 Fill(value, owner, scope, depth + 1);
                 return value;
             }
@@ -248,6 +262,14 @@ namespace Boot
         }
 
         /// <summary>
+        /// The views that the prefabs named so hold (the settings screen's panel: its tabs' views), under a context.
+        /// </summary>
+        private static readonly Dictionary<string, string[]> PrefabViews = new Dictionary<string, string[]>
+        {
+            ["settingsPanelPrefab"] = new[] { "SettingsScrollView", "AudioSettingsView", "GameplaySettingsOptionsView", "SettingsControlsView" }
+        };
+
+        /// <summary>
         /// The screens whose views are named otherwise.
         /// </summary>
         private static readonly Dictionary<string, string> ScreenViews = new Dictionary<string, string>
@@ -288,6 +310,11 @@ namespace Boot
 
         private static bool NeedsInjection(Type type)
         {
+            if (typeof(ITickable).IsAssignableFrom(type))
+            {
+                return true;
+            }
+
             const BindingFlags Members = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
             for (Type t = type; t != null && t.Assembly == Game; t = t.BaseType)
             {

@@ -19,7 +19,7 @@ namespace Boot
     ///   type NAME TEXT    enter TEXT into the active input field NAME and end the edit
     ///   key KEY           hold the key (a KeyCode name) for one frame
     ///   screen            print what the loaded scenes show
-    ///   quit              stop (as does the end of the input)
+    ///   quit              stop (as does the end of the input); the player ends as Unity's does
     /// Options: --data DIR (the persistent data folder, where UserSettings.dat is read), --resources DIR (the
     /// folder Resources.Load reads, e.g. BuildSettings.json).
     /// </summary>
@@ -59,6 +59,7 @@ namespace Boot
                 }
             }
 
+            Host.Shutdown();
             return 0;
         }
 

@@ -11,10 +11,12 @@
 //   Host.ResourcesFolder            the folder Resources.Load reads; Host.AddResource registers an object.
 //   Host.PersistentDataPath         Application.persistentDataPath (default: <temp>/NorviRio/persistent).
 //   Host.ApplicationVersion         Application.version; Host.QuitRequested is set by Application.Quit.
+//   Host.Shutdown()                 the player's end, as Unity's: OnApplicationQuit, then every object goes.
 //   Screen size: Screen.SetResolution, as in Unity.
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using UnityStandIn;
 
 namespace UnityEngine
@@ -48,6 +50,17 @@ namespace UnityEngine
         }
 
         public static bool QuitRequested { get; internal set; }
+
+        /// <summary>
+        /// As Unity when the player ends: OnApplicationQuit to the behaviours (unless Application.Quit sent it), then
+        /// every object of the scenes is destroyed (OnDisable, OnDestroy).
+        /// </summary>
+        public static void Shutdown()
+        {
+            Application.Quit();
+            foreach (var root in Engine.FindObjects(typeof(Transform), true).Cast<Transform>().Where(t => t.parent == null).ToArray())
+                Engine.DestroyNow(root.gameObject);
+        }
 
         /// <summary>What Application.version answers (Unity reads it from the build settings).</summary>
         public static string ApplicationVersion { get => Application.version; set => Application.version = value; }

@@ -28,7 +28,8 @@ namespace Source.Core.Installers
     /// <summary>
     /// The project-wide services: build and game settings, storage, static data, user settings, the web API and
     /// its caches, users, the account, resources and asset bundles (simulated: the game's assets are at hand),
-    /// scene loading, telemetry, local notifications, Steam, the UI's tweens and the signals nobody else binds.
+    /// scene loading, telemetry, local notifications, Steam, the controllers' input, the UI's tweens and the signals
+    /// nobody else binds.
     /// The framework's own services (ISBMLog, ICoroutine, CallbackDispatcher) come with the project context's
     /// container.
     /// </summary>
@@ -83,6 +84,7 @@ namespace Source.Core.Installers
             container.BindSelf<TelemetryService>();
             container.BindSelf<LocalNotificationService>();
             container.BindSelf<SteamService>().NonLazy();
+            ControllerInstaller.InstallBindings(container);
 
             container.Bind<ITween<int>>().AsTransient<IntTweener>();
             container.Bind<ITween<float>>().AsTransient<FloatTweener>();

@@ -172,7 +172,10 @@ namespace Source.Core.Debugging
 		{
 			base.OnDestroy();
 
-			_clientAPIService.UserDataReceived -= OnUserDataReceived;
+			if (_clientAPIService != null)
+			{
+				_clientAPIService.UserDataReceived -= OnUserDataReceived;
+			}
 
 			if (_gameplayUIStateService != null)
 			{
