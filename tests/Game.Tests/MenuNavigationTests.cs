@@ -29,14 +29,58 @@ namespace Game.Tests
             Assert.DoesNotContain("PerkSelection", screens[2]);
         }
 
+        [Fact]
+        public void TheSettingsScreenShowsTheSavedAudioVolumes()
+        {
+            string settings = "{\"OfflineMode\":true,\"AudioSettingsData\":{\"MusicVolume\":25.0,\"SFXVolume\":40.0,\"VOVolume\":60.0}}";
+            string screen = Run(settings, "click MenusNavButton:Settings", "frames 60", "screen").Output;
+
+            Assert.Contains("MenuSetingsView(Clone): MenuSetingsView", screen);
+            Assert.DoesNotContain("HomeView", screen);
+            string audio = screen.Substring(screen.IndexOf("AudioSettingsView:"));
+            Assert.Matches("(?s)^AudioSettingsView: AudioSettingsView\\n.*\"25\".*\"60\".*\"40\".*GameplaySettingsOptionsView", audio);
+        }
+
+        [Fact]
+        public void AGameplaySettingTurnedOffIsSavedToTheSettingsFile()
+        {
+            (string output, string settings) = Run("{\"OfflineMode\":true}", "click MenusNavButton:Settings", "frames 60",
+                "click damageNumbers/previousButton", "frames 5", "screen");
+
+            Assert.Matches("damageNumbers: IteratingListView\\n.*\\n.*\\n +text: text \"OFF\"", output);
+            Assert.Contains("\"DamageNumbers\":false", settings);
+            Assert.Contains("\"PlayerNames\":true", settings);
+        }
+
+        [Fact]
+        public void AKeyPressedAtTheBindPromptBindsTheActionAndIsSaved()
+        {
+            (string output, string settings) = Run("{\"OfflineMode\":true}", "click MenusNavButton:Settings", "frames 60",
+                "click SettingsControlsView/fire/button", "frames 5", "screen", "key K", "frames 5", "screen");
+            string[] screens = output.Split("--- screen");
+
+            Assert.Contains("bindCommandText: text \"FIRE\"", screens[1]);
+            Assert.DoesNotContain("bindCommandText", screens[2]);
+            Assert.Contains("boundButtonText: text \"K\"", screens[2]);
+            Assert.Contains("\"Fire\":{\"Button\":107,", settings); // KeyCode.K
+        }
+
         /// <summary>
         /// Runs the game offline to the menus (guest login) on the commands; returns each screen it printed.
         /// </summary>
         private static string[] Screens(params string[] commands)
         {
+            return Run("{\"OfflineMode\":true}", commands).Output.Split("--- screen").Skip(1).ToArray();
+        }
+
+        /// <summary>
+        /// Runs the game with the settings file to the menus (offline, the guest login) on the commands; returns what
+        /// it printed and the settings file it left.
+        /// </summary>
+        private static (string Output, string Settings) Run(string settings, params string[] commands)
+        {
             string[] start = { "frames 60", "click guestLoginButton", "frames 300" };
-            string output = BootProgram.Run("{\"OfflineMode\":true}", Features, false, start.Concat(commands).Append("quit").ToArray()).Output;
-            return output.Split("--- screen").Skip(1).ToArray();
+            return BootProgram.Run(settings, Features, false, start.Concat(commands).Append("quit").ToArray());
         }
     }
 }
