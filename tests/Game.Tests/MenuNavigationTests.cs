@@ -12,7 +12,7 @@ namespace Game.Tests
         /// A build with the menus' features on (the nav bar's buttons show only for the features a build has).
         /// </summary>
         private const string Features = "{\"FeatureSettings\":{\"PlayButton\":true,\"HomeNavigation\":true,\"Armory\":true," +
-            "\"Store\":true,\"Profile\":true,\"Clan\":true,\"Settings\":true,\"OmniMenu\":true,\"CurrencyView\":true}}";
+            "\"Store\":true,\"Profile\":true,\"Clan\":true,\"Settings\":true,\"OmniMenu\":true,\"CurrencyView\":true,\"HomeValor\":true}}";
 
         [Fact]
         public void TheNavBarScrollsToTheArmoryAPushedScreenGoesBackToIt()
@@ -27,6 +27,30 @@ namespace Game.Tests
             Assert.DoesNotContain("LoadoutSelection", screens[1]);
             Assert.Contains("LoadoutSelection(Clone): LoadoutSelection", screens[2]);
             Assert.DoesNotContain("PerkSelection", screens[2]);
+        }
+
+        [Fact]
+        public void TheHomeScreenShowsTheVersionAndValorAndItsQuitButtonEndsTheGameOnceConfirmed()
+        {
+            string[] screens = Screens("screen", "click quitGameButton", "frames 5", "screen", "click okButton", "frames 5", "screen");
+
+            Assert.Matches("HomeView\\(Clone\\): HomeView\\n  versionText: text \"1.0\"\\n  valorView: ValorView\\n    valor: text \"1000\"", screens[0]);
+            Assert.Contains("titleText: text \"QUIT GAME\"", screens[1]);
+            Assert.Contains("okButtonText: text \"CONFIRM\"", screens[1]);
+            Assert.Equal(2, screens.Length); // the game ended at the confirmation: nothing ran the last screen
+        }
+
+        [Fact]
+        public void ThePerkScreenListsThePerksWithTheEquippedAndLockedOnesAndOfflineCannotEquip()
+        {
+            string[] screens = Screens("click MenusNavButton:Armory", "frames 60", "click perkParent/perkFlightSuitPrefab(Clone)/button",
+                "frames 60", "screen", "click perkEntryPrefab(Clone)/equipButton", "frames 60", "screen");
+
+            Assert.Contains("PerkSelection(Clone): PerkSelection", screens[0]);
+            Assert.Matches("lockedName: text \"Trigger Happy\"\\n(.*\\n){4}equipButton: button \\(disabled\\)\\n.*\\n  text: text \"Equipped\"", screens[0]);
+            Assert.Matches("lockedDetailText: text \"LEVEL 2 REQUIRED\"\\nlockedName: text \"Super Shield\"", screens[0]);
+            Assert.Contains("titleText: text \"EQUIP FAILED\"", screens[1]);
+            Assert.Matches("lockedName: text \"Trigger Happy\"\\n(.*\\n){4}equipButton: button \\(disabled\\)", screens[1]);
         }
 
         [Fact]

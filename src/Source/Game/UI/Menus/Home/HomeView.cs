@@ -188,6 +188,7 @@ namespace Source.Game.UI.Menus.Home
         public override void Initialize()
         {
             _versionText.text = Application.version;
+            _quitGameButton.onClick.AddListener(OnQuitGameButton);
 
             base.Initialize();
         }
@@ -198,6 +199,7 @@ namespace Source.Game.UI.Menus.Home
         protected override void OnDestroy()
         {
             base.OnDestroy();
+            _quitGameButton.onClick.RemoveListener(OnQuitGameButton);
 
 
             if (_loadAvatarRoutine != null &&
