@@ -41,6 +41,20 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void TheTopBarsShowTheLastPlayersCurrenciesAndTheCozyBarTheConnectionToAMatch()
+        {
+            string settings = "{\"OfflineMode\":true,\"LastLoggedUserData\":{\"profile\":{\"user_id\":7,\"alias\":\"Ace\",\"level_id\":4," +
+                "\"valor\":1250,\"gold\":1500,\"paragon\":25,\"badge_id\":1,\"avatar_id\":1,\"perk_id\":1}," +
+                "\"loadouts\":[{\"id\":0,\"primary_id\":1,\"secondary_id\":21}],\"weapons\":[{\"id\":1,\"amount\":1},{\"id\":21,\"amount\":1}]}}";
+            string[] screens = Run(settings, "screen", "click playButton", "frames 20", "screen").Output.Split("--- screen");
+
+            Assert.Contains("currencyView: CurrencyView\n  paragonText: text \"25\"\n  goldText: text \"1500\"", screens[1]);
+            Assert.Contains("valor: text \"1250\"", screens[1]);
+            Assert.Contains("CozyBarView\n  titleText: text \"\"", screens[1]);
+            Assert.Contains("CozyBarView\n  titleText: text \"CONNECTING...\"", screens[2]);
+        }
+
+        [Fact]
         public void ThePerkScreenListsThePerksWithTheEquippedAndLockedOnesAndOfflineCannotEquip()
         {
             string[] screens = Screens("click MenusNavButton:Armory", "frames 60", "click perkParent/perkFlightSuitPrefab(Clone)/button",
