@@ -83,9 +83,9 @@ namespace Boot
                 if (PrefabViews.TryGetValue(name, out string[] views))
                 {
                     made.AddComponent<GameObjectContext>();
-                    foreach (Type view in views.Select(v => GameTypes.First(t => t.Name == v)))
+                    foreach (string view in views)
                     {
-                        MakeComponent(view, view.Name, made, null, depth, false);
+                        MakeView(view, made);
                     }
                 }
 
@@ -170,6 +170,14 @@ namespace Boot
                 gameObject.AddComponent<GameObjectContext>();
             }
 
+            if (game && prefab && PrefabViews.TryGetValue(type.Name, out string[] views))
+            {
+                foreach (string view in views)
+                {
+                    MakeView(view, gameObject);
+                }
+            }
+
             if (game)
             {
                 NameScreen(component);
@@ -177,6 +185,20 @@ namespace Boot
             }
 
             return component;
+        }
+
+        /// <summary>
+        /// A view that a scene or a prefab holds, "Type" or "Type:Value" (its enum field set to that value, as a nav
+        /// button's screen), under the owner on an object named after the entry.
+        /// </summary>
+        public static Component MakeView(string entry, GameObject owner)
+        {
+            string[] parts = entry.Split(':');
+            Type type = GameTypes.First(t => t.Name == parts[0] && typeof(MonoBehaviour).IsAssignableFrom(t) && !t.IsAbstract);
+            Component view = MakeComponent(type, entry, owner, null, 0, false);
+            FieldInfo field = parts.Length > 1 ? Fields(type).FirstOrDefault(f => f.FieldType.IsEnum && Enum.IsDefined(f.FieldType, parts[1])) : null;
+            field?.SetValue(view, Enum.Parse(field.FieldType, parts[1]));
+            return view;
         }
 
         /// <summary>
@@ -262,11 +284,13 @@ namespace Boot
         }
 
         /// <summary>
-        /// The views that the prefabs named so hold (the settings screen's panel: its tabs' views), under a context.
+        /// The views that the prefabs hold, by the name of their GameObject field (the settings screen's panel: its
+        /// tabs' views; under a context) or of their behaviour (the omni menu: its tray and nav buttons).
         /// </summary>
         private static readonly Dictionary<string, string[]> PrefabViews = new Dictionary<string, string[]>
         {
-            ["settingsPanelPrefab"] = new[] { "SettingsScrollView", "AudioSettingsView", "GameplaySettingsOptionsView", "SettingsControlsView" }
+            ["settingsPanelPrefab"] = new[] { "SettingsScrollView", "AudioSettingsView", "GameplaySettingsOptionsView", "SettingsControlsView" },
+            ["OmniMenu"] = new[] { "OmniTray", "OmniNavButton:GuidedPlay", "OmniNavButton:Inbox", "OmniNavButton:Friends" }
         };
 
         /// <summary>
@@ -375,7 +399,7 @@ namespace Boot
             return Fields(type).Where(f => !f.IsInitOnly && !f.IsNotSerialized && (f.IsPublic || f.IsDefined(typeof(SerializeField), true)));
         }
 
-        public static IEnumerable<FieldInfo> Fields(Type type)
+        private static IEnumerable<FieldInfo> Fields(Type type)
         {
             for (Type t = type; t != null && t.Assembly == Game; t = t.BaseType)
             {

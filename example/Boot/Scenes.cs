@@ -58,7 +58,7 @@ namespace Boot
 
         /// <summary>
         /// The views a scene holds besides those its installers' fields name; "Type:Value" is a view whose enum field
-        /// is set to that value in the scene (a nav button's screen), on an object named so.
+        /// is set to that value in the scene (a nav button's screen).
         /// </summary>
         private static readonly Dictionary<string, string[]> SceneViews = new Dictionary<string, string[]>
         {
@@ -93,21 +93,9 @@ namespace Boot
             SceneContext context = CreateContext("SceneContext", SceneInstallers[scene]);
             if (SceneViews.TryGetValue(scene, out string[] views))
             {
-                foreach (string entry in views)
+                foreach (string entry in views.Where(v => Find(v.Split(':')[0]) != null))
                 {
-                    string[] parts = entry.Split(':');
-                    Type type = Find(parts[0]);
-                    if (type == null)
-                    {
-                        continue;
-                    }
-
-                    var view = new GameObject(entry);
-                    view.transform.SetParent(context.transform, false);
-                    Component component = view.AddComponent(type);
-                    FieldInfo field = parts.Length > 1 ? Placeholders.Fields(type).FirstOrDefault(f => f.FieldType.IsEnum && Enum.IsDefined(f.FieldType, parts[1])) : null;
-                    field?.SetValue(component, Enum.Parse(field.FieldType, parts[1]));
-                    Placeholders.Fill(component);
+                    Placeholders.MakeView(entry, context.gameObject);
                 }
             }
 

@@ -68,6 +68,18 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void TheOmniMenusNavButtonsOpenTheTrayOnTheirPage()
+        {
+            string[] screens = Screens("screen", "click OmniNavButton:Inbox", "frames 30", "screen",
+                "click OmniNavButton:Friends", "frames 30", "screen", "click OmniNavButton:GuidedPlay", "frames 30", "screen");
+
+            Assert.Contains("OmniMenu\n  headerText: text \"\"\n  OmniNavButton:GuidedPlay: button", screens[0]);
+            Assert.Contains("OmniMenu\n  headerText: text \"MESSAGES\"", screens[1]);
+            Assert.Contains("OmniMenu\n  headerText: text \"FRIENDS\"", screens[2]);
+            Assert.Contains("OmniMenu\n  headerText: text \"BOUNTIES\"", screens[3]);
+        }
+
+        [Fact]
         public void TheSettingsScreenShowsTheSavedAudioVolumes()
         {
             string settings = "{\"OfflineMode\":true,\"AudioSettingsData\":{\"MusicVolume\":25.0,\"SFXVolume\":40.0,\"VOVolume\":60.0}}";
