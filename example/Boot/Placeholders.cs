@@ -24,7 +24,8 @@ namespace Boot
     ///   of one of the game's abstract behaviours (the menu screens: one of each kind): a prefab, i.e. a
     ///   GameObject in no scene; a prefab of a behaviour with injected members (or ticked) holds a GameObjectContext, so
     ///   that a plain copy of it is injected;
-    /// - a list of category views: one view for each category of that kind in the game's data;
+    /// - a list of views: those of that kind the object holds, else (category views) one view for each category of
+    ///   that kind in the game's data;
     /// - a settings asset or serializable class: a default instance; another asset: a blank one if it can be
     ///   made; a string: empty; other lists: empty.
     /// A field of one of the game's types takes the object of that type that the scope already holds (an
@@ -218,6 +219,10 @@ namespace Boot
                     items.Add(MakeComponent(kind, kind.Name, null, null, depth, true));
                 }
             }
+            else if (view && owner != null && owner.GetComponentsInChildren<Component>(true).Any(element.IsInstanceOfType))
+            {
+                items.AddRange(owner.GetComponentsInChildren<Component>(true).Where(element.IsInstanceOfType));
+            }
             else if (view && owner != null)
             {
                 for (int i = 0; i < CategoryCount(name); i++)
@@ -285,12 +290,14 @@ namespace Boot
 
         /// <summary>
         /// The views that the prefabs hold, by the name of their GameObject field (the settings screen's panel: its
-        /// tabs' views; under a context) or of their behaviour (the omni menu: its tray and nav buttons).
+        /// tabs' views; under a context) or of their behaviour (the omni menu: its tray and nav buttons; the armory's
+        /// loadouts: a slot for each of the player's three).
         /// </summary>
         private static readonly Dictionary<string, string[]> PrefabViews = new Dictionary<string, string[]>
         {
             ["settingsPanelPrefab"] = new[] { "SettingsScrollView", "AudioSettingsView", "GameplaySettingsOptionsView", "SettingsControlsView" },
-            ["OmniMenu"] = new[] { "OmniTray", "OmniNavButton:GuidedPlay", "OmniNavButton:Inbox", "OmniNavButton:Friends" }
+            ["OmniMenu"] = new[] { "OmniTray", "OmniNavButton:GuidedPlay", "OmniNavButton:Inbox", "OmniNavButton:Friends" },
+            ["LoadoutCollection"] = new[] { "LoadoutSlotView", "LoadoutSlotView", "LoadoutSlotView" }
         };
 
         /// <summary>

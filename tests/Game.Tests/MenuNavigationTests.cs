@@ -55,6 +55,26 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void AWeaponEquippedForALoadoutSlotShowsInTheArmoryAndIsKeptWithThePlayer()
+        {
+            string settings = "{\"OfflineMode\":true,\"LastLoggedUserData\":{\"profile\":{\"user_id\":7,\"level_id\":2,\"badge_id\":1,\"avatar_id\":1," +
+                "\"perk_id\":1},\"loadouts\":[{\"id\":0,\"primary_id\":1,\"secondary_id\":21}],\"weapons\":[{\"id\":1,\"amount\":1},{\"id\":3," +
+                "\"amount\":1}],\"weapon_types\":[{\"id\":1,\"is_owned\":true,\"weapon_selected\":1},{\"id\":2,\"is_owned\":true,\"weapon_selected\":3}]}}";
+            (string output, string saved) = Run(settings, "click MenusNavButton:Armory", "frames 60", "screen", "click LoadoutSlotView/primaryButton",
+                "frames 60", "screen", "click weaponEntryPrefab(Clone)/equipButton", "frames 60", "screen", "click MenusBackButton", "frames 60", "screen");
+            string[] screens = output.Split("--- screen");
+            string equipped = "equipButton: button \\(disabled\\)\\n((?!maximizeToggleButton).*\\n)*?  name: text ";
+
+            Assert.Matches("LoadoutSlotView: LoadoutSlotView\\n.*\\n    primaryButton: button\\n(.*\\n){3}        name: text \"Blaster\"", screens[1]);
+            Assert.Contains("WeaponSelection(Clone): WeaponSelection", screens[2]);
+            Assert.Matches(equipped + "\"Blaster\"", screens[2]);
+            Assert.DoesNotMatch(equipped + "\"Scattergun\"", screens[2]);
+            Assert.Matches(equipped + "\"Scattergun\"", screens[3]);
+            Assert.Matches("LoadoutSlotView: LoadoutSlotView\\n.*\\n    primaryButton: button\\n(.*\\n){3}        name: text \"Scattergun\"", screens[4]);
+            Assert.Contains("\"primary_id\":3,", saved);
+        }
+
+        [Fact]
         public void ThePerkScreenListsThePerksWithTheEquippedAndLockedOnesAndOfflineCannotEquip()
         {
             string[] screens = Screens("click MenusNavButton:Armory", "frames 60", "click perkParent/perkFlightSuitPrefab(Clone)/button",

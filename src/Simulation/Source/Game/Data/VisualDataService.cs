@@ -231,6 +231,7 @@ namespace Source.Game.Data
 
 		private void GetEquippableAsset<T>(IEquippable equippable, AssetType assetType, AssetLoadedHandler<T> onAssetsLoaded) where T : UnityEngine.Object
 		{
+			if (equippable == null) return; // no visual data loaded for it: no art
 			string assetBundleName = equippable.AssetBundleName;
 			switch (assetType)
 			{
