@@ -18,16 +18,17 @@ namespace Boot
     /// <summary>
     /// Fills the serialized fields that a scene would fill, with blank objects named after their fields:
     /// - a component field: a child GameObject (with a RectTransform) holding a component of the field's type
-    ///   (a UI element, a view); a view's Canvas and CanvasGroup are on its own object; an Animator gets a blank
-    ///   controller with one clip;
+    ///   (a UI element, a view); a view's Canvas and CanvasGroup, and a selection button's Button, are on its own
+    ///   object; an Animator gets a blank controller with one clip;
     /// - a prefab field (named so, or an entry that a factory copies), a GameObject field with no owner, a list
     ///   of one of the game's abstract behaviours (the menu screens: one of each kind): a prefab, i.e. a
-    ///   GameObject in no scene; a prefab of a behaviour with injected members (or ticked) holds a GameObjectContext, so
-    ///   that a plain copy of it is injected;
-    /// - a list of views: those of that kind the object holds, else (category views) one view for each category of
-    ///   that kind in the game's data;
-    /// - a settings asset or serializable class: a default instance; another asset: a blank one if it can be
-    ///   made; a string: empty; other lists: empty.
+    ///   GameObject in no scene; a prefab of a behaviour with injected members (or a ticked one) holds a
+    ///   GameObjectContext, so that a plain copy of it is injected; some prefabs hold views (PrefabViews);
+    /// - a list of views: those of that kind the object holds, else (category views) one view for each category
+    ///   of that kind in the game's data;
+    /// - a settings asset or serializable class: a default instance (made without a constructor if it has none
+    ///   without arguments, as Unity does); another asset: a blank one if it can be made; a string: empty; other
+    ///   lists: empty.
     /// A field of one of the game's types takes the object of that type that the scope already holds (an
     /// installer naming its scene's views). Filled objects get OnAfterDeserialize, as Unity calls it.
     /// </summary>
@@ -204,8 +205,8 @@ namespace Boot
 
         /// <summary>
         /// A list of one of the game's abstract behaviours (the menu screens) holds a prefab of each kind; a list
-        /// of category views holds a view for each category of that kind in the game's data; other lists start
-        /// empty.
+        /// of views holds those of that kind its object holds, else (category views) a view for each category of
+        /// that kind in the game's data; other lists start empty.
         /// </summary>
         private static object MakeList(Type type, string name, GameObject owner, int depth)
         {

@@ -14,8 +14,8 @@ namespace Boot
 {
     /// <summary>
     /// Prints what the loaded scenes show: the active objects that display something (texts, buttons, toggles,
-    /// sliders, input fields, the game's views and menu screens), indented by their place in the hierarchy; the objects under a
-    /// disabled canvas or a transparent canvas group are hidden.
+    /// sliders, input fields, the game's views and menu screens), indented by their place in the hierarchy; the
+    /// objects under a disabled canvas or a transparent canvas group are hidden.
     /// </summary>
     internal static class ScreenPrinter
     {
