@@ -3,10 +3,14 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using SBM.DependencyInjection;
 using SBM.DependencyInjection.Context;
+using SBM.Tickers;
+using Source.Core.UI;
 using Source.Core.WebServices;
 using UnityEngine;
+using UnityEngine.UI;
 using Object = UnityEngine.Object;
 
 namespace Boot
@@ -14,15 +18,17 @@ namespace Boot
     /// <summary>
     /// Fills the serialized fields that a scene would fill, with blank objects named after their fields:
     /// - a component field: a child GameObject (with a RectTransform) holding a component of the field's type
-    ///   (a UI element, a view); a view's Canvas and CanvasGroup are on its own object; an Animator gets a blank
-    ///   controller with one clip;
+    ///   (a UI element, a view); a view's Canvas and CanvasGroup, and a selection button's Button, are on its own
+    ///   object; an Animator gets a blank controller with one clip;
     /// - a prefab field (named so, or an entry that a factory copies), a GameObject field with no owner, a list
     ///   of one of the game's abstract behaviours (the menu screens: one of each kind): a prefab, i.e. a
-    ///   GameObject in no scene; a prefab of a behaviour with injected members holds a GameObjectContext, so
-    ///   that a plain copy of it is injected;
-    /// - a list of category views: one view for each category of that kind in the game's data;
-    /// - a settings asset or serializable class: a default instance; another asset: a blank one if it can be
-    ///   made; a string: empty; other lists: empty.
+    ///   GameObject in no scene; a prefab of a behaviour with injected members (or a ticked one) holds a
+    ///   GameObjectContext, so that a plain copy of it is injected; some prefabs hold views (PrefabViews);
+    /// - a list of views: those of that kind the object holds, else (category views) one view for each category
+    ///   of that kind in the game's data;
+    /// - a settings asset or serializable class: a default instance (made without a constructor if it has none
+    ///   without arguments, as Unity does); another asset: a blank one if it can be made; a string: empty; other
+    ///   lists: empty.
     /// A field of one of the game's types takes the object of that type that the scope already holds (an
     /// installer naming its scene's views). Filled objects get OnAfterDeserialize, as Unity calls it.
     /// </summary>
@@ -75,7 +81,17 @@ namespace Boot
 
             if (type == typeof(GameObject))
             {
-                return Create(name, owner, prefab || owner == null);
+                GameObject made = Create(name, owner, prefab || owner == null);
+                if (PrefabViews.TryGetValue(name, out string[] views))
+                {
+                    made.AddComponent<GameObjectContext>();
+                    foreach (string view in views)
+                    {
+                        MakeView(view, made);
+                    }
+                }
+
+                return made;
             }
 
             if (typeof(Component).IsAssignableFrom(type))
@@ -106,10 +122,12 @@ namespace Boot
                 return MakeList(type, name, owner, depth);
             }
 
-            if (type.IsClass && !type.IsAbstract && type.IsSerializable && !typeof(Delegate).IsAssignableFrom(type) &&
-                type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null)
+            if (type.IsClass && !type.IsAbstract && type.IsSerializable && !typeof(Delegate).IsAssignableFrom(type))
             {
-                object value = Activator.CreateInstance(type, true);
+                // As Unity, which makes a serializable class with no constructor without arguments all the same
+                object value = type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
+                    ? Activator.CreateInstance(type, true)
+                    : RuntimeHelpers.GetUninitializedObject(type);
                 Fill(value, owner, scope, depth + 1);
                 return value;
             }
@@ -134,8 +152,8 @@ namespace Boot
                 }
             }
 
-            // A view's canvas and canvas group are on the view's own object
-            if ((type == typeof(Canvas) || type == typeof(CanvasGroup)) && owner != null)
+            // A view's canvas and canvas group, and a selection button's button (it looks there), are on its own object
+            if ((type == typeof(Canvas) || type == typeof(CanvasGroup) || type == typeof(Button) && owner?.GetComponent<SelectionButton>() != null) && owner != null)
             {
                 return owner.GetComponent(type) ?? owner.AddComponent(type);
             }
@@ -154,6 +172,14 @@ namespace Boot
                 gameObject.AddComponent<GameObjectContext>();
             }
 
+            if (game && prefab && PrefabViews.TryGetValue(type.Name, out string[] views))
+            {
+                foreach (string view in views)
+                {
+                    MakeView(view, gameObject);
+                }
+            }
+
             if (game)
             {
                 NameScreen(component);
@@ -164,9 +190,23 @@ namespace Boot
         }
 
         /// <summary>
+        /// A view that a scene or a prefab holds, "Type" or "Type:Value" (its enum field set to that value, as a nav
+        /// button's screen), under the owner on an object named after the entry.
+        /// </summary>
+        public static Component MakeView(string entry, GameObject owner)
+        {
+            string[] parts = entry.Split(':');
+            Type type = GameTypes.First(t => t.Name == parts[0] && typeof(MonoBehaviour).IsAssignableFrom(t) && !t.IsAbstract);
+            Component view = MakeComponent(type, entry, owner, null, 0, false);
+            FieldInfo field = parts.Length > 1 ? Fields(type).FirstOrDefault(f => f.FieldType.IsEnum && Enum.IsDefined(f.FieldType, parts[1])) : null;
+            field?.SetValue(view, Enum.Parse(field.FieldType, parts[1]));
+            return view;
+        }
+
+        /// <summary>
         /// A list of one of the game's abstract behaviours (the menu screens) holds a prefab of each kind; a list
-        /// of category views holds a view for each category of that kind in the game's data; other lists start
-        /// empty.
+        /// of views holds those of that kind its object holds, else (category views) a view for each category of
+        /// that kind in the game's data; other lists start empty.
         /// </summary>
         private static object MakeList(Type type, string name, GameObject owner, int depth)
         {
@@ -179,6 +219,10 @@ namespace Boot
                 {
                     items.Add(MakeComponent(kind, kind.Name, null, null, depth, true));
                 }
+            }
+            else if (view && owner != null && owner.GetComponentsInChildren<Component>(true).Any(element.IsInstanceOfType))
+            {
+                items.AddRange(owner.GetComponentsInChildren<Component>(true).Where(element.IsInstanceOfType));
             }
             else if (view && owner != null)
             {
@@ -246,7 +290,29 @@ namespace Boot
         }
 
         /// <summary>
-        /// A menu view's screen is set in the scene: the screen named like the view (HomeView: Home).
+        /// The views that the prefabs hold, by the name of their GameObject field (the settings screen's panel: its
+        /// tabs' views; under a context) or of their behaviour (the omni menu: its tray and nav buttons; the armory's
+        /// loadouts: a slot for each of the player's three).
+        /// </summary>
+        private static readonly Dictionary<string, string[]> PrefabViews = new Dictionary<string, string[]>
+        {
+            ["settingsPanelPrefab"] = new[] { "SettingsScrollView", "AudioSettingsView", "GameplaySettingsOptionsView", "SettingsControlsView" },
+            ["OmniMenu"] = new[] { "OmniTray", "OmniNavButton:GuidedPlay", "OmniNavButton:Inbox", "OmniNavButton:Friends" },
+            ["LoadoutCollection"] = new[] { "LoadoutSlotView", "LoadoutSlotView", "LoadoutSlotView" }
+        };
+
+        /// <summary>
+        /// The screens whose views are named otherwise.
+        /// </summary>
+        private static readonly Dictionary<string, string> ScreenViews = new Dictionary<string, string>
+        {
+            ["LoadoutSelection"] = "Armory",
+            ["MenuSetingsView"] = "Settings"
+        };
+
+        /// <summary>
+        /// A menu view's screen is set in the scene: the screen named like the view (HomeView: Home), or as listed; and
+        /// its vertical offset.
         /// </summary>
         private static void NameScreen(Component component)
         {
@@ -256,7 +322,7 @@ namespace Boot
                 return;
             }
 
-            string screen = component.GetType().Name;
+            string screen = ScreenViews.TryGetValue(component.GetType().Name, out string other) ? other : component.GetType().Name;
             foreach (string suffix in new[] { "View", "Menu" })
             {
                 if (screen.EndsWith(suffix) && Enum.IsDefined(id.FieldType, screen.Substring(0, screen.Length - suffix.Length)))
@@ -268,11 +334,19 @@ namespace Boot
             if (Enum.IsDefined(id.FieldType, screen))
             {
                 id.SetValue(component, Enum.Parse(id.FieldType, screen));
+
+                // The screens the nav bar scrolls between sit one below the other, in the order of their ids
+                Fields(component.GetType()).FirstOrDefault(f => f.Name == "_verticalOffset")?.SetValue(component, (int)id.GetValue(component));
             }
         }
 
         private static bool NeedsInjection(Type type)
         {
+            if (typeof(ITickable).IsAssignableFrom(type))
+            {
+                return true;
+            }
+
             const BindingFlags Members = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
             for (Type t = type; t != null && t.Assembly == Game; t = t.BaseType)
             {

@@ -1,0 +1,174 @@
+using System.Linq;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// The menus driven from the start: example/Boot, offline, the guest login, then clicks as a player's.
+    /// </summary>
+    public class MenuNavigationTests
+    {
+        /// <summary>
+        /// A build with the menus' features on (the nav bar's buttons show only for the features a build has).
+        /// </summary>
+        private const string Features = "{\"FeatureSettings\":{\"PlayButton\":true,\"HomeNavigation\":true,\"Armory\":true," +
+            "\"Store\":true,\"Profile\":true,\"Clan\":true,\"Settings\":true,\"OmniMenu\":true,\"CurrencyView\":true,\"HomeValor\":true}}";
+
+        [Fact]
+        public void TheNavBarScrollsToTheArmoryAPushedScreenGoesBackToIt()
+        {
+            string[] screens = Screens("click MenusNavButton:Armory", "frames 60", "screen",
+                "click perkParent/perkFlightSuitPrefab(Clone)/button", "frames 60", "screen",
+                "click MenusBackButton", "frames 60", "screen");
+
+            Assert.Contains("LoadoutSelection(Clone): LoadoutSelection", screens[0]);
+            Assert.DoesNotContain("HomeView", screens[0]);
+            Assert.Contains("PerkSelection(Clone): PerkSelection", screens[1]);
+            Assert.DoesNotContain("LoadoutSelection", screens[1]);
+            Assert.Contains("LoadoutSelection(Clone): LoadoutSelection", screens[2]);
+            Assert.DoesNotContain("PerkSelection", screens[2]);
+        }
+
+        [Fact]
+        public void TheHomeScreenShowsTheVersionAndValorAndItsQuitButtonEndsTheGameOnceConfirmed()
+        {
+            string[] screens = Screens("screen", "click quitGameButton", "frames 5", "screen", "click okButton", "frames 5", "screen");
+
+            Assert.Matches("HomeView\\(Clone\\): HomeView\\n  versionText: text \"1.0\"\\n  valorView: ValorView\\n    valor: text \"1000\"", screens[0]);
+            Assert.Contains("titleText: text \"QUIT GAME\"", screens[1]);
+            Assert.Contains("okButtonText: text \"CONFIRM\"", screens[1]);
+            Assert.Equal(2, screens.Length); // the game ended at the confirmation: nothing ran the last screen
+        }
+
+        [Fact]
+        public void TheTopBarsShowTheLastPlayersCurrenciesAndTheCozyBarTheConnectionToAMatch()
+        {
+            string settings = "{\"OfflineMode\":true,\"LastLoggedUserData\":{\"profile\":{\"user_id\":7,\"alias\":\"Ace\",\"level_id\":4," +
+                "\"valor\":1250,\"gold\":1500,\"paragon\":25,\"badge_id\":1,\"avatar_id\":1,\"perk_id\":1}," +
+                "\"loadouts\":[{\"id\":0,\"primary_id\":1,\"secondary_id\":21}],\"weapons\":[{\"id\":1,\"amount\":1},{\"id\":21,\"amount\":1}]}}";
+            string[] screens = Run(settings, "screen", "click playButton", "frames 20", "screen").Output.Split("--- screen");
+
+            Assert.Contains("currencyView: CurrencyView\n  paragonText: text \"25\"\n  goldText: text \"1500\"", screens[1]);
+            Assert.Contains("valor: text \"1250\"", screens[1]);
+            Assert.Contains("CozyBarView\n  titleText: text \"\"", screens[1]);
+            Assert.Contains("CozyBarView\n  titleText: text \"CONNECTING...\"", screens[2]);
+        }
+
+        [Fact]
+        public void AWeaponEquippedForALoadoutSlotShowsInTheArmoryAndIsKeptWithThePlayer()
+        {
+            string settings = "{\"OfflineMode\":true,\"LastLoggedUserData\":{\"profile\":{\"user_id\":7,\"level_id\":2,\"badge_id\":1,\"avatar_id\":1," +
+                "\"perk_id\":1},\"loadouts\":[{\"id\":0,\"primary_id\":1,\"secondary_id\":21}],\"weapons\":[{\"id\":1,\"amount\":1},{\"id\":3," +
+                "\"amount\":1}],\"weapon_types\":[{\"id\":1,\"is_owned\":true,\"weapon_selected\":1},{\"id\":2,\"is_owned\":true,\"weapon_selected\":3}]}}";
+            (string output, string saved) = Run(settings, "click MenusNavButton:Armory", "frames 60", "screen", "click LoadoutSlotView/primaryButton",
+                "frames 60", "screen", "click weaponEntryPrefab(Clone)/equipButton", "frames 60", "screen", "click MenusBackButton", "frames 60", "screen");
+            string[] screens = output.Split("--- screen");
+            string equipped = "equipButton: button \\(disabled\\)\\n((?!maximizeToggleButton).*\\n)*?  name: text ";
+
+            Assert.Matches("LoadoutSlotView: LoadoutSlotView\\n.*\\n    primaryButton: button\\n(.*\\n){3}        name: text \"Blaster\"", screens[1]);
+            Assert.Contains("WeaponSelection(Clone): WeaponSelection", screens[2]);
+            Assert.Matches(equipped + "\"Blaster\"", screens[2]);
+            Assert.DoesNotMatch(equipped + "\"Scattergun\"", screens[2]);
+            Assert.Matches(equipped + "\"Scattergun\"", screens[3]);
+            Assert.Matches("LoadoutSlotView: LoadoutSlotView\\n.*\\n    primaryButton: button\\n(.*\\n){3}        name: text \"Scattergun\"", screens[4]);
+            Assert.Contains("\"primary_id\":3,", saved);
+        }
+
+        [Fact]
+        public void ThePerkScreenListsThePerksWithTheEquippedAndLockedOnesAndOfflineCannotEquip()
+        {
+            string[] screens = Screens("click MenusNavButton:Armory", "frames 60", "click perkParent/perkFlightSuitPrefab(Clone)/button",
+                "frames 60", "screen", "click perkEntryPrefab(Clone)/equipButton", "frames 60", "screen");
+
+            Assert.Contains("PerkSelection(Clone): PerkSelection", screens[0]);
+            Assert.Matches("lockedName: text \"Trigger Happy\"\\n(.*\\n){4}equipButton: button \\(disabled\\)\\n.*\\n  text: text \"Equipped\"", screens[0]);
+            Assert.Matches("lockedDetailText: text \"LEVEL 2 REQUIRED\"\\nlockedName: text \"Super Shield\"", screens[0]);
+            Assert.Contains("titleText: text \"EQUIP FAILED\"", screens[1]);
+            Assert.Matches("lockedName: text \"Trigger Happy\"\\n(.*\\n){4}equipButton: button \\(disabled\\)", screens[1]);
+        }
+
+        [Fact]
+        public void TheFlightSuitScreenOffersTheOwnedSuitsAndOfflineKeepsTheEquippedOne()
+        {
+            string settings = "{\"OfflineMode\":true,\"LastLoggedUserData\":{\"profile\":{\"user_id\":7,\"level_id\":2,\"badge_id\":1,\"avatar_id\":1," +
+                "\"perk_id\":1},\"loadouts\":[{\"id\":0,\"primary_id\":1,\"secondary_id\":21}],\"weapons\":[{\"id\":1,\"amount\":1}]," +
+                "\"avatars\":[{\"id\":1,\"is_owned\":true},{\"id\":2,\"is_owned\":true}]}}";
+            (string output, string saved) = Run(settings, "click MenusNavButton:Armory", "frames 60", "click flightSuitParent/perkFlightSuitPrefab(Clone)/button",
+                "frames 60", "screen", "click flightSuitEntryPrefab(Clone)/equipButton", "frames 60", "screen");
+            string[] screens = output.Split("--- screen");
+
+            Assert.Contains("FlightSuitSelection(Clone): FlightSuitSelection", screens[1]);
+            Assert.Matches("name: text \"Recruit\"\\nequipButton: button \\(disabled\\)\\n.*\\n  text: text \"Equipped\"", screens[1]);
+            Assert.Matches("name: text \"Vanguard\"\\nequipButton: button\\n.*\\n  text: text \"Equip\"", screens[1]);
+            Assert.Contains("titleText: text \"EQUIP FAILED\"", screens[2]);
+            Assert.Matches("name: text \"Recruit\"\\nequipButton: button \\(disabled\\)", screens[2]);
+            Assert.Contains("\"avatar_id\":1,", saved);
+        }
+
+        [Fact]
+        public void TheOmniMenusNavButtonsOpenTheTrayOnTheirPage()
+        {
+            string[] screens = Screens("screen", "click OmniNavButton:Inbox", "frames 30", "screen",
+                "click OmniNavButton:Friends", "frames 30", "screen", "click OmniNavButton:GuidedPlay", "frames 30", "screen");
+
+            Assert.Contains("OmniMenu\n  headerText: text \"\"\n  OmniNavButton:GuidedPlay: button", screens[0]);
+            Assert.Contains("OmniMenu\n  headerText: text \"MESSAGES\"", screens[1]);
+            Assert.Contains("OmniMenu\n  headerText: text \"FRIENDS\"", screens[2]);
+            Assert.Contains("OmniMenu\n  headerText: text \"BOUNTIES\"", screens[3]);
+        }
+
+        [Fact]
+        public void TheSettingsScreenShowsTheSavedAudioVolumes()
+        {
+            string settings = "{\"OfflineMode\":true,\"AudioSettingsData\":{\"MusicVolume\":25.0,\"SFXVolume\":40.0,\"VOVolume\":60.0}}";
+            string screen = Run(settings, "click MenusNavButton:Settings", "frames 60", "screen").Output;
+
+            Assert.Contains("MenuSetingsView(Clone): MenuSetingsView", screen);
+            Assert.DoesNotContain("HomeView", screen);
+            string audio = screen.Substring(screen.IndexOf("AudioSettingsView:"));
+            Assert.Matches("(?s)^AudioSettingsView: AudioSettingsView\\n.*\"25\".*\"60\".*\"40\".*GameplaySettingsOptionsView", audio);
+        }
+
+        [Fact]
+        public void AGameplaySettingTurnedOffIsSavedToTheSettingsFile()
+        {
+            (string output, string settings) = Run("{\"OfflineMode\":true}", "click MenusNavButton:Settings", "frames 60",
+                "click damageNumbers/previousButton", "frames 5", "screen");
+
+            Assert.Matches("damageNumbers: IteratingListView\\n.*\\n.*\\n +text: text \"OFF\"", output);
+            Assert.Contains("\"DamageNumbers\":false", settings);
+            Assert.Contains("\"PlayerNames\":true", settings);
+        }
+
+        [Fact]
+        public void AKeyPressedAtTheBindPromptBindsTheActionAndIsSaved()
+        {
+            (string output, string settings) = Run("{\"OfflineMode\":true}", "click MenusNavButton:Settings", "frames 60",
+                "click SettingsControlsView/fire/button", "frames 5", "screen", "key K", "frames 5", "screen");
+            string[] screens = output.Split("--- screen");
+
+            Assert.Contains("bindCommandText: text \"FIRE\"", screens[1]);
+            Assert.DoesNotContain("bindCommandText", screens[2]);
+            Assert.Contains("boundButtonText: text \"K\"", screens[2]);
+            Assert.Contains("\"Fire\":{\"Button\":107,", settings); // KeyCode.K
+        }
+
+        /// <summary>
+        /// Runs the game offline to the menus (guest login) on the commands; returns each screen it printed.
+        /// </summary>
+        private static string[] Screens(params string[] commands)
+        {
+            return Run("{\"OfflineMode\":true}", commands).Output.Split("--- screen").Skip(1).ToArray();
+        }
+
+        /// <summary>
+        /// Runs the game with the settings file to the menus (offline, the guest login) on the commands; returns what
+        /// it printed and the settings file it left.
+        /// </summary>
+        private static (string Output, string Settings) Run(string settings, params string[] commands)
+        {
+            string[] start = { "frames 60", "click guestLoginButton", "frames 300" };
+            return BootProgram.Run(settings, Features, false, start.Concat(commands).Append("quit").ToArray());
+        }
+    }
+}
