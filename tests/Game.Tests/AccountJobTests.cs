@@ -1,0 +1,192 @@
+using System;
+using System.IO;
+using System.Reflection;
+using Newtonsoft.Json.Linq;
+using SBM.DependencyInjection.Containers;
+using SBM.WebServices.Data;
+using Source.Core.Account;
+using Source.Core.Caches;
+using Source.Core.Connectivity;
+using Source.Core.Overlays;
+using Source.Core.Settings;
+using Source.Core.StorageServices;
+using Source.Core.ThirdParty;
+using Source.Core.WebServices;
+using Source.Core.WebServices.Data;
+using Source.Core.WebServices.Payloads.Authentication;
+using Source.Core.WebServices.Responses.User;
+using Source.Game.UI.Login;
+using Source.Game.Signals;
+using Source.Game.UI.Menus;
+using Source.Game.UI.Menus.Settings;
+using Source.Game.UI.OtherMenus;
+using Source.Game.UI.Signals;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+using static Game.Tests.WebServiceTests;
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// The account jobs and the menu events on the home screen, through the services as the project's container joins
+    /// them, against a local backend.
+    /// </summary>
+    public class AccountJobTests : IDisposable
+    {
+        private const long Now = 1700000000;
+
+        private readonly string _folder = Path.Combine(Path.GetTempPath(), "AccountJobTests-" + Guid.NewGuid().ToString("N"));
+        private readonly string _previousDataPath = Host.PersistentDataPath;
+        private readonly Backend _backend = new Backend();
+        private readonly DiContainer _container = new DiContainer();
+
+        public AccountJobTests()
+        {
+            Host.PersistentDataPath = _folder;
+
+            // The bindings of ProjectInstaller, OtherMenuInstaller and MenuEventInstaller that the jobs rest on
+            var buildSettings = new BuildSettings(null, null, Settings(_backend.URL), new FeatureSettings(), null, null);
+            _container.Bind<BuildSettings>().AsSingle(buildSettings);
+            _container.Bind<APISettings>().AsSingle(buildSettings.APISettings);
+            _container.Bind<IStorageService>().AsSingle<StorageService>();
+            _container.Bind<IDataService>().AsSingle<DataService>();
+            _container.BindSelf<SaveUserSettingsSignal>();
+            _container.BindSelf<UserSettingsData>();
+            _container.BindSelf<Pathing>();
+            _container.BindSelf<ServerTime>();
+            _container.BindSelf<GameCache>();
+            _container.BindSelf<CurrencyUpdatedSignal>();
+            _container.BindSelf<RequestingGameSignal>();
+            _container.BindSelf<RequestingGameFailedSignal>();
+            _container.Bind<AccountAccessPayload>().AsSingle(new AccountAccessPayload(new ClientAuthenticationPayload()));
+            _container.Bind<IAPIService>().AsSingle<APIService>();
+            _container.Bind<IClientAPIService>().AsSingle<ClientAPIService>();
+            _container.Bind<IPlayerCache>().AsSingle<PlayerCache>();
+            _container.BindSelf<PusherEventReceivedSignal>();
+            _container.BindSelf<ApplicationReloadSignal>();
+            _container.BindSelf<RemoteCache>();
+            _container.BindSelf<AccountService>();
+            _container.BindSelf<DeepLinkContext>();
+            _container.BindSelf<RequestActiveMenuSignal>();
+            _container.BindSelf<MenuChangedSignal>();
+            _container.BindSelf<InGameMenusSignal>();
+            _container.BindSelf<OtherMenuOpenedSignal>();
+            _container.BindSelf<OtherMenuClosedSignal>();
+            _container.Bind<DORLANIXContext>().AsSingle();
+            _container.Bind<MenuEventController>().AsSingle<MenuEventController>().NonLazy();
+            _container.Initialize();
+        }
+
+        private IClientAPIService API => _container.Resolve<IClientAPIService>();
+
+        private AccountService Accounts => _container.Resolve<AccountService>();
+
+        [Fact]
+        public void LoggingInWithTheEmailedCodeMakesTheMidatorLoginTheOneInUseAndRemembersIt()
+        {
+            StartAs("{\"user_id\":42,\"alias\":\"Ace\"}");
+            int changes = 0;
+            Accounts.MidatorLoginChanged += () => changes++;
+
+            Answer("{\"success\":true,\"data\":{\"user_found\":true}}");
+            AccountLoginResponse login = null;
+            Accounts.LogIn("ace@example.com", r => login = r);
+            RunFramesUntil(() => login != null);
+            Assert.Equal("/account/login", LastRequest().Path);
+            Assert.Equal("device-1", (string)LastBody()["data"]["device_id"]);
+            Assert.Equal("ace@example.com", (string)LastBody()["data"]["midator_id"]);
+            Assert.True(login.Data.UserFound);
+
+            Answer("{\"success\":true,\"data\":{\"midator_id\":\"ace@example.com\",\"midator_token\":\"mt-1\"}}");
+            AccountVerifyResponse verified = null;
+            Accounts.Verify("ace@example.com", "123456", true, r => verified = r);
+            RunFramesUntil(() => verified != null);
+            Assert.Equal("/account/verify", LastRequest().Path);
+            Assert.Equal("123456", (string)LastBody()["data"]["midator_code"]);
+            Assert.True((bool)LastBody()["data"]["remember_me"]);
+
+            Assert.True(Accounts.IsMidatorLoggedIn);
+            Assert.Equal("mt-1", Accounts.MidatorLogin.Token);
+            Assert.Equal("ace@example.com", Assert.Single(Accounts.RememberedMidatorProfiles).ID);
+            Assert.Equal(1, changes);
+            Assert.Contains("mt-1", File.ReadAllText(Directory.GetFiles(_folder, "UserSettings*", SearchOption.AllDirectories)[0]));
+        }
+
+        /// <summary>
+        /// Signs in as the test user and loads the user's data from the backend, as the boot does.
+        /// </summary>
+        private void StartAs(string profile)
+        {
+            string userData = "{\"profile\":" + profile + ",\"weapons\":[],\"weapon_types\":[],\"friends\":[],\"friend_presence\":[],"
+                              + "\"clan_member_presence\":[],\"inbox\":[]}";
+            RemoteCache cache = _container.Resolve<RemoteCache>();
+            Answer("{\"success\":true,\"data\":{\"auth\":{\"user_id\":42,\"user_token\":\"tok-42\"},\"current_time\":" + Now + "}}");
+            bool authenticated = false;
+            API.Authenticate("device-1", null, null, r => authenticated = r.Success);
+            RunFramesUntil(() => authenticated);
+            Answer("{\"success\":true,\"data\":" + userData + "}");
+            bool initialized = false;
+            API.Initialize(r => initialized = r.Success);
+            RunFramesUntil(() => initialized);
+            Assert.NotNull(cache.GetCachedUser(42));
+        }
+
+        /// <summary>
+        /// The home screen is shown: MenuController tells so.
+        /// </summary>
+        private void ShowHome()
+        {
+            _container.Resolve<MenuChangedSignal>().Fire(new MenuChangeData { OldScreen = ScreenId.Armory, NewScreen = ScreenId.Home });
+        }
+
+        /// <summary>
+        /// Builds a view as its scene would hold it: serialized fields filled by example/Boot's placeholders, then
+        /// woken, injected and initialized.
+        /// </summary>
+        private T View<T>(string name) where T : Component
+        {
+            var gameObject = new GameObject(name);
+            gameObject.SetActive(false);
+            T view = gameObject.AddComponent<T>();
+            typeof(Boot.Program).Assembly.GetType("Boot.Placeholders").GetMethod("Fill").Invoke(null, new object[] { view, null });
+            gameObject.SetActive(true);
+            _container.Inject(view);
+            (view as SBM.DependencyInjection.IInitialize)?.Initialize();
+            return view;
+        }
+
+        private static T Field<T>(object target, string name)
+        {
+            return (T)target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);
+        }
+
+        private void Answer(string body)
+        {
+            _backend.Answer(200, body);
+        }
+
+        private Request LastRequest()
+        {
+            var requests = _backend.Requests;
+            return requests[requests.Count - 1];
+        }
+
+        private JObject LastBody()
+        {
+            return JObject.Parse(LastRequest().Body);
+        }
+
+        public void Dispose()
+        {
+            _container.Dispose();
+            _backend.Dispose();
+            Host.PersistentDataPath = _previousDataPath;
+            if (Directory.Exists(_folder))
+            {
+                Directory.Delete(_folder, true);
+            }
+        }
+    }
+}
