@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using Newtonsoft.Json.Linq;
@@ -75,7 +76,15 @@ namespace Game.Tests
             _container.BindSelf<OtherMenuOpenedSignal>();
             _container.BindSelf<OtherMenuClosedSignal>();
             _container.Bind<DORLANIXContext>().AsSingle();
+            _container.Bind<IMessageBox>().AsSingle(Prefab<MessageBox>("MessageBox"));
+
+            // The other-menu system with the alias prompt among its menus
+            OtherMenuSystem menus = Prefab<OtherMenuSystem>("OtherMenuSystem", false);
+            menus.GetType().GetField("_menus", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(menus, new OtherMenu[] { Prefab<EnterAliasName>("EnterAliasName") });
+            menus.gameObject.SetActive(true);
+            _container.Bind<OtherMenuSystem>().AsSingle(menus);
             _container.Bind<MenuEventController>().AsSingle<MenuEventController>().NonLazy();
+            _container.ResolveNonLazy();
             _container.Initialize();
         }
 
@@ -114,6 +123,85 @@ namespace Game.Tests
             Assert.Contains("mt-1", File.ReadAllText(Directory.GetFiles(_folder, "UserSettings*", SearchOption.AllDirectories)[0]));
         }
 
+        [Fact]
+        public void OnTheHomeScreenThePlatformsOtherAccountIsOfferedAndTakingItSwitchesAndReloadsTheGame()
+        {
+            StartAs("{\"user_id\":42,\"alias\":\"Ace\"}");
+            var reloads = new List<SceneLocation>();
+            _container.Resolve<ApplicationReloadSignal>().Register(reloads.Add);
+
+            Answer("{\"success\":true,\"data\":{\"account_status\":\"Success_Switch_Alias\",\"user_id\":77,\"alias\":\"Old\",\"level_id\":1}}");
+            AccountCheckPlatformResponse checkedPlatform = null;
+            Accounts.CheckPlatform("steam-7", "steam", r => checkedPlatform = r);
+            RunFramesUntil(() => checkedPlatform != null);
+            Assert.Equal("/account/check-platform", LastRequest().Path);
+
+            ShowHome();
+            var messageBox = (MessageBox)_container.Resolve<IMessageBox>();
+            Assert.True(messageBox.Visible);
+            Assert.Equal("Account Alert", Field<TextMeshProUGUI>(messageBox, "_titleText").text);
+            Assert.Contains("Old", Field<TextMeshProUGUI>(messageBox, "_descriptionText").text);
+
+            Answer("{\"success\":true,\"data\":{\"account_status\":\"Success_Switch_Alias\",\"user_id\":77}}");
+            Field<Button>(messageBox, "_okButton").onClick.Invoke();
+            RunFramesUntil(() => reloads.Count == 1);
+            Assert.Equal("/account/switch", LastRequest().Path);
+            Assert.Equal("steam-7", (string)LastBody()["data"]["platform_id"]);
+            Assert.Equal(SceneLocation.Boot, reloads[0]);
+
+            // Logging out of a MIDATOR login leaves the device's own account
+            Accounts.SetMidatorLogin(new ProfileSettingsData { ID = "ace@example.com", Token = "mt-1" });
+            Answer("{\"success\":true,\"data\":{\"logged_out\":true}}");
+            AccountLogoutResponse loggedOut = null;
+            Accounts.LogOut("ace@example.com", r => loggedOut = r);
+            RunFramesUntil(() => loggedOut != null);
+            Assert.Equal("/account/logout", LastRequest().Path);
+            Assert.False(Accounts.IsMidatorLoggedIn);
+        }
+
+        [Fact]
+        public void AProfileNeedingANewAliasOpensTheAliasPromptWhichSendsTheAliasAndClosesOnceAccepted()
+        {
+            StartAs("{\"user_id\":42,\"alias\":\"Guest4821\",\"need_new_alias\":true}");
+            var menus = _container.Resolve<OtherMenuSystem>();
+
+            ShowHome();
+            var prompt = Assert.IsType<EnterAliasName>(menus.OpenMenu);
+            _container.Inject(prompt); // as the prefab's context does
+
+            Field<TMP_InputField>(prompt, "_aliasInput").text = "  Nova ";
+            Answer("{\"success\":true,\"data\":{\"success\":true,\"alias\":\"Nova\"}}");
+            Field<PressedButton>(prompt, "_confirmButton").onClick.Invoke();
+            RunFramesUntil(() => menus.OpenMenu == null);
+
+            Assert.Equal("/user/edit/alias", LastRequest().Path);
+            Assert.Equal("Nova", (string)LastBody()["data"]["alias"]);
+            ProfileData profile = _container.Resolve<IPlayerCache>().UserData.Profile;
+            Assert.Equal("Nova", profile.Alias);
+            Assert.False(profile.NeedNewAlias);
+        }
+
+        [Fact]
+        public void APendingDeepLinkToAPlayersProfileFindsThePlayerAndOpensTheProfileScreen()
+        {
+            StartAs("{\"user_id\":42,\"alias\":\"Ace\"}");
+            DeepLinkContext deepLink = _container.Resolve<DeepLinkContext>();
+            deepLink.HasPendingDeeplink = true;
+            deepLink.ScreenDeepLink = new ScreenDeepLink { ID = ScreenId.Profile, TransitionType = ScreenTransitionType.Push, Context = "Eve" };
+            object opened = null;
+            _container.Resolve<RequestActiveMenuSignal>().Register((transition, screen, animate, context) => opened = screen + ":" + context);
+
+            Answer("{\"success\":true,\"data\":{\"user\":{\"user_id\":51,\"alias\":\"Eve\"}}}");
+            ShowHome();
+            RunFramesUntil(() => opened != null);
+
+            Assert.Equal("/user/search", LastRequest().Path);
+            Assert.Equal("Eve", (string)LastBody()["data"]["alias"]);
+            Assert.Equal("Profile:51", opened);
+            Assert.Equal("Eve", _container.Resolve<RemoteCache>().GetCachedUser(51).Profile.Alias);
+            Assert.False(deepLink.HasPendingDeeplink);
+        }
+
         /// <summary>
         /// Signs in as the test user and loads the user's data from the backend, as the boot does.
         /// </summary>
@@ -142,18 +230,15 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// Builds a view as its scene would hold it: serialized fields filled by example/Boot's placeholders, then
-        /// woken, injected and initialized.
+        /// A view as a prefab holds it: its serialized fields filled by example/Boot's placeholders.
         /// </summary>
-        private T View<T>(string name) where T : Component
+        private static T Prefab<T>(string name, bool active = true) where T : Component
         {
             var gameObject = new GameObject(name);
             gameObject.SetActive(false);
             T view = gameObject.AddComponent<T>();
             typeof(Boot.Program).Assembly.GetType("Boot.Placeholders").GetMethod("Fill").Invoke(null, new object[] { view, null });
-            gameObject.SetActive(true);
-            _container.Inject(view);
-            (view as SBM.DependencyInjection.IInitialize)?.Initialize();
+            gameObject.SetActive(active);
             return view;
         }
 
