@@ -1,13 +1,17 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using Newtonsoft.Json.Linq;
 using SBM.DependencyInjection.Containers;
+using SBM.DependencyInjection.Installers;
 using SBM.WebServices.Data;
 using Source.Core.Account;
 using Source.Core.Caches;
 using Source.Core.Connectivity;
+using Source.Core.Installers;
+using Source.Core.NeonService;
 using Source.Core.Overlays;
 using Source.Core.Settings;
 using Source.Core.StorageServices;
@@ -16,9 +20,12 @@ using Source.Core.WebServices;
 using Source.Core.WebServices.Data;
 using Source.Core.WebServices.Payloads.Authentication;
 using Source.Core.WebServices.Responses.User;
+using Source.Core.ZalbenexClientService;
+using Source.Game.UI.CozyBar;
 using Source.Game.UI.Login;
 using Source.Game.Signals;
 using Source.Game.UI.Menus;
+using Source.Game.UI.Menus.Leaderboard;
 using Source.Game.UI.Menus.Settings;
 using Source.Game.UI.OtherMenus;
 using Source.Game.UI.Signals;
@@ -46,44 +53,23 @@ namespace Game.Tests
         public AccountJobTests()
         {
             Host.PersistentDataPath = _folder;
+            Host.AddResource("BuildSettings", new TextAsset("{\"APISettings\":{\"APIURL\":\"" + _backend.URL + "\",\"GameVersion\":7}}"));
 
-            // The bindings of ProjectInstaller, OtherMenuInstaller and MenuEventInstaller that the jobs rest on
-            var buildSettings = new BuildSettings(null, null, Settings(_backend.URL), new FeatureSettings(), null, null);
-            _container.Bind<BuildSettings>().AsSingle(buildSettings);
-            _container.Bind<APISettings>().AsSingle(buildSettings.APISettings);
-            _container.Bind<IStorageService>().AsSingle<StorageService>();
-            _container.Bind<IDataService>().AsSingle<DataService>();
-            _container.BindSelf<SaveUserSettingsSignal>();
-            _container.BindSelf<UserSettingsData>();
-            _container.BindSelf<Pathing>();
-            _container.BindSelf<ServerTime>();
-            _container.BindSelf<GameCache>();
-            _container.BindSelf<CurrencyUpdatedSignal>();
-            _container.BindSelf<RequestingGameSignal>();
-            _container.BindSelf<RequestingGameFailedSignal>();
-            _container.Bind<AccountAccessPayload>().AsSingle(new AccountAccessPayload(new ClientAuthenticationPayload()));
-            _container.Bind<IAPIService>().AsSingle<APIService>();
-            _container.Bind<IClientAPIService>().AsSingle<ClientAPIService>();
-            _container.Bind<IPlayerCache>().AsSingle<PlayerCache>();
-            _container.BindSelf<PusherEventReceivedSignal>();
-            _container.BindSelf<ApplicationReloadSignal>();
-            _container.BindSelf<RemoteCache>();
-            _container.BindSelf<AccountService>();
-            _container.BindSelf<DeepLinkContext>();
-            _container.BindSelf<RequestActiveMenuSignal>();
+            // The project context's installers and the menus' (as example/Boot installs them), the menus to open
+            // beside the system of other menus
+            Install<ProjectInstaller>();
+            Install<ApplicationStateInstaller>();
+            Install<NeonServiceInstaller>();
+            Install<ZalbenexServiceInstaller>();
+            Install<MessageBoxInstaller>();
+            var otherMenus = Prefab<OtherMenuInstaller>("OtherMenuInstaller");
+            Field<OtherMenuSystem>(otherMenus, "_otherMenuSystemPrefab").GetType().GetField("_menus", BindingFlags.Instance | BindingFlags.NonPublic)
+                .SetValue(Field<OtherMenuSystem>(otherMenus, "_otherMenuSystemPrefab"), new OtherMenu[] { Prefab<EnterAliasName>("EnterAliasName") });
+            otherMenus.InstallBindings(_container);
+            Install<MenuContextInstaller>();
+            Install<MenuEventInstaller>();
             _container.BindSelf<MenuChangedSignal>();
-            _container.BindSelf<InGameMenusSignal>();
-            _container.BindSelf<OtherMenuOpenedSignal>();
-            _container.BindSelf<OtherMenuClosedSignal>();
-            _container.Bind<DORLANIXContext>().AsSingle();
-            _container.Bind<IMessageBox>().AsSingle(Prefab<MessageBox>("MessageBox"));
-
-            // The other-menu system with the alias prompt among its menus
-            OtherMenuSystem menus = Prefab<OtherMenuSystem>("OtherMenuSystem", false);
-            menus.GetType().GetField("_menus", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(menus, new OtherMenu[] { Prefab<EnterAliasName>("EnterAliasName") });
-            menus.gameObject.SetActive(true);
-            _container.Bind<OtherMenuSystem>().AsSingle(menus);
-            _container.Bind<MenuEventController>().AsSingle<MenuEventController>().NonLazy();
+            _container.BindSelf<CozyBarPressedSignal>();
             _container.ResolveNonLazy();
             _container.Initialize();
         }
@@ -174,11 +160,14 @@ namespace Game.Tests
             Field<PressedButton>(prompt, "_confirmButton").onClick.Invoke();
             RunFramesUntil(() => menus.OpenMenu == null);
 
-            Assert.Equal("/user/edit/alias", LastRequest().Path);
-            Assert.Equal("Nova", (string)LastBody()["data"]["alias"]);
+            Request edit = _backend.Requests.Single(request => request.Path == "/user/edit/alias");
+            Assert.Equal("Nova", (string)JObject.Parse(edit.Body)["data"]["alias"]);
             ProfileData profile = _container.Resolve<IPlayerCache>().UserData.Profile;
             Assert.Equal("Nova", profile.Alias);
             Assert.False(profile.NeedNewAlias);
+
+            // With the prompt closed the home screen's events go on: the leaderboard is asked for
+            RunFramesUntil(() => LastRequest().Path == "/leaderboard/current-season");
         }
 
         [Fact]
@@ -200,6 +189,27 @@ namespace Game.Tests
             Assert.Equal("Profile:51", opened);
             Assert.Equal("Eve", _container.Resolve<RemoteCache>().GetCachedUser(51).Profile.Alias);
             Assert.False(deepLink.HasPendingDeeplink);
+        }
+
+        [Fact]
+        public void AtTheStartOfANewSeasonTheHomeScreenFetchesTheLastSeasonsRewardsAndOpensTheSeasonResults()
+        {
+            StartAs("{\"user_id\":42,\"alias\":\"Ace\"}");
+            var opened = new List<ScreenId>();
+            _container.Resolve<RequestActiveMenuSignal>().Register((transition, screen, animate, context) => opened.Add(screen));
+
+            // One answer serves both requests: the current season, then the pending rewards
+            Answer(@"{""success"":true,""data"":{""season"":{""id"":4,""name"":""Summer"",""end_date"":" + (Now + 86400) + @"},""users"":[],""clans"":[],"
+                   + @"""rewards"":[{""id"":9,""payload"":""{\""type\"":\""season\"",\""season_id\"":3,\""season_name\"":\""Spring\"",\""valor\"":640}""}]}}");
+            ShowHome();
+            RunFramesUntil(() => opened.Count == 1);
+
+            Assert.Equal(new[] { "/leaderboard/current-season", "/user/rewards" }, _backend.Requests.Skip(2).Select(request => request.Path));
+            Assert.Equal(ScreenId.SeasonResults, opened[0]);
+            PendingRewardPayload lastSeason = _container.Resolve<ISeasonContext>().LastSeasonData;
+            Assert.Equal("Spring", lastSeason.SeasonName);
+            Assert.Equal(640, lastSeason.Valor);
+            Assert.False(_container.Resolve<ILeaderboardContext>().IsNewSeason);
         }
 
         /// <summary>
@@ -242,6 +252,11 @@ namespace Game.Tests
             return view;
         }
 
+        private void Install<T>() where T : MonoInstaller
+        {
+            Prefab<T>(typeof(T).Name).InstallBindings(_container);
+        }
+
         private static T Field<T>(object target, string name)
         {
             return (T)target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);
@@ -268,6 +283,7 @@ namespace Game.Tests
             _container.Dispose();
             _backend.Dispose();
             Host.PersistentDataPath = _previousDataPath;
+            Host.AddResource("BuildSettings", null);
             if (Directory.Exists(_folder))
             {
                 Directory.Delete(_folder, true);
