@@ -1,6 +1,12 @@
 using System;
+using System.IO;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using SBM.DependencyInjection.Context;
+using SBM.DependencyInjection.Installers;
+using Source.Core.Installers;
+using Source.Core.Scenes;
+using Source.Core.WebServices;
 using Source.Game.UI.PhotoStudio;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -47,15 +53,63 @@ namespace Game.Tests
             UnloadScene("PhotoStudio");
         }
 
+        [Fact]
+        public void SceneLoadsOfTheAuthenticatedPlayerGoToTheAnalytics()
+        {
+            SceneContext context = LoadScene("Telemetry", contextObject => contextObject.AddComponent<ProjectInstaller>(), true);
+            SceneManager.RegisterSceneBuilder("TelemetryNext", () => { });
+            ISceneLoader loader = context.Container.Resolve<ISceneLoader>();
+
+            string beforeLogin = Log(() => loader.LoadScene("TelemetryNext"));
+            context.Container.Resolve<IClientAPIService>().AuthenticateOffline(7, null);
+            string afterLogin = Log(() => loader.LoadScene("TelemetryNext"));
+
+            Assert.Contains("Cannot fire Start Scene Load Telemetry Event -- Not Authenticated!", beforeLogin);
+            Assert.Contains("Cannot fire Completed Scene Load Telemetry Event -- Not Authenticated!", beforeLogin);
+            Assert.DoesNotContain("Unity Analytics", beforeLogin);
+            // The start and the end of the load, each a Unity Analytics event (and a GameAnalytics one)
+            Assert.Equal(2, Regex.Matches(afterLogin, "Unity Analytics Result: Ok").Count);
+            Assert.DoesNotContain("Not Authenticated", afterLogin);
+            UnityEngine.Object.Destroy(context.gameObject);
+            Host.RunFrame(0.02f);
+        }
+
+        /// <summary>
+        /// What the game logs while it runs the action and then a few frames.
+        /// </summary>
+        private static string Log(Action action)
+        {
+            TextWriter output = Console.Out, errors = Console.Error;
+            var log = new StringWriter();
+            Console.SetOut(log);
+            Console.SetError(log);
+            try
+            {
+                action();
+                for (int i = 0; i < 10; i++)
+                {
+                    Host.RunFrame(0.02f);
+                }
+            }
+            finally
+            {
+                Console.SetOut(output);
+                Console.SetError(errors);
+            }
+
+            return log.ToString();
+        }
+
         private static int BigEndian(byte[] bytes, int at)
         {
             return bytes[at] << 24 | bytes[at + 1] << 16 | bytes[at + 2] << 8 | bytes[at + 3];
         }
 
         /// <summary>
-        /// Loads a scene holding one scene context with the installers the setup adds to its object.
+        /// Loads a scene holding one scene context with the installer the setup adds to its object; a project context
+        /// survives the scene loads of the test (which destroys it at its end).
         /// </summary>
-        private static SceneContext LoadScene(string name, Func<GameObject, SBM.DependencyInjection.Installers.MonoInstaller> setup)
+        private static SceneContext LoadScene(string name, Func<GameObject, MonoInstaller> setup, bool project = false)
         {
             SceneContext context = null;
             SceneManager.RegisterSceneBuilder(name, () =>
@@ -66,6 +120,7 @@ namespace Game.Tests
             });
             SceneManager.LoadScene(name, LoadSceneMode.Additive);
             Host.RunFrame(0.02f);
+            context.IsProjectContext = project;
             return context;
         }
 
