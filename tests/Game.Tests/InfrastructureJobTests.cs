@@ -4,12 +4,16 @@ using System.Reflection;
 using System.Text.RegularExpressions;
 using SBM.DependencyInjection.Context;
 using SBM.DependencyInjection.Installers;
+using Source.Core.Connectivity;
 using Source.Core.Installers;
+using Source.Core.Overlays;
 using Source.Core.Scenes;
 using Source.Core.WebServices;
 using Source.Game.UI.PhotoStudio;
+using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Game.Tests
@@ -18,8 +22,64 @@ namespace Game.Tests
     /// The app's infrastructure (photo studio, ...), each through the installers and services the program joins.
     /// </summary>
     [Collection("SBM scenes")]
-    public class InfrastructureJobTests
+    public class InfrastructureJobTests : IDisposable
     {
+        private readonly string _folder = Path.Combine(Path.GetTempPath(), "InfrastructureJobTests-" + Guid.NewGuid().ToString("N"));
+        private readonly string _previousDataPath = Host.PersistentDataPath;
+
+        public InfrastructureJobTests()
+        {
+            Host.PersistentDataPath = _folder;
+        }
+
+        public void Dispose()
+        {
+            if (SceneContext.Project != null)
+            {
+                UnityEngine.Object.Destroy(SceneContext.Project.gameObject);
+                Host.RunFrame(0.02f);
+            }
+
+            Host.PersistentDataPath = _previousDataPath;
+            if (Directory.Exists(_folder))
+            {
+                Directory.Delete(_folder, true);
+            }
+        }
+
+        [Fact]
+        public void LosingTheInternetWarnsThePlayerAndTheirConfirmationReloadsTheGameToTheBootScene()
+        {
+            InternetReachabilityVerifier verifier = null;
+            SceneContext context = LoadScene("Lifecycle", contextObject =>
+            {
+                verifier = contextObject.AddComponent<InternetReachabilityVerifier>();
+                contextObject.AddComponent<ProjectInstaller>();
+                SetField(contextObject.AddComponent<ApplicationStateInstaller>(), "_verifier", verifier);
+                GameObject messageBox = Host.CreatePrefab("MessageBox");
+                SetField(contextObject.AddComponent<MessageBoxInstaller>(), "_messageBoxPrefab", Fill(messageBox.AddComponent<MessageBox>()));
+                var service = new GameObject("ApplicationService");
+                service.transform.SetParent(contextObject.transform, false);
+                SetField(service.AddComponent<ApplicationService>(), "_verifier", verifier);
+            }, true);
+            var box = (MessageBox)context.Container.Resolve<IMessageBox>();
+            SceneManager.RegisterSceneBuilder(SceneNames.Boot, () => { });
+
+            verifier.status = InternetReachabilityVerifier.Status.Offline;
+            Assert.True(box.Visible);
+            Assert.Equal("Internet connection", box.transform.Find("_titleText").GetComponent<TextMeshProUGUI>().text);
+
+            box.transform.Find("_okButton").GetComponent<Button>().onClick.Invoke();
+            for (int i = 0; i < 5; i++)
+            {
+                Host.RunFrame(0.02f);
+            }
+
+            Assert.Equal(SceneNames.Boot, SceneManager.GetActiveScene().name);
+            // Still offline on the boot screen: the warning again
+            Assert.True(box.Visible);
+        }
+
         [Fact]
         public void ThePhotographerOfTheMenusRendersASubjectToAPngOfTheSettingsSize()
         {
@@ -32,9 +92,7 @@ namespace Game.Tests
                 Photographer photographer = prefab.AddComponent<Photographer>();
                 SetField(photographer, "_camera", prefab.AddComponent<Camera>());
                 SetField(photographer, "_subjectRootTransform", stage.transform);
-                var installer = contextObject.AddComponent<PhotographerInstaller>();
-                SetField(installer, "_photographer", photographer);
-                return installer;
+                SetField(contextObject.AddComponent<PhotographerInstaller>(), "_photographer", photographer);
             });
             Photographer studio = context.Container.Resolve<Photographer>();
             PhotoSettingsData settings = ScriptableObject.CreateInstance<PhotoSettingsData>();
@@ -70,8 +128,6 @@ namespace Game.Tests
             // The start and the end of the load, each a Unity Analytics event (and a GameAnalytics one)
             Assert.Equal(2, Regex.Matches(afterLogin, "Unity Analytics Result: Ok").Count);
             Assert.DoesNotContain("Not Authenticated", afterLogin);
-            UnityEngine.Object.Destroy(context.gameObject);
-            Host.RunFrame(0.02f);
         }
 
         /// <summary>
@@ -106,17 +162,18 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// Loads a scene holding one scene context with the installer the setup adds to its object; a project context
+        /// Loads a scene holding one scene context with the installers the setup adds to its object; a project context
         /// survives the scene loads of the test (which destroys it at its end).
         /// </summary>
-        private static SceneContext LoadScene(string name, Func<GameObject, MonoInstaller> setup, bool project = false)
+        private static SceneContext LoadScene(string name, Action<GameObject> setup, bool project = false)
         {
             SceneContext context = null;
             SceneManager.RegisterSceneBuilder(name, () =>
             {
                 var contextObject = new GameObject("SceneContext");
                 context = contextObject.AddComponent<SceneContext>();
-                context.Installers.Add(setup(contextObject));
+                setup(contextObject);
+                context.Installers.AddRange(contextObject.GetComponents<MonoInstaller>());
             });
             SceneManager.LoadScene(name, LoadSceneMode.Additive);
             Host.RunFrame(0.02f);
@@ -128,6 +185,29 @@ namespace Game.Tests
         {
             SceneManager.UnloadSceneAsync(name);
             Host.RunFrame(0.02f);
+        }
+
+        /// <summary>
+        /// Fills the behaviour's empty serialized fields of objects and components, as a scene would, with children
+        /// named after the fields.
+        /// </summary>
+        private static T Fill<T>(T behaviour) where T : MonoBehaviour
+        {
+            for (Type type = behaviour.GetType(); type != typeof(MonoBehaviour); type = type.BaseType)
+            {
+                foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly))
+                {
+                    bool component = typeof(Component).IsAssignableFrom(field.FieldType) && !field.FieldType.IsAbstract;
+                    if ((component || field.FieldType == typeof(GameObject)) && field.GetValue(behaviour) == null)
+                    {
+                        var child = new GameObject(field.Name);
+                        child.transform.SetParent(behaviour.transform, false);
+                        field.SetValue(behaviour, component ? (object)(child.GetComponent(field.FieldType) ?? child.AddComponent(field.FieldType)) : child);
+                    }
+                }
+            }
+
+            return behaviour;
         }
 
         private static void SetField(object target, string field, object value)
