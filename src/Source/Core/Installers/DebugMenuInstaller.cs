@@ -19,15 +19,15 @@ namespace Source.Core.Installers
             container.Bind<IDebugService>()
                 .AsSingle<DebugService>();
             container.Bind<IDebugView>()
-                .AsPrefab<DebugView>(_view);
+                .AsPrefab<DebugView>(_view, true);
             container.Bind<DebugMenuItemFactory>()
                 .AsSingle<DebugMenuItemFactory>(menuFactory);
             container.Bind<FPSDebugMenu>()
-                .AsPrefab<FPSDebugMenu>(_fpsMenuPrefab);
+                .AsPrefab<FPSDebugMenu>(_fpsMenuPrefab, true);
             container.Bind<DebugScripter>()
                 .AsSingle<ZalbenexDebugScripter>();
             container.Bind<Overlay>()
-                .AsPrefab(_overlay);
+                .AsPrefab(_overlay, true);
         }
     }
 }
