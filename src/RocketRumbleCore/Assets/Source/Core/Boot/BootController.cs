@@ -6,6 +6,7 @@ using Source.Core.Account;
 using Source.Core.AssetBundleServices;
 using Source.Core.Audio;
 using Source.Core.Caches;
+using Source.Core.Debugging;
 using Source.Core.ResourceServices;
 using Source.Core.Scenes;
 using Source.Core.Util;
@@ -46,13 +47,14 @@ namespace Source.Core.Boot
         private IResourceService _resourceService;
         private IVisualDataService _visualDataService;
         private ICoroutine _coroutine;
+        private IDebugService _debugService;
 
         private bool _loggingIn;
 
         public BootController(ISBMLog logger, BootView view, IClientAPIService apiService, IPlayerCache playerCache,
             UserSettingsData userSettings, AccountService accountService, ISceneLoader sceneLoader, OtherMenuSystem otherMenuSystem,
             IAPIService webService, IAudioService audioService, IAssetBundleService assetBundleService, IResourceService resourceService,
-            IVisualDataService visualDataService, ICoroutine coroutine)
+            IVisualDataService visualDataService, ICoroutine coroutine, IDebugService debugService)
         {
             _logger = logger;
             _view = view;
@@ -68,6 +70,7 @@ namespace Source.Core.Boot
             _resourceService = resourceService;
             _visualDataService = visualDataService;
             _coroutine = coroutine;
+            _debugService = debugService;
         }
 
         public void Initialize()
@@ -204,6 +207,8 @@ namespace Source.Core.Boot
                 return;
             }
 
+            // The debug menu opens for administrators only
+            _debugService?.ValidateAccess();
             _view.UpdateProgress("LOADING", "Entering the menus...", 1.0f);
             _coroutine.StartCoroutine(LoadServicesThenMenus());
         }
