@@ -1,17 +1,23 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Text.RegularExpressions;
+using Newtonsoft.Json;
 using SBM.DependencyInjection.Context;
+using Source.Core.Caches;
 using SBM.DependencyInjection.Installers;
 using Source.Core.Connectivity;
+using Source.Core.Debugging;
 using Source.Core.Installers;
 using Source.Core.Overlays;
 using Source.Core.Scenes;
 using Source.Core.WebServices;
+using Source.Core.WebServices.Data;
 using Source.Game.UI.PhotoStudio;
 using TMPro;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
@@ -78,6 +84,41 @@ namespace Game.Tests
             Assert.Equal(SceneNames.Boot, SceneManager.GetActiveScene().name);
             // Still offline on the boot screen: the warning again
             Assert.True(box.Visible);
+        }
+
+        [Fact]
+        public void AnAdministratorOpensTheDebugMenuWithTheBackQuoteAndItsItemsRunTheirScripts()
+        {
+            SceneContext context = LoadScene("Debug", contextObject =>
+            {
+                contextObject.AddComponent<ProjectInstaller>();
+                contextObject.AddComponent<ApplicationStateInstaller>();
+                var installer = contextObject.AddComponent<DebugMenuInstaller>();
+                SetField(installer, "_view", Fill((MonoBehaviour)Host.CreatePrefab("DebugView").AddComponent(typeof(DebugService).Assembly.GetType("Source.Core.Debugging.DebugView"))));
+                SetField(installer, "_debugMenuItem", Fill(Host.CreatePrefab("DebugMenuItem").AddComponent<DebugMenuItem>()));
+                SetField(installer, "_fpsMenuPrefab", Fill(Host.CreatePrefab("FPSDebugMenu").AddComponent<FPSDebugMenu>()));
+                SetField(installer, "_overlay", Fill(Host.CreatePrefab("Overlay").AddComponent<Overlay>()));
+            }, true);
+            var debug = (DebugService)context.Container.Resolve<IDebugService>();
+            SceneLocation? reloaded = null;
+            context.Container.Resolve<ApplicationReloadSignal>().Register(location => reloaded = location);
+
+            // The boot's player data names an administrator
+            context.Container.Resolve<IPlayerCache>().UserData = JsonConvert.DeserializeObject<UserData>(
+                "{\"profile\":{\"user_id\":5,\"is_admin\":true},\"weapons\":[],\"weapon_types\":[],\"loadouts\":[],\"perks\":[]}");
+            debug.ValidateAccess();
+            // The menus replace the boot scene; the debug menu stays
+            SceneManager.RegisterSceneBuilder("DebugMenus", () => { });
+            SceneManager.LoadScene("DebugMenus");
+            Host.PressKey(KeyCode.BackQuote);
+            Host.RunFrame(0.02f);
+            Host.ReleaseKey(KeyCode.BackQuote);
+            Assert.True(debug.Visible);
+
+            DebugMenuItem restart = UnityEngine.Object.FindObjectsOfType<DebugMenuItem>().Single(item => item.Name == "RestartGame");
+            restart.GetComponentInChildren<PressedButton>().OnPointerDown(new PointerEventData(null) { button = PointerEventData.InputButton.Left });
+
+            Assert.Equal(SceneLocation.Boot, reloaded);
         }
 
         [Fact]
