@@ -1,19 +1,25 @@
 using System;
+using System.Collections;
 using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Text.RegularExpressions;
 using Newtonsoft.Json;
+using SBM.DependencyInjection;
 using SBM.DependencyInjection.Context;
+using Source.Core.AssetBundleServices;
 using Source.Core.Caches;
 using SBM.DependencyInjection.Installers;
 using Source.Core.Connectivity;
 using Source.Core.Debugging;
 using Source.Core.Installers;
 using Source.Core.Overlays;
+using Source.Core.ResourceServices;
 using Source.Core.Scenes;
 using Source.Core.WebServices;
+using Source.Core.Util;
 using Source.Core.WebServices.Data;
+using Source.Game.Data;
 using Source.Game.UI.PhotoStudio;
 using TMPro;
 using UnityEngine;
@@ -119,6 +125,48 @@ namespace Game.Tests
             restart.GetComponentInChildren<PressedButton>().OnPointerDown(new PointerEventData(null) { button = PointerEventData.InputButton.Left });
 
             Assert.Equal(SceneLocation.Boot, reloaded);
+        }
+
+        [Fact]
+        public void TheBootLoadsTheBundlesResourcesAndVisualDataOfTheAssetsAtHand()
+        {
+            // Visual data among the game's resources (no bundles to download: the simulated bundles hand over these)
+            WeaponVisualData rifle = ScriptableObject.CreateInstance<WeaponVisualData>();
+            rifle.ID = 4711;
+            PerkVisualData shield = ScriptableObject.CreateInstance<PerkVisualData>();
+            shield.ID = 4712;
+            Host.AddResource("InfrastructureJobTests/Rifle", rifle);
+            Host.AddResource("InfrastructureJobTests/Shield", shield);
+            SceneContext context = LoadScene("Bundles", contextObject =>
+            {
+                contextObject.AddComponent<ProjectInstaller>();
+                contextObject.AddComponent<ApplicationStateInstaller>();
+                contextObject.AddComponent<VisualDataInstaller>();
+            }, true);
+            var bundles = context.Container.Resolve<IAssetBundleService>();
+            var resources = context.Container.Resolve<IResourceService>();
+            var visualData = context.Container.Resolve<IVisualDataService>();
+
+            // As the boot controller does before it opens the menus
+            IEnumerator boot()
+            {
+                yield return bundles.Initialize(PlatformUtility.GetCurrentPlatformName(), context.Container.Resolve<IAPIService>().GetCDNLocation());
+                yield return resources.Initialize();
+                visualData.LoadVisualData();
+            }
+            context.Container.Resolve<ICoroutine>().StartCoroutine(boot());
+            for (int i = 0; i < 5 && !visualData.Loaded; i++)
+            {
+                Host.RunFrame(0.02f);
+            }
+
+            Assert.True(visualData.Loaded);
+            Assert.Same(rifle, visualData.GetWeapon(4711));
+            Assert.Same(shield, visualData.GetPerk(4712));
+            Assert.Null(visualData.GetWeapon(4712));
+            // A resource by its path, cached once loaded
+            Assert.Same(rifle, resources.GetAsset<WeaponVisualData>("InfrastructureJobTests/Rifle"));
+            Assert.True(context.Container.Resolve<ResourceCache>().ContainsAssets("InfrastructureJobTests/Rifle"));
         }
 
         [Fact]
