@@ -14,12 +14,16 @@ using Source.Core.Connectivity;
 using Source.Core.Debugging;
 using Source.Core.Installers;
 using Source.Core.Overlays;
+using Source.Core.Platform;
 using Source.Core.ResourceServices;
 using Source.Core.Scenes;
+using Source.Core.ThirdParty;
 using Source.Core.WebServices;
 using Source.Core.Util;
 using Source.Core.WebServices.Data;
 using Source.Game.Data;
+using Source.Game.UI.Menus.Settings;
+using Steamworks;
 using Source.Game.UI.PhotoStudio;
 using TMPro;
 using UnityEngine;
@@ -167,6 +171,34 @@ namespace Game.Tests
             // A resource by its path, cached once loaded
             Assert.Same(rifle, resources.GetAsset<WeaponVisualData>("InfrastructureJobTests/Rifle"));
             Assert.True(context.Container.Resolve<ResourceCache>().ContainsAssets("InfrastructureJobTests/Rifle"));
+        }
+
+        [Fact]
+        public void WithoutSteamRunningAndNoPlatformUserTheGameStartsAndLogsInOnItsOwnPath()
+        {
+            SceneContext context = null;
+            string start = Log(() => context = LoadScene("Platform", contextObject =>
+            {
+                contextObject.AddComponent<ProjectInstaller>();
+                contextObject.AddComponent<PlatformInstaller>();
+            }, true));
+
+            // Steam is not started, and the platform's sign-in fails: the game goes on as a plain computer
+            Assert.False(SteamService.Initialized);
+            Assert.False(SteamService.Authenticated);
+            Assert.Equal(CSteamID.Nil.m_SteamID, SteamService.LocalUserID.m_SteamID);
+            Assert.Contains("Platform authentication failed", start);
+            Assert.False(context.Container.Resolve<IPlatformService>().IsAuthenticated);
+            Assert.DoesNotContain("Steamworks", start);
+
+            // The login uploads no Steam friends
+            int authenticated = 0;
+            var api = context.Container.Resolve<IClientAPIService>();
+            api.UserAuthenticated += userID => authenticated = userID;
+            string login = Log(() => api.AuthenticateOffline(8, null));
+            Assert.Equal(8, authenticated);
+            Assert.Equal(0, context.Container.Resolve<UserSettingsData>().FriendListCount);
+            Assert.DoesNotContain("Upload friends", login);
         }
 
         [Fact]
