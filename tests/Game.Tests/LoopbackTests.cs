@@ -1,66 +1,252 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Net;
+using System.Reflection;
 using System.Security.Cryptography;
 using Neon.Core;
 using Neon.Core.Client;
-using Neon.Core.GameEngine;
-using Neon.Core.IO;
-using Neon.Core.Utils;
-using NetcodeIO.NET;
-using NetcodeIO.NET.Utils.IO;
+using Neon.Core.Entities;
+using Neon.Core.Server;
+using NeonUnityClient;
+using Newtonsoft.Json.Linq;
 using NorviRio.Core;
 using NorviRio.Data;
 using NorviRio.Server;
-using SBM.Dispatching;
-using SBM.Logging;
-using Source.Core.StorageServices;
+using SBM.DependencyInjection.Containers;
+using SBM.DependencyInjection.Context;
+using SBM.DependencyInjection.Installers;
+using Source.Core.Caches;
+using Source.Core.Connectivity;
+using Source.Core.Installers;
+using Source.Core.NeonService;
+using Source.Core.Users;
 using Source.Core.WebServices;
+using Source.Core.WebServices.Data;
+using Source.Core.ZalbenexClientService;
+using Source.Game.InputDevices;
+using Source.Game.Settings;
+using Source.Game.UI.CozyBar;
+using Source.Game.UI.Menus;
+using Source.Game.UI.Menus.Settings;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using Xunit;
 
 namespace Game.Tests
 {
+    [Collection("SBM scenes")]
     public class LoopbackTests
     {
         private const float FrameTime = 1f / 60f;
+        private const int UserID = 7;
 
-        private static string Manifest()
+        [Fact]
+        public void LoopbackButtonStartsAMatchAgainstBotsThatTheLocalPlayerPlays()
         {
-            return SimulationTests.Manifest(
-                ("GameModeFFA", new GameModeFFA()),
-                ("GameModeTDM", new GameModeTDM()),
-                ("PlayerController", new BasePlayerController()),
-                ("BotPlayerController", new BotPlayerController()),
-                ("PlayerCharacter", new CharacterEntity { ServerInputBufferMin = 2, ServerInputBufferMax = 8 }),
-                ("ProjectileTemplate", new ProjectileEntity()));
-        }
-
-        // The arenas of the shipped playlists' maps: a floor with a spawn point above it.
-        private static void WriteArenas(IDataService data)
-        {
-            foreach (int mapID in new[] { 1, 2 })
+            // The build's own files: Data/EntityManifest.json and the arenas in StreamingAssets
+            // and a player with no saved settings yet
+            string resources = Host.ResourcesFolder, persistent = Host.PersistentDataPath;
+            Host.ResourcesFolder = AppContext.BaseDirectory;
+            Host.PersistentDataPath = Directory.CreateTempSubdirectory("NorviRio.LoopbackTests").FullName;
+            try
             {
-                SceneInfo scene = SimulationTests.SmallScene();
-                scene.Anchors.Add(new PlayerSpawnAnchor { Position = new Vector2D(-5f, 4f) });
-                SimulationTests.WriteArena(data.GetMap(mapID), scene);
+                // The project's services, as the Boot scene's project context installs them
+                SceneContext project = null;
+                LoadScene("LoopbackTests.Project", () =>
+                {
+                    project = NewContext(typeof(ProjectInstaller), typeof(ApplicationStateInstaller), typeof(NeonServiceInstaller),
+                        typeof(ZalbenexServiceInstaller), typeof(MenuGameplayContextInstaller), typeof(UnboundInstaller));
+                    // The settings assets the scene names
+                    SetField(project.GetComponent<ProjectInstaller>(), "_inputDeviceSettings", ScriptableObject.CreateInstance<InputDeviceSettings>());
+                    SetField(project.GetComponent<ProjectInstaller>(), "_gameSettings", ScriptableObject.CreateInstance<GameSettings>());
+                    SetField(project.GetComponent<NeonServiceInstaller>(), "_neonSettings", Settings());
+                });
+                DiContainer container = project.Container;
+
+                // Offline: the player signs in with no backend
+                container.Resolve<UserSettingsData>().OfflineMode = true;
+                container.Resolve<IUserController>();
+                container.Resolve<IClientAPIService>().AuthenticateOffline(UserID, null);
+                // With no backend the player plays as a new player (BootController's offline path)
+                container.Resolve<IPlayerCache>().UserData = new UserData
+                {
+                    Profile = new ProfileData { UserID = UserID, Alias = "Player" + UserID, LevelID = 1, AvatarID = 1, PerkID = 1 },
+                    Loadouts = new[] { new LoadoutData { ID = 0, PrimaryID = 1, SecondaryID = 21 } },
+                    Weapons = new[] { new PlayerWeaponData { ID = 1, Amount = 1 }, new PlayerWeaponData { ID = 21, Amount = 1 } },
+                    WeaponTypes = new PlayerWeaponType[0],
+                };
+
+                var joined = new List<int>();
+                var granted = new List<int>();
+                var spawned = new List<INetworkedEntity>();
+                var states = new List<GameState>();
+                IZalbenexClientService game = container.Resolve<IZalbenexClientService>();
+                container.Resolve<JoinedRoomSignal>().Register((state, reader) => joined.Add(game.RoomID));
+                container.Resolve<JoinRequestGrantedSignal>().Register(granted.Add);
+                container.Resolve<PostEntitySpawnedSignal>().Register(spawned.Add);
+                container.Resolve<GameStateChangedSignal>().Register(states.Add);
+                // What the pawn's snapshots say its owner should correct to
+                var corrections = new List<float>();
+                container.Resolve<GameClient>().OnPreSnapshotReceived += (e, prev, next) =>
+                {
+                    if (next is CharacterEntityNetState s && s.IsOwner)
+                        corrections.Add(s.CorrectionPosX);
+                };
+
+                // PlayView's loopback button
+                container.Resolve<INeonService>().ConnectToLoopback();
+                RunFrames(() => joined.Count > 0, 30);
+
+                // The room the client joined runs the shipped data's playlist, and its server approved the
+                // client with the user data of the connect token: the user, no token (offline)
+                var loopback = (ZalbenexLoopbackService)container.Resolve<IZalbenexLoopbackService>();
+                GameServer server = LocalNetwork.Find(new IPEndPoint(IPAddress.Loopback, loopback.ListenPort));
+                var room = (ZalbenexRoom)server.Rooms.Single(r => r.Clients.Count == 1);
+                Assert.Equal(new[] { room.RoomID }, joined);
+                Assert.Equal(new DataService().GetPlaylist(room.GameInstance.Playlist.ID).Name, room.GameInstance.Playlist.Name);
+                ServerUser user = room.GameServer.GetUserData(room.Clients[0]);
+                Assert.Equal(UserID, user.Data.UserID);
+                Assert.Equal("Player" + UserID, user.Data.Alias);
+
+                // The gameplay scene hands the player's controls to the client service
+                var controls = new Controls();
+                LoadScene("LoopbackTests.Gameplay", () =>
+                {
+                    SceneContext gameplay = NewContext(typeof(InputInstaller));
+                    gameplay.ParentContext = project;
+                    gameplay.GetComponent<InputInstaller>().Device = controls;
+                });
+
+                // Joining the match: a bot makes up the playlist's minimum of players, and the round starts
+                container.Resolve<RequestJoinSignal>().Fire(GameTeam.None);
+                RunFrames(() => granted.Count > 0 && states.Contains(GameState.Starting), 60);
+                Assert.Single(granted);
+                BasePlayerController player = game.LocalPlayer;
+                Assert.Equal(granted[0], player.PlayerID);
+                Assert.Equal(UserID, player.UserID);
+                BotPlayerController bot = Assert.Single(spawned.OfType<BotPlayerController>());
+                Assert.Equal(new[] { GameState.Skirmish, GameState.Starting }, states.Distinct().Take(2));
+
+                // Picking a loadout: the local player's pawn is created on the client when the round starts
+                container.Resolve<RequestLoadoutSignal>().Fire(0);
+                CharacterEntity pawn = null;
+                RunFrames(() => (pawn = spawned.OfType<CharacterEntity>().FirstOrDefault(c => c.IsOwner)) != null, 60 * 12);
+                Assert.NotNull(pawn);
+                Assert.Same(pawn, player.ControlledEntity);
+                Assert.Equal(GameState.Progress, states.Last());
+                RunFrames(() => spawned.Any(e => e is CharacterEntity c && c.Owner == bot), 30);
+                Assert.Contains(spawned, e => e is CharacterEntity c && c.Owner == bot && !c.IsOwner);
+
+                // Standing, then running right: the server moves the pawn, and the snapshots bring it back
+                var serverPawn = (CharacterEntity)room.GameInstance.Engine.FindByID(pawn.NetworkID);
+                RunFrames(() => false, 60);
+                float start = serverPawn.Position.X;
+                controls.Right = true;
+                RunFrames(() => false, 60);
+                Assert.True(serverPawn.Position.X > start + 1f, $"server pawn at {serverPawn.Position.X}, started at {start}");
+                Assert.InRange(corrections.Last(), start + 1f, serverPawn.Position.X);
+                Assert.InRange(pawn.Position.X, start + 1f, serverPawn.Position.X + 1f);
+
+                container.Resolve<INeonService>().Disconnect();
+                RunFrames(() => room.Clients.Count == 0, 10);
+                Assert.Empty(room.Clients);
+                loopback.Stop();
+                SceneManager.UnloadSceneAsync("LoopbackTests.Gameplay");
+                SceneManager.UnloadSceneAsync("LoopbackTests.Project");
+                Host.RunFrame(FrameTime);
+            }
+            finally
+            {
+                Directory.Delete(Host.PersistentDataPath, true);
+                Host.ResourcesFolder = resources;
+                Host.PersistentDataPath = persistent;
             }
         }
 
-        // A token as the loopback service makes one: user id, empty user token (offline), join as player, any room.
-        private static byte[] ConnectToken(ulong protocolID, byte[] key, int port, int userID)
+        // The Neon settings asset: the shipped entity manifest, its entity assets (no facades: no art), a loopback key
+        private static NeonSettings Settings()
         {
-            byte[] userData = new byte[256];
-            using (ByteArrayReaderWriter w = ByteArrayReaderWriter.Get(userData))
+            var settings = ScriptableObject.CreateInstance<NeonSettings>();
+            var manifest = Resources.Load<TextAsset>("Data/EntityManifest");
+            SetField(settings, "_entityManifestFile", manifest);
+            var assets = ScriptableObject.CreateInstance<EntityManifest>();
+            assets.Entities = JArray.Parse(manifest.text).Select(e =>
             {
-                w.Write(userID);
-                w.Write(0);
-                w.Write((ushort)0);
-                w.Write(-1);
+                var asset = ScriptableObject.CreateInstance<EntityAsset>();
+                asset.name = (string)e["Name"];
+                asset.EntityGUID = (string)e["EntityGUID"];
+                asset.TypeName = (string)e["TypeName"];
+                asset.SerializedInfo = (string)e["SerializedInfo"];
+                return asset;
+            }).ToArray();
+            SetField(settings, "_entityManifestAsset", assets);
+            SetField(settings, "_loopbackPrivateKey", Convert.ToBase64String(RandomNumberGenerator.GetBytes(32)));
+            settings.OnAfterDeserialize();
+            return settings;
+        }
+
+        private static void RunFrames(Func<bool> done, int maxFrames)
+        {
+            for (int i = 0; i < maxFrames && !done(); i++)
+                Host.RunFrame(FrameTime);
+        }
+
+        private static void LoadScene(string name, Action build)
+        {
+            SceneManager.RegisterSceneBuilder(name, build);
+            SceneManager.LoadScene(name, LoadSceneMode.Additive);
+            Host.RunFrame(FrameTime);
+        }
+
+        private static SceneContext NewContext(params Type[] installers)
+        {
+            var gameObject = new GameObject("SceneContext");
+            var context = gameObject.AddComponent<SceneContext>();
+            foreach (Type type in installers)
+                context.Installers.Add((MonoInstaller)gameObject.AddComponent(type));
+            return context;
+        }
+
+        private static void SetField(object target, string field, object value)
+        {
+            for (Type type = target.GetType(); type != null; type = type.BaseType)
+            {
+                FieldInfo info = type.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
+                if (info != null)
+                {
+                    info.SetValue(target, value);
+                    return;
+                }
             }
-            var endpoints = new[] { new IPEndPoint(IPAddress.IPv6Loopback, port), new IPEndPoint(IPAddress.Loopback, port) };
-            return new TokenFactory(protocolID, key).GenerateConnectToken(endpoints, -1, 10, (ulong)userID, (ulong)userID, userData);
+
+            throw new ArgumentException(field);
+        }
+
+        /// <summary>What the client service takes from the cozy bar's installer (whose bar is a prefab: no art here).</summary>
+        public sealed class UnboundInstaller : MonoInstaller
+        {
+            public override void InstallBindings(IContainer container)
+            {
+                container.BindSelf<CozyBarPressedSignal>();
+            }
+        }
+
+        /// <summary>The gameplay scene's input: the device, delay-injected into the client service.</summary>
+        public sealed class InputInstaller : DelayInstaller
+        {
+            public IInputDevice Device;
+
+            public override void InstallBindings(IContainer container)
+            {
+                container.Bind<IInputDevice>().AsSingle(Device);
+            }
+
+            private void Start()
+            {
+                DelayInject<IInputDevice, IZalbenexClientService>();
+            }
         }
 
         // The local player's controls: running right or standing still.
@@ -71,129 +257,6 @@ namespace Game.Tests
             public float Angle => 0f;
             public bool IsFiring => false;
             public PlayerInputState GetInput() => new PlayerInputState { MoveRight = Right };
-        }
-
-        // The frame loop: the network (in Host.RunFrame), then the client as its services run each
-        // frame: the message queue, the network clock, the game's fixed steps while connected.
-        private sealed class ClientLoop
-        {
-            public GameClient Client;
-            public NorviRioCore Game;
-            private float _accumulator;
-
-            public void Run(Func<bool> done, int maxFrames)
-            {
-                for (int i = 0; i < maxFrames && !done(); i++)
-                {
-                    Host.RunFrame(FrameTime);
-                    Client.PumpMessageQueue();
-                    Client.NetworkTime += FrameTime;
-                    if (Game == null || Client.Status != ConnectionStatus.Connected)
-                        continue;
-                    Game.Engine.NetworkTime = Client.NetworkTime;
-                    float step = 1f / Game.Tickrate;
-                    for (_accumulator += FrameTime; _accumulator >= step; _accumulator -= step)
-                        Game.Tick(step);
-                }
-            }
-        }
-
-        [Fact]
-        public void ClientJoinsAServerRoomAndFollowsItsEntities()
-        {
-            IDataService data = new DataService();
-            WriteArenas(data);
-            string manifest = Manifest();
-            ulong protocolID = 0x4E52;
-            byte[] key = RandomNumberGenerator.GetBytes(32);
-            var server = new ZalbenexServer(1, 30, null, data, true, 1, manifest, protocolID, key, "127.0.0.1", string.Empty, 0,
-                0, null, null, 0, new StorageService(), new CallbackDispatcher(), new SBMLog("server"), null, null);
-            server.Start(false);
-            try
-            {
-                var client = new GameClient(false);
-                client.EntityTable.LoadTypes(manifest);
-                var controls = new Controls();
-                var loop = new ClientLoop { Client = client };
-                int roomID = -1;
-                bool connected = false;
-                ushort playerID = 0;
-                client.OnConnected += () => connected = true;
-                client.OnJoinedRoom += (state, reader) =>
-                {
-                    NorviRioCore game = new NorviRioCore(data, new StorageService(), client, controls, new SBMLog("client"), null);
-                    reader.SetState(state);
-                    roomID = reader.ReadInt32();
-                    game.LoadConfig(reader.ReadInt32());
-                    game.Tickrate = reader.ReadByte();
-                    game.LoadMap(reader.ReadInt32());
-                    loop.Game = game;
-                };
-                client.OnEntitySpawned += e => loop.Game.Register((GameEntity)e);
-                client.AddMessageListener(MsgType.MsgJoinRequestResponse, reader =>
-                {
-                    Assert.True(reader.ReadBool());
-                    playerID = reader.ReadUInt16();
-                    loop.Game.SetLocalPlayer(playerID);
-                });
-                // What the pawn's snapshots say its owner should correct to
-                var corrections = new List<float>();
-                client.OnPreSnapshotReceived += (e, prev, next) =>
-                {
-                    if (next is CharacterEntityNetState s && s.IsOwner)
-                        corrections.Add(s.CorrectionPosX);
-                };
-
-                client.Connect(ConnectToken(protocolID, key, server.Server.Port, 7));
-                loop.Run(() => loop.Game != null, 10);
-                Assert.True(connected);
-                Assert.Equal(ConnectionStatus.Connected, client.Status);
-                var room = (ZalbenexRoom)server.Server.Rooms.Single(r => r.Clients.Count == 1);
-                Assert.Equal(room.RoomID, roomID);
-                // The game mode came with the room, which left its idle state once the client was in it
-                Assert.Contains(client.NetworkedEntities, e => e is IGameMode);
-                loop.Run(() => room.GameInstance.GameMode.State != GameState.Idle, 10);
-                Assert.Equal(GameState.Skirmish, room.GameInstance.GameMode.State);
-
-                // Joining the match and picking a loadout: the player and its pawn are created on the client, owned by it
-                DataWriter w = client.BeginMessage(MsgType.MsgJoinRequest);
-                w.WriteBits((byte)GameTeam.None, 4);
-                client.EndMessage(w, QoSChannel.Reliable);
-                loop.Run(() => playerID != 0, 10);
-                w = client.BeginMessage(MsgType.MsgLoadout);
-                w.WriteUInt16(playerID);
-                w.WriteByte(0);
-                client.EndMessage(w, QoSChannel.Reliable);
-                CharacterEntity pawn = null;
-                loop.Run(() => (pawn = client.NetworkedEntities.OfType<CharacterEntity>().FirstOrDefault(p => p.IsOwner)) != null, 10);
-                Assert.NotNull(pawn);
-                // A bot makes up the playlist's minimum of players, and plays with a pawn of its own
-                BotPlayerController bot = client.NetworkedEntities.OfType<BotPlayerController>().Single();
-                Assert.Contains(client.NetworkedEntities, e => e is CharacterEntity c && !c.IsOwner && c.Owner == bot);
-                BasePlayerController player = client.NetworkedEntities.OfType<BasePlayerController>().Single(p => !(p is BotPlayerController));
-                Assert.Equal(room.GetPlayer(room.Clients[0]).PlayerID, playerID);
-                Assert.Equal(playerID, player.PlayerID);
-                Assert.True(player.IsOwner);
-                Assert.Same(pawn, player.ControlledEntity);
-
-                // Standing, then running right: the server moves the pawn, and the snapshots bring it back
-                var serverPawn = (CharacterEntity)room.GameInstance.Engine.FindByID(pawn.NetworkID);
-                loop.Run(() => false, 60);
-                float start = serverPawn.Position.X;
-                controls.Right = true;
-                loop.Run(() => false, 60);
-                Assert.True(serverPawn.Position.X > start + 1f, $"server pawn at {serverPawn.Position.X}, started at {start}");
-                Assert.InRange(corrections.Last(), start + 1f, serverPawn.Position.X);
-                Assert.InRange(pawn.Position.X, start + 1f, serverPawn.Position.X + 1f);
-
-                client.Disconnect();
-                loop.Run(() => room.Clients.Count == 0, 5);
-                Assert.Empty(room.Clients);
-            }
-            finally
-            {
-                server.Stop();
-            }
         }
     }
 }

@@ -208,12 +208,12 @@ namespace Game.Tests
             ZalbenexRoom room = CreateRoom(data, data.GetPlaylist(1), data.GetGameMode(1), Floor());
             NorviRioCore game = room.GameInstance;
             BasePlayerController alice = SimulationTests.Join(room, 1);
-            // Quick play needs two players: a bot takes the empty place.
+            // Quick play needs two players: a bot takes the empty place, and the round starts.
             BotPlayerController bot = game.Players.OfType<BotPlayerController>().Single();
             alice.Loadouts.Add(new LoadoutInfo(data.GetWeapon(1), data.GetWeapon(21)));
-            SimulationTests.RunUntil(room, () => game.GameMode.State == GameState.Skirmish, 30);
+            SimulationTests.RunUntil(room, () => game.GameMode.State == GameState.Starting, 30);
             SimulationTests.SelectLoadout(room, alice);
-            SimulationTests.RunUntil(room, () => alice.ControlledEntity != null && bot.ControlledEntity != null, 30 * 5);
+            SimulationTests.RunUntil(room, () => alice.ControlledEntity != null && bot.ControlledEntity != null, 30 * 15);
             var target = (CharacterEntity)alice.ControlledEntity;
             var pawn = (CharacterEntity)bot.ControlledEntity;
             Assert.NotNull(pawn);

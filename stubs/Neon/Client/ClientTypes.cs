@@ -303,8 +303,8 @@ namespace Neon.Core.Client
             _entities.Add(entity);
             OnEntitySpawned?.Invoke(entity);
             ISerializable state = ReadState(entity, p.Data);
+            // The full state isn't a snapshot: the first snapshot has no previous state (facades start from it)
             entity.ApplyState(state, p.Timestamp);
-            _lastStates[p.NetworkID] = state;
             entity.OnSpawned();
             OnPostEntitySpawned?.Invoke(entity);
         }
