@@ -45,8 +45,8 @@ namespace Game.Tests
         [Fact]
         public void LoopbackButtonStartsAMatchAgainstBotsThatTheLocalPlayerPlays()
         {
-            // The build's own files: Data/EntityManifest.json and the arenas in StreamingAssets
-            // and a player with no saved settings yet
+            // The build's own files (Data/EntityManifest.json, the arenas in StreamingAssets), and a player with
+            // no saved settings yet
             string resources = Host.ResourcesFolder, persistent = Host.PersistentDataPath;
             Host.ResourcesFolder = AppContext.BaseDirectory;
             Host.PersistentDataPath = Directory.CreateTempSubdirectory("NorviRio.LoopbackTests").FullName;
@@ -99,13 +99,13 @@ namespace Game.Tests
                 container.Resolve<INeonService>().ConnectToLoopback();
                 RunFrames(() => joined.Count > 0, 30);
 
-                // The room the client joined runs the shipped data's playlist, and its server approved the
-                // client with the user data of the connect token: the user, no token (offline)
+                // The room the client joined runs a playlist of the shipped data, and its server approved the
+                // client with the user data of the connect token: the user, no token (offline: a test user)
                 var loopback = (ZalbenexLoopbackService)container.Resolve<IZalbenexLoopbackService>();
                 GameServer server = LocalNetwork.Find(new IPEndPoint(IPAddress.Loopback, loopback.ListenPort));
                 var room = (ZalbenexRoom)server.Rooms.Single(r => r.Clients.Count == 1);
                 Assert.Equal(new[] { room.RoomID }, joined);
-                Assert.Equal(new DataService().GetPlaylist(room.GameInstance.Playlist.ID).Name, room.GameInstance.Playlist.Name);
+                Assert.Contains(room.GameInstance.Playlist.Key, new DataService().Playlists.Where(p => p.IsVisible).Select(p => p.Key));
                 ServerUser user = room.GameServer.GetUserData(room.Clients[0]);
                 Assert.Equal(UserID, user.Data.UserID);
                 Assert.Equal("Player" + UserID, user.Data.Alias);
