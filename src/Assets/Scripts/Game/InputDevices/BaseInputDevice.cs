@@ -16,7 +16,7 @@ using UnityEngine;
 
 namespace Source.Game.InputDevices
 {
-    public abstract class BaseInputDevice : IInputDevice
+    public abstract class BaseInputDevice : IInputDevice, ILateTickable, System.IDisposable
     {
         #region Constants
         protected const float AngleLeft = 180.0f;
