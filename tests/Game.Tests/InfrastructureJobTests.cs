@@ -5,6 +5,7 @@ using System.Linq;
 using System.Reflection;
 using System.Text.RegularExpressions;
 using Newtonsoft.Json;
+using NorviRio.Core;
 using SBM.DependencyInjection;
 using SBM.DependencyInjection.Context;
 using Source.Core.AssetBundleServices;
@@ -19,9 +20,15 @@ using Source.Core.ResourceServices;
 using Source.Core.Scenes;
 using Source.Core.ThirdParty;
 using Source.Core.WebServices;
+using Source.Core.ZalbenexClientService;
 using Source.Core.Util;
 using Source.Core.WebServices.Data;
+using Source.Game.Cameras;
 using Source.Game.Data;
+using Source.Game.InputDevices;
+using Source.Game.Objects.Pawns.Client;
+using Source.Game.UI;
+using Source.Game.UI.Signals;
 using Source.Game.UI.Menus.Settings;
 using Steamworks;
 using Source.Game.UI.PhotoStudio;
@@ -199,6 +206,47 @@ namespace Game.Tests
             Assert.Equal(8, authenticated);
             Assert.Equal(0, context.Container.Resolve<UserSettingsData>().FriendListCount);
             Assert.DoesNotContain("Upload friends", login);
+        }
+
+        [Fact]
+        public void HeldKeysBecomeThePlayersMovesAndAPressedDodgeTheNextInputsDodge()
+        {
+            // The input settings asset: WASD, space to dodge
+            InputDeviceSettings settings = ScriptableObject.CreateInstance<InputDeviceSettings>();
+            SetField(settings, "_desktopButtons", new DesktopButtons
+            {
+                MoveLeft = new Key(KeyCode.A), MoveRight = new Key(KeyCode.D), MoveUp = new Key(KeyCode.W), Dodge = new Key(KeyCode.Space),
+                Fire = new Key(KeyCode.Mouse0), SwitchWeapons = new Key(KeyCode.Q), Menu = new Key(KeyCode.Escape)
+            });
+            SetField(settings, "_controllerButtons", new ControllerMappings());
+            LoadScene("InputProject", contextObject =>
+            {
+                SetField(contextObject.AddComponent<ProjectInstaller>(), "_inputDeviceSettings", settings);
+                contextObject.AddComponent<ApplicationStateInstaller>();
+                contextObject.AddComponent<SignalInstaller>();
+                SetField(contextObject.AddComponent<EventSystemInstaller>(), "_eventSystem", contextObject.AddComponent<EventSystem>());
+                contextObject.AddComponent<ZalbenexServiceInstaller>();
+            }, true);
+            SceneContext gameplay = LoadScene("GameplayInput", contextObject =>
+            {
+                contextObject.AddComponent<GameplayUISignalInstaller>();
+                Fill(contextObject.AddComponent<InputDeviceInstaller>());
+            });
+            var device = gameplay.Container.Resolve<IInputDevice>();
+
+            // Left and up held, dodge pressed; a frame later all let go
+            KeyCode[] keys = { KeyCode.A, KeyCode.W, KeyCode.Space };
+            Array.ForEach(keys, Host.PressKey);
+            Host.RunFrame(0.02f);
+            PlayerInputState held = device.GetInput();
+            Array.ForEach(keys, Host.ReleaseKey);
+            Host.RunFrame(0.02f);
+            PlayerInputState released = device.GetInput();
+
+            Assert.True(held.MoveLeft && held.MoveUp && held.Dodge);
+            Assert.False(held.MoveRight);
+            Assert.False(released.MoveLeft || released.MoveUp || released.Dodge);
+            UnloadScene("GameplayInput");
         }
 
         [Fact]
