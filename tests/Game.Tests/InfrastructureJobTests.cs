@@ -12,6 +12,7 @@ using Source.Core.AssetBundleServices;
 using Source.Core.Caches;
 using SBM.DependencyInjection.Installers;
 using Source.Core.Connectivity;
+using Source.Core.GenericSignals;
 using Source.Core.Debugging;
 using Source.Core.Installers;
 using Source.Core.Overlays;
@@ -26,6 +27,7 @@ using Source.Core.WebServices.Data;
 using Source.Game.Cameras;
 using Source.Game.Data;
 using Source.Game.InputDevices;
+using Source.Game.Objects;
 using Source.Game.Objects.Pawns.Client;
 using Source.Game.UI;
 using Source.Game.UI.Signals;
@@ -250,6 +252,38 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void TheFrameRateAndScreenModeChosenInTheSettingsReachTheGameAndItsPhysics()
+        {
+            Directory.CreateDirectory(_folder);
+            File.WriteAllText(Path.Combine(_folder, "UserSettings.dat"), "{\"GameplaySettingsData\":{\"FPS\":60,\"FullScreenMode\":1}}");
+            MonoBehaviour options = null;
+            SceneContext context = LoadScene("Settings", contextObject =>
+            {
+                contextObject.AddComponent<ProjectInstaller>();
+                contextObject.AddComponent<ApplicationStateInstaller>();
+                contextObject.AddComponent<SignalInstaller>();
+                contextObject.AddComponent<ZalbenexServiceInstaller>();
+                options = Fill((MonoBehaviour)new GameObject("GameplaySettingsOptions").AddComponent(typeof(UserSettingsData).Assembly.GetType("Source.Game.UI.Menus.Settings.GameplaySettingsOptionsView")));
+            });
+            context.Container.Resolve<ClientPhysics>();
+
+            // 60 (DEFAULT) → 90; full screen window → maximized window
+            options.transform.Find("_fps/_nextButton").GetComponent<Button>().onClick.Invoke();
+            options.transform.Find("_fullScreen/_nextButton").GetComponent<Button>().onClick.Invoke();
+
+            Assert.Equal("90", options.transform.Find("_fps/_text").GetComponent<TextMeshProUGUI>().text);
+            Assert.Equal(90, Application.targetFrameRate);
+            Assert.Equal(90, ClientPhysics.FrameRate);
+            Assert.Equal(1f / 90f, ClientPhysics.TimePerFrame);
+            Assert.Equal(90, context.Container.Resolve<UserSettingsData>().GameplaySettingsData.FPS);
+            Assert.Equal(FullScreenMode.MaximizedWindow, Screen.fullScreenMode);
+            context.Container.Resolve<FrameRateChangedSignal>().Fire(60f);
+            UnloadScene("Settings");
+            Application.targetFrameRate = -1;
+            Screen.fullScreenMode = FullScreenMode.Windowed;
+        }
+
+        [Fact]
         public void ThePhotographerOfTheMenusRendersASubjectToAPngOfTheSettingsSize()
         {
             SceneContext context = LoadScene("PhotoStudio", contextObject =>
@@ -358,9 +392,9 @@ namespace Game.Tests
 
         /// <summary>
         /// Fills the behaviour's empty serialized fields of objects and components, as a scene would, with children
-        /// named after the fields.
+        /// named after the fields (and the game's behaviours among them likewise).
         /// </summary>
-        private static T Fill<T>(T behaviour) where T : MonoBehaviour
+        private static T Fill<T>(T behaviour, int depth = 0) where T : MonoBehaviour
         {
             for (Type type = behaviour.GetType(); type != typeof(MonoBehaviour); type = type.BaseType)
             {
@@ -372,6 +406,10 @@ namespace Game.Tests
                         var child = new GameObject(field.Name);
                         child.transform.SetParent(behaviour.transform, false);
                         field.SetValue(behaviour, component ? (object)(child.GetComponent(field.FieldType) ?? child.AddComponent(field.FieldType)) : child);
+                        if (field.GetValue(behaviour) is MonoBehaviour part && part.GetType().Assembly == typeof(SceneContext).Assembly && depth < 2)
+                        {
+                            Fill(part, depth + 1);
+                        }
                     }
                 }
             }
