@@ -15,11 +15,11 @@ namespace Boot
     /// Starts the game as Unity would: loads the Boot scene and runs frames. Its standard input stands in for
     /// Unity's input and display, one command a line:
     ///   frames N          run N frames
-    ///   click NAME        a pointer click on the active button or toggle on the GameObject named NAME
+    ///   click NAME        a pointer click on the active button or toggle on the GameObject named NAME (or PARENT/NAME)
     ///   type NAME TEXT    enter TEXT into the active input field NAME and end the edit
     ///   key KEY           hold the key (a KeyCode name) for one frame
     ///   screen            print what the loaded scenes show
-    ///   quit              stop (as does the end of the input)
+    ///   quit              stop (as does the end of the input); the player ends as Unity's does
     /// Options: --data DIR (the persistent data folder, where UserSettings.dat is read), --resources DIR (the
     /// folder Resources.Load reads, e.g. BuildSettings.json).
     /// </summary>
@@ -59,6 +59,7 @@ namespace Boot
                 }
             }
 
+            Host.Shutdown();
             return 0;
         }
 
@@ -114,7 +115,7 @@ namespace Boot
         private static void Click(string name)
         {
             Selectable target = Object.FindObjectsOfType<Selectable>()
-                .FirstOrDefault(s => s.gameObject.name == name && (s is Button || s is Toggle) && s.IsInteractable());
+                .FirstOrDefault(s => Named(s.transform, name) && (s is Button || s is Toggle) && s.IsInteractable());
             if (target == null)
             {
                 Console.Error.WriteLine($"No active button or toggle named {name}");
@@ -127,6 +128,20 @@ namespace Boot
             ExecuteEvents.Execute(target.gameObject, pointer, ExecuteEvents.pointerUpHandler);
             ExecuteEvents.Execute(target.gameObject, pointer, ExecuteEvents.pointerClickHandler);
             RunFrames(1);
+        }
+
+        /// <summary>
+        /// An object is named by its name, or by the end of its path (parent/child).
+        /// </summary>
+        private static bool Named(Transform node, string name)
+        {
+            string path = node.name;
+            for (Transform parent = node.parent; parent != null && path.Length < name.Length; parent = parent.parent)
+            {
+                path = parent.name + "/" + path;
+            }
+
+            return path == name;
         }
 
         private static void Type(string name, string text)

@@ -1,0 +1,293 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Newtonsoft.Json.Linq;
+using SBM.DependencyInjection.Containers;
+using SBM.DependencyInjection.Installers;
+using SBM.WebServices.Data;
+using Source.Core.Account;
+using Source.Core.Caches;
+using Source.Core.Connectivity;
+using Source.Core.Installers;
+using Source.Core.NeonService;
+using Source.Core.Overlays;
+using Source.Core.Settings;
+using Source.Core.StorageServices;
+using Source.Core.ThirdParty;
+using Source.Core.WebServices;
+using Source.Core.WebServices.Data;
+using Source.Core.WebServices.Payloads.Authentication;
+using Source.Core.WebServices.Responses.User;
+using Source.Core.ZalbenexClientService;
+using Source.Game.UI.CozyBar;
+using Source.Game.UI.Login;
+using Source.Game.Signals;
+using Source.Game.UI.Menus;
+using Source.Game.UI.Menus.Leaderboard;
+using Source.Game.UI.Menus.Settings;
+using Source.Game.UI.OtherMenus;
+using Source.Game.UI.Signals;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+using static Game.Tests.WebServiceTests;
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// The account jobs and the menu events on the home screen, through the services as the project's container joins
+    /// them, against a local backend.
+    /// </summary>
+    public class AccountJobTests : IDisposable
+    {
+        private const long Now = 1700000000;
+
+        private readonly string _folder = Path.Combine(Path.GetTempPath(), "AccountJobTests-" + Guid.NewGuid().ToString("N"));
+        private readonly string _previousDataPath = Host.PersistentDataPath;
+        private readonly Backend _backend = new Backend();
+        private readonly DiContainer _container = new DiContainer();
+
+        public AccountJobTests()
+        {
+            Host.PersistentDataPath = _folder;
+            Host.AddResource("BuildSettings", new TextAsset("{\"APISettings\":{\"APIURL\":\"" + _backend.URL + "\",\"GameVersion\":7}}"));
+
+            // The project context's installers and the menus' (as example/Boot installs them), the menus to open
+            // beside the system of other menus
+            Install<ProjectInstaller>();
+            Install<ApplicationStateInstaller>();
+            Install<NeonServiceInstaller>();
+            Install<ZalbenexServiceInstaller>();
+            Install<MessageBoxInstaller>();
+            var otherMenus = Prefab<OtherMenuInstaller>("OtherMenuInstaller");
+            Field<OtherMenuSystem>(otherMenus, "_otherMenuSystemPrefab").GetType().GetField("_menus", BindingFlags.Instance | BindingFlags.NonPublic)
+                .SetValue(Field<OtherMenuSystem>(otherMenus, "_otherMenuSystemPrefab"), new OtherMenu[] { Prefab<EnterAliasName>("EnterAliasName") });
+            otherMenus.InstallBindings(_container);
+            Install<MenuContextInstaller>();
+            Install<MenuEventInstaller>();
+            _container.BindSelf<MenuChangedSignal>();
+            _container.BindSelf<CozyBarPressedSignal>();
+            _container.ResolveNonLazy();
+            _container.Initialize();
+        }
+
+        private IClientAPIService API => _container.Resolve<IClientAPIService>();
+
+        private AccountService Accounts => _container.Resolve<AccountService>();
+
+        [Fact]
+        public void LoggingInWithTheEmailedCodeMakesTheMidatorLoginTheOneInUseAndRemembersIt()
+        {
+            StartAs("{\"user_id\":42,\"alias\":\"Ace\"}");
+            int changes = 0;
+            Accounts.MidatorLoginChanged += () => changes++;
+
+            Answer("{\"success\":true,\"data\":{\"user_found\":true}}");
+            AccountLoginResponse login = null;
+            Accounts.LogIn("ace@example.com", r => login = r);
+            RunFramesUntil(() => login != null);
+            Assert.Equal("/account/login", LastRequest().Path);
+            Assert.Equal("device-1", (string)LastBody()["data"]["device_id"]);
+            Assert.Equal("ace@example.com", (string)LastBody()["data"]["midator_id"]);
+            Assert.True(login.Data.UserFound);
+
+            Answer("{\"success\":true,\"data\":{\"midator_id\":\"ace@example.com\",\"midator_token\":\"mt-1\"}}");
+            AccountVerifyResponse verified = null;
+            Accounts.Verify("ace@example.com", "123456", true, r => verified = r);
+            RunFramesUntil(() => verified != null);
+            Assert.Equal("/account/verify", LastRequest().Path);
+            Assert.Equal("123456", (string)LastBody()["data"]["midator_code"]);
+            Assert.True((bool)LastBody()["data"]["remember_me"]);
+
+            Assert.True(Accounts.IsMidatorLoggedIn);
+            Assert.Equal("mt-1", Accounts.MidatorLogin.Token);
+            Assert.Equal("ace@example.com", Assert.Single(Accounts.RememberedMidatorProfiles).ID);
+            Assert.Equal(1, changes);
+            Assert.Contains("mt-1", File.ReadAllText(Directory.GetFiles(_folder, "UserSettings*", SearchOption.AllDirectories)[0]));
+        }
+
+        [Fact]
+        public void OnTheHomeScreenThePlatformsOtherAccountIsOfferedAndTakingItSwitchesAndReloadsTheGame()
+        {
+            StartAs("{\"user_id\":42,\"alias\":\"Ace\"}");
+            var reloads = new List<SceneLocation>();
+            _container.Resolve<ApplicationReloadSignal>().Register(reloads.Add);
+
+            Answer("{\"success\":true,\"data\":{\"account_status\":\"Success_Switch_Alias\",\"user_id\":77,\"alias\":\"Old\",\"level_id\":1}}");
+            AccountCheckPlatformResponse checkedPlatform = null;
+            Accounts.CheckPlatform("steam-7", "steam", r => checkedPlatform = r);
+            RunFramesUntil(() => checkedPlatform != null);
+            Assert.Equal("/account/check-platform", LastRequest().Path);
+
+            ShowHome();
+            var messageBox = (MessageBox)_container.Resolve<IMessageBox>();
+            Assert.True(messageBox.Visible);
+            Assert.Equal("Account Alert", Field<TextMeshProUGUI>(messageBox, "_titleText").text);
+            Assert.Contains("Old", Field<TextMeshProUGUI>(messageBox, "_descriptionText").text);
+
+            Answer("{\"success\":true,\"data\":{\"account_status\":\"Success_Switch_Alias\",\"user_id\":77}}");
+            Field<Button>(messageBox, "_okButton").onClick.Invoke();
+            RunFramesUntil(() => reloads.Count == 1);
+            Assert.Equal("/account/switch", LastRequest().Path);
+            Assert.Equal("steam-7", (string)LastBody()["data"]["platform_id"]);
+            Assert.Equal(SceneLocation.Boot, reloads[0]);
+
+            // Logging out of a MIDATOR login leaves the device's own account
+            Accounts.SetMidatorLogin(new ProfileSettingsData { ID = "ace@example.com", Token = "mt-1" });
+            Answer("{\"success\":true,\"data\":{\"logged_out\":true}}");
+            AccountLogoutResponse loggedOut = null;
+            Accounts.LogOut("ace@example.com", r => loggedOut = r);
+            RunFramesUntil(() => loggedOut != null);
+            Assert.Equal("/account/logout", LastRequest().Path);
+            Assert.False(Accounts.IsMidatorLoggedIn);
+        }
+
+        [Fact]
+        public void AProfileNeedingANewAliasOpensTheAliasPromptWhichSendsTheAliasAndClosesOnceAccepted()
+        {
+            StartAs("{\"user_id\":42,\"alias\":\"Guest4821\",\"need_new_alias\":true}");
+            var menus = _container.Resolve<OtherMenuSystem>();
+
+            ShowHome();
+            var prompt = Assert.IsType<EnterAliasName>(menus.OpenMenu);
+            _container.Inject(prompt); // as the prefab's context does
+
+            Field<TMP_InputField>(prompt, "_aliasInput").text = "  Nova ";
+            Answer("{\"success\":true,\"data\":{\"success\":true,\"alias\":\"Nova\"}}");
+            Field<PressedButton>(prompt, "_confirmButton").onClick.Invoke();
+            RunFramesUntil(() => menus.OpenMenu == null);
+
+            Request edit = _backend.Requests.Single(request => request.Path == "/user/edit/alias");
+            Assert.Equal("Nova", (string)JObject.Parse(edit.Body)["data"]["alias"]);
+            ProfileData profile = _container.Resolve<IPlayerCache>().UserData.Profile;
+            Assert.Equal("Nova", profile.Alias);
+            Assert.False(profile.NeedNewAlias);
+
+            // With the prompt closed the home screen's events go on: the leaderboard is asked for
+            RunFramesUntil(() => LastRequest().Path == "/leaderboard/current-season");
+        }
+
+        [Fact]
+        public void APendingDeepLinkToAPlayersProfileFindsThePlayerAndOpensTheProfileScreen()
+        {
+            StartAs("{\"user_id\":42,\"alias\":\"Ace\"}");
+            DeepLinkContext deepLink = _container.Resolve<DeepLinkContext>();
+            deepLink.HasPendingDeeplink = true;
+            deepLink.ScreenDeepLink = new ScreenDeepLink { ID = ScreenId.Profile, TransitionType = ScreenTransitionType.Push, Context = "Eve" };
+            object opened = null;
+            _container.Resolve<RequestActiveMenuSignal>().Register((transition, screen, animate, context) => opened = screen + ":" + context);
+
+            Answer("{\"success\":true,\"data\":{\"user\":{\"user_id\":51,\"alias\":\"Eve\"}}}");
+            ShowHome();
+            RunFramesUntil(() => opened != null);
+
+            Assert.Equal("/user/search", LastRequest().Path);
+            Assert.Equal("Eve", (string)LastBody()["data"]["alias"]);
+            Assert.Equal("Profile:51", opened);
+            Assert.Equal("Eve", _container.Resolve<RemoteCache>().GetCachedUser(51).Profile.Alias);
+            Assert.False(deepLink.HasPendingDeeplink);
+        }
+
+        [Fact]
+        public void AtTheStartOfANewSeasonTheHomeScreenFetchesTheLastSeasonsRewardsAndOpensTheSeasonResults()
+        {
+            StartAs("{\"user_id\":42,\"alias\":\"Ace\"}");
+            var opened = new List<ScreenId>();
+            _container.Resolve<RequestActiveMenuSignal>().Register((transition, screen, animate, context) => opened.Add(screen));
+
+            // One answer serves both requests: the current season, then the pending rewards
+            Answer(@"{""success"":true,""data"":{""season"":{""id"":4,""name"":""Summer"",""end_date"":" + (Now + 86400) + @"},""users"":[],""clans"":[],"
+                   + @"""rewards"":[{""id"":9,""payload"":""{\""type\"":\""season\"",\""season_id\"":3,\""season_name\"":\""Spring\"",\""valor\"":640}""}]}}");
+            ShowHome();
+            RunFramesUntil(() => opened.Count == 1);
+
+            Assert.Equal(new[] { "/leaderboard/current-season", "/user/rewards" }, _backend.Requests.Skip(2).Select(request => request.Path));
+            Assert.Equal(ScreenId.SeasonResults, opened[0]);
+            PendingRewardPayload lastSeason = _container.Resolve<ISeasonContext>().LastSeasonData;
+            Assert.Equal("Spring", lastSeason.SeasonName);
+            Assert.Equal(640, lastSeason.Valor);
+            Assert.False(_container.Resolve<ILeaderboardContext>().IsNewSeason);
+        }
+
+        /// <summary>
+        /// Signs in as the test user and loads the user's data from the backend, as the boot does.
+        /// </summary>
+        private void StartAs(string profile)
+        {
+            string userData = "{\"profile\":" + profile + ",\"weapons\":[],\"weapon_types\":[],\"friends\":[],\"friend_presence\":[],"
+                              + "\"clan_member_presence\":[],\"inbox\":[]}";
+            RemoteCache cache = _container.Resolve<RemoteCache>();
+            Answer("{\"success\":true,\"data\":{\"auth\":{\"user_id\":42,\"user_token\":\"tok-42\"},\"current_time\":" + Now + "}}");
+            bool authenticated = false;
+            API.Authenticate("device-1", null, null, r => authenticated = r.Success);
+            RunFramesUntil(() => authenticated);
+            Answer("{\"success\":true,\"data\":" + userData + "}");
+            bool initialized = false;
+            API.Initialize(r => initialized = r.Success);
+            RunFramesUntil(() => initialized);
+            Assert.NotNull(cache.GetCachedUser(42));
+        }
+
+        /// <summary>
+        /// The home screen is shown: MenuController tells so.
+        /// </summary>
+        private void ShowHome()
+        {
+            _container.Resolve<MenuChangedSignal>().Fire(new MenuChangeData { OldScreen = ScreenId.Armory, NewScreen = ScreenId.Home });
+        }
+
+        /// <summary>
+        /// A view as a prefab holds it: its serialized fields filled by example/Boot's placeholders.
+        /// </summary>
+        private static T Prefab<T>(string name, bool active = true) where T : Component
+        {
+            var gameObject = new GameObject(name);
+            gameObject.SetActive(false);
+            T view = gameObject.AddComponent<T>();
+            typeof(Boot.Program).Assembly.GetType("Boot.Placeholders").GetMethod("Fill").Invoke(null, new object[] { view, null });
+            gameObject.SetActive(active);
+            return view;
+        }
+
+        private void Install<T>() where T : MonoInstaller
+        {
+            Prefab<T>(typeof(T).Name).InstallBindings(_container);
+        }
+
+        private static T Field<T>(object target, string name)
+        {
+            return (T)target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);
+        }
+
+        private void Answer(string body)
+        {
+            _backend.Answer(200, body);
+        }
+
+        private Request LastRequest()
+        {
+            var requests = _backend.Requests;
+            return requests[requests.Count - 1];
+        }
+
+        private JObject LastBody()
+        {
+            return JObject.Parse(LastRequest().Body);
+        }
+
+        public void Dispose()
+        {
+            _container.Dispose();
+            _backend.Dispose();
+            Host.PersistentDataPath = _previousDataPath;
+            Host.AddResource("BuildSettings", null);
+            if (Directory.Exists(_folder))
+            {
+                Directory.Delete(_folder, true);
+            }
+        }
+    }
+}
