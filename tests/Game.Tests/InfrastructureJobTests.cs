@@ -8,32 +8,30 @@ using Newtonsoft.Json;
 using NorviRio.Core;
 using SBM.DependencyInjection;
 using SBM.DependencyInjection.Context;
+using SBM.DependencyInjection.Installers;
 using Source.Core.AssetBundleServices;
 using Source.Core.Caches;
-using SBM.DependencyInjection.Installers;
 using Source.Core.Connectivity;
-using Source.Core.GenericSignals;
 using Source.Core.Debugging;
+using Source.Core.GenericSignals;
 using Source.Core.Installers;
 using Source.Core.Overlays;
 using Source.Core.Platform;
 using Source.Core.ResourceServices;
 using Source.Core.Scenes;
 using Source.Core.ThirdParty;
-using Source.Core.WebServices;
-using Source.Core.ZalbenexClientService;
 using Source.Core.Util;
+using Source.Core.WebServices;
 using Source.Core.WebServices.Data;
-using Source.Game.Cameras;
+using Source.Core.ZalbenexClientService;
 using Source.Game.Data;
 using Source.Game.InputDevices;
 using Source.Game.Objects;
-using Source.Game.Objects.Pawns.Client;
 using Source.Game.UI;
-using Source.Game.UI.Signals;
 using Source.Game.UI.Menus.Settings;
-using Steamworks;
 using Source.Game.UI.PhotoStudio;
+using Source.Game.UI.Signals;
+using Steamworks;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -44,7 +42,9 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>
-    /// The app's infrastructure (photo studio, ...), each through the installers and services the program joins.
+    /// The app's infrastructure (lifecycle, debug menu, asset bundles and visual data, Steam and the platform, input
+    /// devices, graphics settings, photo studio, telemetry), each through the installers and services the program
+    /// joins, in scenes whose contexts hold those installers.
     /// </summary>
     [Collection("SBM scenes")]
     public class InfrastructureJobTests : IDisposable
