@@ -17,7 +17,6 @@ namespace Source.Game.InputDevices
         public override void InstallBindings(SBM.DependencyInjection.Containers.IContainer container)
         {
             PlayerInputState playerInputState = new PlayerInputState();
-            ControllerInstaller.InstallBindings(container);
             container.Bind<IInputService>().AsSingle<InputService>().NonLazy();
             container.Bind<InputDeviceSignals>().AsSingle<InputDeviceSignals>();
             
