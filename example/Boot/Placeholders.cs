@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
+using Newtonsoft.Json.Linq;
 using SBM.DependencyInjection;
 using SBM.DependencyInjection.Context;
 using SBM.Tickers;
@@ -108,6 +109,13 @@ namespace Boot
 
                 ScriptableObject asset = ScriptableObject.CreateInstance(type);
                 asset.name = name;
+                // A settings asset that the build ships as "<TypeName>.json" in the resources folder: its values
+                var values = Resources.Load<TextAsset>(type.Name);
+                if (values != null)
+                {
+                    Read(asset, JObject.Parse(values.text));
+                }
+
                 Fill(asset, null, null, depth + 1);
                 return asset;
             }
@@ -268,6 +276,63 @@ namespace Boot
             PropertyInfo categories = typeof(IDataService).GetProperties()
                 .FirstOrDefault(p => p.Name.StartsWith(kind, StringComparison.OrdinalIgnoreCase) && p.Name.Contains("Categ"));
             return categories?.GetValue(Data.Value) is ICollection list ? list.Count : 0;
+        }
+
+        /// <summary>
+        /// Sets the serialized fields a JSON object names (and "name", an asset's name), as Unity reads an asset: a
+        /// string for a field of another type names a resource file (a TextAsset, else JSON read into the field);
+        /// objects and arrays of them for asset fields are new assets read so.
+        /// </summary>
+        private static void Read(object target, JObject values)
+        {
+            foreach (JProperty property in values.Properties())
+            {
+                FieldInfo field = SerializedFields(target.GetType()).FirstOrDefault(f => f.Name == property.Name);
+                if (field == null && target is Object asset && property.Name.Equals("name", StringComparison.OrdinalIgnoreCase))
+                {
+                    asset.name = (string)property.Value;
+                }
+                else if (field != null)
+                {
+                    field.SetValue(target, Read(field.FieldType, property.Value));
+                }
+            }
+
+            (target as ISerializationCallbackReceiver)?.OnAfterDeserialize();
+        }
+
+        private static object Read(Type type, JToken value)
+        {
+            if (value.Type == JTokenType.String && type != typeof(string))
+            {
+                if (typeof(Object).IsAssignableFrom(type))
+                {
+                    return Resources.Load((string)value, type);
+                }
+
+                value = JToken.Parse(Resources.Load<TextAsset>((string)value).text);
+            }
+
+            Type element = type.IsArray ? type.GetElementType() : null;
+            if (element != null && typeof(ScriptableObject).IsAssignableFrom(element))
+            {
+                Array array = Array.CreateInstance(element, value.Count());
+                for (int i = 0; i < array.Length; i++)
+                {
+                    array.SetValue(Read(element, value[i]), i);
+                }
+
+                return array;
+            }
+
+            if (typeof(ScriptableObject).IsAssignableFrom(type))
+            {
+                ScriptableObject asset = ScriptableObject.CreateInstance(type);
+                Read(asset, (JObject)value);
+                return asset;
+            }
+
+            return value.ToObject(type);
         }
 
         private static Object MakeAsset(Type type, string name)

@@ -21,7 +21,8 @@ namespace Boot
     ///   screen            print what the loaded scenes show
     ///   quit              stop (as does the end of the input); the player ends as Unity's does
     /// Options: --data DIR (the persistent data folder, where UserSettings.dat is read), --resources DIR (the
-    /// folder Resources.Load reads, e.g. BuildSettings.json).
+    /// folder Resources.Load reads, e.g. BuildSettings.json; by default the program's own folder, which holds the build's
+    /// data, StreamingAssets and the settings assets' values).
     /// </summary>
     public static class Program
     {
@@ -29,6 +30,8 @@ namespace Boot
 
         public static int Main(string[] args)
         {
+            // The build's files (Data, StreamingAssets, settings assets' values) are next to the program
+            Host.ResourcesFolder = AppContext.BaseDirectory;
             for (int i = 0; i + 1 < args.Length; i += 2)
             {
                 switch (args[i])

@@ -74,8 +74,6 @@ namespace SBM.DependencyInjection.Factories
                 {
                     return null;
                 }
-
-                _poolSize++;
             }
             else if (_container != null && DiContainer.OwnerOf(value) == null)
             {
