@@ -67,7 +67,8 @@ namespace Boot
             {
                 "PlayView", "MenusNavButton:Home", "MenusNavButton:Armory", "MenusNavButton:Store", "MenusNavButton:Profile",
                 "MenusNavButton:Clan", "MenusNavButton:Settings", "MenusBackButton"
-            }
+            },
+            [Gameplay] = new[] { "HUDView", "JoinButtonView", "RoundStateBarView", "KillLogView" }
         };
 
         private static readonly Type[] GameTypes = typeof(SceneContext).Assembly.GetTypes();
