@@ -180,7 +180,7 @@ namespace Boot
                 gameObject.AddComponent<GameObjectContext>();
             }
 
-            if (game && prefab && PrefabViews.TryGetValue(type.Name, out string[] views))
+            if (game && PrefabViews.TryGetValue(type.Name, out string[] views))
             {
                 foreach (string view in views)
                 {
