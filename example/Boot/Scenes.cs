@@ -71,6 +71,11 @@ namespace Boot
             [Gameplay] = new[] { "HUDView", "JoinButtonView", "RoundStateBarView", "KillLogView" }
         };
 
+        /// <summary>
+        /// The views the project context's object holds (kept across scene loads, as the project context).
+        /// </summary>
+        private static readonly string[] ProjectViews = { "ApplicationService" };
+
         private static readonly Type[] GameTypes = typeof(SceneContext).Assembly.GetTypes();
 
         public static void Register()
@@ -88,6 +93,11 @@ namespace Boot
             {
                 SceneContext project = CreateContext("ProjectContext", ProjectInstallers);
                 typeof(SceneContext).GetField("_projectContext", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(project, true);
+                foreach (string view in ProjectViews.Where(v => Find(v) != null))
+                {
+                    Placeholders.MakeView(view, project.gameObject);
+                }
+
                 FillInstallers(project);
             }
 

@@ -74,6 +74,9 @@ namespace SBM.DependencyInjection.Factories
                 {
                     return null;
                 }
+
+                // The pool is at least its initial size (copies made before Initialize count towards it)
+                _poolSize = Math.Max(_poolSize, _objects.Count);
             }
             else if (_container != null && DiContainer.OwnerOf(value) == null)
             {
