@@ -25,7 +25,9 @@ using Source.Game.UI.CozyBar;
 using Source.Game.UI.Login;
 using Source.Game.Signals;
 using Source.Game.UI.Menus;
+using Source.Game.UI.Menus.BountyBoxOpen;
 using Source.Game.UI.Menus.Leaderboard;
+using Source.Game.UI.OmniMenu;
 using Source.Game.UI.Menus.Settings;
 using Source.Game.UI.OtherMenus;
 using Source.Game.UI.Signals;
@@ -66,6 +68,7 @@ namespace Game.Tests
             Field<OtherMenuSystem>(otherMenus, "_otherMenuSystemPrefab").GetType().GetField("_menus", BindingFlags.Instance | BindingFlags.NonPublic)
                 .SetValue(Field<OtherMenuSystem>(otherMenus, "_otherMenuSystemPrefab"), new OtherMenu[] { Prefab<EnterAliasName>("EnterAliasName") });
             otherMenus.InstallBindings(_container);
+            Install<MenuGameplayContextInstaller>();
             Install<MenuContextInstaller>();
             Install<MenuEventInstaller>();
             _container.BindSelf<MenuChangedSignal>();
@@ -212,13 +215,66 @@ namespace Game.Tests
             Assert.False(_container.Resolve<ILeaderboardContext>().IsNewSeason);
         }
 
+        [Fact]
+        public void AFailedGameRequestShowsTheMessageBoxAndAReloadToHomeClosesTheOpenMenu()
+        {
+            StartAs("{\"user_id\":42,\"alias\":\"Ace\"}");
+            var messageBox = (MessageBox)_container.Resolve<IMessageBox>();
+            _container.Resolve<RequestingGameFailedSignal>().Fire();
+            Assert.True(messageBox.Visible);
+            Assert.Equal("Failed to connect", Field<TextMeshProUGUI>(messageBox, "_titleText").text);
+            Assert.False(Field<Button>(messageBox, "_cancelButton").gameObject.activeSelf);
+            Field<Button>(messageBox, "_okButton").onClick.Invoke();
+            Assert.False(messageBox.Visible);
+
+            var menus = _container.Resolve<OtherMenuSystem>();
+            var closed = new List<Type>();
+            _container.Resolve<OtherMenuClosedSignal>().Register(closed.Add);
+            EnterAliasName prompt = menus.Open<EnterAliasName>();
+            Assert.Same(prompt, menus.OpenMenu);
+            _container.Resolve<ApplicationReloadSignal>().Fire(SceneLocation.Home);
+            Assert.Null(menus.OpenMenu);
+            Assert.Equal(new[] { typeof(EnterAliasName) }, closed);
+        }
+
+        [Fact]
+        public void ABountyIsDecryptedThenCollectedAndItsRewardSetsUpTheBountyBoxOpening()
+        {
+            Pack pack = _container.Resolve<IDataService>().Packs[0];
+            StartAs("{\"user_id\":42,\"alias\":\"Ace\"}", ",\"bounty_slots\":[{\"slot_id\":1,\"is_full\":true,\"pack_id\":" + pack.ID + "}],\"badges\":[]");
+            var bounties = _container.Resolve<IBountyCollectionViewModel>();
+
+            // What BountyCollection does when an available bounty is pressed, then the decrypted one
+            Answer("{\"success\":true,\"data\":[{\"path\":\"bounty_slots(1).is_unlocking\",\"amount\":true},{\"path\":\"bounty_slots(1).ready_by\",\"amount\":" + (Now - 1) + "}]}");
+            UnlockBountyResponse unlocked = null;
+            bounties.UnlockBounty(1, r => unlocked = r);
+            RunFramesUntil(() => unlocked != null);
+            Assert.Equal("/user/bounty/unlock", LastRequest().Path);
+            Assert.Equal(1, (int)LastBody()["data"]["slot_id"]);
+            Assert.True(bounties.GetBountySlot(1).IsDecrypting);
+            Assert.True(bounties.IsActionable);
+
+            Answer("{\"success\":true,\"data\":[{\"path\":\"bounty_slots(1).is_full\",\"amount\":false},{\"path\":\"badges(5).is_owned\",\"amount\":true}]}");
+            UnlockBountyResponse collected = null;
+            bounties.CollectBounty(1, r => collected = r);
+            RunFramesUntil(() => collected != null);
+            Assert.Equal("/user/bounty/collect", LastRequest().Path);
+            Assert.False(bounties.GetBountySlot(1).IsFull);
+
+            Assert.True(bounties.SetBountyOpenContext(pack.ID, collected.InventoryUpdates));
+            var opening = _container.Resolve<IBountyOpenContext>();
+            Assert.Equal(BountyRewardType.Badge, opening.RewardType);
+            Assert.Equal(5, opening.RewardID);
+            Assert.Equal(pack.Rarity, opening.BoxRarity);
+        }
+
         /// <summary>
         /// Signs in as the test user and loads the user's data from the backend, as the boot does.
         /// </summary>
-        private void StartAs(string profile)
+        private void StartAs(string profile, string lists = "")
         {
             string userData = "{\"profile\":" + profile + ",\"weapons\":[],\"weapon_types\":[],\"friends\":[],\"friend_presence\":[],"
-                              + "\"clan_member_presence\":[],\"inbox\":[]}";
+                              + "\"clan_member_presence\":[],\"inbox\":[]" + lists + "}";
             RemoteCache cache = _container.Resolve<RemoteCache>();
             Answer("{\"success\":true,\"data\":{\"auth\":{\"user_id\":42,\"user_token\":\"tok-42\"},\"current_time\":" + Now + "}}");
             bool authenticated = false;
