@@ -57,12 +57,17 @@ namespace Boot
         };
 
         /// <summary>
-        /// The views a scene holds besides those its installers' fields name.
+        /// The views a scene holds besides those its installers' fields name; "Type:Value" is a view whose enum field
+        /// is set to that value in the scene (a nav button's screen).
         /// </summary>
         private static readonly Dictionary<string, string[]> SceneViews = new Dictionary<string, string[]>
         {
             [Boot] = new[] { "BootView" },
-            [Menus] = new[] { "PlayView" }
+            [Menus] = new[]
+            {
+                "PlayView", "MenusNavButton:Home", "MenusNavButton:Armory", "MenusNavButton:Store", "MenusNavButton:Profile",
+                "MenusNavButton:Clan", "MenusNavButton:Settings", "MenusBackButton"
+            }
         };
 
         private static readonly Type[] GameTypes = typeof(SceneContext).Assembly.GetTypes();
@@ -88,11 +93,9 @@ namespace Boot
             SceneContext context = CreateContext("SceneContext", SceneInstallers[scene]);
             if (SceneViews.TryGetValue(scene, out string[] views))
             {
-                foreach (Type type in views.Select(Find).Where(t => t != null))
+                foreach (string entry in views.Where(v => Find(v.Split(':')[0]) != null))
                 {
-                    var view = new GameObject(type.Name);
-                    view.transform.SetParent(context.transform, false);
-                    Placeholders.Fill(view.AddComponent(type));
+                    Placeholders.MakeView(entry, context.gameObject);
                 }
             }
 
