@@ -8,6 +8,7 @@ using SBM.DependencyInjection.Containers;
 using SBM.DependencyInjection.Installers;
 using SBM.WebServices.Data;
 using Source.Core.Account;
+using Source.Core.Audio;
 using Source.Core.Caches;
 using Source.Core.Connectivity;
 using Source.Core.Installers;
@@ -21,6 +22,7 @@ using Source.Core.WebServices.Data;
 using Source.Core.WebServices.Payloads.Authentication;
 using Source.Core.WebServices.Responses.User;
 using Source.Core.ZalbenexClientService;
+using Source.Game.Home.Play;
 using Source.Game.UI.CozyBar;
 using Source.Game.UI.Login;
 using Source.Game.Signals;
@@ -55,12 +57,14 @@ namespace Game.Tests
         public AccountJobTests()
         {
             Host.PersistentDataPath = _folder;
-            Host.AddResource("BuildSettings", new TextAsset("{\"APISettings\":{\"APIURL\":\"" + _backend.URL + "\",\"GameVersion\":7}}"));
+            Host.AddResource("BuildSettings", new TextAsset("{\"APISettings\":{\"APIURL\":\"" + _backend.URL + "\",\"GameVersion\":7},"
+                + "\"FeatureSettings\":{\"QuickPlay\":true,\"CustomGames\":true}}"));
 
             // The project context's installers and the menus' (as example/Boot installs them), the menus to open
             // beside the system of other menus
             Install<ProjectInstaller>();
             Install<ApplicationStateInstaller>();
+            Install<AudioServiceInstaller>();
             Install<NeonServiceInstaller>();
             Install<ZalbenexServiceInstaller>();
             Install<MessageBoxInstaller>();
@@ -266,6 +270,34 @@ namespace Game.Tests
             Assert.Equal(BountyRewardType.Badge, opening.RewardType);
             Assert.Equal(5, opening.RewardID);
             Assert.Equal(pack.Rarity, opening.BoxRarity);
+        }
+
+        [Fact]
+        public void QuickPlayAndThePlayButtonAskTheBackendForAGameAndAFailedRequestGivesTheButtonsBack()
+        {
+            StartAs("{\"user_id\":42,\"alias\":\"Ace\",\"region\":\"EU\"}");
+            var play = Prefab<PlayView>("PlayView");
+            _container.Inject(play);
+            var quickPlay = Field<Button>(play, "_quickplayButton");
+            int failures = 0;
+            _container.Resolve<RequestingGameFailedSignal>().Register(() => failures++);
+
+            // Quick play asks for a server of the playlist; while asking, the join buttons are off
+            _backend.Answer(200, "{\"success\":false,\"error\":{\"code\":3,\"message\":\"No servers\"}}", TimeSpan.FromMilliseconds(300));
+            quickPlay.onClick.Invoke();
+            Assert.False(quickPlay.interactable);
+            RunFramesUntil(() => failures == 1);
+            Assert.Equal("/game/join", LastRequest().Path);
+            Assert.Equal(3, (int)LastBody()["data"]["playlist_id"]);
+            Assert.True(quickPlay.interactable);
+            Assert.True(((MessageBox)_container.Resolve<IMessageBox>()).Visible);
+
+            // Play (online) searches the matchmaker of the player's region
+            Field<Button>(play, "_playButton").onClick.Invoke();
+            RunFramesUntil(() => failures > 1);
+            Assert.Equal("/game/search", LastRequest().Path);
+            Assert.Equal("EU", (string)LastBody()["data"]["region"]);
+            Assert.True(quickPlay.interactable);
         }
 
         /// <summary>

@@ -103,6 +103,7 @@ namespace Source.Core.Installers
             TextAsset file = Resources.Load<TextAsset>(BuildSettingsResource);
             BuildSettings settings = file != null ? JsonConvert.DeserializeObject<BuildSettings>(file.text) : new BuildSettings();
             settings.FeatureSettings = settings.FeatureSettings ?? new FeatureSettings();
+            settings.ServerSettings = settings.ServerSettings ?? new RealTimeServerSettings();
             return settings;
         }
     }
