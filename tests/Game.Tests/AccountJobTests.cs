@@ -24,10 +24,12 @@ using Source.Core.WebServices.Responses.User;
 using Source.Core.ZalbenexClientService;
 using Source.Game.Home.Play;
 using Source.Game.UI.CozyBar;
+using Source.Game.UI.InviteFriends;
 using Source.Game.UI.Login;
 using Source.Game.Signals;
 using Source.Game.UI.Menus;
 using Source.Game.UI.Menus.BountyBoxOpen;
+using Source.Game.UI.Menus.CustomGames;
 using Source.Game.UI.Menus.Leaderboard;
 using Source.Game.UI.OmniMenu;
 using Source.Game.UI.Menus.Settings;
@@ -298,6 +300,48 @@ namespace Game.Tests
             Assert.Equal("/game/search", LastRequest().Path);
             Assert.Equal("EU", (string)LastBody()["data"]["region"]);
             Assert.True(quickPlay.interactable);
+        }
+
+        [Fact]
+        public void JoiningACustomGameByItsRoomCodeAsksTheBackendAndAnUnknownCodeFailsTheJoin()
+        {
+            StartAs("{\"user_id\":42,\"alias\":\"Ace\"}");
+            var join = Prefab<JoinCustomGameController>("JoinCustomGameController");
+            _container.Inject(join);
+            var joinButton = Field<Button>(join, "_joinGameButton");
+            int failedJoins = 0;
+            _container.Resolve<JoinCustomGameFailedSignal>().Register(() => failedJoins++);
+
+            Field<TMP_InputField>(join, "_codeEntry").text = "K7Q2Z";
+            _backend.Answer(404, "{\"success\":false,\"error\":{\"code\":7,\"message\":\"Room not found\"}}", TimeSpan.FromMilliseconds(300));
+            joinButton.onClick.Invoke();
+            Assert.False(joinButton.interactable);
+            RunFramesUntil(() => failedJoins == 1);
+
+            Assert.Equal("/game/join", LastRequest().Path);
+            Assert.Equal("K7Q2Z", (string)LastBody()["data"]["room_code"]);
+            Assert.True(joinButton.interactable);
+        }
+
+        [Fact]
+        public void OnceInTheRoomOfANewCustomGameTheFriendsChosenForItAreInvited()
+        {
+            StartAs("{\"user_id\":42,\"alias\":\"Ace\"}");
+            var invited = new List<int>();
+            _container.Resolve<FriendInvitedSignal>().Register(invited.Add);
+
+            // What CreateCustomGameController keeps of the invite list once the game is created
+            var customGame = _container.Resolve<CustomGameContext>();
+            customGame.FriendsToInvite = new[] { 51, 52 };
+
+            // The game server's client has joined the room
+            Answer("{\"success\":true}");
+            _container.Resolve<PostJoinRoomSignal>().Fire();
+            RunFramesUntil(() => customGame.Invited);
+
+            Assert.Equal("/friend/game/invite", LastRequest().Path);
+            Assert.Equal(new[] { 51, 52 }, LastBody()["data"]["friend_ids"].ToObject<int[]>());
+            Assert.Equal(new[] { 51, 52 }, invited);
         }
 
         /// <summary>
