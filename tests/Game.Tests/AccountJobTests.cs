@@ -14,6 +14,7 @@ using Source.Core.Connectivity;
 using Source.Core.Installers;
 using Source.Core.NeonService;
 using Source.Core.Overlays;
+using Source.Core.Util;
 using Source.Core.Settings;
 using Source.Core.StorageServices;
 using Source.Core.ThirdParty;
@@ -23,6 +24,8 @@ using Source.Core.WebServices.Payloads.Authentication;
 using Source.Core.WebServices.Responses.User;
 using Source.Core.ZalbenexClientService;
 using Source.Game.Home.Play;
+using Source.Game.UI;
+using Source.Game.UI.Chat;
 using Source.Game.UI.CozyBar;
 using Source.Game.UI.InviteFriends;
 using Source.Game.UI.Login;
@@ -77,6 +80,9 @@ namespace Game.Tests
             Install<MenuGameplayContextInstaller>();
             Install<MenuContextInstaller>();
             Install<MenuEventInstaller>();
+            Install<CustomColorInstaller>();
+            Install<EventSystemInstaller>();
+            Install<ChatMenuInstaller>();
             _container.BindSelf<MenuChangedSignal>();
             _container.BindSelf<CozyBarPressedSignal>();
             _container.ResolveNonLazy();
@@ -342,6 +348,33 @@ namespace Game.Tests
             Assert.Equal("/friend/game/invite", LastRequest().Path);
             Assert.Equal(new[] { 51, 52 }, LastBody()["data"]["friend_ids"].ToObject<int[]>());
             Assert.Equal(new[] { 51, 52 }, invited);
+        }
+
+        [Fact]
+        public void ChatShowsTheMessagesOfTheRoomAndSendsWhatThePlayerTypes()
+        {
+            StartAs("{\"user_id\":42,\"alias\":\"Ace\"}");
+            var chat = _container.Resolve<IChatMenuController>();
+            var view = (ChatMenuView)_container.Resolve<IChatMenuView>();
+            var sent = new List<string>();
+            _container.Resolve<SendChatMessageSignal>().Register(sent.Add);
+
+            // A message from Bo relayed by the game server
+            _container.Resolve<ChatMessageReceivedSignal>().Fire(null, "Bo", "gg", 43);
+            ChatEntry entry = Assert.Single(view.GetComponentsInChildren<ChatEntry>());
+            Assert.Equal("Bo: gg", Field<TextMeshProUGUI>(entry, "_chatText").text);
+            Assert.True(entry.Visible);
+
+            // The player opens the chat, types and ends the edit (Enter)
+            chat.Display(true);
+            Assert.True(view.Visible);
+            var input = Field<TMP_InputField>(view, "_inputField");
+            input.text = "hello";
+            input.DeactivateInputField();
+            Host.RunFrame(0.02f);
+
+            Assert.False(view.Visible);
+            Assert.Equal(new[] { "hello" }, sent);
         }
 
         /// <summary>
