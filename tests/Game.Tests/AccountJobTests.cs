@@ -6,7 +6,6 @@ using System.Reflection;
 using Newtonsoft.Json.Linq;
 using SBM.DependencyInjection.Containers;
 using SBM.DependencyInjection.Installers;
-using SBM.WebServices.Data;
 using Source.Core.Account;
 using Source.Core.Audio;
 using Source.Core.Caches;
@@ -15,9 +14,6 @@ using Source.Core.Installers;
 using Source.Core.NeonService;
 using Source.Core.Overlays;
 using Source.Core.Util;
-using Source.Core.Settings;
-using Source.Core.StorageServices;
-using Source.Core.ThirdParty;
 using Source.Core.WebServices;
 using Source.Core.WebServices.Data;
 using Source.Core.WebServices.Payloads.Authentication;
@@ -29,13 +25,12 @@ using Source.Game.UI.Chat;
 using Source.Game.UI.CozyBar;
 using Source.Game.UI.InviteFriends;
 using Source.Game.UI.Login;
-using Source.Game.Signals;
 using Source.Game.UI.Menus;
 using Source.Game.UI.Menus.BountyBoxOpen;
 using Source.Game.UI.Menus.CustomGames;
 using Source.Game.UI.Menus.Leaderboard;
-using Source.Game.UI.OmniMenu;
 using Source.Game.UI.Menus.Settings;
+using Source.Game.UI.OmniMenu;
 using Source.Game.UI.OtherMenus;
 using Source.Game.UI.Signals;
 using TMPro;
@@ -47,8 +42,8 @@ using static Game.Tests.WebServiceTests;
 namespace Game.Tests
 {
     /// <summary>
-    /// The account jobs and the menu events on the home screen, through the services as the project's container joins
-    /// them, against a local backend.
+    /// The account jobs, the menu events on the home screen, popups, chat, seasons, bounties and the ways into a game,
+    /// through the services and views as the project's installers join them, against a local backend.
     /// </summary>
     public class AccountJobTests : IDisposable
     {
@@ -65,8 +60,8 @@ namespace Game.Tests
             Host.AddResource("BuildSettings", new TextAsset("{\"APISettings\":{\"APIURL\":\"" + _backend.URL + "\",\"GameVersion\":7},"
                 + "\"FeatureSettings\":{\"QuickPlay\":true,\"CustomGames\":true}}"));
 
-            // The project context's installers and the menus' (as example/Boot installs them), the menus to open
-            // beside the system of other menus
+            // The project context's installers and the menus' scene's, as example/Boot installs them; the system of
+            // other menus holds the alias prompt
             Install<ProjectInstaller>();
             Install<ApplicationStateInstaller>();
             Install<AudioServiceInstaller>();
@@ -74,15 +69,18 @@ namespace Game.Tests
             Install<ZalbenexServiceInstaller>();
             Install<MessageBoxInstaller>();
             var otherMenus = Prefab<OtherMenuInstaller>("OtherMenuInstaller");
-            Field<OtherMenuSystem>(otherMenus, "_otherMenuSystemPrefab").GetType().GetField("_menus", BindingFlags.Instance | BindingFlags.NonPublic)
-                .SetValue(Field<OtherMenuSystem>(otherMenus, "_otherMenuSystemPrefab"), new OtherMenu[] { Prefab<EnterAliasName>("EnterAliasName") });
+            OtherMenuSystem otherMenuSystem = Field<OtherMenuSystem>(otherMenus, "_otherMenuSystemPrefab");
+            typeof(OtherMenuSystem).GetField("_menus", BindingFlags.Instance | BindingFlags.NonPublic)
+                .SetValue(otherMenuSystem, new OtherMenu[] { Prefab<EnterAliasName>("EnterAliasName") });
             otherMenus.InstallBindings(_container);
+            Install<CustomColorInstaller>();
+            Install<EventSystemInstaller>();
             Install<MenuGameplayContextInstaller>();
             Install<MenuContextInstaller>();
             Install<MenuEventInstaller>();
-            Install<CustomColorInstaller>();
-            Install<EventSystemInstaller>();
             Install<ChatMenuInstaller>();
+
+            // What MenusInstaller and CozyBarInstaller bind besides their views
             _container.BindSelf<MenuChangedSignal>();
             _container.BindSelf<CozyBarPressedSignal>();
             _container.ResolveNonLazy();
