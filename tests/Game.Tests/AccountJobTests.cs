@@ -328,6 +328,38 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void CreatingACustomGamePostsTheChosenModeMapSizeAndPrivacyAndARefusalGivesTheControlsBack()
+        {
+            StartAs("{\"user_id\":42,\"alias\":\"Ace\",\"region\":\"EU\"}");
+            var create = Prefab<CreateCustomGameController>("CreateCustomGameController");
+            _container.Inject(create);
+            GameMode mode = _container.Resolve<IDataService>().GameModes[1];
+            int failures = 0;
+            _container.Resolve<RequestingGameFailedSignal>().Register(() => failures++);
+
+            // The player steps to the second mode (Team Deathmatch), the second size (2 vs 2) and a private game
+            foreach (string list in new[] { "_gameModeView", "_playerCountView", "_gameTypeView" })
+            {
+                Field<Button>(Field<IteratingListView>(create, list), "_nextButton").onClick.Invoke();
+            }
+
+            var createButton = Field<Button>(create, "_createGameButton");
+            _backend.Answer(200, "{\"success\":false,\"error\":{\"code\":5,\"message\":\"No servers\"}}", TimeSpan.FromMilliseconds(300));
+            createButton.onClick.Invoke();
+            Assert.False(createButton.interactable);
+            RunFramesUntil(() => failures == 1);
+
+            Assert.Equal("/game/create", LastRequest().Path);
+            JToken game = LastBody()["data"];
+            Assert.Equal(mode.ID, (int)game["game_mode_id"]);
+            Assert.Equal(mode.ParsedMapIDs[0], (int)game["map_id"]);
+            Assert.Equal(4, (int)game["max_players"]);
+            Assert.True((bool)game["is_private"]);
+            Assert.Equal("EU", (string)game["region"]);
+            Assert.True(createButton.interactable);
+        }
+
+        [Fact]
         public void OnceInTheRoomOfANewCustomGameTheFriendsChosenForItAreInvited()
         {
             StartAs("{\"user_id\":42,\"alias\":\"Ace\"}");
