@@ -141,6 +141,7 @@ namespace Game.Tests
         {
             Map map = data.GetMap(1);
             WriteArena(map, scene);
+            WriteArena(data.GetMap(2), scene); // the next round's map, which other tests' arenas may hold
 
             var server = new GameServer(8, "127.0.0.1", 0, 1UL, new byte[32]);
             server.EntityTable.LoadTypes(Manifest(
