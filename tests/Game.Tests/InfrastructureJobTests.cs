@@ -5,26 +5,33 @@ using System.Linq;
 using System.Reflection;
 using System.Text.RegularExpressions;
 using Newtonsoft.Json;
+using NorviRio.Core;
 using SBM.DependencyInjection;
 using SBM.DependencyInjection.Context;
+using SBM.DependencyInjection.Installers;
 using Source.Core.AssetBundleServices;
 using Source.Core.Caches;
-using SBM.DependencyInjection.Installers;
 using Source.Core.Connectivity;
 using Source.Core.Debugging;
+using Source.Core.GenericSignals;
 using Source.Core.Installers;
 using Source.Core.Overlays;
 using Source.Core.Platform;
 using Source.Core.ResourceServices;
 using Source.Core.Scenes;
 using Source.Core.ThirdParty;
-using Source.Core.WebServices;
 using Source.Core.Util;
+using Source.Core.WebServices;
 using Source.Core.WebServices.Data;
+using Source.Core.ZalbenexClientService;
 using Source.Game.Data;
+using Source.Game.InputDevices;
+using Source.Game.Objects;
+using Source.Game.UI;
 using Source.Game.UI.Menus.Settings;
-using Steamworks;
 using Source.Game.UI.PhotoStudio;
+using Source.Game.UI.Signals;
+using Steamworks;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -35,7 +42,9 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>
-    /// The app's infrastructure (photo studio, ...), each through the installers and services the program joins.
+    /// The app's infrastructure (lifecycle, debug menu, asset bundles and visual data, Steam and the platform, input
+    /// devices, graphics settings, photo studio, telemetry), each through the installers and services the program
+    /// joins, in scenes whose contexts hold those installers.
     /// </summary>
     [Collection("SBM scenes")]
     public class InfrastructureJobTests : IDisposable
@@ -202,6 +211,79 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void HeldKeysBecomeThePlayersMovesAndAPressedDodgeTheNextInputsDodge()
+        {
+            // The input settings asset: WASD, space to dodge
+            InputDeviceSettings settings = ScriptableObject.CreateInstance<InputDeviceSettings>();
+            SetField(settings, "_desktopButtons", new DesktopButtons
+            {
+                MoveLeft = new Key(KeyCode.A), MoveRight = new Key(KeyCode.D), MoveUp = new Key(KeyCode.W), Dodge = new Key(KeyCode.Space),
+                Fire = new Key(KeyCode.Mouse0), SwitchWeapons = new Key(KeyCode.Q), Menu = new Key(KeyCode.Escape)
+            });
+            SetField(settings, "_controllerButtons", new ControllerMappings());
+            LoadScene("InputProject", contextObject =>
+            {
+                SetField(contextObject.AddComponent<ProjectInstaller>(), "_inputDeviceSettings", settings);
+                contextObject.AddComponent<ApplicationStateInstaller>();
+                contextObject.AddComponent<SignalInstaller>();
+                SetField(contextObject.AddComponent<EventSystemInstaller>(), "_eventSystem", contextObject.AddComponent<EventSystem>());
+                contextObject.AddComponent<ZalbenexServiceInstaller>();
+            }, true);
+            SceneContext gameplay = LoadScene("GameplayInput", contextObject =>
+            {
+                contextObject.AddComponent<GameplayUISignalInstaller>();
+                Fill(contextObject.AddComponent<InputDeviceInstaller>());
+            });
+            var device = gameplay.Container.Resolve<IInputDevice>();
+
+            // Left and up held, dodge pressed; a frame later all let go
+            KeyCode[] keys = { KeyCode.A, KeyCode.W, KeyCode.Space };
+            Array.ForEach(keys, Host.PressKey);
+            Host.RunFrame(0.02f);
+            PlayerInputState held = device.GetInput();
+            Array.ForEach(keys, Host.ReleaseKey);
+            Host.RunFrame(0.02f);
+            PlayerInputState released = device.GetInput();
+
+            Assert.True(held.MoveLeft && held.MoveUp && held.Dodge);
+            Assert.False(held.MoveRight);
+            Assert.False(released.MoveLeft || released.MoveUp || released.Dodge);
+            UnloadScene("GameplayInput");
+        }
+
+        [Fact]
+        public void TheFrameRateAndScreenModeChosenInTheSettingsReachTheGameAndItsPhysics()
+        {
+            Directory.CreateDirectory(_folder);
+            File.WriteAllText(Path.Combine(_folder, "UserSettings.dat"), "{\"GameplaySettingsData\":{\"FPS\":60,\"FullScreenMode\":1}}");
+            MonoBehaviour options = null;
+            SceneContext context = LoadScene("Settings", contextObject =>
+            {
+                contextObject.AddComponent<ProjectInstaller>();
+                contextObject.AddComponent<ApplicationStateInstaller>();
+                contextObject.AddComponent<SignalInstaller>();
+                contextObject.AddComponent<ZalbenexServiceInstaller>();
+                options = Fill((MonoBehaviour)new GameObject("GameplaySettingsOptions").AddComponent(typeof(UserSettingsData).Assembly.GetType("Source.Game.UI.Menus.Settings.GameplaySettingsOptionsView")));
+            });
+            context.Container.Resolve<ClientPhysics>();
+
+            // 60 (DEFAULT) → 90; full screen window → maximized window
+            options.transform.Find("_fps/_nextButton").GetComponent<Button>().onClick.Invoke();
+            options.transform.Find("_fullScreen/_nextButton").GetComponent<Button>().onClick.Invoke();
+
+            Assert.Equal("90", options.transform.Find("_fps/_text").GetComponent<TextMeshProUGUI>().text);
+            Assert.Equal(90, Application.targetFrameRate);
+            Assert.Equal(90, ClientPhysics.FrameRate);
+            Assert.Equal(1f / 90f, ClientPhysics.TimePerFrame);
+            Assert.Equal(90, context.Container.Resolve<UserSettingsData>().GameplaySettingsData.FPS);
+            Assert.Equal(FullScreenMode.MaximizedWindow, Screen.fullScreenMode);
+            context.Container.Resolve<FrameRateChangedSignal>().Fire(60f);
+            UnloadScene("Settings");
+            Application.targetFrameRate = -1;
+            Screen.fullScreenMode = FullScreenMode.Windowed;
+        }
+
+        [Fact]
         public void ThePhotographerOfTheMenusRendersASubjectToAPngOfTheSettingsSize()
         {
             SceneContext context = LoadScene("PhotoStudio", contextObject =>
@@ -310,9 +392,9 @@ namespace Game.Tests
 
         /// <summary>
         /// Fills the behaviour's empty serialized fields of objects and components, as a scene would, with children
-        /// named after the fields.
+        /// named after the fields (and the game's behaviours among them likewise).
         /// </summary>
-        private static T Fill<T>(T behaviour) where T : MonoBehaviour
+        private static T Fill<T>(T behaviour, int depth = 0) where T : MonoBehaviour
         {
             for (Type type = behaviour.GetType(); type != typeof(MonoBehaviour); type = type.BaseType)
             {
@@ -324,6 +406,10 @@ namespace Game.Tests
                         var child = new GameObject(field.Name);
                         child.transform.SetParent(behaviour.transform, false);
                         field.SetValue(behaviour, component ? (object)(child.GetComponent(field.FieldType) ?? child.AddComponent(field.FieldType)) : child);
+                        if (field.GetValue(behaviour) is MonoBehaviour part && part.GetType().Assembly == typeof(SceneContext).Assembly && depth < 2)
+                        {
+                            Fill(part, depth + 1);
+                        }
                     }
                 }
             }
