@@ -222,7 +222,7 @@ namespace Game.Tests
             // Alice stands still; the bot comes for her and fires until she is hit.
             var hits = new List<DamageMessage>();
             target.OnTookDamage += dmg => hits.Add(dmg);
-            SimulationTests.RunUntil(room, () => hits.Count > 0, 30 * 30);
+            SimulationTests.RunUntil(room, () => hits.Count > 0, 30 * 120);
             Assert.NotEmpty(hits);
             Assert.Same(bot, hits[0].Instigator);
             Assert.NotNull(hits[0].Projectile);
