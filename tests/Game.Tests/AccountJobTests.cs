@@ -6,27 +6,31 @@ using System.Reflection;
 using Newtonsoft.Json.Linq;
 using SBM.DependencyInjection.Containers;
 using SBM.DependencyInjection.Installers;
-using SBM.WebServices.Data;
 using Source.Core.Account;
+using Source.Core.Audio;
 using Source.Core.Caches;
 using Source.Core.Connectivity;
 using Source.Core.Installers;
 using Source.Core.NeonService;
 using Source.Core.Overlays;
-using Source.Core.Settings;
-using Source.Core.StorageServices;
-using Source.Core.ThirdParty;
+using Source.Core.Util;
 using Source.Core.WebServices;
 using Source.Core.WebServices.Data;
 using Source.Core.WebServices.Payloads.Authentication;
 using Source.Core.WebServices.Responses.User;
 using Source.Core.ZalbenexClientService;
+using Source.Game.Home.Play;
+using Source.Game.UI;
+using Source.Game.UI.Chat;
 using Source.Game.UI.CozyBar;
+using Source.Game.UI.InviteFriends;
 using Source.Game.UI.Login;
-using Source.Game.Signals;
 using Source.Game.UI.Menus;
+using Source.Game.UI.Menus.BountyBoxOpen;
+using Source.Game.UI.Menus.CustomGames;
 using Source.Game.UI.Menus.Leaderboard;
 using Source.Game.UI.Menus.Settings;
+using Source.Game.UI.OmniMenu;
 using Source.Game.UI.OtherMenus;
 using Source.Game.UI.Signals;
 using TMPro;
@@ -38,8 +42,8 @@ using static Game.Tests.WebServiceTests;
 namespace Game.Tests
 {
     /// <summary>
-    /// The account jobs and the menu events on the home screen, through the services as the project's container joins
-    /// them, against a local backend.
+    /// The account jobs, the menu events on the home screen, popups, chat, seasons, bounties and the ways into a game,
+    /// through the services and views as the project's installers join them, against a local backend.
     /// </summary>
     public class AccountJobTests : IDisposable
     {
@@ -53,21 +57,30 @@ namespace Game.Tests
         public AccountJobTests()
         {
             Host.PersistentDataPath = _folder;
-            Host.AddResource("BuildSettings", new TextAsset("{\"APISettings\":{\"APIURL\":\"" + _backend.URL + "\",\"GameVersion\":7}}"));
+            Host.AddResource("BuildSettings", new TextAsset("{\"APISettings\":{\"APIURL\":\"" + _backend.URL + "\",\"GameVersion\":7},"
+                + "\"FeatureSettings\":{\"QuickPlay\":true,\"CustomGames\":true}}"));
 
-            // The project context's installers and the menus' (as example/Boot installs them), the menus to open
-            // beside the system of other menus
+            // The project context's installers and the menus' scene's, as example/Boot installs them; the system of
+            // other menus holds the alias prompt
             Install<ProjectInstaller>();
             Install<ApplicationStateInstaller>();
+            Install<AudioServiceInstaller>();
             Install<NeonServiceInstaller>();
             Install<ZalbenexServiceInstaller>();
             Install<MessageBoxInstaller>();
             var otherMenus = Prefab<OtherMenuInstaller>("OtherMenuInstaller");
-            Field<OtherMenuSystem>(otherMenus, "_otherMenuSystemPrefab").GetType().GetField("_menus", BindingFlags.Instance | BindingFlags.NonPublic)
-                .SetValue(Field<OtherMenuSystem>(otherMenus, "_otherMenuSystemPrefab"), new OtherMenu[] { Prefab<EnterAliasName>("EnterAliasName") });
+            OtherMenuSystem otherMenuSystem = Field<OtherMenuSystem>(otherMenus, "_otherMenuSystemPrefab");
+            typeof(OtherMenuSystem).GetField("_menus", BindingFlags.Instance | BindingFlags.NonPublic)
+                .SetValue(otherMenuSystem, new OtherMenu[] { Prefab<EnterAliasName>("EnterAliasName") });
             otherMenus.InstallBindings(_container);
+            Install<CustomColorInstaller>();
+            Install<EventSystemInstaller>();
+            Install<MenuGameplayContextInstaller>();
             Install<MenuContextInstaller>();
             Install<MenuEventInstaller>();
+            Install<ChatMenuInstaller>();
+
+            // What MenusInstaller and CozyBarInstaller bind besides their views
             _container.BindSelf<MenuChangedSignal>();
             _container.BindSelf<CozyBarPressedSignal>();
             _container.ResolveNonLazy();
@@ -212,13 +225,195 @@ namespace Game.Tests
             Assert.False(_container.Resolve<ILeaderboardContext>().IsNewSeason);
         }
 
+        [Fact]
+        public void AFailedGameRequestShowsTheMessageBoxAndAReloadToHomeClosesTheOpenMenu()
+        {
+            StartAs("{\"user_id\":42,\"alias\":\"Ace\"}");
+            var messageBox = (MessageBox)_container.Resolve<IMessageBox>();
+            _container.Resolve<RequestingGameFailedSignal>().Fire();
+            Assert.True(messageBox.Visible);
+            Assert.Equal("Failed to connect", Field<TextMeshProUGUI>(messageBox, "_titleText").text);
+            Assert.False(Field<Button>(messageBox, "_cancelButton").gameObject.activeSelf);
+            Field<Button>(messageBox, "_okButton").onClick.Invoke();
+            Assert.False(messageBox.Visible);
+
+            var menus = _container.Resolve<OtherMenuSystem>();
+            var closed = new List<Type>();
+            _container.Resolve<OtherMenuClosedSignal>().Register(closed.Add);
+            EnterAliasName prompt = menus.Open<EnterAliasName>();
+            Assert.Same(prompt, menus.OpenMenu);
+            _container.Resolve<ApplicationReloadSignal>().Fire(SceneLocation.Home);
+            Assert.Null(menus.OpenMenu);
+            Assert.Equal(new[] { typeof(EnterAliasName) }, closed);
+        }
+
+        [Fact]
+        public void ABountyIsDecryptedThenCollectedAndItsRewardSetsUpTheBountyBoxOpening()
+        {
+            Pack pack = _container.Resolve<IDataService>().Packs[0];
+            StartAs("{\"user_id\":42,\"alias\":\"Ace\"}", ",\"bounty_slots\":[{\"slot_id\":1,\"is_full\":true,\"pack_id\":" + pack.ID + "}],\"badges\":[]");
+            var bounties = _container.Resolve<IBountyCollectionViewModel>();
+
+            // What BountyCollection does when an available bounty is pressed, then the decrypted one
+            Answer("{\"success\":true,\"data\":[{\"path\":\"bounty_slots(1).is_unlocking\",\"amount\":true},{\"path\":\"bounty_slots(1).ready_by\",\"amount\":" + (Now - 1) + "}]}");
+            UnlockBountyResponse unlocked = null;
+            bounties.UnlockBounty(1, r => unlocked = r);
+            RunFramesUntil(() => unlocked != null);
+            Assert.Equal("/user/bounty/unlock", LastRequest().Path);
+            Assert.Equal(1, (int)LastBody()["data"]["slot_id"]);
+            Assert.True(bounties.GetBountySlot(1).IsDecrypting);
+            Assert.True(bounties.IsActionable);
+
+            Answer("{\"success\":true,\"data\":[{\"path\":\"bounty_slots(1).is_full\",\"amount\":false},{\"path\":\"badges(5).is_owned\",\"amount\":true}]}");
+            UnlockBountyResponse collected = null;
+            bounties.CollectBounty(1, r => collected = r);
+            RunFramesUntil(() => collected != null);
+            Assert.Equal("/user/bounty/collect", LastRequest().Path);
+            Assert.False(bounties.GetBountySlot(1).IsFull);
+
+            Assert.True(bounties.SetBountyOpenContext(pack.ID, collected.InventoryUpdates));
+            var opening = _container.Resolve<IBountyOpenContext>();
+            Assert.Equal(BountyRewardType.Badge, opening.RewardType);
+            Assert.Equal(5, opening.RewardID);
+            Assert.Equal(pack.Rarity, opening.BoxRarity);
+        }
+
+        [Fact]
+        public void QuickPlayAndThePlayButtonAskTheBackendForAGameAndAFailedRequestGivesTheButtonsBack()
+        {
+            StartAs("{\"user_id\":42,\"alias\":\"Ace\",\"region\":\"EU\"}");
+            var play = Prefab<PlayView>("PlayView");
+            _container.Inject(play);
+            var quickPlay = Field<Button>(play, "_quickplayButton");
+            int failures = 0;
+            _container.Resolve<RequestingGameFailedSignal>().Register(() => failures++);
+
+            // Quick play asks for a server of the playlist; while asking, the join buttons are off
+            _backend.Answer(200, "{\"success\":false,\"error\":{\"code\":3,\"message\":\"No servers\"}}", TimeSpan.FromMilliseconds(300));
+            quickPlay.onClick.Invoke();
+            Assert.False(quickPlay.interactable);
+            RunFramesUntil(() => failures == 1);
+            Assert.Equal("/game/join", LastRequest().Path);
+            Assert.Equal(3, (int)LastBody()["data"]["playlist_id"]);
+            Assert.True(quickPlay.interactable);
+            Assert.True(((MessageBox)_container.Resolve<IMessageBox>()).Visible);
+
+            // Play (online) searches the matchmaker of the player's region
+            Field<Button>(play, "_playButton").onClick.Invoke();
+            RunFramesUntil(() => failures > 1);
+            Assert.Equal("/game/search", LastRequest().Path);
+            Assert.Equal("EU", (string)LastBody()["data"]["region"]);
+            Assert.True(quickPlay.interactable);
+        }
+
+        [Fact]
+        public void JoiningACustomGameByItsRoomCodeAsksTheBackendAndAnUnknownCodeFailsTheJoin()
+        {
+            StartAs("{\"user_id\":42,\"alias\":\"Ace\"}");
+            var join = Prefab<JoinCustomGameController>("JoinCustomGameController");
+            _container.Inject(join);
+            var joinButton = Field<Button>(join, "_joinGameButton");
+            int failedJoins = 0;
+            _container.Resolve<JoinCustomGameFailedSignal>().Register(() => failedJoins++);
+
+            Field<TMP_InputField>(join, "_codeEntry").text = "K7Q2Z";
+            _backend.Answer(404, "{\"success\":false,\"error\":{\"code\":7,\"message\":\"Room not found\"}}", TimeSpan.FromMilliseconds(300));
+            joinButton.onClick.Invoke();
+            Assert.False(joinButton.interactable);
+            RunFramesUntil(() => failedJoins == 1);
+
+            Assert.Equal("/game/join", LastRequest().Path);
+            Assert.Equal("K7Q2Z", (string)LastBody()["data"]["room_code"]);
+            Assert.True(joinButton.interactable);
+        }
+
+        [Fact]
+        public void CreatingACustomGamePostsTheChosenModeMapSizeAndPrivacyAndARefusalGivesTheControlsBack()
+        {
+            StartAs("{\"user_id\":42,\"alias\":\"Ace\",\"region\":\"EU\"}");
+            var create = Prefab<CreateCustomGameController>("CreateCustomGameController");
+            _container.Inject(create);
+            GameMode mode = _container.Resolve<IDataService>().GameModes[1];
+            int failures = 0;
+            _container.Resolve<RequestingGameFailedSignal>().Register(() => failures++);
+
+            // The player steps to the second mode (Team Deathmatch), the second size (2 vs 2) and a private game
+            foreach (string list in new[] { "_gameModeView", "_playerCountView", "_gameTypeView" })
+            {
+                Field<Button>(Field<IteratingListView>(create, list), "_nextButton").onClick.Invoke();
+            }
+
+            var createButton = Field<Button>(create, "_createGameButton");
+            _backend.Answer(200, "{\"success\":false,\"error\":{\"code\":5,\"message\":\"No servers\"}}", TimeSpan.FromMilliseconds(300));
+            createButton.onClick.Invoke();
+            Assert.False(createButton.interactable);
+            RunFramesUntil(() => failures == 1);
+
+            Assert.Equal("/game/create", LastRequest().Path);
+            JToken game = LastBody()["data"];
+            Assert.Equal(mode.ID, (int)game["game_mode_id"]);
+            Assert.Equal(mode.ParsedMapIDs[0], (int)game["map_id"]);
+            Assert.Equal(4, (int)game["max_players"]);
+            Assert.True((bool)game["is_private"]);
+            Assert.Equal("EU", (string)game["region"]);
+            Assert.True(createButton.interactable);
+        }
+
+        [Fact]
+        public void OnceInTheRoomOfANewCustomGameTheFriendsChosenForItAreInvited()
+        {
+            StartAs("{\"user_id\":42,\"alias\":\"Ace\"}");
+            var invited = new List<int>();
+            _container.Resolve<FriendInvitedSignal>().Register(invited.Add);
+
+            // What CreateCustomGameController keeps of the invite list once the game is created
+            var customGame = _container.Resolve<CustomGameContext>();
+            customGame.FriendsToInvite = new[] { 51, 52 };
+
+            // The game server's client has joined the room
+            Answer("{\"success\":true}");
+            _container.Resolve<PostJoinRoomSignal>().Fire();
+            RunFramesUntil(() => customGame.Invited);
+
+            Assert.Equal("/friend/game/invite", LastRequest().Path);
+            Assert.Equal(new[] { 51, 52 }, LastBody()["data"]["friend_ids"].ToObject<int[]>());
+            Assert.Equal(new[] { 51, 52 }, invited);
+        }
+
+        [Fact]
+        public void ChatShowsTheMessagesOfTheRoomAndSendsWhatThePlayerTypes()
+        {
+            StartAs("{\"user_id\":42,\"alias\":\"Ace\"}");
+            var chat = _container.Resolve<IChatMenuController>();
+            var view = (ChatMenuView)_container.Resolve<IChatMenuView>();
+            var sent = new List<string>();
+            _container.Resolve<SendChatMessageSignal>().Register(sent.Add);
+
+            // A message from Bo relayed by the game server
+            _container.Resolve<ChatMessageReceivedSignal>().Fire(null, "Bo", "gg", 43);
+            ChatEntry entry = Assert.Single(view.GetComponentsInChildren<ChatEntry>());
+            Assert.Equal("Bo: gg", Field<TextMeshProUGUI>(entry, "_chatText").text);
+            Assert.True(entry.Visible);
+
+            // The player opens the chat, types and ends the edit (Enter)
+            chat.Display(true);
+            Assert.True(view.Visible);
+            var input = Field<TMP_InputField>(view, "_inputField");
+            input.text = "hello";
+            input.DeactivateInputField();
+            Host.RunFrame(0.02f);
+
+            Assert.False(view.Visible);
+            Assert.Equal(new[] { "hello" }, sent);
+        }
+
         /// <summary>
         /// Signs in as the test user and loads the user's data from the backend, as the boot does.
         /// </summary>
-        private void StartAs(string profile)
+        private void StartAs(string profile, string lists = "")
         {
             string userData = "{\"profile\":" + profile + ",\"weapons\":[],\"weapon_types\":[],\"friends\":[],\"friend_presence\":[],"
-                              + "\"clan_member_presence\":[],\"inbox\":[]}";
+                              + "\"clan_member_presence\":[],\"inbox\":[]" + lists + "}";
             RemoteCache cache = _container.Resolve<RemoteCache>();
             Answer("{\"success\":true,\"data\":{\"auth\":{\"user_id\":42,\"user_token\":\"tok-42\"},\"current_time\":" + Now + "}}");
             bool authenticated = false;
