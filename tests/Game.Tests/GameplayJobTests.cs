@@ -37,5 +37,52 @@ namespace Game.Tests
             Assert.Contains("HUDView: HUDView", screens[2]);
             Assert.Matches("clockText: text \"[0-9]+:[0-9]{2}\"", screens[2]);
         }
+
+        // Job 56: the round state bar and the scoreboard header count down to the round's start, then the round's time
+        [Fact]
+        public void RoundStateBarCountsDownToTheRoundThenItsTime()
+        {
+            string[] screens = Joined("screen", "click LoadoutSlotView/slotButton", "frames 900", "screen");
+            Assert.Matches("clockText: text \"0:(0[0-9]|10)\"", screens[1]);
+            Assert.Contains("timer: text \"STARTING\"", screens[1]);
+            Assert.Contains("statusText: text \"YOU'RE TIED\"", screens[2]);
+            string clock = System.Text.RegularExpressions.Regex.Match(screens[2], "clockText: text \"([0-9]+:[0-9]{2})\"").Groups[1].Value;
+            Assert.StartsWith("7:", clock);
+            Assert.Contains($"timer: text \"{clock}\"", screens[2]);
+        }
+
+        // Job 62: the loadout choice shows the player's loadouts' weapons, and a slot picks the loadout to spawn with
+        [Fact]
+        public void LoadoutChoiceShowsTheLoadoutsAndPicksOne()
+        {
+            string[] screens = Joined("screen", "click LoadoutSlotView/slotButton", "frames 120", "quit");
+            Assert.Equal(3, screens[1].Split("LoadoutSlotView: LoadoutSlotView").Length - 1);
+            Assert.Contains("weaponFamilyName: text \"Blaster\"", screens[1]);
+            Assert.Contains("weaponFamilyName: text \"Grenade Launcher\"", screens[1]);
+            Assert.Contains("Requesting loadout: 0", screens[^1]);
+        }
+
+        // Jobs 61 and 65: the in-game menu's scoreboard button opens the menu (back and quit), the scoreboard's
+        // header names the mode and the map of the playlist
+        [Fact]
+        public void InGameMenuOpensOnTheScoreboard()
+        {
+            string[] screens = Joined("screen", "click scoreboardButton", "frames 60", "screen");
+            Assert.Contains("scoreboardButton: button", screens[1]);
+            Assert.DoesNotContain("gameBackButton: button", screens[1]);
+            Assert.Contains("gameBackButton: button", screens[2]);
+            Assert.Contains("gameMode: text \"FREE FOR ALL\"", screens[2]);
+            Assert.Contains("map: text \"Foundry\"", screens[2]);
+        }
+
+        /// <summary>
+        /// The screens (and what the program printed before the first, at 0) after joining the match and the
+        /// commands.
+        /// </summary>
+        private static string[] Joined(params string[] commands)
+        {
+            return BootProgram.Run(Offline, null, false, ToTheMatch
+                .Concat(new[] { "click JoinButtonView/pressedButton", "frames 60" }).Concat(commands).ToArray()).Output.Split("--- screen");
+        }
     }
 }
