@@ -59,13 +59,20 @@ namespace Boot
 
             foreach (FieldInfo field in SerializedFields(target.GetType()))
             {
-                if (IsBlank(field.GetValue(target)))
+                object current = field.GetValue(target);
+                if (IsBlank(current))
                 {
                     object value = Make(field.FieldType, field.Name.TrimStart('_'), owner, scope, depth, IsPrefabField(field));
                     if (value != null)
                     {
                         field.SetValue(target, value);
                     }
+                }
+                else if (field.FieldType.IsValueType && field.FieldType.Assembly == Game && field.FieldType.IsSerializable && !field.FieldType.IsEnum)
+                {
+                    // A serializable struct is filled as a class is (its lists start empty): the boxed copy, set back
+                    Fill(current, owner, scope, depth + 1);
+                    field.SetValue(target, current);
                 }
             }
 
@@ -362,6 +369,7 @@ namespace Boot
         private static readonly Dictionary<string, string[]> PrefabViews = new Dictionary<string, string[]>
         {
             ["settingsPanelPrefab"] = new[] { "SettingsScrollView", "AudioSettingsView", "GameplaySettingsOptionsView", "SettingsControlsView" },
+            ["settingsViewPrefab"] = new[] { "SettingsScrollView", "AudioSettingsView", "GameplaySettingsOptionsView", "SettingsControlsView" },
             ["OmniMenu"] = new[] { "OmniTray", "OmniNavButton:GuidedPlay", "OmniNavButton:Inbox", "OmniNavButton:Friends" },
             ["LoadoutCollection"] = new[] { "LoadoutSlotView", "LoadoutSlotView", "LoadoutSlotView" }
         };

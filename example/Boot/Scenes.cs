@@ -51,7 +51,7 @@ namespace Boot
                 "DamageNumberInstaller", "TextPopupFactoryInstaller", "GlobalNotificationInstaller",
                 "AwardManagerInstaller", "CountdownTimerInstaller", "BountyIndicatorInstaller", "XPCoinInstaller",
                 "EdgeIndicatorInstaller", "PlayerCardInstaller", "InGameMenuInstaller", "InGameRespawnInstaller",
-                "ReconnectInstaller", "GameplayAtlasInstaller", "GamePhotographerInstaller"
+                "ReconnectInstaller", "GameplayAtlasInstaller", "GamePhotographerInstaller", "ChatMenuInstaller"
             },
             [Transition] = new string[0]
         };
