@@ -28,8 +28,8 @@ namespace Boot
     /// - a list of views: those of that kind the object holds, else (category views) one view for each category
     ///   of that kind in the game's data;
     /// - a settings asset or serializable class: a default instance (made without a constructor if it has none
-    ///   without arguments, as Unity does); another asset: a blank one if it can be made; a string: empty; other
-    ///   lists: empty.
+    ///   without arguments, as Unity does); a serializable struct: its fields filled so; another asset: a blank one
+    ///   if it can be made; a string: empty; other lists: empty.
     /// A field of one of the game's types takes the object of that type that the scope already holds (an
     /// installer naming its scene's views). Filled objects get OnAfterDeserialize, as Unity calls it.
     /// </summary>
