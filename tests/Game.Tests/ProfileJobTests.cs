@@ -1,0 +1,58 @@
+using System.Linq;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// The profile's medals and badges screens (jobs 31, 32), driven from the start: example/Boot, offline, the guest
+    /// login with the last player's data, then clicks as a player's.
+    /// </summary>
+    public class ProfileJobTests
+    {
+        private const string Features = "{\"FeatureSettings\":{\"PlayButton\":true,\"HomeNavigation\":true,\"Armory\":true," +
+            "\"Store\":true,\"Profile\":true,\"Clan\":true,\"Settings\":true,\"OmniMenu\":true,\"CurrencyView\":true,\"HomeValor\":true}}";
+
+        /// <summary>
+        /// A player wearing the Veteran badge (2), owning badges 1 and 2, with First Blood (1) x3 and Longshot (3) x1.
+        /// </summary>
+        private const string Player = "{\"OfflineMode\":true,\"LastLoggedUserData\":{\"profile\":{\"user_id\":7,\"level_id\":2,\"badge_id\":2," +
+            "\"avatar_id\":1,\"perk_id\":1},\"loadouts\":[{\"id\":0,\"primary_id\":1,\"secondary_id\":21}],\"weapons\":[{\"id\":1,\"amount\":1}]," +
+            "\"medals\":[{\"id\":1,\"amount\":3},{\"id\":3,\"amount\":1}],\"badges\":[{\"id\":1,\"is_owned\":true},{\"id\":2,\"is_owned\":true}]}}";
+
+        [Fact]
+        public void TheMedalsScreenShowsThePlayersMedalCountsPerCategoryAndTheChosenMedal()
+        {
+            string screen = Run("click medalsButton", "frames 60", "click medalCategoryViews1/entryListTransform/medalEntryPrefab(Clone)/button",
+                "frames 5", "screen").Output;
+
+            Assert.Contains("nameText: text \"Kills\"\n    button: button\n    unlockCountText: text \"x3\"\n    button: button\n    unlockCountText: text \"\"", screen);
+            Assert.Contains("nameText: text \"Style\"\n    button: button\n    unlockCountText: text \"x1\"\n    button: button\n    unlockCountText: text \"\"", screen);
+            Assert.Contains("selectedMedalTitleText: text \"Longshot\"", screen);
+            Assert.Contains("selectedMedalCountText: text \"x1\"", screen);
+            Assert.Contains("medalCompletionText: text \"2 / 4\"", screen);
+        }
+
+        [Fact]
+        public void TheBadgesScreenOpensOnTheEquippedBadgeAndAnUnearnedOneIsAMysteryNotEquipped()
+        {
+            (string output, string saved) = Run("click editBadgeButton", "frames 60", "screen",
+                "click badgeCategoryViews1/entryListTransform/badgeEntryPrefab(Clone)/button", "frames 5", "screen");
+            string[] screens = output.Split("--- screen");
+
+            Assert.Contains("selectedBadgeTitleText: text \"Veteran\"\n  selectedBadgeRarityText: text \"Played 100 matches.\"", screens[1]);
+            Assert.Contains("badgeCompletionText: text \"2 / 3\"", screens[1]);
+            Assert.Contains("selectedBadgeTitleText: text \"MYSTERY BADGE\"", screens[2]);
+            Assert.Contains("\"badge_id\":2,", saved);
+        }
+
+        /// <summary>
+        /// Runs the game with the player to the profile screen (offline, the guest login) on the commands; returns
+        /// what it printed and the settings file it left.
+        /// </summary>
+        private static (string Output, string Settings) Run(params string[] commands)
+        {
+            string[] start = { "frames 60", "click guestLoginButton", "frames 300", "click MenusNavButton:Profile", "frames 60" };
+            return BootProgram.Run(Player, Features, false, start.Concat(commands).Append("quit").ToArray());
+        }
+    }
+}
