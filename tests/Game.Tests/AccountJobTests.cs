@@ -45,18 +45,11 @@ namespace Game.Tests
     /// The account jobs, the menu events on the home screen, popups, chat, seasons, bounties and the ways into a game,
     /// through the services and views as the project's installers join them, against a local backend.
     /// </summary>
-    public class AccountJobTests : IDisposable
+    public class AccountJobTests : LocalBackendTests
     {
-        private const long Now = 1700000000;
-
-        private readonly string _folder = Path.Combine(Path.GetTempPath(), "AccountJobTests-" + Guid.NewGuid().ToString("N"));
-        private readonly string _previousDataPath = Host.PersistentDataPath;
-        private readonly Backend _backend = new Backend();
-        private readonly DiContainer _container = new DiContainer();
 
         public AccountJobTests()
         {
-            Host.PersistentDataPath = _folder;
             Host.AddResource("BuildSettings", new TextAsset("{\"APISettings\":{\"APIURL\":\"" + _backend.URL + "\",\"GameVersion\":7},"
                 + "\"FeatureSettings\":{\"QuickPlay\":true,\"CustomGames\":true}}"));
 
@@ -86,8 +79,6 @@ namespace Game.Tests
             _container.ResolveNonLazy();
             _container.Initialize();
         }
-
-        private IClientAPIService API => _container.Resolve<IClientAPIService>();
 
         private AccountService Accounts => _container.Resolve<AccountService>();
 
@@ -408,25 +399,6 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// Signs in as the test user and loads the user's data from the backend, as the boot does.
-        /// </summary>
-        private void StartAs(string profile, string lists = "")
-        {
-            string userData = "{\"profile\":" + profile + ",\"weapons\":[],\"weapon_types\":[],\"friends\":[],\"friend_presence\":[],"
-                              + "\"clan_member_presence\":[],\"inbox\":[]" + lists + "}";
-            RemoteCache cache = _container.Resolve<RemoteCache>();
-            Answer("{\"success\":true,\"data\":{\"auth\":{\"user_id\":42,\"user_token\":\"tok-42\"},\"current_time\":" + Now + "}}");
-            bool authenticated = false;
-            API.Authenticate("device-1", null, null, r => authenticated = r.Success);
-            RunFramesUntil(() => authenticated);
-            Answer("{\"success\":true,\"data\":" + userData + "}");
-            bool initialized = false;
-            API.Initialize(r => initialized = r.Success);
-            RunFramesUntil(() => initialized);
-            Assert.NotNull(cache.GetCachedUser(42));
-        }
-
-        /// <summary>
         /// The home screen is shown: MenuController tells so.
         /// </summary>
         private void ShowHome()
@@ -457,32 +429,10 @@ namespace Game.Tests
             return (T)target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);
         }
 
-        private void Answer(string body)
+        public override void Dispose()
         {
-            _backend.Answer(200, body);
-        }
-
-        private Request LastRequest()
-        {
-            var requests = _backend.Requests;
-            return requests[requests.Count - 1];
-        }
-
-        private JObject LastBody()
-        {
-            return JObject.Parse(LastRequest().Body);
-        }
-
-        public void Dispose()
-        {
-            _container.Dispose();
-            _backend.Dispose();
-            Host.PersistentDataPath = _previousDataPath;
             Host.AddResource("BuildSettings", null);
-            if (Directory.Exists(_folder))
-            {
-                Directory.Delete(_folder, true);
-            }
+            base.Dispose();
         }
     }
 }

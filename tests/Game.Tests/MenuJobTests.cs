@@ -32,21 +32,10 @@ namespace Game.Tests
     /// The menu features backed by the web API, through the caches and services as the project's container joins them,
     /// against a local backend.
     /// </summary>
-    public class MenuJobTests : IDisposable
+    public class MenuJobTests : LocalBackendTests
     {
-        private const int UserID = 42;
-
-        private const long Now = 1700000000;
-
-        private readonly string _folder = Path.Combine(Path.GetTempPath(), "MenuJobTests-" + Guid.NewGuid().ToString("N"));
-        private readonly string _previousDataPath = Host.PersistentDataPath;
-        private readonly Backend _backend = new Backend();
-        private readonly DiContainer _container = new DiContainer();
-
         public MenuJobTests()
         {
-            Host.PersistentDataPath = _folder;
-
             // The bindings of ProjectInstaller that the menus' caches rest on, with the backend's address
             var buildSettings = new BuildSettings(null, null, Settings(_backend.URL), new FeatureSettings { Clan = true }, null, null);
             _container.Bind<BuildSettings>().AsSingle(buildSettings);
@@ -76,8 +65,6 @@ namespace Game.Tests
             _container.BindSelf<PurchaseDeferredSignal>();
             _container.Initialize();
         }
-
-        private IClientAPIService API => _container.Resolve<IClientAPIService>();
 
         private IPlayerCache PlayerCache => _container.Resolve<IPlayerCache>();
 
@@ -396,55 +383,9 @@ namespace Game.Tests
             Assert.Equal(requests, _backend.Requests.Count);
         }
 
-        /// <summary>
-        /// Signs in as the test user and loads the user's data from the backend, as the boot does.
-        /// </summary>
-        private void StartAs(string profile, string lists = "")
-        {
-            string userData = "{\"profile\":" + profile + ",\"weapons\":[],\"weapon_types\":[],\"friends\":[],\"friend_presence\":[],"
-                              + "\"clan_member_presence\":[],\"inbox\":[]" + lists + "}";
-            RemoteCache cache = RemoteCache;
-            Answer("{\"success\":true,\"data\":{\"auth\":{\"user_id\":42,\"user_token\":\"tok-42\"},\"current_time\":" + Now + "}}");
-            bool authenticated = false;
-            API.Authenticate("device-1", null, null, r => authenticated = r.Success);
-            RunFramesUntil(() => authenticated);
-            Answer("{\"success\":true,\"data\":" + userData + "}");
-            bool initialized = false;
-            API.Initialize(r => initialized = r.Success);
-            RunFramesUntil(() => initialized);
-            Assert.NotNull(cache.GetCachedUser(UserID));
-        }
-
         private void Eve(string type, string inboxID)
         {
             Pusher.Fire(type, new InboxData { ID = inboxID, Type = type, Profile = new ProfileData { UserID = 51, Alias = "Eve" } });
-        }
-
-        private void Answer(string body)
-        {
-            _backend.Answer(200, body);
-        }
-
-        private Request LastRequest()
-        {
-            var requests = _backend.Requests;
-            return requests[requests.Count - 1];
-        }
-
-        private JObject LastBody()
-        {
-            return JObject.Parse(LastRequest().Body);
-        }
-
-        public void Dispose()
-        {
-            _container.Dispose();
-            _backend.Dispose();
-            Host.PersistentDataPath = _previousDataPath;
-            if (Directory.Exists(_folder))
-            {
-                Directory.Delete(_folder, true);
-            }
         }
     }
 }
