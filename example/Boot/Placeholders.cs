@@ -7,10 +7,12 @@ using System.Runtime.CompilerServices;
 using Newtonsoft.Json.Linq;
 using SBM.DependencyInjection;
 using SBM.DependencyInjection.Context;
+using SBM.DependencyInjection.Installers;
 using SBM.Tickers;
 using Source.Core.UI;
 using Source.Core.WebServices;
 using UnityEngine;
+using UnityEngine.U2D;
 using UnityEngine.UI;
 using Object = UnityEngine.Object;
 
@@ -57,14 +59,22 @@ namespace Boot
                 return;
             }
 
-            foreach (FieldInfo field in SerializedFields(target.GetType()))
+            // The objects that others sit under are made first
+            string kind = target.GetType().Name;
+            foreach (FieldInfo field in SerializedFields(target.GetType()).OrderBy(f => Parents.ContainsValue(f.Name.TrimStart('_')) ? 0 : 1))
             {
                 object current = field.GetValue(target);
+                string name = field.Name.TrimStart('_');
                 if (IsBlank(current))
                 {
-                    object value = Make(field.FieldType, field.Name.TrimStart('_'), owner, scope, depth, IsPrefabField(field));
+                    object value = Make(field.FieldType, name, Parent(target, kind, name, owner), scope, depth, IsPrefabField(field), kind + "." + name);
                     if (value != null)
                     {
+                        if (Hidden.Contains(kind + "." + name))
+                        {
+                            (value as GameObject ?? ((Component)value).gameObject).SetActive(false);
+                        }
+
                         field.SetValue(target, value);
                     }
                 }
@@ -80,7 +90,7 @@ namespace Boot
             (target as ISerializationCallbackReceiver)?.OnAfterDeserialize();
         }
 
-        private static object Make(Type type, string name, GameObject owner, Transform scope, int depth, bool prefab)
+        private static object Make(Type type, string name, GameObject owner, Transform scope, int depth, bool prefab, string key = null)
         {
             if (type == typeof(string))
             {
@@ -89,6 +99,11 @@ namespace Boot
 
             if (type == typeof(GameObject))
             {
+                if (scope != null && SceneObjects.TryGetValue(name, out string sceneObject) && scope.Find(sceneObject) != null)
+                {
+                    return scope.Find(sceneObject).gameObject;
+                }
+
                 GameObject made = Create(name, owner, prefab || owner == null);
                 if (PrefabViews.TryGetValue(name, out string[] views))
                 {
@@ -104,7 +119,7 @@ namespace Boot
 
             if (typeof(Component).IsAssignableFrom(type))
             {
-                return MakeComponent(Concrete(type), name, owner, scope, depth, prefab || owner == null);
+                return MakeComponent(Concrete(type), name, owner, scope, depth, prefab || owner == null, key);
             }
 
             if (typeof(ScriptableObject).IsAssignableFrom(type))
@@ -134,7 +149,12 @@ namespace Boot
 
             if (type.IsArray || type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
             {
-                return MakeList(type, name, owner, depth);
+                return MakeList(type, name, owner, depth, key);
+            }
+
+            if (key != null && Values.TryGetValue(key, out object set))
+            {
+                return set;
             }
 
             if (type.IsClass && !type.IsAbstract && type.IsSerializable && !typeof(Delegate).IsAssignableFrom(type))
@@ -150,7 +170,7 @@ namespace Boot
             return null;
         }
 
-        private static Component MakeComponent(Type type, string name, GameObject owner, Transform scope, int depth, bool prefab)
+        private static Component MakeComponent(Type type, string name, GameObject owner, Transform scope, int depth, bool prefab, string key = null)
         {
             if (type == null)
             {
@@ -187,7 +207,7 @@ namespace Boot
                 gameObject.AddComponent<GameObjectContext>();
             }
 
-            if (game && PrefabViews.TryGetValue(type.Name, out string[] views))
+            if (PrefabViews.TryGetValue(game ? type.Name : name, out string[] views))
             {
                 foreach (string view in views)
                 {
@@ -195,10 +215,28 @@ namespace Boot
                 }
             }
 
+            if (component is Slider || ButtonImages.Contains(key ?? string.Empty))
+            {
+                // A slider's handle, a tab button's image: its target graphic
+                ((Selectable)component).targetGraphic = gameObject.AddComponent<Image>();
+            }
+
             if (game)
             {
                 NameScreen(component);
                 Fill(component, gameObject, null, depth + 1);
+                if (SecondComponents.Contains(type.Name))
+                {
+                    Fill(gameObject.AddComponent(type), gameObject, null, depth + 1);
+                }
+            }
+
+            if (SliderRanges.TryGetValue(type.Name, out float max))
+            {
+                foreach (Slider ranged in gameObject.GetComponentsInChildren<Slider>(true))
+                {
+                    ranged.maxValue = max;
+                }
             }
 
             return component;
@@ -223,14 +261,22 @@ namespace Boot
         /// of views holds those of that kind its object holds, else (category views) a view for each category of
         /// that kind in the game's data; other lists start empty.
         /// </summary>
-        private static object MakeList(Type type, string name, GameObject owner, int depth)
+        private static object MakeList(Type type, string name, GameObject owner, int depth, string key)
         {
             Type element = type.IsArray ? type.GetElementType() : type.GetGenericArguments()[0];
             var items = new List<object>();
             bool view = element.Assembly == Game && typeof(Component).IsAssignableFrom(element);
-            if (view && element.IsAbstract)
+            if (key != null && Sizes.TryGetValue(key, out int size))
             {
-                foreach (Type kind in GameTypes.Where(t => element.IsAssignableFrom(t) && !t.IsAbstract && !t.IsGenericType).OrderBy(t => t.Name))
+                for (int i = 0; i < size; i++)
+                {
+                    items.Add(Make(element, name + i, owner, null, depth, false));
+                }
+            }
+            else if (view && element.IsAbstract)
+            {
+                // Test and dev views stay out of the program's scenes
+                foreach (Type kind in GameTypes.Where(t => element.IsAssignableFrom(t) && !t.IsAbstract && !t.IsGenericType && !IsTest(t)).OrderBy(t => t.Name))
                 {
                     items.Add(MakeComponent(kind, kind.Name, null, null, depth, true));
                 }
@@ -310,7 +356,7 @@ namespace Boot
 
         private static object Read(Type type, JToken value)
         {
-            if (value.Type == JTokenType.String && type != typeof(string))
+            if (value.Type == JTokenType.String && type != typeof(string) && !type.IsEnum)
             {
                 if (typeof(Object).IsAssignableFrom(type))
                 {
@@ -339,6 +385,14 @@ namespace Boot
                 return asset;
             }
 
+            if (type.Assembly == Game && type.IsClass && type.IsSerializable && value is JObject fields)
+            {
+                // The game's serializable classes by their serialized fields, as Unity reads them
+                object made = RuntimeHelpers.GetUninitializedObject(type);
+                Read(made, fields);
+                return made;
+            }
+
             return value.ToObject(type);
         }
 
@@ -353,6 +407,11 @@ namespace Boot
             {
                 var asset = (Object)Activator.CreateInstance(type, true);
                 asset.name = name;
+                if (asset is SpriteAtlas atlas && AtlasSprites.TryGetValue(name, out string[] sprites))
+                {
+                    Host.PackSprites(atlas, sprites);
+                }
+
                 return asset;
             }
             catch (MissingMethodException)
@@ -363,16 +422,100 @@ namespace Boot
 
         /// <summary>
         /// The views that the prefabs hold, by the name of their GameObject field (the settings screen's panel: its
-        /// tabs' views; under a context) or of their behaviour (the omni menu: its tray and nav buttons; the armory's
-        /// loadouts: a slot for each of the player's three).
+        /// tabs' views; under a context), of their behaviour (the omni menu: its tray and nav buttons; the armory's
+        /// loadouts: a slot for each of the player's three) or of their field of an outside type (the omni tray's panels).
         /// </summary>
         private static readonly Dictionary<string, string[]> PrefabViews = new Dictionary<string, string[]>
         {
-            ["settingsPanelPrefab"] = new[] { "SettingsScrollView", "AudioSettingsView", "GameplaySettingsOptionsView", "SettingsControlsView" },
-            ["settingsViewPrefab"] = new[] { "SettingsScrollView", "AudioSettingsView", "GameplaySettingsOptionsView", "SettingsControlsView" },
+            ["settingsPanelPrefab"] = new[] { "SettingsScrollView", "AudioSettingsView", "GameplaySettingsOptionsView", "SettingsControlsView", "AccountSettingsView" },
+            ["settingsViewPrefab"] = new[] { "SettingsScrollView", "AudioSettingsView", "GameplaySettingsOptionsView", "SettingsControlsView", "AccountSettingsView" },
             ["OmniMenu"] = new[] { "OmniTray", "OmniNavButton:GuidedPlay", "OmniNavButton:Inbox", "OmniNavButton:Friends" },
             ["LoadoutCollection"] = new[] { "LoadoutSlotView", "LoadoutSlotView", "LoadoutSlotView" },
-            ["OtherMenuSystem"] = new[] { "Spinner" }
+            ["OtherMenuSystem"] = new[] { "Spinner", "BlockingMessage" },
+            ["guidedPlayContent"] = new[] { "BountyCollection", "DirectivesTray" },
+            ["inboxContent"] = new[] { "InboxList" },
+            ["HomeView"] = new[] { "NewsFeedView" }
+        };
+
+        /// <summary>
+        /// The prefabs whose object holds a second component of their kind (the cozy bar's notification bar).
+        /// </summary>
+        private static readonly HashSet<string> SecondComponents = new HashSet<string> { "CozyBarView" };
+
+        /// <summary>
+        /// The installers' fields that they bind as prefabs (copied when bound, or by a factory).
+        /// </summary>
+        private static readonly HashSet<string> PrefabFields = new HashSet<string>
+        {
+            "DebugMenuInstaller.view", "DebugMenuInstaller.overlay", "DebugMenuInstaller.debugMenuItem"
+        };
+
+        /// <summary>
+        /// "Type.field": the field of the same object its object sits under, the one the code shows or hides for it
+        /// ("Type.*": every other field); "..": beside the object (under its parent).
+        /// </summary>
+        private static readonly Dictionary<string, string> Parents = new Dictionary<string, string>
+        {
+            ["MessageBox.*"] = "root",
+            ["BlockingMessage.messageText"] = "root",
+            ["WeaponEntry.editModButton"] = "unlockedLayout",
+            ["WeaponEntry.editModButtonAlt"] = "unlockedLayout",
+            ["WeaponEntry.equipButton"] = "unlockedLayout",
+            ["PerkEntry.equipButton"] = "unlockedLayout",
+            ["DebugView.mainMenuItemContainer"] = "mainMenuCanvasGroup",
+            ["DebugView.searchInput"] = "mainMenuCanvasGroup",
+            ["DebugView.quitButton"] = "debugViewCanvasGroup",
+            ["DebugView.debugMenuContainer"] = "menusCanvasGroup",
+            ["Spinner.inactiveParent"] = "..",
+            ["OmniTray.*"] = "tray"
+        };
+
+        /// <summary>
+        /// "Type.field": the buttons whose image the code reads (a tab button keeps its sprite).
+        /// </summary>
+        private static readonly HashSet<string> ButtonImages = new HashSet<string> { "TabButton.button" };
+
+        /// <summary>
+        /// "Type.field": the objects that start hidden in the scene (a message until it shows, the omni menu's closed tray).
+        /// </summary>
+        private static readonly HashSet<string> Hidden = new HashSet<string> { "BlockingMessage.root", "OmniTray.tray" };
+
+        /// <summary>
+        /// A scene's GameObject field that names one of the scene's views, by field name.
+        /// </summary>
+        private static readonly Dictionary<string, string> SceneObjects = new Dictionary<string, string> { ["backButton"] = "MenusBackButton" };
+
+        /// <summary>
+        /// "Type.field": the length of the arrays the code indexes (the rarity groups: one for each mod rarity, 0-3).
+        /// </summary>
+        private static readonly Dictionary<string, int> Sizes = new Dictionary<string, int>
+        {
+            ["LeaderboardView.tabButtons"] = 3,
+            ["ModListView.rarityLists"] = 4,
+            ["ModRarityGroup.listRoots"] = 1,
+            ["KillDeathGraph.graphNodeSliders"] = 5,
+            ["DirectivesTray.directiveEntries"] = 3,
+            ["AE_PlayAnimation.animator"] = 1,
+            ["VerifyCode.fields"] = 6
+        };
+
+        /// <summary>
+        /// "Type.field": values set in the scene (a rarity group's list holds up to all mods of one rarity of a weapon).
+        /// </summary>
+        private static readonly Dictionary<string, object> Values = new Dictionary<string, object> { ["ModRarityGroup.elementsPerList"] = 20 };
+
+        /// <summary>
+        /// The range of the sliders under a view (the audio volumes: 0-100).
+        /// </summary>
+        private static readonly Dictionary<string, float> SliderRanges = new Dictionary<string, float> { ["AudioSettingsView"] = 100f };
+
+        /// <summary>
+        /// The blank sprites an atlas holds, by field name: those the code asks for (the clan tag's blank, its
+        /// standard symbol 0 and the symbols to choose from).
+        /// </summary>
+        private static readonly Dictionary<string, string[]> AtlasSprites = new Dictionary<string, string[]>
+        {
+            ["clanAtlas"] = new[] { "ClanTagBlank", "ClanTagSymbol0", "ClanTagSymbol1", "ClanTagSymbol2", "ClanTagSymbol3", "ClanTagSymbol4" }
         };
 
         /// <summary>
@@ -457,15 +600,42 @@ namespace Boot
                 return type;
             }
 
-            return GameTypes.Where(t => type.IsAssignableFrom(t) && !t.IsAbstract && !t.IsGenericType).OrderBy(t => t.Name).FirstOrDefault();
+            return GameTypes.Concat(type.Assembly.GetTypes()).Where(t => type.IsAssignableFrom(t) && !t.IsAbstract && !t.IsGenericType).OrderBy(t => t.Name).FirstOrDefault();
+        }
+
+        private static bool IsTest(Type type)
+        {
+            return type.Namespace != null && type.Namespace.Split('.').Contains("Test");
         }
 
         /// <summary>
-        /// Prefabs: fields named so, and the entries (rows) that factories copy.
+        /// Prefabs: fields named so, the entries (rows) that installers hand to factories, and the installers' fields
+        /// that they bind as prefabs.
         /// </summary>
         private static bool IsPrefabField(FieldInfo field)
         {
-            return field.Name.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) >= 0 || field.FieldType.Name.EndsWith("Entry");
+            return field.Name.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) >= 0 ||
+                field.FieldType.Name.EndsWith("Entry") && typeof(MonoInstaller).IsAssignableFrom(field.DeclaringType) ||
+                PrefabFields.Contains(field.DeclaringType.Name + "." + field.Name.TrimStart('_'));
+        }
+
+        /// <summary>
+        /// The object a field's object goes under: the one the code shows or hides for it (Parents), else the owner.
+        /// </summary>
+        private static GameObject Parent(object target, string kind, string name, GameObject owner)
+        {
+            if (!Parents.TryGetValue(kind + "." + name, out string parent) && !Parents.TryGetValue(kind + ".*", out parent) || parent == name)
+            {
+                return owner;
+            }
+
+            if (parent == "..")
+            {
+                return owner?.transform.parent?.gameObject ?? owner;
+            }
+
+            object value = Fields(target.GetType()).First(f => f.Name.TrimStart('_') == parent).GetValue(target);
+            return value is GameObject gameObject ? gameObject : value is Component component ? component.gameObject : owner;
         }
 
         private static bool IsBlank(object value)

@@ -16,7 +16,9 @@ namespace Boot
     /// Unity's input and display, one command a line:
     ///   frames N          run N frames
     ///   click NAME        a pointer click on the active button or toggle on the GameObject named NAME (or PARENT/NAME)
-    ///   type NAME TEXT    enter TEXT into the active input field NAME and end the edit
+    ///   type NAME TEXT    enter TEXT into the active input field NAME (or PARENT/NAME) and end the edit
+    ///   slide NAME VALUE  drag the active slider NAME (or PARENT/NAME) to VALUE and let go
+    ///   pause, resume     the OS sends the player to the background and back (OnApplicationPause, OnApplicationFocus)
     ///   key KEY           hold the key (a KeyCode name) for one frame
     ///   screen            print what the loaded scenes show
     ///   quit              stop (as does the end of the input); the player ends as Unity's does
@@ -88,6 +90,19 @@ namespace Boot
                 case "type" when parts.Length > 1:
                     Type(parts[1], parts.Length > 2 ? parts[2] : string.Empty);
                     break;
+                case "slide" when parts.Length > 2 && float.TryParse(parts[2], NumberStyles.Float, CultureInfo.InvariantCulture, out float value):
+                    Slide(parts[1], value);
+                    break;
+                case "pause":
+                    Host.Focus(false);
+                    Host.Pause(true);
+                    RunFrames(1);
+                    break;
+                case "resume":
+                    Host.Pause(false);
+                    Host.Focus(true);
+                    RunFrames(1);
+                    break;
                 case "key" when parts.Length > 1 && Enum.TryParse(parts[1], true, out KeyCode key):
                     Host.PressKey(key);
                     RunFrames(1);
@@ -150,16 +165,44 @@ namespace Boot
         private static void Type(string name, string text)
         {
             TMP_InputField field = Object.FindObjectsOfType<TMP_InputField>()
-                .FirstOrDefault(f => f.gameObject.name == name && f.IsInteractable());
+                .FirstOrDefault(f => Named(f.transform, name) && f.IsInteractable());
             if (field == null)
             {
                 Console.Error.WriteLine($"No active input field named {name}");
                 return;
             }
 
-            field.ActivateInputField();
-            field.text = text;
-            field.DeactivateInputField();
+            try
+            {
+                field.ActivateInputField();
+                field.text = text;
+                field.DeactivateInputField();
+            }
+            catch (Exception e)
+            {
+                // As Unity, which logs an exception of an input's handlers and goes on
+                Debug.LogException(e);
+            }
+
+            RunFrames(1);
+        }
+
+        /// <summary>
+        /// As a drag of the slider's handle: its value follows, then the pointer is let go over it.
+        /// </summary>
+        private static void Slide(string name, float value)
+        {
+            Slider slider = Object.FindObjectsOfType<Slider>().FirstOrDefault(s => Named(s.transform, name) && s.IsInteractable());
+            if (slider == null)
+            {
+                Console.Error.WriteLine($"No active slider named {name}");
+                return;
+            }
+
+            var pointer = new PointerEventData(EventSystem.current);
+            ExecuteEvents.Execute(slider.gameObject, pointer, ExecuteEvents.pointerDownHandler);
+            slider.value = value;
+            ExecuteEvents.Execute(slider.gameObject, pointer, ExecuteEvents.pointerUpHandler);
             RunFrames(1);
         }
     }

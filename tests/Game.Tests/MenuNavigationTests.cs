@@ -34,7 +34,7 @@ namespace Game.Tests
         {
             string[] screens = Screens("screen", "click quitGameButton", "frames 5", "screen", "click okButton", "frames 5", "screen");
 
-            Assert.Matches("HomeView\\(Clone\\): HomeView\\n  versionText: text \"1.0\"\\n  valorView: ValorView\\n    valor: text \"1000\"", screens[0]);
+            Assert.Matches("HomeView\\(Clone\\): HomeView\\n(.*\\n)*?  versionText: text \"1.0\"\\n  valorView: ValorView\\n    valor: text \"1000\"", screens[0]);
             Assert.Contains("titleText: text \"QUIT GAME\"", screens[1]);
             Assert.Contains("okButtonText: text \"CONFIRM\"", screens[1]);
             Assert.Equal(2, screens.Length); // the game ended at the confirmation: nothing ran the last screen
@@ -61,9 +61,9 @@ namespace Game.Tests
                 "\"perk_id\":1},\"loadouts\":[{\"id\":0,\"primary_id\":1,\"secondary_id\":21}],\"weapons\":[{\"id\":1,\"amount\":1},{\"id\":3," +
                 "\"amount\":1}],\"weapon_types\":[{\"id\":1,\"is_owned\":true,\"weapon_selected\":1},{\"id\":2,\"is_owned\":true,\"weapon_selected\":3}]}}";
             (string output, string saved) = Run(settings, "click MenusNavButton:Armory", "frames 60", "screen", "click LoadoutSlotView/primaryButton",
-                "frames 60", "screen", "click weaponEntryPrefab(Clone)/equipButton", "frames 60", "screen", "click MenusBackButton", "frames 60", "screen");
+                "frames 60", "screen", "click weaponEntryPrefab(Clone)/unlockedLayout/equipButton", "frames 60", "screen", "click MenusBackButton", "frames 60", "screen");
             string[] screens = output.Split("--- screen");
-            string equipped = "equipButton: button \\(disabled\\)\\n((?!maximizeToggleButton).*\\n)*?  name: text ";
+            string equipped = "equipButton: button \\(disabled\\)\\n((?!equipButton).*\\n)*?  name: text ";
 
             Assert.Matches("LoadoutSlotView: LoadoutSlotView\\n.*\\n    primaryButton: button\\n(.*\\n){3}        name: text \"Blaster\"", screens[1]);
             Assert.Contains("WeaponSelection(Clone): WeaponSelection", screens[2]);
@@ -77,14 +77,19 @@ namespace Game.Tests
         [Fact]
         public void ThePerkScreenListsThePerksWithTheEquippedAndLockedOnesAndOfflineCannotEquip()
         {
-            string[] screens = Screens("click MenusNavButton:Armory", "frames 60", "click perkParent/perkFlightSuitPrefab(Clone)/button",
-                "frames 60", "screen", "click perkEntryPrefab(Clone)/equipButton", "frames 60", "screen");
+            string settings = "{\"OfflineMode\":true,\"LastLoggedUserData\":{\"profile\":{\"user_id\":7,\"level_id\":1,\"badge_id\":1,\"avatar_id\":1," +
+                "\"perk_id\":1},\"loadouts\":[{\"id\":0,\"primary_id\":1,\"secondary_id\":21}],\"weapons\":[{\"id\":1,\"amount\":1}],\"perks\":[{\"id\":1,\"is_owned\":true},{\"id\":2,\"is_owned\":true}]}}";
+            string[] screens = Run(settings, "click MenusNavButton:Armory", "frames 60", "click perkParent/perkFlightSuitPrefab(Clone)/button",
+                "frames 60", "screen", "click perkEntryPrefab(Clone)/unlockedLayout/equipButton", "frames 60", "screen").Output.Split("--- screen");
+            string entry = "equipButton: button{0}\\n.*\\n  text: text \"{1}\"\\nmaximizeToggleButton: button\\n(.*\\n){{4}}  name: text \"{2}\"";
 
-            Assert.Contains("PerkSelection(Clone): PerkSelection", screens[0]);
-            Assert.Matches("lockedName: text \"Trigger Happy\"\\n(.*\\n){4}equipButton: button \\(disabled\\)\\n.*\\n  text: text \"Equipped\"", screens[0]);
-            Assert.Matches("lockedDetailText: text \"LEVEL 2 REQUIRED\"\\nlockedName: text \"Super Shield\"", screens[0]);
-            Assert.Contains("titleText: text \"EQUIP FAILED\"", screens[1]);
-            Assert.Matches("lockedName: text \"Trigger Happy\"\\n(.*\\n){4}equipButton: button \\(disabled\\)", screens[1]);
+            Assert.Contains("PerkSelection(Clone): PerkSelection", screens[1]);
+            Assert.Matches(string.Format(entry, " \\(disabled\\)", "Equipped", "Trigger Happy"), screens[1]);
+            Assert.Matches(string.Format(entry, "", "Equip", "Super Speed"), screens[1]);
+            // A locked perk shows no Equip
+            Assert.Matches("name: text \"Super Speed\"\\nmaximizeToggleButton: button\\nlockedDetailText: text \"LEVEL 2 REQUIRED\"\\nlockedName: text \"Super Shield\"", screens[1]);
+            Assert.Contains("titleText: text \"EQUIP FAILED\"", screens[2]);
+            Assert.Matches(string.Format(entry, " \\(disabled\\)", "Equipped", "Trigger Happy"), screens[2]);
         }
 
         [Fact]
@@ -111,10 +116,10 @@ namespace Game.Tests
             string[] screens = Screens("screen", "click OmniNavButton:Inbox", "frames 30", "screen",
                 "click OmniNavButton:Friends", "frames 30", "screen", "click OmniNavButton:GuidedPlay", "frames 30", "screen");
 
-            Assert.Contains("OmniMenu\n  headerText: text \"\"\n  OmniNavButton:GuidedPlay: button", screens[0]);
+            Assert.Contains("OmniMenu\n  OmniNavButton:GuidedPlay: button", screens[0]);
             Assert.Contains("OmniMenu\n  headerText: text \"MESSAGES\"", screens[1]);
             Assert.Contains("OmniMenu\n  headerText: text \"FRIENDS\"", screens[2]);
-            Assert.Contains("OmniMenu\n  headerText: text \"BOUNTIES\"", screens[3]);
+            Assert.Matches("OmniMenu\n(  .*\n)*  headerText: text \"BOUNTIES\"", screens[3]);
         }
 
         [Fact]

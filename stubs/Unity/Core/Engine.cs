@@ -52,6 +52,17 @@ namespace UnityStandIn
             catch (TargetInvocationException e) { Debug.LogException(e.InnerException ?? e, target); return null; }
         }
 
+        /// <summary>A message with one bool argument (OnApplicationPause, OnApplicationFocus).</summary>
+        internal static void SendMessage(Object target, string message, bool value)
+        {
+            MethodInfo m = null;
+            for (var t = target.GetType(); t != null && t != typeof(MonoBehaviour) && m == null; t = t.BaseType)
+                m = t.GetMethod(message, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, new[] { typeof(bool) }, null);
+            if (m == null) return;
+            try { m.Invoke(target, new object[] { value }); }
+            catch (TargetInvocationException e) { Debug.LogException(e.InnerException ?? e, target); }
+        }
+
         // ---- components ----
         internal static Component AddComponentInternal(GameObject go, Type type, bool sendMessages, bool addRequired = true)
         {

@@ -12,6 +12,8 @@
 //   Host.PersistentDataPath         Application.persistentDataPath (default: <temp>/NorviRio/persistent).
 //   Host.ApplicationVersion         Application.version; Host.QuitRequested is set by Application.Quit.
 //   Host.Shutdown()                 the player's end, as Unity's: OnApplicationQuit, then every object goes.
+//   Host.Pause(bool), Host.Focus(bool)  the OS pausing or resuming the player: OnApplicationPause/OnApplicationFocus.
+//   Host.PackSprites(atlas, names)  packs blank sprites of those names into a sprite atlas, as a build packs its art.
 //   Screen size: Screen.SetResolution, as in Unity.
 using System;
 using System.Collections.Generic;
@@ -60,6 +62,29 @@ namespace UnityEngine
             Application.Quit();
             foreach (var root in Engine.FindObjects(typeof(Transform), true).Cast<Transform>().Where(t => t.parent == null).ToArray())
                 Engine.DestroyNow(root.gameObject);
+        }
+
+        /// <summary>As the OS sends the player to the background (true) or back: OnApplicationPause to the behaviours.</summary>
+        public static void Pause(bool paused)
+        {
+            foreach (var o in Engine.FindObjects(typeof(MonoBehaviour), false).ToArray()) Engine.SendMessage(o, "OnApplicationPause", paused);
+        }
+
+        /// <summary>As the player loses (false) or gains the focus: OnApplicationFocus to the behaviours.</summary>
+        public static void Focus(bool focused)
+        {
+            foreach (var o in Engine.FindObjects(typeof(MonoBehaviour), false).ToArray()) Engine.SendMessage(o, "OnApplicationFocus", focused);
+        }
+
+        /// <summary>Packs a blank sprite for each name into the atlas, as Unity's build packs an atlas's sprites.</summary>
+        public static void PackSprites(U2D.SpriteAtlas atlas, params string[] names)
+        {
+            atlas.m_PackedSprites = names.Select(name =>
+            {
+                Sprite sprite = Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), new Vector2(0.5f, 0.5f));
+                sprite.name = name;
+                return sprite;
+            }).ToArray();
         }
 
         /// <summary>What Application.version answers (Unity reads it from the build settings).</summary>

@@ -1,15 +1,18 @@
-// Stand-in for Unity's UnityEngine.U2D (SpriteAtlas, SpriteAtlasManager). No art is packed here:
-// an atlas holds no sprites, and no late-bound atlas is ever requested.
+// Stand-in for Unity's UnityEngine.U2D (SpriteAtlas, SpriteAtlasManager). No art is packed here: an atlas
+// holds the blank sprites the host packs into it (Host.PackSprites, as Unity's build packs an atlas's
+// sprites), none by default, and no late-bound atlas is ever requested.
 using System;
 
 namespace UnityEngine.U2D
 {
     public class SpriteAtlas : Object
     {
-        public int spriteCount => 0;
+        internal Sprite[] m_PackedSprites = new Sprite[0];
 
-        /// <summary>The packed sprite of that name; null, as the atlas holds none.</summary>
-        public Sprite GetSprite(string name) => null;
+        public int spriteCount => m_PackedSprites.Length;
+
+        /// <summary>The packed sprite of that name, else null.</summary>
+        public Sprite GetSprite(string name) => Array.Find(m_PackedSprites, sprite => sprite.name == name);
     }
 
     public class SpriteAtlasManager
