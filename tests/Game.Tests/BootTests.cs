@@ -12,6 +12,8 @@ namespace Game.Tests
 
             Assert.Contains("(scenes: Menus)", screen);
             Assert.Matches(@"(?m)^HomeView\(Clone\): HomeView$", screen);
+            // The offline player reaches the listeners of the player's data (Overlay) with no request
+            Assert.DoesNotContain("User data is null", output);
         }
 
         [Fact]

@@ -45,7 +45,7 @@ namespace Game.Tests
         {
             string settings = "{\"OfflineMode\":true,\"LastLoggedUserData\":{\"profile\":{\"user_id\":7,\"alias\":\"Ace\",\"level_id\":4," +
                 "\"valor\":1250,\"gold\":1500,\"paragon\":25,\"badge_id\":1,\"avatar_id\":1,\"perk_id\":1}," +
-                "\"loadouts\":[{\"id\":0,\"primary_id\":1,\"secondary_id\":21}],\"weapons\":[{\"id\":1,\"amount\":1},{\"id\":21,\"amount\":1}]}}";
+                "\"loadouts\":[{\"id\":0,\"primary_id\":1,\"secondary_id\":21}],\"weapons\":[{\"id\":1,\"amount\":1},{\"id\":21,\"amount\":1}],\"friends\":[],\"inbox\":[]}}";
             string[] screens = Run(settings, "screen", "click playButton", "frames 20", "screen").Output.Split("--- screen");
 
             Assert.Contains("currencyView: CurrencyView\n  paragonText: text \"25\"\n  goldText: text \"1500\"", screens[1]);
@@ -59,7 +59,7 @@ namespace Game.Tests
         {
             string settings = "{\"OfflineMode\":true,\"LastLoggedUserData\":{\"profile\":{\"user_id\":7,\"level_id\":2,\"badge_id\":1,\"avatar_id\":1," +
                 "\"perk_id\":1},\"loadouts\":[{\"id\":0,\"primary_id\":1,\"secondary_id\":21}],\"weapons\":[{\"id\":1,\"amount\":1},{\"id\":3," +
-                "\"amount\":1}],\"weapon_types\":[{\"id\":1,\"is_owned\":true,\"weapon_selected\":1},{\"id\":2,\"is_owned\":true,\"weapon_selected\":3}]}}";
+                "\"amount\":1}],\"weapon_types\":[{\"id\":1,\"is_owned\":true,\"weapon_selected\":1},{\"id\":2,\"is_owned\":true,\"weapon_selected\":3}],\"friends\":[],\"inbox\":[]}}";
             (string output, string saved) = Run(settings, "click MenusNavButton:Armory", "frames 60", "screen", "click LoadoutSlotView/primaryButton",
                 "frames 60", "screen", "click weaponEntryPrefab(Clone)/equipButton", "frames 60", "screen", "click MenusBackButton", "frames 60", "screen");
             string[] screens = output.Split("--- screen");
@@ -81,10 +81,10 @@ namespace Game.Tests
                 "frames 60", "screen", "click perkEntryPrefab(Clone)/equipButton", "frames 60", "screen");
 
             Assert.Contains("PerkSelection(Clone): PerkSelection", screens[0]);
-            Assert.Matches("lockedName: text \"Trigger Happy\"\\n(.*\\n){4}equipButton: button \\(disabled\\)\\n.*\\n  text: text \"Equipped\"", screens[0]);
+            Assert.Matches("\\nname: text \"Trigger Happy\"\\nequipButton: button \\(disabled\\)\\n.*\\n  text: text \"Equipped\"", screens[0]);
             Assert.Matches("lockedDetailText: text \"LEVEL 2 REQUIRED\"\\nlockedName: text \"Super Shield\"", screens[0]);
             Assert.Contains("titleText: text \"EQUIP FAILED\"", screens[1]);
-            Assert.Matches("lockedName: text \"Trigger Happy\"\\n(.*\\n){4}equipButton: button \\(disabled\\)", screens[1]);
+            Assert.Matches("\\nname: text \"Trigger Happy\"\\nequipButton: button \\(disabled\\)", screens[1]);
         }
 
         [Fact]
@@ -92,7 +92,7 @@ namespace Game.Tests
         {
             string settings = "{\"OfflineMode\":true,\"LastLoggedUserData\":{\"profile\":{\"user_id\":7,\"level_id\":2,\"badge_id\":1,\"avatar_id\":1," +
                 "\"perk_id\":1},\"loadouts\":[{\"id\":0,\"primary_id\":1,\"secondary_id\":21}],\"weapons\":[{\"id\":1,\"amount\":1}]," +
-                "\"avatars\":[{\"id\":1,\"is_owned\":true},{\"id\":2,\"is_owned\":true}]}}";
+                "\"avatars\":[{\"id\":1,\"is_owned\":true},{\"id\":2,\"is_owned\":true}],\"friends\":[],\"inbox\":[]}}";
             (string output, string saved) = Run(settings, "click MenusNavButton:Armory", "frames 60", "click flightSuitParent/perkFlightSuitPrefab(Clone)/button",
                 "frames 60", "screen", "click flightSuitEntryPrefab(Clone)/equipButton", "frames 60", "screen");
             string[] screens = output.Split("--- screen");

@@ -17,7 +17,7 @@ namespace Game.Tests
         /// </summary>
         private const string Player = "{\"OfflineMode\":true,\"LastLoggedUserData\":{\"profile\":{\"user_id\":7,\"level_id\":2,\"badge_id\":2," +
             "\"avatar_id\":1,\"perk_id\":1},\"loadouts\":[{\"id\":0,\"primary_id\":1,\"secondary_id\":21}],\"weapons\":[{\"id\":1,\"amount\":1}]," +
-            "\"medals\":[{\"id\":1,\"amount\":3},{\"id\":3,\"amount\":1}],\"badges\":[{\"id\":1,\"is_owned\":true},{\"id\":2,\"is_owned\":true}]}}";
+            "\"medals\":[{\"id\":1,\"amount\":3},{\"id\":3,\"amount\":1}],\"badges\":[{\"id\":1,\"is_owned\":true},{\"id\":2,\"is_owned\":true}],\"friends\":[],\"inbox\":[]}}";
 
         [Fact]
         public void TheMedalsScreenShowsThePlayersMedalCountsPerCategoryAndTheChosenMedal()

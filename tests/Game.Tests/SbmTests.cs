@@ -4,8 +4,10 @@ using SBM.DependencyInjection;
 using SBM.DependencyInjection.Containers;
 using SBM.DependencyInjection.Context;
 using SBM.DependencyInjection.Installers;
+using SBM.Dispatching;
 using SBM.Logging;
 using SBM.Tickers;
+using Source.Core.Connectivity;
 using Source.Core.ResourceServices;
 using Source.Core.ZalbenexClientService;
 using Source.Game.Factories;
@@ -159,6 +161,52 @@ namespace Game.Tests
             UnloadScene("SbmTests.Pool");
         }
 
+        // ApplicationService on the project context's object (as example/Boot holds it) is injected and ticked,
+        // so it hands on what the web layer and the game server queue for the main thread
+        [Fact]
+        public void ProjectContextRunsTheBehavioursOnItsOwnObject()
+        {
+            SceneContext project = null;
+            LoadScene("SbmTests.Project", () =>
+            {
+                project = NewSceneContext(typeof(DispatcherInstaller));
+                SetField(project, "_projectContext", true);
+                new GameObject("ApplicationService").AddComponent<ApplicationService>().transform.SetParent(project.transform);
+            });
+
+            try
+            {
+                bool ran = false;
+                project.Container.Resolve<CallbackDispatcher>().Dispatch(() => ran = true);
+                Host.RunFrame(0.02f);
+                Assert.True(ran);
+            }
+            finally
+            {
+                Object.DestroyImmediate(project.gameObject);
+                UnloadScene("SbmTests.Project");
+            }
+        }
+
+        // A prefab copy that a view's Awake makes with a plain Instantiate (LoadoutSlotView's weapon cards) is
+        // injected and initialized before the scene's LateInitialize (MenuController's start screen)
+        [Fact]
+        public void PlainCopiesAreInitializedBeforeTheSceneLateInitializes()
+        {
+            var log = new List<string>();
+            SceneContext context = null;
+            LoadScene("SbmTests.Copies", () =>
+            {
+                context = NewSceneContext(typeof(ProbeInstaller));
+                context.GetComponent<ProbeInstaller>().Log = log;
+                CopyProbe.Log = log;
+                new GameObject("View").AddComponent<CopyingView>();
+            });
+
+            Assert.Equal(new[] { "copy inject", "copy Initialize", "LateInitialize" }, log.GetRange(log.IndexOf("copy inject"), 3));
+            UnloadScene("SbmTests.Copies");
+        }
+
         // ---- scene plumbing: what the host (example/Boot) does for a scene ----
 
         private static void LoadScene(string name, System.Action build)
@@ -243,6 +291,44 @@ namespace Game.Tests
                 container.Bind<BloodSpurtFactory>()
                     .AsSingle<BloodSpurtFactory>()
                     .WithArguments(Prefab, 2);
+            }
+        }
+
+        public sealed class DispatcherInstaller : MonoInstaller
+        {
+            public override void InstallBindings(IContainer container)
+            {
+                container.Bind<CallbackDispatcher>().AsSingle();
+            }
+        }
+
+        /// <summary>Copies a prefab holding a GameObjectContext in its Awake, as LoadoutSlotView copies its cards.</summary>
+        public sealed class CopyingView : MonoBehaviour
+        {
+            private void Awake()
+            {
+                Instantiate(CopyProbe.Prefab(), transform);
+            }
+        }
+
+        public sealed class CopyProbe : MonoBehaviour, IInitialize
+        {
+            public static List<string> Log { get; set; }
+
+            [Inject]
+            private ISBMLog Logger
+            {
+                set => Log.Add("copy inject");
+            }
+
+            public void Initialize() => Log.Add("copy Initialize");
+
+            public static GameObject Prefab()
+            {
+                GameObject prefab = Host.CreatePrefab("Copy");
+                prefab.AddComponent<GameObjectContext>();
+                prefab.AddComponent<CopyProbe>();
+                return prefab;
             }
         }
 

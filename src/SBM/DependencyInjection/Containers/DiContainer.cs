@@ -216,8 +216,10 @@ namespace SBM.DependencyInjection.Containers
 
         /// <summary>
         /// Calls Initialize, then LateInitialize, on everything taken in so far, then delay-injects the listeners.
+        /// <paramref name="beforeLate"/> runs between the two (the nested contexts, which the LateInitialize calls
+        /// may already use).
         /// </summary>
-        public void Initialize()
+        public void Initialize(Action beforeLate = null)
         {
             if (_state != State.Installing)
             {
@@ -233,6 +235,7 @@ namespace SBM.DependencyInjection.Containers
                 }
             }
 
+            beforeLate?.Invoke();
             _state = State.LateInitializing;
             for (int i = 0; i < _initQueue.Count; i++)
             {

@@ -42,8 +42,8 @@ namespace SBM.DependencyInjection.Context
         }
 
         /// <summary>
-        /// Installs if needed, then calls Initialize and LateInitialize; the contexts nested in this one's
-        /// objects run next, then the delayed installers' pending calls.
+        /// Installs if needed, then calls Initialize; the contexts nested in this one's objects run next, then
+        /// LateInitialize, then the delayed installers' pending calls.
         /// </summary>
         public void Run()
         {
@@ -95,17 +95,31 @@ namespace SBM.DependencyInjection.Context
             }
 
             IsRunning = true;
-            Container.Initialize();
 
-            foreach (ContextBehaviour nested in _nested)
+            // What the context's objects made in their Awake, after the install (plain copies of prefabs)
+            foreach (GameObject root in InjectionRoots())
             {
-                if (nested != null)
+                foreach (ContextBehaviour nested in Container.InjectGameObject(root, this))
                 {
-                    nested.Run(Container);
+                    if (!_nested.Contains(nested))
+                    {
+                        _nested.Add(nested);
+                    }
                 }
             }
 
-            _nested.Clear();
+            Container.Initialize(() =>
+            {
+                foreach (ContextBehaviour nested in _nested)
+                {
+                    if (nested != null)
+                    {
+                        nested.Run(Container);
+                    }
+                }
+
+                _nested.Clear();
+            });
 
             foreach (MonoInstaller installer in AllInstallers())
             {

@@ -112,7 +112,8 @@ namespace SBM.DependencyInjection.Context
 
         protected override IEnumerable<GameObject> InjectionRoots()
         {
-            if (_scene.IsValid())
+            // The project context injects its own object, which DontDestroyOnLoad took out of its scene
+            if (_scene.IsValid() && !_projectContext)
             {
                 return _scene.GetRootGameObjects();
             }

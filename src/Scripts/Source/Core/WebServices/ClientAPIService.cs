@@ -206,6 +206,16 @@ namespace Source.Core.WebServices
 			UserDataPayload payload = new UserDataPayload();
 			payload.AuthPayload = _authenticationPayload;
 			_initializeHandler = onInitialized;
+			if (_authenticationPayload != null && _authenticationPayload.UserToken == "offline")
+			{
+				// Offline (AuthenticateOffline): the player is the one the cache holds, with no request
+				var response = new Responses.User.GetUserDataResponse() { Data = _playerCache.UserData };
+				response.Initialize(true, 200);
+				response.APISuccess = true;
+				OnInitializeReceived(response);
+				return;
+			}
+
 			_apiService.Post<UserDataPayload, GetUserDataResponse>("/user/initialize", payload, OnInitializeReceived, WebRequestTimeout * 1000);
 		}
 

@@ -164,6 +164,8 @@ namespace Source.Core.Boot
 
             if (_userSettings.OfflineMode)
             {
+                // Offline, the player plays as the last login, else as a new player
+                _playerCache.UserData = _userSettings.LastLoggedUserData?.Profile != null ? _userSettings.LastLoggedUserData : NewPlayer(0);
                 _apiService.AuthenticateOffline(_userSettings.LastLoggedUserData?.Profile?.UserID ?? 0, OnAuthenticated);
                 return;
             }
@@ -195,13 +197,7 @@ namespace Source.Core.Boot
                 return;
             }
 
-            // Offline, with no answer from the backend, the player plays as the last login, else as a new player
-            if (!response.Success && _userSettings.OfflineMode)
-            {
-                _logger.LogWarning("Offline: no player data from the backend ({0})", response.Error);
-                _playerCache.UserData = _userSettings.LastLoggedUserData?.Profile != null ? _userSettings.LastLoggedUserData : NewPlayer(0);
-            }
-            else if (!response.Success || _playerCache.UserData == null)
+            if (!response.Success || _playerCache.UserData == null)
             {
                 Fail("Unable to load player data", response);
                 return;
@@ -231,7 +227,8 @@ namespace Source.Core.Boot
 
         /// <summary>
         /// A player with no progress yet, as the game server makes one for a player without a token: level 1, the
-        /// first avatar, perk and badge, and loadouts of the first primary and secondary weapons.
+        /// first avatar, perk and badge, and loadouts of the first primary and secondary weapons (owned, with their
+        /// weapon types).
         /// </summary>
         private static UserData NewPlayer(int userID)
         {
@@ -246,13 +243,17 @@ namespace Source.Core.Boot
                 Profile = new ProfileData { UserID = userID, Alias = "Player" + userID, LevelID = 1, Valor = 1000, BadgeID = 1, AvatarID = 1, PerkID = 1 },
                 Loadouts = loadouts,
                 Weapons = new[] { new PlayerWeaponData { ID = 1, Amount = 1 }, new PlayerWeaponData { ID = 21, Amount = 1 } },
-                WeaponTypes = new PlayerWeaponType[0],
-                Avatars = new AvatarData[0],
-                Badges = new UserBadgeData[0],
+                WeaponTypes = new[]
+                {
+                    new PlayerWeaponType { ID = 1, IsOwned = true, LevelID = 1, WeaponSelected = 1 },
+                    new PlayerWeaponType { ID = 3, IsOwned = true, LevelID = 1, WeaponSelected = 21 }
+                },
+                Avatars = new[] { new AvatarData { ID = 1, IsOwned = true } },
+                Badges = new[] { new UserBadgeData { ID = 1, IsOwned = true } },
                 Challenges = new UserChallengeData[0],
                 Directives = new AssignedDirectiveData[0],
                 Medals = new UserMedalData[0],
-                Perks = new PlayerPerkData[0],
+                Perks = new[] { new PlayerPerkData { ID = 1, IsOwned = true } },
                 BountySlots = new BountySlot[0],
                 Friends = new ProfileData[0],
                 FriendPresences = new UserPresenceData[0],

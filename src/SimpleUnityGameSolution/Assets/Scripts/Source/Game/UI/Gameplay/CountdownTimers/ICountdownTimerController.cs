@@ -1,6 +1,9 @@
+using System;
+using SBM.DependencyInjection;
+
 namespace Source.Game.UI.Gameplay.CountdownTimers
 {
-    public interface ICountdownTimerController
+    public interface ICountdownTimerController : IInitialize, IDisposable
     {
     }
 }
