@@ -21,19 +21,22 @@ namespace Boot
     /// <summary>
     /// Fills the serialized fields that a scene would fill, with blank objects named after their fields:
     /// - a component field: a child GameObject (with a RectTransform) holding a component of the field's type
-    ///   (a UI element, a view); a view's Canvas and CanvasGroup, and a selection button's Button, are on its own
-    ///   object; an Animator gets a blank controller with one clip;
-    /// - a prefab field (named so, or an entry that a factory copies), a GameObject field with no owner, a list
-    ///   of one of the game's abstract behaviours (the menu screens: one of each kind): a prefab, i.e. a
-    ///   GameObject in no scene; a prefab of a behaviour with injected members (or a ticked one) holds a
-    ///   GameObjectContext, so that a plain copy of it is injected; some prefabs hold views (PrefabViews);
-    /// - a list of views: those of that kind the object holds, else (category views) one view for each category
-    ///   of that kind in the game's data;
+    ///   (a UI element, a view), under the object the code shows or hides for it (Parents), some starting hidden
+    ///   (Hidden); a view's Canvas and CanvasGroup, and a selection button's Button, are on its own object; an
+    ///   Animator gets a blank controller with one clip; a slider gets its handle, in its range (SliderRanges);
+    /// - a prefab field (named so, an entry that an installer's factory copies, or one an installer binds as a
+    ///   prefab), a GameObject field with no owner, a list of one of the game's abstract behaviours (the menu
+    ///   screens: one of each kind, no test views): a prefab, i.e. a GameObject in no scene; a prefab of a
+    ///   behaviour with injected members (or a ticked one) holds a GameObjectContext, so that a plain copy of it
+    ///   is injected; some prefabs hold views (PrefabViews) or a second component of their kind;
+    /// - a list the code indexes: as many items as it takes (Sizes); a list of views: those of that kind the
+    ///   object holds, else (category views) one view for each category of that kind in the game's data;
+    /// - a sprite atlas: the blank sprites the code asks it for by name (AtlasSprites);
     /// - a settings asset or serializable class: a default instance (made without a constructor if it has none
     ///   without arguments, as Unity does); a serializable struct: its fields filled so; another asset: a blank one
     ///   if it can be made; a string: empty; other lists: empty.
     /// A field of one of the game's types takes the object of that type that the scope already holds (an
-    /// installer naming its scene's views). Filled objects get OnAfterDeserialize, as Unity calls it.
+    /// installer naming its scene's views; SceneObjects for a GameObject field). Filled objects get OnAfterDeserialize, as Unity calls it.
     /// </summary>
     internal static class Placeholders
     {
@@ -65,7 +68,11 @@ namespace Boot
             {
                 object current = field.GetValue(target);
                 string name = field.Name.TrimStart('_');
-                if (IsBlank(current))
+                if (Values.TryGetValue(kind + "." + name, out object set))
+                {
+                    field.SetValue(target, set);
+                }
+                else if (IsBlank(current))
                 {
                     object value = Make(field.FieldType, name, Parent(target, kind, name, owner), scope, depth, IsPrefabField(field), kind + "." + name);
                     if (value != null)
@@ -152,10 +159,6 @@ namespace Boot
                 return MakeList(type, name, owner, depth, key);
             }
 
-            if (key != null && Values.TryGetValue(key, out object set))
-            {
-                return set;
-            }
 
             if (type.IsClass && !type.IsAbstract && type.IsSerializable && !typeof(Delegate).IsAssignableFrom(type))
             {

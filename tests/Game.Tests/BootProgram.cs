@@ -11,8 +11,8 @@ namespace Game.Tests
     {
         /// <summary>
         /// Starts example/Boot on the commands with its own persistent data folder (holding the settings file
-        /// when given) and, with build settings, its own resources folder (BuildSettings.json); returns what it
-        /// printed and the settings file it left. It must end by itself without throwing, and with
+        /// when given) and, with build settings, its own resources folder (BuildSettings.json and the build's default
+        /// keys); returns what it printed and the settings file it left. It must end by itself without throwing, and with
         /// <paramref name="noLoggedExceptions"/> log no exception.
         /// </summary>
         public static (string Output, string Settings) Run(string userSettings, string buildSettings, bool noLoggedExceptions, params string[] commands)
@@ -38,6 +38,8 @@ namespace Game.Tests
             if (buildSettings != null)
             {
                 File.WriteAllText(Path.Combine(resources, "BuildSettings.json"), buildSettings);
+                // The build's default keys, as the program's own folder holds them
+                File.Copy(Path.Combine(System.AppContext.BaseDirectory, "InputDeviceSettings.json"), Path.Combine(resources, "InputDeviceSettings.json"));
                 start.ArgumentList.Add("--resources");
                 start.ArgumentList.Add(resources);
             }

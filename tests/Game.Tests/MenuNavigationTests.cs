@@ -75,6 +75,16 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void AWeaponsModOpensInTheSidebar()
+        {
+            string screen = Screens("click MenusNavButton:Armory", "frames 60", "click LoadoutSlotView/primaryButton", "frames 60",
+                "click weaponEntryPrefab(Clone)/unlockedLayout/editModButton", "frames 60", "click listRoots0/modEntryPrefab(Clone)/entryButton",
+                "frames 30", "screen")[0];
+
+            Assert.Matches("ModSidebarView\\n    weaponFamilyName: text \"Blaster\"\\n(.*\\n)*    shortDescriptionText: text \"Fully automatic energy rifle.\"", screen);
+        }
+
+        [Fact]
         public void ThePerkScreenListsThePerksWithTheEquippedAndLockedOnesAndOfflineCannotEquip()
         {
             string settings = "{\"OfflineMode\":true,\"LastLoggedUserData\":{\"profile\":{\"user_id\":7,\"level_id\":1,\"badge_id\":1,\"avatar_id\":1," +
@@ -121,6 +131,42 @@ namespace Game.Tests
             Assert.Contains("OmniMenu\n  headerText: text \"MESSAGES\"", screens[1]);
             Assert.Contains("OmniMenu\n  headerText: text \"FRIENDS\"", screens[2]);
             Assert.Matches("OmniMenu\n(  .*\n)*  headerText: text \"BOUNTIES\"", screens[3]);
+            Assert.Contains("  collectButton: button", screens[3]); // the directives tray's entries
+        }
+
+        [Fact]
+        public void TheHomeNavButtonLeavesTheArmoryForHome()
+        {
+            string screen = Screens("click MenusNavButton:Armory", "frames 60", "click MenusNavButton:Home", "frames 60", "screen")[0];
+
+            Assert.Contains("HomeView(Clone): HomeView", screen);
+            Assert.DoesNotContain("LoadoutSelection", screen);
+        }
+
+        [Fact]
+        public void ValorOpensTheLeaderboardOnItsThreeTabs()
+        {
+            string screen = Screens("click valorView/button", "frames 60", "screen")[0];
+
+            Assert.Matches("LeaderboardView\\(Clone\\): LeaderboardView\\n(  button: button\\n  text: text .*\\n){3}  seasonView", screen);
+        }
+
+        [Fact]
+        public void ANonAdministratorHasNoDebugMenu()
+        {
+            string screen = Screens("key BackQuote", "click debugMenuItem(Clone)/button", "frames 5", "screen")[0];
+
+            Assert.Contains("DebugView", screen);
+            Assert.DoesNotContain("RestartGame", screen);
+        }
+
+        [Fact]
+        public void TheMidatorLoginTakesAnEmail()
+        {
+            string screen = Screens("click MenusNavButton:Settings", "frames 60", "click AccountSettingsView/loginButton", "frames 30",
+                "click DORLANIXUpsell(Clone)/loginButton", "frames 30", "type loginEmail/entryButton ace@example.com", "frames 5", "screen")[0];
+
+            Assert.Contains("entryButton: input \"ace@example.com\"", screen);
         }
 
         [Fact]
@@ -133,6 +179,16 @@ namespace Game.Tests
             Assert.DoesNotContain("HomeView", screen);
             string audio = screen.Substring(screen.IndexOf("AudioSettingsView:"));
             Assert.Matches("(?s)^AudioSettingsView: AudioSettingsView\\n.*\"25\".*\"60\".*\"40\".*GameplaySettingsOptionsView", audio);
+        }
+
+        [Fact]
+        public void TheMusicSliderSetsAndSavesTheMusicVolume()
+        {
+            (string output, string settings) = Run("{\"OfflineMode\":true}", "click MenusNavButton:Settings", "frames 60", "slide musicSlider/slider 25",
+                "frames 5", "screen");
+
+            Assert.Contains("AudioSettingsView: AudioSettingsView\n    slider: slider 25.00\n    valueText: text \"25\"", output);
+            Assert.Contains("\"MusicVolume\":25.0", settings);
         }
 
         [Fact]
@@ -153,6 +209,7 @@ namespace Game.Tests
                 "click SettingsControlsView/fire/button", "frames 5", "screen", "key K", "frames 5", "screen");
             string[] screens = output.Split("--- screen");
 
+            Assert.Contains("boundButtonText: text \"W\"", screens[1]); // the default bindings
             Assert.Contains("bindCommandText: text \"FIRE\"", screens[1]);
             Assert.DoesNotContain("bindCommandText", screens[2]);
             Assert.Contains("boundButtonText: text \"K\"", screens[2]);

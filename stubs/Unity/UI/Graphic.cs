@@ -76,6 +76,9 @@ namespace UnityEngine.UI
 
     public abstract class LayoutGroup : UIBehaviour { }
 
+    /// <summary>Lays its children out in a column; no layout is computed in the stand-in.</summary>
+    public class VerticalLayoutGroup : LayoutGroup { }
+
     public class LayoutElement : UIBehaviour
     {
         public virtual float minHeight { get; set; } = -1f;
