@@ -28,7 +28,7 @@ namespace Boot
     ///   prefab), a GameObject field with no owner, a list of one of the game's abstract behaviours (the menu
     ///   screens: one of each kind, no test views): a prefab, i.e. a GameObject in no scene; a prefab of a
     ///   behaviour with injected members (or a ticked one) holds a GameObjectContext, so that a plain copy of it
-    ///   is injected; some prefabs hold views (PrefabViews) or a second component of their kind;
+    ///   is injected; some prefabs hold views (PrefabViews), the cozy bar's a second bar;
     /// - a list the code indexes: as many items as it takes (Sizes); a list of views: those of that kind the
     ///   object holds, else (category views) one view for each category of that kind in the game's data;
     /// - a sprite atlas: the blank sprites the code asks it for by name (AtlasSprites);
@@ -36,7 +36,8 @@ namespace Boot
     ///   without arguments, as Unity does); a serializable struct: its fields filled so; another asset: a blank one
     ///   if it can be made; a string: empty; other lists: empty.
     /// A field of one of the game's types takes the object of that type that the scope already holds (an
-    /// installer naming its scene's views; SceneObjects for a GameObject field). Filled objects get OnAfterDeserialize, as Unity calls it.
+    /// installer naming its scene's views; SceneObjects for a GameObject field); some fields hold values set in the
+    /// scene (Values). Filled objects get OnAfterDeserialize, as Unity calls it.
     /// </summary>
     internal static class Placeholders
     {
@@ -159,7 +160,6 @@ namespace Boot
                 return MakeList(type, name, owner, depth, key);
             }
 
-
             if (type.IsClass && !type.IsAbstract && type.IsSerializable && !typeof(Delegate).IsAssignableFrom(type))
             {
                 // As Unity, which makes a serializable class with no constructor without arguments all the same
@@ -228,10 +228,12 @@ namespace Boot
             {
                 NameScreen(component);
                 Fill(component, gameObject, null, depth + 1);
-                if (SecondComponents.Contains(type.Name))
-                {
-                    Fill(gameObject.AddComponent(type), gameObject, null, depth + 1);
-                }
+            }
+
+            // The cozy bar's prefab holds a second bar, the notification bar (CozyBarInstaller takes the second one)
+            if (game && prefab && type.Name == "CozyBarView")
+            {
+                Fill(gameObject.AddComponent(type), gameObject, null, depth + 1);
             }
 
             if (SliderRanges.TryGetValue(type.Name, out float max))
@@ -426,7 +428,7 @@ namespace Boot
         /// <summary>
         /// The views that the prefabs hold, by the name of their GameObject field (the settings screen's panel: its
         /// tabs' views; under a context), of their behaviour (the omni menu: its tray and nav buttons; the armory's
-        /// loadouts: a slot for each of the player's three) or of their field of an outside type (the omni tray's panels).
+        /// loadouts: a slot for each of the player's three) or of their transform field (the tray's contents).
         /// </summary>
         private static readonly Dictionary<string, string[]> PrefabViews = new Dictionary<string, string[]>
         {
@@ -439,11 +441,6 @@ namespace Boot
             ["inboxContent"] = new[] { "InboxList" },
             ["HomeView"] = new[] { "NewsFeedView" }
         };
-
-        /// <summary>
-        /// The prefabs whose object holds a second component of their kind (the cozy bar's notification bar).
-        /// </summary>
-        private static readonly HashSet<string> SecondComponents = new HashSet<string> { "CozyBarView" };
 
         /// <summary>
         /// The installers' fields that they bind as prefabs (copied when bound, or by a factory).
@@ -489,7 +486,8 @@ namespace Boot
         private static readonly Dictionary<string, string> SceneObjects = new Dictionary<string, string> { ["backButton"] = "MenusBackButton" };
 
         /// <summary>
-        /// "Type.field": the length of the arrays the code indexes (the rarity groups: one for each mod rarity, 0-3).
+        /// "Type.field": the length of the lists the code indexes (the leaderboard's three tabs, the kill/death graph's
+        /// five rounds, the rarity groups: one for each mod rarity, 0-3; a verification code's six characters).
         /// </summary>
         private static readonly Dictionary<string, int> Sizes = new Dictionary<string, int>
         {
