@@ -447,7 +447,8 @@ namespace Boot
         /// </summary>
         private static readonly HashSet<string> PrefabFields = new HashSet<string>
         {
-            "DebugMenuInstaller.view", "DebugMenuInstaller.overlay", "DebugMenuInstaller.debugMenuItem"
+            "DebugMenuInstaller.view", "DebugMenuInstaller.overlay", "DebugMenuInstaller.debugMenuItem",
+            "PhotographerInstaller.photographer", "GamePhotographerInstaller.photographer"
         };
 
         /// <summary>
