@@ -187,7 +187,7 @@ namespace Boot
                 gameObject.AddComponent<GameObjectContext>();
             }
 
-            if (game && PrefabViews.TryGetValue(type.Name, out string[] views))
+            if (PrefabViews.TryGetValue(game ? type.Name : name, out string[] views))
             {
                 foreach (string view in views)
                 {
@@ -363,8 +363,8 @@ namespace Boot
 
         /// <summary>
         /// The views that the prefabs hold, by the name of their GameObject field (the settings screen's panel: its
-        /// tabs' views; under a context) or of their behaviour (the omni menu: its tray and nav buttons; the armory's
-        /// loadouts: a slot for each of the player's three).
+        /// tabs' views; under a context), of their behaviour (the omni menu: its tray and nav buttons; the armory's
+        /// loadouts: a slot for each of the player's three) or of their transform field (the tray's friends content).
         /// </summary>
         private static readonly Dictionary<string, string[]> PrefabViews = new Dictionary<string, string[]>
         {
@@ -372,7 +372,8 @@ namespace Boot
             ["settingsViewPrefab"] = new[] { "SettingsScrollView", "AudioSettingsView", "GameplaySettingsOptionsView", "SettingsControlsView" },
             ["OmniMenu"] = new[] { "OmniTray", "OmniNavButton:GuidedPlay", "OmniNavButton:Inbox", "OmniNavButton:Friends" },
             ["LoadoutCollection"] = new[] { "LoadoutSlotView", "LoadoutSlotView", "LoadoutSlotView" },
-            ["OtherMenuSystem"] = new[] { "Spinner" }
+            ["OtherMenuSystem"] = new[] { "Spinner" },
+            ["friendsContent"] = new[] { "FriendList" }
         };
 
         /// <summary>

@@ -22,6 +22,15 @@ namespace Game.Tests
             Assert.Matches(@"(?m)^ClanMenu\(Clone\): ClanMenu\n  searchButton: button\n  createButton: button$", screen);
         }
 
+        [Fact]
+        public void TheFriendsTabsAddButtonOpensTheUserSearch()
+        {
+            string screen = Run(Guest, "click OmniNavButton:Friends", "frames 60", "click FriendList/addFriendButton", "frames 5", "screen");
+
+            Assert.Contains("headerText: text \"FRIENDS\"", screen);
+            Assert.Contains("inputField: input \"\"\nmessageText: text \"\"\nbackButton: button\nsearchButton: button\n", screen);
+        }
+
         /// <summary>
         /// Runs the game with the player to the Home screen (offline, the guest login) and on the commands; returns
         /// what the last screen showed.
