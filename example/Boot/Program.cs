@@ -19,6 +19,7 @@ namespace Boot
     ///   type NAME TEXT    enter TEXT into the active input field NAME and end the edit
     ///   key KEY           hold the key (a KeyCode name) for one frame
     ///   screen            print what the loaded scenes show
+    ///   link URL          the OS opens the game's URL (a deep link)
     ///   quit              stop (as does the end of the input); the player ends as Unity's does
     /// Options: --data DIR (the persistent data folder, where UserSettings.dat is read), --resources DIR (the
     /// folder Resources.Load reads, e.g. BuildSettings.json; by default the program's own folder, which holds the build's
@@ -93,6 +94,9 @@ namespace Boot
                     RunFrames(1);
                     Host.ReleaseKey(key);
                     RunFrames(1);
+                    break;
+                case "link" when parts.Length > 1:
+                    Host.OpenDeepLink(line.Substring(line.IndexOf(' ') + 1).Trim());
                     break;
                 case "screen":
                     ScreenPrinter.Print(Console.Out);

@@ -17,7 +17,7 @@ namespace Game.Tests
         [Fact]
         public void TheClanNavButtonOpensTheClanScreenWithTheWaysIntoAClanForAPlayerWithoutOne()
         {
-            string screen = Run(Guest, "click MenusNavButton:Clan", "frames 60", "screen");
+            string screen = Run(Guest, null, "click MenusNavButton:Clan", "frames 60", "screen");
 
             Assert.Matches(@"(?m)^ClanMenu\(Clone\): ClanMenu\n  searchButton: button\n  createButton: button$", screen);
         }
@@ -25,19 +25,35 @@ namespace Game.Tests
         [Fact]
         public void TheFriendsTabsAddButtonOpensTheUserSearch()
         {
-            string screen = Run(Guest, "click OmniNavButton:Friends", "frames 60", "click FriendList/addFriendButton", "frames 5", "screen");
+            string screen = Run(Guest, null, "click OmniNavButton:Friends", "frames 60", "click FriendList/addFriendButton", "frames 5", "screen");
 
             Assert.Contains("headerText: text \"FRIENDS\"", screen);
             Assert.Contains("inputField: input \"\"\nmessageText: text \"\"\nbackButton: button\nsearchButton: button\n", screen);
         }
 
-        /// <summary>
-        /// Runs the game with the player to the Home screen (offline, the guest login) and on the commands; returns
-        /// what the last screen showed.
-        /// </summary>
-        private static string Run(string player, params string[] commands)
+        [Fact]
+        public void AScreenLinkOpenedBeforeTheLoginOpensThatScreenOnceHomeShows()
         {
-            string[] start = { "frames 60", "click guestLoginButton", "frames 300" };
+            string screen = Run(Guest, "norvirio://clan", "screen");
+
+            Assert.Matches(@"(?m)^ClanMenu\(Clone\): ClanMenu$", screen);
+        }
+
+        [Fact]
+        public void TheRazerLinkOpensTheRazerPopupOnceHomeShows()
+        {
+            string screen = Run(Guest, "norvirio://razer", "screen");
+
+            Assert.Contains("collectButton: button\ncancelButton: button\ncard: CardView\n", screen);
+        }
+
+        /// <summary>
+        /// Runs the game with the player to the Home screen (offline, the guest login; the OS opening the link, if any,
+        /// before it) and on the commands; returns what the last screen showed.
+        /// </summary>
+        private static string Run(string player, string link, params string[] commands)
+        {
+            string[] start = { "frames 60", link == null ? "" : "link " + link, "click guestLoginButton", "frames 300" };
             string output = BootProgram.Run(player, Features, false, start.Concat(commands).Append("quit").ToArray()).Output;
             return output.Substring(output.LastIndexOf("--- screen"));
         }

@@ -38,6 +38,10 @@ namespace UnityEngine
         public static string streamingAssetsPath => Path.Combine(Host.ResourcesFolder ?? Path.Combine(Path.GetTempPath(), "NorviRio"), "StreamingAssets");
         public static string dataPath => Host.ResourcesFolder ?? Path.Combine(Path.GetTempPath(), "NorviRio");
         public static void OpenURL(string url) => Debug.Log($"Application.OpenURL: {url}");
+        // The URL the OS opened the player with, and the event Unity raises when the OS opens a URL while it runs
+        public static string absoluteURL { get; private set; } = string.Empty;
+        public static event Action<string> deepLinkActivated;
+        internal static void ActivateDeepLink(string url) { absoluteURL = url; deepLinkActivated?.Invoke(url); }
         public static void Quit()
         {
             if (Host.QuitRequested) return;

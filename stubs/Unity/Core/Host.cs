@@ -38,6 +38,9 @@ namespace UnityEngine
         public static void SetAxis(string axisName, float value) => Input.s_Axes[axisName] = value;
         public static Vector3 MousePosition { get => Input.mousePosition; set => Input.mousePosition = value; }
 
+        /// <summary>As the OS opening a URL of the game's (a deep link): Application.deepLinkActivated.</summary>
+        public static void OpenDeepLink(string url) => Application.ActivateDeepLink(url);
+
         public static string ResourcesFolder { get; set; }
         internal static readonly Dictionary<string, Object> s_Resources = new Dictionary<string, Object>();
         public static void AddResource(string path, Object asset) => s_Resources[path] = asset;

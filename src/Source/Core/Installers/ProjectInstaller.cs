@@ -5,6 +5,7 @@ using SBM.DependencyInjection.Installers;
 using Source.Core.Account;
 using Source.Core.AssetBundleServices;
 using Source.Core.Caches;
+using Source.Core.DeepLink;
 using Source.Core.LocalNotifications;
 using Source.Core.ResourceServices;
 using Source.Core.Scenes;
@@ -79,6 +80,7 @@ namespace Source.Core.Installers
             container.Bind<IResourceService>().AsSingle<ResourceService>();
             container.BindSelf<StartScreenContext>();
             container.BindSelf<DeepLinkContext>();
+            container.BindSelf<DeepLinkService>().NonLazy();
             container.BindSelf<RequestActiveMenuSignal>();
             container.Bind<ISceneLoader>().AsSingle<SceneLoader>();
             container.BindSelf<TelemetryService>();
