@@ -8,17 +8,21 @@ using SBM.DependencyInjection.Containers;
 using SBM.DependencyInjection.Installers;
 using Source.Core.Account;
 using Source.Core.Audio;
+using Source.Core.Boot;
 using Source.Core.Caches;
 using Source.Core.Connectivity;
 using Source.Core.Installers;
 using Source.Core.NeonService;
 using Source.Core.Overlays;
+using Source.Core.Platform;
+using Source.Core.Scenes;
 using Source.Core.Util;
 using Source.Core.WebServices;
 using Source.Core.WebServices.Data;
 using Source.Core.WebServices.Payloads.Authentication;
 using Source.Core.WebServices.Responses.User;
 using Source.Core.ZalbenexClientService;
+using Source.Game.Data;
 using Source.Game.Home.Play;
 using Source.Game.UI;
 using Source.Game.UI.Chat;
@@ -35,6 +39,7 @@ using Source.Game.UI.OtherMenus;
 using Source.Game.UI.Signals;
 using TMPro;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 using static Game.Tests.WebServiceTests;
@@ -147,6 +152,52 @@ namespace Game.Tests
             RunFramesUntil(() => loggedOut != null);
             Assert.Equal("/account/logout", LastRequest().Path);
             Assert.False(Accounts.IsMidatorLoggedIn);
+        }
+
+        [Fact]
+        public void AfterTheBootsLoginTheSignedInPlatformUsersOtherAccountIsOfferedOnTheHomeScreen()
+        {
+            // The platform's user gp-7 is signed in; one answer serves the login, the player's data and the platform's
+            // check, which finds gp-7's account to be another player's
+            Social.Active = new FakeSocial(true, "gp-7");
+            var posted = new List<(string Url, string Json)>();
+            _container.Resolve<IAPIService>().RedirectPost((url, json, onAnswer, timeout) =>
+            {
+                posted.Add((url, json));
+                onAnswer("{\"success\":true,\"data\":{\"auth\":{\"user_id\":42,\"user_token\":\"tok-42\"},\"current_time\":" + Now + ","
+                    + "\"profile\":{\"user_id\":42,\"alias\":\"Ace\"},\"weapons\":[],\"weapon_types\":[],\"friends\":[],\"friend_presence\":[],"
+                    + "\"clan_member_presence\":[],\"inbox\":[],\"account_status\":\"Success_Switch_Alias\",\"user_id\":77,\"alias\":\"Old\",\"level_id\":1}}", 200);
+            });
+
+            // The Boot scene over the project's bindings: the guest login, then the menus
+            var boot = new DiContainer(_container);
+            Prefab<PlatformInstaller>("PlatformInstaller").InstallBindings(boot);
+            Prefab<VisualDataInstaller>("VisualDataInstaller").InstallBindings(boot);
+            var bootInstaller = Prefab<BootInstaller>("BootInstaller");
+            bootInstaller.InstallBindings(boot);
+            boot.ResolveNonLazy();
+            boot.Initialize();
+            SceneManager.RegisterSceneBuilder(SceneNames.Menus, () => { });
+            try
+            {
+                Field<PressedButton>(Field<BootView>(bootInstaller, "_bootView"), "_guestLoginButton").onClick.Invoke();
+                RunFramesUntil(() => SceneManager.GetActiveScene().name == SceneNames.Menus);
+            }
+            finally
+            {
+                Social.Active = null;
+                boot.Dispose();
+            }
+
+            var check = JObject.Parse(posted.Single(post => post.Url.EndsWith("/account/check-platform")).Json);
+            Assert.Equal("gp-7", (string)check["data"]["platform_id"]);
+            Assert.Equal("gp", (string)check["data"]["platform_type"]);
+
+            ShowHome();
+            var messageBox = (MessageBox)_container.Resolve<IMessageBox>();
+            Assert.True(messageBox.Visible);
+            Assert.Equal("Account Alert", Field<TextMeshProUGUI>(messageBox, "_titleText").text);
+            Assert.Contains("Old", Field<TextMeshProUGUI>(messageBox, "_descriptionText").text);
         }
 
         [Fact]

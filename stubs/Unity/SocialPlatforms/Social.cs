@@ -1,5 +1,5 @@
 // Stand-in for Unity's UnityEngine.Social: the device's social platform. No platform account exists on
-// this machine, so the local user is not signed in and signing in fails.
+// this machine, so the local user is not signed in and signing in fails, unless a platform is made the active one.
 using System;
 using UnityEngine.SocialPlatforms;
 
@@ -9,7 +9,9 @@ namespace UnityEngine
     {
         private static readonly ILocalUser _localUser = new SignedOutUser();
 
-        public static ILocalUser localUser => _localUser;
+        public static ISocialPlatform Active { get; set; }
+
+        public static ILocalUser localUser => Active != null ? Active.localUser : _localUser;
 
         private sealed class SignedOutUser : ILocalUser
         {

@@ -7,6 +7,7 @@ using Source.Core.AssetBundleServices;
 using Source.Core.Audio;
 using Source.Core.Caches;
 using Source.Core.Debugging;
+using Source.Core.Platform;
 using Source.Core.ResourceServices;
 using Source.Core.Scenes;
 using Source.Core.Util;
@@ -27,7 +28,8 @@ namespace Source.Core.Boot
 {
     /// <summary>
     /// Drives the boot screen: logs the player in (as this device's guest, or with the MIDATOR login in use),
-    /// loads the player's data into the player cache and opens the menus on the Home screen. In offline mode
+    /// loads the player's data into the player cache, has the account of the platform's signed-in user checked (the Home
+    /// screen offers it when it is another) and opens the menus on the Home screen. In offline mode
     /// the login stays local, and with no backend the player plays as the last login or as a new player.
     /// A failure is shown on the boot screen, with the login buttons to try again.
     /// </summary>
@@ -48,13 +50,14 @@ namespace Source.Core.Boot
         private IVisualDataService _visualDataService;
         private ICoroutine _coroutine;
         private IDebugService _debugService;
+        private IPlatformService _platformService;
 
         private bool _loggingIn;
 
         public BootController(ISBMLog logger, BootView view, IClientAPIService apiService, IPlayerCache playerCache,
             UserSettingsData userSettings, AccountService accountService, ISceneLoader sceneLoader, OtherMenuSystem otherMenuSystem,
             IAPIService webService, IAudioService audioService, IAssetBundleService assetBundleService, IResourceService resourceService,
-            IVisualDataService visualDataService, ICoroutine coroutine, IDebugService debugService)
+            IVisualDataService visualDataService, ICoroutine coroutine, IDebugService debugService, IPlatformService platformService)
         {
             _logger = logger;
             _view = view;
@@ -71,6 +74,7 @@ namespace Source.Core.Boot
             _visualDataService = visualDataService;
             _coroutine = coroutine;
             _debugService = debugService;
+            _platformService = platformService;
         }
 
         public void Initialize()
@@ -122,6 +126,7 @@ namespace Source.Core.Boot
             _resourceService = null;
             _visualDataService = null;
             _coroutine = null;
+            _platformService = null;
         }
 
         private void OnGuestLoginPressed()
@@ -210,6 +215,15 @@ namespace Source.Core.Boot
             // The debug menu opens for administrators only
             _debugService?.ValidateAccess();
             _view.UpdateProgress("LOADING", "Entering the menus...", 1.0f);
+
+            // The platform's signed-in user may have another account, which the Home screen then offers
+            if (_platformService != null && _platformService.IsAuthenticated)
+            {
+                _accountService.CheckPlatform(_platformService.UserID, _platformService.PlatformType,
+                    checkedPlatform => _coroutine?.StartCoroutine(LoadServicesThenMenus()));
+                return;
+            }
+
             _coroutine.StartCoroutine(LoadServicesThenMenus());
         }
 
