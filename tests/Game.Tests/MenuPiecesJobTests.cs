@@ -23,10 +23,17 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void TheFriendsTabsAddButtonOpensTheUserSearch()
+        public void TheFriendsTabListsThePlayersFriendsWithTheirPresenceAndItsAddButtonOpensTheUserSearch()
         {
-            string screen = Run(Guest, null, "click OmniNavButton:Friends", "frames 60", "click FriendList/addFriendButton", "frames 5", "screen");
+            // Bo is online, Cy is not
+            string player = "{\"OfflineMode\":true,\"LastLoggedUserData\":{\"profile\":{\"user_id\":7,\"alias\":\"Ace\",\"level_id\":2," +
+                "\"avatar_id\":1,\"perk_id\":1,\"badge_id\":1},\"friends\":[{\"user_id\":9,\"alias\":\"Bo\"},{\"user_id\":11,\"alias\":\"Cy\"}]," +
+                "\"friend_presence\":[{\"user_id\":9}],\"clan_member_presence\":[],\"inbox\":[],\"loadouts\":[{\"id\":0,\"primary_id\":1,\"secondary_id\":21}]," +
+                "\"weapons\":[{\"id\":1,\"amount\":1}]}}";
+            string screen = Run(player, null, "click OmniNavButton:Friends", "frames 60", "click FriendList/addFriendButton", "frames 5", "screen");
 
+            Assert.Contains("  nameText: text \"Bo\"\n  text: text \"\"\n  statusText: text \"IN MENUS\"\n", screen);
+            Assert.Contains("  nameText: text \"Cy\"\n  text: text \"\"\n  statusText: text \"OFFLINE\"\n", screen);
             Assert.Contains("headerText: text \"FRIENDS\"", screen);
             Assert.Contains("inputField: input \"\"\nmessageText: text \"\"\nbackButton: button\nsearchButton: button\n", screen);
         }
