@@ -1,0 +1,49 @@
+// Stands in for the game's web backend: its configuration (what a new account starts with, the seasons), read
+// from BackendSettings.json next to the program or the file given with --settings.
+using System.Collections.Generic;
+using System.IO;
+using Newtonsoft.Json;
+
+namespace Backend
+{
+    public sealed class BackendSettings
+    {
+        public NewAccountSettings NewAccount = new NewAccountSettings();
+        public List<SeasonSettings> Seasons = new List<SeasonSettings>();
+
+        public static BackendSettings Load(string file)
+        {
+            return File.Exists(file) ? JsonConvert.DeserializeObject<BackendSettings>(File.ReadAllText(file)) : new BackendSettings();
+        }
+    }
+
+    public sealed class NewAccountSettings
+    {
+        public int Gold;
+        public int Paragon;
+        public int Valor;
+        public int PrimaryID;
+        public int SecondaryID;
+        public int AvatarID;
+        public int PerkID;
+        public int BadgeID;
+        public int BountyPackID;
+        public int BountySlots;
+        public int[] WeaponIDs = new int[0];
+        public int[] AvatarIDs = new int[0];
+        public int[] PerkIDs = new int[0];
+        public int[] BadgeIDs = new int[0];
+        public int[] ChallengeIDs = new int[0];
+        public int[] DirectiveIDs = new int[0];
+    }
+
+    public sealed class SeasonSettings
+    {
+        public int ID;
+        public string Name;
+        public long Start;
+        public long End;
+        public int MinValor;
+        public int RewardGold;
+    }
+}
