@@ -201,6 +201,12 @@ namespace Boot
                 Fill(component, gameObject, null, depth + 1);
             }
 
+            // The cozy bar's prefab holds a second bar, the notification bar (CozyBarInstaller takes the second one)
+            if (game && prefab && type.Name == "CozyBarView")
+            {
+                Fill(gameObject.AddComponent(type), gameObject, null, depth + 1);
+            }
+
             return component;
         }
 
@@ -238,6 +244,15 @@ namespace Boot
             else if (view && owner != null && owner.GetComponentsInChildren<Component>(true).Any(element.IsInstanceOfType))
             {
                 items.AddRange(owner.GetComponentsInChildren<Component>(true).Where(element.IsInstanceOfType));
+            }
+            else if (owner != null && typeof(Selectable).IsAssignableFrom(element) && ListLengths.TryGetValue(name, out int length))
+            {
+                for (int i = 0; i < length; i++)
+                {
+                    var selectable = (Selectable)MakeComponent(element, name + i, owner, null, depth, false);
+                    selectable.targetGraphic = selectable.gameObject.AddComponent<Image>();
+                    items.Add(selectable);
+                }
             }
             else if (view && owner != null)
             {
@@ -373,6 +388,15 @@ namespace Boot
             ["OmniMenu"] = new[] { "OmniTray", "OmniNavButton:GuidedPlay", "OmniNavButton:Inbox", "OmniNavButton:Friends" },
             ["LoadoutCollection"] = new[] { "LoadoutSlotView", "LoadoutSlotView", "LoadoutSlotView" },
             ["OtherMenuSystem"] = new[] { "Spinner" }
+        };
+
+        /// <summary>
+        /// The lists of selectables a view indexes up to a fixed length, each with its graphic (the profile's kill/death
+        /// graph: a slider for each of the last five rounds).
+        /// </summary>
+        private static readonly Dictionary<string, int> ListLengths = new Dictionary<string, int>
+        {
+            ["graphNodeSliders"] = 5
         };
 
         /// <summary>

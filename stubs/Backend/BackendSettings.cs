@@ -3,6 +3,7 @@
 using System.Collections.Generic;
 using System.IO;
 using Newtonsoft.Json;
+using Source.Core.WebServices.Data;
 
 namespace Backend
 {
@@ -33,8 +34,15 @@ namespace Backend
         public int[] AvatarIDs = new int[0];
         public int[] PerkIDs = new int[0];
         public int[] BadgeIDs = new int[0];
-        public int[] ChallengeIDs = new int[0];
-        public int[] DirectiveIDs = new int[0];
+        public int DirectiveMinutes;
+        public int DirectiveSkipMinutes;
+        public int ChromaGold;
+
+        /// <summary>
+        /// The challenges and directives a new account has, with their progress (the client's shapes).
+        /// </summary>
+        public UserChallengeData[] Challenges = new UserChallengeData[0];
+        public AssignedDirectiveData[] Directives = new AssignedDirectiveData[0];
     }
 
     public sealed class SeasonSettings

@@ -70,6 +70,8 @@ namespace Backend
         /// Rewards not collected yet (a season's results), as /user/rewards hands them out.
         /// </summary>
         public List<PendingRewardData> Rewards = new List<PendingRewardData>();
+
+        public bool ChromaCollected;
     }
 
     public sealed class MidatorAccount

@@ -1,6 +1,7 @@
 // Stands in for the game's web backend: its copy of the game's static catalog (Data/GameData.json, the file the
 // client reads too): weapons and their recipes, packs, challenges, directives, store bundles.
 using System.IO;
+using System.Linq;
 using Newtonsoft.Json.Linq;
 
 namespace Backend
@@ -33,6 +34,11 @@ namespace Backend
             }
 
             return null;
+        }
+
+        public JObject[] All(string list)
+        {
+            return (_data[list] ?? new JArray()).Select(entry => (JObject)entry).ToArray();
         }
 
         public JObject Get(string list, int id)

@@ -108,7 +108,7 @@ namespace Backend
                     Profile = new ProfileData
                     {
                         UserID = userID, Alias = "Player" + userID, LevelID = 1, Valor = start.Valor, Gold = start.Gold, Paragon = start.Paragon,
-                        BadgeID = start.BadgeID, AvatarID = start.AvatarID, PerkID = start.PerkID
+                        BadgeID = start.BadgeID, AvatarID = start.AvatarID, PerkID = start.PerkID, NeedNewAlias = true
                     },
                     Loadouts = Enumerable.Range(0, 3).Select(i => new LoadoutData { ID = i, PrimaryID = start.PrimaryID, SecondaryID = start.SecondaryID }).ToArray(),
                     Weapons = weapons,
@@ -116,8 +116,8 @@ namespace Backend
                     Avatars = start.AvatarIDs.Select(id => new AvatarData { ID = id, IsOwned = true }).ToArray(),
                     Perks = start.PerkIDs.Select(id => new PlayerPerkData { ID = id, IsOwned = true }).ToArray(),
                     Badges = start.BadgeIDs.Select(id => new UserBadgeData { ID = id, IsOwned = true }).ToArray(),
-                    Challenges = start.ChallengeIDs.Select(id => new UserChallengeData { ID = id, CurrentLevel = 1 }).ToArray(),
-                    Directives = start.DirectiveIDs.Select(id => new AssignedDirectiveData { ID = id, Difficulty = 1, IsActive = true }).ToArray(),
+                    Challenges = Copy(start.Challenges),
+                    Directives = Copy(start.Directives),
                     Medals = new UserMedalData[0],
                     BountySlots = Enumerable.Range(1, start.BountySlots)
                         .Select(slot => new BountySlot { SlotID = slot, IsFull = slot == 1, PackID = slot == 1 ? start.BountyPackID : 0 }).ToArray(),
@@ -125,8 +125,32 @@ namespace Backend
                 }
             };
 
+            foreach (AssignedDirectiveData directive in account.Data.Directives)
+            {
+                directive.IsActive = true;
+                directive.IsComplete = directive.ProgressAmount >= DirectiveGoal(directive);
+            }
+
             State.Users[userID] = account;
             return account;
+        }
+
+        private static T Copy<T>(T value)
+        {
+            return JsonConvert.DeserializeObject<T>(JsonConvert.SerializeObject(value));
+        }
+
+        /// <summary>
+        /// The amount a directive asks for at its difficulty (the catalog's amount_1..3), and its reward (reward_1..3).
+        /// </summary>
+        public int DirectiveGoal(AssignedDirectiveData directive)
+        {
+            return (int)Catalog.Get("directives", directive.ID)["amount_" + directive.Difficulty];
+        }
+
+        public int DirectiveReward(AssignedDirectiveData directive)
+        {
+            return (int)Catalog.Get("directives", directive.ID)["reward_" + directive.Difficulty];
         }
 
         /// <summary>
@@ -135,7 +159,7 @@ namespace Backend
         /// </summary>
         public UserData Sent(Account account)
         {
-            var data = JsonConvert.DeserializeObject<UserData>(JsonConvert.SerializeObject(account.Data));
+            var data = Copy(account.Data);
             var friends = account.Friends.Where(State.Users.ContainsKey).Select(id => State.Users[id]).ToList();
 
             data.Friends = friends.Select(f => f.Data.Profile).ToArray();

@@ -47,12 +47,13 @@ namespace Backend
             routes.User("/user/edit/alias", call =>
             {
                 string alias = ((string)call.Data["alias"] ?? string.Empty).Trim();
-                if (alias.Length == 0)
+                if (alias.Length == 0 || call.State.Users.Values.Any(u => u != call.User && string.Equals(u.Data.Profile.Alias, alias, System.StringComparison.OrdinalIgnoreCase)))
                 {
-                    throw new Refusal(200, 422, "The alias is empty");
+                    throw new Refusal(200, 409, "That alias is empty or taken");
                 }
 
                 call.User.Data.Profile.Alias = alias;
+                call.User.Data.Profile.NeedNewAlias = false;
                 return new UserEditAliasResponse { Data = new EditAliasResponse { Success = true, Alias = alias } };
             });
             routes.User("/user/weapons/{0}/craft", Craft);
