@@ -387,7 +387,7 @@ namespace Boot
             ["settingsViewPrefab"] = new[] { "SettingsScrollView", "AudioSettingsView", "GameplaySettingsOptionsView", "SettingsControlsView" },
             ["OmniMenu"] = new[] { "OmniTray", "OmniNavButton:GuidedPlay", "OmniNavButton:Inbox", "OmniNavButton:Friends" },
             ["LoadoutCollection"] = new[] { "LoadoutSlotView", "LoadoutSlotView", "LoadoutSlotView" },
-            ["OtherMenuSystem"] = new[] { "Spinner" }
+            ["OtherMenuSystem"] = new[] { "Spinner", "BlockingMessage" }
         };
 
         /// <summary>

@@ -15,7 +15,8 @@ namespace Boot
     /// Starts the game as Unity would: loads the Boot scene and runs frames. Its standard input stands in for
     /// Unity's input and display, one command a line:
     ///   frames N          run N frames
-    ///   click NAME        a pointer click on the active button or toggle on the GameObject named NAME (or PARENT/NAME)
+    ///   click NAME        a pointer click on the active button or toggle on the GameObject named NAME (or PARENT/NAME;
+    ///                     NAME#N: the Nth of them)
     ///   type NAME TEXT    enter TEXT into the active input field NAME and end the edit
     ///   key KEY           hold the key (a KeyCode name) for one frame
     ///   screen            print what the loaded scenes show
@@ -117,8 +118,12 @@ namespace Boot
 
         private static void Click(string name)
         {
+            // NAME#N: the Nth of the buttons so named
+            int hash = name.LastIndexOf('#');
+            int index = hash > 0 && int.TryParse(name.Substring(hash + 1), out int n) ? n - 1 : 0;
+            name = hash > 0 && index >= 0 ? name.Substring(0, hash) : name;
             Selectable target = Object.FindObjectsOfType<Selectable>()
-                .FirstOrDefault(s => Named(s.transform, name) && (s is Button || s is Toggle) && s.IsInteractable());
+                .Where(s => Named(s.transform, name) && (s is Button || s is Toggle) && s.IsInteractable()).ElementAtOrDefault(index);
             if (target == null)
             {
                 Console.Error.WriteLine($"No active button or toggle named {name}");

@@ -19,6 +19,11 @@ namespace Backend
 {
     public static class Program
     {
+        private static string Short(string text)
+        {
+            return text.Length > 300 ? text.Substring(0, 300) + "..." : text;
+        }
+
         public static int Main(string[] args)
         {
             int port = 5080;
@@ -100,8 +105,7 @@ namespace Backend
             }
 
             string text = JsonConvert.SerializeObject(answer);
-            Console.WriteLine("{0} {1} {2} -> {3} {4}", DateTime.Now.ToString("HH:mm:ss"), context.Request.HttpMethod, path, status,
-                text.Length > 300 ? text.Substring(0, 300) + "..." : text);
+            Console.WriteLine("{0} {1} {2} {3} -> {4} {5}", DateTime.Now.ToString("HH:mm:ss"), context.Request.HttpMethod, path, Short(body), status, Short(text));
 
             byte[] bytes = Encoding.UTF8.GetBytes(text);
             context.Response.StatusCode = status;

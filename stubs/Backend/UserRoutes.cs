@@ -90,14 +90,15 @@ namespace Backend
             int primaryID = (int)data["primary_id"];
             int secondaryID = (int)data["secondary_id"];
             LoadoutData loadout = call.User.Data.Loadouts.FirstOrDefault(l => l.ID == id) ?? throw new Refusal(200, 404, "No loadout " + id);
-            foreach (int weaponID in new[] { primaryID, secondaryID })
+            // A slot sent as 0 stays as it is
+            foreach (int weaponID in new[] { primaryID, secondaryID }.Where(id => id != 0))
             {
                 Owned(call.User.Data.Weapons.Any(w => w.ID == weaponID && w.Amount > 0), "weapon", weaponID);
             }
 
-            loadout.PrimaryID = primaryID;
-            loadout.SecondaryID = secondaryID;
-            return new EditLoadoutResponse { Data = new LoadoutReponse { LoadoutID = id, PrimaryID = primaryID, SecondaryID = secondaryID } };
+            loadout.PrimaryID = primaryID != 0 ? primaryID : loadout.PrimaryID;
+            loadout.SecondaryID = secondaryID != 0 ? secondaryID : loadout.SecondaryID;
+            return new EditLoadoutResponse { Data = new LoadoutReponse { LoadoutID = id, PrimaryID = loadout.PrimaryID, SecondaryID = loadout.SecondaryID } };
         }
 
         private static int Amount(Account user, int weaponID)
