@@ -62,7 +62,11 @@ namespace Boot
                 object current = field.GetValue(target);
                 if (IsBlank(current))
                 {
-                    object value = Make(field.FieldType, field.Name.TrimStart('_'), owner, scope, depth, IsPrefabField(field));
+                    string name = field.Name.TrimStart('_');
+                    GameObject parent = owner != null && Inside.TryGetValue(name, out string inside)
+                        ? owner.transform.Find(inside)?.gameObject ?? owner
+                        : owner;
+                    object value = Make(field.FieldType, name, parent, scope, depth, IsPrefabField(field));
                     if (value != null)
                     {
                         field.SetValue(target, value);
@@ -398,6 +402,17 @@ namespace Boot
         private static readonly Dictionary<string, int> ListLengths = new Dictionary<string, int>
         {
             ["graphNodeSliders"] = 5
+        };
+
+        /// <summary>
+        /// The objects that a view holds inside another of its objects, by their fields' names (the omni tray's pages
+        /// are inside its tray, shown with it).
+        /// </summary>
+        private static readonly Dictionary<string, string> Inside = new Dictionary<string, string>
+        {
+            ["guidedPlayContent"] = "tray",
+            ["inboxContent"] = "tray",
+            ["friendsContent"] = "tray"
         };
 
         /// <summary>

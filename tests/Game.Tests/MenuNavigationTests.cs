@@ -113,7 +113,7 @@ namespace Game.Tests
 
             Assert.Contains("OmniMenu\n  headerText: text \"\"\n  OmniNavButton:GuidedPlay: button", screens[0]);
             Assert.Contains("OmniMenu\n  headerText: text \"MESSAGES\"", screens[1]);
-            Assert.Contains("OmniMenu\n  headerText: text \"FRIENDS\"", screens[2]);
+            Assert.Contains("OmniMenu\n  addFriendButton: button\n  headerText: text \"FRIENDS\"", screens[2]);
             Assert.Contains("OmniMenu\n  headerText: text \"BOUNTIES\"", screens[3]);
         }
 
