@@ -256,7 +256,7 @@ namespace Boot
             }
             else if (view && owner != null)
             {
-                for (int i = 0; i < CategoryCount(name); i++)
+                for (int i = 0; i < (ListLengths.ContainsKey(name) ? ListLengths[name] : CategoryCount(name)); i++)
                 {
                     items.Add(MakeComponent(element, name + i, owner, null, depth, false));
                 }
@@ -391,12 +391,13 @@ namespace Boot
         };
 
         /// <summary>
-        /// The lists of selectables a view indexes up to a fixed length, each with its graphic (the profile's kill/death
-        /// graph: a slider for each of the last five rounds).
+        /// The lists a view indexes up to a fixed length: the profile's kill/death graph, a slider (with its graphic) for
+        /// each of the last five rounds; the MIDATOR verify code, a field for each of its six digits.
         /// </summary>
         private static readonly Dictionary<string, int> ListLengths = new Dictionary<string, int>
         {
-            ["graphNodeSliders"] = 5
+            ["graphNodeSliders"] = 5,
+            ["fields"] = 6
         };
 
         /// <summary>
@@ -489,7 +490,8 @@ namespace Boot
         /// </summary>
         private static bool IsPrefabField(FieldInfo field)
         {
-            return field.Name.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) >= 0 || field.FieldType.Name.EndsWith("Entry");
+            // The MIDATOR form's email entries are its own fields, not entries that are copied
+            return field.Name.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) >= 0 || field.FieldType.Name.EndsWith("Entry") && field.FieldType.Name != "EmailEntry";
         }
 
         private static bool IsBlank(object value)

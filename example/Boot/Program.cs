@@ -16,8 +16,8 @@ namespace Boot
     /// Unity's input and display, one command a line:
     ///   frames N          run N frames
     ///   click NAME        a pointer click on the active button or toggle on the GameObject named NAME (or PARENT/NAME;
-    ///                     NAME#N: the Nth of them)
-    ///   type NAME TEXT    enter TEXT into the active input field NAME and end the edit
+    ///                     NAME#N: the Nth of them), else on another object so named that takes pointer clicks
+    ///   type NAME TEXT    enter TEXT into the active input field NAME (or PARENT/NAME) and end the edit
     ///   key KEY           hold the key (a KeyCode name) for one frame
     ///   screen            print what the loaded scenes show
     ///   quit              stop (as does the end of the input); the player ends as Unity's does
@@ -122,8 +122,12 @@ namespace Boot
             int hash = name.LastIndexOf('#');
             int index = hash > 0 && int.TryParse(name.Substring(hash + 1), out int n) ? n - 1 : 0;
             name = hash > 0 && index >= 0 ? name.Substring(0, hash) : name;
-            Selectable target = Object.FindObjectsOfType<Selectable>()
+            Component target = Object.FindObjectsOfType<Selectable>()
                 .Where(s => Named(s.transform, name) && (s is Button || s is Toggle) && s.IsInteractable()).ElementAtOrDefault(index);
+
+            // Else another object that takes a pointer click (e.g. a verify code's digit)
+            target = target ?? Object.FindObjectsOfType<MonoBehaviour>()
+                .Where(b => b is IPointerClickHandler && b.isActiveAndEnabled && Named(b.transform, name)).ElementAtOrDefault(index);
             if (target == null)
             {
                 Console.Error.WriteLine($"No active button or toggle named {name}");
@@ -155,7 +159,7 @@ namespace Boot
         private static void Type(string name, string text)
         {
             TMP_InputField field = Object.FindObjectsOfType<TMP_InputField>()
-                .FirstOrDefault(f => f.gameObject.name == name && f.IsInteractable());
+                .FirstOrDefault(f => Named(f.transform, name) && f.IsInteractable());
             if (field == null)
             {
                 Console.Error.WriteLine($"No active input field named {name}");

@@ -129,7 +129,8 @@ namespace Backend
 
             if (midator.UserID == 0)
             {
-                Account account = DeviceUser(call, DeviceKey(data));
+                // A device that hasn't logged in yet sends no id: the account gets a new user
+                Account account = string.IsNullOrEmpty((string)data["device_id"]) ? call.Backend.NewAccount() : DeviceUser(call, DeviceKey(data));
                 if (account.MidatorID != null)
                 {
                     account = call.Backend.NewAccount();

@@ -96,7 +96,12 @@ namespace UnityEngine
             else if (key >= KeyCode.Keypad0 && key <= KeyCode.Keypad9) c = (char)('0' + (key - KeyCode.Keypad0));
             else if (key == KeyCode.Space) c = ' ';
             else if (key == KeyCode.Return || key == KeyCode.KeypadEnter) c = '\n';
-            s_Queue.Enqueue(new Event { rawType = type, keyCode = key, character = c });
+            // As Unity's keyboard events: the key's own, then, for a key that types, one with no key code carrying the character
+            s_Queue.Enqueue(new Event { rawType = type, keyCode = key });
+            if (type == EventType.KeyDown && c != '\0')
+            {
+                s_Queue.Enqueue(new Event { rawType = type, keyCode = KeyCode.None, character = c });
+            }
         }
 
         public static bool PopEvent(Event outEvent)

@@ -1,5 +1,7 @@
-// Stand-in for Unity's UnityEngine.SystemInfo: the device's identifier (stable for this machine and user).
+// Stand-in for Unity's UnityEngine.SystemInfo: the device's identifier (stable for this machine, user and persistent
+// data folder: each data folder stands for one device).
 using System;
+using System.IO;
 using System.Security.Cryptography;
 using System.Text;
 
@@ -7,9 +9,8 @@ namespace UnityEngine
 {
     public static class SystemInfo
     {
-        static string s_DeviceUniqueIdentifier;
-
-        public static string deviceUniqueIdentifier => s_DeviceUniqueIdentifier ??=
-            Convert.ToHexString(SHA1.HashData(Encoding.UTF8.GetBytes(Environment.MachineName + "/" + Environment.UserName))).ToLowerInvariant();
+        public static string deviceUniqueIdentifier =>
+            Convert.ToHexString(SHA1.HashData(Encoding.UTF8.GetBytes(Environment.MachineName + "/" + Environment.UserName + "/"
+                + Path.GetFullPath(Host.PersistentDataPath)))).ToLowerInvariant();
     }
 }
