@@ -35,7 +35,7 @@ namespace Boot
     /// </summary>
     internal static class Placeholders
     {
-        private const int MaxDepth = 4;
+        private const int MaxDepth = 5;
 
         private static readonly Assembly Game = typeof(SceneContext).Assembly;
         private static readonly Type[] GameTypes = Game.GetTypes();
@@ -506,8 +506,9 @@ namespace Boot
         /// </summary>
         private static bool IsPrefabField(FieldInfo field)
         {
-            // The MIDATOR form's email entries are its own fields, not entries that are copied
-            return field.Name.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) >= 0 || field.FieldType.Name.EndsWith("Entry") && field.FieldType.Name != "EmailEntry";
+            // The MIDATOR form's email entries and the user search's result are its own fields, not entries that are copied
+            return field.Name.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) >= 0 || field.FieldType.Name.EndsWith("Entry")
+                && field.FieldType.Name != "EmailEntry" && field.FieldType.Name != "AddFriendEntry";
         }
 
         private static bool IsBlank(object value)
