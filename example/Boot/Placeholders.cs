@@ -41,7 +41,7 @@ namespace Boot
     /// </summary>
     internal static class Placeholders
     {
-        private const int MaxDepth = 4;
+        private const int MaxDepth = 5;
 
         private static readonly Assembly Game = typeof(SceneContext).Assembly;
         private static readonly Type[] GameTypes = Game.GetTypes();
@@ -439,6 +439,7 @@ namespace Boot
             ["OtherMenuSystem"] = new[] { "Spinner", "BlockingMessage" },
             ["guidedPlayContent"] = new[] { "BountyCollection", "DirectivesTray" },
             ["inboxContent"] = new[] { "InboxList" },
+            ["friendsContent"] = new[] { "FriendList" },
             ["HomeView"] = new[] { "NewsFeedView" }
         };
 

@@ -129,7 +129,7 @@ namespace Game.Tests
 
             Assert.Contains("OmniMenu\n  OmniNavButton:GuidedPlay: button", screens[0]);
             Assert.Contains("OmniMenu\n  headerText: text \"MESSAGES\"", screens[1]);
-            Assert.Contains("OmniMenu\n  headerText: text \"FRIENDS\"", screens[2]);
+            Assert.Contains("OmniMenu\n  addFriendButton: button\n  headerText: text \"FRIENDS\"", screens[2]);
             Assert.Matches("OmniMenu\n(  .*\n)*  headerText: text \"BOUNTIES\"", screens[3]);
             Assert.Contains("  collectButton: button", screens[3]); // the directives tray's entries
         }
@@ -167,6 +167,16 @@ namespace Game.Tests
                 "click DORLANIXUpsell(Clone)/loginButton", "frames 30", "type loginEmail/entryButton ace@example.com", "frames 5", "screen")[0];
 
             Assert.Contains("entryButton: input \"ace@example.com\"", screen);
+        }
+
+        [Fact]
+        public void ANewClanNeedsANameAndItsTagOpensInTheTagEditor()
+        {
+            string[] screens = Screens("click MenusNavButton:Clan", "frames 60", "click createButton", "frames 60", "click confirmButton", "frames 10",
+                "screen", "click tagCustomizeButton", "frames 60", "screen");
+
+            Assert.Contains("messageText: text \"Please enter a clan name\"", screens[0]);
+            Assert.Contains("ClanTagEditMenu(Clone): ClanTagEditMenu\n  text: text \"CLAN\"", screens[1]);
         }
 
         [Fact]
