@@ -1,7 +1,7 @@
 // Stand-in for the Neon engine's client side (Neon.Core.Client): ConnectionStatus (netcode.io's client
 // states), the message handler delegate, IGameClient (what the simulation sees) and GameClient, which
-// connects over the in-process network (LocalNetwork) to the first server of its connect token that
-// listens. What the server sends waits in a queue until PumpMessageQueue, on the caller's thread: the
+// connects over the in-process network (LocalNetwork), or a socket to another process, to the first server
+// of its connect token that listens. What the server sends waits in a queue until PumpMessageQueue, on the caller's thread: the
 // connection events, the room's join payload, messages to their listeners, and entities created from
 // their spawn id's template (EntityTable) and updated from snapshots.
 using System;
@@ -94,7 +94,7 @@ namespace Neon.Core.Client
         public event Action<INetworkedEntity> OnEntityDespawned;
         public event Action<INetworkedEntity> OnEntitySnapshotReceived;
         public event Action<INetworkedEntity, ISerializable, ISerializable> OnPreSnapshotReceived;
-        // Raised by a transport that resumes dropped connections; the in-process one never drops them
+        // Raised by a transport that resumes dropped connections; this one reports a dropped connection as a disconnect
 #pragma warning disable 67
         public event Action OnReconnecting;
         public event Action OnReconnected;

@@ -1,9 +1,10 @@
 // Stand-in for the network under the Neon engine's GameServer and GameClient (netcode.io over UDP):
-// an in-process wire. A started GameServer listens on its address and port; a GameClient's connect
-// token names the addresses to try. Each connection is a pair of ordered packet queues. The process's
-// frame loop (UnityEngine.Host.RunFrame) runs the network once a frame: pending connection requests
-// reach their server, and every listening server runs for the frame's time (its rooms tick at their
-// tickrate). Nothing is lost, duplicated or delayed: the NetworkSimulator settings are kept only.
+// an in-process wire, and a socket between processes (SocketNetwork). A started GameServer listens on
+// its address and port; a GameClient's connect token names the addresses to try. Each connection is a
+// pair of ordered packet queues. The process's frame loop (UnityEngine.Host.RunFrame) runs the network
+// once a frame: pending connection requests reach their server in the process, else go over a socket
+// to a server in another process, and every listening server runs for the frame's time (its rooms tick
+// at their tickrate). Nothing is lost, duplicated or delayed: the NetworkSimulator settings are kept only.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -24,6 +25,8 @@ namespace Neon.Core
         Despawn,
         Snapshot,
         Message,
+        /// <summary>A client's first packet over a socket: Data is its connect token.</summary>
+        ConnectionRequest,
     }
 
     /// <summary>One packet on a connection; payloads (messages, join data, states) are bytes as on a wire.</summary>
@@ -54,6 +57,9 @@ namespace Neon.Core
     {
         private readonly Queue<Packet> _toServer = new Queue<Packet>();
         private readonly Queue<Packet> _toClient = new Queue<Packet>();
+        /// <summary>Over a socket: the packets this end sends go on it, and what arrives is queued by Deliver.</summary>
+        private SocketLink _link;
+        private bool _serverEnd;
 
         public LocalConnection(byte[] connectToken, IPEndPoint[] addresses, int timeoutSeconds)
         {
@@ -65,23 +71,54 @@ namespace Neon.Core
         public byte[] ConnectToken { get; }
         public IPEndPoint[] Addresses { get; }
         public int TimeoutSeconds { get; }
-        /// <summary>Seconds the request has waited for a listening server.</summary>
-        public float Waited { get; internal set; }
         /// <summary>Set once either side has dropped the connection.</summary>
         public bool Closed { get; private set; }
 
-        public void Close() => Closed = true;
+        /// <summary>True once the request went over a socket (the server is in another process).</summary>
+        public bool Remote => _link != null;
+
+        public void Close()
+        {
+            Closed = true;
+            _link?.Close();
+        }
+
+        /// <summary>Makes this the client's or the server's end of a connection over a socket.</summary>
+        internal void Attach(SocketLink link, bool serverEnd)
+        {
+            _serverEnd = serverEnd;
+            _link = link;
+        }
+
+        /// <summary>A packet that came over the socket, for this end to read.</summary>
+        internal void Deliver(Packet p)
+        {
+            Queue<Packet> queue = _serverEnd ? _toServer : _toClient;
+            lock (queue)
+                queue.Enqueue(p);
+        }
 
         public void SendToServer(Packet p)
         {
             if (Closed)
                 return;
+            if (_link != null)
+            {
+                _link.Send(p);
+                return;
+            }
             lock (_toServer)
                 _toServer.Enqueue(p);
         }
 
         public void SendToClient(Packet p)
         {
+            if (_link != null)
+            {
+                if (!Closed)
+                    _link.Send(p);
+                return;
+            }
             lock (_toClient)
                 _toClient.Enqueue(p);
         }
@@ -101,30 +138,27 @@ namespace Neon.Core
 
     public static class LocalNetwork
     {
-        private const int FirstEphemeralPort = 49152;
         private const int DefaultTimeoutSeconds = 5;
 
         private static readonly object _lock = new object();
         private static readonly Dictionary<IPEndPoint, GameServer> _listeners = new Dictionary<IPEndPoint, GameServer>();
+        private static readonly Dictionary<GameServer, SocketListener> _sockets = new Dictionary<GameServer, SocketListener>();
         private static readonly List<LocalConnection> _requests = new List<LocalConnection>();
-        private static int _nextPort = FirstEphemeralPort;
 
-        /// <summary>Binds the server to address:port (port 0: a free port of the ephemeral range); returns the port.</summary>
+        /// <summary>
+        /// Binds the server to address:port in the process and on a socket for other processes (port 0: a free
+        /// port, which the system chooses); returns the port.
+        /// </summary>
         public static int Listen(GameServer server, string address, int port)
         {
             IPAddress ip = string.IsNullOrEmpty(address) ? IPAddress.Any : IPAddress.Parse(address);
             lock (_lock)
             {
-                if (port == 0)
-                {
-                    while (IsBound(ip, _nextPort))
-                        _nextPort = _nextPort >= 65535 ? FirstEphemeralPort : _nextPort + 1;
-                    port = _nextPort++;
-                }
-                else if (IsBound(ip, port))
-                {
+                if (port != 0 && IsBound(ip, port))
                     throw new InvalidOperationException("Address already in use: " + ip + ":" + port);
-                }
+                var socket = new SocketListener(server, ip, port);
+                port = socket.Port;
+                _sockets[server] = socket;
                 _listeners[new IPEndPoint(ip, port)] = server;
             }
             return port;
@@ -150,6 +184,8 @@ namespace Neon.Core
                         bound.Add(pair.Key);
                 foreach (IPEndPoint ep in bound)
                     _listeners.Remove(ep);
+                if (_sockets.Remove(server, out SocketListener socket))
+                    socket.Stop();
             }
         }
 
@@ -170,7 +206,10 @@ namespace Neon.Core
             return null;
         }
 
-        /// <summary>Sends a connection request to the first of the token's servers that listens (on the next Run).</summary>
+        /// <summary>
+        /// Sends a connection request to the first of the token's servers that listens (on the next Run): in the
+        /// process, else over a socket.
+        /// </summary>
         public static LocalConnection Connect(byte[] connectToken, IPEndPoint[] addresses, int timeoutSeconds)
         {
             var connection = new LocalConnection(connectToken, addresses, timeoutSeconds > 0 ? timeoutSeconds : DefaultTimeoutSeconds);
@@ -180,8 +219,8 @@ namespace Neon.Core
         }
 
         /// <summary>
-        /// Runs the network for dt seconds: connection requests reach a listening server (or time out
-        /// when none does), then every server runs.
+        /// Runs the network for dt seconds: connection requests reach a listening server in the process, or go
+        /// over a socket to one in another process (which times them out when none answers), then every server runs.
         /// </summary>
         public static void Run(float dt)
         {
@@ -203,13 +242,7 @@ namespace Neon.Core
                             break;
                 }
                 if (server == null && !c.Closed)
-                {
-                    c.Waited += dt;
-                    if (c.Waited < c.TimeoutSeconds)
-                        continue;
-                    c.SendToClient(new Packet { Kind = PacketKind.ConnectionTimedOut, Reason = "No server answered" });
-                    c.Close();
-                }
+                    SocketLink.Connect(c);
                 lock (_lock)
                     _requests.Remove(c);
                 server?.QueueConnectionRequest(c);

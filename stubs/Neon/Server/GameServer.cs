@@ -1,6 +1,7 @@
 // Stand-in for the Neon engine's Neon.Core.Server.IGameServer / GameServer: accepts netcode.io
 // connections (tokens sealed with the server's private key), asks the game to approve each client,
-// owns the rooms. Start() listens on the in-process network (LocalNetwork); each time the network
+// owns the rooms. Start() listens on the in-process network (LocalNetwork) and on a socket for other
+// processes (SocketNetwork); each time the network
 // runs, the server takes connection requests (approval, then the connect event that routes the client
 // into a room), reads what its clients sent and runs its rooms.
 using System;
