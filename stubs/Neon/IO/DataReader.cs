@@ -89,7 +89,7 @@ namespace Neon.Core.IO
             return (uint)value;
         }
 
-        public bool ReadBool() => ReadBits(1) != 0;
+        public bool ReadBool() => ReadBits(8) != 0;
         public byte ReadByte() => (byte)ReadBits(8);
         public short ReadInt16() => (short)(ushort)ReadBits(16);
         public ushort ReadUInt16() => (ushort)ReadBits(16);
@@ -129,10 +129,10 @@ namespace Neon.Core.IO
 
         public string ReadString()
         {
-            uint n = ReadVarUInt32();
-            if (n == 0)
+            int n = ReadInt32();
+            if (n < 0)
                 return null;
-            byte[] bytes = ReadBytes((int)(n - 1));
+            byte[] bytes = ReadBytes(n);
             return Encoding.UTF8.GetString(bytes);
         }
 

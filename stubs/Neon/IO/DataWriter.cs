@@ -1,10 +1,12 @@
 // Stand-in for the Neon engine's Neon.Core.IO.DataWriter and IDataWriter: a bit stream written into a
 // ByteBuffer. DataReader reads back, value for value, what this writes.
-// Encoding: Bool is 1 bit; fixed-width values are written least significant bit first; var-ints are
-// 7-bit groups with a continuation bit (signed ones zig-zag encoded); strings are a var-int of
-// (byte count + 1, 0 for null) and UTF-8 bytes; quantised floats are var-ints of value/precision;
-// ranged floats are (value - min)/precision in as many bits as the range needs; a delta is one
-// "changed" bit followed, when changed, by the value (as a var-int when asked to).
+// Encoding: fixed-width values are written least significant bit first, so that from a byte boundary
+// bytes, Bool (one byte, 0 or 1), Int16/32 and strings (an Int32 byte count, -1 for null, and UTF-8 bytes)
+// come out as NetcodeIO's ByteArrayReaderWriter reads them (the game writes connect tokens' user data with
+// this writer); var-ints are 7-bit groups with a continuation bit (signed ones zig-zag encoded);
+// quantised floats are var-ints of value/precision;
+// ranged floats are (value - min)/precision in as many bits as the range needs; a delta is a
+// "changed" Bool followed, when changed, by the value (as a var-int when asked to).
 using System;
 using System.Collections.Generic;
 using System.Text;
@@ -119,7 +121,7 @@ namespace Neon.Core.IO
             }
         }
 
-        public void WriteBool(bool value) => WriteBits(value ? 1u : 0u, 1);
+        public void WriteBool(bool value) => WriteBits(value ? 1u : 0u, 8);
         public void WriteByte(byte value) => WriteBits(value, 8);
         public void WriteInt16(short value) => WriteBits((ushort)value, 16);
         public void WriteUInt16(ushort value) => WriteBits(value, 16);
@@ -145,11 +147,11 @@ namespace Neon.Core.IO
         {
             if (value == null)
             {
-                WriteVarUInt32(0);
+                WriteInt32(-1);
                 return;
             }
             byte[] bytes = Encoding.UTF8.GetBytes(value);
-            WriteVarUInt32((uint)bytes.Length + 1);
+            WriteInt32(bytes.Length);
             WriteBytes(bytes, bytes.Length);
         }
 

@@ -355,6 +355,7 @@ namespace Source.Core.ZalbenexClientService
 
                     // Write custom game properties
                     // This is the state we're joining with. Always join as Creating
+                    stream.WriteUInt16(0);
                     stream.WriteInt32(-2);
 
                     stream.WriteByte(customGameParams.GameModeID);
