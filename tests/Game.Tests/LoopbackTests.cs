@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Reflection;
+using System.Threading;
 using System.Security.Cryptography;
 using Neon.Core;
 using Neon.Core.Client;
@@ -165,8 +166,101 @@ namespace Game.Tests
             }
         }
 
+        [Fact]
+        public void CustomGameOnTheOverrideServerInAnotherProcessIsCreatedAsChosenAndItsStopReachesTheClient()
+        {
+            // example/Server and the client read one resources folder: the build's data, the Neon settings, and
+            // build settings naming the backend and the server's address (a free port), which the client overrides
+            string resources = Host.ResourcesFolder, persistent = Host.PersistentDataPath;
+            string folder = Directory.CreateTempSubdirectory("NorviRio.DedicatedServer").FullName;
+            foreach (string file in Directory.GetFiles(AppContext.BaseDirectory, "*", SearchOption.AllDirectories).Where(f => f.Contains("/Data/") || f.Contains("/StreamingAssets/") || f.EndsWith("NeonSettings.json")))
+            {
+                string copy = Path.Combine(folder, Path.GetRelativePath(AppContext.BaseDirectory, file));
+                Directory.CreateDirectory(Path.GetDirectoryName(copy));
+                File.Copy(file, copy);
+            }
+            var listener = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            using var backend = new WebServiceTests.Backend();
+            backend.Answer(503, "{\"success\":false,\"error\":{\"code\":503,\"message\":\"down\"}}");
+            File.WriteAllText(Path.Combine(folder, "BuildSettings.json"), "{\"APISettings\":{\"ServerURL\":\"" + backend.URL + "\",\"ServerKey\":\"k\",\"GameVersion\":1},"
+                + "\"ServerSettings\":{\"ServerIPv4\":\"127.0.0.1\",\"ServerPort\":" + port + ",\"OverrideServer\":true}}");
+            Host.ResourcesFolder = folder;
+            Host.PersistentDataPath = Path.Combine(folder, "persistent");
+
+            var start = new System.Diagnostics.ProcessStartInfo("dotnet") { RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true };
+            start.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "Server.dll"));
+            start.ArgumentList.Add("--resources");
+            start.ArgumentList.Add(folder);
+            using var server = System.Diagnostics.Process.Start(start);
+            try
+            {
+                // The server runs unauthenticated (the backend is down), then the backend knows the user
+                Assert.True(SpinWait.SpinUntil(() => server.StandardOutput.ReadLine()?.Contains("Server started!") != false, 30000));
+                backend.Answer(200, "{\"success\":true,\"data\":[{\"user_id\":7,\"alias\":\"Ann\",\"level_id\":1,\"avatar_id\":1,\"perk_id\":1,\"badge_id\":1,"
+                    + "\"directive_ids\":[0,0,0],\"loadout\":[{\"id\":0,\"primary_id\":1,\"secondary_id\":21}]}]}");
+                _ = server.StandardOutput.ReadToEndAsync();
+                _ = server.StandardError.ReadToEndAsync();
+
+                SceneContext project = null;
+                LoadScene("DedicatedServer.Project", () =>
+                {
+                    project = NewContext(typeof(ProjectInstaller), typeof(ApplicationStateInstaller), typeof(NeonServiceInstaller),
+                        typeof(ZalbenexServiceInstaller), typeof(MenuGameplayContextInstaller), typeof(UnboundInstaller));
+                    SetField(project.GetComponent<ProjectInstaller>(), "_inputDeviceSettings", ScriptableObject.CreateInstance<InputDeviceSettings>());
+                    SetField(project.GetComponent<ProjectInstaller>(), "_gameSettings", ScriptableObject.CreateInstance<GameSettings>());
+                    SetField(project.GetComponent<NeonServiceInstaller>(), "_neonSettings", Settings(JObject.Parse(File.ReadAllText(Path.Combine(folder, "NeonSettings.json")))));
+                });
+                DiContainer container = project.Container;
+                container.Resolve<IUserController>();
+                container.Resolve<IClientAPIService>().AuthenticateOffline(UserID, null);
+                var joined = new List<int>();
+                var spawned = new List<INetworkedEntity>();
+                var disconnected = new List<ConnectionStatus>();
+                container.Resolve<JoinedRoomSignal>().Register((state, reader) => joined.Add(1));
+                container.Resolve<PostEntitySpawnedSignal>().Register(spawned.Add);
+                container.Resolve<DisconnectedSignal>().Register((status, message) => disconnected.Add(status));
+
+                // A team deathmatch on Skyline: the token the client writes is read by the server as written
+                container.Resolve<INeonService>().CreateCustomGame(Region.NA, new CustomGameParameters { GameModeID = 2, MapID = 2, MaxPlayerCount = 4, AllowSpectators = true }, null);
+                RunRealTime(() => joined.Count > 0 && spawned.OfType<GameModeTDM>().Any(), 20);
+                Assert.Single(joined);
+                Assert.Contains(spawned, e => e is GameModeTDM);
+                JObject auth = JObject.Parse(backend.Requests.Last(r => r.Path.EndsWith("/server/users/authenticate")).Body);
+                Assert.Equal("offline", (string)auth.SelectToken("data[0].auth.user_token"));
+
+                // The server's process ends: the client is told it was disconnected
+                server.Kill();
+                RunRealTime(() => disconnected.Count > 0, 10);
+                Assert.Equal(new[] { ConnectionStatus.Disconnected }, disconnected);
+                SceneManager.UnloadSceneAsync("DedicatedServer.Project");
+                Host.RunFrame(FrameTime);
+            }
+            finally
+            {
+                if (!server.HasExited)
+                    server.Kill();
+                Host.ResourcesFolder = resources;
+                Host.PersistentDataPath = persistent;
+                Directory.Delete(folder, true);
+            }
+        }
+
+        // Frames for up to the given seconds of real time, while another process answers
+        private static void RunRealTime(Func<bool> done, double seconds)
+        {
+            var clock = System.Diagnostics.Stopwatch.StartNew();
+            while (!done() && clock.Elapsed.TotalSeconds < seconds)
+            {
+                Host.RunFrame(FrameTime);
+                Thread.Sleep(5);
+            }
+        }
+
         // The Neon settings asset: the shipped entity manifest, its entity assets (no facades: no art), a loopback key
-        private static NeonSettings Settings()
+        private static NeonSettings Settings(JObject shipped = null)
         {
             var settings = ScriptableObject.CreateInstance<NeonSettings>();
             var manifest = Resources.Load<TextAsset>("Data/EntityManifest");
@@ -182,7 +276,8 @@ namespace Game.Tests
                 return asset;
             }).ToArray();
             SetField(settings, "_entityManifestAsset", assets);
-            SetField(settings, "_loopbackPrivateKey", Convert.ToBase64String(RandomNumberGenerator.GetBytes(32)));
+            SetField(settings, "_loopbackPrivateKey", (string)shipped?["_loopbackPrivateKey"] ?? Convert.ToBase64String(RandomNumberGenerator.GetBytes(32)));
+            SetField(settings, "_protocolID", (ulong?)shipped?["_protocolID"] ?? 0UL);
             settings.OnAfterDeserialize();
             return settings;
         }

@@ -299,6 +299,7 @@ namespace Game.Tests
                 Assert.Equal(ApprovalState.Pending, alice.State);
                 Assert.Equal(ApprovalState.Pending, mallory.State);
                 dispatcher.Update();
+                gameServer.Update(0f);
 
                 Assert.Equal(ApprovalState.Approved, alice.State);
                 Assert.Same(rooms[0], alice.Client.Room);

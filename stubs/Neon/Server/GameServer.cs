@@ -40,6 +40,7 @@ namespace Neon.Core.Server
         private readonly Dictionary<ushort, string> _messageNames = new Dictionary<ushort, string>();
         private readonly ReadOnlyCollection<IServerRoom> _roomsView;
         private readonly List<LocalConnection> _requests = new List<LocalConnection>();
+        private readonly List<ServerClient> _accepted = new List<ServerClient>();
         private int _approving;
 
         public GameServer(int maxConnections, string address, int port, ulong protocolID, byte[] privateKey)
@@ -94,6 +95,9 @@ namespace Neon.Core.Server
             LocalNetwork.Close(this);
             foreach (IServerClient c in _clients.ToArray())
                 DisconnectClient(c, "Server stopped");
+            foreach (ServerClient c in _accepted)
+                c.Drop("Server stopped");
+            _accepted.Clear();
             foreach (IServerRoom r in _rooms)
                 r.Stop();
             lock (_requests)
@@ -128,6 +132,7 @@ namespace Neon.Core.Server
             }
             foreach (LocalConnection c in requests)
                 Accept(c);
+            Connect();
 
             foreach (IServerClient client in _clients.ToArray())
             {
@@ -146,7 +151,7 @@ namespace Neon.Core.Server
         {
             if (connection.Closed)
                 return;
-            if (_clients.Count + _approving >= MaxConnections)
+            if (_clients.Count + _accepted.Count + _approving >= MaxConnections)
             {
                 connection.SendToClient(new Packet { Kind = PacketKind.ConnectionDenied, Reason = "Server full" });
                 connection.Close();
@@ -157,6 +162,22 @@ namespace Neon.Core.Server
             {
                 connection.SendToClient(new Packet { Kind = PacketKind.ConnectionDenied, Reason = "Invalid connect token" });
                 connection.Close();
+            }
+        }
+
+        /// <summary>Approved clients complete their connection: they are told so, then the game is (OnClientConnected).</summary>
+        private void Connect()
+        {
+            ServerClient[] accepted = _accepted.ToArray();
+            _accepted.Clear();
+            foreach (ServerClient client in accepted)
+            {
+                if (client.Connection != null && client.Connection.Closed)
+                    continue;
+                _clients.Add(client);
+                client.Send(new Packet { Kind = PacketKind.ConnectionAccepted });
+                OnClientConnected?.Invoke(client);
+                client.Flush();
             }
         }
 
@@ -178,7 +199,8 @@ namespace Neon.Core.Server
         /// <summary>
         /// Opens a connect token, asks OnApproveClient, and returns the approval (still pending when
         /// the game suspended it); null when the token doesn't open with this server's keys. An
-        /// approved client is told so and connected (OnClientConnected); a denied one is told so.
+        /// approved client is told so and connected (OnClientConnected) on the server's next Update, as
+        /// netcode.io completes a connection; a denied one is told so.
         /// </summary>
         public ServerClientApproval RequestConnection(byte[] connectToken, LocalConnection connection = null)
         {
@@ -196,10 +218,7 @@ namespace Neon.Core.Server
                     connection?.Close();
                     return;
                 }
-                _clients.Add(a.Client);
-                client.Send(new Packet { Kind = PacketKind.ConnectionAccepted });
-                OnClientConnected?.Invoke(a.Client);
-                client.Flush();
+                _accepted.Add(client);
             };
             OnApproveClient?.Invoke(approval);
             if (!approval.IsSuspended && approval.State == ApprovalState.Pending)
