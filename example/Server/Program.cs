@@ -57,6 +57,14 @@ namespace Server
                 Resources.Load<TextAsset>((string)neon["_entityManifestFile"]).text, (ulong)neon["_protocolID"],
                 Convert.FromBase64String((string)neon["_loopbackPrivateKey"]), address.ServerIPv4, address.ServerIPV6, address.ServerPort,
                 0, null, null, 0, storage, dispatcher, logger, new UnityDebugDrawer(), null);
+            // As the player's console would show it: where each connected client went
+            server.Server.OnClientConnected += client =>
+            {
+                if (client.Room is ZalbenexRoom room)
+                {
+                    logger.Log("[SERVER] {0} is in room {1} {2}", server.GetUserData(client)?.Data.Alias, room.RoomID, room.GameInstance.Playlist?.Key);
+                }
+            };
             server.Start(RoomCount, true, false, false);
 
             bool running = true;
