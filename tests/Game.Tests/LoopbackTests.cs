@@ -167,7 +167,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void CustomGameOnTheOverrideServerInAnotherProcessIsCreatedAsChosenAndItsStopReachesTheClient()
+        public void CustomGameOnTheOverrideServerInAnotherProcessIsCreatedAsChosenAndTheClientReconnectsWhenTheServerEnds()
         {
             // example/Server and the client read one resources folder: the build's data, the Neon settings, and
             // build settings naming the backend and the server's address (a free port), which the client overrides
@@ -218,10 +218,10 @@ namespace Game.Tests
                 container.Resolve<IClientAPIService>().AuthenticateOffline(UserID, null);
                 var joined = new List<int>();
                 var spawned = new List<INetworkedEntity>();
-                var disconnected = new List<ConnectionStatus>();
+                int reconnecting = 0;
                 container.Resolve<JoinedRoomSignal>().Register((state, reader) => joined.Add(1));
                 container.Resolve<PostEntitySpawnedSignal>().Register(spawned.Add);
-                container.Resolve<DisconnectedSignal>().Register((status, message) => disconnected.Add(status));
+                container.Resolve<ReconnectingSignal>().Register(() => reconnecting++);
 
                 // A team deathmatch on Skyline: the token the client writes is read by the server as written
                 container.Resolve<INeonService>().CreateCustomGame(Region.NA, new CustomGameParameters { GameModeID = 2, MapID = 2, MaxPlayerCount = 4, AllowSpectators = true }, null);
@@ -231,10 +231,10 @@ namespace Game.Tests
                 JObject auth = JObject.Parse(backend.Requests.Last(r => r.Path.EndsWith("/server/users/authenticate")).Body);
                 Assert.Equal("offline", (string)auth.SelectToken("data[0].auth.user_token"));
 
-                // The server's process ends: the client is told it was disconnected
+                // The server's process ends: the client notices and tries to reconnect (the reconnect dialog)
                 server.Kill();
-                RunRealTime(() => disconnected.Count > 0, 10);
-                Assert.Equal(new[] { ConnectionStatus.Disconnected }, disconnected);
+                RunRealTime(() => reconnecting > 0, 10);
+                Assert.Equal(1, reconnecting);
                 SceneManager.UnloadSceneAsync("DedicatedServer.Project");
                 Host.RunFrame(FrameTime);
             }

@@ -1,7 +1,8 @@
 // Stand-in for the Neon engine's client side (Neon.Core.Client): ConnectionStatus (netcode.io's client
 // states), the message handler delegate, IGameClient (what the simulation sees) and GameClient, which
 // connects over the in-process network (LocalNetwork), or a socket to another process, to the first server
-// of its connect token that listens. What the server sends waits in a queue until PumpMessageQueue, on the caller's thread: the
+// of its connect token that listens; when the server goes silent it reconnects (OnReconnecting) until the
+// token's timeout, then reports the disconnect. What the server sends waits in a queue until PumpMessageQueue, on the caller's thread: the
 // connection events, the room's join payload, messages to their listeners, and entities created from
 // their spawn id's template (EntityTable) and updated from snapshots.
 using System;
@@ -55,6 +56,8 @@ namespace Neon.Core.Client
         private readonly List<INetworkedEntity> _entities = new List<INetworkedEntity>();
         private readonly Dictionary<uint, ISerializable> _lastStates = new Dictionary<uint, ISerializable>();
         private LocalConnection _connection;
+        private ConnectToken _token;
+        private bool _reconnecting;
         private bool _inRoom;
         private double _serverTime;
 
@@ -94,11 +97,9 @@ namespace Neon.Core.Client
         public event Action<INetworkedEntity> OnEntityDespawned;
         public event Action<INetworkedEntity> OnEntitySnapshotReceived;
         public event Action<INetworkedEntity, ISerializable, ISerializable> OnPreSnapshotReceived;
-        // Raised by a transport that resumes dropped connections; this one reports a dropped connection as a disconnect
-#pragma warning disable 67
+        /// <summary>The connection dropped: the client asks the token's servers again until its timeout.</summary>
         public event Action OnReconnecting;
         public event Action OnReconnected;
-#pragma warning restore 67
 
         /// <summary>
         /// Asks the token's servers, in order, for a connection; OnConnected or OnConnectionFailed
@@ -125,6 +126,7 @@ namespace Neon.Core.Client
                 return;
             }
             Status = ConnectionStatus.SendingConnectionRequest;
+            _token = token;
             _connection = LocalNetwork.Connect(connectToken, token.ServerAddresses, token.TimeoutSeconds);
         }
 
@@ -140,6 +142,7 @@ namespace Neon.Core.Client
                 _connection = null;
             }
             LeaveRoom();
+            _reconnecting = false;
             Status = ConnectionStatus.Disconnected;
             if (wasConnected)
                 OnDisconnected?.Invoke(ConnectionStatus.Disconnected, "Disconnected by client");
@@ -233,7 +236,29 @@ namespace Neon.Core.Client
             {
                 case PacketKind.ConnectionAccepted:
                     Status = ConnectionStatus.Connected;
-                    OnConnected?.Invoke();
+                    if (_reconnecting)
+                    {
+                        _reconnecting = false;
+                        OnReconnected?.Invoke();
+                    }
+                    else
+                    {
+                        OnConnected?.Invoke();
+                    }
+                    break;
+                case PacketKind.ConnectionLost:
+                    // The server went silent: ask again (same token) while the connection's timeout lasts
+                    _reconnecting = true;
+                    OnReconnecting?.Invoke();
+                    _connection = LocalNetwork.Connect(ConnectToken, _token.ServerAddresses, _token.TimeoutSeconds);
+                    break;
+                case PacketKind.ConnectionDenied when _reconnecting:
+                case PacketKind.ConnectionTimedOut when _reconnecting:
+                    _reconnecting = false;
+                    _connection = null;
+                    LeaveRoom();
+                    Status = ConnectionStatus.Disconnected;
+                    OnDisconnected?.Invoke(ConnectionStatus.ConnectionTimeout, p.Reason);
                     break;
                 case PacketKind.ConnectionDenied:
                 case PacketKind.ConnectionTimedOut:

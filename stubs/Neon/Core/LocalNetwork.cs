@@ -27,6 +27,8 @@ namespace Neon.Core
         Message,
         /// <summary>A client's first packet over a socket: Data is its connect token.</summary>
         ConnectionRequest,
+        /// <summary>The server went away without a word (the client's end of a socket closed).</summary>
+        ConnectionLost,
     }
 
     /// <summary>One packet on a connection; payloads (messages, join data, states) are bytes as on a wire.</summary>

@@ -2,8 +2,9 @@
 // server's address and port, which keeps packets in order and drops none. A client's first packet
 // carries its connect token; the server's end of the connection then joins the server's connection
 // requests as an in-process one does. Each packet goes as its length and its fields. When the other
-// side goes away (its process stopped), the end that is left reads a Disconnected packet (a client that
-// was not connected yet: ConnectionTimedOut), as netcode.io reports a connection that timed out.
+// side goes away without a word (its process ended), the end that is left reads it as netcode.io notices
+// the silence: the server a Disconnected packet, a connected client ConnectionLost (it tries to reconnect),
+// one not connected yet ConnectionTimedOut.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -140,7 +141,7 @@ namespace Neon.Core
                 }
                 // The other side went away without saying so
                 if (!ended && !connection.Closed)
-                    connection.Deliver(new Packet { Kind = accepted || connection.Addresses == null ? PacketKind.Disconnected : PacketKind.ConnectionTimedOut, Reason = "Connection timed out" });
+                    connection.Deliver(new Packet { Kind = connection.Addresses == null ? PacketKind.Disconnected : accepted ? PacketKind.ConnectionLost : PacketKind.ConnectionTimedOut, Reason = "Connection timed out" });
                 connection.Close();
                 lock (_writeLock)
                     _stream.Dispose();
