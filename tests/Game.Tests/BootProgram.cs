@@ -17,6 +17,12 @@ namespace Game.Tests
         /// </summary>
         public static (string Output, string Settings) Run(string userSettings, string buildSettings, bool noLoggedExceptions, params string[] commands)
         {
+            return Run(userSettings, buildSettings, null, noLoggedExceptions, commands);
+        }
+
+        /// <summary>As above; the resources folder names the URL that the reachability check asks.</summary>
+        public static (string Output, string Settings) Run(string userSettings, string buildSettings, string reachabilityURL, bool noLoggedExceptions, params string[] commands)
+        {
             string data = Path.Combine(Path.GetTempPath(), "NorviRio.BootTests", Path.GetRandomFileName());
             string resources = Path.Combine(data, "Resources");
             Directory.CreateDirectory(resources);
@@ -38,6 +44,10 @@ namespace Game.Tests
             if (buildSettings != null)
             {
                 File.WriteAllText(Path.Combine(resources, "BuildSettings.json"), buildSettings);
+                if (reachabilityURL != null)
+                {
+                    File.WriteAllText(Path.Combine(resources, "InternetReachabilityVerifier.json"), "{\"customMethodURL\":\"" + reachabilityURL + "\"}");
+                }
                 start.ArgumentList.Add("--resources");
                 start.ArgumentList.Add(resources);
             }

@@ -25,6 +25,22 @@ namespace Game.Tests
             Assert.Contains("guestLoginButton: button", screen);
         }
 
+        [Fact]
+        public void OnlineWithTheBackendDownTheBootScreenReportsNoInternetConnection()
+        {
+            // The backend's URL, where nothing listens
+            var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            probe.Start();
+            string url = "http://127.0.0.1:" + ((System.Net.IPEndPoint)probe.LocalEndpoint).Port + "/";
+            probe.Stop();
+
+            string screen = BootProgram.Run(null, "{\"APISettings\":{\"APIURL\":\"" + url + "\",\"GameVersion\":1}}", url, false,
+                "frames 600", "screen", "quit").Output;
+
+            Assert.Contains("titleText: text \"Internet connection\"", screen);
+            Assert.Contains("descriptionText: text \"Please check your internet connectivity!\"", screen);
+        }
+
         private static string RunBoot(string userSettings, bool noLoggedExceptions, params string[] commands)
         {
             return BootProgram.Run(userSettings, null, noLoggedExceptions, commands).Output;
