@@ -392,12 +392,13 @@ namespace Boot
 
         /// <summary>
         /// The lists a view indexes up to a fixed length: the profile's kill/death graph, a slider (with its graphic) for
-        /// each of the last five rounds; the MIDATOR verify code, a field for each of its six digits.
+        /// each of the last five rounds; the MIDATOR verify code, a field for each of its six digits; a challenge, its five levels.
         /// </summary>
         private static readonly Dictionary<string, int> ListLengths = new Dictionary<string, int>
         {
             ["graphNodeSliders"] = 5,
-            ["fields"] = 6
+            ["fields"] = 6,
+            ["challengeLevels"] = 5
         };
 
         /// <summary>
