@@ -216,6 +216,14 @@ namespace Boot
         /// </summary>
         public static Component MakeView(string entry, GameObject owner)
         {
+            // "Type@name": under the owner's object of that name (the omni tray's content panels)
+            string[] placed = entry.Split('@');
+            if (placed.Length > 1)
+            {
+                owner = owner.GetComponentsInChildren<Transform>(true).First(t => t.name == placed[1]).gameObject;
+                entry = placed[0];
+            }
+
             string[] parts = entry.Split(':');
             Type type = GameTypes.First(t => t.Name == parts[0] && typeof(MonoBehaviour).IsAssignableFrom(t) && !t.IsAbstract);
             Component view = MakeComponent(type, entry, owner, null, 0, false);
@@ -245,18 +253,22 @@ namespace Boot
             {
                 items.AddRange(owner.GetComponentsInChildren<Component>(true).Where(element.IsInstanceOfType));
             }
-            else if (owner != null && typeof(Selectable).IsAssignableFrom(element) && ListLengths.TryGetValue(name, out int length))
+            else if (owner != null && !view && typeof(Component).IsAssignableFrom(element) && FixedLength(element, name) is int length && length >= 0)
             {
                 for (int i = 0; i < length; i++)
                 {
-                    var selectable = (Selectable)MakeComponent(element, name + i, owner, null, depth, false);
-                    selectable.targetGraphic = selectable.gameObject.AddComponent<Image>();
-                    items.Add(selectable);
+                    Component made = MakeComponent(element, name + i, owner, null, depth, false);
+                    if (made is Selectable selectable)
+                    {
+                        selectable.targetGraphic = selectable.gameObject.AddComponent<Image>();
+                    }
+
+                    items.Add(made);
                 }
             }
             else if (view && owner != null)
             {
-                for (int i = 0; i < (ListLengths.ContainsKey(name) ? ListLengths[name] : CategoryCount(name)); i++)
+                for (int i = 0; i < (FixedLength(element, name) >= 0 ? FixedLength(element, name) : CategoryCount(name)); i++)
                 {
                     items.Add(MakeComponent(element, name + i, owner, null, depth, false));
                 }
@@ -378,28 +390,39 @@ namespace Boot
 
         /// <summary>
         /// The views that the prefabs hold, by the name of their GameObject field (the settings screen's panel: its
-        /// tabs' views; under a context) or of their behaviour (the omni menu: its tray and nav buttons; the armory's
-        /// loadouts: a slot for each of the player's three).
+        /// tabs' views; under a context) or of their behaviour (the omni menu: its tray and nav buttons, the bounties and
+        /// directives in the tray's guided play panel; the armory's loadouts: a slot for each of the player's three).
         /// </summary>
         private static readonly Dictionary<string, string[]> PrefabViews = new Dictionary<string, string[]>
         {
             ["settingsPanelPrefab"] = new[] { "SettingsScrollView", "AudioSettingsView", "GameplaySettingsOptionsView", "SettingsControlsView" },
             ["settingsViewPrefab"] = new[] { "SettingsScrollView", "AudioSettingsView", "GameplaySettingsOptionsView", "SettingsControlsView" },
-            ["OmniMenu"] = new[] { "OmniTray", "OmniNavButton:GuidedPlay", "OmniNavButton:Inbox", "OmniNavButton:Friends" },
+            ["OmniMenu"] = new[] { "OmniTray", "OmniNavButton:GuidedPlay", "OmniNavButton:Inbox", "OmniNavButton:Friends",
+                "BountyCollection@guidedPlayContent", "DirectivesTray@guidedPlayContent" },
             ["LoadoutCollection"] = new[] { "LoadoutSlotView", "LoadoutSlotView", "LoadoutSlotView" },
             ["OtherMenuSystem"] = new[] { "Spinner", "BlockingMessage" }
         };
 
         /// <summary>
-        /// The lists a view indexes up to a fixed length: the profile's kill/death graph, a slider (with its graphic) for
-        /// each of the last five rounds; the MIDATOR verify code, a field for each of its six digits; a challenge, its five levels.
+        /// The lists a view indexes up to a fixed length, by the list's name or its element's type: the profile's
+        /// kill/death graph, a slider (with its graphic) for each of the last five rounds; the MIDATOR verify code, a
+        /// field for each of its six digits; a challenge, its five levels; the bounties, a box for each of the three
+        /// slots; the directives, one for each of the three difficulties; an animation event, the three animators it plays (bounty box, card, blueprint).
         /// </summary>
         private static readonly Dictionary<string, int> ListLengths = new Dictionary<string, int>
         {
             ["graphNodeSliders"] = 5,
-            ["fields"] = 6,
-            ["challengeLevels"] = 5
+            ["animator"] = 3,
+            ["VerifyCodeEntry"] = 6,
+            ["ChallengeEntryLevel"] = 5,
+            ["BountyEntry"] = 3,
+            ["DirectiveEntry"] = 3
         };
+
+        private static int FixedLength(Type element, string name)
+        {
+            return ListLengths.TryGetValue(name, out int length) || ListLengths.TryGetValue(element.Name, out length) ? length : -1;
+        }
 
         /// <summary>
         /// The screens whose views are named otherwise.
