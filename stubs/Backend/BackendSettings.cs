@@ -11,6 +11,7 @@ namespace Backend
     {
         public NewAccountSettings NewAccount = new NewAccountSettings();
         public List<SeasonSettings> Seasons = new List<SeasonSettings>();
+        public GameServerSettings GameServer = new GameServerSettings();
 
         public static BackendSettings Load(string file)
         {
@@ -43,6 +44,21 @@ namespace Backend
         /// </summary>
         public UserChallengeData[] Challenges = new UserChallengeData[0];
         public AssignedDirectiveData[] Directives = new AssignedDirectiveData[0];
+    }
+
+    /// <summary>
+    /// The dedicated game server: the key it authenticates with, where clients reach it, and the protocol and private
+    /// key of its connect tokens (the same values as in the server's own settings).
+    /// </summary>
+    public sealed class GameServerSettings
+    {
+        public string ServerKey;
+        public string IPv4;
+        public string IPv6;
+        public int Port;
+        public ulong ProtocolID;
+        public string PrivateKey;
+        public int TokenTimeoutSeconds;
     }
 
     public sealed class SeasonSettings

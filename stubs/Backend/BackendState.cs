@@ -13,6 +13,14 @@ namespace Backend
         public int NextUserID = 1;
         public int NextClanID = 1;
         public int NextMessageID = 1;
+        public int NextServerID = 1;
+        public int NextRoomID = 1;
+
+        /// <summary>
+        /// The game servers that authenticated (their tokens), and the rooms they run.
+        /// </summary>
+        public Dictionary<int, string> Servers = new Dictionary<int, string>();
+        public Dictionary<int, RoomRecord> Rooms = new Dictionary<int, RoomRecord>();
 
         /// <summary>
         /// The guest account of each device ("device_type:device_id").
@@ -80,6 +88,21 @@ namespace Backend
         public int UserID;
         public string Code;
         public List<string> Tokens = new List<string>();
+    }
+
+    public sealed class RoomRecord
+    {
+        public int ServerID;
+        public string Code;
+        public int PlaylistID;
+        public int GameModeID;
+        public int MapID;
+        public int HostID;
+        public int MaxPlayers;
+        public bool IsPrivate;
+        public bool IsCustom;
+        public int Humans;
+        public int State;
     }
 
     public sealed class ClanRecord

@@ -59,6 +59,8 @@ namespace Backend
             FriendRoutes.Register(routes);
             LeaderboardRoutes.Register(routes);
             StoreRoutes.Register(routes);
+            ServerRoutes.Register(routes);
+            GameRoutes.Register(routes);
 
             var listener = new HttpListener();
             listener.Prefixes.Add("http://127.0.0.1:" + port + "/");

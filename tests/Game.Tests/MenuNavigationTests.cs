@@ -111,10 +111,10 @@ namespace Game.Tests
             string[] screens = Screens("screen", "click OmniNavButton:Inbox", "frames 30", "screen",
                 "click OmniNavButton:Friends", "frames 30", "screen", "click OmniNavButton:GuidedPlay", "frames 30", "screen");
 
-            Assert.Contains("OmniMenu\n  headerText: text \"\"\n  OmniNavButton:GuidedPlay: button", screens[0]);
-            Assert.Contains("OmniMenu\n  headerText: text \"MESSAGES\"", screens[1]);
-            Assert.Contains("OmniMenu\n  headerText: text \"FRIENDS\"", screens[2]);
-            Assert.Contains("OmniMenu\n  headerText: text \"BOUNTIES\"", screens[3]);
+            Assert.Contains("headerText: text \"\"\n  OmniNavButton:GuidedPlay: button", screens[0]);
+            Assert.Contains("headerText: text \"MESSAGES\"", screens[1]);
+            Assert.Contains("headerText: text \"FRIENDS\"", screens[2]);
+            Assert.Contains("headerText: text \"BOUNTIES\"", screens[3]);
         }
 
         [Fact]

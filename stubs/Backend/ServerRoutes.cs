@@ -1,0 +1,156 @@
+// Stands in for the game's web backend: the endpoints of the dedicated game servers (/server/*). A server
+// authenticates with the key of the settings and gets a server token; it checks its players' user tokens (the ones
+// /account/access issued) and reports its rooms, which get ids and room codes (that /game/join by code uses).
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Newtonsoft.Json.Linq;
+using Source.Core.WebServices.Data;
+using Source.Core.WebServices.Payloads.Server;
+using Source.Core.WebServices.Responses;
+using Source.Core.WebServices.Responses.Server;
+
+namespace Backend
+{
+    public static class ServerRoutes
+    {
+        public static void Register(Routes routes)
+        {
+            routes.Open("/server/authenticate", call =>
+            {
+                if ((string)call.Data["server_key"] != call.Backend.Settings.GameServer.ServerKey)
+                {
+                    throw new Refusal(401, 401, "Invalid server key");
+                }
+
+                int serverID = call.State.NextServerID++;
+                call.State.Servers[serverID] = call.Backend.NewToken();
+                Console.WriteLine("  game server {0} authenticated (version {1})", serverID, call.Data["game_version"]);
+                return new ServerAuthenticateResponse { Data = new ServerAuthenticateData { ServerID = serverID, ServerToken = call.State.Servers[serverID] } };
+            });
+            routes.Open("/server/users/authenticate", call =>
+            {
+                Server(call);
+                var users = new List<ServerUserData>();
+                foreach (JToken entry in call.Body["data"] ?? new JArray())
+                {
+                    Account user;
+                    try
+                    {
+                        user = call.Backend.Authenticate(entry["auth"]);
+                    }
+                    catch (Refusal)
+                    {
+                        Console.WriteLine("  user {0} refused: invalid user token", entry["auth"]?["user_id"]);
+                        continue;
+                    }
+
+                    users.Add(ServerData(call, user));
+                    Console.WriteLine("  user {0} ({1}) approved for room {2}", user.UserID, user.Data.Profile.Alias, entry["room_id"]);
+                }
+
+                return new ServerAuthenticateUsersResponse { Data = users };
+            });
+            routes.Open("/server/users/disconnect", call =>
+            {
+                Server(call);
+                Console.WriteLine("  users disconnected: {0}", string.Join(", ", call.Body["data"]?.ToObject<int[]>() ?? new int[0]));
+                return new Response();
+            });
+            routes.Open("/server/rooms/create", CreateRooms);
+            routes.Open("/server/rooms/update", call =>
+            {
+                Server(call);
+                JToken data = call.Body["data"];
+                RoomRecord room = Room(call, (int)data["room_id"]);
+                room.GameModeID = (int)data["game_mode_id"];
+                room.MapID = (int)data["map_id"];
+                room.Humans = (int)data["human_count"];
+                room.State = (int)data["state"];
+                return new Response();
+            });
+            routes.Open("/server/rooms/destroy", call =>
+            {
+                Server(call);
+                foreach (JToken entry in call.Body["data"] ?? new JArray())
+                {
+                    call.State.Rooms.Remove((int)entry["room_id"]);
+                    Console.WriteLine("  room {0} destroyed", entry["room_id"]);
+                }
+
+                return new Response();
+            });
+        }
+
+        /// <summary>
+        /// The server that the request's "auth" (server_id, server_token) names.
+        /// </summary>
+        private static int Server(Call call)
+        {
+            JToken auth = call.Body["auth"];
+            int serverID = (int?)auth?["server_id"] ?? 0;
+            if (!call.State.Servers.TryGetValue(serverID, out string token) || token != (string)auth["server_token"])
+            {
+                throw new Refusal(401, 401, "Invalid server token");
+            }
+
+            return serverID;
+        }
+
+        public static RoomRecord Room(Call call, int roomID)
+        {
+            if (!call.State.Rooms.TryGetValue(roomID, out RoomRecord room))
+            {
+                throw new Refusal(200, 404, "No room " + roomID);
+            }
+
+            return room;
+        }
+
+        private static object CreateRooms(Call call)
+        {
+            int serverID = Server(call);
+            var created = new List<ServerRoomInfo>();
+            foreach (JToken entry in call.Body["data"] ?? new JArray())
+            {
+                var info = entry.ToObject<ServerCreateRoomInfo>();
+                int roomID = call.State.NextRoomID++;
+                var room = new RoomRecord
+                {
+                    ServerID = serverID, Code = (1000 + roomID).ToString(), PlaylistID = info.PlaylistID, GameModeID = info.GameModeID, MapID = info.MapID,
+                    HostID = info.HostID, MaxPlayers = info.MaxPlayers, IsPrivate = info.IsPrivate, IsCustom = info.IsCustom
+                };
+                call.State.Rooms[roomID] = room;
+                Console.WriteLine("  room {0} (code {1}) of server {2}: playlist {3}, mode {4}, map {5}", roomID, room.Code, serverID, info.PlaylistID, info.GameModeID, info.MapID);
+                created.Add(new ServerRoomInfo
+                {
+                    RoomID = roomID, RoomName = info.RoomName, RoomCode = room.Code, PlaylistID = info.PlaylistID, GameModeID = info.GameModeID,
+                    MapID = info.MapID, HostID = info.HostID, MinPlayers = info.MinPlayers, MaxPlayers = info.MaxPlayers, MaxSpectators = info.MaxSpectators,
+                    IsPrivate = info.IsPrivate ? 1 : 0, IsCustom = info.IsCustom ? 1 : 0, AllowSpectators = info.AllowSpectators
+                });
+            }
+
+            return new ServerCreateRoomsResponse { Data = created };
+        }
+
+        /// <summary>
+        /// A player's data as the game server reads it: the profile, the clan, the loadouts, a bounty box waiting, the
+        /// active directives.
+        /// </summary>
+        private static ServerUserData ServerData(Call call, Account user)
+        {
+            ProfileData profile = user.Data.Profile;
+            BountySlot box = user.Data.BountySlots.FirstOrDefault(s => s.IsFull);
+            return new ServerUserData
+            {
+                UserID = user.UserID, Alias = profile.Alias, LevelID = profile.LevelID, XP = profile.XP, Valor = profile.Valor, BadgeID = profile.BadgeID,
+                AvatarID = profile.AvatarID, PerkID = profile.PerkID,
+                Clan = call.State.Clans.TryGetValue(profile.ClanID, out ClanRecord clan) ? clan.Clan : null,
+                HasBounty = box != null,
+                BountyRarity = box != null ? box.PackID : 0,
+                DirectiveIDs = user.Data.Directives.Where(d => d.IsActive).Select(d => d.ID).ToArray(),
+                Loadout = user.Data.Loadouts.Select(l => new UserLoadoutData { ID = l.ID, PrimaryID = l.PrimaryID, SecondaryID = l.SecondaryID }).ToList()
+            };
+        }
+    }
+}
