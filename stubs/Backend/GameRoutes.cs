@@ -68,7 +68,7 @@ namespace Backend
         /// <summary>
         /// A connect token for the game server, its user data in the layout the server reads.
         /// </summary>
-        private static string Token(Call call, int roomID, byte[] custom)
+        internal static string Token(Call call, int roomID, byte[] custom)
         {
             GameServerSettings server = call.Backend.Settings.GameServer;
             byte[] userData = new byte[TokenFactory.UserDataBytes];

@@ -61,6 +61,7 @@ namespace Backend
             StoreRoutes.Register(routes);
             ServerRoutes.Register(routes);
             GameRoutes.Register(routes);
+            MatchmakerRoutes.Register(routes);
 
             var listener = new HttpListener();
             listener.Prefixes.Add("http://127.0.0.1:" + port + "/");

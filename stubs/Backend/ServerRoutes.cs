@@ -117,7 +117,7 @@ namespace Backend
                 int roomID = call.State.NextRoomID++;
                 var room = new RoomRecord
                 {
-                    ServerID = serverID, Code = (1000 + roomID).ToString(), PlaylistID = info.PlaylistID, GameModeID = info.GameModeID, MapID = info.MapID,
+                    ServerID = serverID, Code = (10000 + roomID).ToString(), PlaylistID = info.PlaylistID, GameModeID = info.GameModeID, MapID = info.MapID,
                     HostID = info.HostID, MaxPlayers = info.MaxPlayers, IsPrivate = info.IsPrivate, IsCustom = info.IsCustom
                 };
                 call.State.Rooms[roomID] = room;
