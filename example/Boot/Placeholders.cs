@@ -440,7 +440,8 @@ namespace Boot
             ["guidedPlayContent"] = new[] { "BountyCollection", "DirectivesTray" },
             ["inboxContent"] = new[] { "InboxList" },
             ["friendsContent"] = new[] { "FriendList" },
-            ["HomeView"] = new[] { "NewsFeedView" }
+            ["HomeView"] = new[] { "NewsFeedView" },
+            ["InGameMenuView"] = new[] { "RoomCodeView" }
         };
 
         /// <summary>
@@ -489,7 +490,8 @@ namespace Boot
 
         /// <summary>
         /// "Type.field": the length of the lists the code indexes (the leaderboard's three tabs, the kill/death graph's
-        /// five rounds, the rarity groups: one for each mod rarity, 0-3; a verification code's six characters).
+        /// five rounds, the rarity groups: one for each mod rarity, 0-3; a verification code's six characters; a
+        /// challenge's five levels; the bounty slots' three boxes; the three animators a bounty box's animation plays).
         /// </summary>
         private static readonly Dictionary<string, int> Sizes = new Dictionary<string, int>
         {
@@ -498,8 +500,10 @@ namespace Boot
             ["ModRarityGroup.listRoots"] = 1,
             ["KillDeathGraph.graphNodeSliders"] = 5,
             ["DirectivesTray.directiveEntries"] = 3,
-            ["AE_PlayAnimation.animator"] = 1,
-            ["VerifyCode.fields"] = 6
+            ["AE_PlayAnimation.animator"] = 3,
+            ["VerifyCode.fields"] = 6,
+            ["ChallengeEntry.challengeLevels"] = 5,
+            ["BountyCollection.entries"] = 3
         };
 
         /// <summary>
