@@ -1560,7 +1560,7 @@ namespace Source.Core.ZalbenexClientService
 
             if (_chatMessageReceivedSignal != null)
             {
-                _chatMessageReceivedSignal.Fire(player, messageText, userName, userID);
+                _chatMessageReceivedSignal.Fire(player, userName, messageText, userID);
             }
         }
 
