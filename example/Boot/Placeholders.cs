@@ -80,6 +80,16 @@ namespace Boot
             (target as ISerializationCallbackReceiver)?.OnAfterDeserialize();
         }
 
+        /// <summary>
+        /// A data asset the build ships: read from its JSON values, its other fields filled.
+        /// </summary>
+        public static ScriptableObject Asset(Type type, JObject values)
+        {
+            var asset = (ScriptableObject)Read(type, (JToken)values);
+            Fill(asset, null, null, 1);
+            return asset;
+        }
+
         private static object Make(Type type, string name, GameObject owner, Transform scope, int depth, bool prefab)
         {
             if (type == typeof(string))

@@ -68,7 +68,7 @@ namespace Boot
                 "PlayView", "MenusNavButton:Home", "MenusNavButton:Armory", "MenusNavButton:Store", "MenusNavButton:Profile",
                 "MenusNavButton:Clan", "MenusNavButton:Settings", "MenusBackButton"
             },
-            [Gameplay] = new[] { "HUDView", "JoinButtonView", "RoundStateBarView", "KillLogView" }
+            [Gameplay] = new[] { "HUDView", "JoinButtonView", "RoundStateBarView", "KillLogView", "NeonGameplayInjector" }
         };
 
         /// <summary>
@@ -80,6 +80,7 @@ namespace Boot
 
         public static void Register()
         {
+            Prefabs.Register();
             foreach (string scene in SceneInstallers.Keys)
             {
                 string name = scene;

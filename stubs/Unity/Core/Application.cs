@@ -105,6 +105,8 @@ namespace UnityEngine
         public static Object Load(string path, Type systemTypeInstance)
         {
             if (Host.s_Resources.TryGetValue(path, out var o) && Object.IsAlive(o) && systemTypeInstance.IsInstanceOfType(o)) return o;
+            // A prefab loaded as one of its components gives that component
+            if (o is GameObject prefab && Object.IsAlive(o) && typeof(Component).IsAssignableFrom(systemTypeInstance)) return prefab.GetComponent(systemTypeInstance);
             var folder = Host.ResourcesFolder;
             if (folder == null) return null;
             var dir = Path.GetDirectoryName(Path.Combine(folder, path));

@@ -7,6 +7,8 @@ namespace UnityEngine
 {
     public enum ParticleSystemStopBehavior { StopEmittingAndClear = 0, StopEmitting = 1 }
 
+    // As in Unity, a particle system comes with its renderer
+    [RequireComponent(typeof(ParticleSystemRenderer))]
     public sealed class ParticleSystem : Component
     {
         private readonly List<float> m_BirthTimes = new List<float>();

@@ -12,6 +12,7 @@ namespace Source.Core.AssetBundleServices
 	{
 		public SimulatedAssetAsyncOperation(string assetBundle, string assetName)
 		{
+			_asset = UnityEngine.Resources.Load<T>(assetName);
 		}
 
 		public override bool IsDone()

@@ -1,0 +1,81 @@
+using System;
+using System.IO;
+using System.Linq;
+using Newtonsoft.Json.Linq;
+using SBM.DependencyInjection.Context;
+using UnityEngine;
+
+namespace Boot
+{
+    /// <summary>
+    /// The project's prefabs and data assets that no scene holds, as Unity's asset database would have them: each a
+    /// resource under its name (the entity manifest's facades, the visual data's in-game and menu prefabs), and the
+    /// visual data assets the build ships in VisualData/&lt;TypeName&gt;.json (arrays of assets), loaded as Unity loads
+    /// an asset bundle's assets.
+    /// </summary>
+    internal static class Prefabs
+    {
+        /// <summary>
+        /// Each prefab: its name, then its behaviours; a prefab with behaviours holds a GameObjectContext (with its
+        /// installers), so that its copies are injected.
+        /// </summary>
+        private static readonly string[][] All =
+        {
+            new[] { "PawnFacade", "PawnFacade", "PawnFacadeInstaller" },
+            new[] { "PlayerFacade", "PlayerFacade" },
+            new[] { "RobotFacade", "NeonRobotFacade", "RobotFacadeInstaller" },
+            new[] { "PawnView", "PawnView", "PawnBones", "PawnViewInstaller" },
+            new[] { "RobotView", "RobotView", "RobotBones", "RobotViewInstaller" },
+            new[] { "ProjectileFacade", "ProjectileFacade" },
+            new[] { "MenuAvatarView", "MenuAvatarView" },
+            new[] { "MenuAvatarWeapon", "MenuAvatarWeapon" },
+            new[] { "WeaponModel" }
+        };
+
+        private static readonly string[] VisualData = { "AvatarVisualData", "WeaponVisualData", "RobotVisualData" };
+
+        private static readonly Type[] GameTypes = typeof(SceneContext).Assembly.GetTypes();
+
+        public static void Register()
+        {
+            foreach (string[] prefab in All)
+            {
+                Make(prefab[0], prefab.Skip(1).ToArray());
+            }
+
+            foreach (string kind in VisualData)
+            {
+                string file = Path.Combine(Host.ResourcesFolder, "VisualData", kind + ".json");
+                Type type = GameTypes.First(t => t.Name == kind);
+                foreach (JObject values in File.Exists(file) ? JArray.Parse(File.ReadAllText(file)).Cast<JObject>() : Enumerable.Empty<JObject>())
+                {
+                    ScriptableObject asset = Placeholders.Asset(type, values);
+                    Host.AddResource($"VisualData/{kind}/{asset.name}", asset);
+                }
+            }
+        }
+
+        private static void Make(string name, string[] behaviours)
+        {
+            GameObject prefab = Host.CreatePrefab(name);
+            Component[] components = behaviours.Select(b => prefab.AddComponent(GameTypes.First(t => t.Name == b && typeof(MonoBehaviour).IsAssignableFrom(t)))).ToArray();
+            if (components.Length > 0)
+            {
+                prefab.AddComponent<GameObjectContext>();
+            }
+
+            foreach (Component component in components)
+            {
+                Placeholders.Fill(component, prefab.transform);
+            }
+
+            // Blank art: its renderers draw with a plain material
+            foreach (Renderer renderer in prefab.GetComponentsInChildren<Renderer>(true).Where(r => r.sharedMaterial == null))
+            {
+                renderer.sharedMaterial = new Material(Shader.Find("Sprites/Default"));
+            }
+
+            Host.AddResource(name, prefab);
+        }
+    }
+}
