@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Reflection;
+using Newtonsoft.Json.Linq;
 using SBM.DependencyInjection.Context;
 using SBM.DependencyInjection.Installers;
 using UnityEngine;
@@ -43,7 +45,7 @@ namespace Boot
             },
             [Gameplay] = new[]
             {
-                "GameplayInstaller", "GameplaySceneSignalInstaller", "GameplayUISignalInstaller", "ArenaInstaller",
+                "GameplayInstaller", "GameplaySceneSignalInstaller", "GameplayUISignalInstaller",
                 "InputDeviceInstaller", "CameraInstaller", "SceneCameraInstaller", "SBMScreenRectInstaller", "LightInstaller", "OptimizerInstaller",
                 "MeshCombinerInstaller", "PropRendererInstaller", "VisualEffectInstaller", "SpawnControllerInstaller",
                 "BloodSpurtInstaller", "RagdollBloodInstaller", "DustParticleInstaller", "PickupVisualServiceInstaller",
@@ -86,6 +88,23 @@ namespace Boot
                 string name = scene;
                 SceneManager.RegisterSceneBuilder(name, () => Build(name));
             }
+
+            // The arena scene of each map of the game's data (loaded over the Gameplay scene)
+            JObject data = JObject.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Data", "GameData.json")));
+            foreach (string arena in data["maps"].Select(m => (string)m["asset"]))
+            {
+                SceneManager.RegisterSceneBuilder(arena, BuildArena);
+            }
+        }
+
+        /// <summary>
+        /// An arena scene: its Arena, and a context whose installer hands the arena to the Gameplay scene's camera.
+        /// </summary>
+        private static void BuildArena()
+        {
+            SceneContext context = CreateContext("SceneContext", new[] { "ArenaInstaller" });
+            Placeholders.MakeView("Arena", context.gameObject);
+            FillInstallers(context);
         }
 
         private static void Build(string scene)
