@@ -374,7 +374,8 @@ namespace Boot
         /// <summary>
         /// The views that the prefabs hold, by the name of their GameObject field (the settings screen's panel: its
         /// tabs' views; under a context) or of their behaviour (the omni menu: its tray and nav buttons; the armory's
-        /// loadouts: a slot for each of the player's three).
+        /// loadouts: a slot for each of the player's three; the in-game nav bar: its scoreboard, invite and settings tabs;
+        /// the kill log: its rows).
         /// </summary>
         private static readonly Dictionary<string, string[]> PrefabViews = new Dictionary<string, string[]>
         {
@@ -382,7 +383,9 @@ namespace Boot
             ["settingsViewPrefab"] = new[] { "SettingsScrollView", "AudioSettingsView", "GameplaySettingsOptionsView", "SettingsControlsView" },
             ["OmniMenu"] = new[] { "OmniTray", "OmniNavButton:GuidedPlay", "OmniNavButton:Inbox", "OmniNavButton:Friends" },
             ["LoadoutCollection"] = new[] { "LoadoutSlotView", "LoadoutSlotView", "LoadoutSlotView" },
-            ["OtherMenuSystem"] = new[] { "Spinner" }
+            ["OtherMenuSystem"] = new[] { "Spinner" },
+            ["NavigationBar"] = new[] { "TabButton:Scoreboard", "TabButton:InviteFriend", "TabButton:Settings" },
+            ["KillLogView"] = new[] { "KillLogEntry", "KillLogEntry", "KillLogEntry", "KillLogEntry" }
         };
 
         /// <summary>

@@ -70,7 +70,7 @@ namespace Boot
                 "PlayView", "MenusNavButton:Home", "MenusNavButton:Armory", "MenusNavButton:Store", "MenusNavButton:Profile",
                 "MenusNavButton:Clan", "MenusNavButton:Settings", "MenusBackButton"
             },
-            [Gameplay] = new[] { "HUDView", "JoinButtonView", "RoundStateBarView", "KillLogView", "NeonGameplayInjector" }
+            [Gameplay] = new[] { "HUDView", "JoinButtonView", "RoundStateBarView", "KillLogView", "NeonGameplayInjector", "SpectatorListView", "GameModeTitle", "KillAnnouncer" }
         };
 
         /// <summary>
@@ -131,6 +131,7 @@ namespace Boot
             }
 
             FillInstallers(context);
+            SceneStates.Apply(scene, context.transform);
         }
 
         /// <summary>

@@ -1,0 +1,65 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+
+namespace Boot
+{
+    /// <summary>
+    /// What a scene sets once its objects are made: the fields of its objects that point at others of the scene (the
+    /// in-game menu's tabs: the panel each shows, hidden until its tab is selected), and the views whose canvas group
+    /// starts transparent (hidden), as their state is saved in the scene.
+    /// </summary>
+    internal static class SceneStates
+    {
+        /// <summary>
+        /// (object, its field, the view of the scene it points at)
+        /// </summary>
+        private static readonly Dictionary<string, (string Holder, string Field, string Target)[]> Links =
+            new Dictionary<string, (string, string, string)[]>
+            {
+                [Scenes.Gameplay] = new[]
+                {
+                    ("TabButton:Scoreboard", "_panel", "ScoreboardView"),
+                    ("TabButton:InviteFriend", "_panel", "FriendInviteList"),
+                    ("TabButton:Settings", "_panel", "GameplaySettingsView")
+                }
+            };
+
+        /// <summary>
+        /// The views whose canvas group starts transparent.
+        /// </summary>
+        private static readonly Dictionary<string, string[]> Transparent = new Dictionary<string, string[]>
+        {
+            [Scenes.Gameplay] = new[] { "EmojiMenu" }
+        };
+
+        public static void Apply(string scene, Transform root)
+        {
+            Component[] all = root.GetComponentsInChildren<Component>(true);
+            foreach ((string holder, string field, string target) in Links.TryGetValue(scene, out var links) ? links : new (string, string, string)[0])
+            {
+                Component from = all.FirstOrDefault(c => c.gameObject.name == holder && c.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic) != null);
+                Component to = Of(all, target);
+                FieldInfo info = from?.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic);
+                info?.SetValue(from, info.FieldType == typeof(GameObject) ? (object)to?.gameObject : to);
+            }
+
+            foreach (string view in Transparent.TryGetValue(scene, out string[] transparent) ? transparent : new string[0])
+            {
+                CanvasGroup group = Of(all, view)?.GetComponent<CanvasGroup>();
+                if (group != null)
+                {
+                    group.alpha = 0f;
+                    group.interactable = false;
+                    group.blocksRaycasts = false;
+                }
+            }
+        }
+
+        private static Component Of(Component[] all, string type)
+        {
+            return all.FirstOrDefault(c => c != null && c.GetType().Name == type);
+        }
+    }
+}
