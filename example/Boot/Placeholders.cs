@@ -191,6 +191,12 @@ namespace Boot
                 animator.runtimeAnimatorController = new RuntimeAnimatorController { name = name, animationClips = new[] { new AnimationClip { name = name } } };
             }
 
+            if (component is Button button)
+            {
+                // As Unity makes a button: an image on its object is its target graphic
+                button.targetGraphic = gameObject.GetComponent<Image>() ?? gameObject.AddComponent<Image>();
+            }
+
             if (game && prefab && NeedsInjection(type))
             {
                 // The game copies its prefabs with plain Instantiate too: their context injects the copy

@@ -24,7 +24,7 @@ namespace Boot
             new[] { "PawnFacade", "PawnFacade", "PawnFacadeInstaller" },
             new[] { "PlayerFacade", "PlayerFacade" },
             new[] { "RobotFacade", "NeonRobotFacade", "RobotFacadeInstaller" },
-            new[] { "PawnView", "PawnView", "PawnBones", "PawnViewInstaller" },
+            new[] { "PawnView", "PawnView", "PawnBones", "PawnViewInstaller", "BatchInstanceInfo", "BatchInstanceInfoInstaller" },
             new[] { "RobotView", "RobotView", "RobotBones", "RobotViewInstaller" },
             new[] { "ProjectileFacade", "ProjectileFacade" },
             new[] { "MenuAvatarView", "MenuAvatarView" },
@@ -34,6 +34,14 @@ namespace Boot
 
         private static readonly string[] VisualData = { "AvatarVisualData", "WeaponVisualData", "RobotVisualData" };
 
+        /// <summary>
+        /// The data assets the game loads from its Resources folder by path: blank, their prefabs placeholders.
+        /// </summary>
+        private static readonly (string Path, string Type)[] Assets =
+        {
+            ("Data/UI/PlayerAttachments", "PlayerAttachements"), ("Data/Gibs/GibSettings", "GibSettings")
+        };
+
         private static readonly Type[] GameTypes = typeof(SceneContext).Assembly.GetTypes();
 
         public static void Register()
@@ -41,6 +49,17 @@ namespace Boot
             foreach (string[] prefab in All)
             {
                 Make(prefab[0], prefab.Skip(1).ToArray());
+            }
+
+            // Blank art the visual data names: a material, a weapon's outline sprite
+            Host.AddResource("BlankMaterial", new Material(Shader.Find("Sprites/Default")) { name = "BlankMaterial" });
+            Sprite outline = Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero);
+            outline.name = "BlankOutline";
+            Host.AddResource(outline.name, outline);
+
+            foreach ((string path, string type) in Assets)
+            {
+                Host.AddResource(path, Placeholders.Asset(GameTypes.First(t => t.Name == type), new JObject()));
             }
 
             foreach (string kind in VisualData)
