@@ -102,7 +102,11 @@ namespace Boot
                 GameObject made = Create(name, owner, prefab || owner == null);
                 if (PrefabViews.TryGetValue(name, out string[] views))
                 {
-                    made.AddComponent<GameObjectContext>();
+                    if (prefab || owner == null)
+                    {
+                        made.AddComponent<GameObjectContext>();
+                    }
+
                     foreach (string view in views)
                     {
                         MakeView(view, made);
@@ -189,6 +193,17 @@ namespace Boot
             {
                 // An animator's controller holds its clips; a blank one holds one empty clip
                 animator.runtimeAnimatorController = new RuntimeAnimatorController { name = name, animationClips = new[] { new AnimationClip { name = name } } };
+            }
+
+            // Blank art: a renderer (a particle system's too) draws with a plain material, a sprite renderer a blank sprite
+            foreach (Renderer renderer in gameObject.GetComponents<Renderer>().Where(r => r.sharedMaterial == null))
+            {
+                renderer.sharedMaterial = BlankMaterial(name);
+            }
+
+            if (component is SpriteRenderer spriteRenderer)
+            {
+                spriteRenderer.sprite = Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero);
             }
 
             if (component is Button button)
@@ -337,6 +352,19 @@ namespace Boot
             }
 
             Type element = type.IsArray ? type.GetElementType() : null;
+            Type listed = type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>) ? type.GetGenericArguments()[0] : element;
+            if (listed != null && typeof(Object).IsAssignableFrom(listed) && value is JArray names && names.All(n => n.Type == JTokenType.String))
+            {
+                // A list of assets named by their resources
+                var list = (IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(listed));
+                foreach (JToken named in names)
+                {
+                    list.Add(Resources.Load((string)named, listed));
+                }
+
+                return type.IsArray ? list.GetType().GetMethod("ToArray").Invoke(list, null) : list;
+            }
+
             if (element != null && typeof(ScriptableObject).IsAssignableFrom(element))
             {
                 Array array = Array.CreateInstance(element, value.Count());
@@ -365,6 +393,11 @@ namespace Boot
                 return null;
             }
 
+            if (type == typeof(Material))
+            {
+                return BlankMaterial(name);
+            }
+
             try
             {
                 var asset = (Object)Activator.CreateInstance(type, true);
@@ -377,11 +410,16 @@ namespace Boot
             }
         }
 
+        private static Material BlankMaterial(string name)
+        {
+            return new Material(Shader.Find("Sprites/Default")) { name = name };
+        }
+
         /// <summary>
         /// The views that the prefabs hold, by the name of their GameObject field (the settings screen's panel: its
         /// tabs' views; under a context) or of their behaviour (the omni menu: its tray and nav buttons; the armory's
         /// loadouts: a slot for each of the player's three; the in-game nav bar: its scoreboard, invite and settings tabs;
-        /// the kill log: its rows).
+        /// the kill log: its rows; the HUD's weapon buttons and perk button).
         /// </summary>
         private static readonly Dictionary<string, string[]> PrefabViews = new Dictionary<string, string[]>
         {
@@ -391,7 +429,9 @@ namespace Boot
             ["LoadoutCollection"] = new[] { "LoadoutSlotView", "LoadoutSlotView", "LoadoutSlotView" },
             ["OtherMenuSystem"] = new[] { "Spinner" },
             ["NavigationBar"] = new[] { "TabButton:Scoreboard", "TabButton:InviteFriend", "TabButton:Settings" },
-            ["KillLogView"] = new[] { "KillLogEntry", "KillLogEntry", "KillLogEntry", "KillLogEntry" }
+            ["KillLogView"] = new[] { "KillLogEntry", "KillLogEntry", "KillLogEntry", "KillLogEntry" },
+            ["weaponButtonsRootObj"] = new[] { "WeaponButton:Primary", "WeaponButton:Secondary" },
+            ["perkButtonObj"] = new[] { "PerkButtonDisplay" }
         };
 
         /// <summary>

@@ -29,17 +29,20 @@ namespace Boot
             new[] { "ProjectileFacade", "ProjectileFacade" },
             new[] { "MenuAvatarView", "MenuAvatarView" },
             new[] { "MenuAvatarWeapon", "MenuAvatarWeapon" },
-            new[] { "WeaponModel" }
+            new[] { "WeaponModel", "VisualWeapon" },
+            new[] { "Gib", "Gib3d" }
         };
 
         private static readonly string[] VisualData = { "AvatarVisualData", "WeaponVisualData", "RobotVisualData" };
 
         /// <summary>
-        /// The data assets the game loads from its Resources folder by path: blank, their prefabs placeholders.
+        /// The data assets the game loads from its Resources folder by path: blank, their prefabs placeholders (the gib
+        /// settings: a gib).
         /// </summary>
-        private static readonly (string Path, string Type)[] Assets =
+        private static readonly (string Path, string Type, JObject Values)[] Assets =
         {
-            ("Data/UI/PlayerAttachments", "PlayerAttachements"), ("Data/Gibs/GibSettings", "GibSettings")
+            ("Data/UI/PlayerAttachments", "PlayerAttachements", new JObject()),
+            ("Data/Gibs/GibSettings", "GibSettings", new JObject { ["_gibPrefabs"] = new JArray("Gib") })
         };
 
         private static readonly Type[] GameTypes = typeof(SceneContext).Assembly.GetTypes();
@@ -57,9 +60,9 @@ namespace Boot
             outline.name = "BlankOutline";
             Host.AddResource(outline.name, outline);
 
-            foreach ((string path, string type) in Assets)
+            foreach ((string path, string type, JObject values) in Assets)
             {
-                Host.AddResource(path, Placeholders.Asset(GameTypes.First(t => t.Name == type), new JObject()));
+                Host.AddResource(path, Placeholders.Asset(GameTypes.First(t => t.Name == type), values));
             }
 
             foreach (string kind in VisualData)
@@ -86,12 +89,6 @@ namespace Boot
             foreach (Component component in components)
             {
                 Placeholders.Fill(component, prefab.transform);
-            }
-
-            // Blank art: its renderers draw with a plain material
-            foreach (Renderer renderer in prefab.GetComponentsInChildren<Renderer>(true).Where(r => r.sharedMaterial == null))
-            {
-                renderer.sharedMaterial = new Material(Shader.Find("Sprites/Default"));
             }
 
             Host.AddResource(name, prefab);

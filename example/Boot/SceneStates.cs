@@ -7,8 +7,9 @@ namespace Boot
 {
     /// <summary>
     /// What a scene sets once its objects are made: the fields of its objects that point at others of the scene (the
-    /// in-game menu's tabs: the panel each shows, hidden until its tab is selected), and the views whose canvas group
-    /// starts transparent (hidden), as their state is saved in the scene.
+    /// in-game menu's tabs: the panel each shows, hidden until its tab is selected), values set on its objects (the
+    /// HUD's primary weapon button), and the views whose canvas group starts transparent (hidden), as their state is
+    /// saved in the scene.
     /// </summary>
     internal static class SceneStates
     {
@@ -24,6 +25,15 @@ namespace Boot
                     ("TabButton:InviteFriend", "_panel", "FriendInviteList"),
                     ("TabButton:Settings", "_panel", "GameplaySettingsView")
                 }
+            };
+
+        /// <summary>
+        /// (object, its field, the value set in the scene)
+        /// </summary>
+        private static readonly Dictionary<string, (string Holder, string Field, object Value)[]> Values =
+            new Dictionary<string, (string, string, object)[]>
+            {
+                [Scenes.Gameplay] = new[] { ("WeaponButton:Primary", "_isPrimary", (object)true) }
             };
 
         /// <summary>
@@ -43,6 +53,12 @@ namespace Boot
                 Component to = Of(all, target);
                 FieldInfo info = from?.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic);
                 info?.SetValue(from, info.FieldType == typeof(GameObject) ? (object)to?.gameObject : to);
+            }
+
+            foreach ((string holder, string field, object value) in Values.TryGetValue(scene, out var values) ? values : new (string, string, object)[0])
+            {
+                Component on = all.FirstOrDefault(c => c.gameObject.name == holder && c.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic) != null);
+                on?.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(on, value);
             }
 
             foreach (string view in Transparent.TryGetValue(scene, out string[] transparent) ? transparent : new string[0])
