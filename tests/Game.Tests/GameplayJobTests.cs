@@ -28,7 +28,7 @@ namespace Game.Tests
             }).ToArray()).Output;
 
             string[] screens = output.Split("--- screen");
-            Assert.Contains("Gameplay)", screens[1]);
+            Assert.Matches(@"\(scenes: arena_foundry.*Gameplay\)", screens[1]);
             Assert.Contains("scoreboardHeaderView: ScoreboardHeaderView", screens[1]);
             Assert.Contains("timer: text \"SKIRMISH\"", screens[1]);
             Assert.Contains("[SERVER] Client connected", output);
@@ -75,6 +75,23 @@ namespace Game.Tests
             Assert.Contains("gameBackButton: button", screens[2]);
             Assert.Contains("gameMode: text \"FREE FOR ALL\"", screens[2]);
             Assert.Contains("map: text \"Foundry\"", screens[2]);
+        }
+
+        // Entity facades: the players' facades list the player and the bot on the scoreboard, with their scores
+        [Fact]
+        public void ScoreboardListsThePlayerAndTheBot()
+        {
+            string[] screens = Joined("click LoadoutSlotView/slotButton", "frames 120", "click scoreboardButton", "frames 10", "screen");
+            Assert.Matches("name: text \"Player0\"\n *score: text \"[0-9]+\"", screens[1]);
+            Assert.Matches("name: text \"Bot 1\"\n *score: text \"[0-9]+\"", screens[1]);
+        }
+
+        // In-match chat: an emoji shows in the chat under the sender's name
+        [Fact]
+        public void EmojiShowsInTheChatUnderTheSendersName()
+        {
+            string[] screens = Joined("click emojiButton", "frames 10", "click happyFaceButton", "frames 60", "click chatButton", "frames 10", "screen");
+            Assert.Contains("chatText: text \"Player0: <sprite name=", screens[1]);
         }
 
         /// <summary>
