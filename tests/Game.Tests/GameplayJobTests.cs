@@ -28,7 +28,7 @@ namespace Game.Tests
             }).ToArray()).Output;
 
             string[] screens = output.Split("--- screen");
-            Assert.Matches(@"\(scenes: arena_foundry.*Gameplay\)", screens[1]);
+            Assert.Contains("(scenes: arena_foundry, Gameplay)", screens[1]);
             Assert.Contains("scoreboardHeaderView: ScoreboardHeaderView", screens[1]);
             Assert.Contains("timer: text \"SKIRMISH\"", screens[1]);
             Assert.Contains("[SERVER] Client connected", output);

@@ -3,7 +3,9 @@
 // stand-in how to build a scene's objects; LoadScene/LoadSceneAsync then, at the start of the next frame
 // (Host.RunFrame), unload the scene(s) being replaced (objects not marked DontDestroyOnLoad are destroyed),
 // make the new scene active, run its builder (the objects it creates belong to that scene; their Awake
-// and OnEnable run once the builder has returned, so it can fill their fields first), fire sceneLoaded.
+// and OnEnable run once the builder has returned, so it can fill their fields first), fire sceneLoaded. As in
+// Unity, a scene that LoadSceneAsync loads additively is in the scene list (sceneCount, GetSceneAt) at once,
+// not loaded until then.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -38,6 +40,8 @@ namespace UnityEngine.SceneManagement
         internal static readonly List<int> s_Loaded = new List<int>();
         static readonly Dictionary<string, Action> s_Builders = new Dictionary<string, Action>();
         static readonly List<(string name, LoadSceneMode mode, AsyncOperation op, bool unload)> s_Pending = new List<(string, LoadSceneMode, AsyncOperation, bool)>();
+        // As in Unity, a scene being loaded additively is in the scene list already (not loaded yet)
+        static readonly List<(AsyncOperation op, int handle)> s_Loading = new List<(AsyncOperation, int)>();
         static int s_NextHandle = 1;
         static int s_Active;
         internal static readonly int DontDestroyOnLoadHandle;
@@ -67,9 +71,9 @@ namespace UnityEngine.SceneManagement
         public static void RegisterSceneBuilder(string sceneName, Action builder) => s_Builders[sceneName] = builder;
 
         // ---- Unity API ----
-        public static int sceneCount => s_Loaded.Count;
+        public static int sceneCount => s_Loaded.Count + s_Loading.Count;
         public static Scene GetActiveScene() => new Scene(s_Active);
-        public static Scene GetSceneAt(int index) => new Scene(s_Loaded[index]);
+        public static Scene GetSceneAt(int index) => new Scene(index < s_Loaded.Count ? s_Loaded[index] : s_Loading[index - s_Loaded.Count].handle);
         public static Scene GetSceneByName(string name)
         {
             foreach (var h in s_Loaded) if (s_Names[h] == name) return new Scene(h);
@@ -97,6 +101,7 @@ namespace UnityEngine.SceneManagement
         {
             var op = new AsyncOperation();
             s_Pending.Add((sceneName, mode, op, false));
+            if (mode == LoadSceneMode.Additive) s_Loading.Add((op, NewScene(sceneName)));
             return op;
         }
         public static AsyncOperation UnloadSceneAsync(string sceneName)
@@ -123,6 +128,9 @@ namespace UnityEngine.SceneManagement
                     p.op?.Complete();
                     continue;
                 }
+                int loading = s_Loading.FindIndex(l => l.op == p.op && p.op != null);
+                int reserved = loading >= 0 ? s_Loading[loading].handle : 0;
+                if (loading >= 0) s_Loading.RemoveAt(loading);
                 if (!s_Builders.TryGetValue(p.name, out var builder))
                 {
                     Debug.LogError($"Scene '{p.name}' couldn't be loaded because no scene builder is registered for it (SceneManager.RegisterSceneBuilder)");
@@ -131,7 +139,7 @@ namespace UnityEngine.SceneManagement
                 }
                 if (p.mode == LoadSceneMode.Single)
                     foreach (var h in s_Loaded.ToArray()) Unload(h);
-                var handle = NewScene(p.name);
+                var handle = reserved != 0 ? reserved : NewScene(p.name);
                 s_Loaded.Add(handle);
                 var previous = s_Active;
                 if (p.mode == LoadSceneMode.Single || s_Loaded.Count == 1) s_Active = handle;
