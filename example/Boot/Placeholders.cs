@@ -35,7 +35,7 @@ namespace Boot
     /// </summary>
     internal static class Placeholders
     {
-        private const int MaxDepth = 4;
+        private const int MaxDepth = 5;
 
         private static readonly Assembly Game = typeof(SceneContext).Assembly;
         private static readonly Type[] GameTypes = Game.GetTypes();
@@ -62,7 +62,11 @@ namespace Boot
                 object current = field.GetValue(target);
                 if (IsBlank(current))
                 {
-                    object value = Make(field.FieldType, field.Name.TrimStart('_'), owner, scope, depth, IsPrefabField(field));
+                    string name = field.Name.TrimStart('_');
+                    GameObject parent = owner != null && Inside.TryGetValue(name, out string inside)
+                        ? owner.transform.Find(inside)?.gameObject ?? owner
+                        : owner;
+                    object value = Make(field.FieldType, name, parent, scope, depth, IsPrefabField(field));
                     if (value != null)
                     {
                         field.SetValue(target, value);
@@ -218,7 +222,7 @@ namespace Boot
                 gameObject.AddComponent<GameObjectContext>();
             }
 
-            if (game && PrefabViews.TryGetValue(type.Name, out string[] views))
+            if (PrefabViews.TryGetValue(game ? type.Name : name, out string[] views))
             {
                 foreach (string view in views)
                 {
@@ -230,6 +234,12 @@ namespace Boot
             {
                 NameScreen(component);
                 Fill(component, gameObject, null, depth + 1);
+            }
+
+            // The cozy bar's prefab holds a second bar, the notification bar (CozyBarInstaller takes the second one)
+            if (game && prefab && type.Name == "CozyBarView")
+            {
+                Fill(gameObject.AddComponent(type), gameObject, null, depth + 1);
             }
 
             return component;
@@ -270,9 +280,18 @@ namespace Boot
             {
                 items.AddRange(owner.GetComponentsInChildren<Component>(true).Where(element.IsInstanceOfType));
             }
+            else if (owner != null && typeof(Selectable).IsAssignableFrom(element) && ListLengths.TryGetValue(name, out int length))
+            {
+                for (int i = 0; i < length; i++)
+                {
+                    var selectable = (Selectable)MakeComponent(element, name + i, owner, null, depth, false);
+                    selectable.targetGraphic = selectable.gameObject.AddComponent<Image>();
+                    items.Add(selectable);
+                }
+            }
             else if (view && owner != null)
             {
-                for (int i = 0; i < CategoryCount(name); i++)
+                for (int i = 0; i < (ListLengths.ContainsKey(name) ? ListLengths[name] : CategoryCount(name)); i++)
                 {
                     items.Add(MakeComponent(element, name + i, owner, null, depth, false));
                 }
@@ -417,9 +436,10 @@ namespace Boot
 
         /// <summary>
         /// The views that the prefabs hold, by the name of their GameObject field (the settings screen's panel: its
-        /// tabs' views; under a context) or of their behaviour (the omni menu: its tray and nav buttons; the armory's
+        /// tabs' views; under a context), of their behaviour (the omni menu: its tray and nav buttons; the armory's
         /// loadouts: a slot for each of the player's three; the in-game nav bar: its scoreboard, invite and settings tabs;
-        /// the kill log: its rows; the HUD's weapon buttons and perk button).
+        /// the kill log: its rows) or of their transform or GameObject field (the tray's friends content; the HUD's
+        /// weapon buttons and perk button).
         /// </summary>
         private static readonly Dictionary<string, string[]> PrefabViews = new Dictionary<string, string[]>
         {
@@ -427,11 +447,33 @@ namespace Boot
             ["settingsViewPrefab"] = new[] { "SettingsScrollView", "AudioSettingsView", "GameplaySettingsOptionsView", "SettingsControlsView" },
             ["OmniMenu"] = new[] { "OmniTray", "OmniNavButton:GuidedPlay", "OmniNavButton:Inbox", "OmniNavButton:Friends" },
             ["LoadoutCollection"] = new[] { "LoadoutSlotView", "LoadoutSlotView", "LoadoutSlotView" },
-            ["OtherMenuSystem"] = new[] { "Spinner" },
+            ["OtherMenuSystem"] = new[] { "Spinner", "BlockingMessage" },
+            ["friendsContent"] = new[] { "FriendList" },
             ["NavigationBar"] = new[] { "TabButton:Scoreboard", "TabButton:InviteFriend", "TabButton:Settings" },
             ["KillLogView"] = new[] { "KillLogEntry", "KillLogEntry", "KillLogEntry", "KillLogEntry" },
             ["weaponButtonsRootObj"] = new[] { "WeaponButton:Primary", "WeaponButton:Secondary" },
             ["perkButtonObj"] = new[] { "PerkButtonDisplay" }
+        };
+
+        /// <summary>
+        /// The lists a view indexes up to a fixed length: the profile's kill/death graph, a slider (with its graphic) for
+        /// each of the last five rounds; the MIDATOR verify code, a field for each of its six digits.
+        /// </summary>
+        private static readonly Dictionary<string, int> ListLengths = new Dictionary<string, int>
+        {
+            ["graphNodeSliders"] = 5,
+            ["fields"] = 6
+        };
+
+        /// <summary>
+        /// The objects that a view holds inside another of its objects, by their fields' names (the omni tray's pages
+        /// are inside its tray, shown with it).
+        /// </summary>
+        private static readonly Dictionary<string, string> Inside = new Dictionary<string, string>
+        {
+            ["guidedPlayContent"] = "tray",
+            ["inboxContent"] = "tray",
+            ["friendsContent"] = "tray"
         };
 
         /// <summary>
@@ -524,7 +566,9 @@ namespace Boot
         /// </summary>
         private static bool IsPrefabField(FieldInfo field)
         {
-            return field.Name.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) >= 0 || field.FieldType.Name.EndsWith("Entry");
+            // The MIDATOR form's email entries and the user search's result are its own fields, not entries that are copied
+            return field.Name.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) >= 0 || field.FieldType.Name.EndsWith("Entry")
+                && field.FieldType.Name != "EmailEntry" && field.FieldType.Name != "AddFriendEntry";
         }
 
         private static bool IsBlank(object value)
