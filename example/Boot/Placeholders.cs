@@ -85,12 +85,18 @@ namespace Boot
         }
 
         /// <summary>
-        /// A data asset the build ships: read from its JSON values, its other fields filled.
+        /// A data asset the build ships: read from its JSON values, its other fields filled; a field its values set to
+        /// null references nothing (a weapon's perk visual data).
         /// </summary>
         public static ScriptableObject Asset(Type type, JObject values)
         {
             var asset = (ScriptableObject)Read(type, (JToken)values);
             Fill(asset, null, null, 1);
+            foreach (JProperty none in values.Properties().Where(p => p.Value.Type == JTokenType.Null))
+            {
+                SerializedFields(type).FirstOrDefault(f => f.Name == none.Name)?.SetValue(asset, null);
+            }
+
             return asset;
         }
 
@@ -360,6 +366,11 @@ namespace Boot
 
         private static object Read(Type type, JToken value)
         {
+            if (value.Type == JTokenType.Null)
+            {
+                return null;
+            }
+
             if (value.Type == JTokenType.String && type != typeof(string))
             {
                 if (typeof(Object).IsAssignableFrom(type))

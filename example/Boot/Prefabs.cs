@@ -54,11 +54,11 @@ namespace Boot
                 Make(prefab[0], prefab.Skip(1).ToArray());
             }
 
-            // Blank art the visual data names: a material, a weapon's outline sprite
+            // Blank art the visual data names: a material, a sprite (a weapon's outline and card background)
             Host.AddResource("BlankMaterial", new Material(Shader.Find("Sprites/Default")) { name = "BlankMaterial" });
-            Sprite outline = Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero);
-            outline.name = "BlankOutline";
-            Host.AddResource(outline.name, outline);
+            Sprite blank = Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero);
+            blank.name = "BlankSprite";
+            Host.AddResource(blank.name, blank);
 
             foreach ((string path, string type, JObject values) in Assets)
             {
