@@ -7,10 +7,12 @@ using System.Runtime.CompilerServices;
 using Newtonsoft.Json.Linq;
 using SBM.DependencyInjection;
 using SBM.DependencyInjection.Context;
+using SBM.DependencyInjection.Installers;
 using SBM.Tickers;
 using Source.Core.UI;
 using Source.Core.WebServices;
 using UnityEngine;
+using UnityEngine.U2D;
 using UnityEngine.UI;
 using Object = UnityEngine.Object;
 
@@ -19,19 +21,23 @@ namespace Boot
     /// <summary>
     /// Fills the serialized fields that a scene would fill, with blank objects named after their fields:
     /// - a component field: a child GameObject (with a RectTransform) holding a component of the field's type
-    ///   (a UI element, a view); a view's Canvas and CanvasGroup, and a selection button's Button, are on its own
-    ///   object; an Animator gets a blank controller with one clip;
-    /// - a prefab field (named so, or an entry that a factory copies), a GameObject field with no owner, a list
-    ///   of one of the game's abstract behaviours (the menu screens: one of each kind): a prefab, i.e. a
-    ///   GameObject in no scene; a prefab of a behaviour with injected members (or a ticked one) holds a
-    ///   GameObjectContext, so that a plain copy of it is injected; some prefabs hold views (PrefabViews);
-    /// - a list of views: those of that kind the object holds, else (category views) one view for each category
-    ///   of that kind in the game's data;
+    ///   (a UI element, a view), under the object the code shows or hides for it (Parents), some starting hidden
+    ///   (Hidden); a view's Canvas and CanvasGroup, and a selection button's Button, are on its own object; an
+    ///   Animator gets a blank controller with one clip; a slider gets its handle, in its range (SliderRanges);
+    /// - a prefab field (named so, an entry that an installer's factory copies, or one an installer binds as a
+    ///   prefab), a GameObject field with no owner, a list of one of the game's abstract behaviours (the menu
+    ///   screens: one of each kind, no test views): a prefab, i.e. a GameObject in no scene; a prefab of a
+    ///   behaviour with injected members (or a ticked one) holds a GameObjectContext, so that a plain copy of it
+    ///   is injected; some prefabs hold views (PrefabViews), the cozy bar's a second bar;
+    /// - a list the code indexes: as many items as it takes (Sizes); a list of views: those of that kind the
+    ///   object holds, else (category views) one view for each category of that kind in the game's data;
+    /// - a sprite atlas: the blank sprites the code asks it for by name (AtlasSprites);
     /// - a settings asset or serializable class: a default instance (made without a constructor if it has none
     ///   without arguments, as Unity does); a serializable struct: its fields filled so; another asset: a blank one
     ///   if it can be made; a string: empty; other lists: empty.
     /// A field of one of the game's types takes the object of that type that the scope already holds (an
-    /// installer naming its scene's views). Filled objects get OnAfterDeserialize, as Unity calls it.
+    /// installer naming its scene's views; SceneObjects for a GameObject field); some fields hold values set in the
+    /// scene (Values). Filled objects get OnAfterDeserialize, as Unity calls it.
     /// </summary>
     internal static class Placeholders
     {
@@ -57,18 +63,26 @@ namespace Boot
                 return;
             }
 
-            foreach (FieldInfo field in SerializedFields(target.GetType()))
+            // The objects that others sit under are made first
+            string kind = target.GetType().Name;
+            foreach (FieldInfo field in SerializedFields(target.GetType()).OrderBy(f => Parents.ContainsValue(f.Name.TrimStart('_')) ? 0 : 1))
             {
                 object current = field.GetValue(target);
-                if (IsBlank(current))
+                string name = field.Name.TrimStart('_');
+                if (Values.TryGetValue(kind + "." + name, out object set))
                 {
-                    string name = field.Name.TrimStart('_');
-                    GameObject parent = owner != null && Inside.TryGetValue(name, out string inside)
-                        ? owner.transform.Find(inside)?.gameObject ?? owner
-                        : owner;
-                    object value = Make(field.FieldType, name, parent, scope, depth, IsPrefabField(field));
+                    field.SetValue(target, set);
+                }
+                else if (IsBlank(current))
+                {
+                    object value = Make(field.FieldType, name, Parent(target, kind, name, owner), scope, depth, IsPrefabField(field), kind + "." + name);
                     if (value != null)
                     {
+                        if (Hidden.Contains(kind + "." + name))
+                        {
+                            (value as GameObject ?? ((Component)value).gameObject).SetActive(false);
+                        }
+
                         field.SetValue(target, value);
                     }
                 }
@@ -100,7 +114,7 @@ namespace Boot
             return asset;
         }
 
-        private static object Make(Type type, string name, GameObject owner, Transform scope, int depth, bool prefab)
+        private static object Make(Type type, string name, GameObject owner, Transform scope, int depth, bool prefab, string key = null)
         {
             if (type == typeof(string))
             {
@@ -109,6 +123,11 @@ namespace Boot
 
             if (type == typeof(GameObject))
             {
+                if (scope != null && SceneObjects.TryGetValue(name, out string sceneObject) && scope.Find(sceneObject) != null)
+                {
+                    return scope.Find(sceneObject).gameObject;
+                }
+
                 GameObject made = Create(name, owner, prefab || owner == null);
                 if (PrefabViews.TryGetValue(name, out string[] views))
                 {
@@ -128,7 +147,7 @@ namespace Boot
 
             if (typeof(Component).IsAssignableFrom(type))
             {
-                return MakeComponent(Concrete(type), name, owner, scope, depth, prefab || owner == null);
+                return MakeComponent(Concrete(type), name, owner, scope, depth, prefab || owner == null, key);
             }
 
             if (typeof(ScriptableObject).IsAssignableFrom(type))
@@ -158,7 +177,7 @@ namespace Boot
 
             if (type.IsArray || type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
             {
-                return MakeList(type, name, owner, depth);
+                return MakeList(type, name, owner, depth, key);
             }
 
             if (type.IsClass && !type.IsAbstract && type.IsSerializable && !typeof(Delegate).IsAssignableFrom(type))
@@ -174,7 +193,7 @@ namespace Boot
             return null;
         }
 
-        private static Component MakeComponent(Type type, string name, GameObject owner, Transform scope, int depth, bool prefab)
+        private static Component MakeComponent(Type type, string name, GameObject owner, Transform scope, int depth, bool prefab, string key = null)
         {
             if (type == null)
             {
@@ -236,6 +255,12 @@ namespace Boot
                 }
             }
 
+            if (component is Slider || ButtonImages.Contains(key ?? string.Empty))
+            {
+                // A slider's handle, a tab button's image: its target graphic
+                ((Selectable)component).targetGraphic = gameObject.AddComponent<Image>();
+            }
+
             if (game)
             {
                 NameScreen(component);
@@ -246,6 +271,14 @@ namespace Boot
             if (game && prefab && type.Name == "CozyBarView")
             {
                 Fill(gameObject.AddComponent(type), gameObject, null, depth + 1);
+            }
+
+            if (SliderRanges.TryGetValue(type.Name, out float max))
+            {
+                foreach (Slider ranged in gameObject.GetComponentsInChildren<Slider>(true))
+                {
+                    ranged.maxValue = max;
+                }
             }
 
             return component;
@@ -270,14 +303,22 @@ namespace Boot
         /// of views holds those of that kind its object holds, else (category views) a view for each category of
         /// that kind in the game's data; other lists start empty.
         /// </summary>
-        private static object MakeList(Type type, string name, GameObject owner, int depth)
+        private static object MakeList(Type type, string name, GameObject owner, int depth, string key)
         {
             Type element = type.IsArray ? type.GetElementType() : type.GetGenericArguments()[0];
             var items = new List<object>();
             bool view = element.Assembly == Game && typeof(Component).IsAssignableFrom(element);
-            if (view && element.IsAbstract)
+            if (key != null && Sizes.TryGetValue(key, out int size))
             {
-                foreach (Type kind in GameTypes.Where(t => element.IsAssignableFrom(t) && !t.IsAbstract && !t.IsGenericType).OrderBy(t => t.Name))
+                for (int i = 0; i < size; i++)
+                {
+                    items.Add(Make(element, name + i, owner, null, depth, false));
+                }
+            }
+            else if (view && element.IsAbstract)
+            {
+                // Test and dev views stay out of the program's scenes
+                foreach (Type kind in GameTypes.Where(t => element.IsAssignableFrom(t) && !t.IsAbstract && !t.IsGenericType && !IsTest(t)).OrderBy(t => t.Name))
                 {
                     items.Add(MakeComponent(kind, kind.Name, null, null, depth, true));
                 }
@@ -286,18 +327,9 @@ namespace Boot
             {
                 items.AddRange(owner.GetComponentsInChildren<Component>(true).Where(element.IsInstanceOfType));
             }
-            else if (owner != null && typeof(Selectable).IsAssignableFrom(element) && ListLengths.TryGetValue(name, out int length))
-            {
-                for (int i = 0; i < length; i++)
-                {
-                    var selectable = (Selectable)MakeComponent(element, name + i, owner, null, depth, false);
-                    selectable.targetGraphic = selectable.gameObject.AddComponent<Image>();
-                    items.Add(selectable);
-                }
-            }
             else if (view && owner != null)
             {
-                for (int i = 0; i < (ListLengths.ContainsKey(name) ? ListLengths[name] : CategoryCount(name)); i++)
+                for (int i = 0; i < CategoryCount(name); i++)
                 {
                     items.Add(MakeComponent(element, name + i, owner, null, depth, false));
                 }
@@ -371,7 +403,7 @@ namespace Boot
                 return null;
             }
 
-            if (value.Type == JTokenType.String && type != typeof(string))
+            if (value.Type == JTokenType.String && type != typeof(string) && !type.IsEnum)
             {
                 if (typeof(Object).IsAssignableFrom(type))
                 {
@@ -413,6 +445,14 @@ namespace Boot
                 return asset;
             }
 
+            if (type.Assembly == Game && type.IsClass && type.IsSerializable && value is JObject fields)
+            {
+                // The game's serializable classes by their serialized fields, as Unity reads them
+                object made = RuntimeHelpers.GetUninitializedObject(type);
+                Read(made, fields);
+                return made;
+            }
+
             return value.ToObject(type);
         }
 
@@ -432,6 +472,11 @@ namespace Boot
             {
                 var asset = (Object)Activator.CreateInstance(type, true);
                 asset.name = name;
+                if (asset is SpriteAtlas atlas && AtlasSprites.TryGetValue(name, out string[] sprites))
+                {
+                    Host.PackSprites(atlas, sprites);
+                }
+
                 return asset;
             }
             catch (MissingMethodException)
@@ -449,17 +494,20 @@ namespace Boot
         /// The views that the prefabs hold, by the name of their GameObject field (the settings screen's panel: its
         /// tabs' views; under a context), of their behaviour (the omni menu: its tray and nav buttons; the armory's
         /// loadouts: a slot for each of the player's three; the in-game nav bar: its scoreboard, invite and settings tabs;
-        /// the kill log: its rows) or of their transform or GameObject field (the tray's friends content; the HUD's
-        /// weapon buttons and perk button).
+        /// the kill log: its rows) or of their transform or GameObject field (the tray's contents; the HUD's weapon
+        /// buttons and perk button).
         /// </summary>
         private static readonly Dictionary<string, string[]> PrefabViews = new Dictionary<string, string[]>
         {
-            ["settingsPanelPrefab"] = new[] { "SettingsScrollView", "AudioSettingsView", "GameplaySettingsOptionsView", "SettingsControlsView" },
-            ["settingsViewPrefab"] = new[] { "SettingsScrollView", "AudioSettingsView", "GameplaySettingsOptionsView", "SettingsControlsView" },
+            ["settingsPanelPrefab"] = new[] { "SettingsScrollView", "AudioSettingsView", "GameplaySettingsOptionsView", "SettingsControlsView", "AccountSettingsView" },
+            ["settingsViewPrefab"] = new[] { "SettingsScrollView", "AudioSettingsView", "GameplaySettingsOptionsView", "SettingsControlsView", "AccountSettingsView" },
             ["OmniMenu"] = new[] { "OmniTray", "OmniNavButton:GuidedPlay", "OmniNavButton:Inbox", "OmniNavButton:Friends" },
             ["LoadoutCollection"] = new[] { "LoadoutSlotView", "LoadoutSlotView", "LoadoutSlotView" },
             ["OtherMenuSystem"] = new[] { "Spinner", "BlockingMessage" },
+            ["guidedPlayContent"] = new[] { "BountyCollection", "DirectivesTray" },
+            ["inboxContent"] = new[] { "InboxList" },
             ["friendsContent"] = new[] { "FriendList" },
+            ["HomeView"] = new[] { "NewsFeedView" },
             ["NavigationBar"] = new[] { "TabButton:Scoreboard", "TabButton:InviteFriend", "TabButton:Settings" },
             ["KillLogView"] = new[] { "KillLogEntry", "KillLogEntry", "KillLogEntry", "KillLogEntry" },
             ["weaponButtonsRootObj"] = new[] { "WeaponButton:Primary", "WeaponButton:Secondary" },
@@ -467,24 +515,81 @@ namespace Boot
         };
 
         /// <summary>
-        /// The lists a view indexes up to a fixed length: the profile's kill/death graph, a slider (with its graphic) for
-        /// each of the last five rounds; the MIDATOR verify code, a field for each of its six digits.
+        /// The installers' fields that they bind as prefabs (copied when bound, or by a factory).
         /// </summary>
-        private static readonly Dictionary<string, int> ListLengths = new Dictionary<string, int>
+        private static readonly HashSet<string> PrefabFields = new HashSet<string>
         {
-            ["graphNodeSliders"] = 5,
-            ["fields"] = 6
+            "DebugMenuInstaller.view", "DebugMenuInstaller.overlay", "DebugMenuInstaller.debugMenuItem",
+            "PhotographerInstaller.photographer", "GamePhotographerInstaller.photographer"
         };
 
         /// <summary>
-        /// The objects that a view holds inside another of its objects, by their fields' names (the omni tray's pages
-        /// are inside its tray, shown with it).
+        /// "Type.field": the field of the same object its object sits under, the one the code shows or hides for it
+        /// ("Type.*": every other field); "..": beside the object (under its parent).
         /// </summary>
-        private static readonly Dictionary<string, string> Inside = new Dictionary<string, string>
+        private static readonly Dictionary<string, string> Parents = new Dictionary<string, string>
         {
-            ["guidedPlayContent"] = "tray",
-            ["inboxContent"] = "tray",
-            ["friendsContent"] = "tray"
+            ["MessageBox.*"] = "root",
+            ["BlockingMessage.messageText"] = "root",
+            ["WeaponEntry.editModButton"] = "unlockedLayout",
+            ["WeaponEntry.editModButtonAlt"] = "unlockedLayout",
+            ["WeaponEntry.equipButton"] = "unlockedLayout",
+            ["PerkEntry.equipButton"] = "unlockedLayout",
+            ["DebugView.mainMenuItemContainer"] = "mainMenuCanvasGroup",
+            ["DebugView.searchInput"] = "mainMenuCanvasGroup",
+            ["DebugView.quitButton"] = "debugViewCanvasGroup",
+            ["DebugView.debugMenuContainer"] = "menusCanvasGroup",
+            ["Spinner.inactiveParent"] = "..",
+            ["OmniTray.*"] = "tray"
+        };
+
+        /// <summary>
+        /// "Type.field": the buttons whose image the code reads (a tab button keeps its sprite).
+        /// </summary>
+        private static readonly HashSet<string> ButtonImages = new HashSet<string> { "TabButton.button" };
+
+        /// <summary>
+        /// "Type.field": the objects that start hidden in the scene (a message until it shows, the omni menu's closed tray).
+        /// </summary>
+        private static readonly HashSet<string> Hidden = new HashSet<string> { "BlockingMessage.root", "OmniTray.tray" };
+
+        /// <summary>
+        /// A scene's GameObject field that names one of the scene's views, by field name.
+        /// </summary>
+        private static readonly Dictionary<string, string> SceneObjects = new Dictionary<string, string> { ["backButton"] = "MenusBackButton" };
+
+        /// <summary>
+        /// "Type.field": the length of the lists the code indexes (the leaderboard's three tabs, the kill/death graph's
+        /// five rounds, the rarity groups: one for each mod rarity, 0-3; a verification code's six characters).
+        /// </summary>
+        private static readonly Dictionary<string, int> Sizes = new Dictionary<string, int>
+        {
+            ["LeaderboardView.tabButtons"] = 3,
+            ["ModListView.rarityLists"] = 4,
+            ["ModRarityGroup.listRoots"] = 1,
+            ["KillDeathGraph.graphNodeSliders"] = 5,
+            ["DirectivesTray.directiveEntries"] = 3,
+            ["AE_PlayAnimation.animator"] = 1,
+            ["VerifyCode.fields"] = 6
+        };
+
+        /// <summary>
+        /// "Type.field": values set in the scene (a rarity group's list holds up to all mods of one rarity of a weapon).
+        /// </summary>
+        private static readonly Dictionary<string, object> Values = new Dictionary<string, object> { ["ModRarityGroup.elementsPerList"] = 20 };
+
+        /// <summary>
+        /// The range of the sliders under a view (the audio volumes: 0-100).
+        /// </summary>
+        private static readonly Dictionary<string, float> SliderRanges = new Dictionary<string, float> { ["AudioSettingsView"] = 100f };
+
+        /// <summary>
+        /// The blank sprites an atlas holds, by field name: those the code asks for (the clan tag's blank, its
+        /// standard symbol 0 and the symbols to choose from).
+        /// </summary>
+        private static readonly Dictionary<string, string[]> AtlasSprites = new Dictionary<string, string[]>
+        {
+            ["clanAtlas"] = new[] { "ClanTagBlank", "ClanTagSymbol0", "ClanTagSymbol1", "ClanTagSymbol2", "ClanTagSymbol3", "ClanTagSymbol4" }
         };
 
         /// <summary>
@@ -569,17 +674,42 @@ namespace Boot
                 return type;
             }
 
-            return GameTypes.Where(t => type.IsAssignableFrom(t) && !t.IsAbstract && !t.IsGenericType).OrderBy(t => t.Name).FirstOrDefault();
+            return GameTypes.Concat(type.Assembly.GetTypes()).Where(t => type.IsAssignableFrom(t) && !t.IsAbstract && !t.IsGenericType).OrderBy(t => t.Name).FirstOrDefault();
+        }
+
+        private static bool IsTest(Type type)
+        {
+            return type.Namespace != null && type.Namespace.Split('.').Contains("Test");
         }
 
         /// <summary>
-        /// Prefabs: fields named so, and the entries (rows) that factories copy.
+        /// Prefabs: fields named so, the entries (rows) that installers hand to factories, and the installers' fields
+        /// that they bind as prefabs.
         /// </summary>
         private static bool IsPrefabField(FieldInfo field)
         {
-            // The MIDATOR form's email entries and the user search's result are its own fields, not entries that are copied
-            return field.Name.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) >= 0 || field.FieldType.Name.EndsWith("Entry")
-                && field.FieldType.Name != "EmailEntry" && field.FieldType.Name != "AddFriendEntry";
+            return field.Name.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) >= 0 ||
+                field.FieldType.Name.EndsWith("Entry") && typeof(MonoInstaller).IsAssignableFrom(field.DeclaringType) ||
+                PrefabFields.Contains(field.DeclaringType.Name + "." + field.Name.TrimStart('_'));
+        }
+
+        /// <summary>
+        /// The object a field's object goes under: the one the code shows or hides for it (Parents), else the owner.
+        /// </summary>
+        private static GameObject Parent(object target, string kind, string name, GameObject owner)
+        {
+            if (!Parents.TryGetValue(kind + "." + name, out string parent) && !Parents.TryGetValue(kind + ".*", out parent) || parent == name)
+            {
+                return owner;
+            }
+
+            if (parent == "..")
+            {
+                return owner?.transform.parent?.gameObject ?? owner;
+            }
+
+            object value = Fields(target.GetType()).First(f => f.Name.TrimStart('_') == parent).GetValue(target);
+            return value is GameObject gameObject ? gameObject : value is Component component ? component.gameObject : owner;
         }
 
         private static bool IsBlank(object value)

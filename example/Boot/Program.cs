@@ -18,6 +18,8 @@ namespace Boot
     ///   click NAME        a pointer click on the active button or toggle on the GameObject named NAME (or PARENT/NAME;
     ///                     NAME#N: the Nth of them), else on another object so named that takes pointer clicks
     ///   type NAME TEXT    enter TEXT into the active input field NAME (or PARENT/NAME) and end the edit
+    ///   slide NAME VALUE  drag the active slider NAME (or PARENT/NAME) to VALUE and let go
+    ///   pause, resume     the OS sends the player to the background and back (OnApplicationPause, OnApplicationFocus)
     ///   key KEY           hold the key (a KeyCode name) for one frame
     ///   screen            print what the loaded scenes show
     ///   link URL          the OS opens the game's URL (a deep link)
@@ -89,6 +91,19 @@ namespace Boot
                     break;
                 case "type" when parts.Length > 1:
                     Type(parts[1], parts.Length > 2 ? parts[2] : string.Empty);
+                    break;
+                case "slide" when parts.Length > 2 && float.TryParse(parts[2], NumberStyles.Float, CultureInfo.InvariantCulture, out float value):
+                    Slide(parts[1], value);
+                    break;
+                case "pause":
+                    Host.Focus(false);
+                    Host.Pause(true);
+                    RunFrames(1);
+                    break;
+                case "resume":
+                    Host.Pause(false);
+                    Host.Focus(true);
+                    RunFrames(1);
                     break;
                 case "key" when parts.Length > 1 && Enum.TryParse(parts[1], true, out KeyCode key):
                     Host.PressKey(key);
@@ -170,9 +185,37 @@ namespace Boot
                 return;
             }
 
-            field.ActivateInputField();
-            field.text = text;
-            field.DeactivateInputField();
+            try
+            {
+                field.ActivateInputField();
+                field.text = text;
+                field.DeactivateInputField();
+            }
+            catch (Exception e)
+            {
+                // As Unity, which logs an exception of an input's handlers and goes on
+                Debug.LogException(e);
+            }
+
+            RunFrames(1);
+        }
+
+        /// <summary>
+        /// As a drag of the slider's handle: its value follows, then the pointer is let go over it.
+        /// </summary>
+        private static void Slide(string name, float value)
+        {
+            Slider slider = Object.FindObjectsOfType<Slider>().FirstOrDefault(s => Named(s.transform, name) && s.IsInteractable());
+            if (slider == null)
+            {
+                Console.Error.WriteLine($"No active slider named {name}");
+                return;
+            }
+
+            var pointer = new PointerEventData(EventSystem.current);
+            ExecuteEvents.Execute(slider.gameObject, pointer, ExecuteEvents.pointerDownHandler);
+            slider.value = value;
+            ExecuteEvents.Execute(slider.gameObject, pointer, ExecuteEvents.pointerUpHandler);
             RunFrames(1);
         }
     }
