@@ -14,7 +14,7 @@ namespace Boot
 {
     /// <summary>
     /// Prints what the loaded scenes show: the active objects that display something (texts, buttons, toggles,
-    /// sliders, input fields, the game's views and menu screens), indented by their place in the hierarchy; the
+    /// sliders, input fields, the game's views, menu screens and entity facades), indented by their place in the hierarchy; the
     /// objects under a disabled canvas or a transparent canvas group are hidden.
     /// </summary>
     internal static class ScreenPrinter
@@ -89,7 +89,7 @@ namespace Boot
         private static bool IsView(MonoBehaviour behaviour)
         {
             string name = behaviour.GetType().Name;
-            return behaviour.GetType().Assembly == typeof(SceneContext).Assembly && (name.EndsWith("View") || name.EndsWith("Menu") || behaviour is MenuView);
+            return behaviour.GetType().Assembly == typeof(SceneContext).Assembly && (name.EndsWith("View") || name.EndsWith("Menu") || name.EndsWith("Facade") || behaviour is MenuView);
         }
     }
 }

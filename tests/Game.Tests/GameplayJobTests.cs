@@ -77,11 +77,12 @@ namespace Game.Tests
             Assert.Contains("map: text \"Foundry\"", screens[2]);
         }
 
-        // Entity facades: the players' facades list the player and the bot on the scoreboard, with their scores
+        // Entity facades: a player facade for the player and the bot, listing them on the scoreboard with their scores
         [Fact]
-        public void ScoreboardListsThePlayerAndTheBot()
+        public void PlayerFacadesListThePlayerAndTheBotOnTheScoreboard()
         {
             string[] screens = Joined("click LoadoutSlotView/slotButton", "frames 120", "click scoreboardButton", "frames 10", "screen");
+            Assert.Equal(2, screens[1].Split("PlayerFacade(Clone): PlayerFacade").Length - 1);
             Assert.Matches("name: text \"Player0\"\n *score: text \"[0-9]+\"", screens[1]);
             Assert.Matches("name: text \"Bot 1\"\n *score: text \"[0-9]+\"", screens[1]);
         }
