@@ -87,12 +87,14 @@ namespace Game.Tests
             Assert.Matches("name: text \"Bot 1\"\n *score: text \"[0-9]+\"", screens[1]);
         }
 
-        // In-match chat: an emoji shows in the chat under the sender's name
+        // In-match chat: an emoji and a typed line show in the chat under the sender's name
         [Fact]
-        public void EmojiShowsInTheChatUnderTheSendersName()
+        public void ChatShowsAnEmojiAndATypedLineUnderTheSendersName()
         {
-            string[] screens = Joined("click emojiButton", "frames 10", "click happyFaceButton", "frames 60", "click chatButton", "frames 10", "screen");
+            string[] screens = Joined("click emojiButton", "frames 10", "click happyFaceButton", "frames 60", "click chatButton", "frames 10",
+                "type inputField hello there", "frames 30", "click chatButton", "frames 10", "screen");
             Assert.Contains("chatText: text \"Player0: <sprite name=", screens[1]);
+            Assert.Contains("chatText: text \"Player0: hello there\"", screens[1]);
         }
 
         /// <summary>
