@@ -98,6 +98,22 @@ namespace Boot
             (target as ISerializationCallbackReceiver)?.OnAfterDeserialize();
         }
 
+        /// <summary>
+        /// A data asset the build ships: read from its JSON values, its other fields filled; a field its values set to
+        /// null references nothing (a weapon's perk visual data).
+        /// </summary>
+        public static ScriptableObject Asset(Type type, JObject values)
+        {
+            var asset = (ScriptableObject)Read(type, (JToken)values);
+            Fill(asset, null, null, 1);
+            foreach (JProperty none in values.Properties().Where(p => p.Value.Type == JTokenType.Null))
+            {
+                SerializedFields(type).FirstOrDefault(f => f.Name == none.Name)?.SetValue(asset, null);
+            }
+
+            return asset;
+        }
+
         private static object Make(Type type, string name, GameObject owner, Transform scope, int depth, bool prefab, string key = null)
         {
             if (type == typeof(string))
@@ -115,7 +131,11 @@ namespace Boot
                 GameObject made = Create(name, owner, prefab || owner == null);
                 if (PrefabViews.TryGetValue(name, out string[] views))
                 {
-                    made.AddComponent<GameObjectContext>();
+                    if (prefab || owner == null)
+                    {
+                        made.AddComponent<GameObjectContext>();
+                    }
+
                     foreach (string view in views)
                     {
                         MakeView(view, made);
@@ -202,6 +222,23 @@ namespace Boot
             {
                 // An animator's controller holds its clips; a blank one holds one empty clip
                 animator.runtimeAnimatorController = new RuntimeAnimatorController { name = name, animationClips = new[] { new AnimationClip { name = name } } };
+            }
+
+            // Blank art: a renderer (a particle system's too) draws with a plain material, a sprite renderer a blank sprite
+            foreach (Renderer renderer in gameObject.GetComponents<Renderer>().Where(r => r.sharedMaterial == null))
+            {
+                renderer.sharedMaterial = BlankMaterial(name);
+            }
+
+            if (component is SpriteRenderer spriteRenderer)
+            {
+                spriteRenderer.sprite = Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero);
+            }
+
+            if (component is Button button)
+            {
+                // As Unity makes a button: an image on its object is its target graphic
+                button.targetGraphic = gameObject.GetComponent<Image>() ?? gameObject.AddComponent<Image>();
             }
 
             if (game && prefab && NeedsInjection(type))
@@ -361,6 +398,11 @@ namespace Boot
 
         private static object Read(Type type, JToken value)
         {
+            if (value.Type == JTokenType.Null)
+            {
+                return null;
+            }
+
             if (value.Type == JTokenType.String && type != typeof(string) && !type.IsEnum)
             {
                 if (typeof(Object).IsAssignableFrom(type))
@@ -372,6 +414,19 @@ namespace Boot
             }
 
             Type element = type.IsArray ? type.GetElementType() : null;
+            Type listed = type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>) ? type.GetGenericArguments()[0] : element;
+            if (listed != null && typeof(Object).IsAssignableFrom(listed) && value is JArray names && names.All(n => n.Type == JTokenType.String))
+            {
+                // A list of assets named by their resources
+                var list = (IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(listed));
+                foreach (JToken named in names)
+                {
+                    list.Add(Resources.Load((string)named, listed));
+                }
+
+                return type.IsArray ? list.GetType().GetMethod("ToArray").Invoke(list, null) : list;
+            }
+
             if (element != null && typeof(ScriptableObject).IsAssignableFrom(element))
             {
                 Array array = Array.CreateInstance(element, value.Count());
@@ -408,6 +463,11 @@ namespace Boot
                 return null;
             }
 
+            if (type == typeof(Material))
+            {
+                return BlankMaterial(name);
+            }
+
             try
             {
                 var asset = (Object)Activator.CreateInstance(type, true);
@@ -425,10 +485,17 @@ namespace Boot
             }
         }
 
+        private static Material BlankMaterial(string name)
+        {
+            return new Material(Shader.Find("Sprites/Default")) { name = name };
+        }
+
         /// <summary>
         /// The views that the prefabs hold, by the name of their GameObject field (the settings screen's panel: its
         /// tabs' views; under a context), of their behaviour (the omni menu: its tray and nav buttons; the armory's
-        /// loadouts: a slot for each of the player's three) or of their transform field (the tray's contents).
+        /// loadouts: a slot for each of the player's three; the in-game nav bar: its scoreboard, invite and settings tabs;
+        /// the kill log: its rows) or of their transform or GameObject field (the tray's contents; the HUD's weapon
+        /// buttons and perk button).
         /// </summary>
         private static readonly Dictionary<string, string[]> PrefabViews = new Dictionary<string, string[]>
         {
@@ -441,7 +508,11 @@ namespace Boot
             ["inboxContent"] = new[] { "InboxList" },
             ["friendsContent"] = new[] { "FriendList" },
             ["HomeView"] = new[] { "NewsFeedView" },
-            ["InGameMenuView"] = new[] { "RoomCodeView" }
+            ["InGameMenuView"] = new[] { "RoomCodeView" },
+            ["NavigationBar"] = new[] { "TabButton:Scoreboard", "TabButton:InviteFriend", "TabButton:Settings" },
+            ["KillLogView"] = new[] { "KillLogEntry", "KillLogEntry", "KillLogEntry", "KillLogEntry" },
+            ["weaponButtonsRootObj"] = new[] { "WeaponButton:Primary", "WeaponButton:Secondary" },
+            ["perkButtonObj"] = new[] { "PerkButtonDisplay" }
         };
 
         /// <summary>
