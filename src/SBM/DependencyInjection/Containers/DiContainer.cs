@@ -83,6 +83,11 @@ namespace SBM.DependencyInjection.Containers
         /// </summary>
         public bool IsRunning => _state == State.Running;
 
+        /// <summary>
+        /// The container whose <see cref="Instantiate{T}"/> is copying a prefab now (it runs the copy's contexts).
+        /// </summary>
+        internal static DiContainer Instantiating { get; private set; }
+
         public IBinding<TContract> Bind<TContract>()
         {
             var binding = new Binding<TContract>(this);
@@ -177,7 +182,18 @@ namespace SBM.DependencyInjection.Containers
                 return null;
             }
 
-            T copy = parent != null ? Object.Instantiate(prefab, parent) : Object.Instantiate(prefab);
+            DiContainer outer = Instantiating;
+            Instantiating = this;
+            T copy;
+            try
+            {
+                copy = parent != null ? Object.Instantiate(prefab, parent) : Object.Instantiate(prefab);
+            }
+            finally
+            {
+                Instantiating = outer;
+            }
+
             GameObject gameObject = copy as GameObject;
             if (gameObject == null && copy is Component component)
             {
@@ -386,7 +402,9 @@ namespace SBM.DependencyInjection.Containers
 
         /// <summary>
         /// Fills the target's <see cref="DelayInjectAttribute"/> properties from <paramref name="first"/>, else from
-        /// <paramref name="second"/>, then calls DelayedInitialize when forced or when a property got a new value.
+        /// <paramref name="second"/> (forced: else from the newest running container that binds it, as a context that
+        /// started earlier could not reach the target yet), then calls DelayedInitialize when forced or when a property
+        /// got a new value.
         /// </summary>
         public static void DelayInject(object target, DiContainer first, DiContainer second, bool force)
         {
@@ -399,7 +417,8 @@ namespace SBM.DependencyInjection.Containers
             bool changed = false;
             foreach (PropertyInfo property in PropertiesWith(target.GetType(), typeof(DelayInjectAttribute), DelayInjectProperties))
             {
-                object value = first?.Resolve(property.PropertyType) ?? second?.Resolve(property.PropertyType);
+                object value = first?.Resolve(property.PropertyType) ?? second?.Resolve(property.PropertyType) ??
+                    (force ? ResolveRunning(property.PropertyType) : null);
                 if (value != null && (!given.TryGetValue(property, out object old) || !ReferenceEquals(old, value)))
                 {
                     property.SetValue(target, value);
@@ -412,6 +431,19 @@ namespace SBM.DependencyInjection.Containers
             {
                 Safe(delayed.DelayedInitialize);
             }
+        }
+
+        private static object ResolveRunning(Type contract)
+        {
+            for (int i = LiveContainers.Count - 1; i >= 0; i--)
+            {
+                if (LiveContainers[i].IsRunning && LiveContainers[i]._bindings.ContainsKey(contract))
+                {
+                    return LiveContainers[i].Resolve(contract);
+                }
+            }
+
+            return null;
         }
 
         internal void OnNonLazy(Binding binding)

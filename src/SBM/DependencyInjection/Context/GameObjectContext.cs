@@ -7,8 +7,9 @@ namespace SBM.DependencyInjection.Context
     /// <summary>
     /// A context for one object (a facade, its visual asset): a child container of the nearest context above
     /// it (or of the current scene's), filled by the installers on the object, injecting the object's hierarchy
-    /// and its Components list. It runs in Start unless ManualInject ran it earlier, so a copy made with a plain
-    /// Instantiate can be cross-linked first.
+    /// and its Components list. A copy made with a plain Instantiate while the context above it runs is run in its
+    /// Awake, before Instantiate returns (as NeonService's facades are used at once); else it runs with the context
+    /// above it, or in Start unless ManualInject ran it earlier.
     /// </summary>
     public class GameObjectContext : ContextBehaviour
     {
@@ -42,9 +43,32 @@ namespace SBM.DependencyInjection.Context
             Run();
         }
 
+        protected virtual void Awake()
+        {
+            if (DiContainer.Instantiating == null && ParentIsRunning())
+            {
+                Run();
+            }
+        }
+
         protected virtual void Start()
         {
             Run();
+        }
+
+        private bool ParentIsRunning()
+        {
+            for (Transform parent = transform.parent; parent != null; parent = parent.parent)
+            {
+                ContextBehaviour context = parent.GetComponent<ContextBehaviour>();
+                if (context != null)
+                {
+                    return context.IsRunning;
+                }
+            }
+
+            SceneContext scene = SceneContext.Current;
+            return scene != null && scene.IsRunning;
         }
 
         protected override DiContainer FindParentContainer()

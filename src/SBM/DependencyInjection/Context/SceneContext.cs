@@ -27,12 +27,22 @@ namespace SBM.DependencyInjection.Context
         public static SceneContext Project { get; private set; }
 
         /// <summary>
-        /// The newest scene context that is installed, else the project context.
+        /// The context of the active scene (where new objects go) when it is installed, else the newest scene context
+        /// that is installed, else the project context.
         /// </summary>
         public static SceneContext Current
         {
             get
             {
+                Scene active = SceneManager.GetActiveScene();
+                for (int i = Contexts.Count - 1; i >= 0; i--)
+                {
+                    if (Contexts[i] != null && Contexts[i].Container != null && Contexts[i]._scene == active && !Contexts[i]._projectContext)
+                    {
+                        return Contexts[i];
+                    }
+                }
+
                 for (int i = Contexts.Count - 1; i >= 0; i--)
                 {
                     if (Contexts[i] != null && Contexts[i].Container != null)
