@@ -339,6 +339,16 @@ namespace Boot
                 return asset;
             }
 
+            // As Unity's serializer, a serializable struct's or class's serialized fields, private ones too
+            if (value is JObject fields && (type.IsValueType || type.IsSerializable) && !typeof(IEnumerable).IsAssignableFrom(type))
+            {
+                object made = type.IsValueType || type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
+                    ? Activator.CreateInstance(type, true)
+                    : RuntimeHelpers.GetUninitializedObject(type);
+                Read(made, fields);
+                return made;
+            }
+
             return value.ToObject(type);
         }
 

@@ -202,6 +202,8 @@ namespace NorviRio.Server
 
 		private void OnGameStateChanged(GameState oldState, GameState newState)
 		{
+			if (newState == GameState.GameOver)
+				SendRoundStats();
 			if (GameServer == null)
 				return;
 			GameServer.UpdateRoom(this, newState);
@@ -211,6 +213,46 @@ namespace NorviRio.Server
 				GameServer.MergeRoom(this);
 			else if (GameServer.Authenticated)
 				GameServer.RefreshUserData(this, OnUserDataRefreshed);
+		}
+
+		/// <summary>
+		/// Tells each player how the round went for them: won or tied, kills, deaths, assists, suicides, medals,
+		/// score, accuracy (percent), best streak, valor and bounty; the rewards are the backend's, so no inventory updates.
+		/// </summary>
+		private void SendRoundStats()
+		{
+			IGameMode mode = _game.GameMode;
+			bool tie;
+			GameTeam winningTeam = GameTeam.None;
+			BasePlayerController winningPlayer = null;
+			if (mode.IsTeamBased)
+			{
+				winningTeam = mode.GetWinningTeam();
+				tie = winningTeam == GameTeam.None;
+			}
+			else
+				winningPlayer = mode.GetWinningPlayer(out tie);
+
+			foreach (var pair in _players)
+			{
+				BasePlayerController player = pair.Value;
+				var writer = BeginMessage(MsgType.MsgRoundStats);
+				writer.WriteBool(!tie && (mode.IsTeamBased ? player.Team == winningTeam : player == winningPlayer));
+				writer.WriteBool(tie);
+				writer.WriteInt32(player.Kills);
+				writer.WriteInt32(player.Deaths);
+				writer.WriteInt32(player.Assists);
+				writer.WriteInt32(player.Suicides);
+				writer.WriteInt32(player.MedalsEarned);
+				writer.WriteInt32(player.Score);
+				writer.WriteInt32((int)(player.Accuracy * 100f));
+				writer.WriteInt32(player.BestKillSpree);
+				writer.WriteInt32(player.ValorDelta);
+				writer.WriteBool(player.BountyResult.HasValue);
+				writer.WriteBool(player.BountyResult.HasValue && player.BountyResult.Value.WonBounty);
+				writer.WriteByte(0);
+				EndMessage(pair.Key, writer, QoSChannel.Reliable);
+			}
 		}
 
 		/// <summary>

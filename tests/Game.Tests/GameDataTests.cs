@@ -69,7 +69,7 @@ namespace Game.Tests
             Assert.NotNull(_data.GetRoomConfig(custom.ConfigID));
 
             Playlist quickPlay = _data.GetPlaylist(1);
-            Assert.Equal("1,2", quickPlay.GameModeList);
+            Assert.Equal("1,2,3", quickPlay.GameModeList);
             GameMode ffa = _data.GetGameMode(1);
             GameMode tdm = _data.GetGameMode(2);
             Assert.False(ffa.IsTeamBased);

@@ -29,7 +29,7 @@ namespace Game.Tests
             Assert.Contains("nameText: text \"Style\"\n    button: button\n    unlockCountText: text \"x1\"\n    button: button\n    unlockCountText: text \"\"", screen);
             Assert.Contains("selectedMedalTitleText: text \"Longshot\"", screen);
             Assert.Contains("selectedMedalCountText: text \"x1\"", screen);
-            Assert.Contains("medalCompletionText: text \"2 / 4\"", screen);
+            Assert.Contains("medalCompletionText: text \"2 / 33\"", screen);
         }
 
         [Fact]

@@ -3,6 +3,7 @@ using System.Linq;
 using System.Net;
 using System.Security.Cryptography;
 using System.Text;
+using Neon.Core;
 using Neon.Core.IO;
 using Neon.Core.Server;
 using Neon.Core.Utils;
@@ -113,7 +114,9 @@ namespace Game.Tests
         public void AtGameOverTheMostVotedCandidateDecidesTheNextModeAndMap()
         {
             IDataService data = new DataService();
-            ZalbenexRoom room = CreateRoom(data, data.GetPlaylist(1), data.GetGameMode(1), Floor());
+            Playlist playlist = data.GetPlaylist(1);
+            playlist.GameModeList = "1,2"; // quick play's FFA and TDM, not the nuke
+            ZalbenexRoom room = CreateRoom(data, playlist, data.GetGameMode(1), Floor());
             NorviRioCore game = room.GameInstance;
             BasePlayerController alice = SimulationTests.Join(room, 1);
             BasePlayerController bob = SimulationTests.Join(room, 2);
@@ -134,6 +137,59 @@ namespace Game.Tests
             Assert.Equal(game.Map.ID, game.GameMode.MapID);
             Assert.Equal(3, game.Players.Count);
             Assert.All(game.Players, p => Assert.NotEqual(GameTeam.None, p.Team));
+        }
+
+        [Fact]
+        public void AtGameOverEachPlayerIsSentTheRoundStatsOfTheirKillsAndDeaths()
+        {
+            IDataService data = new DataService();
+            var ffa = new GameMode { ID = 1, Key = "FFA", Asset = "GameModeFFA", GoalLimit = 2, TimeLimit = 8, MapList = "1" };
+            ZalbenexRoom room = CreateRoom(data, data.GetPlaylist(1), ffa, Floor());
+            NorviRioCore game = room.GameInstance;
+            // Two clients on the server's connections, which carry what the room sends them
+            var connections = new List<LocalConnection>();
+            var players = new List<BasePlayerController>();
+            for (ulong id = 1; id <= 2; id++)
+            {
+                connections.Add(new LocalConnection(null, null, 0));
+                var client = new ServerClient(id, new byte[256], null, connections[^1]);
+                room.AddClient(client);
+                ByteBuffer buffer = ByteBuffer.Get();
+                using (DataWriter writer = DataWriter.Get(buffer))
+                    writer.WriteBits((byte)GameTeam.None, 4);
+                using (DataReader reader = DataReader.Get(buffer))
+                    room.DispatchMessage(client, MsgType.MsgJoinRequest, reader);
+                players.Add(room.GetPlayer(client));
+                players[^1].EquippedPerk = data.GetPerk(1); // as a user's player has
+                players[^1].Loadouts.Add(new LoadoutInfo(data.GetWeapon(1), data.GetWeapon(21)));
+            }
+            SimulationTests.RunUntil(room, () => game.GameMode.State == GameState.Progress, 30 * 60);
+
+            // Bob dies to Alice twice, the mode's goal, and the round is over.
+            Weapon blaster = data.GetWeapon(1);
+            for (int i = 0; i < 2; i++)
+                game.NotifyPlayerDeath(new PlayerDeathInfo { Victim = players[1], Instigator = players[0], WeaponInfo = blaster });
+            SimulationTests.RunUntil(room, () => game.GameMode.State == GameState.GameOver, 3);
+            foreach (IServerClient client in room.Clients)
+                ((ServerClient)client).Flush();
+
+            // As ZalbenexClientService.OnRoundStatsReceived reads it: won, tied, kills, deaths, assists, suicides,
+            // medals, score, accuracy, best streak, valor, bounty, killed bounty
+            var stats = connections.Select(c =>
+            {
+                Packet packet;
+                while (c.ReceiveOnClient(out packet) && (packet.Kind != PacketKind.Message || packet.MessageType != MsgType.MsgRoundStats)) { }
+                Assert.NotNull(packet);
+                using (DataReader reader = DataReader.Get(packet.Data, packet.Data.Length))
+                    return (Won: reader.ReadBool(), Tie: reader.ReadBool(), Kills: reader.ReadInt32(), Deaths: reader.ReadInt32(),
+                        Assists: reader.ReadInt32(), Suicides: reader.ReadInt32(), Medals: reader.ReadInt32(), Score: reader.ReadInt32());
+            }).ToList();
+            Assert.Equal((true, false, 2, 0), (stats[0].Won, stats[0].Tie, stats[0].Kills, stats[0].Deaths));
+            Assert.Equal((false, false, 0, 2), (stats[1].Won, stats[1].Tie, stats[1].Kills, stats[1].Deaths));
+            // First blood and the double kill, whose points are in Alice's score
+            Assert.Equal(2, stats[0].Medals);
+            Assert.Equal(players[0].Score, stats[0].Score);
+            Assert.True(stats[0].Score > 2 * (int)game.Config.XPBase);
         }
 
         [Fact]

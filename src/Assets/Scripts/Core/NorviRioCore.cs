@@ -608,6 +608,7 @@ namespace NorviRio.Core
             // Compute award points
             int points = (int)(medalMeta.XPMultiplier * this.Config.XPBase);
             player.Score += points;
+            player.MedalsEarned++;
 
             if (player.OwnerClient == null)
                 return; // Ignore AI players
