@@ -50,6 +50,22 @@ namespace Boot
             Fill(target, target.gameObject, scope, 0);
         }
 
+        /// <summary>
+        /// The assets of a type that the game's data asset bundle holds, shipped as "Data/&lt;TypeName&gt;.json" (an
+        /// array of their values) in the resources folder: each read, its other fields filled, and loaded as a resource.
+        /// </summary>
+        public static void LoadDataAssets(string typeName)
+        {
+            Type type = GameTypes.First(t => t.Name == typeName && typeof(ScriptableObject).IsAssignableFrom(t));
+            var values = Resources.Load<TextAsset>("Data/" + typeName);
+            foreach (JToken value in values == null ? new JArray() : JArray.Parse(values.text))
+            {
+                var asset = (ScriptableObject)Read(type, value);
+                Fill(asset, null, null, 1);
+                Host.AddResource("Data/" + typeName + "/" + asset.name, asset);
+            }
+        }
+
         private static void Fill(object target, GameObject owner, Transform scope, int depth)
         {
             if (depth > MaxDepth)
@@ -206,7 +222,7 @@ namespace Boot
 
         /// <summary>
         /// A view that a scene or a prefab holds, "Type" or "Type:Value" (its enum field set to that value, as a nav
-        /// button's screen), under the owner on an object named after the entry.
+        /// button's screen; else a number telling views of a kind apart), under the owner on an object named after the entry.
         /// </summary>
         public static Component MakeView(string entry, GameObject owner)
         {
@@ -374,7 +390,7 @@ namespace Boot
         /// <summary>
         /// The views that the prefabs hold, by the name of their GameObject field (the settings screen's panel: its
         /// tabs' views; under a context) or of their behaviour (the omni menu: its tray and nav buttons; the armory's
-        /// loadouts: a slot for each of the player's three).
+        /// loadouts: a slot for each of the player's three; the lobby's map vote: a button for each of its three candidates).
         /// </summary>
         private static readonly Dictionary<string, string[]> PrefabViews = new Dictionary<string, string[]>
         {
@@ -382,7 +398,8 @@ namespace Boot
             ["settingsViewPrefab"] = new[] { "SettingsScrollView", "AudioSettingsView", "GameplaySettingsOptionsView", "SettingsControlsView" },
             ["OmniMenu"] = new[] { "OmniTray", "OmniNavButton:GuidedPlay", "OmniNavButton:Inbox", "OmniNavButton:Friends" },
             ["LoadoutCollection"] = new[] { "LoadoutSlotView", "LoadoutSlotView", "LoadoutSlotView" },
-            ["OtherMenuSystem"] = new[] { "Spinner" }
+            ["OtherMenuSystem"] = new[] { "Spinner" },
+            ["MapVoteView"] = new[] { "MapVoteButton:0", "MapVoteButton:1", "MapVoteButton:2" }
         };
 
         /// <summary>

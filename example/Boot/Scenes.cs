@@ -68,7 +68,7 @@ namespace Boot
                 "PlayView", "MenusNavButton:Home", "MenusNavButton:Armory", "MenusNavButton:Store", "MenusNavButton:Profile",
                 "MenusNavButton:Clan", "MenusNavButton:Settings", "MenusBackButton"
             },
-            [Gameplay] = new[] { "HUDView", "JoinButtonView", "RoundStateBarView", "KillLogView" }
+            [Gameplay] = new[] { "HUDView", "JoinButtonView", "RoundStateBarView", "KillLogView", "GameEnd" }
         };
 
         /// <summary>
@@ -99,6 +99,7 @@ namespace Boot
                 }
 
                 FillInstallers(project);
+                Placeholders.LoadDataAssets("PickupVisualData");
             }
 
             SceneContext context = CreateContext("SceneContext", SceneInstallers[scene]);
