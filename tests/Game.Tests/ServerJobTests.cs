@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Security.Cryptography;
@@ -50,12 +52,12 @@ namespace Game.Tests
             ("DoubleDamagePickup", new DoubleDamagePickup { Duration = 2f }));
 
         // A room of the game server as ZalbenexServer.CreateRoom sets it up, on map 1; maps 1 and 2 are the scene.
-        private static ZalbenexRoom CreateRoom(IDataService data, Playlist playlist, GameMode mode, SceneInfo scene)
+        private static ZalbenexRoom CreateRoom(IDataService data, Playlist playlist, GameMode mode, SceneInfo scene, string manifest = null)
         {
             SimulationTests.WriteArena(data.GetMap(1), scene);
             SimulationTests.WriteArena(data.GetMap(2), scene);
             var server = new GameServer(8, "127.0.0.1", 0, 1UL, new byte[32]);
-            server.EntityTable.LoadTypes(Manifest);
+            server.EntityTable.LoadTypes(manifest ?? Manifest);
             ZalbenexRoom room = server.AddRoom<ZalbenexRoom>(30, new SBMLog("room"));
             room.StorageService = new StorageService();
             room.RoomID = 1;
@@ -223,6 +225,34 @@ namespace Game.Tests
             Assert.False(carrier.IsCarryingBomb);
             Assert.Equal(1, carrier.Owner.Team == GameTeam.Team1 ? game.GameMode.Team1Score : game.GameMode.Team2Score);
             Assert.Equal(0, carrier.Owner.Team == GameTeam.Team1 ? game.GameMode.Team2Score : game.GameMode.Team1Score);
+        }
+
+        [Fact]
+        public void TheShippedNukeRoundOnTheShippedArenaSpawnsTheBombTheCapturePointsAndEachPickup()
+        {
+            IDataService data = new DataService();
+            byte[] arena = File.ReadAllBytes(Path.Combine(AppContext.BaseDirectory, "StreamingAssets", "Arena", data.GetMap(1).Asset + ".dat"));
+            var scene = new SceneInfo();
+            using (DataReader reader = DataReader.Get(arena, arena.Length))
+                scene.Deserialize(reader);
+            string manifest = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Data", "EntityManifest.json"));
+            ZalbenexRoom room = CreateRoom(data, data.GetPlaylist(1), data.GetGameMode(3), scene, manifest);
+            NorviRioCore game = room.GameInstance;
+            BasePlayerController alice = SimulationTests.Join(room, 1);
+            BasePlayerController bob = SimulationTests.Join(room, 2);
+            alice.EquippedPerk = bob.EquippedPerk = data.GetPerk(1);
+            StartRound(room, data, alice, bob);
+            Assert.IsType<GameModeCaptureTheNuke>(game.GameMode);
+            var capturePoints = new List<BombCapturePointEntity>();
+            game.GetEntitiesOfType(capturePoints);
+            Assert.Equal(2, capturePoints.Count);
+
+            // The nuke first, then the arena's pickups all at once
+            var pickups = new List<PickupBase>();
+            SimulationTests.RunUntil(room, () => { pickups.Clear(); game.GetEntitiesOfType(pickups); return pickups.Count > 1; }, 30 * 12);
+            Assert.Single(pickups.OfType<BombPickup>());
+            Assert.Equal(new[] { SpawnItemType.Health, SpawnItemType.Shields, SpawnItemType.DoubleDamage, SpawnItemType.Invisibility, SpawnItemType.PerkCharge },
+                pickups.Where(p => !(p is BombPickup)).Select(p => p.PickupType).OrderBy(t => t));
         }
 
         [Fact]
