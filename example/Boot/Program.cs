@@ -15,10 +15,14 @@ namespace Boot
     /// Starts the game as Unity would: loads the Boot scene and runs frames. Its standard input stands in for
     /// Unity's input and display, one command a line:
     ///   frames N          run N frames
-    ///   click NAME        a pointer click on the active button or toggle on the GameObject named NAME (or PARENT/NAME)
-    ///   type NAME TEXT    enter TEXT into the active input field NAME and end the edit
+    ///   click NAME        a pointer click on the active button or toggle on the GameObject named NAME (or PARENT/NAME;
+    ///                     NAME#N: the Nth of them), else on another object so named that takes pointer clicks
+    ///   type NAME TEXT    enter TEXT into the active input field NAME (or PARENT/NAME) and end the edit
+    ///   slide NAME VALUE  drag the active slider NAME (or PARENT/NAME) to VALUE and let go
+    ///   pause, resume     the OS sends the player to the background and back (OnApplicationPause, OnApplicationFocus)
     ///   key KEY           hold the key (a KeyCode name) for one frame
     ///   screen            print what the loaded scenes show
+    ///   link URL          the OS opens the game's URL (a deep link)
     ///   quit              stop (as does the end of the input); the player ends as Unity's does
     /// Options: --data DIR (the persistent data folder, where UserSettings.dat is read), --resources DIR (the
     /// folder Resources.Load reads, e.g. BuildSettings.json; by default the program's own folder, which holds the build's
@@ -88,11 +92,27 @@ namespace Boot
                 case "type" when parts.Length > 1:
                     Type(parts[1], parts.Length > 2 ? parts[2] : string.Empty);
                     break;
+                case "slide" when parts.Length > 2 && float.TryParse(parts[2], NumberStyles.Float, CultureInfo.InvariantCulture, out float value):
+                    Slide(parts[1], value);
+                    break;
+                case "pause":
+                    Host.Focus(false);
+                    Host.Pause(true);
+                    RunFrames(1);
+                    break;
+                case "resume":
+                    Host.Pause(false);
+                    Host.Focus(true);
+                    RunFrames(1);
+                    break;
                 case "key" when parts.Length > 1 && Enum.TryParse(parts[1], true, out KeyCode key):
                     Host.PressKey(key);
                     RunFrames(1);
                     Host.ReleaseKey(key);
                     RunFrames(1);
+                    break;
+                case "link" when parts.Length > 1:
+                    Host.OpenDeepLink(line.Substring(line.IndexOf(' ') + 1).Trim());
                     break;
                 case "screen":
                     ScreenPrinter.Print(Console.Out);
@@ -117,8 +137,16 @@ namespace Boot
 
         private static void Click(string name)
         {
-            Selectable target = Object.FindObjectsOfType<Selectable>()
-                .FirstOrDefault(s => Named(s.transform, name) && (s is Button || s is Toggle) && s.IsInteractable());
+            // NAME#N: the Nth of the buttons so named
+            int hash = name.LastIndexOf('#');
+            int index = hash > 0 && int.TryParse(name.Substring(hash + 1), out int n) ? n - 1 : 0;
+            name = hash > 0 && index >= 0 ? name.Substring(0, hash) : name;
+            Component target = Object.FindObjectsOfType<Selectable>()
+                .Where(s => Named(s.transform, name) && (s is Button || s is Toggle) && s.IsInteractable()).ElementAtOrDefault(index);
+
+            // Else another object that takes a pointer click (e.g. a verify code's digit)
+            target = target ?? Object.FindObjectsOfType<MonoBehaviour>()
+                .Where(b => b is IPointerClickHandler && b.isActiveAndEnabled && Named(b.transform, name)).ElementAtOrDefault(index);
             if (target == null)
             {
                 Console.Error.WriteLine($"No active button or toggle named {name}");
@@ -150,16 +178,44 @@ namespace Boot
         private static void Type(string name, string text)
         {
             TMP_InputField field = Object.FindObjectsOfType<TMP_InputField>()
-                .FirstOrDefault(f => f.gameObject.name == name && f.IsInteractable());
+                .FirstOrDefault(f => Named(f.transform, name) && f.IsInteractable());
             if (field == null)
             {
                 Console.Error.WriteLine($"No active input field named {name}");
                 return;
             }
 
-            field.ActivateInputField();
-            field.text = text;
-            field.DeactivateInputField();
+            try
+            {
+                field.ActivateInputField();
+                field.text = text;
+                field.DeactivateInputField();
+            }
+            catch (Exception e)
+            {
+                // As Unity, which logs an exception of an input's handlers and goes on
+                Debug.LogException(e);
+            }
+
+            RunFrames(1);
+        }
+
+        /// <summary>
+        /// As a drag of the slider's handle: its value follows, then the pointer is let go over it.
+        /// </summary>
+        private static void Slide(string name, float value)
+        {
+            Slider slider = Object.FindObjectsOfType<Slider>().FirstOrDefault(s => Named(s.transform, name) && s.IsInteractable());
+            if (slider == null)
+            {
+                Console.Error.WriteLine($"No active slider named {name}");
+                return;
+            }
+
+            var pointer = new PointerEventData(EventSystem.current);
+            ExecuteEvents.Execute(slider.gameObject, pointer, ExecuteEvents.pointerDownHandler);
+            slider.value = value;
+            ExecuteEvents.Execute(slider.gameObject, pointer, ExecuteEvents.pointerUpHandler);
             RunFrames(1);
         }
     }
