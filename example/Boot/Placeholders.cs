@@ -56,6 +56,22 @@ namespace Boot
             Fill(target, target.gameObject, scope, 0);
         }
 
+        /// <summary>
+        /// The assets of a type that the game's data asset bundle holds, shipped as "Data/&lt;TypeName&gt;.json" (an
+        /// array of their values) in the resources folder: each read, its other fields filled, and loaded as a resource.
+        /// </summary>
+        public static void LoadDataAssets(string typeName)
+        {
+            Type type = GameTypes.First(t => t.Name == typeName && typeof(ScriptableObject).IsAssignableFrom(t));
+            var values = Resources.Load<TextAsset>("Data/" + typeName);
+            foreach (JToken value in values == null ? new JArray() : JArray.Parse(values.text))
+            {
+                var asset = (ScriptableObject)Read(type, value);
+                Fill(asset, null, null, 1);
+                Host.AddResource("Data/" + typeName + "/" + asset.name, asset);
+            }
+        }
+
         private static void Fill(object target, GameObject owner, Transform scope, int depth)
         {
             if (depth > MaxDepth)
@@ -286,7 +302,7 @@ namespace Boot
 
         /// <summary>
         /// A view that a scene or a prefab holds, "Type" or "Type:Value" (its enum field set to that value, as a nav
-        /// button's screen), under the owner on an object named after the entry.
+        /// button's screen; else a number telling views of a kind apart), under the owner on an object named after the entry.
         /// </summary>
         public static Component MakeView(string entry, GameObject owner)
         {
@@ -445,9 +461,9 @@ namespace Boot
                 return asset;
             }
 
-            if (type.Assembly == Game && type.IsClass && type.IsSerializable && value is JObject fields)
+            if (type.Assembly == Game && type.IsSerializable && value is JObject fields)
             {
-                // The game's serializable classes by their serialized fields, as Unity reads them
+                // The game's serializable classes and structs by their serialized fields, as Unity reads them
                 object made = RuntimeHelpers.GetUninitializedObject(type);
                 Read(made, fields);
                 return made;
@@ -494,7 +510,8 @@ namespace Boot
         /// The views that the prefabs hold, by the name of their GameObject field (the settings screen's panel: its
         /// tabs' views; under a context), of their behaviour (the omni menu: its tray and nav buttons; the armory's
         /// loadouts: a slot for each of the player's three; the in-game nav bar: its scoreboard, invite and settings tabs;
-        /// the kill log: its rows) or of their transform or GameObject field (the tray's contents; the HUD's weapon
+        /// the kill log: its rows; the lobby's map vote: a button for each of its three
+        /// candidates) or of their transform or GameObject field (the tray's contents; the HUD's weapon
         /// buttons and perk button).
         /// </summary>
         private static readonly Dictionary<string, string[]> PrefabViews = new Dictionary<string, string[]>
@@ -512,7 +529,8 @@ namespace Boot
             ["NavigationBar"] = new[] { "TabButton:Scoreboard", "TabButton:InviteFriend", "TabButton:Settings" },
             ["KillLogView"] = new[] { "KillLogEntry", "KillLogEntry", "KillLogEntry", "KillLogEntry" },
             ["weaponButtonsRootObj"] = new[] { "WeaponButton:Primary", "WeaponButton:Secondary" },
-            ["perkButtonObj"] = new[] { "PerkButtonDisplay" }
+            ["perkButtonObj"] = new[] { "PerkButtonDisplay" },
+            ["MapVoteView"] = new[] { "MapVoteButton:0", "MapVoteButton:1", "MapVoteButton:2" }
         };
 
         /// <summary>

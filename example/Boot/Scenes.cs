@@ -70,7 +70,7 @@ namespace Boot
                 "PlayView", "MenusNavButton:Home", "MenusNavButton:Armory", "MenusNavButton:Store", "MenusNavButton:Profile",
                 "MenusNavButton:Clan", "MenusNavButton:Settings", "MenusBackButton"
             },
-            [Gameplay] = new[] { "HUDView", "JoinButtonView", "RoundStateBarView", "KillLogView", "NeonGameplayInjector", "SpectatorListView", "GameModeTitle", "KillAnnouncer" }
+            [Gameplay] = new[] { "HUDView", "JoinButtonView", "RoundStateBarView", "KillLogView", "NeonGameplayInjector", "SpectatorListView", "GameModeTitle", "KillAnnouncer", "GameEnd" }
         };
 
         /// <summary>
@@ -119,6 +119,7 @@ namespace Boot
                 }
 
                 FillInstallers(project);
+                Placeholders.LoadDataAssets("PickupVisualData");
             }
 
             SceneContext context = CreateContext("SceneContext", SceneInstallers[scene]);
