@@ -35,7 +35,7 @@ namespace Boot
     /// </summary>
     internal static class Placeholders
     {
-        private const int MaxDepth = 4;
+        private const int MaxDepth = 5;
 
         private static readonly Assembly Game = typeof(SceneContext).Assembly;
         private static readonly Type[] GameTypes = Game.GetTypes();
@@ -62,7 +62,11 @@ namespace Boot
                 object current = field.GetValue(target);
                 if (IsBlank(current))
                 {
-                    object value = Make(field.FieldType, field.Name.TrimStart('_'), owner, scope, depth, IsPrefabField(field));
+                    string name = field.Name.TrimStart('_');
+                    GameObject parent = owner != null && Inside.TryGetValue(name, out string inside)
+                        ? owner.transform.Find(inside)?.gameObject ?? owner
+                        : owner;
+                    object value = Make(field.FieldType, name, parent, scope, depth, IsPrefabField(field));
                     if (value != null)
                     {
                         field.SetValue(target, value);
@@ -187,7 +191,7 @@ namespace Boot
                 gameObject.AddComponent<GameObjectContext>();
             }
 
-            if (game && PrefabViews.TryGetValue(type.Name, out string[] views))
+            if (PrefabViews.TryGetValue(game ? type.Name : name, out string[] views))
             {
                 foreach (string view in views)
                 {
@@ -390,8 +394,9 @@ namespace Boot
 
         /// <summary>
         /// The views that the prefabs hold, by the name of their GameObject field (the settings screen's panel: its
-        /// tabs' views; under a context) or of their behaviour (the omni menu: its tray and nav buttons, the bounties and
-        /// directives in the tray's guided play panel; the armory's loadouts: a slot for each of the player's three).
+        /// tabs' views; under a context), of their behaviour (the omni menu: its tray and nav buttons, the bounties and
+        /// directives in the tray's guided play panel; the armory's loadouts: a slot for each of the player's three) or of
+        /// their transform field (the tray's friends content).
         /// </summary>
         private static readonly Dictionary<string, string[]> PrefabViews = new Dictionary<string, string[]>
         {
@@ -400,7 +405,8 @@ namespace Boot
             ["OmniMenu"] = new[] { "OmniTray", "OmniNavButton:GuidedPlay", "OmniNavButton:Inbox", "OmniNavButton:Friends",
                 "BountyCollection@guidedPlayContent", "DirectivesTray@guidedPlayContent" },
             ["LoadoutCollection"] = new[] { "LoadoutSlotView", "LoadoutSlotView", "LoadoutSlotView" },
-            ["OtherMenuSystem"] = new[] { "Spinner", "BlockingMessage" }
+            ["OtherMenuSystem"] = new[] { "Spinner", "BlockingMessage" },
+            ["friendsContent"] = new[] { "FriendList" }
         };
 
         /// <summary>
@@ -423,6 +429,17 @@ namespace Boot
         {
             return ListLengths.TryGetValue(name, out int length) || ListLengths.TryGetValue(element.Name, out length) ? length : -1;
         }
+
+        /// <summary>
+        /// The objects that a view holds inside another of its objects, by their fields' names (the omni tray's pages
+        /// are inside its tray, shown with it).
+        /// </summary>
+        private static readonly Dictionary<string, string> Inside = new Dictionary<string, string>
+        {
+            ["guidedPlayContent"] = "tray",
+            ["inboxContent"] = "tray",
+            ["friendsContent"] = "tray"
+        };
 
         /// <summary>
         /// The screens whose views are named otherwise.
@@ -514,8 +531,9 @@ namespace Boot
         /// </summary>
         private static bool IsPrefabField(FieldInfo field)
         {
-            // The MIDATOR form's email entries are its own fields, not entries that are copied
-            return field.Name.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) >= 0 || field.FieldType.Name.EndsWith("Entry") && field.FieldType.Name != "EmailEntry";
+            // The MIDATOR form's email entries and the user search's result are its own fields, not entries that are copied
+            return field.Name.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) >= 0 || field.FieldType.Name.EndsWith("Entry")
+                && field.FieldType.Name != "EmailEntry" && field.FieldType.Name != "AddFriendEntry";
         }
 
         private static bool IsBlank(object value)
