@@ -395,8 +395,8 @@ namespace Boot
         /// <summary>
         /// The views that the prefabs hold, by the name of their GameObject field (the settings screen's panel: its
         /// tabs' views; under a context), of their behaviour (the omni menu: its tray and nav buttons, the bounties and
-        /// directives in the tray's guided play panel; the armory's loadouts: a slot for each of the player's three) or of
-        /// their transform field (the tray's friends content).
+        /// directives in the tray's guided play panel; the armory's loadouts: a slot for each of the player's three; the
+        /// clan search screen's panel) or of their transform field (the tray's friends content).
         /// </summary>
         private static readonly Dictionary<string, string[]> PrefabViews = new Dictionary<string, string[]>
         {
@@ -406,7 +406,8 @@ namespace Boot
                 "BountyCollection@guidedPlayContent", "DirectivesTray@guidedPlayContent" },
             ["LoadoutCollection"] = new[] { "LoadoutSlotView", "LoadoutSlotView", "LoadoutSlotView" },
             ["OtherMenuSystem"] = new[] { "Spinner", "BlockingMessage" },
-            ["friendsContent"] = new[] { "FriendList" }
+            ["friendsContent"] = new[] { "FriendList" },
+            ["clanSearchPrefab"] = new[] { "ClanSearch" }
         };
 
         /// <summary>
