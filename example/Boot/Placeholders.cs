@@ -71,6 +71,12 @@ namespace Boot
                     {
                         field.SetValue(target, value);
                     }
+
+                    // The omni tray is closed in its prefab: its pages wake when it opens
+                    if (value is Component component && name == "tray" && target.GetType().Name == "OmniTray")
+                    {
+                        component.gameObject.SetActive(false);
+                    }
                 }
                 else if (field.FieldType.IsValueType && field.FieldType.Assembly == Game && field.FieldType.IsSerializable && !field.FieldType.IsEnum)
                 {
@@ -395,7 +401,7 @@ namespace Boot
         /// <summary>
         /// The views that the prefabs hold, by the name of their GameObject field (the settings screen's panel: its
         /// tabs' views; under a context), of their behaviour (the omni menu: its tray and nav buttons, the bounties and
-        /// directives in the tray's guided play panel; the armory's loadouts: a slot for each of the player's three; the
+        /// directives in the tray's guided play panel, the inbox in its inbox panel; the armory's loadouts: a slot for each of the player's three; the
         /// clan search screen's panel) or of their transform field (the tray's friends content).
         /// </summary>
         private static readonly Dictionary<string, string[]> PrefabViews = new Dictionary<string, string[]>
@@ -403,7 +409,7 @@ namespace Boot
             ["settingsPanelPrefab"] = new[] { "SettingsScrollView", "AudioSettingsView", "GameplaySettingsOptionsView", "SettingsControlsView" },
             ["settingsViewPrefab"] = new[] { "SettingsScrollView", "AudioSettingsView", "GameplaySettingsOptionsView", "SettingsControlsView" },
             ["OmniMenu"] = new[] { "OmniTray", "OmniNavButton:GuidedPlay", "OmniNavButton:Inbox", "OmniNavButton:Friends",
-                "BountyCollection@guidedPlayContent", "DirectivesTray@guidedPlayContent" },
+                "BountyCollection@guidedPlayContent", "DirectivesTray@guidedPlayContent", "InboxList@inboxContent" },
             ["LoadoutCollection"] = new[] { "LoadoutSlotView", "LoadoutSlotView", "LoadoutSlotView" },
             ["OtherMenuSystem"] = new[] { "Spinner", "BlockingMessage" },
             ["friendsContent"] = new[] { "FriendList" },
