@@ -508,7 +508,7 @@ namespace Boot
 
         /// <summary>
         /// The views that the prefabs hold, by the name of their GameObject field (the settings screen's panel: its
-        /// tabs' views; under a context), of their behaviour (the omni menu: its tray and nav buttons; the armory's
+        /// tabs' views; under a context; the clan search screen's panel), of their behaviour (the omni menu: its tray and nav buttons; the armory's
         /// loadouts: a slot for each of the player's three; the in-game nav bar: its scoreboard, invite and settings tabs;
         /// the kill log: its rows; the lobby's map vote: a button for each of its three
         /// candidates) or of their transform or GameObject field (the tray's contents; the HUD's weapon
@@ -530,7 +530,8 @@ namespace Boot
             ["KillLogView"] = new[] { "KillLogEntry", "KillLogEntry", "KillLogEntry", "KillLogEntry" },
             ["weaponButtonsRootObj"] = new[] { "WeaponButton:Primary", "WeaponButton:Secondary" },
             ["perkButtonObj"] = new[] { "PerkButtonDisplay" },
-            ["MapVoteView"] = new[] { "MapVoteButton:0", "MapVoteButton:1", "MapVoteButton:2" }
+            ["MapVoteView"] = new[] { "MapVoteButton:0", "MapVoteButton:1", "MapVoteButton:2" },
+            ["clanSearchPrefab"] = new[] { "ClanSearch" }
         };
 
         /// <summary>
