@@ -33,7 +33,7 @@ namespace Boot
             new[] { "Gib", "Gib3d" }
         };
 
-        private static readonly string[] VisualData = { "AvatarVisualData", "WeaponVisualData", "RobotVisualData" };
+        private static readonly string[] VisualData = { "AvatarVisualData", "WeaponVisualData", "PerkVisualData", "RobotVisualData" };
 
         /// <summary>
         /// The data assets the game loads from its Resources folder by path: blank, their prefabs placeholders (the gib
