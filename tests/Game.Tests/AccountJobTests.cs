@@ -207,6 +207,9 @@ namespace Game.Tests
             var menus = _container.Resolve<OtherMenuSystem>();
 
             ShowHome();
+            Assert.IsType<EnterAliasName>(menus.OpenMenu);
+            // Closed while the alias is still needed (a scene change), the prompt opens again, once
+            menus.Close();
             var prompt = Assert.IsType<EnterAliasName>(menus.OpenMenu);
             _container.Inject(prompt); // as the prefab's context does
 

@@ -96,14 +96,14 @@ namespace Source.Game.UI.OtherMenus
 
         public void Close()
         {
-            if(OpenMenu != null)
-            {
-                OtherMenuClosedSignal?.Fire( OpenMenu.GetType() );
-
-                GameObject.Destroy( OpenMenu.gameObject );
-            }
-            
+            OtherMenu closed = OpenMenu;
             OpenMenu = null;
+            if(closed != null)
+            {
+                OtherMenuClosedSignal?.Fire( closed.GetType() );
+
+                GameObject.Destroy( closed.gameObject );
+            }
         }
 
         T GetPrefab< T >() where T : OtherMenu
