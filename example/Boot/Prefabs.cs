@@ -24,7 +24,7 @@ namespace Boot
             new[] { "PawnFacade", "PawnFacade", "PawnFacadeInstaller" },
             new[] { "PlayerFacade", "PlayerFacade" },
             new[] { "RobotFacade", "NeonRobotFacade", "RobotFacadeInstaller" },
-            new[] { "PawnView", "PawnView", "PawnBones", "PawnViewInstaller", "BatchInstanceInfo", "BatchInstanceInfoInstaller" },
+            new[] { "PawnView", "PawnView", "PawnBones", "Ragdoll", "PawnViewInstaller", "BatchInstanceInfo", "BatchInstanceInfoInstaller" },
             new[] { "RobotView", "RobotView", "RobotBones", "RobotViewInstaller" },
             new[] { "ProjectileFacade", "ProjectileFacade" },
             new[] { "MenuAvatarView", "MenuAvatarView" },
@@ -54,11 +54,14 @@ namespace Boot
                 Make(prefab[0], prefab.Skip(1).ToArray());
             }
 
-            // Blank art the visual data names: a material, a sprite (a weapon's outline and card background)
+            // Blank art the visual data names: a material, a sprite (a weapon's outline and card background), an atlas of it (the card)
             Host.AddResource("BlankMaterial", new Material(Shader.Find("Sprites/Default")) { name = "BlankMaterial" });
             Sprite blank = Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero);
             blank.name = "BlankSprite";
             Host.AddResource(blank.name, blank);
+            var atlas = new UnityEngine.U2D.SpriteAtlas { name = "BlankAtlas" };
+            Host.PackSprites(atlas, blank.name);
+            Host.AddResource(atlas.name, atlas);
 
             foreach ((string path, string type, JObject values) in Assets)
             {

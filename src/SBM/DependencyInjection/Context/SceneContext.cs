@@ -26,14 +26,22 @@ namespace SBM.DependencyInjection.Context
         /// </summary>
         public static SceneContext Project { get; private set; }
 
+        private static SceneContext _starting;
+
         /// <summary>
-        /// The context of the active scene (where new objects go) when it is installed, else the newest scene context
-        /// that is installed, else the project context.
+        /// The context that is starting (its objects' copies are made in its Initialize), else the context of the active
+        /// scene (where new objects go) when it is installed, else the newest scene context that is installed, else the
+        /// project context.
         /// </summary>
         public static SceneContext Current
         {
             get
             {
+                if (_starting != null)
+                {
+                    return _starting;
+                }
+
                 Scene active = SceneManager.GetActiveScene();
                 for (int i = Contexts.Count - 1; i >= 0; i--)
                 {
@@ -90,7 +98,16 @@ namespace SBM.DependencyInjection.Context
 
         protected virtual void Start()
         {
-            Run();
+            SceneContext outer = _starting;
+            _starting = this;
+            try
+            {
+                Run();
+            }
+            finally
+            {
+                _starting = outer;
+            }
         }
 
         protected override void OnDestroy()
