@@ -593,7 +593,9 @@ namespace Boot
             ["AE_PlayAnimation.animator"] = 3,
             ["VerifyCode.fields"] = 6,
             ["ChallengeEntry.challengeLevels"] = 5,
-            ["BountyCollection.entries"] = 3
+            ["BountyCollection.entries"] = 3,
+            ["HealthHudView.healthDisplays"] = 5,
+            ["PlayerHealthDisplay.images"] = 1
         };
 
         /// <summary>

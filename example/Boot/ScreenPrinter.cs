@@ -14,7 +14,7 @@ namespace Boot
 {
     /// <summary>
     /// Prints what the loaded scenes show: the active objects that display something (texts, buttons, toggles,
-    /// sliders, input fields, the game's views, menu screens, dialogs and entity facades), indented by their place in the
+    /// sliders, input fields, filled images (a weapon's ammo), the game's views, menu screens, dialogs and entity facades), indented by their place in the
     /// hierarchy; the objects under a disabled canvas or a transparent canvas group are hidden.
     /// </summary>
     internal static class ScreenPrinter
@@ -77,6 +77,9 @@ namespace Boot
                     case TMP_InputField field:
                         parts.Add($"input \"{field.text}\"");
                         break;
+                    case Image image when image.type == Image.Type.Filled:
+                        parts.Add("fill " + image.fillAmount.ToString("0.00", CultureInfo.InvariantCulture));
+                        break;
                     case MonoBehaviour behaviour when IsView(behaviour):
                         parts.Add(behaviour.GetType().Name);
                         break;
@@ -90,7 +93,7 @@ namespace Boot
         {
             string name = behaviour.GetType().Name;
             return behaviour.GetType().Assembly == typeof(SceneContext).Assembly && (name.EndsWith("View") || name.EndsWith("Menu") || name.EndsWith("Dialog") ||
-                name.EndsWith("Facade") || behaviour is MenuView);
+                name.EndsWith("Facade") || name.EndsWith("Circle") || behaviour is MenuView);
         }
     }
 }

@@ -77,11 +77,12 @@ namespace SBM.DependencyInjection.Context
                 }
             }
 
-            Container.ResolveNonLazy();
             foreach (GameObject root in InjectionRoots())
             {
                 _nested.AddRange(Container.InjectGameObject(root, this));
             }
+
+            Container.ResolveNonLazy();
 
             InjectExtra(Container);
         }
