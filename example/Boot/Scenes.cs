@@ -70,7 +70,7 @@ namespace Boot
                 "PlayView", "MenusNavButton:Home", "MenusNavButton:Armory", "MenusNavButton:Store", "MenusNavButton:Profile",
                 "MenusNavButton:Clan", "MenusNavButton:Settings", "MenusBackButton"
             },
-            [Gameplay] = new[] { "HUDView", "JoinButtonView", "RoundStateBarView", "KillLogView", "NeonGameplayInjector", "SpectatorListView", "GameModeTitle", "KillAnnouncer", "GameEnd", "HealthHudView" }
+            [Gameplay] = new[] { "HUDView", "JoinButtonView", "RoundStateBarView", "KillLogView", "NeonGameplayInjector", "SpectatorListView", "GameModeTitle", "KillAnnouncer", "GameEnd", "HealthHudView", "CameraController" }
         };
 
         /// <summary>

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using Com.LuisPedroFonseca.ProCamera2D;
 using SBM.DependencyInjection.Context;
 using Source.Game.UI.Menus;
 using TMPro;
@@ -14,7 +15,7 @@ namespace Boot
 {
     /// <summary>
     /// Prints what the loaded scenes show: the active objects that display something (texts, buttons, toggles,
-    /// sliders, input fields, filled images (a weapon's ammo), the game's views, menu screens, dialogs and entity facades), indented by their place in the
+    /// sliders, input fields, filled images (a weapon's ammo), the camera's targets, the game's views, menu screens, dialogs and entity facades), indented by their place in the
     /// hierarchy; the objects under a disabled canvas or a transparent canvas group are hidden.
     /// </summary>
     internal static class ScreenPrinter
@@ -79,6 +80,9 @@ namespace Boot
                         break;
                     case Image image when image.type == Image.Type.Filled:
                         parts.Add("fill " + image.fillAmount.ToString("0.00", CultureInfo.InvariantCulture));
+                        break;
+                    case ProCamera2D camera when camera.CameraTargets.Count > 0:
+                        parts.Add("camera following " + string.Join(", ", camera.CameraTargets.Select(t => t.TargetTransform != null ? t.TargetTransform.name : "nothing")));
                         break;
                     case MonoBehaviour behaviour when IsView(behaviour):
                         parts.Add(behaviour.GetType().Name);

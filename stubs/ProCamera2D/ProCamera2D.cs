@@ -25,6 +25,8 @@ namespace Com.LuisPedroFonseca.ProCamera2D
         public Camera GameCamera { get; private set; }
 
         private readonly List<CameraTarget> _targets = new List<CameraTarget>();
+
+        public List<CameraTarget> CameraTargets => _targets;
         private readonly List<IPostMover> _postMovers = new List<IPostMover>();
         private readonly List<ISizeDeltaChanger> _sizeDeltaChangers = new List<ISizeDeltaChanger>();
 
