@@ -79,7 +79,7 @@ namespace Boot
                         parts.Add($"input \"{field.text}\"");
                         break;
                     case Image image when image.type == Image.Type.Filled:
-                        parts.Add("fill " + image.fillAmount.ToString("0.00", CultureInfo.InvariantCulture));
+                        parts.Add("fill " + image.fillAmount.ToString("0.00", CultureInfo.InvariantCulture) + (image.sprite != null ? " " + image.sprite.name : ""));
                         break;
                     case ProCamera2D camera when camera.CameraTargets.Count > 0:
                         parts.Add("camera following " + string.Join(", ", camera.CameraTargets.Select(t => t.TargetTransform != null ? t.TargetTransform.name : "nothing")));

@@ -97,6 +97,26 @@ namespace Game.Tests
             Assert.Contains("chatText: text \"Player0: hello there\"", screens[1]);
         }
 
+        // The pawn as the player sees it: once it spawns, both pawns' views, the HUD's weapon buttons and health, the
+        // camera on the local pawn, the loadout choice gone; the fire key drains the primary's ammo with a projectile;
+        // the switch key selects the other weapon
+        [Fact]
+        public void SpawnedPawnShowsItsHudFiresAndSwitchesWeapons()
+        {
+            string[] screens = Joined("click LoadoutSlotView/slotButton", "frames 900", "screen", "key Mouse0", "frames 10", "screen",
+                "key Q", "frames 30", "screen");
+            Assert.DoesNotContain("[Exception]", screens[0]);
+            Assert.Equal(2, screens[1].Split("PawnView(Clone): PawnView").Length - 1);
+            Assert.Contains("HUDView: HUDView\n  pressedButton: button\n  pressedButton: button", screens[1]);
+            Assert.Contains("HealthHudView: HealthHudView", screens[1]);
+            Assert.Contains("AmmoCircle", screens[1]);
+            Assert.Contains("camera following PawnFacade(Clone)", screens[1]);
+            Assert.DoesNotContain("LoadoutSlotView", screens[1]);
+            Assert.Matches("fill 0\\.9[0-9] fillSelectedSprite", screens[2]);
+            Assert.Contains("ProjectileFacade", screens[2]);
+            Assert.Contains("fillUnselectedSprite", screens[3]);
+        }
+
         /// <summary>
         /// The screens (and what the program printed before the first, at 0) after joining the match and the
         /// commands.
