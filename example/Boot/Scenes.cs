@@ -30,7 +30,7 @@ namespace Boot
             "OtherMenuInstaller", "SignalInstaller", "DebugMenuInstaller", "NetworkMonitorGraphInstaller",
             "CozyBarInstaller", "ProjectAtlasInstaller", "VisualDataInstaller", "CurrencyInstaller",
             "CustomColorInstaller", "EventSystemInstaller", "BitMaskInstaller",
-            "MenuGameplayContextInstaller"
+            "MenuGameplayContextInstaller", "VisualEffectInstaller"
         };
 
         private static readonly Dictionary<string, string[]> SceneInstallers = new Dictionary<string, string[]>
@@ -47,7 +47,7 @@ namespace Boot
             {
                 "GameplayInstaller", "GameplaySceneSignalInstaller", "GameplayUISignalInstaller",
                 "InputDeviceInstaller", "CameraInstaller", "SceneCameraInstaller", "SBMScreenRectInstaller", "LightInstaller", "OptimizerInstaller",
-                "MeshCombinerInstaller", "PropRendererInstaller", "VisualEffectInstaller", "SpawnControllerInstaller",
+                "MeshCombinerInstaller", "PropRendererInstaller", "SpawnControllerInstaller",
                 "BloodSpurtInstaller", "RagdollBloodInstaller", "DustParticleInstaller", "PickupVisualServiceInstaller",
                 "PowerupViewInstaller", "TrajectoryInstaller", "ProjectileTrailInstaller", "LaserSightInstaller",
                 "DamageNumberInstaller", "TextPopupFactoryInstaller", "GlobalNotificationInstaller",
