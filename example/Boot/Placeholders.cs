@@ -582,7 +582,7 @@ namespace Boot
         /// "Type.field": the length of the lists the code indexes (the leaderboard's three tabs, the kill/death graph's
         /// five rounds, the rarity groups: one for each mod rarity, 0-3; a verification code's six characters; a
         /// challenge's five levels; the bounty slots' three boxes; the three animators a bounty box's animation plays; a
-        /// weapon entry's inventory icon).
+        /// weapon entry's inventory icon; the health HUD's five displays, an image each).
         /// </summary>
         private static readonly Dictionary<string, int> Sizes = new Dictionary<string, int>
         {
@@ -595,7 +595,9 @@ namespace Boot
             ["VerifyCode.fields"] = 6,
             ["ChallengeEntry.challengeLevels"] = 5,
             ["BountyCollection.entries"] = 3,
-            ["WeaponEntry.weaponInventoryIcons"] = 1
+            ["WeaponEntry.weaponInventoryIcons"] = 1,
+            ["HealthHudView.healthDisplays"] = 5,
+            ["PlayerHealthDisplay.images"] = 1
         };
 
         /// <summary>
