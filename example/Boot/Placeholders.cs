@@ -581,7 +581,8 @@ namespace Boot
         /// <summary>
         /// "Type.field": the length of the lists the code indexes (the leaderboard's three tabs, the kill/death graph's
         /// five rounds, the rarity groups: one for each mod rarity, 0-3; a verification code's six characters; a
-        /// challenge's five levels; the bounty slots' three boxes; the three animators a bounty box's animation plays).
+        /// challenge's five levels; the bounty slots' three boxes; the three animators a bounty box's animation plays; the
+        /// lobby's avatar slots of each team: one for each of a playlist's eight players, as a free-for-all puts all in one).
         /// </summary>
         private static readonly Dictionary<string, int> Sizes = new Dictionary<string, int>
         {
@@ -593,7 +594,9 @@ namespace Boot
             ["AE_PlayAnimation.animator"] = 3,
             ["VerifyCode.fields"] = 6,
             ["ChallengeEntry.challengeLevels"] = 5,
-            ["BountyCollection.entries"] = 3
+            ["BountyCollection.entries"] = 3,
+            ["LobbyView.teamAlpha"] = 8,
+            ["LobbyView.teamBravo"] = 8
         };
 
         /// <summary>
