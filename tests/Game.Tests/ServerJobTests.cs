@@ -256,6 +256,27 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void OnTheShippedArenaABotFollowsItsWaypointsToTheNukeAndScoresIt()
+        {
+            IDataService data = new DataService();
+            byte[] arena = File.ReadAllBytes(Path.Combine(AppContext.BaseDirectory, "StreamingAssets", "Arena", data.GetMap(1).Asset + ".dat"));
+            var scene = new SceneInfo();
+            using (DataReader reader = DataReader.Get(arena, arena.Length))
+                scene.Deserialize(reader);
+            string manifest = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Data", "EntityManifest.json"));
+            ZalbenexRoom room = CreateRoom(data, data.GetPlaylist(1), data.GetGameMode(3), scene, manifest);
+            NorviRioCore game = room.GameInstance;
+            BasePlayerController alice = SimulationTests.Join(room, 1);
+            BotPlayerController bot = game.Players.OfType<BotPlayerController>().Single();
+            alice.EquippedPerk = data.GetPerk(1);
+            StartRound(room, data, alice);
+
+            // Alice stands still; the bot walks the arena's waypoints to the nuke and carries it to a capture point.
+            SimulationTests.RunUntil(room, () => game.GameMode.Team1Score + game.GameMode.Team2Score > 0, 30 * 60);
+            Assert.Equal(1, bot.Team == GameTeam.Team1 ? game.GameMode.Team1Score : game.GameMode.Team2Score);
+        }
+
+        [Fact]
         public void APawnTouchingAPickupGetsItsTimedEffectAndThePickupComesBackAfterItsRespawnTime()
         {
             IDataService data = new DataService();
