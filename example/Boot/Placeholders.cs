@@ -582,7 +582,8 @@ namespace Boot
         /// "Type.field": the length of the lists the code indexes (the leaderboard's three tabs, the kill/death graph's
         /// five rounds, the rarity groups: one for each mod rarity, 0-3; a verification code's six characters; a
         /// challenge's five levels; the bounty slots' three boxes; the three animators a bounty box's animation plays; a
-        /// weapon entry's inventory icon; the health HUD's five displays, an image each).
+        /// weapon entry's inventory icon; the health HUD's five displays, an image each; the lobby's avatar slots of each
+        /// team: one for each of a playlist's eight players, as a free-for-all puts all in one).
         /// </summary>
         private static readonly Dictionary<string, int> Sizes = new Dictionary<string, int>
         {
@@ -597,7 +598,9 @@ namespace Boot
             ["BountyCollection.entries"] = 3,
             ["WeaponEntry.weaponInventoryIcons"] = 1,
             ["HealthHudView.healthDisplays"] = 5,
-            ["PlayerHealthDisplay.images"] = 1
+            ["PlayerHealthDisplay.images"] = 1,
+            ["LobbyView.teamAlpha"] = 8,
+            ["LobbyView.teamBravo"] = 8
         };
 
         /// <summary>
