@@ -583,7 +583,7 @@ namespace Boot
         /// five rounds, the rarity groups: one for each mod rarity, 0-3; a verification code's six characters; a
         /// challenge's five levels; the bounty slots' three boxes; the three animators a bounty box's animation plays; a
         /// weapon entry's inventory icon; the health HUD's five displays, an image each; the lobby's avatar slots of each
-        /// team: one for each of a playlist's eight players, as a free-for-all puts all in one).
+        /// team: one for each of a playlist's eight players, as a free-for-all puts all in one; a ragdoll's six parts).
         /// </summary>
         private static readonly Dictionary<string, int> Sizes = new Dictionary<string, int>
         {
@@ -600,7 +600,8 @@ namespace Boot
             ["HealthHudView.healthDisplays"] = 5,
             ["PlayerHealthDisplay.images"] = 1,
             ["LobbyView.teamAlpha"] = 8,
-            ["LobbyView.teamBravo"] = 8
+            ["LobbyView.teamBravo"] = 8,
+            ["Ragdoll.ragDollTransforms"] = 6
         };
 
         /// <summary>

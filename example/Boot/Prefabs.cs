@@ -27,6 +27,8 @@ namespace Boot
             new[] { "PawnView", "PawnView", "PawnBones", "Ragdoll", "PawnViewInstaller", "BatchInstanceInfo", "BatchInstanceInfoInstaller" },
             new[] { "RobotView", "RobotView", "RobotBones", "RobotViewInstaller" },
             new[] { "ProjectileFacade", "ProjectileFacade" },
+            new[] { "PickupFacade", "NeonPickupFacade" },
+            new[] { "BombPickupFacade", "BombPickupFacade" },
             new[] { "MenuAvatarView", "MenuAvatarView" },
             new[] { "MenuAvatarWeapon", "MenuAvatarWeapon" },
             new[] { "WeaponModel", "VisualWeapon" },
@@ -37,12 +39,12 @@ namespace Boot
 
         /// <summary>
         /// The data assets the game loads from its Resources folder by path: blank, their prefabs placeholders (the gib
-        /// settings: a gib).
+        /// settings: a gib for each of the ragdoll's six parts).
         /// </summary>
         private static readonly (string Path, string Type, JObject Values)[] Assets =
         {
             ("Data/UI/PlayerAttachments", "PlayerAttachements", new JObject()),
-            ("Data/Gibs/GibSettings", "GibSettings", new JObject { ["_gibPrefabs"] = new JArray("Gib") })
+            ("Data/Gibs/GibSettings", "GibSettings", new JObject { ["_gibPrefabs"] = new JArray("Gib", "Gib", "Gib", "Gib", "Gib", "Gib") })
         };
 
         private static readonly Type[] GameTypes = typeof(SceneContext).Assembly.GetTypes();
@@ -92,6 +94,12 @@ namespace Boot
             foreach (Component component in components)
             {
                 Placeholders.Fill(component, prefab.transform);
+            }
+
+            // The ragdoll's root holds the body that the ragdoll drives
+            foreach (Transform root in prefab.GetComponentsInChildren<Transform>(true).Where(t => t.name == "ragDollRoot"))
+            {
+                root.gameObject.AddComponent<Rigidbody>();
             }
 
             Host.AddResource(name, prefab);

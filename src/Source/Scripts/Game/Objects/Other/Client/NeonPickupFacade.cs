@@ -58,6 +58,12 @@ namespace Source.Game.Objects.Other.Client
         
         private void PostGameTick(float dt)
         {
+            // Despawned: the entity is gone until the object's destroy at the end of the frame, as in LateUpdate
+            if (_entity == null)
+            {
+                return;
+            }
+
             _interpolator.AppendFrame(new PickupFrame
             {
                 Pos = _entity.Position
