@@ -142,11 +142,11 @@ namespace Boot
             int index = hash > 0 && int.TryParse(name.Substring(hash + 1), out int n) ? n - 1 : 0;
             name = hash > 0 && index >= 0 ? name.Substring(0, hash) : name;
             Component target = Object.FindObjectsOfType<Selectable>()
-                .Where(s => Named(s.transform, name) && (s is Button || s is Toggle) && s.IsInteractable()).ElementAtOrDefault(index);
+                .Where(s => Named(s.transform, name) && (s is Button || s is Toggle) && s.IsInteractable() && Drawn(s.transform)).ElementAtOrDefault(index);
 
             // Else another object that takes a pointer click (e.g. a verify code's digit)
             target = target ?? Object.FindObjectsOfType<MonoBehaviour>()
-                .Where(b => b is IPointerClickHandler && b.isActiveAndEnabled && Named(b.transform, name)).ElementAtOrDefault(index);
+                .Where(b => b is IPointerClickHandler && b.isActiveAndEnabled && Named(b.transform, name) && Drawn(b.transform)).ElementAtOrDefault(index);
             if (target == null)
             {
                 Console.Error.WriteLine($"No active button or toggle named {name}");
@@ -175,10 +175,23 @@ namespace Boot
             return path == name;
         }
 
+        /// <summary>
+        /// Under a disabled canvas (a hidden MenuView) nothing is drawn, so no pointer hits it.
+        /// </summary>
+        private static bool Drawn(Transform node)
+        {
+            for (; node != null; node = node.parent)
+            {
+                if (node.GetComponent<Canvas>() is Canvas canvas && !canvas.enabled) return false;
+            }
+
+            return true;
+        }
+
         private static void Type(string name, string text)
         {
             TMP_InputField field = Object.FindObjectsOfType<TMP_InputField>()
-                .FirstOrDefault(f => Named(f.transform, name) && f.IsInteractable());
+                .FirstOrDefault(f => Named(f.transform, name) && f.IsInteractable() && Drawn(f.transform));
             if (field == null)
             {
                 Console.Error.WriteLine($"No active input field named {name}");
