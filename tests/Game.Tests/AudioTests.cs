@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Reflection;
 using SBM.DependencyInjection.Context;
 using SBM.DependencyInjection.Factories;
 using Source.Core.Audio;
@@ -11,6 +10,7 @@ using UnityEngine;
 using UnityEngine.Audio;
 using UnityEngine.SceneManagement;
 using Xunit;
+using static Game.Tests.TestFields;
 
 namespace Game.Tests
 {
@@ -88,21 +88,6 @@ namespace Game.Tests
                 Host.PersistentDataPath = previous;
                 Directory.Delete(folder, true);
             }
-        }
-
-        private static void SetField(object target, string field, object value)
-        {
-            for (Type type = target.GetType(); type != null; type = type.BaseType)
-            {
-                FieldInfo info = type.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
-                if (info != null)
-                {
-                    info.SetValue(target, value);
-                    return;
-                }
-            }
-
-            throw new ArgumentException(field);
         }
     }
 }

@@ -38,6 +38,7 @@ using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
+using static Game.Tests.TestFields;
 
 namespace Game.Tests
 {
@@ -415,21 +416,6 @@ namespace Game.Tests
             }
 
             return behaviour;
-        }
-
-        private static void SetField(object target, string field, object value)
-        {
-            for (Type type = target.GetType(); type != null; type = type.BaseType)
-            {
-                FieldInfo info = type.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
-                if (info != null)
-                {
-                    info.SetValue(target, value);
-                    return;
-                }
-            }
-
-            throw new ArgumentException(field);
         }
     }
 }

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Reflection;
 using System.Threading;
 using System.Security.Cryptography;
 using Neon.Core;
@@ -34,6 +33,7 @@ using Source.Game.UI.Menus.Settings;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
+using static Game.Tests.TestFields;
 
 namespace Game.Tests
 {
@@ -302,21 +302,6 @@ namespace Game.Tests
             foreach (Type type in installers)
                 context.Installers.Add((MonoInstaller)gameObject.AddComponent(type));
             return context;
-        }
-
-        private static void SetField(object target, string field, object value)
-        {
-            for (Type type = target.GetType(); type != null; type = type.BaseType)
-            {
-                FieldInfo info = type.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
-                if (info != null)
-                {
-                    info.SetValue(target, value);
-                    return;
-                }
-            }
-
-            throw new ArgumentException(field);
         }
 
         /// <summary>What the client service takes from the cozy bar's installer (whose bar is a prefab: no art here).</summary>

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Reflection;
 using SBM.DependencyInjection.Containers;
 using SBM.DependencyInjection.Context;
 using SBM.DependencyInjection.Installers;
@@ -14,6 +13,7 @@ using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
+using static Game.Tests.TestFields;
 
 namespace Game.Tests
 {
@@ -127,21 +127,6 @@ namespace Game.Tests
             SceneManager.RegisterSceneBuilder(name, build);
             SceneManager.LoadScene(name, LoadSceneMode.Additive);
             Host.RunFrame(0.02f);
-        }
-
-        private static void SetField(object target, string field, object value)
-        {
-            for (System.Type type = target.GetType(); type != null; type = type.BaseType)
-            {
-                FieldInfo info = type.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
-                if (info != null)
-                {
-                    info.SetValue(target, value);
-                    return;
-                }
-            }
-
-            throw new System.ArgumentException(field);
         }
 
         /// <summary>What the gameplay scene's installers bind for the in-game menu view.</summary>

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Reflection;
 using SBM.DependencyInjection;
 using SBM.DependencyInjection.Containers;
 using SBM.DependencyInjection.Context;
@@ -20,6 +19,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
 using Game.UI.Overlay;
+using static Game.Tests.TestFields;
 
 namespace Game.Tests
 {
@@ -246,21 +246,6 @@ namespace Game.Tests
         private static T NewView<T>(string name) where T : Component
         {
             return new GameObject(name).AddComponent<T>();
-        }
-
-        private static void SetField(object target, string field, object value)
-        {
-            for (System.Type type = target.GetType(); type != null; type = type.BaseType)
-            {
-                FieldInfo info = type.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
-                if (info != null)
-                {
-                    info.SetValue(target, value);
-                    return;
-                }
-            }
-
-            throw new System.ArgumentException(field);
         }
 
         // ---- bindings that no first-commit installer that compiles today makes ----

@@ -227,16 +227,24 @@ namespace Game.Tests
             Assert.Equal(0, carrier.Owner.Team == GameTeam.Team1 ? game.GameMode.Team2Score : game.GameMode.Team1Score);
         }
 
-        [Fact]
-        public void TheShippedNukeRoundOnTheShippedArenaSpawnsTheBombTheCapturePointsAndEachPickup()
+        /// <summary>
+        /// A quick play room of The Nuke on the first map's shipped arena, with the shipped entity manifest.
+        /// </summary>
+        private static ZalbenexRoom ShippedNukeRoom(IDataService data)
         {
-            IDataService data = new DataService();
             byte[] arena = File.ReadAllBytes(Path.Combine(AppContext.BaseDirectory, "StreamingAssets", "Arena", data.GetMap(1).Asset + ".dat"));
             var scene = new SceneInfo();
             using (DataReader reader = DataReader.Get(arena, arena.Length))
                 scene.Deserialize(reader);
             string manifest = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Data", "EntityManifest.json"));
-            ZalbenexRoom room = CreateRoom(data, data.GetPlaylist(1), data.GetGameMode(3), scene, manifest);
+            return CreateRoom(data, data.GetPlaylist(1), data.GetGameMode(3), scene, manifest);
+        }
+
+        [Fact]
+        public void TheShippedNukeRoundOnTheShippedArenaSpawnsTheBombTheCapturePointsAndEachPickup()
+        {
+            IDataService data = new DataService();
+            ZalbenexRoom room = ShippedNukeRoom(data);
             NorviRioCore game = room.GameInstance;
             BasePlayerController alice = SimulationTests.Join(room, 1);
             BasePlayerController bob = SimulationTests.Join(room, 2);
@@ -259,12 +267,7 @@ namespace Game.Tests
         public void OnTheShippedArenaABotFollowsItsWaypointsToTheNukeAndScoresIt()
         {
             IDataService data = new DataService();
-            byte[] arena = File.ReadAllBytes(Path.Combine(AppContext.BaseDirectory, "StreamingAssets", "Arena", data.GetMap(1).Asset + ".dat"));
-            var scene = new SceneInfo();
-            using (DataReader reader = DataReader.Get(arena, arena.Length))
-                scene.Deserialize(reader);
-            string manifest = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Data", "EntityManifest.json"));
-            ZalbenexRoom room = CreateRoom(data, data.GetPlaylist(1), data.GetGameMode(3), scene, manifest);
+            ZalbenexRoom room = ShippedNukeRoom(data);
             NorviRioCore game = room.GameInstance;
             BasePlayerController alice = SimulationTests.Join(room, 1);
             BotPlayerController bot = game.Players.OfType<BotPlayerController>().Single();
