@@ -147,7 +147,7 @@ namespace Game.Tests
                 controls.Right = true;
                 RunFrames(() => false, 60);
                 Assert.True(serverPawn.Position.X > start + 1f, $"server pawn at {serverPawn.Position.X}, started at {start}");
-                Assert.InRange(corrections.Last(), start + 1f, serverPawn.Position.X);
+                Assert.InRange(corrections.Last(), start + 1f, serverPawn.Position.X + 0.00001f);
                 Assert.InRange(pawn.Position.X, start + 1f, serverPawn.Position.X + 1f);
 
                 container.Resolve<INeonService>().Disconnect();

@@ -97,8 +97,9 @@ namespace Game.Tests
             Assert.Contains("PerkSelection(Clone): PerkSelection", screens[1]);
             Assert.Matches(string.Format(entry, " \\(disabled\\)", "Equipped", "Trigger Happy"), screens[1]);
             Assert.Matches(string.Format(entry, "", "Equip", "Super Speed"), screens[1]);
-            // A locked perk shows no Equip
-            Assert.Matches("name: text \"Super Speed\"\\nmaximizeToggleButton: button\\nlockedDetailText: text \"LEVEL 2 REQUIRED\"\\nlockedName: text \"Super Shield\"", screens[1]);
+            // A locked perk shows no Equip: the blueprints still missing, else the level it needs
+            Assert.Matches("name: text \"Super Speed\"\\nmaximizeToggleButton: button\\nlockedDetailText: text \"0/5 BLUEPRINTS\"\\nlockedName: text \"Sentry Machine Gun\"", screens[1]);
+            Assert.Contains("lockedDetailText: text \"LEVEL 2 REQUIRED\"\nlockedName: text \"Super Shield\"", screens[1]);
             Assert.Contains("titleText: text \"EQUIP FAILED\"", screens[2]);
             Assert.Matches(string.Format(entry, " \\(disabled\\)", "Equipped", "Trigger Happy"), screens[2]);
         }

@@ -24,6 +24,8 @@ using Xunit;
 
 namespace Game.Tests
 {
+    // With the loopback's tests: they write the maps' arena files where LoopbackTests points the resources
+    [Collection("SBM scenes")]
     public class ServerJobTests
     {
         // A connect token as a client gets one: user id, user token, join as player, any room (-1).
@@ -277,6 +279,40 @@ namespace Game.Tests
             // Alice stands still; the bot walks the arena's waypoints to the nuke and carries it to a capture point.
             SimulationTests.RunUntil(room, () => game.GameMode.Team1Score + game.GameMode.Team2Score > 0, 30 * 60);
             Assert.Equal(1, bot.Team == GameTeam.Team1 ? game.GameMode.Team1Score : game.GameMode.Team2Score);
+        }
+
+        [Fact]
+        public void AFullyChargedSentryPerkSpawnsItsRobotWhichFiresAtTheEnemyAndNotAtItsOwner()
+        {
+            IDataService data = new DataService();
+            string manifest = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Data", "EntityManifest.json"));
+            ZalbenexRoom room = CreateRoom(data, data.GetPlaylist(1), data.GetGameMode(1), Floor(), manifest);
+            NorviRioCore game = room.GameInstance;
+            BasePlayerController alice = SimulationTests.Join(room, 1);
+            BotPlayerController bot = game.Players.OfType<BotPlayerController>().Single();
+            alice.EquippedPerk = data.GetPerk(1);
+            bot.EquippedPerk = data.GetPerk((int)PerkType.SentryMachinegun);
+            StartRound(room, data, alice);
+
+            // A full charge reads as full where the client's HUD and input devices compare it with 1
+            bot.AddPerkCharge(game.Config.PerkChargeMax);
+            Assert.Equal(1f, bot.GetEntityState<NorviRio.Data.PlayerControllerNetState>(null, true).PerkCharge);
+            var robots = new List<SentryRobotBase>();
+            SimulationTests.RunUntil(room, () => { robots.Clear(); game.GetEntitiesOfType(robots); return robots.Count > 0; }, 30 * 5);
+            SentryRobotBase sentry = Assert.Single(robots);
+            Assert.Same(bot, sentry.Owner);
+            Assert.Equal((int)PerkType.SentryMachinegun, sentry.VisualID);
+
+            // In free for all nobody shares a team: the sentry leaves itself and its owner alone, and shoots Alice once she is in its range
+            var aliceHits = new List<int>();
+            var alicePawn = (CharacterEntity)alice.ControlledEntity;
+            alicePawn.OnTookDamage += damage => aliceHits.Add(((BaseData)damage.WeaponInfo).ID);
+            alicePawn.SetPosition(new Vector2D(sentry.Position.X > 0f ? -9.5f : 9.5f, 1f));
+            SimulationTests.RunUntil(room, () => false, 30);
+            Assert.Equal(0, sentry.GetEntityState<NorviRio.Data.SentryRobotNetState>(null, false).ShotSequence);
+            alicePawn.SetPosition(sentry.Position + new Vector2D(sentry.Position.X > 0f ? -4f : 4f, 0.5f));
+            SimulationTests.RunUntil(room, () => aliceHits.Contains(sentry.WeaponID), 30 * 3);
+            Assert.Contains(sentry.WeaponID, aliceHits);
         }
 
         [Fact]

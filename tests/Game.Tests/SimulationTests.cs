@@ -16,6 +16,8 @@ using Xunit;
 
 namespace Game.Tests
 {
+    // With the loopback's tests: they write the maps' arena files where LoopbackTests points the resources
+    [Collection("SBM scenes")]
     public class SimulationTests
     {
         // A small arena: a floor whose top is y = 0 from x = -10 to 10, and a wall from x = 3 to 4 standing on it.

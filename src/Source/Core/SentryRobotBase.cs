@@ -428,7 +428,7 @@ namespace NorviRio.Core
                     continue;
 
                 var ownable = moveable as IOwnableEntity;
-                if ((ownable?.Owner != null) && ownable.Owner.CompareTeam(Owner))
+                if ((ownable?.Owner != null) && (ownable.Owner == Owner || ownable.Owner.CompareTeam(Owner)))
                     continue;
 
                 if (!_aggro.Contains(moveable))

@@ -1,6 +1,7 @@
 // Stand-in for the float quantisation of the Neon engine's math helpers, where the NorviRio.Data net states
 // find it (they import Neon.Core.IO and Neon.Core.Utils; Neon.Core.Utils is imported project-wide, where
-// this name would clash with NorviRio.Core.MathUtils). Same algorithm as NorviRio.Core.MathUtils.
+// this name would clash with NorviRio.Core.MathUtils). A value is encoded to its nearest step, so that a full
+// value decodes whole (the HUD and the input devices compare a full perk charge with 1).
 using System;
 
 namespace Neon.Core.IO
@@ -9,7 +10,7 @@ namespace Neon.Core.IO
     {
         public static int EncodeFloat(float value, float precision)
         {
-            return (int)System.Math.Floor(value / precision);
+            return (int)System.Math.Round(value / precision);
         }
 
         public static int EncodeFloat(float value, float min, float max, float precision)
