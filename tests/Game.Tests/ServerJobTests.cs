@@ -229,6 +229,9 @@ namespace Game.Tests
             Assert.Equal(0, carrier.Owner.Team == GameTeam.Team1 ? game.GameMode.Team2Score : game.GameMode.Team1Score);
         }
 
+        // The entity manifest shipped with the game.
+        private static string ShippedManifest() => File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Data", "EntityManifest.json"));
+
         /// <summary>
         /// A quick play room of The Nuke on the first map's shipped arena, with the shipped entity manifest.
         /// </summary>
@@ -238,8 +241,7 @@ namespace Game.Tests
             var scene = new SceneInfo();
             using (DataReader reader = DataReader.Get(arena, arena.Length))
                 scene.Deserialize(reader);
-            string manifest = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Data", "EntityManifest.json"));
-            return CreateRoom(data, data.GetPlaylist(1), data.GetGameMode(3), scene, manifest);
+            return CreateRoom(data, data.GetPlaylist(1), data.GetGameMode(3), scene, ShippedManifest());
         }
 
         [Fact]
@@ -285,8 +287,7 @@ namespace Game.Tests
         public void AFullyChargedSentryPerkSpawnsItsRobotWhichFiresAtTheEnemyAndNotAtItsOwner()
         {
             IDataService data = new DataService();
-            string manifest = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Data", "EntityManifest.json"));
-            ZalbenexRoom room = CreateRoom(data, data.GetPlaylist(1), data.GetGameMode(1), Floor(), manifest);
+            ZalbenexRoom room = CreateRoom(data, data.GetPlaylist(1), data.GetGameMode(1), Floor(), ShippedManifest());
             NorviRioCore game = room.GameInstance;
             BasePlayerController alice = SimulationTests.Join(room, 1);
             BotPlayerController bot = game.Players.OfType<BotPlayerController>().Single();
