@@ -1,7 +1,9 @@
 using System;
+using System.Linq;
 using NorviRio.Core;
 using Source.Core.WebServices;
 using Source.Core.WebServices.Data;
+using Source.Game.UI.Localization;
 using Source.Game.UI.Menus.Armory;
 using Xunit;
 
@@ -78,6 +80,26 @@ namespace Game.Tests
             Assert.Equal("arena_skyline", _data.GetMap(tdm.ParsedMapIDs[0]).Asset);
 
             Assert.Null(_data.GetPlaylist(42));
+        }
+
+        [Fact]
+        public void EachGameModesKeyNamesItsGoalText()
+        {
+            // The round state bar shows the goal of a mode it hears of by the text id "<key>_goal"
+            foreach (GameMode mode in _data.GameModes)
+            {
+                Assert.NotEqual("INVALID", new Localization().GetString((int)Enum.Parse(typeof(LocID), mode.Key + "_goal")));
+            }
+        }
+
+        [Fact]
+        public void EachModOfAWeaponTypeHasTheRecipeTheModScreenReads()
+        {
+            // ModSelection reads the recipe of the mod it selects and of each of its ingredients, themselves mods
+            foreach (Weapon mod in _data.Weapons.Where(w => w.WeaponType != null))
+            {
+                Assert.NotNull(_data.GetWeaponRecipe(mod.ID));
+            }
         }
     }
 }

@@ -106,6 +106,7 @@ namespace Game.Tests
             string[] screens = Joined("click LoadoutSlotView/slotButton", "frames 900", "screen", "key Mouse0", "frames 10", "screen",
                 "key Q", "frames 30", "screen");
             Assert.DoesNotContain("[Exception]", screens[0]);
+            Assert.DoesNotContain("Unable to load bundle! AssetBundle: perks", screens[0]);
             Assert.Equal(2, screens[1].Split("PawnView(Clone): PawnView").Length - 1);
             Assert.Contains("HUDView: HUDView\n  pressedButton: button\n  pressedButton: button", screens[1]);
             Assert.Contains("HealthHudView: HealthHudView", screens[1]);

@@ -150,6 +150,16 @@ namespace Game.Tests
                 Assert.InRange(corrections.Last(), start + 1f, serverPawn.Position.X + 0.00001f);
                 Assert.InRange(pawn.Position.X, start + 1f, serverPawn.Position.X + 1f);
 
+                // Running left, then letting go: the pawn stops on the flat floor (no slope to slide down)
+                controls.Right = false;
+                controls.Left = true;
+                RunFrames(() => false, 30);
+                controls.Left = false;
+                RunFrames(() => false, 60);
+                float stopped = serverPawn.Position.X;
+                RunFrames(() => false, 60);
+                Assert.Equal(stopped, serverPawn.Position.X, 2);
+
                 container.Resolve<INeonService>().Disconnect();
                 RunFrames(() => room.Clients.Count == 0, 10);
                 Assert.Empty(room.Clients);
@@ -329,14 +339,14 @@ namespace Game.Tests
             }
         }
 
-        // The local player's controls: running right or standing still.
+        // The local player's controls: running right or left, or standing still.
         private sealed class Controls : IInputDevice
         {
-            public bool Right;
+            public bool Right, Left;
             public bool IsControllerConnected => false;
             public float Angle => 0f;
             public bool IsFiring => false;
-            public PlayerInputState GetInput() => new PlayerInputState { MoveRight = Right };
+            public PlayerInputState GetInput() => new PlayerInputState { MoveRight = Right, MoveLeft = Left };
         }
     }
 }

@@ -74,7 +74,7 @@ namespace Game.Tests
         {
             string screen = Run(Guest, "norvirio://razer", "screen");
 
-            Assert.Contains("collectButton: button\ncancelButton: button\ncard: CardView\n", screen);
+            Assert.Contains("collectButton: button\ncancelButton: button\ncard: CardView\n  name: text \"Razer Chroma Blaster\"", screen);
         }
 
         /// <summary>
