@@ -580,7 +580,7 @@ namespace Boot
 
         /// <summary>
         /// "Type.field": the length of the lists the code indexes (the leaderboard's three tabs, the kill/death graph's
-        /// five rounds, the rarity groups: one for each mod rarity, 0-3; a verification code's six characters; a
+        /// five rounds, the rarity groups: one for each mod rarity, 0-3; the mod screen's four ingredient places; a verification code's six characters; a
         /// challenge's five levels; the bounty slots' three boxes; the three animators a bounty box's animation plays; a
         /// weapon entry's inventory icon; the health HUD's five displays, an image each; the lobby's avatar slots of each
         /// team: one for each of a playlist's eight players, as a free-for-all puts all in one; a ragdoll's six parts).
@@ -590,6 +590,7 @@ namespace Boot
             ["LeaderboardView.tabButtons"] = 3,
             ["ModListView.rarityLists"] = 4,
             ["ModRarityGroup.listRoots"] = 1,
+            ["ModSelection.craftingDependencyLocators"] = 4,
             ["KillDeathGraph.graphNodeSliders"] = 5,
             ["DirectivesTray.directiveEntries"] = 3,
             ["AE_PlayAnimation.animator"] = 3,

@@ -89,7 +89,8 @@ namespace Backend
             NewAccountSettings start = Settings.NewAccount;
             int userID = State.NextUserID++;
 
-            var weapons = start.WeaponIDs.Select(id => new PlayerWeaponData { ID = id, Amount = 1 }).ToArray();
+            // A weapon named N times is owned N times (the ingredients of a craft)
+            var weapons = start.WeaponIDs.GroupBy(id => id).Select(ids => new PlayerWeaponData { ID = ids.Key, Amount = ids.Count() }).ToArray();
             var weaponTypes = new List<PlayerWeaponType>();
             foreach (int weaponID in start.WeaponIDs)
             {
