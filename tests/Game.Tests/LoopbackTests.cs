@@ -17,10 +17,12 @@ using NorviRio.Server;
 using SBM.DependencyInjection.Containers;
 using SBM.DependencyInjection.Context;
 using SBM.DependencyInjection.Installers;
+using SBM.Logging;
 using Source.Core.Caches;
 using Source.Core.Connectivity;
 using Source.Core.Installers;
 using Source.Core.NeonService;
+using Source.Core.Tweens;
 using Source.Core.Users;
 using Source.Core.WebServices;
 using Source.Core.WebServices.Data;
@@ -28,6 +30,7 @@ using Source.Core.ZalbenexClientService;
 using Source.Game.InputDevices;
 using Source.Game.Settings;
 using Source.Game.UI.CozyBar;
+using Source.Game.UI.Gameplay.Reconnect;
 using Source.Game.UI.Menus;
 using Source.Game.UI.Menus.Settings;
 using UnityEngine;
@@ -256,6 +259,30 @@ namespace Game.Tests
                 Host.PersistentDataPath = persistent;
                 Directory.Delete(folder, true);
             }
+        }
+
+        [Fact]
+        public void TheReconnectDialogShowsWhileTheClientReconnectsAndIsGoneOnceItIsBack()
+        {
+            // The Gameplay scene's dialog and its controller, on the signals NeonService fires
+            var popUp = new GameObject("popUp", typeof(RectTransform), typeof(CanvasGroup)).AddComponent<ReconnectDialog>();
+            var group = popUp.GetComponent<CanvasGroup>();
+            SetField(popUp, "_canvasGroup", group);
+            popUp.ScaleTween = new Vector3Tweener();
+            popUp.Fade = new FloatTweener();
+            popUp.PositionTween = new Vector3Tweener();
+            popUp.Initialize();
+            var reconnecting = new ReconnectingSignal();
+            var reconnected = new ReconnectedSignal();
+            new ReconnectController(new SBMLog("ReconnectController"), popUp, reconnecting, reconnected, new DisconnectedSignal());
+
+            reconnecting.Fire();
+            RunFrames(() => { popUp.Tick(); return false; }, 60);
+            Assert.Equal(1f, group.alpha);
+            reconnected.Fire();
+            RunFrames(() => { popUp.Tick(); return false; }, 60);
+            Assert.Equal(0f, group.alpha);
+            UnityEngine.Object.Destroy(popUp.gameObject);
         }
 
         // Frames for up to the given seconds of real time, while another process answers

@@ -58,13 +58,15 @@ namespace Source.Core.Tweens {
             if (State != TweenState.Running) {
                 return;
             }
+            if (_elapsed > 0f && _elapsed >= _duration) {
+                // The last Update gave the end value while running, as its owner reads it: now it stops
+                State = TweenState.Stop;
+                Complete?.Invoke();
+                return;
+            }
             _elapsed += Time.deltaTime;
             float t = _duration > 0f ? Mathf.Clamp01(_elapsed / _duration) : 1f;
             Value = Lerp(_from, _to, Easing.Evaluate(_type, t));
-            if (t >= 1f) {
-                State = TweenState.Stop;
-                Complete?.Invoke();
-            }
         }
 
         public void Pause() {
