@@ -1,7 +1,7 @@
 // Stand-in for the CarbonInput plugin's gamepad API (global namespace): GamePad, GamePadState, CAxis,
-// CButton, PlayerIndex. No pad is connected here and every axis is neutral, unless a test connects a pad
-// and sets its buttons and axes (SetConnected, SetButton, SetAxis). Pressed/Released report the change
-// made during the current frame (Time.frameCount).
+// CButton, PlayerIndex. No pad is connected and every axis is neutral, unless the host connects a pad and
+// sets its buttons and axes (SetConnected, SetButton, SetAxis), as a player's pad would. Pressed/Released
+// report a change during the frame that first sees it: the host's change between frames, the next frame.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -64,7 +64,7 @@ public sealed class GamePadState
         if (Button(button) != down)
         {
             _buttons[button] = down;
-            _buttonChangedFrame[button] = Time.frameCount;
+            _buttonChangedFrame[button] = Time.frameCount + 1;
         }
     }
 
@@ -74,7 +74,7 @@ public sealed class GamePadState
         _axes[axis] = value;
         if (wasHeld && Mathf.Abs(value) < AxisHeldThreshold)
         {
-            _axisReleasedFrame[axis] = Time.frameCount;
+            _axisReleasedFrame[axis] = Time.frameCount + 1;
         }
     }
 
@@ -151,19 +151,19 @@ public static class GamePad
         return new Vector2(GetAxis(CAxis.RX, id), GetAxis(CAxis.RY, id));
     }
 
-    // For tests: connect or disconnect the pad of one player.
+    // The host's part: connect or disconnect the pad of one player.
     public static void SetConnected(PlayerIndex id, bool connected)
     {
         _pads[(int)id].Connected = connected;
     }
 
-    // For tests: press or release a button on one player's pad.
+    // The host's part: press or release a button on one player's pad.
     public static void SetButton(PlayerIndex id, CButton button, bool down)
     {
         _pads[(int)id].SetButton(button, down);
     }
 
-    // For tests: move an axis of one player's pad (sticks -1..1, triggers 0..1).
+    // The host's part: move an axis of one player's pad (sticks -1..1, triggers 0..1).
     public static void SetAxis(PlayerIndex id, CAxis axis, float value)
     {
         _pads[(int)id].SetAxis(axis, value);

@@ -21,12 +21,13 @@ namespace UnityEngine
 
     public static class Application
     {
-        public static RuntimePlatform platform =>
+        // The player of the OS it runs on, unless the host sets another (Host.Platform)
+        public static RuntimePlatform platform { get; internal set; } =
             RuntimeInformation.IsOSPlatform(OSPlatform.Windows) ? RuntimePlatform.WindowsPlayer :
             RuntimeInformation.IsOSPlatform(OSPlatform.OSX) ? RuntimePlatform.OSXPlayer : RuntimePlatform.LinuxPlayer;
         public static bool isPlaying => true;
         public static bool isEditor => false;
-        public static bool isMobilePlatform => false;
+        public static bool isMobilePlatform => platform == RuntimePlatform.Android || platform == RuntimePlatform.IPhonePlayer;
         public static string version { get; internal set; } = "1.0";
         public static int targetFrameRate { get; set; } = -1;
         public static NetworkReachability internetReachability

@@ -8,6 +8,10 @@
 //   Host.CreatePrefab(name)         a prefab root (no scene, no messages) for Object.Instantiate to copy.
 //   Host.PressKey / ReleaseKey      keys (and mouse buttons as KeyCode.Mouse0..6) for the next frame;
 //   Host.SetAxis, Host.MousePosition  Input.GetAxis and Input.mousePosition.
+//   Host.TouchDown / TouchMove / TouchUp  a finger (its id) put down, moved, lifted at a screen point (pixels) for the
+//                                   next frame: Input.touchCount and GetTouch.
+//   Host.Platform                   Application.platform (default: the OS's player); a phone's (Android,
+//                                   IPhonePlayer) makes Application.isMobilePlatform true.
 //   Host.ResourcesFolder            the folder Resources.Load reads; Host.AddResource registers an object.
 //   Host.PersistentDataPath         Application.persistentDataPath (default: <temp>/NorviRio/persistent).
 //   Host.ApplicationVersion         Application.version; Host.QuitRequested is set by Application.Quit.
@@ -39,6 +43,10 @@ namespace UnityEngine
         public static void ReleaseKey(KeyCode key) { Input.Release(key); Event.Enqueue(EventType.KeyUp, key); }
         public static void SetAxis(string axisName, float value) => Input.s_Axes[axisName] = value;
         public static Vector3 MousePosition { get => Input.mousePosition; set => Input.mousePosition = value; }
+        public static bool TouchDown(int fingerId, Vector2 position) => Input.TouchDown(fingerId, position);
+        public static bool TouchMove(int fingerId, Vector2 position) => Input.TouchMove(fingerId, position);
+        public static bool TouchUp(int fingerId) => Input.TouchUp(fingerId);
+        public static RuntimePlatform Platform { get => Application.platform; set => Application.platform = value; }
 
         /// <summary>As the OS opening a URL of the game's (a deep link): Application.deepLinkActivated.</summary>
         public static void OpenDeepLink(string url) => Application.ActivateDeepLink(url);

@@ -1,5 +1,7 @@
 // Stand-in for Unity's UnityEngine.Input, KeyCode, Touch and Cursor: the keys, buttons, axes and mouse
-// position the host sets (Host.PressKey/ReleaseKey/SetAxis/MousePosition) for a frame; no touches.
+// position the host sets (Host.PressKey/ReleaseKey/SetAxis/MousePosition) for a frame, and the fingers it puts
+// down, moves and lifts (Host.TouchDown/TouchMove/TouchUp): each frame reports them in the order they went down,
+// with the phase of their change since the frame before (Began, Moved, Stationary, Ended).
 using System;
 using System.Collections.Generic;
 
@@ -50,12 +52,49 @@ namespace UnityEngine
         {
             s_Down.Clear(); s_Down.UnionWith(s_PressedPending); s_PressedPending.Clear();
             s_Up.Clear(); s_Up.UnionWith(s_ReleasedPending); s_ReleasedPending.Clear();
+            // A finger reported lifted is gone; the others report what changed since they were last reported
+            s_Fingers.RemoveAll(f => f.Ended);
+            s_Touches = new Touch[s_Fingers.Count];
+            for (int i = 0; i < s_Fingers.Count; i++)
+            {
+                Finger f = s_Fingers[i];
+                TouchPhase phase = !f.Reported ? TouchPhase.Began : f.Lifted ? TouchPhase.Ended : f.Position != f.Last ? TouchPhase.Moved : TouchPhase.Stationary;
+                s_Touches[i] = new Touch { fingerId = f.Id, position = f.Position, deltaPosition = f.Reported ? f.Position - f.Last : Vector2.zero, phase = phase };
+                f.Ended = phase == TouchPhase.Ended;
+                f.Reported = true;
+                f.Last = f.Position;
+            }
+        }
+
+        sealed class Finger { public int Id; public Vector2 Position, Last; public bool Reported, Lifted, Ended; }
+        static readonly List<Finger> s_Fingers = new List<Finger>();
+        static Touch[] s_Touches = new Touch[0];
+        static Finger Down(int fingerId) => s_Fingers.Find(f => f.Id == fingerId && !f.Lifted);
+
+        // False when the finger is already down (TouchDown) or not down (TouchMove, TouchUp).
+        internal static bool TouchDown(int fingerId, Vector2 position)
+        {
+            if (Down(fingerId) != null) return false;
+            s_Fingers.Add(new Finger { Id = fingerId, Position = position });
+            return true;
+        }
+        internal static bool TouchMove(int fingerId, Vector2 position)
+        {
+            var finger = Down(fingerId);
+            if (finger != null) finger.Position = position;
+            return finger != null;
+        }
+        internal static bool TouchUp(int fingerId)
+        {
+            var finger = Down(fingerId);
+            if (finger != null) finger.Lifted = true;
+            return finger != null;
         }
         internal static void EndFrame() { s_Down.Clear(); s_Up.Clear(); }
 
         public static Vector3 mousePosition { get; internal set; }
-        public static int touchCount => 0;
-        public static Touch GetTouch(int index) => throw new ArgumentException("Index out of bounds.");
+        public static int touchCount => s_Touches.Length;
+        public static Touch GetTouch(int index) => index >= 0 && index < s_Touches.Length ? s_Touches[index] : throw new ArgumentException("Index out of bounds.");
         public static bool anyKey => s_Held.Count > 0;
         public static bool anyKeyDown => s_Down.Count > 0;
         public static IMECompositionMode imeCompositionMode { get; set; }
