@@ -11,7 +11,9 @@ using SBM.DependencyInjection.Installers;
 using SBM.Tickers;
 using Source.Core.UI;
 using Source.Core.WebServices;
+using TMPro;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.U2D;
 using UnityEngine.UI;
 using Object = UnityEngine.Object;
@@ -22,8 +24,10 @@ namespace Boot
     /// Fills the serialized fields that a scene would fill, with blank objects named after their fields:
     /// - a component field: a child GameObject (with a RectTransform) holding a component of the field's type
     ///   (a UI element, a view), under the object the code shows or hides for it (Parents), some starting hidden
-    ///   (Hidden); a view's Canvas and CanvasGroup, and a selection button's Button, are on its own object; an
-    ///   Animator gets a blank controller with one clip; a slider gets its handle, in its range (SliderRanges);
+    ///   (Hidden), some in a section that only a phone shows (PhoneOnly); an event system has its input module beside
+    ///   it; a label's GameObject holds a blank text (Labelled); a view's Canvas and CanvasGroup, and a selection
+    ///   button's Button, are on its own object; an Animator gets a blank controller with one clip; a slider gets its
+    ///   handle, in its range (SliderRanges);
     /// - a prefab field (named so, an entry that an installer's factory copies, or one an installer binds as a
     ///   prefab), a GameObject field with no owner, a list of one of the game's abstract behaviours (the menu
     ///   screens: one of each kind, no test views): a prefab, i.e. a GameObject in no scene; a prefab of a
@@ -36,8 +40,8 @@ namespace Boot
     ///   without arguments, as Unity does); a serializable struct: its fields filled so; another asset: a blank one
     ///   if it can be made; a string: empty; other lists: empty.
     /// A field of one of the game's types takes the object of that type that the scope already holds (an
-    /// installer naming its scene's views; SceneObjects for a GameObject field); some fields hold values set in the
-    /// scene (Values). Filled objects get OnAfterDeserialize, as Unity calls it.
+    /// installer naming its scene's views; SceneObjects for a GameObject field), unless it gets its own (OwnObjects);
+    /// some fields hold values set in the scene (Values). Filled objects get OnAfterDeserialize, as Unity calls it.
     /// </summary>
     internal static class Placeholders
     {
@@ -91,7 +95,8 @@ namespace Boot
                 }
                 else if (IsBlank(current))
                 {
-                    object value = Make(field.FieldType, name, Parent(target, kind, name, owner), scope, depth, IsPrefabField(field), kind + "." + name);
+                    object value = Make(field.FieldType, name, Parent(target, kind, name, owner), OwnObjects.Contains(kind + "." + name) ? null : scope,
+                        depth, IsPrefabField(field), kind + "." + name);
                     if (value != null)
                     {
                         if (Hidden.Contains(kind + "." + name))
@@ -145,6 +150,11 @@ namespace Boot
                 }
 
                 GameObject made = Create(name, owner, prefab || owner == null);
+                if (Labelled.Contains(key ?? string.Empty))
+                {
+                    made.AddComponent<TextMeshProUGUI>();
+                }
+
                 if (PrefabViews.TryGetValue(name, out string[] views))
                 {
                     if (prefab || owner == null)
@@ -249,6 +259,12 @@ namespace Boot
             if (component is SpriteRenderer spriteRenderer)
             {
                 spriteRenderer.sprite = Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero);
+            }
+
+            if (component is EventSystem)
+            {
+                // As Unity makes an event system: its input module beside it
+                gameObject.AddComponent<StandaloneInputModule>();
             }
 
             if (component is Button button)
@@ -560,7 +576,9 @@ namespace Boot
             ["DebugView.quitButton"] = "debugViewCanvasGroup",
             ["DebugView.debugMenuContainer"] = "menusCanvasGroup",
             ["Spinner.inactiveParent"] = "..",
-            ["OmniTray.*"] = "tray"
+            ["OmniTray.*"] = "tray",
+            ["InputDeviceInstaller.left"] = "virtualController",
+            ["InputDeviceInstaller.right"] = "virtualController"
         };
 
         /// <summary>
@@ -569,9 +587,38 @@ namespace Boot
         private static readonly HashSet<string> ButtonImages = new HashSet<string> { "TabButton.button" };
 
         /// <summary>
-        /// "Type.field": the objects that start hidden in the scene (a message until it shows, the omni menu's closed tray).
+        /// "Type.field": the objects that start hidden in the scene (a message until it shows, the omni menu's closed tray,
+        /// the phone's virtual controller until its input device shows it).
         /// </summary>
-        private static readonly HashSet<string> Hidden = new HashSet<string> { "BlockingMessage.root", "OmniTray.tray" };
+        private static readonly HashSet<string> Hidden = new HashSet<string>
+        {
+            "BlockingMessage.root", "OmniTray.tray", "InputDeviceInstaller.virtualController"
+        };
+
+        /// <summary>
+        /// "Type.field": the objects in a section of their owner (phoneSection) that shows only on a phone (the controls
+        /// settings' phone options).
+        /// </summary>
+        private static readonly HashSet<string> PhoneOnly = new HashSet<string>
+        {
+            "SettingsControlsView.virtualJoystickOption", "SettingsControlsView.hideJoystickOption",
+            "SettingsControlsView.virtualJoystickLayout", "SettingsControlsView.hapticsOption"
+        };
+
+        /// <summary>
+        /// "Type.field": the fields that get their own object, not the one of their type that the scope holds (the phone's
+        /// two joysticks).
+        /// </summary>
+        private static readonly HashSet<string> OwnObjects = new HashSet<string> { "InputDeviceInstaller.left", "InputDeviceInstaller.right" };
+
+        /// <summary>
+        /// "Type.field": the GameObject fields whose object holds a blank text (the controls settings' controller header
+        /// and the controller layout's labels).
+        /// </summary>
+        private static readonly HashSet<string> Labelled = new HashSet<string>
+        {
+            "SettingsControlsView.controllerDisplayHeader", "SettingsControlsView.controllerLayout"
+        };
 
         /// <summary>
         /// A scene's GameObject field that names one of the scene's views, by field name.
@@ -616,11 +663,12 @@ namespace Boot
 
         /// <summary>
         /// The blank sprites an atlas holds, by field name: those the code asks for (the clan tag's blank, its
-        /// standard symbol 0 and the symbols to choose from).
+        /// standard symbol 0 and the symbols to choose from; the HUD's: the phone's joysticks' knobs).
         /// </summary>
         private static readonly Dictionary<string, string[]> AtlasSprites = new Dictionary<string, string[]>
         {
-            ["clanAtlas"] = new[] { "ClanTagBlank", "ClanTagSymbol0", "ClanTagSymbol1", "ClanTagSymbol2", "ClanTagSymbol3", "ClanTagSymbol4" }
+            ["clanAtlas"] = new[] { "ClanTagBlank", "ClanTagSymbol0", "ClanTagSymbol1", "ClanTagSymbol2", "ClanTagSymbol3", "ClanTagSymbol4" },
+            ["uiHUDAtlas"] = new[] { "TouchPadShootOn", "TouchPadShootOff", "TouchPadMoveOn", "TouchPadMoveOff" }
         };
 
         /// <summary>
@@ -725,10 +773,23 @@ namespace Boot
         }
 
         /// <summary>
-        /// The object a field's object goes under: the one the code shows or hides for it (Parents), else the owner.
+        /// The object a field's object goes under: its owner's phone section (PhoneOnly), the one the code shows or hides
+        /// for it (Parents), else the owner.
         /// </summary>
         private static GameObject Parent(object target, string kind, string name, GameObject owner)
         {
+            if (PhoneOnly.Contains(kind + "." + name) && owner != null)
+            {
+                Transform section = owner.transform.Find("phoneSection");
+                if (section == null)
+                {
+                    section = Create("phoneSection", owner, false).transform;
+                    section.gameObject.SetActive(Application.isMobilePlatform);
+                }
+
+                return section.gameObject;
+            }
+
             if (!Parents.TryGetValue(kind + "." + name, out string parent) && !Parents.TryGetValue(kind + ".*", out parent) || parent == name)
             {
                 return owner;

@@ -24,9 +24,11 @@ namespace Boot
     ///   screen            print what the loaded scenes show
     ///   link URL          the OS opens the game's URL (a deep link)
     ///   quit              stop (as does the end of the input); the player ends as Unity's does
+    ///   touch ..., pad ...  fingers on the touch screen, a gamepad (Devices)
     /// Options: --data DIR (the persistent data folder, where UserSettings.dat is read), --resources DIR (the
     /// folder Resources.Load reads, e.g. BuildSettings.json; by default the program's own folder, which holds the build's
     /// data, StreamingAssets and the settings assets' values).
+    /// --platform NAME: the player's RuntimePlatform (Android or IPhonePlayer: it starts as a phone).
     /// </summary>
     public static class Program
     {
@@ -45,6 +47,9 @@ namespace Boot
                         break;
                     case "--resources":
                         Host.ResourcesFolder = Path.GetFullPath(args[i + 1]);
+                        break;
+                    case "--platform" when Enum.TryParse(args[i + 1], out RuntimePlatform platform):
+                        Host.Platform = platform;
                         break;
                     default:
                         Console.Error.WriteLine($"Unknown option {args[i]}");
@@ -119,6 +124,10 @@ namespace Boot
                     break;
                 case "quit":
                     return false;
+                case "touch":
+                case "pad":
+                    Devices.Run(line, RunFrames);
+                    break;
                 default:
                     Console.Error.WriteLine($"Unknown command: {line}");
                     break;

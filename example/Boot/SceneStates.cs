@@ -1,6 +1,8 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using Source.Game.Cameras;
+using Source.Game.InputDevices;
 using UnityEngine;
 
 namespace Boot
@@ -9,7 +11,7 @@ namespace Boot
     /// What a scene sets once its objects are made: the fields of its objects that point at others of the scene (the
     /// in-game menu's tabs: the panel each shows, hidden until its tab is selected), values set on its objects (the
     /// HUD's primary weapon button), and the views whose canvas group starts transparent (hidden), as their state is
-    /// saved in the scene.
+    /// saved in the scene; the Gameplay scene's UI camera and the phone's joysticks where the scene places them.
     /// </summary>
     internal static class SceneStates
     {
@@ -33,7 +35,7 @@ namespace Boot
         private static readonly Dictionary<string, (string Holder, string Field, object Value)[]> Values =
             new Dictionary<string, (string, string, object)[]>
             {
-                [Scenes.Gameplay] = new[] { ("WeaponButton:Primary", "_isPrimary", (object)true) }
+                [Scenes.Gameplay] = new[] { ("WeaponButton:Primary", "_isPrimary", (object)true), ("left", "_nearLeftEdge", true) }
             };
 
         /// <summary>
@@ -70,6 +72,34 @@ namespace Boot
                     group.interactable = false;
                     group.blocksRaycasts = false;
                 }
+            }
+
+            if (scene == Scenes.Gameplay)
+            {
+                PlaceJoysticks(all);
+            }
+        }
+
+        /// <summary>
+        /// The UI camera is orthographic (the screen rect reads its size); the phone's two joysticks' areas each take a
+        /// half of the screen, the left one the left half (an area's position is its bottom left corner, its size in pixels).
+        /// </summary>
+        private static void PlaceJoysticks(Component[] all)
+        {
+            Camera ui = all.OfType<SceneCameras>().FirstOrDefault()?.UICamera;
+            if (ui == null)
+            {
+                return;
+            }
+
+            ui.orthographic = true;
+            FieldInfo field = typeof(Joystick).GetField("_areaSprite", BindingFlags.Instance | BindingFlags.NonPublic);
+            foreach (Joystick joystick in all.OfType<Joystick>())
+            {
+                var area = (RectTransform)field.GetValue(joystick);
+                area.pivot = Vector2.zero;
+                area.sizeDelta = new Vector2(Screen.width / 2f, Screen.height);
+                area.position = ui.ScreenToWorldPoint(new Vector3(joystick.name == "left" ? 0f : Screen.width / 2f, 0f, 0f));
             }
         }
 

@@ -15,7 +15,7 @@ namespace Boot
 {
     /// <summary>
     /// Prints what the loaded scenes show: the active objects that display something (texts, buttons, toggles,
-    /// sliders, input fields, filled images (a weapon's ammo), the camera's targets, the game's views, menu screens, dialogs and entity facades), indented by their place in the
+    /// sliders, input fields, filled images (a weapon's ammo), the camera's targets (and where they are), the game's views, menu screens, dialogs and entity facades), indented by their place in the
     /// hierarchy; the objects under a disabled canvas or a transparent canvas group are hidden.
     /// </summary>
     internal static class ScreenPrinter
@@ -82,7 +82,7 @@ namespace Boot
                         parts.Add("fill " + image.fillAmount.ToString("0.00", CultureInfo.InvariantCulture) + (image.sprite != null ? " " + image.sprite.name : ""));
                         break;
                     case ProCamera2D camera when camera.CameraTargets.Count > 0:
-                        parts.Add("camera following " + string.Join(", ", camera.CameraTargets.Select(t => t.TargetTransform != null ? t.TargetTransform.name : "nothing")));
+                        parts.Add("camera following " + string.Join(", ", camera.CameraTargets.Select(t => t.TargetTransform != null ? t.TargetTransform.name + At(t.TargetTransform) : "nothing")));
                         break;
                     case MonoBehaviour behaviour when IsView(behaviour):
                         parts.Add(behaviour.GetType().Name);
@@ -91,6 +91,14 @@ namespace Boot
             }
 
             return parts.Count > 0 ? string.Join(", ", parts) : null;
+        }
+
+        /// <summary>
+        /// Where a followed object is in the world (x, y).
+        /// </summary>
+        private static string At(Transform target)
+        {
+            return string.Format(CultureInfo.InvariantCulture, " at ({0:0.00}, {1:0.00})", target.position.x, target.position.y);
         }
 
         private static bool IsView(MonoBehaviour behaviour)
