@@ -23,6 +23,17 @@ namespace Game.Tests
         /// <summary>As above; the resources folder names the URL that the reachability check asks.</summary>
         public static (string Output, string Settings) Run(string userSettings, string buildSettings, string reachabilityURL, bool noLoggedExceptions, params string[] commands)
         {
+            return Run(new string[0], userSettings, buildSettings, reachabilityURL, noLoggedExceptions, commands);
+        }
+
+        /// <summary>As the first; the program also gets the options (e.g. --platform Android).</summary>
+        public static (string Output, string Settings) RunWith(string[] options, string userSettings, string buildSettings, bool noLoggedExceptions, params string[] commands)
+        {
+            return Run(options, userSettings, buildSettings, null, noLoggedExceptions, commands);
+        }
+
+        private static (string Output, string Settings) Run(string[] options, string userSettings, string buildSettings, string reachabilityURL, bool noLoggedExceptions, string[] commands)
+        {
             string data = Path.Combine(Path.GetTempPath(), "NorviRio.BootTests", Path.GetRandomFileName());
             string resources = Path.Combine(data, "Resources");
             Directory.CreateDirectory(resources);
@@ -41,6 +52,11 @@ namespace Game.Tests
             start.ArgumentList.Add(Path.Combine(System.AppContext.BaseDirectory, "Boot.dll"));
             start.ArgumentList.Add("--data");
             start.ArgumentList.Add(data);
+            foreach (string option in options)
+            {
+                start.ArgumentList.Add(option);
+            }
+
             if (buildSettings != null)
             {
                 File.WriteAllText(Path.Combine(resources, "BuildSettings.json"), buildSettings);

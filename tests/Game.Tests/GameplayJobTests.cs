@@ -117,6 +117,38 @@ namespace Game.Tests
             Assert.Contains("fillUnselectedSprite", screens[3]);
         }
 
+        // Job 67 on a phone: its input device's left joystick, under a finger dragged to the right, moves the pawn right
+        // and fires nothing; a finger dragged on the right joystick aims and, lifted, fires
+        [Fact]
+        public void OnAPhoneTheLeftJoystickMovesThePawnAndTheRightOneFires()
+        {
+            string[] screens = Joined(new[] { "--platform", "Android" }, "click LoadoutSlotView/slotButton", "frames 900", "screen",
+                "touch down 0 400 300", "touch move 0 650 300", "frames 20", "touch up 0", "frames 10", "screen",
+                "touch down 1 1400 300", "touch move 1 1500 400", "frames 20", "touch up 1", "frames 5", "screen");
+            Assert.True(PawnX(screens[2]) > PawnX(screens[1]) + 1f);
+            Assert.DoesNotContain("fillSelectedSprite", screens[2]);
+            Assert.Matches("fill 0\\.[0-9]+ fillSelectedSprite", screens[3]);
+        }
+
+        // Job 67 with a gamepad: once connected, its left stick moves the pawn left and its fire trigger fires
+        [Fact]
+        public void APadsLeftStickMovesThePawnAndItsTriggerFires()
+        {
+            string[] screens = Joined(new string[0], "click LoadoutSlotView/slotButton", "frames 900", "pad connect", "frames 60", "screen",
+                "pad stick left -1 0", "frames 20", "pad stick left 0 0", "screen", "pad trigger right 1", "frames 10", "pad trigger right 0", "frames 5", "screen");
+            Assert.True(PawnX(screens[2]) < PawnX(screens[1]) - 1f);
+            Assert.Matches("fill 0\\.[0-9]+ fillSelectedSprite", screens[3]);
+        }
+
+        /// <summary>
+        /// Where the pawn that the camera follows is in the world (x).
+        /// </summary>
+        private static float PawnX(string screen)
+        {
+            string x = System.Text.RegularExpressions.Regex.Match(screen, "camera following PawnFacade\\(Clone\\) at \\((-?[0-9.]+),").Groups[1].Value;
+            return float.Parse(x, System.Globalization.CultureInfo.InvariantCulture);
+        }
+
         /// <summary>
         /// The screens (and what the program printed before the first, at 0) after joining the match and the
         /// commands.
@@ -124,6 +156,13 @@ namespace Game.Tests
         private static string[] Joined(params string[] commands)
         {
             return BootProgram.Run(Offline, null, false, ToTheMatch
+                .Concat(new[] { "click JoinButtonView/pressedButton", "frames 60" }).Concat(commands).ToArray()).Output.Split("--- screen");
+        }
+
+        /// <summary>As above, the program started with the options, and it logs no exception.</summary>
+        private static string[] Joined(string[] options, params string[] commands)
+        {
+            return BootProgram.RunWith(options, Offline, null, true, ToTheMatch
                 .Concat(new[] { "click JoinButtonView/pressedButton", "frames 60" }).Concat(commands).ToArray()).Output.Split("--- screen");
         }
     }

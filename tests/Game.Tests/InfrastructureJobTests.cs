@@ -27,7 +27,10 @@ using Source.Core.ZalbenexClientService;
 using Source.Game.Data;
 using Source.Game.InputDevices;
 using Source.Game.Objects;
+using Source.Game.Settings;
 using Source.Game.UI;
+using Source.Game.UI.Gameplay;
+using Source.Game.UI.Gameplay.InGameRespawn;
 using Source.Game.UI.Menus.Settings;
 using Source.Game.UI.PhotoStudio;
 using Source.Game.UI.Signals;
@@ -253,6 +256,40 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void AfterTheLocalPlayersDeathATapOnTheScreenOpensTheLoadoutChoice()
+        {
+            GameSettings gameSettings = ScriptableObject.CreateInstance<GameSettings>();
+            SetField(gameSettings, "_gameplayUISettings", new GameplayUISettings());
+            LoadScene("RespawnProject", contextObject =>
+            {
+                SetField(contextObject.AddComponent<ProjectInstaller>(), "_gameSettings", gameSettings);
+                contextObject.AddComponent<ApplicationStateInstaller>();
+                contextObject.AddComponent<SignalInstaller>();
+                SetField(contextObject.AddComponent<EventSystemInstaller>(), "_eventSystem", contextObject.AddComponent<EventSystem>());
+                contextObject.AddComponent<ZalbenexServiceInstaller>();
+            }, true);
+            SceneContext gameplay = LoadScene("Respawn", contextObject =>
+            {
+                contextObject.AddComponent<GameplayUISignalInstaller>();
+                Fill(contextObject.AddComponent<InputDeviceInstaller>());
+                Fill(contextObject.AddComponent<InGameRespawnInstaller>());
+            });
+            int shown = 0;
+            gameplay.Container.Resolve<GameplayShowLoadoutSignal>().Register(() => shown++);
+
+            // The local player dies; a tap before the respawn text shows (2 s) counts for nothing, one after it does
+            gameplay.Container.Resolve<PawnKilledSignal>().Fire(new BasePlayerController(), null, null);
+            Tap();
+            Frames(50);
+            int early = shown;
+            Tap();
+
+            Assert.Equal(0, early);
+            Assert.Equal(1, shown);
+            UnloadScene("Respawn");
+        }
+
+        [Fact]
         public void TheFrameRateAndScreenModeChosenInTheSettingsReachTheGameAndItsPhysics()
         {
             Directory.CreateDirectory(_folder);
@@ -332,6 +369,25 @@ namespace Game.Tests
             // The start and the end of the load, each a Unity Analytics event (and a GameAnalytics one)
             Assert.Equal(2, Regex.Matches(afterLogin, "Unity Analytics Result: Ok").Count);
             Assert.DoesNotContain("Not Authenticated", afterLogin);
+        }
+
+        /// <summary>
+        /// A finger down on the screen and lifted, a frame each (with two frames after).
+        /// </summary>
+        private static void Tap()
+        {
+            Host.TouchDown(0, new Vector2(500f, 400f));
+            Frames(1);
+            Host.TouchUp(0);
+            Frames(2);
+        }
+
+        private static void Frames(int count)
+        {
+            for (int i = 0; i < count; i++)
+            {
+                Host.RunFrame(0.05f);
+            }
         }
 
         /// <summary>

@@ -190,6 +190,26 @@ namespace Game.Tests
             Assert.DoesNotContain("HomeView", screen);
             string audio = screen.Substring(screen.IndexOf("AudioSettingsView:"));
             Assert.Matches("(?s)^AudioSettingsView: AudioSettingsView\\n.*\"25\".*\"60\".*\"40\".*GameplaySettingsOptionsView", audio);
+            Assert.DoesNotContain("virtualJoystickOption", screen); // a phone's options
+        }
+
+        [Fact]
+        public void OnAPhoneTheControlsSettingsShowItsJoystickAndHapticsOptions()
+        {
+            string screen = BootProgram.RunWith(new[] { "--platform", "IPhonePlayer" }, "{\"OfflineMode\":true}", Features, false,
+                "frames 60", "click guestLoginButton", "frames 300", "click MenusNavButton:Settings", "frames 60", "screen", "quit").Output;
+
+            Assert.Matches("virtualJoystickOption: IteratingListView\n(.*\n){2} +text: text \"ADAPTIVE\"", screen);
+            Assert.Contains("hapticsOption: IteratingListView", screen);
+        }
+
+        [Fact]
+        public void AConnectedPadShowsTheControllerLayoutInTheControlsSettings()
+        {
+            string[] screens = Screens("click MenusNavButton:Settings", "frames 60", "screen", "pad connect", "frames 60", "screen");
+
+            Assert.DoesNotContain("controllerLayout", screens[0]);
+            Assert.Contains("controllerDisplayHeader: text \"\"\n    controllerLayout: text \"\"", screens[1]);
         }
 
         [Fact]
