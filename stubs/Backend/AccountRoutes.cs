@@ -76,7 +76,7 @@ namespace Backend
                 {
                     Auth = new AuthPayload { UserID = account.UserID, UserToken = account.Token },
                     CurrentTime = Service.Now,
-                    NotificationChannel = "private-user-" + account.UserID
+                    NotificationChannel = Push.Channel(account.UserID)
                 }
             };
         }

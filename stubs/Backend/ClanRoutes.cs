@@ -67,6 +67,8 @@ namespace Backend
                 }
 
                 member.Data.Profile.ClanID = 0;
+                Tell(call, clan, InviteType.MemberKicked, member);
+                call.Backend.Push.Send(member.UserID, InviteType.MemberKicked, new FriendRemovedData { UserID = member.UserID });
                 return new Response();
             });
             routes.User("/clan/members/{0}/invite", Invite);
@@ -165,6 +167,21 @@ namespace Backend
             clan.Invites.Remove(member.UserID);
             member.Data.Profile.ClanID = clan.Clan.ClanID;
             Console.WriteLine("  user {0} joins clan {1}", member.UserID, clan.Clan.ClanID);
+            foreach (Account other in call.State.Users.Values.Where(u => u.Data.Profile.ClanID == clan.Clan.ClanID && u != member))
+            {
+                call.Backend.Message(other, InviteType.MemberJoined, member, clan);
+            }
+        }
+
+        /// <summary>
+        /// Sends the clan's members that a member left or was kicked.
+        /// </summary>
+        private static void Tell(Call call, ClanRecord clan, string type, Account member)
+        {
+            foreach (ProfileData other in call.Backend.Members(clan))
+            {
+                call.Backend.Push.Send(other.UserID, type, new FriendRemovedData { UserID = member.UserID });
+            }
         }
 
         /// <summary>
@@ -209,6 +226,7 @@ namespace Backend
             call.Backend.Unmessage(call.User, member.UserID, InviteType.MemberRequestReceived);
             call.Backend.Unmessage(member, call.User.UserID, InviteType.MemberRequestSent);
             call.Backend.Message(member, InviteType.MemberRequestAccepted, call.User, clan);
+            call.Backend.Message(member, InviteType.MemberJoined, member, clan);
             return new Response();
         }
 
@@ -250,6 +268,7 @@ namespace Backend
                 }
             }
 
+            call.Backend.Message(call.User, InviteType.MemberJoined, call.User, clan);
             return new Response();
         }
 
@@ -261,6 +280,7 @@ namespace Backend
             ClanRecord clan = Clan(call, member.Data.Profile.ClanID);
             member.Data.Profile.ClanID = 0;
             ProfileData[] left = call.Backend.Members(clan);
+            Tell(call, clan, InviteType.MemberLeft, member);
             if (left.Length == 0)
             {
                 call.State.Clans.Remove(clan.Clan.ClanID);

@@ -34,6 +34,7 @@ namespace Backend
                 Account other = Other(call);
                 call.User.Friends.Remove(other.UserID);
                 other.Friends.Remove(call.User.UserID);
+                call.Backend.Push.Send(other.UserID, InviteType.FriendRemoved, new FriendRemovedData { UserID = call.User.UserID });
                 return Answer(other);
             });
             routes.User("/friend/game/invite", GameInvite);
@@ -107,11 +108,14 @@ namespace Backend
         private static object GameInvite(Call call)
         {
             int roomID = (int?)call.Data["room_id"] ?? 0;
+            call.State.Rooms.TryGetValue(roomID, out RoomRecord room);
             foreach (int friendID in call.Data["friend_ids"]?.ToObject<int[]>() ?? new int[0])
             {
                 Account friend = call.Backend.User(friendID);
-                call.Backend.Message(friend, InviteType.GameInviteReceived, call.User);
-                friend.Inbox[friend.Inbox.Count - 1].Presence = new UserPresenceData { UserID = call.User.UserID, RoomID = roomID };
+                call.Backend.Message(friend, InviteType.GameInviteReceived, call.User, null, new UserPresenceData
+                {
+                    UserID = call.User.UserID, RoomID = roomID, GameModeID = room?.GameModeID ?? 0, IsCustom = room?.IsCustom ?? false, IsPrivate = room?.IsPrivate ?? false
+                });
                 call.Backend.Message(call.User, InviteType.GameInviteSent, friend);
             }
 

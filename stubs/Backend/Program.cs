@@ -62,6 +62,7 @@ namespace Backend
             ServerRoutes.Register(routes);
             GameRoutes.Register(routes);
             MatchmakerRoutes.Register(routes);
+            Push.Register(routes);
 
             var listener = new HttpListener();
             listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
@@ -71,6 +72,13 @@ namespace Backend
             while (listener.IsListening)
             {
                 HttpListenerContext context = listener.GetContext();
+                if (context.Request.IsWebSocketRequest)
+                {
+                    // The push service's socket (/pusher)
+                    backend.Push.Accept(context);
+                    continue;
+                }
+
                 Answer(context, routes, backend);
             }
 

@@ -5,6 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Newtonsoft.Json.Linq;
+using Source.Core.WebServices;
 using Source.Core.WebServices.Data;
 using Source.Core.WebServices.Payloads.Server;
 using Source.Core.WebServices.Responses;
@@ -76,6 +77,7 @@ namespace Backend
                 {
                     call.State.Rooms.Remove((int)entry["room_id"]);
                     Console.WriteLine("  room {0} destroyed", entry["room_id"]);
+                    ExpireInvites(call, (int)entry["room_id"]);
                 }
 
                 return new Response();
@@ -95,6 +97,20 @@ namespace Backend
             }
 
             return serverID;
+        }
+
+        /// <summary>
+        /// The game invites to a room that is gone leave the inbox, and their users hear that they expired.
+        /// </summary>
+        private static void ExpireInvites(Call call, int roomID)
+        {
+            foreach (Account user in call.State.Users.Values)
+            {
+                if (user.Inbox.RemoveAll(m => m.Type == InviteType.GameInviteReceived && m.Presence != null && m.Presence.RoomID == roomID) > 0)
+                {
+                    call.Backend.Push.Send(user.UserID, InviteType.GameInviteExpired, new GameInviteExpiredData { RoomID = roomID });
+                }
+            }
         }
 
         public static RoomRecord Room(Call call, int roomID)

@@ -26,6 +26,7 @@ namespace Backend
             _stateFile = stateFile;
             Pathing = new Pathing(new SBMLog("Backend"));
             Pathing.InitializePathCache(typeof(UserData));
+            Push = new Push(this);
         }
 
         public BackendSettings Settings { get; }
@@ -35,6 +36,8 @@ namespace Backend
         public BackendState State { get; }
 
         public Pathing Pathing { get; }
+
+        public Push Push { get; }
 
         public static long Now => DateTimeOffset.UtcNow.ToUnixTimeSeconds();
 
@@ -163,11 +166,11 @@ namespace Backend
             var friends = account.Friends.Where(State.Users.ContainsKey).Select(id => State.Users[id]).ToList();
 
             data.Friends = friends.Select(f => f.Data.Profile).ToArray();
-            data.FriendPresences = new UserPresenceData[0];
+            data.FriendPresences = friends.Select(f => Push.Presence(f.UserID)).Where(p => p != null).ToArray();
             data.FriendClans = friends.Where(f => State.Clans.ContainsKey(f.Data.Profile.ClanID))
                 .Select(f => State.Clans[f.Data.Profile.ClanID].Clan).Distinct().ToArray();
-            data.ClanMemberPresences = new UserPresenceData[0];
             data.ClanData = State.Clans.TryGetValue(account.Data.Profile.ClanID, out ClanRecord clan) ? WithMembers(clan) : null;
+            data.ClanMemberPresences = (data.ClanData?.Members ?? new ProfileData[0]).Select(m => Push.Presence(m.UserID)).Where(p => p != null).ToArray();
             data.Inbox = account.Inbox.ToArray();
             return data;
         }
@@ -186,9 +189,9 @@ namespace Backend
         }
 
         /// <summary>
-        /// Puts a message into the user's inbox, about another user (and a clan).
+        /// Puts a message into the user's inbox, about another user (and a clan), and sends it on the user's channel.
         /// </summary>
-        public void Message(Account to, string type, Account about, ClanRecord clan = null)
+        public void Message(Account to, string type, Account about, ClanRecord clan = null, UserPresenceData presence = null)
         {
             to.Inbox.Add(new InboxData
             {
@@ -197,9 +200,11 @@ namespace Backend
                 Created = Now,
                 Profile = about.Data.Profile,
                 Clan = clan?.Clan,
-                Members = clan != null ? Members(clan) : null
+                Members = clan != null ? Members(clan) : null,
+                Presence = presence
             });
             Console.WriteLine("  inbox of user {0}: {1} from user {2}", to.UserID, type, about.UserID);
+            Push.Send(to.UserID, type, to.Inbox[to.Inbox.Count - 1]);
         }
 
         /// <summary>

@@ -75,7 +75,8 @@ namespace Backend
             Account found = call.State.Users.Values.FirstOrDefault(u => string.Equals(u.Data.Profile.Alias, alias, System.StringComparison.OrdinalIgnoreCase));
             if (found == null)
             {
-                throw new Refusal(200, 404, "No player is called " + alias);
+                // No player is called so: a search that found no user
+                return new SearchUserResponse { Data = new Source.Core.WebServices.Responses.User.SearchUserData() };
             }
 
             ClanRecord clan;

@@ -1145,6 +1145,8 @@ namespace Source.Core.Caches
             {
                 case PusherEvent.MemberOnline:
                 case PusherEvent.FriendOnline:
+                case PusherEvent.MemberOffline:
+                case PusherEvent.FriendOffline:
                 {
                     if (eventData is not UserPresenceUpdate presenceUpdate)
                     {
@@ -1154,14 +1156,14 @@ namespace Source.Core.Caches
                     {
                         _logger.LogError($"Received status update from someone who is not in our user list");
                     }
-                    else if (eventName == PusherEvent.FriendOnline && !_friends.Contains(presenceUpdate.Presence.UserID))
+                    else if ((eventName == PusherEvent.FriendOnline || eventName == PusherEvent.FriendOffline) && !_friends.Contains(presenceUpdate.Presence.UserID))
                     {
                         _logger.LogError($"Received status update from someone who is not in our friend list");
                     }
                     else
                     {
                         var user = _users[presenceUpdate.Presence.UserID];
-                        user.Presence = presenceUpdate.Presence;
+                        user.Presence = eventName == PusherEvent.FriendOffline || eventName == PusherEvent.MemberOffline ? null : presenceUpdate.Presence;
                         UserUpdated?.Invoke(user);
                     }
                 }

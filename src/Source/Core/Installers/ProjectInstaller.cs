@@ -28,7 +28,7 @@ namespace Source.Core.Installers
 {
     /// <summary>
     /// The project-wide services: build and game settings, storage, static data, user settings, the web API and
-    /// its caches, users, the account, resources and asset bundles (simulated: the game's assets are at hand),
+    /// its caches and push service (with the alert of another device's login), users, the account, resources and asset bundles (simulated: the game's assets are at hand),
     /// scene loading, telemetry, local notifications, Steam, the controllers' input, the UI's tweens and the signals
     /// nobody else binds.
     /// The framework's own services (ISBMLog, ICoroutine, CallbackDispatcher) come with the project context's
@@ -69,6 +69,8 @@ namespace Source.Core.Installers
             container.Bind<IPlayerCache>().AsSingle<PlayerCache>().NonLazy();
             container.Bind<IClientAPIService>().AsSingle<ClientAPIService>();
             container.BindSelf<PusherEventReceivedSignal>();
+            container.BindSelf<PusherService>().NonLazy();
+            container.BindSelf<SelfOnlineController>().NonLazy();
             container.BindSelf<RemoteCache>();
             container.BindSelf<AccountService>();
             container.Bind<IUser>().AsTransient<User>();

@@ -1,12 +1,14 @@
 namespace Source.Core.WebServices {
     public abstract class InviteType {
         public const string FriendOnline = "friend-online";
+        public const string FriendOffline = "friend-offline";
         public const string SelfOnline = "self-online";
 
         public const string FriendRemoved = "friend-removed";
 
         public const string MemberLeft = "member-left";
         public const string MemberOnline = "member-online";
+        public const string MemberOffline = "member-offline";
         public const string MemberJoined = "member-joined";
         public const string MemberKicked = "member-kicked";
 

@@ -7,7 +7,7 @@ namespace Source.Core.Caches {
 
         // Names other copies of the client use for the same values.
         Added = Shallow,
-        Cached = FullFresh,
+        Cached = Shallow,
     }
     
     public struct PathToken {

@@ -1,11 +1,14 @@
 using SBM;
 using SBM.DependencyInjection;
 using Source.Core.Caches;
+using Source.Core.NeonService;
 using Source.Core.WebServices;
 using Source.Core.WebServices.Data;
 using Source.Core.ZalbenexClientService;
 using Source.Game.Atlases;
+using Source.Game.UI.Menus;
 using Source.Game.UI.OtherMenus;
+using Source.Game.UI.Signals;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -13,7 +16,8 @@ namespace Source.Game.UI.OmniMenu
 {
     /// <summary>
     /// The omni tray's friends: an entry for each of the player's friends, with their presence, kept current as the
-    /// friends change; the add button opens the user search.
+    /// friends change; the add button opens the user search. An entry's buttons open the friend's profile or clan, or
+    /// join the friend's game.
     /// </summary>
     public sealed class FriendList : SBMBehaviour, IInitialize
     {
@@ -41,6 +45,15 @@ namespace Source.Game.UI.OmniMenu
 
         [Inject]
         private OtherMenuSystem OtherMenuSystem { get; set; }
+
+        [Inject]
+        private RequestActiveMenuSignal RequestActiveMenuSignal { get; set; }
+
+        [Inject]
+        private OmniMenuStateSignal OmniMenuStateSignal { get; set; }
+
+        [Inject]
+        private INeonService NeonService { get; set; }
 
         protected override void Awake()
         {
@@ -81,16 +94,30 @@ namespace Source.Game.UI.OmniMenu
             DataService = null;
             ClientService = null;
             OtherMenuSystem = null;
+            RequestActiveMenuSignal = null;
+            OmniMenuStateSignal = null;
+            NeonService = null;
         }
 
         private void Refresh()
         {
+            for (int i = 0; i < _friendEntries.Count; i++)
+            {
+                _friendEntries[i].ProfilePressed -= OnProfilePressed;
+                _friendEntries[i].ClanPressed -= OnClanPressed;
+                _friendEntries[i].JoinPressed -= OnJoinPressed;
+            }
+
             _friendEntries.Clear();
 
             var friends = RemoteCache.GetFriends();
             for (int i = 0; i < friends.Count; i++)
             {
-                PopulateEntry(_friendEntries.Spawn(), RemoteCache.GetCachedUser(friends[i]));
+                FriendEntry entry = _friendEntries.Spawn();
+                entry.ProfilePressed += OnProfilePressed;
+                entry.ClanPressed += OnClanPressed;
+                entry.JoinPressed += OnJoinPressed;
+                PopulateEntry(entry, RemoteCache.GetCachedUser(friends[i]));
             }
         }
 
@@ -121,6 +148,26 @@ namespace Source.Game.UI.OmniMenu
         private void OnAddFriendPressed()
         {
             OtherMenuSystem?.Open<AddFriendList>();
+        }
+
+        private void OnProfilePressed(FriendEntry entry)
+        {
+            entry.SetMaximized(false);
+            OmniMenuStateSignal?.Fire(OmniMenuState.CloseRequested);
+            RequestActiveMenuSignal?.Fire(ScreenTransitionType.Scroll, ScreenId.Profile, true, entry.Profile.UserID);
+        }
+
+        private void OnClanPressed(FriendEntry entry)
+        {
+            entry.SetMaximized(false);
+            OmniMenuStateSignal?.Fire(OmniMenuState.CloseRequested);
+            RequestActiveMenuSignal?.Fire(ScreenTransitionType.Push, ScreenId.ClanRoster, true, entry.Profile.ClanID);
+        }
+
+        private void OnJoinPressed(FriendEntry entry)
+        {
+            OmniMenuStateSignal?.Fire(OmniMenuState.CloseRequested);
+            NeonService?.ConnectWithRoomID(entry.RoomID, null);
         }
     }
 }
