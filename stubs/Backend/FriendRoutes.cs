@@ -102,6 +102,7 @@ namespace Backend
             call.User.Friends.Add(other.UserID);
             other.Friends.Add(call.User.UserID);
             call.Backend.Message(other, InviteType.FriendRequestAccepted, call.User);
+            call.Backend.Message(call.User, InviteType.FriendRequestAccepted, other);
             return Answer(other);
         }
 

@@ -189,7 +189,8 @@ namespace Backend
         }
 
         /// <summary>
-        /// Puts a message into the user's inbox, about another user (and a clan), and sends it on the user's channel.
+        /// Puts a message into the user's inbox, about another user (and a clan) with that one's presence (the room of a
+        /// game invite), and sends it on the user's channel.
         /// </summary>
         public void Message(Account to, string type, Account about, ClanRecord clan = null, UserPresenceData presence = null)
         {
@@ -201,7 +202,7 @@ namespace Backend
                 Profile = about.Data.Profile,
                 Clan = clan?.Clan,
                 Members = clan != null ? Members(clan) : null,
-                Presence = presence
+                Presence = presence ?? Push.Presence(about.UserID)
             });
             Console.WriteLine("  inbox of user {0}: {1} from user {2}", to.UserID, type, about.UserID);
             Push.Send(to.UserID, type, to.Inbox[to.Inbox.Count - 1]);
