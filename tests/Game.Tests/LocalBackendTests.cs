@@ -34,14 +34,16 @@ namespace Game.Tests
         protected IClientAPIService API => _container.Resolve<IClientAPIService>();
 
         /// <summary>
-        /// Signs in as the test user and loads the user's data from the backend, as the boot does.
+        /// Signs in as the test user and loads the user's data from the backend, as the boot does; the backend names
+        /// the user's notification channel, if given.
         /// </summary>
-        protected void StartAs(string profile, string lists = "")
+        protected void StartAs(string profile, string lists = "", string channel = null)
         {
             string userData = "{\"profile\":" + profile + ",\"weapons\":[],\"weapon_types\":[],\"friends\":[],\"friend_presence\":[],"
                               + "\"clan_member_presence\":[],\"inbox\":[]" + lists + "}";
             RemoteCache cache = _container.Resolve<RemoteCache>();
-            Answer("{\"success\":true,\"data\":{\"auth\":{\"user_id\":42,\"user_token\":\"tok-42\"},\"current_time\":" + Now + "}}");
+            Answer("{\"success\":true,\"data\":{\"auth\":{\"user_id\":42,\"user_token\":\"tok-42\"},\"current_time\":" + Now
+                   + (channel == null ? "" : ",\"notification_channel\":\"" + channel + "\"") + "}}");
             bool authenticated = false;
             API.Authenticate("device-1", null, null, r => authenticated = r.Success);
             RunFramesUntil(() => authenticated);

@@ -2,7 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net.WebSockets;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
+using SBM.Dispatching;
 using SBM.DependencyInjection.Containers;
 using SBM.WebServices.Data;
 using Source.Core.Caches;
@@ -142,6 +147,57 @@ namespace Game.Tests
             Assert.Equal("Cy", added.Profile.Alias);
             Assert.Contains(44, roster.Members);
             Assert.Equal(2, roster.Clan.MemberAmount);
+        }
+
+        [Fact]
+        public void ThePushServiceSubscribesToThePlayersChannelWithTheBackendsSignatureAndItsEventsReachTheCache()
+        {
+            // The push server: the socket's id, the subscription, then a friend request on the player's channel
+            JObject subscription = null;
+            _backend.Socket = context => Task.Run(async () =>
+            {
+                WebSocket socket = (await context.AcceptWebSocketAsync(null)).WebSocket;
+                await Receive(socket);
+                await Send(socket, "{\"event\":\"connected\",\"data\":{\"socket_id\":\"s-1\"}}");
+                subscription = JObject.Parse(await Receive(socket));
+                await Send(socket, "{\"event\":\"friend-request-received\",\"channel\":\"private-user-42\","
+                                   + "\"data\":{\"id\":\"r-1\",\"type\":\"friend-request-received\",\"user\":{\"user_id\":51,\"alias\":\"Eve\"}}}");
+            });
+            _container.BindSelf<PusherService>();
+            _container.Resolve<PusherService>();
+            InboxData received = null;
+            RemoteCache.InboxMessageAdded += data => received = data;
+
+            StartAs("{\"user_id\":42,\"alias\":\"Ace\"}", "", "private-user-42");
+            Answer("{\"success\":true,\"data\":{\"auth\":\"sig-1\"}}");
+            var dispatcher = _container.Resolve<CallbackDispatcher>();
+            RunFramesUntil(() =>
+            {
+                dispatcher.Update();
+                return received != null;
+            });
+
+            Assert.Equal("/user/pusher-auth", LastRequest().Path);
+            Assert.Equal("s-1", (string)LastBody()["data"]["socket_id"]);
+            Assert.Equal("private-user-42", (string)LastBody()["data"]["channel_name"]);
+            Assert.Equal("private-user-42", (string)subscription["data"]["channel"]);
+            Assert.Equal("sig-1", (string)subscription["data"]["auth"]);
+            Assert.Equal("Eve", received.Profile.Alias);
+        }
+
+        [Fact]
+        public void AFriendsPresenceFollowsTheirOnlineAndOfflineEvents()
+        {
+            StartAs("{\"user_id\":42,\"alias\":\"Ace\"}", ",\"friends\":[{\"user_id\":50,\"alias\":\"Dee\"}],\"friend_presence\":[{\"user_id\":50}]");
+            var updated = new List<int>();
+            RemoteCache.UserUpdated += user => updated.Add(user.Profile.UserID);
+
+            Pusher.Fire(InviteType.FriendOffline, new UserPresenceUpdate { Presence = new UserPresenceData { UserID = 50 } });
+            Assert.Null(RemoteCache.GetCachedUser(50).Presence);
+
+            Pusher.Fire(InviteType.FriendOnline, new UserPresenceUpdate { Presence = new UserPresenceData { UserID = 50, RoomID = 3 } });
+            Assert.Equal(3, RemoteCache.GetCachedUser(50).Presence.RoomID);
+            Assert.Equal(new[] { 50, 50 }, updated);
         }
 
         [Fact]
@@ -386,6 +442,18 @@ namespace Game.Tests
         private void Eve(string type, string inboxID)
         {
             Pusher.Fire(type, new InboxData { ID = inboxID, Type = type, Profile = new ProfileData { UserID = 51, Alias = "Eve" } });
+        }
+
+        private static async Task<string> Receive(WebSocket socket)
+        {
+            var buffer = new byte[4096];
+            WebSocketReceiveResult result = await socket.ReceiveAsync(new ArraySegment<byte>(buffer), CancellationToken.None);
+            return Encoding.UTF8.GetString(buffer, 0, result.Count);
+        }
+
+        private static Task Send(WebSocket socket, string text)
+        {
+            return socket.SendAsync(Encoding.UTF8.GetBytes(text), WebSocketMessageType.Text, true, CancellationToken.None);
         }
     }
 }

@@ -62,6 +62,34 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void AFriendsEntryOpensTheFriendsProfile()
+        {
+            string player = "{\"OfflineMode\":true,\"LastLoggedUserData\":{\"profile\":{\"user_id\":7,\"alias\":\"Ace\",\"avatar_id\":1,\"perk_id\":1,\"badge_id\":1}," +
+                "\"friends\":[{\"user_id\":9,\"alias\":\"Bo\"}],\"friend_presence\":[],\"clan_member_presence\":[],\"inbox\":[],\"bounty_slots\":[]," +
+                "\"loadouts\":[{\"id\":0,\"primary_id\":1,\"secondary_id\":21}],\"weapons\":[{\"id\":1,\"amount\":1}]}}";
+            string screen = Run(player, null, "click OmniNavButton:Friends", "frames 60", "click profileButton", "frames 60", "screen");
+
+            Assert.Matches("ProfileView\\(Clone\\): ProfileView\n(.*\n){3}  nameText: text \"Bo\"\n", screen);
+        }
+
+        [Fact]
+        public void TheCustomGamesInviteListListsThePlayersFriends()
+        {
+            // Online: one answer serves the login and the player's data, which holds a friend
+            using var backend = new Backend();
+            backend.Answer(200, "{\"success\":true,\"data\":{\"auth\":{\"user_id\":7,\"user_token\":\"tok-7\"},\"current_time\":1700000000," +
+                "\"profile\":{\"user_id\":7,\"alias\":\"Ace\",\"avatar_id\":1,\"perk_id\":1,\"badge_id\":1},\"friends\":[{\"user_id\":9,\"alias\":\"Bo\"}]," +
+                "\"loadouts\":[{\"id\":0,\"primary_id\":1,\"secondary_id\":21}],\"weapons\":[{\"id\":1,\"amount\":1}],\"weapon_types\":[]," +
+                "\"friend_presence\":[{\"user_id\":9}],\"clan_member_presence\":[],\"inbox\":[]}}");
+            string features = Features.Insert(1, "\"APISettings\":{\"APIURL\":\"" + backend.URL + "\",\"GameVersion\":1},").Replace("}}", ",\"CustomGames\":true}}");
+            string output = BootProgram.Run(null, features, false, "frames 60", "click guestLoginButton", "frames 600", "click customGamesButton",
+                "frames 60", "screen", "quit").Output;
+            string screen = output.Substring(output.LastIndexOf("--- screen"));
+
+            Assert.Matches("  nameText: text \"Bo\"\n(.*\n){2}  inviteButton: button\n", screen);
+        }
+
+        [Fact]
         public void AScreenLinkOpenedBeforeTheLoginOpensThatScreenOnceHomeShows()
         {
             string screen = Run(Guest, "norvirio://clan", "screen");

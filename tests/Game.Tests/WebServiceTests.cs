@@ -279,6 +279,11 @@ namespace Game.Tests
 
             public string URL { get; private set; }
 
+            /// <summary>
+            /// Takes the WebSocket requests (the push service's socket), when set.
+            /// </summary>
+            public Action<HttpListenerContext> Socket { get; set; }
+
             public List<Request> Requests
             {
                 get { lock (_requests) { return new List<Request>(_requests); } }
@@ -306,6 +311,12 @@ namespace Game.Tests
                     catch (Exception e) when (e is HttpListenerException || e is ObjectDisposedException || e is InvalidOperationException)
                     {
                         return;
+                    }
+
+                    if (context.Request.IsWebSocketRequest && Socket != null)
+                    {
+                        Socket(context);
+                        continue;
                     }
 
                     int status;
