@@ -28,9 +28,9 @@ namespace Source.Core.Installers
 {
     /// <summary>
     /// The project-wide services: build and game settings, storage, static data, user settings, the web API and
-    /// its caches and push service (with the alert of another device's login), users, the account, resources and asset bundles (simulated: the game's assets are at hand),
+    /// its caches, users, the account, resources and asset bundles (simulated: the game's assets are at hand),
     /// scene loading, telemetry, local notifications, Steam, the controllers' input, the UI's tweens and the signals
-    /// nobody else binds.
+    /// nobody else binds; the push service, with the alert of another device's login.
     /// The framework's own services (ISBMLog, ICoroutine, CallbackDispatcher) come with the project context's
     /// container.
     /// </summary>
