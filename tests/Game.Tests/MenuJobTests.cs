@@ -145,6 +145,27 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void AMemberWhoLeavesHasNoClanOnceTheBackendPushesTheirLeaving()
+        {
+            StartAs("{\"user_id\":42,\"alias\":\"Ace\",\"clan_id\":8}", ",\"clan\":{\"clan\":{\"clan_id\":8,\"name\":\"Hawks\",\"owner_id\":43},"
+                    + "\"members\":[{\"user_id\":42,\"alias\":\"Ace\",\"clan_id\":8},{\"user_id\":43,\"alias\":\"Bo\",\"clan_id\":8}]}");
+            bool left = false;
+            RemoteCache.ClanLeft += () => left = true;
+
+            Answer("{\"success\":true}");
+            Response answered = null;
+            RemoteCache.LeaveClan(r => answered = r);
+            RunFramesUntil(() => answered != null);
+            Assert.Equal("/clan/leave", LastRequest().Path);
+
+            // The player's own clan follows the backend's member-left event for the player (the Clan screen then offers the ways in)
+            Pusher.Fire(InviteType.MemberLeft, new FriendRemovedData { UserID = UserID });
+            Assert.True(left);
+            Assert.Equal(0, PlayerCache.UserData.Profile.ClanID);
+            Assert.DoesNotContain(UserID, RemoteCache.GetClan(8).Members);
+        }
+
+        [Fact]
         public void AddingAFriendFoundBySearchWaitsForTheRequestToBeAcceptedBeforeListingThem()
         {
             StartAs("{\"user_id\":42,\"alias\":\"Ace\"}", ",\"friends\":[{\"user_id\":50,\"alias\":\"Dee\"}],\"friend_presence\":[{\"user_id\":50,\"room_id\":3}]");

@@ -46,6 +46,41 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void APlayerWithNoClanJoinsAnOpenClanFromItsPageWhichThenFetchesTheClanAgain()
+        {
+            (string output, string[] paths) = RunOnline(Player(0, "\"clan\":" + Hawks(9) + ",\"members\":[" + Bo + "],\"clans\":[" + Hawks(9) + "],"),
+                "click MenusNavButton:Clan", "frames 60", "click viewClanButton", "frames 60", "screen", "click joinButton", "frames 60");
+            string page = output.Split("--- screen")[1];
+
+            Assert.Contains("  mottoText: text \"Fly high\"\n  text: text \"HWK\"\n  joinButton: button\n", page);
+            Assert.DoesNotContain("leaveButton", page);
+            Assert.Equal(new[] { "/clan/8/join", "/clan/8/data" }, paths.SkipWhile(path => path != "/clan/8/join"));
+        }
+
+        [Fact]
+        public void AMemberSeesNoEditAndLeavesOnlyOnceTheMessageBoxIsConfirmed()
+        {
+            (string output, string[] paths) = RunOnline(Player(8, InHawks(9)), "click MenusNavButton:Clan", "frames 60", "click leaveButton", "frames 5",
+                "click cancelButton", "frames 60", "screen", "click leaveButton", "frames 5", "click okButton", "frames 300");
+            string page = output.Split("--- screen")[1];
+
+            Assert.Contains("  text: text \"HWK\"\n  leaveButton: button\n", page);
+            Assert.DoesNotContain("editButton", page);
+            Assert.Single(paths, "/clan/leave");
+        }
+
+        [Fact]
+        public void TheOwnersEditOpensTheClanEditorOnTheClanWhichOpensTheRename()
+        {
+            (string output, _) = RunOnline(Player(8, InHawks(7)), "click MenusNavButton:Clan", "frames 60", "click editButton", "frames 60", "screen",
+                "click changeNameButton", "frames 60", "screen");
+            string[] screens = output.Split("--- screen");
+
+            Assert.Contains("  headerText: text \"EDIT CLAN\"\n  editNameText: text \"Hawks\"\n  changeNameButton: button\n  mottoText: input \"Fly high\"", screens[1]);
+            Assert.Contains("ClanNameChangeMenu(Clone): ClanNameChangeMenu\n  nameInput: input \"Hawks\"", screens[2]);
+        }
+
+        [Fact]
         public void TheFriendsTabListsThePlayersFriendsWithTheirPresenceAndItsAddButtonOpensTheUserSearch()
         {
             // Bo is online, Cy is not
@@ -75,6 +110,45 @@ namespace Game.Tests
             string screen = Run(Guest, "norvirio://razer", "screen");
 
             Assert.Contains("collectButton: button\ncancelButton: button\ncard: CardView\n", screen);
+        }
+
+        private const string Bo = "{\"user_id\":9,\"alias\":\"Bo\",\"valor\":900,\"clan_id\":8}";
+
+        private static string Hawks(int ownerID)
+        {
+            return "{\"clan_id\":8,\"name\":\"Hawks\",\"motto\":\"Fly high\",\"tag\":\"HWK\",\"owner_id\":" + ownerID + ",\"member_amount\":2,\"type\":1}";
+        }
+
+        /// <summary>The player's data's clan: Hawks with its members Ace (the player) and Bo.</summary>
+        private static string InHawks(int ownerID)
+        {
+            return "\"clan\":{\"clan\":" + Hawks(ownerID) + ",\"members\":[{\"user_id\":7,\"alias\":\"Ace\",\"valor\":1200,\"clan_id\":8}," + Bo + "]},";
+        }
+
+        /// <summary>
+        /// One answer for every request: the login and the player's data (Ace, user 7, in the clan given), with the
+        /// fields that the clan requests read (the clan, its members, the clans found).
+        /// </summary>
+        private static string Player(int clanID, string clan)
+        {
+            return "{\"success\":true,\"data\":{\"auth\":{\"user_id\":7,\"user_token\":\"tok-7\"},\"current_time\":1700000000," +
+                "\"profile\":{\"user_id\":7,\"alias\":\"Ace\",\"level_id\":2,\"valor\":1200,\"clan_id\":" + clanID + ",\"avatar_id\":1,\"perk_id\":1,\"badge_id\":1}," +
+                clan + "\"loadouts\":[{\"id\":0,\"primary_id\":1,\"secondary_id\":21}],\"weapons\":[{\"id\":1,\"amount\":1}],\"weapon_types\":[]," +
+                "\"friends\":[],\"friend_presence\":[],\"clan_member_presence\":[],\"inbox\":[]}}";
+        }
+
+        /// <summary>
+        /// Runs the game online against a local backend giving the answer, the guest login, then the commands; returns
+        /// what it printed and the paths it asked the backend for.
+        /// </summary>
+        private static (string Output, string[] Paths) RunOnline(string answer, params string[] commands)
+        {
+            using var backend = new Backend();
+            backend.Answer(200, answer);
+            string features = Features.Insert(1, "\"APISettings\":{\"APIURL\":\"" + backend.URL + "\",\"GameVersion\":1},");
+            string[] start = { "frames 60", "click guestLoginButton", "frames 600" };
+            string output = BootProgram.Run(null, features, false, start.Concat(commands).Append("quit").ToArray()).Output;
+            return (output, backend.Requests.Select(request => request.Path).ToArray());
         }
 
         /// <summary>
