@@ -207,6 +207,30 @@ namespace Game.Tests
             UnloadScene("SbmTests.Copies");
         }
 
+        // As TelemetryService's constructor takes ClientAPIService, whose constructor takes PlayerCache, which takes
+        // TelemetryService by an [Inject] property: the property is set once the object is built; a cycle of
+        // constructors stays an error (the parameter is left empty)
+        [Fact]
+        public void ACycleThroughAnInjectedPropertyIsResolvedAndACycleOfConstructorsIsNot()
+        {
+            var container = new DiContainer();
+            container.BindSelf<CycleTelemetry>();
+            container.BindSelf<CycleApi>();
+            container.BindSelf<CycleCache>();
+            container.BindSelf<ConstructorLoop>();
+            container.BindSelf<ConstructorLoopBack>();
+            try
+            {
+                var telemetry = container.Resolve<CycleTelemetry>();
+                Assert.Same(telemetry, telemetry.Api.Cache.Telemetry);
+                Assert.Null(container.Resolve<ConstructorLoop>().Back.Loop);
+            }
+            finally
+            {
+                container.Dispose();
+            }
+        }
+
         // ---- scene plumbing: what the host (example/Boot) does for a scene ----
 
         private static void LoadScene(string name, System.Action build)
@@ -326,6 +350,39 @@ namespace Game.Tests
                 Log.Add("install");
                 container.Bind<LifecycleProbe>().AsSingle().WithArguments(Log).NonLazy();
             }
+        }
+
+        public sealed class CycleTelemetry
+        {
+            public CycleTelemetry(CycleApi api) => Api = api;
+
+            public CycleApi Api { get; }
+        }
+
+        public sealed class CycleApi
+        {
+            public CycleApi(CycleCache cache) => Cache = cache;
+
+            public CycleCache Cache { get; }
+        }
+
+        public sealed class CycleCache
+        {
+            [Inject] public CycleTelemetry Telemetry { get; private set; }
+        }
+
+        public sealed class ConstructorLoop
+        {
+            public ConstructorLoop(ConstructorLoopBack back) => Back = back;
+
+            public ConstructorLoopBack Back { get; }
+        }
+
+        public sealed class ConstructorLoopBack
+        {
+            public ConstructorLoopBack(ConstructorLoop loop) => Loop = loop;
+
+            public ConstructorLoop Loop { get; }
         }
 
         /// <summary>Records the calls the framework makes on a bound object.</summary>

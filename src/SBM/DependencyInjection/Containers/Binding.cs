@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 
 namespace SBM.DependencyInjection.Containers
 {
@@ -28,6 +29,7 @@ namespace SBM.DependencyInjection.Containers
         internal bool Persistent;
         internal UnityEngine.Object Prefab;
         internal object[] Arguments = NoArguments;
+        internal readonly List<Action<object>> Waiting = new List<Action<object>>();
 
         internal Binding(DiContainer owner, Type contract)
         {

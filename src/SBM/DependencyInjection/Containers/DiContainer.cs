@@ -546,6 +546,7 @@ namespace SBM.DependencyInjection.Containers
             {
                 single.Instance = instance;
                 single.Created = true;
+                single.Waiting.ForEach(set => set(instance));
             }
 
             Inject(instance);
@@ -703,6 +704,14 @@ namespace SBM.DependencyInjection.Containers
         {
             foreach (PropertyInfo property in PropertiesWith(target.GetType(), typeof(InjectAttribute), InjectProperties))
             {
+                // A member whose object is still being constructed (a cycle through it) is set once that object is built
+                Binding building = FindBinding(property.PropertyType, new HashSet<DiContainer>());
+                if (building != null && building.Resolving && !building.Created)
+                {
+                    building.Waiting.Add(built => property.SetValue(target, built));
+                    continue;
+                }
+
                 object value = Resolve(property.PropertyType);
                 if (value != null)
                 {
