@@ -53,6 +53,16 @@ namespace Game.Tests
             Assert.Contains($"timer: text \"{clock}\"", screens[3]);
         }
 
+        // Free for all: the round state bar shows the player's kill score against the best other player's (the bot's
+        // kills of the idle player), and the standing (its turn comes every 12 seconds) while the bot leads
+        [Fact]
+        public void RoundStateBarShowsTheBotsKillsAgainstThePlayersInFreeForAll()
+        {
+            string[] screens = Joined("click LoadoutSlotView/slotButton", "frames 13000", "screen", "frames 800", "screen");
+            Assert.Matches("friendlyScore: text \"0\"\n  enemyScore: text \"[1-9][0-9]*\"", screens[1]);
+            Assert.Matches("friendlyScore: text \"0\"\n  enemyScore: text \"[1-9][0-9]*\"\n  statusText: text \"YOU'RE LOSING\"", screens[2]);
+        }
+
         // Job 62: the loadout choice shows the player's loadouts' weapons, and a slot picks the loadout to spawn with
         [Fact]
         public void LoadoutChoiceShowsTheLoadoutsAndPicksOne()

@@ -433,6 +433,8 @@ namespace Source.Game.UI.RoundStateBar
 
         private void OnSetScoreDisplaySignal(int friendlyScore, int enemyScore)
         {
+            _standingText = _localization.GetString((int)(friendlyScore > enemyScore ? LocID.WINNING : friendlyScore < enemyScore ? LocID.LOSING : LocID.TIED));
+
             if (_friendlyScore != null)
             {
                 _friendlyScore.text = LUTUtility.GetIntStringFromLUT(friendlyScore);
@@ -457,7 +459,8 @@ namespace Source.Game.UI.RoundStateBar
 
         private void OnScoreChanged(GameTeam state, int score)
         {
-            if(_clientService != null && _clientService.GameInstance != null)
+            // Outside team modes the bar shows the players' scores (SetScoreDisplaySignal) instead
+            if(_clientService != null && _clientService.GameInstance != null && _clientService.GameInstance.GameMode?.IsTeamBased != false)
             {
                 bool isTeam1 = false;
                 if(_clientService.GameInstance.LocalPlayer != null)

@@ -67,6 +67,8 @@ namespace Source.Game.UI.Scoreboard
         IComparer<ScoreboardPlayerBinding> _scoreBoardComparer;
         ApplicationReloadSignal _applicationReloadSignal;
 
+        [Inject] private Source.Game.UI.Signals.SetScoreDisplaySignal SetScoreDisplaySignal { get; set; }
+
         public ScoreboardController(
             ISBMLog logger, 
             IDataService dataService, 
@@ -784,6 +786,26 @@ namespace Source.Game.UI.Scoreboard
             for (int i = 0; i < _tempSortedBindings.Count; i++)
             {
                 ScoreboardView.SetElementIndex(_tempSortedBindings[i].View, int.MaxValue);
+            }
+
+            // Outside team modes the round bar shows the local player's score against the best other's (the goal's kill score)
+            if (!_isTeamBased)
+            {
+                int localScore = 0, bestScore = 0;
+                for (int i = 0; i < _bindings.Count; i++)
+                {
+                    PlayerFacade player = _bindings[i].Player;
+                    if (player.IsOwner)
+                    {
+                        localScore = player.KillScore;
+                    }
+                    else
+                    {
+                        bestScore = Math.Max(bestScore, player.KillScore);
+                    }
+                }
+
+                SetScoreDisplaySignal?.Fire(localScore, bestScore);
             }
         }
 
