@@ -11,7 +11,8 @@
 //   Host.ResourcesFolder            the folder Resources.Load reads; Host.AddResource registers an object.
 //   Host.PersistentDataPath         Application.persistentDataPath (default: <temp>/NorviRio/persistent).
 //   Host.ApplicationVersion         Application.version; Host.QuitRequested is set by Application.Quit.
-//   Host.Shutdown()                 the player's end, as Unity's: OnApplicationQuit, then every object goes.
+//   Host.Shutdown()                 the player's end, as Unity's: OnApplicationQuit, then the scenes' objects go, then those
+//                                   kept across loads.
 //   Host.Pause(bool), Host.Focus(bool)  the OS pausing or resuming the player: OnApplicationPause/OnApplicationFocus.
 //   Host.PackSprites(atlas, names)  packs blank sprites of those names into a sprite atlas, as a build packs its art.
 //   Screen size: Screen.SetResolution, as in Unity.
@@ -63,7 +64,9 @@ namespace UnityEngine
         public static void Shutdown()
         {
             Application.Quit();
-            foreach (var root in Engine.FindObjects(typeof(Transform), true).Cast<Transform>().Where(t => t.parent == null).ToArray())
+            // The scenes' objects go first, as a scene unload destroys them, then those kept across loads (the project context's)
+            foreach (var root in Engine.FindObjects(typeof(Transform), true).Cast<Transform>().Where(t => t.parent == null)
+                .OrderBy(t => t.gameObject.m_Scene == SceneManagement.SceneManager.DontDestroyOnLoadHandle).ToArray())
                 Engine.DestroyNow(root.gameObject);
         }
 
