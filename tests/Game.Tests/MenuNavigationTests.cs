@@ -213,6 +213,16 @@ namespace Game.Tests
             Assert.Contains("\"PlayerNames\":true", settings);
         }
 
+        // Immersion mode (its setter isn't public) turned on is saved, and the next start reads it back
+        [Fact]
+        public void ImmersionModeTurnedOnIsStillOnAfterARestart()
+        {
+            string settings = Run("{\"OfflineMode\":true}", "click MenusNavButton:Settings", "frames 60", "click immersionMode/nextButton", "frames 5").Settings;
+            string output = Run(settings, "click MenusNavButton:Settings", "frames 60", "screen").Output;
+
+            Assert.Matches("immersionMode: IteratingListView\\n.*\\n.*\\n +text: text \"ON\"", output);
+        }
+
         [Fact]
         public void AKeyPressedAtTheBindPromptBindsTheActionAndIsSaved()
         {

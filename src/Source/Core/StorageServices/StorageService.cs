@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 using System.Runtime.CompilerServices;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
@@ -119,10 +120,18 @@ namespace Source.Core.StorageServices
         }
 
         /// <summary>
-        /// Creates stored objects of classes that have no public parameterless constructor without running one.
+        /// Creates stored objects of classes that have no public parameterless constructor without running one, and
+        /// sets the properties it wrote through their setters, public or not.
         /// </summary>
         private sealed class StoredObjectContractResolver : DefaultContractResolver
         {
+            protected override JsonProperty CreateProperty(MemberInfo member, MemberSerialization memberSerialization)
+            {
+                JsonProperty property = base.CreateProperty(member, memberSerialization);
+                property.Writable |= member is PropertyInfo info && info.GetSetMethod(true) != null;
+                return property;
+            }
+
             protected override JsonObjectContract CreateObjectContract(Type objectType)
             {
                 JsonObjectContract contract = base.CreateObjectContract(objectType);
