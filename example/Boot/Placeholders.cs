@@ -605,9 +605,10 @@ namespace Boot
         };
 
         /// <summary>
-        /// "Type.field": values set in the scene (a rarity group's list holds up to all mods of one rarity of a weapon).
+        /// "Type.field": values set in the scene (a rarity group's list holds up to all mods of one rarity of a weapon;
+        /// the program's options set others, as the editor's inspector would).
         /// </summary>
-        private static readonly Dictionary<string, object> Values = new Dictionary<string, object> { ["ModRarityGroup.elementsPerList"] = 20 };
+        internal static readonly Dictionary<string, object> Values = new Dictionary<string, object> { ["ModRarityGroup.elementsPerList"] = 20 };
 
         /// <summary>
         /// The range of the sliders under a view (the audio volumes: 0-100).

@@ -46,6 +46,11 @@ namespace Boot
                     case "--resources":
                         Host.ResourcesFolder = Path.GetFullPath(args[i + 1]);
                         break;
+                    case "--fake-platform-user":
+                        // The platform installer's editor setting: a platform user of this id is signed in (FakeSocial)
+                        Placeholders.Values["PlatformInstaller.authenticateFakeEditorUser"] = true;
+                        Placeholders.Values["PlatformInstaller.fakeUserEditorID"] = args[i + 1];
+                        break;
                     default:
                         Console.Error.WriteLine($"Unknown option {args[i]}");
                         return 2;

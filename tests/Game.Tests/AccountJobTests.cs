@@ -157,9 +157,8 @@ namespace Game.Tests
         [Fact]
         public void AfterTheBootsLoginTheSignedInPlatformUsersOtherAccountIsOfferedOnTheHomeScreen()
         {
-            // The platform's user gp-7 is signed in; one answer serves the login, the player's data and the platform's
-            // check, which finds gp-7's account to be another player's
-            Social.Active = new FakeSocial(true, "gp-7");
+            // The platform's user gp-7 is signed in (the platform installer's editor setting); one answer serves the login,
+            // the player's data and the platform's check, which finds gp-7's account to be another player's
             var posted = new List<(string Url, string Json)>();
             _container.Resolve<IAPIService>().RedirectPost((url, json, onAnswer, timeout) =>
             {
@@ -171,7 +170,10 @@ namespace Game.Tests
 
             // The Boot scene over the project's bindings: the guest login, then the menus
             var boot = new DiContainer(_container);
-            Prefab<PlatformInstaller>("PlatformInstaller").InstallBindings(boot);
+            var platform = Prefab<PlatformInstaller>("PlatformInstaller");
+            TestFields.SetField(platform, "_authenticateFakeEditorUser", true);
+            TestFields.SetField(platform, "_fakeUserEditorID", "gp-7");
+            platform.InstallBindings(boot);
             Prefab<VisualDataInstaller>("VisualDataInstaller").InstallBindings(boot);
             var bootInstaller = Prefab<BootInstaller>("BootInstaller");
             bootInstaller.InstallBindings(boot);

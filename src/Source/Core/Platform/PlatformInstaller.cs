@@ -17,6 +17,10 @@ namespace Source.Core.Platform
         public override void InstallBindings(IContainer container) {
             
             PlayGamesPlatform.Activate();
+            if (_authenticateFakeEditorUser) {
+                Social.Active = new FakeSocial(true, _fakeUserEditorID);
+            }
+
             container.Bind<IPlatformService>().AsSingle<SocialPlatformService>().NonLazy();
         }
   }
