@@ -29,6 +29,7 @@ namespace Boot
     /// folder Resources.Load reads, e.g. BuildSettings.json; by default the program's own folder, which holds the build's
     /// data, StreamingAssets and the settings assets' values).
     /// --platform NAME: the player's RuntimePlatform (Android or IPhonePlayer: it starts as a phone).
+    /// --fake-platform-user ID: the platform installer's editor setting, a platform user of that id signed in.
     /// </summary>
     public static class Program
     {
@@ -50,6 +51,11 @@ namespace Boot
                         break;
                     case "--platform" when Enum.TryParse(args[i + 1], out RuntimePlatform platform):
                         Host.Platform = platform;
+                        break;
+                    case "--fake-platform-user":
+                        // The platform installer's editor setting: a platform user of this id is signed in (FakeSocial)
+                        Placeholders.Values["PlatformInstaller.authenticateFakeEditorUser"] = true;
+                        Placeholders.Values["PlatformInstaller.fakeUserEditorID"] = args[i + 1];
                         break;
                     default:
                         Console.Error.WriteLine($"Unknown option {args[i]}");
