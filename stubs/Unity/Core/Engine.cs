@@ -1,7 +1,7 @@
 // Stand-in for Unity's player loop (internal to the stand-in): the registry of live GameObjects and
 // MonoBehaviours, the messages (Awake, OnEnable, Start, FixedUpdate, Update, LateUpdate, OnDisable, OnDestroy,
-// found by reflection on any visibility, base classes too), coroutines, Invoke, and Destroy at the
-// end of the frame. Host.RunFrame drives one frame.
+// found by reflection on any visibility, base classes too), coroutines, Invoke, the animators' clips (before
+// LateUpdate), and Destroy at the end of the frame. Host.RunFrame drives one frame.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -354,6 +354,7 @@ namespace UnityStandIn
                 if (Eligible(mb) && mb.m_Started) SendMessage(mb, "Update");
             RunInvokes();
             RunCoroutines(false);
+            Animator.UpdateAll(Time.deltaTime);
             foreach (var mb in s_Behaviours.ToArray())
                 if (Eligible(mb) && mb.m_Started) SendMessage(mb, "LateUpdate");
             RunCoroutines(true);

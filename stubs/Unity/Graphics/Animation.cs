@@ -1,9 +1,12 @@
 // Stand-in for Unity's animation classes in UnityEngine (Animator, AnimatorStateInfo,
 // RuntimeAnimatorController, AnimationClip, AnimationEvent, StateMachineBehaviour). No clips are
 // sampled and no state machine runs: the Animator keeps its parameters, IK targets and the state
-// last started with Play.
+// last started with Play. A state played or a trigger set starts the controller's clip of that name,
+// if it has one: as its time passes, the clip's events call their methods on the animator's GameObject.
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
 
 namespace UnityEngine
 {
@@ -32,6 +35,8 @@ namespace UnityEngine
         public float length { get; set; }
 
         public void AddEvent(AnimationEvent evt) => m_Events.Add(evt);
+
+        internal AnimationEvent[] SortedEvents => m_Events.OrderBy(e => e.time).ToArray();
     }
 
     public class RuntimeAnimatorController : Object
@@ -55,6 +60,12 @@ namespace UnityEngine
         private float m_LookAtWeight;
         private int m_StateHash;
 
+        // The clip playing (started by a state or trigger of its name), its time and the events still to come
+        private static readonly List<Animator> s_Playing = new List<Animator>();
+        private AnimationClip m_Clip;
+        private float m_ClipTime;
+        private Queue<AnimationEvent> m_Events;
+
         public float speed { get; set; } = 1f;
         public RuntimeAnimatorController runtimeAnimatorController { get; set; }
         public bool keepAnimatorControllerStateOnDisable { get; set; }
@@ -75,13 +86,65 @@ namespace UnityEngine
         public void SetBool(string name, bool value) => Set(StringToHash(name), value ? 1f : 0f);
         public void SetBool(int id, bool value) => Set(id, value ? 1f : 0f);
         public bool GetBool(int id) => m_Params.TryGetValue(id, out float v) && v != 0f;
-        public void SetTrigger(string name) => Set(StringToHash(name), 1f);
-        public void SetTrigger(int id) => Set(id, 1f);
+        public void SetTrigger(string name) => SetTrigger(StringToHash(name));
+        public void SetTrigger(int id) { Set(id, 1f); StartClip(id); }
         public void ResetTrigger(string name) => Set(StringToHash(name), 0f);
         public void ResetTrigger(int id) => Set(id, 0f);
 
         public void Play(string stateName, int layer = -1, float normalizedTime = float.NegativeInfinity) => Play(StringToHash(stateName), layer, normalizedTime);
-        public void Play(int stateNameHash, int layer = -1, float normalizedTime = float.NegativeInfinity) => m_StateHash = stateNameHash;
+        public void Play(int stateNameHash, int layer = -1, float normalizedTime = float.NegativeInfinity) { m_StateHash = stateNameHash; StartClip(stateNameHash); }
+
+        private void StartClip(int id)
+        {
+            AnimationClip clip = runtimeAnimatorController?.animationClips.FirstOrDefault(c => c != null && StringToHash(c.name) == id);
+            if (clip == null) return;
+            m_Clip = clip;
+            m_ClipTime = 0f;
+            m_Events = new Queue<AnimationEvent>(clip.SortedEvents);
+            if (!s_Playing.Contains(this)) s_Playing.Add(this);
+        }
+
+        /// <summary>
+        /// Once a frame after Update, as Unity's animators: the playing clips of active animators move on, and the events
+        /// they reach call their methods on the animator's GameObject.
+        /// </summary>
+        internal static void UpdateAll(float deltaTime)
+        {
+            foreach (Animator animator in s_Playing.ToArray())
+            {
+                if (!IsAlive(animator)) s_Playing.Remove(animator);
+                else if (animator.isActiveAndEnabled) animator.Advance(deltaTime);
+            }
+        }
+
+        private void Advance(float deltaTime)
+        {
+            AnimationClip clip = m_Clip;
+            m_ClipTime += deltaTime * speed;
+            while (m_Clip == clip && m_Events.Count > 0 && m_Events.Peek().time <= m_ClipTime) Send(m_Events.Dequeue());
+            if (m_Clip == clip && m_Events.Count == 0 && m_ClipTime >= clip.length) s_Playing.Remove(this);
+        }
+
+        /// <summary>Calls the event's method on each behaviour of the GameObject that has it (with the event or its parameter).</summary>
+        private void Send(AnimationEvent evt)
+        {
+            bool received = false;
+            foreach (MonoBehaviour behaviour in GetComponents<MonoBehaviour>())
+            {
+                MethodInfo method = null;
+                for (Type t = behaviour.GetType(); t != null && t != typeof(MonoBehaviour) && method == null; t = t.BaseType)
+                    method = t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
+                        .FirstOrDefault(m => m.Name == evt.functionName && m.GetParameters().Length <= 1);
+                if (method == null) continue;
+                received = true;
+                Type parameter = method.GetParameters().Select(p => p.ParameterType).FirstOrDefault();
+                object argument = parameter == typeof(AnimationEvent) ? evt : parameter == typeof(int) ? evt.intParameter :
+                    parameter == typeof(float) ? evt.floatParameter : parameter == typeof(string) ? (object)evt.stringParameter : null;
+                try { method.Invoke(behaviour, parameter == null ? null : new[] { argument }); }
+                catch (TargetInvocationException e) { Debug.LogException(e.InnerException ?? e, behaviour); }
+            }
+            if (!received) Debug.LogError($"AnimationEvent '{evt.functionName}' on animation '{m_Clip.name}' has no receiver! Are you missing a component?");
+        }
 
         /// <summary>Leaves the recorder's playback mode; no recording is kept here.</summary>
         public void StopPlayback() { }
