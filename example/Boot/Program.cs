@@ -19,6 +19,8 @@ namespace Boot
     ///                     NAME#N: the Nth of them), else on another object so named that takes pointer clicks
     ///   type NAME TEXT    enter TEXT into the active input field NAME (or PARENT/NAME) and end the edit
     ///   slide NAME VALUE  drag the active slider NAME (or PARENT/NAME) to VALUE and let go
+    ///   drag NAME DX DY   press the pointer on the active object NAME (or PARENT/NAME), move it by DX, DY pixels over
+    ///                     a few frames and let go (a swipe)
     ///   pause, resume     the OS sends the player to the background and back (OnApplicationPause, OnApplicationFocus)
     ///   key KEY           hold the key (a KeyCode name) for one frame
     ///   screen            print what the loaded scenes show
@@ -94,6 +96,11 @@ namespace Boot
                     break;
                 case "slide" when parts.Length > 2 && float.TryParse(parts[2], NumberStyles.Float, CultureInfo.InvariantCulture, out float value):
                     Slide(parts[1], value);
+                    break;
+                case "drag" when parts.Length > 2 && parts[2].Split(' ') is string[] d && d.Length == 2 &&
+                    float.TryParse(d[0], NumberStyles.Float, CultureInfo.InvariantCulture, out float dx) &&
+                    float.TryParse(d[1], NumberStyles.Float, CultureInfo.InvariantCulture, out float dy):
+                    Drag(parts[1], new Vector2(dx, dy));
                     break;
                 case "pause":
                     Host.Focus(false);
@@ -229,6 +236,57 @@ namespace Boot
             ExecuteEvents.Execute(slider.gameObject, pointer, ExecuteEvents.pointerDownHandler);
             slider.value = value;
             ExecuteEvents.Execute(slider.gameObject, pointer, ExecuteEvents.pointerUpHandler);
+            RunFrames(1);
+        }
+
+        /// <summary>
+        /// As Unity's input module delivers a drag of the pointer pressed on the object: down to the first object up from it
+        /// that takes it (else the press goes to the one that takes clicks), then to the first that takes drags: the drag's
+        /// begin (the press, if another object took it, is let go), a move a frame, and once the pointer is let go: up, a
+        /// click when the press took clicks, the drag's end.
+        /// </summary>
+        private static void Drag(string name, Vector2 distance)
+        {
+            const int Steps = 10;
+            Transform pressed = Object.FindObjectsOfType<Transform>().FirstOrDefault(t => Named(t, name) && Drawn(t));
+            GameObject drag = pressed != null ? ExecuteEvents.GetEventHandler<IDragHandler>(pressed.gameObject) : null;
+            if (drag == null)
+            {
+                Console.Error.WriteLine($"No active object named {name} takes a drag");
+                return;
+            }
+
+            var pointer = new PointerEventData(EventSystem.current)
+            {
+                button = PointerEventData.InputButton.Left,
+                pointerPressRaycast = new RaycastResult { gameObject = pressed.gameObject },
+                pointerCurrentRaycast = new RaycastResult { gameObject = pressed.gameObject }
+            };
+            GameObject press = ExecuteEvents.ExecuteHierarchy(pressed.gameObject, pointer, ExecuteEvents.pointerDownHandler) ??
+                ExecuteEvents.GetEventHandler<IPointerClickHandler>(pressed.gameObject);
+            pointer.pointerPress = press;
+            ExecuteEvents.Execute(drag, pointer, ExecuteEvents.beginDragHandler);
+            if (press != drag)
+            {
+                ExecuteEvents.Execute(press, pointer, ExecuteEvents.pointerUpHandler);
+                press = null;
+            }
+
+            for (int i = 0; i < Steps; i++)
+            {
+                pointer.delta = distance / Steps;
+                pointer.position += pointer.delta;
+                ExecuteEvents.Execute(drag, pointer, ExecuteEvents.dragHandler);
+                RunFrames(1);
+            }
+
+            ExecuteEvents.Execute(press, pointer, ExecuteEvents.pointerUpHandler);
+            if (press != null && press == ExecuteEvents.GetEventHandler<IPointerClickHandler>(pressed.gameObject))
+            {
+                ExecuteEvents.Execute(press, pointer, ExecuteEvents.pointerClickHandler);
+            }
+
+            ExecuteEvents.Execute(drag, pointer, ExecuteEvents.endDragHandler);
             RunFrames(1);
         }
     }

@@ -1,7 +1,7 @@
 // Stand-in for Unity's UnityEngine.EventSystems (the UI event system): UIBehaviour, EventSystem,
 // the event data classes, the handler interfaces and ExecuteEvents, which delivers an event to the
-// handlers of one GameObject. The host (example/Boot) plays Unity's input module: it builds a
-// PointerEventData and sends it with ExecuteEvents.Execute.
+// handlers of one GameObject (or of the first one up from it that handles it). The host (example/Boot)
+// plays Unity's input module: it builds a PointerEventData and sends it with ExecuteEvents.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -104,6 +104,27 @@ namespace UnityEngine.EventSystems
                 catch (Exception e) { Debug.LogException(e); }
             }
             return handlers.Count > 0;
+        }
+
+        /// <summary>Sends the event to the first object from root up its parents that handles it; that object, else null.</summary>
+        public static GameObject ExecuteHierarchy<T>(GameObject root, BaseEventData eventData, EventFunction<T> callbackFunction) where T : IEventSystemHandler
+        {
+            GameObject handler = GetEventHandler<T>(root);
+            Execute(handler, eventData, callbackFunction);
+            return handler;
+        }
+
+        /// <summary>The first object from root up its parents with an active handler of T, else null.</summary>
+        public static GameObject GetEventHandler<T>(GameObject root) where T : IEventSystemHandler
+        {
+            for (Transform t = root != null ? root.transform : null; t != null; t = t.parent)
+            {
+                foreach (Component c in t.GetComponents<Component>())
+                {
+                    if (c is T && (!(c is Behaviour b) || b.isActiveAndEnabled)) return t.gameObject;
+                }
+            }
+            return null;
         }
     }
 

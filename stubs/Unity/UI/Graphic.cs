@@ -84,9 +84,29 @@ namespace UnityEngine.UI
         public virtual float minHeight { get; set; } = -1f;
     }
 
+    /// <summary>Lays its active children out in a row from its left edge, each as wide as its rectangle.</summary>
+    public class HorizontalLayoutGroup : LayoutGroup
+    {
+        internal void Arrange()
+        {
+            var root = (RectTransform)transform;
+            float x = root.rect.xMin;
+            for (int i = 0; i < root.childCount; i++)
+            {
+                if (!(root.GetChild(i) is RectTransform child) || !child.gameObject.activeSelf) continue;
+                Rect r = child.rect;
+                child.localPosition = new Vector3(x + r.width * child.pivot.x, child.localPosition.y, child.localPosition.z);
+                x += r.width;
+            }
+        }
+    }
+
     public static class LayoutRebuilder
     {
-        /// <summary>Unity recomputes child rectangles here; no layout is computed in the stand-in.</summary>
-        public static void ForceRebuildLayoutImmediate(RectTransform layoutRoot) { }
+        /// <summary>Unity recomputes child rectangles here; the stand-in lays out a horizontal layout group's row only.</summary>
+        public static void ForceRebuildLayoutImmediate(RectTransform layoutRoot)
+        {
+            if (layoutRoot != null && layoutRoot.GetComponent<HorizontalLayoutGroup>() is HorizontalLayoutGroup row) row.Arrange();
+        }
     }
 }

@@ -167,16 +167,21 @@ namespace UnityEngine.UI
         }
     }
 
-    /// <summary>Keeps its scroll state; a drag moves the normalized position by the drag delta over the view size.</summary>
+    /// <summary>
+    /// Keeps its scroll state; a drag moves the normalized position by the drag delta over the view size, and its
+    /// content by the drag delta, in the axes it scrolls.
+    /// </summary>
     [RequireComponent(typeof(RectTransform))]
     public class ScrollRect : UIBehaviour, IBeginDragHandler, IDragHandler, IEndDragHandler
     {
+        [SerializeField] private RectTransform m_Content;
         [SerializeField] private bool m_Horizontal = true;
         [SerializeField] private bool m_Vertical = true;
         [SerializeField] private float m_DecelerationRate = 0.135f;
         private Vector2 m_NormalizedPosition = new Vector2(0f, 1f);
         private bool m_Dragging;
 
+        public RectTransform content { get => m_Content; set => m_Content = value; }
         public bool horizontal { get => m_Horizontal; set => m_Horizontal = value; }
         public bool vertical { get => m_Vertical; set => m_Vertical = value; }
         public float decelerationRate { get => m_DecelerationRate; set => m_DecelerationRate = value; }
@@ -201,6 +206,7 @@ namespace UnityEngine.UI
             float dx = m_Horizontal && size.x > 0f ? -d.x / size.x : 0f;
             float dy = m_Vertical && size.y > 0f ? -d.y / size.y : 0f;
             SetNormalizedPosition(m_NormalizedPosition + new Vector2(dx, dy));
+            if (m_Content != null) m_Content.anchoredPosition += new Vector2(m_Horizontal ? d.x : 0f, m_Vertical ? d.y : 0f);
             float dt = Time.unscaledDeltaTime;
             velocity = dt > 0f ? new Vector2(m_Horizontal ? d.x / dt : 0f, m_Vertical ? d.y / dt : 0f) : Vector2.zero;
         }
