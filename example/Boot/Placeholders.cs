@@ -11,6 +11,7 @@ using SBM.DependencyInjection.Installers;
 using SBM.Tickers;
 using Source.Core.UI;
 using Source.Core.WebServices;
+using Source.Game.UI;
 using UnityEngine;
 using UnityEngine.U2D;
 using UnityEngine.UI;
@@ -22,8 +23,10 @@ namespace Boot
     /// Fills the serialized fields that a scene would fill, with blank objects named after their fields:
     /// - a component field: a child GameObject (with a RectTransform) holding a component of the field's type
     ///   (a UI element, a view), under the object the code shows or hides for it (Parents), some starting hidden
-    ///   (Hidden); a view's Canvas and CanvasGroup, and a selection button's Button, are on its own object; an
-    ///   Animator gets a blank controller with one clip; a slider gets its handle, in its range (SliderRanges);
+    ///   (Hidden), or on that object itself (OnParentObject); a view's Canvas and CanvasGroup, and a selection button's
+    ///   Button, are on its own object; an Animator gets a controller with the clips its code plays (Clips), else a blank
+    ///   one with one clip; a slider gets its handle, in its range (SliderRanges); a scroll carousel's scroll rect is on
+    ///   its object and moves its content, a row;
     /// - a prefab field (named so, an entry that an installer's factory copies, or one an installer binds as a
     ///   prefab), a GameObject field with no owner, a list of one of the game's abstract behaviours (the menu
     ///   screens: one of each kind, no test views): a prefab, i.e. a GameObject in no scene; a prefab of a
@@ -37,7 +40,8 @@ namespace Boot
     ///   if it can be made; a string: empty; other lists: empty.
     /// A field of one of the game's types takes the object of that type that the scope already holds (an
     /// installer naming its scene's views; SceneObjects for a GameObject field); some fields hold values set in the
-    /// scene (Values). Filled objects get OnAfterDeserialize, as Unity calls it.
+    /// scene (Values), or the object another field's object holds (SameAs). Filled objects get OnAfterDeserialize, as
+    /// Unity calls it.
     /// </summary>
     internal static class Placeholders
     {
@@ -81,13 +85,20 @@ namespace Boot
 
             // The objects that others sit under are made first
             string kind = target.GetType().Name;
-            foreach (FieldInfo field in SerializedFields(target.GetType()).OrderBy(f => Parents.ContainsValue(f.Name.TrimStart('_')) ? 0 : 1))
+            foreach (FieldInfo field in SerializedFields(target.GetType())
+                .OrderBy(f => Parents.ContainsValue(f.Name.TrimStart('_')) ? 0 : SameAs.ContainsKey(kind + "." + f.Name.TrimStart('_')) ? 2 : 1))
             {
                 object current = field.GetValue(target);
                 string name = field.Name.TrimStart('_');
                 if (Values.TryGetValue(kind + "." + name, out object set))
                 {
                     field.SetValue(target, set);
+                }
+                else if (SameAs.TryGetValue(kind + "." + name, out string path) && IsBlank(current))
+                {
+                    string[] fields = path.Split('.');
+                    object other = FieldValue(target, fields[0]);
+                    field.SetValue(target, other == null ? null : FieldValue(other, fields[1]));
                 }
                 else if (IsBlank(current))
                 {
@@ -232,12 +243,16 @@ namespace Boot
                 return owner.GetComponent(type) ?? owner.AddComponent(type);
             }
 
-            GameObject gameObject = Create(name, owner, prefab);
+            GameObject gameObject = OnParentObject.Contains(key ?? string.Empty) && owner != null ? owner : Create(name, owner, prefab);
             Component component = typeof(Transform).IsAssignableFrom(type) ? gameObject.transform : gameObject.AddComponent(type);
             if (component is Animator animator)
             {
                 // An animator's controller holds its clips; a blank one holds one empty clip
-                animator.runtimeAnimatorController = new RuntimeAnimatorController { name = name, animationClips = new[] { new AnimationClip { name = name } } };
+                animator.runtimeAnimatorController = new RuntimeAnimatorController
+                {
+                    name = name,
+                    animationClips = Clips.TryGetValue(key ?? string.Empty, out var clips) ? clips.Select(Clip).ToArray() : new[] { new AnimationClip { name = name } }
+                };
             }
 
             // Blank art: a renderer (a particle system's too) draws with a plain material, a sprite renderer a blank sprite
@@ -283,17 +298,28 @@ namespace Boot
                 Fill(component, gameObject, null, depth + 1);
             }
 
+            if (component is ScrollCarousel)
+            {
+                // A carousel's scroll rect, on its object, moves its content in one axis: a row, laid out by a layout group
+                var content = (RectTransform)FieldValue(component, "content");
+                ScrollRect scrollRect = gameObject.GetComponent<ScrollRect>();
+                scrollRect.content = content;
+                scrollRect.vertical = false;
+                content.gameObject.AddComponent<HorizontalLayoutGroup>();
+            }
+
             // The cozy bar's prefab holds a second bar, the notification bar (CozyBarInstaller takes the second one)
             if (game && prefab && type.Name == "CozyBarView")
             {
                 Fill(gameObject.AddComponent(type), gameObject, null, depth + 1);
             }
 
-            if (SliderRanges.TryGetValue(type.Name, out float max))
+            if (SliderRanges.TryGetValue(type.Name, out (float Min, float Max) range))
             {
                 foreach (Slider ranged in gameObject.GetComponentsInChildren<Slider>(true))
                 {
-                    ranged.maxValue = max;
+                    ranged.minValue = range.Min;
+                    ranged.maxValue = range.Max;
                 }
             }
 
@@ -560,8 +586,44 @@ namespace Boot
             ["DebugView.quitButton"] = "debugViewCanvasGroup",
             ["DebugView.debugMenuContainer"] = "menusCanvasGroup",
             ["Spinner.inactiveParent"] = "..",
-            ["OmniTray.*"] = "tray"
+            ["OmniTray.*"] = "tray",
+            ["ProfileView.friendAcceptButton"] = "friendRequestedButtonGroup",
+            ["ProfileView.friendRejectButton"] = "friendRequestedButtonGroup",
+            ["CozyBarView.titleText"] = "panel",
+            ["CozyBarView.titleImage"] = "panel",
+            ["CozyBarView.subtitleText"] = "panel",
+            ["CozyBarView.minibarContent"] = "panel",
+            ["CozyBarView.minibarText"] = "minibarContent",
+            ["CozyBarView.button"] = "panel",
+            ["EndRoundRewardsView.sequenceDone"] = "animator",
+            ["WeaponCraftingAnimation.sequenceDone"] = "animator"
         };
+
+        /// <summary>
+        /// "Type.field": the components that sit on the object of their Parents entry itself, not under it (what an
+        /// animator's clips call is on the animator's object; a scroll carousel's scroll rect is on its object).
+        /// </summary>
+        private static readonly HashSet<string> OnParentObject = new HashSet<string>
+        {
+            "EndRoundRewardsView.sequenceDone", "WeaponCraftingAnimation.sequenceDone", "ScrollCarousel.scrollRect"
+        };
+
+        /// <summary>
+        /// "Type.field": the clips of an animator that the code waits for, each started by the state or trigger of its
+        /// name: its length, and the method its event calls at its end (the end-of-round rewards' skip and a craft end
+        /// their sequence).
+        /// </summary>
+        private static readonly Dictionary<string, (string, float, string)[]> Clips = new Dictionary<string, (string, float, string)[]>
+        {
+            ["EndRoundRewardsView.animator"] = new[] { ("Skip", 0f, "SequenceOver") },
+            ["WeaponCraftingAnimation.animator"] = new[] { ("Craft", 1f, "SequenceOver") }
+        };
+
+        /// <summary>
+        /// "Type.field": "other.itsField", a field that holds what the object in another of its object's fields holds
+        /// (an image carousel fills its scroll carousel's content).
+        /// </summary>
+        private static readonly Dictionary<string, string> SameAs = new Dictionary<string, string> { ["ImageCarousel.content"] = "scrollSnap.content" };
 
         /// <summary>
         /// "Type.field": the buttons whose image the code reads (a tab button keeps its sprite).
@@ -582,8 +644,10 @@ namespace Boot
         /// "Type.field": the length of the lists the code indexes (the leaderboard's three tabs, the kill/death graph's
         /// five rounds, the rarity groups: one for each mod rarity, 0-3; a verification code's six characters; a
         /// challenge's five levels; the bounty slots' three boxes; the three animators a bounty box's animation plays; a
-        /// weapon entry's inventory icon; the health HUD's five displays, an image each; the lobby's avatar slots of each
-        /// team: one for each of a playlist's eight players, as a free-for-all puts all in one; a ragdoll's six parts).
+        /// weapon entry's inventory icon and its count of each rarity its weapon type has in the game's data: the weapon
+        /// and its mod; the health HUD's five displays, an image each; the lobby's avatar slots of each team: one for each
+        /// of a playlist's eight players, as a free-for-all puts all in one; a ragdoll's six parts; the login select's
+        /// remembered logins).
         /// </summary>
         private static readonly Dictionary<string, int> Sizes = new Dictionary<string, int>
         {
@@ -597,30 +661,43 @@ namespace Boot
             ["ChallengeEntry.challengeLevels"] = 5,
             ["BountyCollection.entries"] = 3,
             ["WeaponEntry.weaponInventoryIcons"] = 1,
+            ["WeaponEntry.inventoryItems"] = 2,
             ["HealthHudView.healthDisplays"] = 5,
             ["PlayerHealthDisplay.images"] = 1,
             ["LobbyView.teamAlpha"] = 8,
             ["LobbyView.teamBravo"] = 8,
-            ["Ragdoll.ragDollTransforms"] = 6
+            ["Ragdoll.ragDollTransforms"] = 6,
+            ["DORLANIXLoginSelect.loginEntries"] = 3
         };
 
         /// <summary>
-        /// "Type.field": values set in the scene (a rarity group's list holds up to all mods of one rarity of a weapon).
+        /// "Type.field": values set in the scene (a rarity group's list holds up to all mods of one rarity of a weapon; the
+        /// audio's attenuation curve maps a volume of 0..1 to 0..1, from mute to full).
         /// </summary>
-        private static readonly Dictionary<string, object> Values = new Dictionary<string, object> { ["ModRarityGroup.elementsPerList"] = 20 };
+        private static readonly Dictionary<string, object> Values = new Dictionary<string, object>
+        {
+            ["ModRarityGroup.elementsPerList"] = 20,
+            ["AudioServiceInstaller.attenuationCurve"] = AnimationCurve.Linear(0f, 0f, 1f, 1f)
+        };
 
         /// <summary>
-        /// The range of the sliders under a view (the audio volumes: 0-100).
+        /// The range of the sliders under a view (the audio volumes: 0-100; the mouse sensitivity: 1-100; the kill/death
+        /// graph's rounds: -1-1, below and above the average).
         /// </summary>
-        private static readonly Dictionary<string, float> SliderRanges = new Dictionary<string, float> { ["AudioSettingsView"] = 100f };
+        private static readonly Dictionary<string, (float, float)> SliderRanges = new Dictionary<string, (float, float)>
+        {
+            ["AudioSettingsView"] = (0f, 100f),
+            ["SettingsControlsView"] = (1f, 100f),
+            ["KillDeathGraph"] = (-1f, 1f)
+        };
 
         /// <summary>
         /// The blank sprites an atlas holds, by field name: those the code asks for (the clan tag's blank, its
-        /// standard symbol 0 and the symbols to choose from).
+        /// standard symbol 0 and the 60 symbols to choose from).
         /// </summary>
         private static readonly Dictionary<string, string[]> AtlasSprites = new Dictionary<string, string[]>
         {
-            ["clanAtlas"] = new[] { "ClanTagBlank", "ClanTagSymbol0", "ClanTagSymbol1", "ClanTagSymbol2", "ClanTagSymbol3", "ClanTagSymbol4" }
+            ["clanAtlas"] = new[] { "ClanTagBlank" }.Concat(Enumerable.Range(0, 61).Select(i => "ClanTagSymbol" + i)).ToArray()
         };
 
         /// <summary>
@@ -741,6 +818,21 @@ namespace Boot
 
             object value = Fields(target.GetType()).First(f => f.Name.TrimStart('_') == parent).GetValue(target);
             return value is GameObject gameObject ? gameObject : value is Component component ? component.gameObject : owner;
+        }
+
+        /// <summary>
+        /// A clip that the state or trigger of its name starts, with its event at its end.
+        /// </summary>
+        private static AnimationClip Clip((string Name, float Length, string Event) clip)
+        {
+            var made = new AnimationClip { name = clip.Name, length = clip.Length };
+            made.AddEvent(new AnimationEvent { functionName = clip.Event, time = clip.Length });
+            return made;
+        }
+
+        private static object FieldValue(object target, string name)
+        {
+            return Fields(target.GetType()).First(f => f.Name.TrimStart('_') == name).GetValue(target);
         }
 
         private static bool IsBlank(object value)

@@ -14,7 +14,7 @@ using Object = UnityEngine.Object;
 namespace Boot
 {
     /// <summary>
-    /// Prints what the loaded scenes show: the active objects that display something (texts, buttons, toggles,
+    /// Prints what the loaded scenes show: the active objects that display something (enabled texts, buttons, toggles,
     /// sliders, input fields, filled images (a weapon's ammo), the camera's targets, the game's views, menu screens, dialogs and entity facades), indented by their place in the
     /// hierarchy; the objects under a disabled canvas or a transparent canvas group are hidden.
     /// </summary>
@@ -63,7 +63,7 @@ namespace Boot
             {
                 switch (component)
                 {
-                    case TMP_Text text:
+                    case TMP_Text text when text.enabled:
                         parts.Add($"text \"{text.text}\"");
                         break;
                     case Button button:

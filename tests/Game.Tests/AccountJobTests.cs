@@ -33,6 +33,7 @@ using Source.Game.UI.Menus;
 using Source.Game.UI.Menus.BountyBoxOpen;
 using Source.Game.UI.Menus.CustomGames;
 using Source.Game.UI.Menus.Leaderboard;
+using Source.Game.UI.Menus.Lobby.EndRound;
 using Source.Game.UI.Menus.Settings;
 using Source.Game.UI.OmniMenu;
 using Source.Game.UI.OtherMenus;
@@ -116,6 +117,25 @@ namespace Game.Tests
             Assert.Equal("ace@example.com", Assert.Single(Accounts.RememberedMidatorProfiles).ID);
             Assert.Equal(1, changes);
             Assert.Contains("mt-1", File.ReadAllText(Directory.GetFiles(_folder, "UserSettings*", SearchOption.AllDirectories)[0]));
+        }
+
+        [Fact]
+        public void TheLoginSelectListsTheRememberedLoginAndTheOneChosenLogsInOnTheReload()
+        {
+            StartAs("{\"user_id\":42,\"alias\":\"Ace\"}");
+            _container.Resolve<UserSettingsData>().RememberedProfiles.Add(new ProfileSettingsData { ID = "ace@example.com", Token = "mt-1" });
+            var reloads = new List<SceneLocation>();
+            _container.Resolve<ApplicationReloadSignal>().Register(reloads.Add);
+
+            var select = Prefab<DORLANIXLoginSelect>("DORLANIXLoginSelect");
+            _container.Inject(select); // as the prefab's context does
+            RememberedLoginEntry[] entries = Field<RememberedLoginEntry[]>(select, "_loginEntries");
+            Assert.Equal("ace@example.com", Field<TMP_Text>(entries[0], "_emailText").text);
+            Assert.All(entries.Skip(1), entry => Assert.False(entry.gameObject.activeSelf));
+
+            Field<PressedButton>(entries[0], "_entryButton").onClick.Invoke();
+            Assert.Equal("mt-1", Accounts.MidatorLogin.Token);
+            Assert.Equal(SceneLocation.Boot, Assert.Single(reloads));
         }
 
         [Fact]
@@ -321,6 +341,24 @@ namespace Game.Tests
             Assert.Equal(BountyRewardType.Badge, opening.RewardType);
             Assert.Equal(5, opening.RewardID);
             Assert.Equal(pack.Rarity, opening.BoxRarity);
+        }
+
+        [Fact]
+        public void TheEndOfRoundRewardsSkipButtonEndsTheRewardsSequenceAndOpensTheLobby()
+        {
+            StartAs("{\"user_id\":42,\"alias\":\"Ace\"}");
+            var opened = new List<ScreenId>();
+            _container.Resolve<RequestActiveMenuSignal>().Register((transition, screen, animate, context) => opened.Add(screen));
+            var rewards = Prefab<EndRoundRewardsView>("EndRoundRewardsView");
+            _container.Inject(rewards); // as the scene's context does
+            TestFields.SetField(rewards, "_noBounty", true); // a round with no bounty to collect
+
+            // The skip trigger plays its clip, whose event ends the sequence (read in the next Update)
+            Field<PressedButton>(rewards, "_skipButton").onClick.Invoke();
+            Host.RunFrame(0.02f);
+            Host.RunFrame(0.02f);
+
+            Assert.Equal(ScreenId.Lobby, Assert.Single(opened));
         }
 
         [Fact]

@@ -50,7 +50,7 @@ namespace Game.Tests
 
             Assert.Contains("currencyView: CurrencyView\n  paragonText: text \"25\"\n  goldText: text \"1500\"", screens[1]);
             Assert.Contains("valor: text \"1250\"", screens[1]);
-            Assert.Contains("CozyBarView\n  titleText: text \"\"", screens[1]);
+            Assert.DoesNotContain("CozyBarView\n  titleText", screens[1]);
             Assert.Contains("CozyBarView\n  titleText: text \"CONNECTING...\"", screens[2]);
         }
 
@@ -68,6 +68,7 @@ namespace Game.Tests
             Assert.Matches("LoadoutSlotView: LoadoutSlotView\\n.*\\n    primaryButton: button\\n(.*\\n){3}        name: text \"Blaster\"", screens[1]);
             Assert.Contains("WeaponSelection(Clone): WeaponSelection", screens[2]);
             Assert.Matches(equipped + "\"Blaster\"", screens[2]);
+            Assert.Matches("weaponName: text \"Blaster\"\n((?!weaponName).*\n)*inventoryItems0: text \"1/1\"\ninventoryItems1: text \"0/1\"", screens[2]);
             Assert.DoesNotMatch(equipped + "\"Scattergun\"", screens[2]);
             Assert.Matches(equipped + "\"Scattergun\"", screens[3]);
             Assert.Matches("LoadoutSlotView: LoadoutSlotView\\n.*\\n    primaryButton: button\\n(.*\\n){3}        name: text \"Scattergun\"", screens[4]);
@@ -200,6 +201,16 @@ namespace Game.Tests
 
             Assert.Contains("AudioSettingsView: AudioSettingsView\n    slider: slider 25.00\n    valueText: text \"25\"", output);
             Assert.Contains("\"MusicVolume\":25.0", settings);
+        }
+
+        [Fact]
+        public void TheMouseSensitivitySliderSavesTheSensitivityInTheControlsRange()
+        {
+            (string output, string settings) = Run("{\"OfflineMode\":true}", "click MenusNavButton:Settings", "frames 60",
+                "slide SettingsControlsView/mouseXSensitivity/slider 75", "frames 5", "screen");
+
+            Assert.Contains("    slider: slider 75.00\n    valueText: text \"75\"\n  AccountSettingsView", output);
+            Assert.Contains("\"MouseSensitivity\":75.0", settings);
         }
 
         [Fact]

@@ -55,8 +55,8 @@ namespace Game.Tests
                 "\"weapons\":[{\"id\":1,\"amount\":1}]}}";
             string screen = Run(player, null, "click OmniNavButton:Friends", "frames 60", "click FriendList/addFriendButton", "frames 5", "screen");
 
-            Assert.Contains("  nameText: text \"Bo\"\n  text: text \"\"\n  statusText: text \"IN MENUS\"\n", screen);
-            Assert.Contains("  nameText: text \"Cy\"\n  text: text \"\"\n  statusText: text \"OFFLINE\"\n", screen);
+            Assert.Contains("  nameText: text \"Bo\"\n  statusText: text \"IN MENUS\"\n", screen);
+            Assert.Contains("  nameText: text \"Cy\"\n  statusText: text \"OFFLINE\"\n", screen);
             Assert.Contains("headerText: text \"FRIENDS\"", screen);
             Assert.Contains("inputField: input \"\"\nmessageText: text \"\"\nbackButton: button\nsearchButton: button\n", screen);
         }

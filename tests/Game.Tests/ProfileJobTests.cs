@@ -4,8 +4,8 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>
-    /// The profile's medals and badges screens (jobs 31, 32), driven from the start: example/Boot, offline, the guest
-    /// login with the last player's data, then clicks as a player's.
+    /// The profile (job 33) and its medals and badges screens (jobs 31, 32), driven from the start: example/Boot, offline,
+    /// the guest login with the last player's data, then clicks as a player's.
     /// </summary>
     public class ProfileJobTests
     {
@@ -13,11 +13,25 @@ namespace Game.Tests
             "\"Store\":true,\"Profile\":true,\"Clan\":true,\"Settings\":true,\"OmniMenu\":true,\"CurrencyView\":true,\"HomeValor\":true}}";
 
         /// <summary>
-        /// A player wearing the Veteran badge (2), owning badges 1 and 2, with First Blood (1) x3 and Longshot (3) x1.
+        /// A player wearing the Veteran badge (2), owning badges 1 and 2, with First Blood (1) x3 and Longshot (3) x1, an
+        /// average kill/death ratio of 1 and the last five rounds' 2, 0.5, 1.5, 0.25 and 1.
         /// </summary>
         private const string Player = "{\"OfflineMode\":true,\"LastLoggedUserData\":{\"profile\":{\"user_id\":7,\"level_id\":2,\"badge_id\":2," +
-            "\"avatar_id\":1,\"perk_id\":1},\"loadouts\":[{\"id\":0,\"primary_id\":1,\"secondary_id\":21}],\"weapons\":[{\"id\":1,\"amount\":1}]," +
+            "\"avatar_id\":1,\"perk_id\":1,\"total_kills\":10,\"total_deaths\":10,\"kd_round1\":2.0,\"kd_round2\":0.5,\"kd_round3\":1.5," +
+            "\"kd_round4\":0.25,\"kd_round5\":1.0},\"loadouts\":[{\"id\":0,\"primary_id\":1,\"secondary_id\":21}],\"weapons\":[{\"id\":1,\"amount\":1}]," +
             "\"medals\":[{\"id\":1,\"amount\":3},{\"id\":3,\"amount\":1}],\"badges\":[{\"id\":1,\"is_owned\":true},{\"id\":2,\"is_owned\":true}],\"friends\":[],\"inbox\":[]}}";
+
+        [Fact]
+        public void TheOwnProfileGraphsTheRoundsBelowTheAverageBelowZeroAndOffersNoFriendRequestAnswer()
+        {
+            string screen = Run("screen").Output;
+
+            // The graph's nodes run from the fifth round back to the first
+            Assert.Contains("graphNodeSliders0: slider 0.00\n  graphNodeSliders1: slider -0.75\n  graphNodeSliders2: slider 0.50\n" +
+                "  graphNodeSliders3: slider -0.50\n  graphNodeSliders4: slider 1.00\n  avgKillDeathRatioText: text \"1.0\"", screen);
+            Assert.DoesNotContain("friendAcceptButton", screen);
+            Assert.DoesNotContain("friendRejectButton", screen);
+        }
 
         [Fact]
         public void TheMedalsScreenShowsThePlayersMedalCountsPerCategoryAndTheChosenMedal()
@@ -25,8 +39,8 @@ namespace Game.Tests
             string screen = Run("click medalsButton", "frames 60", "click medalCategoryViews1/entryListTransform/medalEntryPrefab(Clone)/button",
                 "frames 5", "screen").Output;
 
-            Assert.Contains("nameText: text \"Kills\"\n    button: button\n    unlockCountText: text \"x3\"\n    button: button\n    unlockCountText: text \"\"", screen);
-            Assert.Contains("nameText: text \"Style\"\n    button: button\n    unlockCountText: text \"x1\"\n    button: button\n    unlockCountText: text \"\"", screen);
+            Assert.Contains("nameText: text \"Kills\"\n    button: button\n    unlockCountText: text \"x3\"\n    button: button\n    button: button", screen);
+            Assert.Contains("nameText: text \"Style\"\n    button: button\n    unlockCountText: text \"x1\"\n    button: button\n    button: button", screen);
             Assert.Contains("selectedMedalTitleText: text \"Longshot\"", screen);
             Assert.Contains("selectedMedalCountText: text \"x1\"", screen);
             Assert.Contains("medalCompletionText: text \"2 / 33\"", screen);
