@@ -68,7 +68,7 @@ namespace Boot
             [Menus] = new[]
             {
                 "PlayView", "MenusNavButton:Home", "MenusNavButton:Armory", "MenusNavButton:Store", "MenusNavButton:Profile",
-                "MenusNavButton:Clan", "MenusNavButton:Settings", "MenusBackButton", "PlayPanelInjector"
+                "MenusNavButton:Clan", "MenusNavButton:Settings", "MenusBackButton"
             },
             [Gameplay] = new[] { "HUDView", "JoinButtonView", "RoundStateBarView", "KillLogView", "NeonGameplayInjector", "SpectatorListView", "GameModeTitle", "KillAnnouncer", "GameEnd", "HealthHudView", "CameraController" }
         };
