@@ -28,6 +28,8 @@ namespace NorviRio.Core
 		GameTeam GetWinningTeam();
 		BasePlayerController GetWinningPlayer(out bool isTie);
 		void BeginStarting();
+		void EndGame();
+		void AddGameTime(float seconds);
 		void Teardown();
 	}
 }

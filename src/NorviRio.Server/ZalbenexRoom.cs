@@ -19,10 +19,8 @@ namespace NorviRio.Server
 	public sealed class ZalbenexRoom : ServerRoom
 	{
 		private const string PlayerTemplate = "PlayerController";
-		private const string BotTemplate = "BotPlayerController";
 
 		private NorviRioCore _game;
-		private int _nextBotNumber = 1;
 		private readonly Dictionary<IServerClient, BasePlayerController> _players = new Dictionary<IServerClient, BasePlayerController>();
 
 		/// <summary>The server that created the room.</summary>
@@ -270,7 +268,7 @@ namespace NorviRio.Server
 				pair.Value.InitDirectives(user.Data);
 				pair.Value.Loadouts.Clear();
 				AddLoadouts(pair.Value, user.Data.Loadout);
-				SendLoadouts(pair.Value);
+				_game.SendLoadouts(pair.Value);
 			}
 		}
 
@@ -330,7 +328,7 @@ namespace NorviRio.Server
 			}
 			_game.Spawn(player);
 			_players[client] = player;
-			SendLoadouts(player);
+			_game.SendLoadouts(player);
 			return player;
 		}
 
@@ -348,58 +346,19 @@ namespace NorviRio.Server
 				Weapon secondary = data.GetWeapon(loadout.SecondaryID);
 				if (RandomizeLoadouts)
 				{
-					primary = RandomWeapon(data, true) ?? primary;
-					secondary = RandomWeapon(data, false) ?? secondary;
+					primary = _game.RandomWeapon(true) ?? primary;
+					secondary = _game.RandomWeapon(false) ?? secondary;
 				}
 				if (primary != null && secondary != null)
 					player.Loadouts.Add(new LoadoutInfo(primary, secondary));
 			}
 		}
 
-		private Weapon RandomWeapon(IDataService data, bool primary)
-		{
-			var candidates = new List<Weapon>();
-			foreach (Weapon weapon in data.Weapons)
-			{
-				if (weapon.WeaponType != null && weapon.WeaponType.IsPrimary == primary)
-					candidates.Add(weapon);
-			}
-			return candidates.Count == 0 ? null : candidates[_game.RNG.Next(candidates.Count)];
-		}
-
-		/// <summary>
-		/// Tells every client a player's loadouts (primary and secondary weapon of each).
-		/// </summary>
-		private void SendLoadouts(BasePlayerController player)
-		{
-			var writer = BeginMessage(MsgType.MsgPlayerLoadout);
-			writer.WriteUInt16(1);
-			writer.WriteUInt16(player.PlayerID);
-			writer.WriteVarInt16((short)player.Loadouts.Count);
-			foreach (LoadoutInfo loadout in player.Loadouts)
-			{
-				writer.WriteInt32(loadout.PrimaryWeapon.ID);
-				writer.WriteInt32(loadout.SecondaryWeapon.ID);
-			}
-			EndMessage(writer, QoSChannel.Reliable);
-		}
-
 		private void RemovePlayer(IServerClient client, BasePlayerController player)
 		{
 			_players.Remove(client);
-			RemoveFromGame(player);
+			_game.RemovePlayer(player);
 			BalanceBots();
-		}
-
-		private void RemoveFromGame(BasePlayerController player)
-		{
-			if (player.BountyTarget != null)
-				_game.RecordBountyLoss(player, BountyLostStatus.BountyLeft);
-			player.EndControl();
-			_game.RemoveAllOwnables(player);
-			_game.UnregisterPlayer(player);
-			_game.Despawn(player);
-			player.Destroy();
 		}
 
 		/// <summary>
@@ -421,38 +380,11 @@ namespace NorviRio.Server
 			}
 			for (int i = bots.Count; i < wanted; i++)
 			{
-				if (!AddBot())
+				if (_game.AddBot() == null)
 					break;
 			}
 			for (int i = bots.Count - 1; i >= wanted; i--)
-				RemoveFromGame(bots[i]);
-		}
-
-		/// <summary>
-		/// A bot player with a random loadout and perk, in the match at once when it is being played.
-		/// </summary>
-		private bool AddBot()
-		{
-			var template = _game.Engine.EntityTable.FindByName<BotPlayerController>(BotTemplate);
-			if (template == null)
-			{
-				Logger?.LogWarning("No {0} entity template: the room has no bots", BotTemplate);
-				return false;
-			}
-			IDataService data = _game.GameData;
-			int avatarID = data.Avatars.Count > 0 ? data.Avatars[_game.RNG.Next(data.Avatars.Count)].ID : 0;
-			BotPlayerController bot = _game.CreatePlayer(template, "Bot " + _nextBotNumber++, avatarID, -1, GameTeam.None);
-			if (data.Perks.Count > 0)
-				bot.EquippedPerk = data.Perks[_game.RNG.Next(data.Perks.Count)];
-			Weapon primary = RandomWeapon(data, true);
-			Weapon secondary = RandomWeapon(data, false);
-			if (primary != null && secondary != null)
-				bot.Loadouts.Add(new LoadoutInfo(primary, secondary));
-			_game.Spawn(bot);
-			SendLoadouts(bot);
-			if (_game.GameMode != null && _game.GameMode.State.IsGameplay())
-				_game.CreatePawn(bot);
-			return true;
+				_game.RemovePlayer(bots[i]);
 		}
 
 		private void OnSpectateRequest(IServerClient sender, DataReader reader)
@@ -502,6 +434,10 @@ namespace NorviRio.Server
 			BasePlayerController player = GetPlayer(sender);
 			ServerUser user = GameServer != null ? GameServer.GetUserData(sender) : null;
 			string userName = player != null ? player.Name : (user != null && user.Data != null ? user.Data.Alias : string.Empty);
+
+			// An administrator's command line runs on the room's game; it goes to the chat as any line
+			if (user != null && user.Data != null && user.Data.IsAdmin != 0 && _game.Engine.IsCommandString(text))
+				_game.Engine.ExecuteCommand(text);
 
 			var relay = BeginMessage(MsgType.MsgPlayerChat);
 			relay.WriteBool(registered);

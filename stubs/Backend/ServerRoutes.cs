@@ -134,7 +134,7 @@ namespace Backend
         }
 
         /// <summary>
-        /// A player's data as the game server reads it: the profile, the clan, the loadouts, a bounty box waiting, the
+        /// A player's data as the game server reads it: the profile (the admin flag too), the clan, the loadouts, a bounty box waiting, the
         /// active directives.
         /// </summary>
         private static ServerUserData ServerData(Call call, Account user)
@@ -143,7 +143,7 @@ namespace Backend
             BountySlot box = user.Data.BountySlots.FirstOrDefault(s => s.IsFull);
             return new ServerUserData
             {
-                UserID = user.UserID, Alias = profile.Alias, LevelID = profile.LevelID, XP = profile.XP, Valor = profile.Valor, BadgeID = profile.BadgeID,
+                IsAdmin = profile.IsAdmin ? 1 : 0, UserID = user.UserID, Alias = profile.Alias, LevelID = profile.LevelID, XP = profile.XP, Valor = profile.Valor, BadgeID = profile.BadgeID,
                 AvatarID = profile.AvatarID, PerkID = profile.PerkID,
                 Clan = call.State.Clans.TryGetValue(profile.ClanID, out ClanRecord clan) ? clan.Clan : null,
                 HasBounty = box != null,

@@ -114,6 +114,20 @@ namespace Game.Tests
                 room.DispatchMessage(player.OwnerClient, MsgType.MsgMapVote, reader);
         }
 
+        // A client's chat line for its player, as ZalbenexClientService.SendChatMessage writes it.
+        private static void Chat(ZalbenexRoom room, BasePlayerController player, string text)
+        {
+            ByteBuffer buffer = ByteBuffer.Get();
+            using (DataWriter writer = DataWriter.Get(buffer))
+            {
+                writer.WriteBool(true);
+                writer.WriteUInt16(player.PlayerID);
+                writer.WriteString(text);
+            }
+            using (DataReader reader = DataReader.Get(buffer))
+                room.DispatchMessage(player.OwnerClient, MsgType.MsgPlayerChat, reader);
+        }
+
         [Fact]
         public void AtGameOverTheMostVotedCandidateDecidesTheNextModeAndMap()
         {
@@ -461,6 +475,106 @@ namespace Game.Tests
             {
                 server.Stop();
             }
+        }
+
+        [Fact]
+        public void AnAdministratorsChatCommandRunsOnTheRoomsGameAndAnotherUsersDoesNot()
+        {
+            IDataService data = new DataService();
+            foreach (int mapID in new[] { 1, 2 })
+                SimulationTests.WriteArena(data.GetMap(mapID), SimulationTests.SmallScene());
+            var dispatcher = new CallbackDispatcher();
+            var api = new APIService(null, null, null, data, new APISettings { ServerURL = "https://backend" }, dispatcher);
+            // The backend's user check: user 7 is an administrator, user 8 is not.
+            api.RedirectPost((url, json, onAnswer, timeout) => onAnswer(json.Contains("\"tok-7\"")
+                ? "{\"success\":true,\"data\":[{\"user_id\":7,\"alias\":\"Alice\",\"is_admin\":1,\"directive_ids\":[]}]}"
+                : "{\"success\":true,\"data\":[{\"user_id\":8,\"alias\":\"Mallory\",\"is_admin\":0,\"directive_ids\":[]}]}", 200));
+            ulong protocolID = 0x4E52;
+            byte[] key = RandomNumberGenerator.GetBytes(32);
+            var server = new ZalbenexServer(4, 30, api, data, false, 1, Manifest, protocolID, key, "127.0.0.1", string.Empty, 0, 0, null,
+                null, 0, new StorageService(), dispatcher, new SBMLog("server"), null, null);
+            server.Start(false);
+            try
+            {
+                var gameServer = (GameServer)server.Server;
+                var players = new List<BasePlayerController>();
+                foreach (int userID in new[] { 7, 8 })
+                {
+                    ServerClientApproval approval = gameServer.RequestConnection(ConnectToken(protocolID, key, userID, "tok-" + userID));
+                    dispatcher.Update();
+                    gameServer.Update(0f);
+                    var room = (ZalbenexRoom)approval.Client.Room;
+                    ByteBuffer buffer = ByteBuffer.Get();
+                    using (DataWriter writer = DataWriter.Get(buffer))
+                        writer.WriteBits((byte)GameTeam.None, 4);
+                    using (DataReader reader = DataReader.Get(buffer))
+                        room.DispatchMessage(approval.Client, MsgType.MsgJoinRequest, reader);
+                    players.Add(room.GetPlayer(approval.Client));
+                }
+                BasePlayerController alice = players[0], mallory = players[1];
+
+                // The debug menu's god mode, sent as a chat line by each
+                Chat((ZalbenexRoom)mallory.OwnerClient.Room, mallory, $"/sv_god {mallory.PlayerID} true");
+                Chat((ZalbenexRoom)alice.OwnerClient.Room, alice, $"/sv_god {alice.PlayerID} true");
+
+                Assert.True(alice.GodMode);
+                Assert.False(mallory.GodMode);
+            }
+            finally
+            {
+                server.Stop();
+            }
+        }
+
+        [Fact]
+        public void TheDebugMenusBotCommandsAddBotsSetHowTheyPlayAndRemoveThemAll()
+        {
+            IDataService data = new DataService();
+            ZalbenexRoom room = CreateRoom(data, data.GetPlaylist(1), data.GetGameMode(1), Floor());
+            NorviRioCore game = room.GameInstance;
+            BasePlayerController alice = SimulationTests.Join(room, 1);
+
+            // One bot makes up quick play's numbers; two more come, and all stand still
+            Assert.True(game.Engine.ExecuteCommand("/sv_add_bot 2"));
+            Assert.True(game.Engine.ExecuteCommand("/sv_bot_difficulty still"));
+            List<BotPlayerController> bots = game.Players.OfType<BotPlayerController>().ToList();
+            Assert.Equal(3, bots.Count);
+            Assert.All(bots, bot => Assert.Equal(BotBehavior.Still, bot.Behavior));
+
+            // The menu's "remove all": the human stays
+            Assert.True(game.Engine.ExecuteCommand("/sv_remove_bot 100"));
+            Assert.Equal(new[] { alice }, game.Players);
+        }
+
+        [Fact]
+        public void TheDebugMenusRoundCommandsStartTheRoundMoveItsClockEndItAndChangeTheMap()
+        {
+            IDataService data = new DataService();
+            ZalbenexRoom room = CreateRoom(data, data.GetPlaylist(1), data.GetGameMode(1), Floor());
+            NorviRioCore game = room.GameInstance;
+            BasePlayerController alice = SimulationTests.Join(room, 1);
+            game.Engine.ExecuteCommand("/sv_remove_bot 1");
+            SimulationTests.RunUntil(room, () => game.GameMode.State == GameState.Skirmish, 30);
+            Step(room);
+            Assert.Equal(GameState.Skirmish, game.GameMode.State); // one player: the round waits for more
+
+            game.Engine.ExecuteCommand("/sv_start_game");
+            Assert.Equal(GameState.Starting, game.GameMode.State);
+            SimulationTests.RunUntil(room, () => game.GameMode.State == GameState.Progress, 30 * 15);
+            double left = game.GameMode.GameTimer;
+            game.Engine.ExecuteCommand("/sv_add_time 60");
+            Assert.Equal(left + 60, game.GameMode.GameTimer, 3);
+
+            // A map the catalog doesn't have changes nothing
+            game.Engine.ExecuteCommand("/sv_change_map 4");
+            Assert.Equal((1, GameState.Progress), (game.Map.ID, game.GameMode.State));
+
+            game.Engine.ExecuteCommand("/sv_end_game");
+            Assert.Equal(GameState.GameOver, game.GameMode.State);
+            game.Engine.ExecuteCommand("/sv_change_map 2");
+            SimulationTests.RunUntil(room, () => game.GameMode.State == GameState.Skirmish, 30);
+            Assert.Equal((2, 2, GameState.Skirmish), (game.Map.ID, game.GameMode.MapID, game.GameMode.State));
+            Assert.Same(alice, Assert.Single(game.Players));
         }
     }
 }

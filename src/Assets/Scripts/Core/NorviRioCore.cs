@@ -23,6 +23,7 @@ namespace NorviRio.Core
         public const int AnyRoomID = -1;
         public const int CreateCustomGameRoomID = -2;
         public const float AssistTimeThreshold = 2f;
+        public const string BotTemplate = "BotPlayerController";
 
         public event AwardScoreHandler OnScoreAwarded;
         public event GameStateHandler OnGameStateChanged;
@@ -694,6 +695,76 @@ namespace NorviRio.Core
             }
         }
 
+        /// <summary>
+        /// A bot player with a random avatar, perk and loadout, in the match at once when it is being played;
+        /// null when the entity manifest has no bot.
+        /// </summary>
+        public BotPlayerController AddBot()
+        {
+            var template = Engine.EntityTable.FindByName<BotPlayerController>(BotTemplate);
+            if (template == null)
+            {
+                Engine.Logger?.LogWarning("No {0} entity template: the room has no bots", BotTemplate);
+                return null;
+            }
+            int avatarID = _data.Avatars.Count > 0 ? _data.Avatars[_rand.Next(_data.Avatars.Count)].ID : 0;
+            BotPlayerController bot = CreatePlayer(template, "Bot " + _nextBotNumber++, avatarID, -1, GameTeam.None);
+            if (_data.Perks.Count > 0)
+                bot.EquippedPerk = _data.Perks[_rand.Next(_data.Perks.Count)];
+            Weapon primary = RandomWeapon(true);
+            Weapon secondary = RandomWeapon(false);
+            if (primary != null && secondary != null)
+                bot.Loadouts.Add(new LoadoutInfo(primary, secondary));
+            Spawn(bot);
+            SendLoadouts(bot);
+            if (_mode != null && _mode.State.IsGameplay())
+                CreatePawn(bot);
+            return bot;
+        }
+
+        /// <summary>A random primary or secondary weapon of the catalog, or null when it has none.</summary>
+        public Weapon RandomWeapon(bool primary)
+        {
+            var candidates = new List<Weapon>();
+            foreach (Weapon weapon in _data.Weapons)
+            {
+                if (weapon.WeaponType != null && weapon.WeaponType.IsPrimary == primary)
+                    candidates.Add(weapon);
+            }
+            return candidates.Count == 0 ? null : candidates[_rand.Next(candidates.Count)];
+        }
+
+        /// <summary>
+        /// Tells every client a player's loadouts (primary and secondary weapon of each).
+        /// </summary>
+        public void SendLoadouts(BasePlayerController player)
+        {
+            var writer = Engine.ServerContext.BeginMessage(MsgType.MsgPlayerLoadout);
+            writer.WriteUInt16(1);
+            writer.WriteUInt16(player.PlayerID);
+            writer.WriteVarInt16((short)player.Loadouts.Count);
+            foreach (LoadoutInfo loadout in player.Loadouts)
+            {
+                writer.WriteInt32(loadout.PrimaryWeapon.ID);
+                writer.WriteInt32(loadout.SecondaryWeapon.ID);
+            }
+            Engine.ServerContext.EndMessage(writer, QoSChannel.Reliable);
+        }
+
+        /// <summary>
+        /// Takes a player out of the match: a bounty on it is lost, and its pawn, what it owns and the player go.
+        /// </summary>
+        public void RemovePlayer(BasePlayerController player)
+        {
+            if (player.BountyTarget != null)
+                RecordBountyLoss(player, BountyLostStatus.BountyLeft);
+            player.EndControl();
+            RemoveAllOwnables(player);
+            UnregisterPlayer(player);
+            Despawn(player);
+            player.Destroy();
+        }
+
         public void ClearAllPawns()
         {
             for(int i = 0; i < Players.Count; ++i)
@@ -1245,6 +1316,76 @@ namespace NorviRio.Core
             }
         }
 
+        [Command("sv_start_game", CommandContext.Server)]
+        public void CmdStartGame()
+        {
+            _mode.BeginStarting();
+        }
+
+        [Command("sv_end_game", CommandContext.Server)]
+        public void CmdEndGame()
+        {
+            _mode.EndGame();
+        }
+
+        [Command("sv_change_map", CommandContext.Server)]
+        public void CmdChangeMap(int mapID)
+        {
+            if (_data.GetMap(mapID) == null)
+            {
+                Engine.Logger?.LogWarning("Could not find map ID: {0}", mapID);
+                return;
+            }
+
+            // As after a map vote: the mode starts over on the new map
+            _mode.Teardown();
+            LoadMap(mapID);
+            InitGameMode(_mode.ModeInfo);
+        }
+
+        [Command("sv_add_time", CommandContext.Server)]
+        public void CmdAddTime(float seconds)
+        {
+            _mode.AddGameTime(seconds);
+        }
+
+        [Command("sv_add_bot", CommandContext.Server)]
+        public void CmdAddBot(int count)
+        {
+            for (int i = 0; i < count; ++i)
+            {
+                if (AddBot() == null)
+                    break;
+            }
+        }
+
+        [Command("sv_remove_bot", CommandContext.Server)]
+        public void CmdRemoveBot(int count)
+        {
+            for (int i = _playerList.Count - 1; i >= 0 && count > 0; --i)
+            {
+                var bot = _playerList[i] as BotPlayerController;
+                if (bot == null)
+                    continue;
+                RemovePlayer(bot);
+                count--;
+            }
+        }
+
+        [Command("sv_bot_difficulty", CommandContext.Server)]
+        public void CmdBotDifficulty(string difficulty)
+        {
+            BotBehavior behavior;
+            if (!Enum.TryParse(difficulty, true, out behavior))
+                return;
+            foreach (var player in _playerList)
+            {
+                var bot = player as BotPlayerController;
+                if (bot != null)
+                    bot.Behavior = behavior;
+            }
+        }
+
         private void BroadcastUpdatedVotes()
         {
             var response = Engine.ServerContext.BeginMessage((ushort)ServerMessageType.VoteCountUpdate);
@@ -1259,6 +1400,7 @@ namespace NorviRio.Core
         }
 
         private ushort _nextPlayerID = 0;
+        private int _nextBotNumber = 1;
         private MapVotingController _votingController;
         private Dictionary<ushort, BasePlayerController> _playerMap = new Dictionary<ushort, BasePlayerController>();
         private Dictionary<byte, ProjectileEntity> _localProjectiles = new Dictionary<byte, ProjectileEntity>();
