@@ -22,7 +22,7 @@ namespace Boot
     /// Fills the serialized fields that a scene would fill, with blank objects named after their fields:
     /// - a component field: a child GameObject (with a RectTransform) holding a component of the field's type
     ///   (a UI element, a view), under the object the code shows or hides for it (Parents), some starting hidden
-    ///   (Hidden); a view's Canvas and CanvasGroup, and a selection button's Button, are on its own object; an
+    ///   (Hidden) or disabled (Disabled); a view's Canvas and CanvasGroup, and a selection button's Button, are on its own object; an
     ///   Animator gets a blank controller with one clip; a slider gets its handle, in its range (SliderRanges);
     /// - a prefab field (named so, an entry that an installer's factory copies, or one an installer binds as a
     ///   prefab), a GameObject field with no owner, a list of one of the game's abstract behaviours (the menu
@@ -97,6 +97,11 @@ namespace Boot
                         if (Hidden.Contains(kind + "." + name))
                         {
                             (value as GameObject ?? ((Component)value).gameObject).SetActive(false);
+                        }
+
+                        if (Disabled.Contains(kind + "." + name))
+                        {
+                            ((Behaviour)value).enabled = false;
                         }
 
                         field.SetValue(target, value);
@@ -572,6 +577,11 @@ namespace Boot
         /// "Type.field": the objects that start hidden in the scene (a message until it shows, the omni menu's closed tray).
         /// </summary>
         private static readonly HashSet<string> Hidden = new HashSet<string> { "BlockingMessage.root", "OmniTray.tray" };
+
+        /// <summary>
+        /// "Type.field": the behaviours that start disabled in the scene (the network graph, until the debug menu shows it).
+        /// </summary>
+        private static readonly HashSet<string> Disabled = new HashSet<string> { "NetworkMonitorGraphInstaller.graphComponent" };
 
         /// <summary>
         /// A scene's GameObject field that names one of the scene's views, by field name.

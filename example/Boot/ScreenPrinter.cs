@@ -16,7 +16,7 @@ namespace Boot
     /// <summary>
     /// Prints what the loaded scenes show: the active objects that display something (texts, buttons, toggles,
     /// sliders, input fields, filled images (a weapon's ammo), the camera's targets, the game's views, menu screens, dialogs and entity facades), indented by their place in the
-    /// hierarchy; the objects under a disabled canvas or a transparent canvas group are hidden.
+    /// hierarchy; the objects under a disabled canvas or a transparent canvas group are hidden; then the labels the GUI drew.
     /// </summary>
     internal static class ScreenPrinter
     {
@@ -29,6 +29,12 @@ namespace Boot
             foreach (Transform root in roots)
             {
                 Print(root, 0, output);
+            }
+
+            // What the last frame's OnGUI calls drew (the network monitor's figures)
+            foreach (string label in Host.GuiLabels)
+            {
+                output.WriteLine($"GUI label: \"{label.Replace('\n', ' ').Replace('\t', ' ')}\"");
             }
 
             output.WriteLine("---");

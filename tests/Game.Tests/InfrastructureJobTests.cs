@@ -4,8 +4,10 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Text.RegularExpressions;
+using Neon.Core.Client;
 using Newtonsoft.Json;
 using NorviRio.Core;
+using NorviRio.Unity.Debugging;
 using SBM.DependencyInjection;
 using SBM.DependencyInjection.Context;
 using SBM.DependencyInjection.Installers;
@@ -139,6 +141,34 @@ namespace Game.Tests
             restart.GetComponentInChildren<PressedButton>().OnPointerDown(new PointerEventData(null) { button = PointerEventData.InputButton.Left });
 
             Assert.Equal(SceneLocation.Boot, reloaded);
+        }
+
+        [Fact]
+        public void WhileTheNetworkGraphIsShownTheClientCountsItsTrafficAndTheGraphDrawsItsRateAndPing()
+        {
+            var client = new GameClient(false);
+            var graph = new GameObject("NetworkMonitorGraph").AddComponent<NetworkMonitorGraph>();
+            graph.GameClient = client;
+            // As the debug menu's ShowNetworkGraph has NeonService turn the client's monitoring on
+            client.MonitorTraffic = true;
+            try
+            {
+                // A kilobyte's message from the server, handled as NeonService's tick does
+                client.QueueIncoming(MsgType.MsgPlayerChat, new byte[1000]);
+                client.PumpMessageQueue();
+                Host.RunFrame(0.02f);
+                Assert.Contains("Game server\n1.0 KB/s", Host.GuiLabels);
+                Assert.Contains("Ping:\t0ms", Host.GuiLabels);
+
+                client.MonitorTraffic = false;
+                Host.RunFrame(0.02f);
+                Assert.DoesNotContain(Host.GuiLabels, label => label.StartsWith("Game server"));
+            }
+            finally
+            {
+                client.MonitorTraffic = false;
+                UnityEngine.Object.Destroy(graph.gameObject);
+            }
         }
 
         [Fact]

@@ -4,13 +4,16 @@
 // of its connect token that listens; when the server goes silent it reconnects (OnReconnecting) until the
 // token's timeout, then reports the disconnect. What the server sends waits in a queue until PumpMessageQueue, on the caller's thread: the
 // connection events, the room's join payload, messages to their listeners, and entities created from
-// their spawn id's template (EntityTable) and updated from snapshots.
+// their spawn id's template (EntityTable) and updated from snapshots. While MonitorTraffic is on, a NetworkMonitor
+// in NetworkMonitor.ActiveMonitors counts the bytes of the packets it sends and handles: each PumpMessageQueue's,
+// and those of the last second of NetworkTime.
 using System;
 using System.Collections.Generic;
 using Neon.Core.Entities;
 using Neon.Core.GameEngine;
 using Neon.Core.IO;
 using Neon.Core.Utils;
+using Neon.Debug;
 using Neon.Logging;
 using NetcodeIO.NET;
 
@@ -60,6 +63,9 @@ namespace Neon.Core.Client
         private bool _reconnecting;
         private bool _inRoom;
         private double _serverTime;
+        private NetworkMonitor _monitor;
+        private int _monitorBytes;
+        private readonly Queue<(double Time, int Bytes)> _monitorWindow = new Queue<(double, int)>();
 
         public GameClient(bool isMatchmakingClient) : this(isMatchmakingClient, null) { }
 
@@ -78,7 +84,28 @@ namespace Neon.Core.Client
         public double NetworkTime { get; set; }
         public bool ProcessSnapshots { get; set; } = true;
         public bool LogSnapshots { get; set; }
-        public bool MonitorTraffic { get; set; }
+        /// <summary>While on, the client's traffic is counted in a monitor of NetworkMonitor.ActiveMonitors.</summary>
+        public bool MonitorTraffic
+        {
+            get => _monitor != null;
+            set
+            {
+                if (value == (_monitor != null))
+                    return;
+                if (value)
+                {
+                    _monitor = new NetworkMonitor(IsMatchmakingClient ? "Matchmaker" : "Game server");
+                    NetworkMonitor.ActiveMonitors.Add(_monitor);
+                }
+                else
+                {
+                    NetworkMonitor.ActiveMonitors.Remove(_monitor);
+                    _monitor = null;
+                    _monitorBytes = 0;
+                    _monitorWindow.Clear();
+                }
+            }
+        }
         public bool Suspend { get; set; }
         public NetworkSimulator Simulator { get; } = new NetworkSimulator();
         public EntityTable EntityTable { get; } = new EntityTable();
@@ -197,7 +224,10 @@ namespace Neon.Core.Client
             byte[] data = new byte[open.Item2.Length];
             Buffer.BlockCopy(open.Item2.InternalBuffer, 0, data, 0, data.Length);
             open.Item2.Dispose();
-            _connection?.SendToServer(new Packet { Kind = PacketKind.Message, MessageType = open.Item1, Channel = channel, Data = data });
+            var packet = new Packet { Kind = PacketKind.Message, MessageType = open.Item1, Channel = channel, Data = data };
+            if (_monitor != null && _connection != null)
+                _monitorBytes += packet.Size;
+            _connection?.SendToServer(packet);
         }
 
         /// <summary>Queues a message as if the server had sent it; PumpMessageQueue hands it out.</summary>
@@ -227,7 +257,31 @@ namespace Neon.Core.Client
         public virtual void PumpMessageQueue()
         {
             while (Next(out Packet p))
+            {
+                if (_monitor != null)
+                    _monitorBytes += p.Size;
                 Handle(p);
+            }
+            if (_monitor != null)
+                CountTraffic();
+        }
+
+        /// <summary>The monitor takes this pump's bytes, and the bytes of the last second of NetworkTime.</summary>
+        private void CountTraffic()
+        {
+            lock (_monitor.QueuedBytesPerFrame)
+                _monitor.QueuedBytesPerFrame.Enqueue(_monitorBytes);
+            // A clock set back starts the count again
+            if (_monitorWindow.Count > 0 && _monitorWindow.Peek().Time > NetworkTime)
+                _monitorWindow.Clear();
+            _monitorWindow.Enqueue((NetworkTime, _monitorBytes));
+            while (_monitorWindow.Peek().Time <= NetworkTime - 1.0)
+                _monitorWindow.Dequeue();
+            int total = 0;
+            foreach ((double Time, int Bytes) frame in _monitorWindow)
+                total += frame.Bytes;
+            _monitor.TotalBytesPerSecond = total;
+            _monitorBytes = 0;
         }
 
         private void Handle(Packet p)

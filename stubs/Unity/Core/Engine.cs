@@ -1,5 +1,5 @@
 // Stand-in for Unity's player loop (internal to the stand-in): the registry of live GameObjects and
-// MonoBehaviours, the messages (Awake, OnEnable, Start, FixedUpdate, Update, LateUpdate, OnDisable, OnDestroy,
+// MonoBehaviours, the messages (Awake, OnEnable, Start, FixedUpdate, Update, LateUpdate, OnGUI, OnDisable, OnDestroy,
 // found by reflection on any visibility, base classes too), coroutines, Invoke, and Destroy at the
 // end of the frame. Host.RunFrame drives one frame.
 using System;
@@ -356,6 +356,10 @@ namespace UnityStandIn
             RunCoroutines(false);
             foreach (var mb in s_Behaviours.ToArray())
                 if (Eligible(mb) && mb.m_Started) SendMessage(mb, "LateUpdate");
+            // The immediate-mode GUI: the frame's labels are those its OnGUI calls draw
+            GUI.s_Labels.Clear();
+            foreach (var mb in s_Behaviours.ToArray())
+                if (Eligible(mb) && mb.m_Started) SendMessage(mb, "OnGUI");
             RunCoroutines(true);
             DestroyDue();
         }

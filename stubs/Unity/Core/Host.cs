@@ -1,7 +1,7 @@
 // THE HOST'S PART of the Unity stand-in (no Unity API names it): what the program that plays Unity's
 // role (example/Boot) calls to run frames and to feed input. Scenes: SceneManager.RegisterSceneBuilder.
 //   Host.RunFrame(deltaTime)        one frame: scene loads, web responses, Start, FixedUpdate steps, Update,
-//                                   Invoke, coroutines, LateUpdate, end-of-frame coroutines, then the objects
+//                                   Invoke, coroutines, LateUpdate, OnGUI, end-of-frame coroutines, then the objects
 //                                   destroyed during the frame go. Before it, what runs beside Unity in the
 //                                   process for the same time: the Neon stand-in's in-process network, whose
 //                                   servers (the loopback match) tick their rooms.
@@ -14,6 +14,7 @@
 //   Host.Shutdown()                 the player's end, as Unity's: OnApplicationQuit, then every object goes.
 //   Host.Pause(bool), Host.Focus(bool)  the OS pausing or resuming the player: OnApplicationPause/OnApplicationFocus.
 //   Host.PackSprites(atlas, names)  packs blank sprites of those names into a sprite atlas, as a build packs its art.
+//   Host.GuiLabels                  the texts that the last frame's OnGUI calls drew with GUI.Label.
 //   Screen size: Screen.SetResolution, as in Unity.
 using System;
 using System.Collections.Generic;
@@ -55,6 +56,9 @@ namespace UnityEngine
         }
 
         public static bool QuitRequested { get; internal set; }
+
+        /// <summary>The texts that the last frame's OnGUI calls drew with GUI.Label, in order.</summary>
+        public static IReadOnlyList<string> GuiLabels => GUI.s_Labels;
 
         /// <summary>
         /// As Unity when the player ends: OnApplicationQuit to the behaviours (unless Application.Quit sent it), then

@@ -1,5 +1,5 @@
 // Stand-in for smaller parts of Unity's UnityEngine: AnimationCurve (evaluates for real), Gizmos (keeps
-// its colour, draws nothing), GUI.Label/GUIStyle (nothing on screen), Event (the key presses the host
+// its colour, draws nothing), GUI.Label/GUIStyle (keeps the frame's label texts, for the host), Event (the key presses the host
 // sends), TouchScreenKeyboard (not supported on this platform), AssetBundle, AssetBundleManifest and
 // Caching (Unity's bundle format can't be read here: a loaded bundle holds no assets).
 using System;
@@ -72,8 +72,10 @@ namespace UnityEngine
     // Partial: the UI part of the stand-in adds GUI.DrawTexture (it owns Texture).
     public partial class GUI
     {
-        public static void Label(Rect position, string text) { }
-        public static void Label(Rect position, string text, GUIStyle style) { }
+        // The labels of this frame's OnGUI calls (Host.GuiLabels)
+        internal static readonly List<string> s_Labels = new List<string>();
+        public static void Label(Rect position, string text) => s_Labels.Add(text);
+        public static void Label(Rect position, string text, GUIStyle style) => s_Labels.Add(text);
     }
 
     public enum EventType { MouseDown = 0, MouseUp = 1, MouseMove = 2, MouseDrag = 3, KeyDown = 4, KeyUp = 5, ScrollWheel = 6, Repaint = 7, Layout = 8 }
