@@ -25,11 +25,11 @@ namespace Boot
     /// Fills the serialized fields that a scene would fill, with blank objects named after their fields:
     /// - a component field: a child GameObject (with a RectTransform) holding a component of the field's type
     ///   (a UI element, a view), under the object the code shows or hides for it (Parents), some starting hidden
-    ///   (Hidden), or on that object itself (OnParentObject), some in a section that only a phone shows (PhoneOnly); an
-    ///   event system has its input module beside it; a label's GameObject holds a blank text (Labelled); a view's Canvas
-    ///   and CanvasGroup, and a selection button's Button, are on its own object; an Animator gets a controller with the
-    ///   clips its code plays (Clips), else a blank one with one clip; a slider gets its handle, in its range
-    ///   (SliderRanges); a scroll carousel's scroll rect is on its object and moves its content, a row;
+    ///   (Hidden) or disabled (Disabled), or on that object itself (OnParentObject), some in a section that only a phone
+    ///   shows (PhoneOnly); an event system has its input module beside it; a label's GameObject holds a blank text
+    ///   (Labelled); a view's Canvas and CanvasGroup, and a selection button's Button, are on its own object; an Animator
+    ///   gets a controller with the clips its code plays (Clips), else a blank one with one clip; a slider gets its handle,
+    ///   in its range (SliderRanges); a scroll carousel's scroll rect is on its object and moves its content, a row;
     /// - a prefab field (named so, an entry that an installer's factory copies, or one an installer binds as a
     ///   prefab), a GameObject field with no owner, a list of one of the game's abstract behaviours (the menu
     ///   screens: one of each kind, no test views): a prefab, i.e. a GameObject in no scene; a prefab of a
@@ -112,6 +112,11 @@ namespace Boot
                         if (Hidden.Contains(kind + "." + name))
                         {
                             (value as GameObject ?? ((Component)value).gameObject).SetActive(false);
+                        }
+
+                        if (Disabled.Contains(kind + "." + name))
+                        {
+                            ((Behaviour)value).enabled = false;
                         }
 
                         field.SetValue(target, value);
@@ -680,6 +685,11 @@ namespace Boot
         {
             "SettingsControlsView.controllerDisplayHeader", "SettingsControlsView.controllerLayout"
         };
+
+        /// <summary>
+        /// "Type.field": the behaviours that start disabled in the scene (the network graph, until the debug menu shows it).
+        /// </summary>
+        private static readonly HashSet<string> Disabled = new HashSet<string> { "NetworkMonitorGraphInstaller.graphComponent" };
 
         /// <summary>
         /// A scene's GameObject field that names one of the scene's views, by field name.
