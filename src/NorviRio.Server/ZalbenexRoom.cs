@@ -435,8 +435,10 @@ namespace NorviRio.Server
 			ServerUser user = GameServer != null ? GameServer.GetUserData(sender) : null;
 			string userName = player != null ? player.Name : (user != null && user.Data != null ? user.Data.Alias : string.Empty);
 
-			// An administrator's command line runs on the room's game; it goes to the chat as any line
-			if (user != null && user.Data != null && user.Data.IsAdmin != 0 && _game.Engine.IsCommandString(text))
+			// An administrator's command line (anyone's, where the server allows cheats to all) runs on the room's game; it
+			// goes to the chat as any line
+			bool mayCheat = GameServer != null && GameServer.GlobalCheatsEnable || user != null && user.Data != null && user.Data.IsAdmin != 0;
+			if (mayCheat && _game.Engine.IsCommandString(text))
 				_game.Engine.ExecuteCommand(text);
 
 			var relay = BeginMessage(MsgType.MsgPlayerChat);

@@ -73,10 +73,10 @@ namespace Game.Tests
                 container.Resolve<UserSettingsData>().OfflineMode = true;
                 container.Resolve<IUserController>();
                 container.Resolve<IClientAPIService>().AuthenticateOffline(UserID, null);
-                // With no backend the player plays as a new player (BootController's offline path)
+                // With no backend the player plays as the settings' last player (BootController's offline path), an administrator
                 container.Resolve<IPlayerCache>().UserData = new UserData
                 {
-                    Profile = new ProfileData { UserID = UserID, Alias = "Player" + UserID, LevelID = 1, AvatarID = 1, PerkID = 1 },
+                    Profile = new ProfileData { UserID = UserID, Alias = "Player" + UserID, LevelID = 1, AvatarID = 1, PerkID = 1, IsAdmin = true },
                     Loadouts = new[] { new LoadoutData { ID = 0, PrimaryID = 1, SecondaryID = 21 } },
                     Weapons = new[] { new PlayerWeaponData { ID = 1, Amount = 1 }, new PlayerWeaponData { ID = 21, Amount = 1 } },
                     WeaponTypes = new PlayerWeaponType[0],
@@ -162,6 +162,11 @@ namespace Game.Tests
                 float stopped = serverPawn.Position.X;
                 RunFrames(() => false, 60);
                 Assert.Equal(stopped, serverPawn.Position.X, 2);
+
+                // The debug menu's line, sent as chat, runs on the administrator's own server: a second bot comes
+                container.Resolve<SendChatMessageSignal>().Fire("/sv_add_bot 1");
+                RunFrames(() => spawned.OfType<BotPlayerController>().Count() > 1, 30);
+                Assert.Equal(2, spawned.OfType<BotPlayerController>().Count());
 
                 container.Resolve<INeonService>().Disconnect();
                 RunFrames(() => room.Clients.Count == 0, 10);

@@ -170,7 +170,8 @@ namespace Source.Core.ZalbenexClientService
                 _logger, new UnityDebugDrawer(), 
                 null);
 
-            _server.Start(false);
+            // The player's own server: an administrator's cheats run on it
+            _server.Start(1, false, _playerCache.UserData.Profile.IsAdmin, false);
 
             _listenAddressv4 = "127.0.0.1";
             _listenAddressv6 = "::1";
