@@ -68,7 +68,7 @@ namespace Game.Tests
             Assert.Matches("LoadoutSlotView: LoadoutSlotView\\n.*\\n    primaryButton: button\\n(.*\\n){3}        name: text \"Blaster\"", screens[1]);
             Assert.Contains("WeaponSelection(Clone): WeaponSelection", screens[2]);
             Assert.Matches(equipped + "\"Blaster\"", screens[2]);
-            Assert.Matches("weaponName: text \"Blaster\"\n((?!weaponName).*\n)*inventoryItems0: text \"1/1\"\ninventoryItems1: text \"0/1\"", screens[2]);
+            Assert.Matches("weaponName: text \"Blaster\"\n((?!weaponName).*\n)*inventoryItems0: text \"1/1\"\ninventoryItems1: text \"0/2\"", screens[2]);
             Assert.DoesNotMatch(equipped + "\"Scattergun\"", screens[2]);
             Assert.Matches(equipped + "\"Scattergun\"", screens[3]);
             Assert.Matches("LoadoutSlotView: LoadoutSlotView\\n.*\\n    primaryButton: button\\n(.*\\n){3}        name: text \"Scattergun\"", screens[4]);

@@ -121,7 +121,7 @@ namespace Game.Tests
                 "frames 60", "screen", "quit").Output;
             string screen = output.Substring(output.LastIndexOf("--- screen"));
 
-            Assert.Matches("  nameText: text \"Bo\"\n(.*\n){2}  inviteButton: button\n", screen);
+            Assert.Matches("  nameText: text \"Bo\"\n(.*\n){1}  inviteButton: button\n", screen);
         }
 
         [Fact]

@@ -372,6 +372,9 @@ namespace Game.Tests
             // Quick play needs two players: a bot takes the empty place, and the round starts.
             BotPlayerController bot = game.Players.OfType<BotPlayerController>().Single();
             alice.Loadouts.Add(new LoadoutInfo(data.GetWeapon(1), data.GetWeapon(21)));
+            // Straight shots only (a lobbed grenade would reach her over the wall from the bot's spawn)
+            bot.Loadouts.Clear();
+            bot.Loadouts.Add(new LoadoutInfo(data.GetWeapon(1), data.GetWeapon(1)));
             SimulationTests.RunUntil(room, () => game.GameMode.State == GameState.Starting, 30);
             SimulationTests.SelectLoadout(room, alice);
             SimulationTests.RunUntil(room, () => alice.ControlledEntity != null && bot.ControlledEntity != null, 30 * 15);
