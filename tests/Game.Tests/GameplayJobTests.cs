@@ -53,12 +53,19 @@ namespace Game.Tests
             Assert.Contains($"timer: text \"{clock}\"", screens[3]);
         }
 
-        // Free for all: the round state bar shows the player's kill score against the best other player's (the bot's
-        // kills of the idle player), and the standing (its turn comes every 12 seconds) while the bot leads
+        // Free for all: the round state bar shows the player's kill score against the best other player's (the bots'
+        // kills), and the standing (its turn comes every 12 seconds) while a bot leads. Four more bots (an administrator's
+        // cheat line, offline) fight each other too, so that kills come soon
         [Fact]
         public void RoundStateBarShowsTheBotsKillsAgainstThePlayersInFreeForAll()
         {
-            string[] screens = Joined("click LoadoutSlotView/slotButton", "frames 13000", "screen", "frames 800", "screen");
+            string admin = "{\"OfflineMode\":true,\"LastLoggedUserData\":{\"profile\":{\"user_id\":7,\"alias\":\"Ace\",\"avatar_id\":1,\"perk_id\":1," +
+                "\"badge_id\":1,\"is_admin\":true},\"loadouts\":[{\"id\":0,\"primary_id\":1,\"secondary_id\":21}],\"weapons\":[{\"id\":1,\"amount\":1}," +
+                "{\"id\":21,\"amount\":1}],\"weapon_types\":[{\"id\":1,\"is_owned\":true,\"weapon_selected\":1},{\"id\":3,\"is_owned\":true," +
+                "\"weapon_selected\":21}],\"friends\":[],\"inbox\":[]}}";
+            string[] screens = BootProgram.Run(admin, null, false, ToTheMatch.Concat(new[] { "click JoinButtonView/pressedButton", "frames 60",
+                "click LoadoutSlotView/slotButton", "frames 300", "click chatButton", "frames 10", "type inputField /sv_add_bot 4", "frames 30",
+                "click chatButton", "frames 5000", "screen", "frames 800", "screen" }).ToArray()).Output.Split("--- screen");
             Assert.Matches("friendlyScore: text \"0\"\n  enemyScore: text \"[1-9][0-9]*\"", screens[1]);
             Assert.Matches("friendlyScore: text \"0\"\n  enemyScore: text \"[1-9][0-9]*\"\n  statusText: text \"YOU'RE LOSING\"", screens[2]);
         }
