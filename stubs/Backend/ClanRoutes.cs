@@ -281,6 +281,7 @@ namespace Backend
             member.Data.Profile.ClanID = 0;
             ProfileData[] left = call.Backend.Members(clan);
             Tell(call, clan, InviteType.MemberLeft, member);
+            call.Backend.Push.Send(member.UserID, InviteType.MemberLeft, new FriendRemovedData { UserID = member.UserID });
             if (left.Length == 0)
             {
                 call.State.Clans.Remove(clan.Clan.ClanID);
