@@ -623,22 +623,24 @@ namespace Boot
 
         /// <summary>
         /// "Type.field": the components that sit on the object of their Parents entry itself, not under it (what an
-        /// animator's clips call is on the animator's object; a scroll carousel's scroll rect is on its object).
+        /// animator's clips call is on the animator's object; a scroll carousel's scroll rect is on its object; the mod
+        /// screen's craft animation and its animator on the screen's object, whose weapon slam its clip calls).
         /// </summary>
         private static readonly HashSet<string> OnParentObject = new HashSet<string>
         {
-            "EndRoundRewardsView.sequenceDone", "WeaponCraftingAnimation.sequenceDone", "ScrollCarousel.scrollRect"
+            "EndRoundRewardsView.sequenceDone", "WeaponCraftingAnimation.sequenceDone", "ScrollCarousel.scrollRect",
+            "ModSelection.craftingAnimation", "WeaponCraftingAnimation.animator"
         };
 
         /// <summary>
         /// "Type.field": the clips of an animator that the code waits for, each started by the state or trigger of its
-        /// name: its length, and the method its event calls at its end (the end-of-round rewards' skip and a craft end
-        /// their sequence).
+        /// name: its length, and the methods its events call at its end (the end-of-round rewards' skip and a craft end
+        /// their sequence; a craft's weapon slam shows the crafted weapon's count).
         /// </summary>
         private static readonly Dictionary<string, (string, float, string)[]> Clips = new Dictionary<string, (string, float, string)[]>
         {
             ["EndRoundRewardsView.animator"] = new[] { ("Skip", 0f, "SequenceOver") },
-            ["WeaponCraftingAnimation.animator"] = new[] { ("Craft", 1f, "SequenceOver") }
+            ["WeaponCraftingAnimation.animator"] = new[] { ("Craft", 1f, "OnWeaponSlam,SequenceOver") }
         };
 
         /// <summary>
@@ -893,12 +895,16 @@ namespace Boot
         }
 
         /// <summary>
-        /// A clip that the state or trigger of its name starts, with its event at its end.
+        /// A clip that the state or trigger of its name starts, with its events at its end.
         /// </summary>
         private static AnimationClip Clip((string Name, float Length, string Event) clip)
         {
             var made = new AnimationClip { name = clip.Name, length = clip.Length };
-            made.AddEvent(new AnimationEvent { functionName = clip.Event, time = clip.Length });
+            foreach (string function in clip.Event.Split(','))
+            {
+                made.AddEvent(new AnimationEvent { functionName = function, time = clip.Length });
+            }
+
             return made;
         }
 
