@@ -105,8 +105,8 @@ namespace Boot
                 }
                 else if (IsBlank(current))
                 {
-                    object value = Make(field.FieldType, name, Parent(target, kind, name, owner), OwnObjects.Contains(kind + "." + name) ? null : scope,
-                        depth, IsPrefabField(field), kind + "." + name);
+                    object value = Make(ComponentTypes.TryGetValue(kind + "." + name, out Type held) ? held : field.FieldType, name, Parent(target, kind, name, owner),
+                        OwnObjects.Contains(kind + "." + name) ? null : scope, depth, IsPrefabField(field), kind + "." + name);
                     if (value != null)
                     {
                         if (Hidden.Contains(kind + "." + name))
@@ -269,10 +269,16 @@ namespace Boot
                 };
             }
 
-            // Blank art: a renderer (a particle system's too) draws with a plain material, a sprite renderer a blank sprite
+            // Blank art: a renderer (a particle system's too) draws with a plain material, a skinned one a blank mesh, a sprite
+            // renderer a blank sprite
             foreach (Renderer renderer in gameObject.GetComponents<Renderer>().Where(r => r.sharedMaterial == null))
             {
                 renderer.sharedMaterial = BlankMaterial(name);
+            }
+
+            if (component is SkinnedMeshRenderer skinnedRenderer)
+            {
+                skinnedRenderer.sharedMesh = new Mesh { name = name };
             }
 
             if (component is SpriteRenderer spriteRenderer)
@@ -678,6 +684,12 @@ namespace Boot
         /// two joysticks).
         /// </summary>
         private static readonly HashSet<string> OwnObjects = new HashSet<string> { "InputDeviceInstaller.left", "InputDeviceInstaller.right" };
+
+        /// <summary>
+        /// "Type.field": the component a prefab holds where the field names its base type (the pawn's model is drawn by a
+        /// skinned mesh renderer, as its ragdoll and its batching read it).
+        /// </summary>
+        private static readonly Dictionary<string, Type> ComponentTypes = new Dictionary<string, Type> { ["PawnView.renderer"] = typeof(SkinnedMeshRenderer) };
 
         /// <summary>
         /// "Type.field": the GameObject fields whose object holds a blank text (the controls settings' controller header

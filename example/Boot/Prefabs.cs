@@ -27,6 +27,7 @@ namespace Boot
             new[] { "PawnView", "PawnView", "PawnBones", "Ragdoll", "PawnViewInstaller", "BatchInstanceInfo", "BatchInstanceInfoInstaller" },
             new[] { "RobotView", "RobotView", "RobotBones", "RobotViewInstaller" },
             new[] { "ProjectileFacade", "ProjectileFacade" },
+            new[] { "JetpackDeathProjectile", "ProjectileFacade", "JetpackDeath" },
             new[] { "PickupFacade", "NeonPickupFacade" },
             new[] { "BombPickupFacade", "BombPickupFacade" },
             new[] { "MenuAvatarView", "MenuAvatarView" },

@@ -59,15 +59,18 @@ namespace Game.Tests
         [Fact]
         public void RoundStateBarShowsTheBotsKillsAgainstThePlayersInFreeForAll()
         {
-            string admin = "{\"OfflineMode\":true,\"LastLoggedUserData\":{\"profile\":{\"user_id\":7,\"alias\":\"Ace\",\"avatar_id\":1,\"perk_id\":1," +
-                "\"badge_id\":1,\"is_admin\":true},\"loadouts\":[{\"id\":0,\"primary_id\":1,\"secondary_id\":21}],\"weapons\":[{\"id\":1,\"amount\":1}," +
-                "{\"id\":21,\"amount\":1}],\"weapon_types\":[{\"id\":1,\"is_owned\":true,\"weapon_selected\":1},{\"id\":3,\"is_owned\":true," +
-                "\"weapon_selected\":21}],\"friends\":[],\"inbox\":[]}}";
-            string[] screens = BootProgram.Run(admin, null, false, ToTheMatch.Concat(new[] { "click JoinButtonView/pressedButton", "frames 60",
-                "click LoadoutSlotView/slotButton", "frames 300", "click chatButton", "frames 10", "type inputField /sv_add_bot 4", "frames 30",
-                "click chatButton", "frames 5000", "screen", "frames 800", "screen" }).ToArray()).Output.Split("--- screen");
+            string[] screens = AsAdministrator(false, "/sv_add_bot 4", "frames 5000", "screen", "frames 800", "screen");
             Assert.Matches("friendlyScore: text \"0\"\n  enemyScore: text \"[1-9][0-9]*\"", screens[1]);
             Assert.Matches("friendlyScore: text \"0\"\n  enemyScore: text \"[1-9][0-9]*\"\n  statusText: text \"YOU'RE LOSING\"", screens[2]);
+        }
+
+        // A death while jetpacking (forced by the administrator's cheat line, offline, in a fight of five bots) explodes the
+        // pawn's ragdoll with its jetpack, with no exception
+        [Fact]
+        public void AJetpackDeathExplodesThePawnWithNoException()
+        {
+            AsAdministrator(true, "/sv_add_bot 4", "frames 600", "click chatButton", "frames 10", "type inputField /sv_force_jetpackdeath", "frames 30",
+                "click chatButton", "frames 3000");
         }
 
         // Job 62: the loadout choice shows the player's loadouts' weapons, and a slot picks the loadout to spawn with
@@ -171,6 +174,21 @@ namespace Game.Tests
         /// The screens (and what the program printed before the first, at 0) after joining the match and the
         /// commands.
         /// </summary>
+        /// <summary>
+        /// The offline player, an administrator, joins the match and sends the cheat line in the chat, then the commands;
+        /// the screens.
+        /// </summary>
+        private static string[] AsAdministrator(bool noLoggedExceptions, string cheat, params string[] commands)
+        {
+            string admin = "{\"OfflineMode\":true,\"LastLoggedUserData\":{\"profile\":{\"user_id\":7,\"alias\":\"Ace\",\"avatar_id\":1,\"perk_id\":1," +
+                "\"badge_id\":1,\"is_admin\":true},\"loadouts\":[{\"id\":0,\"primary_id\":1,\"secondary_id\":21}],\"weapons\":[{\"id\":1,\"amount\":1}," +
+                "{\"id\":21,\"amount\":1}],\"weapon_types\":[{\"id\":1,\"is_owned\":true,\"weapon_selected\":1},{\"id\":3,\"is_owned\":true," +
+                "\"weapon_selected\":21}],\"friends\":[],\"inbox\":[]}}";
+            return BootProgram.Run(admin, null, noLoggedExceptions, ToTheMatch.Concat(new[] { "click JoinButtonView/pressedButton", "frames 60",
+                "click LoadoutSlotView/slotButton", "frames 300", "click chatButton", "frames 10", "type inputField " + cheat, "frames 30",
+                "click chatButton" }).Concat(commands).ToArray()).Output.Split("--- screen");
+        }
+
         private static string[] Joined(params string[] commands)
         {
             return BootProgram.Run(Offline, null, false, ToTheMatch
