@@ -612,6 +612,7 @@ namespace Boot
             ["DebugView.quitButton"] = "debugViewCanvasGroup",
             ["DebugView.debugMenuContainer"] = "menusCanvasGroup",
             ["Spinner.inactiveParent"] = "..",
+            ["ScoreboardView.gameOverLocation"] = "..",
             ["OmniTray.*"] = "tray",
             ["InputDeviceInstaller.left"] = "virtualController",
             ["InputDeviceInstaller.right"] = "virtualController",

@@ -39,13 +39,14 @@ namespace Game.Tests
         }
 
         // Job 56: the round state bar and the scoreboard header count down to the round's start (the countdown view
-        // shows the last seconds), then the round's time
+        // shows the last seconds, the bar "VS"), then the round's time
         [Fact]
         public void RoundStateBarCountsDownToTheRoundThenItsTime()
         {
             string[] screens = Joined("screen", "click LoadoutSlotView/slotButton", "frames 260", "screen", "frames 640", "screen");
             Assert.Matches("clockText: text \"0:(0[0-9]|10)\"", screens[1]);
             Assert.Contains("timer: text \"STARTING\"", screens[1]);
+            Assert.Contains("statusText: text \"VS\"", screens[1]);
             Assert.Matches("timerText: text \"[1-5]\"", screens[2]);
             Assert.Contains("statusText: text \"YOU'RE TIED\"", screens[3]);
             string clock = System.Text.RegularExpressions.Regex.Match(screens[3], "clockText: text \"([0-9]+:[0-9]{2})\"").Groups[1].Value;

@@ -12,6 +12,7 @@ namespace Source.Game.UI.Localization
 			{ LocID.standing_losing, "You're Losing" },
 			{ LocID.standing_tied, "You're Tied" },
 			{ LocID.standing_spectating, "You're Spectating" },
+			{ LocID.VS, "VS" },
 			{ LocID.DM_mode, "Deathmatch" },
 			{ LocID.DM_goal, "First to # kills" },
 			{ LocID.TDM_mode, "Team Deathmatch" },
