@@ -244,6 +244,26 @@ namespace Game.Tests
         }
 
         // The entity manifest shipped with the game.
+        /// <summary>
+        /// A game server of four rooms on the maps' small arenas, started, whose backend answers the user check for the token
+        /// tok-7 with the user data <paramref name="seven"/> and for any other with <paramref name="other"/> (none when empty).
+        /// </summary>
+        private static (ZalbenexServer, CallbackDispatcher, ulong, byte[]) StartServer(IDataService data, string manifest, string seven, string other)
+        {
+            foreach (int mapID in new[] { 1, 2 })
+                SimulationTests.WriteArena(data.GetMap(mapID), SimulationTests.SmallScene());
+            var dispatcher = new CallbackDispatcher();
+            var api = new APIService(null, null, null, data, new APISettings { ServerURL = "https://backend" }, dispatcher);
+            api.RedirectPost((url, json, onAnswer, timeout) =>
+                onAnswer("{\"success\":true,\"data\":[" + (json.Contains("\"tok-7\"") ? seven : other) + "]}", 200));
+            ulong protocolID = 0x4E52;
+            byte[] key = RandomNumberGenerator.GetBytes(32);
+            var server = new ZalbenexServer(4, 30, api, data, false, 1, manifest, protocolID, key, "127.0.0.1", string.Empty, 0, 0, null, null, 0,
+                new StorageService(), dispatcher, new SBMLog("server"), null, null);
+            server.Start(false);
+            return (server, dispatcher, protocolID, key);
+        }
+
         private static string ShippedManifest() => File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Data", "EntityManifest.json"));
 
         /// <summary>
@@ -435,19 +455,10 @@ namespace Game.Tests
         public void GameServerOpensARoomForEachPlaylistAndAdmitsOnlyUsersTheBackendAuthenticates()
         {
             IDataService data = new DataService();
-            foreach (int mapID in new[] { 1, 2 })
-                SimulationTests.WriteArena(data.GetMap(mapID), SimulationTests.SmallScene());
-            var dispatcher = new CallbackDispatcher();
-            var api = new APIService(null, null, null, data, new APISettings { ServerURL = "https://backend" }, dispatcher);
             // The backend knows user 7 by the token tok-7 and no one else.
-            api.RedirectPost((url, json, onAnswer, timeout) => onAnswer(json.Contains("\"tok-7\"")
-                ? "{\"success\":true,\"data\":[{\"user_id\":7,\"alias\":\"Alice\"}]}" : "{\"success\":true,\"data\":[]}", 200));
-            ulong protocolID = 0x4E52;
-            byte[] key = RandomNumberGenerator.GetBytes(32);
-            var server = new ZalbenexServer(4, 30, api, data, false, 1, SimulationTests.Manifest(("GameModeFFA", new GameModeFFA()),
-                ("GameModeTDM", new GameModeTDM()), ("PlayerController", new BasePlayerController()), ("PlayerCharacter", new CharacterEntity())),
-                protocolID, key, "127.0.0.1", string.Empty, 0, 0, null, null, 0, new StorageService(), dispatcher, new SBMLog("server"), null, null);
-            server.Start(false);
+            (ZalbenexServer server, CallbackDispatcher dispatcher, ulong protocolID, byte[] key) = StartServer(data, SimulationTests.Manifest(
+                ("GameModeFFA", new GameModeFFA()), ("GameModeTDM", new GameModeTDM()), ("PlayerController", new BasePlayerController()),
+                ("PlayerCharacter", new CharacterEntity())), "{\"user_id\":7,\"alias\":\"Alice\"}", "");
             try
             {
                 // One room for each visible playlist, playing its first mode on that mode's first map.
@@ -484,19 +495,9 @@ namespace Game.Tests
         public void AnAdministratorsChatCommandRunsOnTheRoomsGameAndAnotherUsersDoesNot()
         {
             IDataService data = new DataService();
-            foreach (int mapID in new[] { 1, 2 })
-                SimulationTests.WriteArena(data.GetMap(mapID), SimulationTests.SmallScene());
-            var dispatcher = new CallbackDispatcher();
-            var api = new APIService(null, null, null, data, new APISettings { ServerURL = "https://backend" }, dispatcher);
             // The backend's user check: user 7 is an administrator, user 8 is not.
-            api.RedirectPost((url, json, onAnswer, timeout) => onAnswer(json.Contains("\"tok-7\"")
-                ? "{\"success\":true,\"data\":[{\"user_id\":7,\"alias\":\"Alice\",\"is_admin\":1,\"directive_ids\":[]}]}"
-                : "{\"success\":true,\"data\":[{\"user_id\":8,\"alias\":\"Mallory\",\"is_admin\":0,\"directive_ids\":[]}]}", 200));
-            ulong protocolID = 0x4E52;
-            byte[] key = RandomNumberGenerator.GetBytes(32);
-            var server = new ZalbenexServer(4, 30, api, data, false, 1, Manifest, protocolID, key, "127.0.0.1", string.Empty, 0, 0, null,
-                null, 0, new StorageService(), dispatcher, new SBMLog("server"), null, null);
-            server.Start(false);
+            (ZalbenexServer server, CallbackDispatcher dispatcher, ulong protocolID, byte[] key) = StartServer(data, Manifest,
+                "{\"user_id\":7,\"alias\":\"Alice\",\"is_admin\":1,\"directive_ids\":[]}", "{\"user_id\":8,\"alias\":\"Mallory\",\"is_admin\":0,\"directive_ids\":[]}");
             try
             {
                 var gameServer = (GameServer)server.Server;
