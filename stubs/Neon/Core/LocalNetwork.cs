@@ -48,24 +48,7 @@ namespace Neon.Core
         public string Reason;
 
         /// <summary>The bytes the packet takes on a socket (SocketLink's frame: its length, then its fields).</summary>
-        public int Size
-        {
-            get
-            {
-                int size = 4 + 1 + 2 + 1 + 4 + (Data?.Length ?? 0) + 4 + 4 + 8 + 4 + 1;
-                if (States != null)
-                {
-                    foreach (EntityStateData s in States)
-                        size += 4 + 4 + (s.State?.Length ?? 0);
-                }
-                if (Reason != null)
-                {
-                    int length = System.Text.Encoding.UTF8.GetByteCount(Reason);
-                    size += length + (length < 0x80 ? 1 : length < 0x4000 ? 2 : 3);
-                }
-                return size;
-            }
-        }
+        public int Size => SocketLink.Frame(this).Length;
     }
 
     public struct EntityStateData

@@ -166,9 +166,9 @@ namespace Neon.Core
             }
         }
 
-        public void Send(Packet p)
+        /// <summary>A packet as it goes on the socket: its length, then its fields.</summary>
+        internal static byte[] Frame(Packet p)
         {
-            byte[] frame;
             using (var ms = new MemoryStream())
             {
                 using (var w = new BinaryWriter(ms))
@@ -178,8 +178,13 @@ namespace Neon.Core
                     w.Seek(0, SeekOrigin.Begin);
                     w.Write((int)ms.Length - 4);
                 }
-                frame = ms.ToArray();
+                return ms.ToArray();
             }
+        }
+
+        public void Send(Packet p)
+        {
+            byte[] frame = Frame(p);
             lock (_writeLock)
             {
                 if (_closed)
