@@ -642,12 +642,14 @@ namespace Boot
         /// <summary>
         /// "Type.field": the clips of an animator that the code waits for, each started by the state or trigger of its
         /// name: its length, and the methods its events call at its end (the end-of-round rewards' skip and a craft end
-        /// their sequence; a craft's weapon slam shows the crafted weapon's count).
+        /// their sequence; a craft's weapon slam shows the crafted weapon's count); or a state that shows while its bool is
+        /// on (the bounty over a pawn that is a bounty target).
         /// </summary>
         private static readonly Dictionary<string, (string, float, string)[]> Clips = new Dictionary<string, (string, float, string)[]>
         {
             ["EndRoundRewardsView.animator"] = new[] { ("Skip", 0f, "SequenceOver") },
-            ["WeaponCraftingAnimation.animator"] = new[] { ("Craft", 1f, "OnWeaponSlam,SequenceOver") }
+            ["WeaponCraftingAnimation.animator"] = new[] { ("Craft", 1f, "OnWeaponSlam,SequenceOver") },
+            ["PawnView.effectAnimator"] = new[] { ("Bounty", 0f, "") }
         };
 
         /// <summary>
@@ -913,7 +915,7 @@ namespace Boot
         private static AnimationClip Clip((string Name, float Length, string Event) clip)
         {
             var made = new AnimationClip { name = clip.Name, length = clip.Length };
-            foreach (string function in clip.Event.Split(','))
+            foreach (string function in clip.Event.Split(',', StringSplitOptions.RemoveEmptyEntries))
             {
                 made.AddEvent(new AnimationEvent { functionName = function, time = clip.Length });
             }

@@ -15,7 +15,7 @@ namespace Boot
 {
     /// <summary>
     /// Prints what the loaded scenes show: the active objects that display something (enabled texts, buttons, toggles,
-    /// sliders, input fields, filled images (a weapon's ammo), the camera's targets (and where they are), the game's views, menu screens, dialogs and entity facades), indented by their place in the
+    /// sliders, input fields, filled images (a weapon's ammo), an animator's states that its bools turn on, the camera's targets (and where they are), the game's views, menu screens, dialogs and entity facades), indented by their place in the
     /// hierarchy; the objects under a disabled canvas or a transparent canvas group are hidden; then the labels the GUI drew.
     /// </summary>
     internal static class ScreenPrinter
@@ -86,6 +86,12 @@ namespace Boot
                         break;
                     case Image image when image.type == Image.Type.Filled:
                         parts.Add("fill " + image.fillAmount.ToString("0.00", CultureInfo.InvariantCulture) + (image.sprite != null ? " " + image.sprite.name : ""));
+                        break;
+                    case Animator animator when animator.isActiveAndEnabled && animator.runtimeAnimatorController != null &&
+                                                animator.runtimeAnimatorController.animationClips.Any(c => animator.GetBool(Animator.StringToHash(c.name))):
+                        // The states of its controller that its bools turn on (the bounty over a pawn)
+                        parts.Add("animator " + string.Join(", ", animator.runtimeAnimatorController.animationClips
+                            .Where(c => animator.GetBool(Animator.StringToHash(c.name))).Select(c => c.name)));
                         break;
                     case ProCamera2D camera when camera.CameraTargets.Count > 0:
                         parts.Add("camera following " + string.Join(", ", camera.CameraTargets.Select(t => t.TargetTransform != null ? t.TargetTransform.name + At(t.TargetTransform) : "nothing")));

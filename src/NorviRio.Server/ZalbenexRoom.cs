@@ -254,7 +254,7 @@ namespace NorviRio.Server
 		}
 
 		/// <summary>
-		/// After a round the platform's view of the users (directives, loadouts) is taken over by their players.
+		/// After a round the platform's view of the users (directives, loadouts, bounty) is taken over by their players.
 		/// </summary>
 		private void OnUserDataRefreshed(bool success)
 		{
@@ -269,6 +269,7 @@ namespace NorviRio.Server
 				pair.Value.Loadouts.Clear();
 				AddLoadouts(pair.Value, user.Data.Loadout);
 				_game.SendLoadouts(pair.Value);
+				_game.ScheduleBounty(pair.Value, user.Data);
 			}
 		}
 
@@ -325,6 +326,7 @@ namespace NorviRio.Server
 				player.InitDirectives(user.Data);
 				player.EquippedPerk = _game.GameData.GetPerk(user.Data.PerkID);
 				AddLoadouts(player, user.Data.Loadout);
+				_game.ScheduleBounty(player, user.Data);
 			}
 			_game.Spawn(player);
 			_players[client] = player;

@@ -164,6 +164,7 @@ namespace Backend
                 Clan = call.State.Clans.TryGetValue(profile.ClanID, out ClanRecord clan) ? clan.Clan : null,
                 HasBounty = box != null,
                 BountyRarity = box != null ? box.PackID : 0,
+                BountyTime = box != null ? box.ReadyBy : 0,
                 DirectiveIDs = user.Data.Directives.Where(d => d.IsActive).Select(d => d.ID).ToArray(),
                 Loadout = user.Data.Loadouts.Select(l => new UserLoadoutData { ID = l.ID, PrimaryID = l.PrimaryID, SecondaryID = l.SecondaryID }).ToList()
             };

@@ -12,6 +12,12 @@ namespace Game.Tests
     {
         private const string Offline = "{\"OfflineMode\":true}";
 
+        // The offline player as an administrator
+        private const string Administrator = "{\"OfflineMode\":true,\"LastLoggedUserData\":{\"profile\":{\"user_id\":7,\"alias\":\"Ace\",\"avatar_id\":1," +
+            "\"perk_id\":1,\"badge_id\":1,\"is_admin\":true},\"loadouts\":[{\"id\":0,\"primary_id\":1,\"secondary_id\":21}],\"weapons\":[{\"id\":1," +
+            "\"amount\":1},{\"id\":21,\"amount\":1}],\"weapon_types\":[{\"id\":1,\"is_owned\":true,\"weapon_selected\":1},{\"id\":3,\"is_owned\":true," +
+            "\"weapon_selected\":21}],\"friends\":[],\"inbox\":[]}}";
+
         private static readonly string[] ToTheMatch =
         {
             "frames 60", "click guestLoginButton", "frames 300", "click playButton", "frames 600"
@@ -72,6 +78,19 @@ namespace Game.Tests
         {
             AsAdministrator(true, "/sv_add_bot 4", "frames 600", "click chatButton", "frames 10", "type inputField /sv_force_jetpackdeath", "frames 30",
                 "click chatButton", "frames 3000");
+        }
+
+        // The debug menu's ForceBounty (offline, an administrator) gives the player the bot as its bounty target: the notice,
+        // the bounty's countdown on the HUD and the bounty over the bot's pawn
+        [Fact]
+        public void TheDebugMenusForceBountyShowsTheBountyAndItsTargetsIndicator()
+        {
+            string[] screens = BootProgram.Run(Administrator, null, true, ToTheMatch.Concat(new[] { "click JoinButtonView/pressedButton", "frames 60",
+                "click LoadoutSlotView/slotButton", "frames 900", "key BackQuote", "frames 10", "type searchInput ForceBounty", "frames 10",
+                "click debugMenuItem(Clone)/button", "frames 30", "screen" }).ToArray()).Output.Split("--- screen");
+            Assert.Contains("text: text \"BOUNTY <color=#00FF00FF>ACTIVE</color>\"", screens[1]);
+            Assert.Contains("counterText: text \"0:59\"", screens[1]);
+            Assert.Contains("PawnView(Clone): PawnView\n    effectAnimator: animator Bounty\n  aliasNamePrefab(Clone): text \"Bot 1\"", screens[1]);
         }
 
         // Job 62: the loadout choice shows the player's loadouts' weapons, and a slot picks the loadout to spawn with
@@ -181,11 +200,7 @@ namespace Game.Tests
         /// </summary>
         private static string[] AsAdministrator(bool noLoggedExceptions, string cheat, params string[] commands)
         {
-            string admin = "{\"OfflineMode\":true,\"LastLoggedUserData\":{\"profile\":{\"user_id\":7,\"alias\":\"Ace\",\"avatar_id\":1,\"perk_id\":1," +
-                "\"badge_id\":1,\"is_admin\":true},\"loadouts\":[{\"id\":0,\"primary_id\":1,\"secondary_id\":21}],\"weapons\":[{\"id\":1,\"amount\":1}," +
-                "{\"id\":21,\"amount\":1}],\"weapon_types\":[{\"id\":1,\"is_owned\":true,\"weapon_selected\":1},{\"id\":3,\"is_owned\":true," +
-                "\"weapon_selected\":21}],\"friends\":[],\"inbox\":[]}}";
-            return BootProgram.Run(admin, null, noLoggedExceptions, ToTheMatch.Concat(new[] { "click JoinButtonView/pressedButton", "frames 60",
+            return BootProgram.Run(Administrator, null, noLoggedExceptions, ToTheMatch.Concat(new[] { "click JoinButtonView/pressedButton", "frames 60",
                 "click LoadoutSlotView/slotButton", "frames 300", "click chatButton", "frames 10", "type inputField " + cheat, "frames 30",
                 "click chatButton" }).Concat(commands).ToArray()).Output.Split("--- screen");
         }

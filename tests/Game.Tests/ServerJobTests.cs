@@ -580,5 +580,134 @@ namespace Game.Tests
             Assert.Equal((2, 2, GameState.Skirmish), (game.Map.ID, game.GameMode.MapID, game.GameMode.State));
             Assert.Same(alice, Assert.Single(game.Players));
         }
+
+        // The messages of a type that the room sent a client on its connection, each one's data
+        private static List<byte[]> Sent(ZalbenexRoom room, LocalConnection connection, ushort messageType)
+        {
+            foreach (IServerClient client in room.Clients)
+                ((ServerClient)client).Flush();
+            var sent = new List<byte[]>();
+            while (connection.ReceiveOnClient(out Packet packet))
+            {
+                if (packet.Kind == PacketKind.Message && packet.MessageType == messageType)
+                    sent.Add(packet.Data);
+            }
+            return sent;
+        }
+
+        // A client on its own connection in the room, joined as a player
+        private static (BasePlayerController, LocalConnection) JoinOnConnection(ZalbenexRoom room, IServerClient client)
+        {
+            ByteBuffer buffer = ByteBuffer.Get();
+            using (DataWriter writer = DataWriter.Get(buffer))
+                writer.WriteBits((byte)GameTeam.None, 4);
+            using (DataReader reader = DataReader.Get(buffer))
+                room.DispatchMessage(client, MsgType.MsgJoinRequest, reader);
+            return (room.GetPlayer(client), ((ServerClient)client).Connection);
+        }
+
+        // The backend's user data holds a bounty and its time (seconds since the epoch): Alice's is due, so once the round is played
+        // she gets the enemy as her target and is told it, the bounty's rarity and its expiry; Bob's comes in an hour, so he has none.
+        // Alice kills Bob, wins the bounty and the round's stats say so
+        [Fact]
+        public void APlayerWhoseDataHoldsABountyGetsATargetInTheRoundAndWinsTheBountyByKillingIt()
+        {
+            IDataService data = new DataService();
+            long inAnHour = DateTimeOffset.UtcNow.ToUnixTimeSeconds() + 3600;
+            (ZalbenexServer server, CallbackDispatcher dispatcher, ulong protocolID, byte[] key) = StartServer(data, Manifest,
+                "{\"user_id\":7,\"alias\":\"Alice\",\"perk_id\":1,\"has_bounty\":true,\"bounty_rarity\":2,\"bounty_time\":0,\"directive_ids\":[],\"loadout\":[{\"id\":0,\"primary_id\":1,\"secondary_id\":21}]}",
+                "{\"user_id\":8,\"alias\":\"Bob\",\"perk_id\":1,\"has_bounty\":true,\"bounty_rarity\":1,\"bounty_time\":" + inAnHour + ",\"directive_ids\":[],\"loadout\":[{\"id\":0,\"primary_id\":1,\"secondary_id\":21}]}");
+            try
+            {
+                var gameServer = (GameServer)server.Server;
+                var joined = new List<(BasePlayerController Player, LocalConnection Connection)>();
+                foreach (int userID in new[] { 7, 8 })
+                {
+                    byte[] token = ConnectToken(protocolID, key, userID, "tok-" + userID);
+                    ServerClientApproval approval = gameServer.RequestConnection(token, new LocalConnection(token, null, 0));
+                    dispatcher.Update();
+                    gameServer.Update(0f);
+                    joined.Add(JoinOnConnection((ZalbenexRoom)approval.Client.Room, approval.Client));
+                }
+                (BasePlayerController alice, LocalConnection aliceConnection) = joined[0];
+                (BasePlayerController bob, LocalConnection bobConnection) = joined[1];
+                var room = (ZalbenexRoom)alice.OwnerClient.Room;
+                NorviRioCore game = room.GameInstance;
+                SimulationTests.RunUntil(room, () => game.GameMode.State == GameState.Starting, 30 * 60);
+                Assert.Null(alice.BountyTarget); // not before the round is played
+                StartRound(room, data, alice, bob);
+                Step(room);
+
+                Assert.Same(bob, alice.BountyTarget);
+                Assert.Null(bob.BountyTarget);
+                byte[] available = Assert.Single(Sent(room, aliceConnection, MsgType.MsgBountyAvailable));
+                using (DataReader reader = DataReader.Get(available, available.Length))
+                {
+                    // As ZalbenexClientService.OnBountyAvailable reads it: the target, the rarity, the expiry
+                    Assert.Equal(bob.PlayerID, reader.ReadUInt16());
+                    Assert.Equal(2, reader.ReadVarInt32());
+                    Assert.InRange(reader.ReadDouble() - game.Engine.NetworkTime, NorviRioCore.BountyDuration - 0.1, NorviRioCore.BountyDuration);
+                }
+                Assert.Empty(Sent(room, bobConnection, MsgType.MsgBountyAvailable));
+
+                game.NotifyPlayerDeath(new PlayerDeathInfo { Victim = bob, Instigator = alice, WeaponInfo = data.GetWeapon(1) });
+                Assert.Null(alice.BountyTarget);
+                Assert.Single(Sent(room, aliceConnection, MsgType.MsgBountyCompleted));
+                game.Engine.ExecuteCommand("/sv_end_game");
+                byte[] stats = Assert.Single(Sent(room, aliceConnection, MsgType.MsgRoundStats));
+                using (DataReader reader = DataReader.Get(stats, stats.Length))
+                {
+                    // Won, tied, then nine counts before the bounty and whether it was killed
+                    reader.ReadBool();
+                    reader.ReadBool();
+                    for (int i = 0; i < 9; i++)
+                        reader.ReadInt32();
+                    Assert.Equal((true, true), (reader.ReadBool(), reader.ReadBool()));
+                }
+            }
+            finally
+            {
+                server.Stop();
+            }
+        }
+
+        // A bounty (the debug menu's, forced) not won in its time is lost as expired, one whose target leaves as escaped: each
+        // time the player is told why and the loss is the round's bounty result
+        [Fact]
+        public void ABountyNotWonInTimeExpiresAndOneWhoseTargetLeavesEscapes()
+        {
+            IDataService data = new DataService();
+            ZalbenexRoom room = CreateRoom(data, data.GetPlaylist(1), data.GetGameMode(1), Floor());
+            NorviRioCore game = room.GameInstance;
+            var client = new ServerClient(1, new byte[256], null, new LocalConnection(null, null, 0));
+            room.AddClient(client);
+            (BasePlayerController alice, LocalConnection connection) = JoinOnConnection(room, client);
+            BasePlayerController bob = SimulationTests.Join(room, 2);
+            alice.EquippedPerk = bob.EquippedPerk = data.GetPerk(1); // as a user's player has
+            StartRound(room, data, alice, bob);
+
+            // As ZalbenexClientService.OnBountyLost reads it: one bit
+            Func<BountyLostStatus> lost = () =>
+            {
+                byte[] message = Assert.Single(Sent(room, connection, MsgType.MsgBountyLost));
+                using (DataReader reader = DataReader.Get(message, message.Length))
+                    return (BountyLostStatus)reader.ReadBits(1);
+            };
+
+            game.Engine.ExecuteCommand($"/sv_force_bounty {alice.PlayerID}");
+            double start = game.Engine.NetworkTime;
+            Assert.Same(bob, alice.BountyTarget);
+            SimulationTests.RunUntil(room, () => alice.BountyTarget == null, 30 * 61);
+            Assert.InRange(game.Engine.NetworkTime - start, NorviRioCore.BountyDuration, NorviRioCore.BountyDuration + 0.1);
+            Assert.Equal(BountyLostStatus.BountyExpired, lost());
+            Assert.Equal((false, BountyLostStatus.BountyExpired), (alice.BountyResult.Value.WonBounty, alice.BountyResult.Value.LostStatus));
+
+            game.Engine.ExecuteCommand($"/sv_force_bounty {alice.PlayerID}");
+            Assert.Same(bob, alice.BountyTarget);
+            bob.OwnerClient.Disconnect("left");
+            Assert.Null(alice.BountyTarget);
+            Assert.Equal(BountyLostStatus.BountyLeft, lost());
+            Assert.Equal(BountyLostStatus.BountyLeft, alice.BountyResult.Value.LostStatus);
+        }
     }
 }

@@ -10,6 +10,7 @@ using SBM.Logging;
 using Source.Core.StorageServices;
 using Source.Core.WebServices;
 using Source.Core.WebServices.Data;
+using Source.Core.WebServices.Payloads.Server;
 using System;
 using System.Collections.Generic;
 using System.Threading;
@@ -23,6 +24,7 @@ namespace NorviRio.Core
         public const int AnyRoomID = -1;
         public const int CreateCustomGameRoomID = -2;
         public const float AssistTimeThreshold = 2f;
+        public const float BountyDuration = 60f;
         public const string BotTemplate = "BotPlayerController";
 
         public event AwardScoreHandler OnScoreAwarded;
@@ -141,6 +143,10 @@ namespace NorviRio.Core
                         continue;
                     }
                 }
+
+                // Start the bounties due, end those expired
+                if (Engine.ContextType == GameContext.Server)
+                    TickBounties();
             }
         }
 
@@ -544,6 +550,74 @@ namespace NorviRio.Core
             player.BountyResult = result;
         }
 
+        /// <summary>
+        /// A player whose data holds a bounty waits for it until the bounty's time (seconds since the epoch).
+        /// </summary>
+        public void ScheduleBounty(BasePlayerController player, ServerUserData userData)
+        {
+            if (!userData.HasBounty)
+                return;
+
+            player.BountyRarity = userData.BountyRarity;
+            player.WaitingToAssignBounty = true;
+            player.BountyScheduledTime = Engine.NetworkTime + Math.Max(0L, userData.BountyTime - DateTimeOffset.UtcNow.ToUnixTimeSeconds());
+        }
+
+        /// <summary>
+        /// Gives the player a random enemy with a living pawn, if there is one, as its bounty target until the bounty expires.
+        /// </summary>
+        private void AssignBounty(BasePlayerController player)
+        {
+            var targets = new List<BasePlayerController>();
+            for (int i = 0; i < _playerList.Count; ++i)
+            {
+                var damageable = _playerList[i].ControlledEntity as IDamageable;
+                if (_playerList[i] != player && !player.CompareTeam(_playerList[i]) && damageable != null && damageable.IsAlive)
+                    targets.Add(_playerList[i]);
+            }
+            if (targets.Count == 0)
+                return;
+
+            player.WaitingToAssignBounty = false;
+            player.BountyTarget = targets[_rand.Next(targets.Count)];
+            player.BountyTargetExpireTime = Engine.NetworkTime + BountyDuration;
+
+            var response = Engine.ServerContext.BeginMessage(MsgType.MsgBountyAvailable);
+            response.WriteUInt16(player.BountyTarget.PlayerID);
+            response.WriteVarInt32(player.BountyRarity);
+            response.WriteDouble(player.BountyTargetExpireTime);
+            Engine.ServerContext.EndMessage(player.OwnerClient, response, QoSChannel.Data);
+        }
+
+        /// <summary>
+        /// Records the loss of the player's bounty and tells the player why it was lost.
+        /// </summary>
+        private void LoseBounty(BasePlayerController player, BountyLostStatus reason)
+        {
+            RecordBountyLoss(player, reason);
+
+            var response = Engine.ServerContext.BeginMessage(MsgType.MsgBountyLost);
+            response.WriteBits((uint)reason, 1);
+            Engine.ServerContext.EndMessage(player.OwnerClient, response, QoSChannel.Data);
+
+            player.BountyTarget = null;
+        }
+
+        /// <summary>
+        /// A waiting player gets its bounty once it is due and the round is played; a bounty not won in time is lost.
+        /// </summary>
+        private void TickBounties()
+        {
+            for (int i = 0; i < _playerList.Count; ++i)
+            {
+                var player = _playerList[i];
+                if (player.WaitingToAssignBounty && Engine.NetworkTime >= player.BountyScheduledTime && _mode != null && _mode.State.IsInProgress())
+                    AssignBounty(player);
+                else if (player.BountyTarget != null && Engine.NetworkTime >= player.BountyTargetExpireTime)
+                    LoseBounty(player, BountyLostStatus.BountyExpired);
+            }
+        }
+
         public void GiveAward(BasePlayerController player, BasePlayerController affectedPlayer, AwardKillType award, int points, int weaponID)
         {
             player.Score += points;
@@ -758,6 +832,11 @@ namespace NorviRio.Core
         {
             if (player.BountyTarget != null)
                 RecordBountyLoss(player, BountyLostStatus.BountyLeft);
+            for (int i = 0; i < _playerList.Count; ++i)
+            {
+                if (_playerList[i].BountyTarget == player)
+                    LoseBounty(_playerList[i], BountyLostStatus.BountyLeft);
+            }
             player.EndControl();
             RemoveAllOwnables(player);
             UnregisterPlayer(player);
@@ -1314,6 +1393,14 @@ namespace NorviRio.Core
                     continue;
                 pawn.ForceJetpackDeath = !pawn.ForceJetpackDeath;
             }
+        }
+
+        [Command("sv_force_bounty", CommandContext.Server)]
+        public void CmdForceBounty(ushort playerID)
+        {
+            var player = FindPlayerByID(playerID);
+            if (player != null)
+                AssignBounty(player);
         }
 
         [Command("sv_start_game", CommandContext.Server)]

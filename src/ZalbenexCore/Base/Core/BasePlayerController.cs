@@ -95,6 +95,8 @@ namespace NorviRio.Core
 
         private double _bountyAssignTime;
 
+        private int _bountyRarity;
+
         private BountyResult? _bountyResult;
 
         public readonly RoundDirectiveProgress[] RoundDirectiveProgresses;
@@ -158,6 +160,9 @@ namespace NorviRio.Core
 
         [JsonIgnore]
         public double BountyScheduledTime { get => _bountyAssignTime; set => _bountyAssignTime = value; }
+
+        [JsonIgnore]
+        public int BountyRarity { get => _bountyRarity; set => _bountyRarity = value; }
 
         [JsonIgnore]
         public int NumAssassins { get => _numAssassins; }
@@ -767,6 +772,7 @@ namespace NorviRio.Core
             _waitingToAssignBounty = false;
             _bountyAssignTime = 0d;
             _bountyExpireTime = 0d;
+            _bountyRarity = 0;
             _bountyResult = null;
             _bountyTarget = new GameEntityReference<BasePlayerController>(null);
         }

@@ -241,8 +241,8 @@ namespace Source.Core.Boot
 
         /// <summary>
         /// A player with no progress yet, as the game server makes one for a player without a token: level 1, the
-        /// first avatar, perk and badge, and loadouts of the first primary and secondary weapons (owned, with their
-        /// weapon types).
+        /// first avatar, perk and badge, loadouts of the first primary and secondary weapons (owned, with their
+        /// weapon types), and the three bounty slots, empty.
         /// </summary>
         private static UserData NewPlayer(int userID)
         {
@@ -268,7 +268,7 @@ namespace Source.Core.Boot
                 Directives = new AssignedDirectiveData[0],
                 Medals = new UserMedalData[0],
                 Perks = new[] { new PlayerPerkData { ID = 1, IsOwned = true } },
-                BountySlots = new BountySlot[0],
+                BountySlots = new[] { new BountySlot { SlotID = 1 }, new BountySlot { SlotID = 2 }, new BountySlot { SlotID = 3 } },
                 Friends = new ProfileData[0],
                 FriendPresences = new UserPresenceData[0],
                 FriendClans = new ClanData[0],
