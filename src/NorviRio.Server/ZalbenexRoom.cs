@@ -9,6 +9,7 @@ using Source.Core.StorageServices;
 using Source.Core.WebServices;
 using Source.Core.WebServices.Data;
 using Source.Core.WebServices.Payloads.Server;
+using Source.Core.WebServices.Responses.Server;
 
 namespace NorviRio.Server
 {
@@ -215,7 +216,9 @@ namespace NorviRio.Server
 
 		/// <summary>
 		/// Tells each player how the round went for them: won or tied, kills, deaths, assists, suicides, medals,
-		/// score, accuracy (percent), best streak, valor and bounty; the rewards are the backend's, so no inventory updates.
+		/// score, accuracy (percent), best streak, valor and bounty. Online, the backend first takes each authenticated
+		/// player's round (with the playlist, which says whether it is ranked) and its answer, the player's valor change
+		/// and inventory updates, goes out with the stats; offline they go out at once, with no inventory updates.
 		/// </summary>
 		private void SendRoundStats()
 		{
@@ -231,25 +234,103 @@ namespace NorviRio.Server
 			else
 				winningPlayer = mode.GetWinningPlayer(out tie);
 
+			var results = new Dictionary<IServerClient, ServerUserResultInfo>();
+			var submitted = new List<ServerUserResultInfo>();
 			foreach (var pair in _players)
 			{
 				BasePlayerController player = pair.Value;
+				var result = new ServerUserResultInfo
+				{
+					UserID = player.UserID,
+					PlaylistID = _game.Playlist != null ? _game.Playlist.ID : 0,
+					Won = !tie && (mode.IsTeamBased ? player.Team == winningTeam : player == winningPlayer),
+					Tie = tie,
+					Kills = player.Kills,
+					Deaths = player.Deaths,
+					Assists = player.Assists,
+					Suicides = player.Suicides,
+					Medals = player.MedalsEarned,
+					Score = player.Score,
+					Accuracy = (int)(player.Accuracy * 100f),
+					BestKillStreak = player.BestKillSpree,
+					HasBounty = player.BountyResult.HasValue,
+					KilledBounty = player.BountyResult.HasValue && player.BountyResult.Value.WonBounty
+				};
+				results[pair.Key] = result;
+				ServerUser user = GameServer != null ? GameServer.GetUserData(pair.Key) : null;
+				if (user != null && user.IsAuthenticated)
+					submitted.Add(result);
+			}
+
+			if (submitted.Count == 0 || !GameServer.Authenticated)
+			{
+				SendRoundStats(results, null);
+				return;
+			}
+			APIService.SubmitResults(submitted, response =>
+			{
+				if (!response.Success)
+					Logger.LogWarning("Failed to submit the round results: {0}", response.StatusCode);
+				if (!IsDestroyed)
+					SendRoundStats(results, response.Success ? response : null);
+			});
+		}
+
+		private void SendRoundStats(Dictionary<IServerClient, ServerUserResultInfo> results, ServerUserResultsResponse rewards)
+		{
+			foreach (var pair in results)
+			{
+				// A player who left while the backend answered gets nothing
+				BasePlayerController player = GetPlayer(pair.Key);
+				if (player == null)
+					continue;
+				ServerUserResultInfo result = pair.Value;
+				int index = rewards != null ? rewards.IndexOf(result.UserID) : -1;
+				InventoryUpdate[] updates = index >= 0 && rewards.Data[index].InventoryUpdates != null ? rewards.Data[index].InventoryUpdates : new InventoryUpdate[0];
+				player.ValorDelta = index >= 0 ? rewards.Data[index].ValorDelta : 0;
+
 				var writer = BeginMessage(MsgType.MsgRoundStats);
-				writer.WriteBool(!tie && (mode.IsTeamBased ? player.Team == winningTeam : player == winningPlayer));
-				writer.WriteBool(tie);
-				writer.WriteInt32(player.Kills);
-				writer.WriteInt32(player.Deaths);
-				writer.WriteInt32(player.Assists);
-				writer.WriteInt32(player.Suicides);
-				writer.WriteInt32(player.MedalsEarned);
-				writer.WriteInt32(player.Score);
-				writer.WriteInt32((int)(player.Accuracy * 100f));
-				writer.WriteInt32(player.BestKillSpree);
+				writer.WriteBool(result.Won);
+				writer.WriteBool(result.Tie);
+				writer.WriteInt32(result.Kills);
+				writer.WriteInt32(result.Deaths);
+				writer.WriteInt32(result.Assists);
+				writer.WriteInt32(result.Suicides);
+				writer.WriteInt32(result.Medals);
+				writer.WriteInt32(result.Score);
+				writer.WriteInt32(result.Accuracy);
+				writer.WriteInt32(result.BestKillStreak);
 				writer.WriteInt32(player.ValorDelta);
-				writer.WriteBool(player.BountyResult.HasValue);
-				writer.WriteBool(player.BountyResult.HasValue && player.BountyResult.Value.WonBounty);
-				writer.WriteByte(0);
+				writer.WriteBool(result.HasBounty);
+				writer.WriteBool(result.KilledBounty);
+				writer.WriteByte((byte)updates.Length);
+				foreach (InventoryUpdate update in updates)
+					WriteInventoryUpdate(writer, update);
 				EndMessage(pair.Key, writer, QoSChannel.Reliable);
+			}
+		}
+
+		/// <summary>
+		/// An inventory update as the client reads it: the path, a 2-bit type (0 a whole number or a flag, 1 a
+		/// fraction, 2 a string) and the value.
+		/// </summary>
+		private static void WriteInventoryUpdate(DataWriter writer, InventoryUpdate update)
+		{
+			writer.WriteString(update.Path);
+			if (update.Amount is string text)
+			{
+				writer.WriteBits(2, 2);
+				writer.WriteString(text);
+			}
+			else if (update.Amount is double || update.Amount is float)
+			{
+				writer.WriteBits(1, 2);
+				writer.WriteDouble(System.Convert.ToDouble(update.Amount));
+			}
+			else
+			{
+				writer.WriteBits(0, 2);
+				writer.WriteInt32(System.Convert.ToInt32(update.Amount));
 			}
 		}
 

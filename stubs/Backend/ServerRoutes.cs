@@ -1,6 +1,7 @@
 // Stands in for the game's web backend: the endpoints of the dedicated game servers (/server/*). A server
 // authenticates with the key of the settings and gets a server token; it checks its players' user tokens (the ones
-// /account/access issued) and reports its rooms, which get ids and room codes (that /game/join by code uses).
+// /account/access issued) and reports its rooms, which get ids and room codes (that /game/join by code uses), and
+// its players' rounds, which it applies to the users.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -15,6 +16,9 @@ namespace Backend
 {
     public static class ServerRoutes
     {
+        private const int ValorWon = 25;
+        private const int ValorLost = 15;
+
         public static void Register(Routes routes)
         {
             routes.Open("/server/authenticate", call =>
@@ -58,6 +62,7 @@ namespace Backend
                 Console.WriteLine("  users disconnected: {0}", string.Join(", ", call.Body["data"]?.ToObject<int[]>() ?? new int[0]));
                 return new Response();
             });
+            routes.Open("/server/users/results", Results);
             routes.Open("/server/rooms/create", CreateRooms);
             routes.Open("/server/rooms/update", call =>
             {
@@ -147,6 +152,82 @@ namespace Backend
             }
 
             return new ServerCreateRoomsResponse { Data = created };
+        }
+
+        /// <summary>
+        /// Each user's round, applied as the profile's fields name it: the score to the XP (with the level of the catalog's
+        /// levels that the XP reaches), valor in a ranked playlist's round (won or lost), the totals, bests and averages, the
+        /// round's K/D as the newest of kd_round1..5, the win/loss history (newest first), and a bounty won: a box of the
+        /// bounty's pack (the full box's) in the first empty slot. Answers each user's valor change and inventory updates.
+        /// </summary>
+        private static object Results(Call call)
+        {
+            Server(call);
+            var rewards = new List<ServerUserRewardData>();
+            foreach (JToken entry in call.Body["data"] ?? new JArray())
+            {
+                var result = entry.ToObject<ServerUserResultInfo>();
+                Account user = call.Backend.User(result.UserID);
+                ProfileData profile = user.Data.Profile;
+                Updates updates = call.Backend.Updates(user);
+                int valor = profile.Valor;
+                int games = profile.TotalGames + 1;
+                float kd = result.Deaths == 0 ? result.Kills : result.Kills / (float)result.Deaths;
+
+                int xp = profile.XP + result.Score;
+                updates.Set("profile.xp", xp)
+                    .Set("profile.level_id", call.Backend.Catalog.All("levels").Where(l => (int)l["xp_required"] <= xp).Max(l => (int)l["id"]));
+                JObject playlist = call.Backend.Catalog.Find("playlists", result.PlaylistID);
+                if (playlist != null && (bool)playlist["is_ranked"] && !result.Tie)
+                {
+                    updates.Set("profile.valor", Math.Max(0, valor + (result.Won ? ValorWon : -ValorLost)));
+                }
+
+                updates.Set("profile.total_games", games)
+                    .Set("profile.total_score", profile.TotalScore + result.Score)
+                    .Set("profile.total_wins", profile.TotalWins + (result.Won ? 1 : 0))
+                    .Set("profile.total_losses", profile.TotalLosses + (!result.Won && !result.Tie ? 1 : 0))
+                    .Set("profile.total_ties", profile.TotalTies + (result.Tie ? 1 : 0))
+                    .Set("profile.winloss_history", (result.Tie ? "T" : result.Won ? "W" : "L") + profile.WinLossHistory)
+                    .Set("profile.total_kills", profile.TotalKills + result.Kills)
+                    .Set("profile.total_deaths", profile.TotalDeaths + result.Deaths)
+                    .Set("profile.total_suicides", profile.TotalSuicides + result.Suicides)
+                    .Set("profile.total_assists", profile.TotalAssists + result.Assists)
+                    .Set("profile.total_medals", profile.TotalMedals + result.Medals)
+                    .Set("profile.best_score", Math.Max(profile.BestScore, result.Score))
+                    .Set("profile.best_kills", Math.Max(profile.BestKills, result.Kills))
+                    .Set("profile.best_deaths", Math.Max(profile.BestDeaths, result.Deaths))
+                    .Set("profile.best_suicides", Math.Max(profile.BestSuicides, result.Suicides))
+                    .Set("profile.best_assists", Math.Max(profile.BestAssists, result.Assists))
+                    .Set("profile.best_medals", Math.Max(profile.BestMedals, result.Medals))
+                    .Set("profile.best_killstreak", Math.Max(profile.BestKillStreak, result.BestKillStreak))
+                    .Set("profile.best_kdratio", Math.Max(profile.BestKDRatio, kd))
+                    .Set("profile.best_accuracy", Math.Max(profile.BestAccuracy, result.Accuracy))
+                    .Set("profile.avg_score", profile.TotalScore / (float)games)
+                    .Set("profile.avg_kills", profile.TotalKills / (float)games)
+                    .Set("profile.avg_deaths", profile.TotalDeaths / (float)games)
+                    .Set("profile.avg_medals", profile.TotalMedals / (float)games)
+                    .Set("profile.avg_killstreak", (profile.AverageKillStreak * (games - 1) + result.BestKillStreak) / games)
+                    .Set("profile.avg_accuracy", (profile.AverageAccuracy * (games - 1) + result.Accuracy) / games)
+                    .Set("profile.kd_round5", profile.KillDeathRound4)
+                    .Set("profile.kd_round4", profile.KillDeathRound3)
+                    .Set("profile.kd_round3", profile.KillDeathRound2)
+                    .Set("profile.kd_round2", profile.KillDeathRound1)
+                    .Set("profile.kd_round1", kd);
+
+                BountySlot box = user.Data.BountySlots.FirstOrDefault(s => s.IsFull);
+                BountySlot empty = user.Data.BountySlots.FirstOrDefault(s => !s.IsFull);
+                if (result.KilledBounty && empty != null)
+                {
+                    updates.Set("bounty_slots(" + empty.SlotID + ").is_full", true)
+                        .Set("bounty_slots(" + empty.SlotID + ").pack_id", box != null ? box.PackID : call.Backend.Settings.NewAccount.BountyPackID);
+                }
+
+                rewards.Add(new ServerUserRewardData { UserID = user.UserID, ValorDelta = profile.Valor - valor, InventoryUpdates = updates.ToArray() });
+                Console.WriteLine("  user {0} played a round of playlist {1}: score {2}, {3} kills, valor {4:+0;-0;+0}", user.UserID, result.PlaylistID, result.Score, result.Kills, profile.Valor - valor);
+            }
+
+            return new ServerUserResultsResponse { Data = rewards };
         }
 
         /// <summary>

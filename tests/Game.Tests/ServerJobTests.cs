@@ -11,6 +11,7 @@ using Neon.Core.Server;
 using Neon.Core.Utils;
 using NetcodeIO.NET;
 using NetcodeIO.NET.Utils.IO;
+using Newtonsoft.Json.Linq;
 using NorviRio.Core;
 using NorviRio.Core.Pathfinding;
 using NorviRio.Server;
@@ -484,6 +485,90 @@ namespace Game.Tests
                 Assert.Equal(ApprovalState.Denied, mallory.State);
                 Assert.Null(mallory.Client.Room);
                 Assert.Null(server.GetUserData(mallory.Client));
+            }
+            finally
+            {
+                server.Stop();
+            }
+        }
+
+        [Fact]
+        public void OnlineAtGameOverTheBackendTakesEachUsersRoundAndTheStatsCarryItsValorAndInventoryUpdates()
+        {
+            IDataService data = new DataService();
+            foreach (int mapID in new[] { 1, 2 })
+                SimulationTests.WriteArena(data.GetMap(mapID), SimulationTests.SmallScene());
+            // The backend: the server's token, one Team Battle room, user 7, and its rewards of the round
+            var dispatcher = new CallbackDispatcher();
+            var api = new APIService(null, null, null, data, new APISettings { ServerURL = "https://backend" }, dispatcher);
+            var posted = new List<(string Url, string Json)>();
+            api.RedirectPost((url, json, onAnswer, timeout) =>
+            {
+                posted.Add((url, json));
+                string answer = url.EndsWith("/server/authenticate") ? "{\"server_id\":3,\"server_token\":\"st\"}"
+                    : url.EndsWith("/rooms/create") ? "[{\"room_id\":5,\"playlist_id\":2,\"game_mode_id\":2,\"map_id\":2}]"
+                    : url.EndsWith("/users/authenticate") ? "[{\"user_id\":7,\"alias\":\"Alice\",\"perk_id\":1,\"directive_ids\":[],"
+                        + "\"loadout\":[{\"id\":0,\"primary_id\":1,\"secondary_id\":21}]}]"
+                    : url.EndsWith("/users/results") ? "[{\"user_id\":7,\"valor_delta\":-15,\"inventory\":[{\"path\":\"profile.xp\",\"amount\":1150},"
+                        + "{\"path\":\"profile.kd_round1\",\"amount\":0.5},{\"path\":\"profile.winloss_history\",\"amount\":\"LW\"},{\"path\":\"bounty_slots(2).is_full\",\"amount\":true}]}]"
+                    : "null";
+                onAnswer("{\"success\":true,\"data\":" + answer + "}", 200);
+            });
+            ulong protocolID = 0x4E52;
+            byte[] key = RandomNumberGenerator.GetBytes(32);
+            var server = new ZalbenexServer(4, 30, api, data, false, 1, Manifest, protocolID, key, "127.0.0.1", string.Empty, 0, 0, null, null, 0,
+                new StorageService(), dispatcher, new SBMLog("server"), null, null);
+            server.Start(1, true, false, false);
+            dispatcher.Update();
+            try
+            {
+                var gameServer = (GameServer)server.Server;
+                var connection = new LocalConnection(null, null, 0);
+                ServerClientApproval approval = gameServer.RequestConnection(ConnectToken(protocolID, key, 7, "tok-7"), connection);
+                dispatcher.Update();
+                gameServer.Update(0f);
+                var room = (ZalbenexRoom)approval.Client.Room;
+                ByteBuffer buffer = ByteBuffer.Get();
+                using (DataWriter writer = DataWriter.Get(buffer))
+                    writer.WriteBits((byte)GameTeam.None, 4);
+                using (DataReader reader = DataReader.Get(buffer))
+                    room.DispatchMessage(approval.Client, MsgType.MsgJoinRequest, reader);
+                BasePlayerController alice = room.GetPlayer(approval.Client);
+                room.GameInstance.Engine.ExecuteCommand("/sv_start_game");
+                SimulationTests.RunUntil(room, () => room.GameInstance.GameMode.State == GameState.Progress, 30 * 15);
+                room.GameInstance.Engine.ExecuteCommand("/sv_end_game");
+                ((ServerClient)approval.Client).Flush();
+
+                // What the backend was told: the user's round in the ranked playlist, with the server's credentials
+                JObject results = JObject.Parse(posted.Single(p => p.Url == "https://backend/server/users/results").Json);
+                Assert.Equal("st", (string)results["auth"]["server_token"]);
+                Assert.Equal((7, 2, 0), ((int)results["data"][0]["user_id"], (int)results["data"][0]["playlist_id"], (int)results["data"][0]["kills"]));
+
+                // The round stats, as ZalbenexClientService.OnRoundStatsReceived reads them, carry the backend's answer
+                Packet packet;
+                while (connection.ReceiveOnClient(out packet) && (packet.Kind != PacketKind.Message || packet.MessageType != MsgType.MsgRoundStats)) { }
+                Assert.NotNull(packet);
+                var updates = new List<(string, uint, object)>();
+                int valor;
+                using (DataReader reader = DataReader.Get(packet.Data, packet.Data.Length))
+                {
+                    reader.ReadBool();
+                    reader.ReadBool();
+                    for (int i = 0; i < 8; i++)
+                        reader.ReadInt32();
+                    valor = reader.ReadInt32();
+                    reader.ReadBool();
+                    reader.ReadBool();
+                    for (int count = reader.ReadByte(); count > 0; count--)
+                    {
+                        string path = reader.ReadString();
+                        uint type = reader.ReadBits(2);
+                        updates.Add((path, type, type == 0 ? reader.ReadInt32() : type == 1 ? (float)reader.ReadDouble() : reader.ReadString()));
+                    }
+                }
+                Assert.Equal((-15, -15), (valor, alice.ValorDelta));
+                Assert.Equal(new (string, uint, object)[] { ("profile.xp", 0u, 1150), ("profile.kd_round1", 1u, 0.5f), ("profile.winloss_history", 2u, "LW"),
+                    ("bounty_slots(2).is_full", 0u, 1) }, updates);
             }
             finally
             {

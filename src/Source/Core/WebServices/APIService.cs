@@ -187,6 +187,11 @@ namespace Source.Core.WebServices
             ServerPost(SharedEndpoints.ServerEndpoints.DisconnectUsers, userIDs, onDisconnected);
         }
 
+        public void SubmitResults(List<ServerUserResultInfo> results, ResponseHandler<ServerUserResultsResponse> onSubmitted)
+        {
+            ServerPost(SharedEndpoints.ServerEndpoints.SubmitResults, results, onSubmitted);
+        }
+
         private void ServerPost<TData, TResponse>(string endpoint, TData data, ResponseHandler<TResponse> onResponse)
             where TResponse : Response
         {

@@ -44,5 +44,10 @@ namespace Source.Core.WebServices
         void DestroyRooms(List<ServerDestroyRoomInfo> rooms, ResponseHandler<Response> onDestroyed);
 
         void DisconnectUsers(List<int> userIDs, ResponseHandler<Response> onDisconnected);
+
+        /// <summary>
+        /// Hands the backend each user's round; it answers each one's valor change and inventory updates.
+        /// </summary>
+        void SubmitResults(List<ServerUserResultInfo> results, ResponseHandler<ServerUserResultsResponse> onSubmitted);
     }
 }

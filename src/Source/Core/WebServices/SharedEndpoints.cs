@@ -21,6 +21,8 @@ namespace Source.Core.WebServices
 
             public const string DisconnectUsers = "/server/users/disconnect";
 
+            public const string SubmitResults = "/server/users/results";
+
             public const string CreateRooms = "/server/rooms/create";
 
             public const string UpdateRoom = "/server/rooms/update";
