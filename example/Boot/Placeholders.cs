@@ -267,6 +267,11 @@ namespace Boot
                     name = name,
                     animationClips = Clips.TryGetValue(key ?? string.Empty, out var clips) ? clips.Select(Clip).ToArray() : new[] { new AnimationClip { name = name } }
                 };
+                foreach ((string clip, string path, Type curveType, string field) in Curves.GetValueOrDefault(key ?? string.Empty, new (string, string, Type, string)[0]))
+                {
+                    AnimationClip made = animator.runtimeAnimatorController.animationClips.First(c => c.name == clip);
+                    made.SetCurve(path, curveType, field, AnimationCurve.Linear(0f, 0f, made.length, 1f));
+                }
             }
 
             // Blank art: a renderer (a particle system's too) draws with a plain material, a skinned one a blank mesh, a sprite
@@ -631,23 +636,38 @@ namespace Boot
         /// <summary>
         /// "Type.field": the components that sit on the object of their Parents entry itself, not under it (what an
         /// animator's clips call is on the animator's object; a scroll carousel's scroll rect is on its object; the mod
-        /// screen's craft animation and its animator on the screen's object, whose weapon slam its clip calls).
+        /// screen's craft animation and its animator on the screen's object, whose weapon slam its clip calls; the
+        /// end-of-round rewards' animator on the rewards' object, whose contents its clip animates).
         /// </summary>
         private static readonly HashSet<string> OnParentObject = new HashSet<string>
         {
             "EndRoundRewardsView.sequenceDone", "WeaponCraftingAnimation.sequenceDone", "ScrollCarousel.scrollRect",
-            "ModSelection.craftingAnimation", "WeaponCraftingAnimation.animator"
+            "ModSelection.craftingAnimation", "WeaponCraftingAnimation.animator", "EndRoundRewardsView.animator"
         };
 
         /// <summary>
         /// "Type.field": the clips of an animator that the code waits for, each started by the state or trigger of its
         /// name: its length, and the methods its events call at its end (the end-of-round rewards' skip and a craft end
-        /// their sequence; a craft's weapon slam shows the crafted weapon's count).
+        /// their sequence; a craft's weapon slam shows the crafted weapon's count; the rewards' play animates their
+        /// contents and waits for the skip).
         /// </summary>
         private static readonly Dictionary<string, (string, float, string)[]> Clips = new Dictionary<string, (string, float, string)[]>
         {
-            ["EndRoundRewardsView.animator"] = new[] { ("Skip", 0f, "SequenceOver") },
+            ["EndRoundRewardsView.animator"] = new[] { ("Skip", 0f, "SequenceOver"), ("Play", 2f, "") },
             ["WeaponCraftingAnimation.animator"] = new[] { ("Craft", 1f, "OnWeaponSlam,SequenceOver") }
+        };
+
+        /// <summary>
+        /// "Type.field": the curves of an animator's clips, each from 0 to 1 over its clip: the clip, the path of the
+        /// object from the animator's, the component and its float field (the rewards' rank bar and valor count up).
+        /// </summary>
+        private static readonly Dictionary<string, (string, string, Type, string)[]> Curves = new Dictionary<string, (string, string, Type, string)[]>
+        {
+            ["EndRoundRewardsView.animator"] = new[]
+            {
+                ("Play", "rankContentsView/levelXPView", typeof(AE_AnimateSlider), "value"),
+                ("Play", "valorContentsView/valorTotal", typeof(AE_AnimateNumber), "value")
+            }
         };
 
         /// <summary>
@@ -913,7 +933,7 @@ namespace Boot
         private static AnimationClip Clip((string Name, float Length, string Event) clip)
         {
             var made = new AnimationClip { name = clip.Name, length = clip.Length };
-            foreach (string function in clip.Event.Split(','))
+            foreach (string function in clip.Event.Split(',', StringSplitOptions.RemoveEmptyEntries))
             {
                 made.AddEvent(new AnimationEvent { functionName = function, time = clip.Length });
             }

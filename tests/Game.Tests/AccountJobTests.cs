@@ -22,6 +22,7 @@ using Source.Core.WebServices.Data;
 using Source.Core.WebServices.Payloads.Authentication;
 using Source.Core.WebServices.Responses.User;
 using Source.Core.ZalbenexClientService;
+using Source.Game.Atlases;
 using Source.Game.Data;
 using Source.Game.Home.Play;
 using Source.Game.UI;
@@ -361,6 +362,27 @@ namespace Game.Tests
             Host.RunFrame(0.02f);
 
             Assert.Equal(ScreenId.Lobby, Assert.Single(opened));
+        }
+
+        [Fact]
+        public void TheEndOfRoundRewardsPlayMovesTheRankBarFromTheOldXPToTheNewThroughTheRankUp()
+        {
+            StartAs("{\"user_id\":42,\"alias\":\"Ace\"}");
+            var rewards = Prefab<EndRoundRewardsView>("EndRoundRewardsView");
+            var rank = Field<RankContentsView>(rewards, "_rankContentsView");
+            Install<ProjectAtlasInstaller>();
+            _container.Inject(rank);
+            var xpText = Field<TMP_Text>(Field<AE_AnimateSlider>(rank, "_levelXPView"), "_xpText");
+
+            // 180 XP of level 1 (1000 to level 2) to 1160, as the view shows a round's XP; its Play trigger starts the sequence
+            rank.Populate(1, 2, 180, 1160);
+            Field<Animator>(rewards, "_animator").SetTrigger("Play");
+            Host.RunFrame(0.5f);
+            Host.RunFrame(0.5f);
+            Assert.Equal("425/1000", xpText.text);
+            for (int i = 0; i < 3; i++)
+                Host.RunFrame(0.5f);
+            Assert.Equal("160/1500", xpText.text);
         }
 
         [Fact]

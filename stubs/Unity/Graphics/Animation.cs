@@ -1,8 +1,9 @@
 // Stand-in for Unity's animation classes in UnityEngine (Animator, AnimatorStateInfo,
-// RuntimeAnimatorController, AnimationClip, AnimationEvent, StateMachineBehaviour). No clips are
-// sampled and no state machine runs: the Animator keeps its parameters, IK targets and the state
-// last started with Play. A state played or a trigger set starts the controller's clip of that name,
-// if it has one: as its time passes, the clip's events call their methods on the animator's GameObject.
+// RuntimeAnimatorController, AnimationClip, AnimationEvent, StateMachineBehaviour). No state machine
+// runs: the Animator keeps its parameters, IK targets and the state last started with Play. A state
+// played or a trigger set starts the controller's clip of that name, if it has one: as its time passes,
+// the clip's curves set their float fields (on the components at their paths below the animator's
+// GameObject) and its events call their methods on the animator's GameObject.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -31,10 +32,16 @@ namespace UnityEngine
     public sealed class AnimationClip : Object
     {
         private readonly List<AnimationEvent> m_Events = new List<AnimationEvent>();
+        private readonly List<(string Path, Type Type, string Property, AnimationCurve Curve)> m_Curves = new List<(string, Type, string, AnimationCurve)>();
 
         public float length { get; set; }
 
         public void AddEvent(AnimationEvent evt) => m_Events.Add(evt);
+
+        /// <summary>A curve of the float field or property of the component of that type at the path (from the animator's object).</summary>
+        public void SetCurve(string relativePath, Type type, string propertyName, AnimationCurve curve) => m_Curves.Add((relativePath, type, propertyName, curve));
+
+        internal IEnumerable<(string Path, Type Type, string Property, AnimationCurve Curve)> Curves => m_Curves;
 
         internal AnimationEvent[] SortedEvents => m_Events.OrderBy(e => e.time).ToArray();
     }
@@ -121,8 +128,23 @@ namespace UnityEngine
         {
             AnimationClip clip = m_Clip;
             m_ClipTime += deltaTime * speed;
+            Sample(clip);
             while (m_Clip == clip && m_Events.Count > 0 && m_Events.Peek().time <= m_ClipTime) Send(m_Events.Dequeue());
             if (m_Clip == clip && m_Events.Count == 0 && m_ClipTime >= clip.length) s_Playing.Remove(this);
+        }
+
+        /// <summary>Sets each curve's field or property to the curve's value at the clip's time.</summary>
+        private void Sample(AnimationClip clip)
+        {
+            foreach (var curve in clip.Curves)
+            {
+                Component target = transform.Find(curve.Path)?.GetComponent(curve.Type);
+                if (target == null) continue;
+                float value = curve.Curve.Evaluate(m_ClipTime);
+                FieldInfo field = curve.Type.GetField(curve.Property, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+                if (field != null) field.SetValue(target, value);
+                else curve.Type.GetProperty(curve.Property)?.SetValue(target, value);
+            }
         }
 
         /// <summary>Calls the event's method on each behaviour of the GameObject that has it (with the event or its parameter).</summary>
