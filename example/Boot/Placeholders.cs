@@ -43,8 +43,9 @@ namespace Boot
     ///   if it can be made; a string: empty; other lists: empty.
     /// A field of one of the game's types takes the object of that type that the scope already holds (an
     /// installer naming its scene's views; SceneObjects for a GameObject field), unless it gets its own (OwnObjects);
-    /// some fields hold values set in the scene (Values), or the object another field's object holds (SameAs). Filled
-    /// objects get OnAfterDeserialize, as Unity calls it.
+    /// some fields hold values set in the scene (Values), or the object another field's object holds (SameAs), or, a list's
+    /// items, each its own object of the list's owner (ItemLinks); some objects sit in a drawer that their animator opens
+    /// (Drawers). Filled objects get OnAfterDeserialize, as Unity calls it.
     /// </summary>
     internal static class Placeholders
     {
@@ -127,6 +128,17 @@ namespace Boot
                     // A serializable struct is filled as a class is (its lists start empty): the boxed copy, set back
                     Fill(current, owner, scope, depth + 1);
                     field.SetValue(target, current);
+                }
+            }
+
+            // Each item of a list that points at one of its owner's objects points at its own (a tab at its list)
+            foreach (KeyValuePair<string, (string Field, string[] Targets)> link in ItemLinks.Where(l => l.Key.StartsWith(kind + ".")))
+            {
+                var items = (IList)FieldValue(target, link.Key.Substring(kind.Length + 1));
+                for (int i = 0; i < items.Count; i++)
+                {
+                    object linked = FieldValue(target, link.Value.Targets[i]);
+                    Fields(items[i].GetType()).First(f => f.Name.TrimStart('_') == link.Value.Field).SetValue(items[i], (linked as Component)?.gameObject ?? linked);
                 }
             }
 
@@ -322,6 +334,21 @@ namespace Boot
             {
                 NameScreen(component);
                 Fill(component, gameObject, null, depth + 1);
+            }
+
+            if (Drawers.TryGetValue(type.Name, out (string Parameter, string[] Fields) drawer))
+            {
+                // Its objects that its animator shows only while the drawer is open sit in the drawer
+                GameObject shown = Create("drawer", gameObject, false);
+                foreach (string field in drawer.Fields)
+                {
+                    ((Component)FieldValue(component, field)).transform.SetParent(shown.transform, false);
+                }
+
+                Drawer opener = gameObject.AddComponent<Drawer>();
+                opener._animator = (Animator)FieldValue(component, "animator");
+                opener._parameter = drawer.Parameter;
+                opener._drawer = shown;
             }
 
             if (component is ScrollCarousel)
@@ -597,7 +624,8 @@ namespace Boot
 
         /// <summary>
         /// "Type.field": the field of the same object its object sits under, the one the code shows or hides for it
-        /// ("Type.*": every other field); "..": beside the object (under its parent).
+        /// ("Type.*": every other field; a field named as its own: on the object itself, as a directive entry's state
+        /// groups); "..": beside the object (under its parent).
         /// </summary>
         private static readonly Dictionary<string, string> Parents = new Dictionary<string, string>
         {
@@ -607,6 +635,13 @@ namespace Boot
             ["WeaponEntry.editModButtonAlt"] = "unlockedLayout",
             ["WeaponEntry.equipButton"] = "unlockedLayout",
             ["PerkEntry.equipButton"] = "unlockedLayout",
+            ["DirectiveEntry.*"] = "directiveInfoRoot",
+            ["DirectiveEntry.replaceConfirmationRoot"] = "replaceConfirmationRoot",
+            ["DirectiveEntry.skipConfirmButton"] = "replaceConfirmationRoot",
+            ["DirectiveEntry.skipSpinnerTarget"] = "replaceConfirmationRoot",
+            ["DirectiveEntry.skipCancelButton"] = "replaceConfirmationRoot",
+            ["DirectiveEntry.nextDirectiveTimerRoot"] = "nextDirectiveTimerRoot",
+            ["DirectiveEntry.nextDirectiveTimerText"] = "nextDirectiveTimerRoot",
             ["DebugView.mainMenuItemContainer"] = "mainMenuCanvasGroup",
             ["DebugView.searchInput"] = "mainMenuCanvasGroup",
             ["DebugView.quitButton"] = "debugViewCanvasGroup",
@@ -657,17 +692,37 @@ namespace Boot
         private static readonly Dictionary<string, string> SameAs = new Dictionary<string, string> { ["ImageCarousel.content"] = "scrollSnap.content" };
 
         /// <summary>
+        /// "Type": the bool parameter of its animator that opens its drawer, and the fields whose objects sit in the drawer
+        /// (a challenge level's maximized mode objects, shown while its entry is maximized).
+        /// </summary>
+        private static readonly Dictionary<string, (string, string[])> Drawers = new Dictionary<string, (string, string[])>
+        {
+            ["ChallengeEntryLevel"] = ("DrawerOpen", new[] { "collectButton", "collectSpinnerTarget", "progressText", "descriptionText" })
+        };
+
+        /// <summary>
+        /// "Type.list": the field of each item that points at an object of the list's owner, and the owner's fields, one an
+        /// item (the leaderboard's tabs: each shows its own list, players, clans and friends, as the tabs' indices).
+        /// </summary>
+        private static readonly Dictionary<string, (string Field, string[] Targets)> ItemLinks = new Dictionary<string, (string, string[])>
+        {
+            ["LeaderboardView.tabButtons"] = ("panel", new[] { "playerScrollContents", "clanList", "friendsScrollContents" })
+        };
+
+        /// <summary>
         /// "Type.field": the buttons whose image the code reads (a tab button keeps its sprite).
         /// </summary>
         private static readonly HashSet<string> ButtonImages = new HashSet<string> { "TabButton.button" };
 
         /// <summary>
         /// "Type.field": the objects that start hidden in the scene (a message until it shows, the omni menu's closed tray,
-        /// the phone's virtual controller until its input device shows it).
+        /// the phone's virtual controller until its input device shows it, a directive entry's state groups until it has a
+        /// state).
         /// </summary>
         private static readonly HashSet<string> Hidden = new HashSet<string>
         {
-            "BlockingMessage.root", "OmniTray.tray", "InputDeviceInstaller.virtualController"
+            "BlockingMessage.root", "OmniTray.tray", "InputDeviceInstaller.virtualController", "DirectiveEntry.directiveInfoRoot",
+            "DirectiveEntry.replaceConfirmationRoot", "DirectiveEntry.nextDirectiveTimerRoot"
         };
 
         /// <summary>
@@ -702,9 +757,13 @@ namespace Boot
         };
 
         /// <summary>
-        /// "Type.field": the behaviours that start disabled in the scene (the network graph, until the debug menu shows it).
+        /// "Type.field": the behaviours that start disabled in the scene (the network graph, until the debug menu shows it; a
+        /// badge entry's equipped frame and text, until its badge is the equipped one).
         /// </summary>
-        private static readonly HashSet<string> Disabled = new HashSet<string> { "NetworkMonitorGraphInstaller.graphComponent" };
+        private static readonly HashSet<string> Disabled = new HashSet<string>
+        {
+            "NetworkMonitorGraphInstaller.graphComponent", "BadgeEntry.equippedFrameImage", "BadgeEntry.equippedText"
+        };
 
         /// <summary>
         /// A scene's GameObject field that names one of the scene's views, by field name.
@@ -766,12 +825,15 @@ namespace Boot
 
         /// <summary>
         /// The blank sprites an atlas holds, by field name: those the code asks for (the clan tag's blank, its
-        /// standard symbol 0 and the 60 symbols to choose from; the HUD's: the phone's joysticks' knobs).
+        /// standard symbol 0 and the 60 symbols to choose from; the HUD's: the phone's joysticks' knobs; the directives'
+        /// and the challenges' icons, by their assets in the game's data).
         /// </summary>
         private static readonly Dictionary<string, string[]> AtlasSprites = new Dictionary<string, string[]>
         {
             ["clanAtlas"] = new[] { "ClanTagBlank" }.Concat(Enumerable.Range(0, 61).Select(i => "ClanTagSymbol" + i)).ToArray(),
-            ["uiHUDAtlas"] = new[] { "TouchPadShootOn", "TouchPadShootOff", "TouchPadMoveOn", "TouchPadMoveOff" }
+            ["uiHUDAtlas"] = new[] { "TouchPadShootOn", "TouchPadShootOff", "TouchPadMoveOn", "TouchPadMoveOff" },
+            ["directivesAtlas"] = new[] { "directive_kills", "directive_primary", "directive_tdm" },
+            ["challengesAtlas"] = new[] { "challenge_kills", "challenge_assists" }
         };
 
         /// <summary>

@@ -9,7 +9,7 @@ namespace Boot
 {
     /// <summary>
     /// The project's prefabs and data assets that no scene holds, as Unity's asset database would have them: each a
-    /// resource under its name (the entity manifest's facades, the visual data's in-game and menu prefabs), and the
+    /// resource under its name (the entity manifest's facades, the visual data's in-game, menu and store item prefabs), and the
     /// visual data assets the build ships in VisualData/&lt;TypeName&gt;.json (arrays of assets), loaded as Unity loads
     /// an asset bundle's assets.
     /// </summary>
@@ -33,10 +33,11 @@ namespace Boot
             new[] { "MenuAvatarView", "MenuAvatarView" },
             new[] { "MenuAvatarWeapon", "MenuAvatarWeapon" },
             new[] { "WeaponModel", "VisualWeapon" },
-            new[] { "Gib", "Gib3d" }
+            new[] { "Gib", "Gib3d" },
+            new[] { "StoreItem" }
         };
 
-        private static readonly string[] VisualData = { "AvatarVisualData", "WeaponVisualData", "PerkVisualData", "RobotVisualData" };
+        private static readonly string[] VisualData = { "AvatarVisualData", "WeaponVisualData", "PerkVisualData", "RobotVisualData", "StoreVisualData" };
 
         /// <summary>
         /// The data assets the game loads from its Resources folder by path: blank, their prefabs placeholders (the gib

@@ -9,11 +9,14 @@ namespace Game.Tests
     /// </summary>
     internal static class BootProgram
     {
+        /// <summary>What the last run logged (its standard error).</summary>
+        public static string Log { get; private set; }
+
         /// <summary>
         /// Starts example/Boot on the commands with its own persistent data folder (holding the settings file
         /// when given) and, with build settings, its own resources folder (BuildSettings.json and the build's default
-        /// keys); returns what it printed and the settings file it left. It must end by itself without throwing, and with
-        /// <paramref name="noLoggedExceptions"/> log no exception.
+        /// keys and visual data); returns what it printed and the settings file it left. It must end by itself without
+        /// throwing, and with <paramref name="noLoggedExceptions"/> log no exception.
         /// </summary>
         public static (string Output, string Settings) Run(string userSettings, string buildSettings, bool noLoggedExceptions, params string[] commands)
         {
@@ -62,6 +65,12 @@ namespace Game.Tests
                 File.WriteAllText(Path.Combine(resources, "BuildSettings.json"), buildSettings);
                 // The build's default keys, as the program's own folder holds them
                 File.Copy(Path.Combine(System.AppContext.BaseDirectory, "InputDeviceSettings.json"), Path.Combine(resources, "InputDeviceSettings.json"));
+                // and its visual data
+                Directory.CreateDirectory(Path.Combine(resources, "VisualData"));
+                foreach (string file in Directory.GetFiles(Path.Combine(System.AppContext.BaseDirectory, "VisualData")))
+                {
+                    File.Copy(file, Path.Combine(resources, "VisualData", Path.GetFileName(file)));
+                }
                 if (reachabilityURL != null)
                 {
                     File.WriteAllText(Path.Combine(resources, "InternetReachabilityVerifier.json"), "{\"customMethodURL\":\"" + reachabilityURL + "\"}");
@@ -77,6 +86,7 @@ namespace Game.Tests
                 boot.StandardInput.Close();
                 string output = boot.StandardOutput.ReadToEnd();
                 Assert.True(boot.WaitForExit(60000), "Boot did not stop");
+                Log = errors.Result;
                 string settingsFile = Path.Combine(data, "UserSettings.dat");
                 string settings = File.Exists(settingsFile) ? File.ReadAllText(settingsFile) : null;
                 Directory.Delete(data, true);

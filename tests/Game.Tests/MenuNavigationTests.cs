@@ -30,6 +30,29 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void EachBackPressGoesBackOneScreen()
+        {
+            string[] screens = Screens("click MenusNavButton:Armory", "frames 60", "click LoadoutSlotView/primaryButton", "frames 60",
+                "click weaponEntryPrefab(Clone)/unlockedLayout/editModButton", "frames 60", "click MenusBackButton", "frames 60", "screen",
+                "click MenusBackButton", "frames 60", "screen");
+
+            Assert.Contains("WeaponSelection(Clone): WeaponSelection", screens[0]);
+            Assert.DoesNotContain("ModSelection", screens[0]);
+            Assert.Contains("LoadoutSelection(Clone): LoadoutSelection", screens[1]);
+            Assert.DoesNotContain("WeaponSelection", screens[1]);
+            Assert.DoesNotContain("Trying to pop the root menu", BootProgram.Log);
+        }
+
+        [Fact]
+        public void TheArmoryAndTheStoreFindTheArtOfTheirSuitsAndItems()
+        {
+            Screens("click MenusNavButton:Armory", "frames 60", "click flightSuitParent/perkFlightSuitPrefab(Clone)/button", "frames 60",
+                "click MenusNavButton:Store", "frames 300");
+
+            Assert.DoesNotContain("Unable to load", BootProgram.Log);
+        }
+
+        [Fact]
         public void TheHomeScreenShowsTheVersionAndValorAndItsQuitButtonEndsTheGameOnceConfirmed()
         {
             string[] screens = Screens("screen", "click quitGameButton", "frames 5", "screen", "click okButton", "frames 5", "screen");
@@ -133,7 +156,7 @@ namespace Game.Tests
             Assert.Contains("OmniMenu\n  headerText: text \"MESSAGES\"", screens[1]);
             Assert.Contains("OmniMenu\n  addFriendButton: button\n  headerText: text \"FRIENDS\"", screens[2]);
             Assert.Matches("OmniMenu\n(  .*\n)*  headerText: text \"BOUNTIES\"", screens[3]);
-            Assert.Contains("  collectButton: button", screens[3]); // the directives tray's entries
+            Assert.DoesNotContain("collectButton", screens[3]); // the directives tray's entries: none assigned offline
         }
 
         [Fact]

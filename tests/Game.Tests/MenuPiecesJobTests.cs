@@ -11,7 +11,7 @@ namespace Game.Tests
     public class MenuPiecesJobTests
     {
         private const string Features = "{\"FeatureSettings\":{\"PlayButton\":true,\"Armory\":true,\"Profile\":true,\"Clan\":true," +
-            "\"Settings\":true,\"OmniMenu\":true,\"CurrencyView\":true}}";
+            "\"Settings\":true,\"OmniMenu\":true,\"CurrencyView\":true,\"HomeValor\":true}}";
 
         private const string Guest = "{\"OfflineMode\":true}";
 
@@ -78,6 +78,39 @@ namespace Game.Tests
 
             Assert.Contains("  headerText: text \"EDIT CLAN\"\n  editNameText: text \"Hawks\"\n  changeNameButton: button\n  mottoText: input \"Fly high\"", screens[1]);
             Assert.Contains("ClanNameChangeMenu(Clone): ClanNameChangeMenu\n  nameInput: input \"Hawks\"", screens[2]);
+        }
+
+        [Fact]
+        public void EachLeaderboardTabShowsOnlyItsOwnListAndAClansRosterGoesBackToTheLeaderboard()
+        {
+            string season = "\"season\":{\"id\":1,\"name\":\"Season 1\",\"start_date\":1700000000,\"end_date\":1800000000,\"previous_winners\":[]}," +
+                "\"users\":[{\"rank\":1,\"valor\":1200,\"user_id\":7,\"alias\":\"Ace\",\"badge_id\":1}],";
+            (string output, _) = RunOnline(Player(0, season + "\"clan\":" + Hawks(9) + ",\"members\":[" + Bo + "],\"clans\":[" + Hawks(9) + "],"),
+                "click valorView/button", "frames 60", "screen", "click tabButtons1/button", "frames 10", "screen", "click tabButtons2/button",
+                "frames 10", "screen", "click tabButtons1/button", "frames 10", "click viewClanButton", "frames 60", "click MenusBackButton",
+                "frames 60", "screen");
+            string[] screens = output.Split("--- screen");
+
+            Assert.Contains("profileButton", screens[1]);
+            Assert.Contains("  nameText: text \"Hawks\"\n  membersText: text \"2/20\"", screens[2]);
+            Assert.DoesNotContain("profileButton", screens[2]);
+            Assert.DoesNotContain("membersText", screens[3]);
+            Assert.Contains("LeaderboardView(Clone): LeaderboardView", screens[4]);
+            Assert.DoesNotContain("ClanRosterMenu", screens[4]);
+        }
+
+        [Fact]
+        public void ADirectiveEntryOffersItsCollectOnlyOnceComplete()
+        {
+            string directives = "\"directives\":[{\"id\":1,\"difficulty\":1,\"progress_amount\":5,\"completed\":true,\"is_active\":true}," +
+                "{\"id\":2,\"difficulty\":2,\"progress_amount\":1,\"is_active\":true}],";
+            string screen = RunOnline(Player(0, directives), "click OmniNavButton:GuidedPlay", "frames 30", "screen").Output;
+
+            Assert.Contains("  skipButton: button\n  progressSlider: slider 0.10\n  descriptionText: text \"Kill 10 enemies with a primary weapon.\"", screen);
+            Assert.Contains("  collectButton: button\n  progressSlider: slider 1.00\n  descriptionText: text \"Kill 5 enemies.\"", screen);
+            Assert.Single(screen.Split('\n'), line => line.Contains("collectButton"));
+            Assert.DoesNotContain("skipConfirmButton", screen);
+            Assert.DoesNotContain("could not be found in the sprite atlas", BootProgram.Log);
         }
 
         [Fact]

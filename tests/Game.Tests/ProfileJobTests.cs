@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using Xunit;
 
@@ -55,8 +56,35 @@ namespace Game.Tests
 
             Assert.Contains("selectedBadgeTitleText: text \"Veteran\"\n  selectedBadgeRarityText: text \"Played 100 matches.\"", screens[1]);
             Assert.Contains("badgeCompletionText: text \"2 / 3\"", screens[1]);
+            Assert.Contains("nameText: text \"Service\"\n    button: button\n    button: button\n    equippedText", screens[1]);
+            Assert.Single(screens[1].Split('\n'), line => line.Contains("equippedText")); // on the equipped badge only
             Assert.Contains("selectedBadgeTitleText: text \"MYSTERY BADGE\"", screens[2]);
             Assert.Contains("\"badge_id\":2,", saved);
+        }
+
+        [Fact]
+        public void CollectingACompletedChallengePaysItsGoldAndRefreshesItsEntryWhicheverEntryIsSelectedWhenTheAnswerComes()
+        {
+            // Online: one answer serves the login, the player's data (Sharpshooter's first level done) and the leaderboard; the collect's comes late
+            using var backend = new WebServiceTests.Backend();
+            backend.Answer(200, "{\"success\":true,\"data\":{\"auth\":{\"user_id\":7,\"user_token\":\"tok-7\"},\"current_time\":1700000000," +
+                "\"profile\":{\"user_id\":7,\"alias\":\"Ace\",\"level_id\":2,\"gold\":600,\"avatar_id\":1,\"perk_id\":1,\"badge_id\":1},\"challenges\":[{\"id\":1," +
+                "\"progress_amount\":20}],\"loadouts\":[{\"id\":0,\"primary_id\":1,\"secondary_id\":21}],\"weapons\":[{\"id\":1,\"amount\":1}]," +
+                "\"weapon_types\":[],\"friends\":[],\"friend_presence\":[],\"clan_member_presence\":[],\"inbox\":[],\"users\":[],\"clans\":[]}}");
+            backend.Answer("/user/challenge/collect", 200, "{\"success\":true,\"data\":[{\"path\":\"challenges(1).last_level_collected\",\"amount\":1}," +
+                "{\"path\":\"profile.gold\",\"amount\":675}]}", TimeSpan.FromMilliseconds(100));
+            string features = Features.Insert(1, "\"APISettings\":{\"APIURL\":\"" + backend.URL + "\",\"GameVersion\":1},");
+            string[] screens = BootProgram.Run(null, features, true, "frames 60", "click guestLoginButton", "frames 600", "click MenusNavButton:Profile",
+                "frames 60", "click challengesButton", "frames 60", "click challengeEntry(Clone)/selectionButton#2", "frames 5", "screen",
+                "click challengeEntry(Clone)/selectionButton", "frames 5", "click collectButton", "click challengeEntry(Clone)/selectionButton#2",
+                "frames 600", "screen", "quit").Output.Split("--- screen");
+
+            Assert.DoesNotContain("collectButton", screens[1]); // Sharpshooter's drawer is closed
+            Assert.Contains("goldText: text \"675\"", screens[2]);
+            Assert.Contains("challengeCompletionText: text \"1 / 10\"", screens[2]);
+            // Sharpshooter's first level collected, its second the one to play for
+            Assert.Contains("nameText: text \"Sharpshooter I\"\n  rewardText: text \"75\"\n  progressSlider: slider 1.00\n  levelText", screens[2]);
+            Assert.Contains("nameText: text \"Sharpshooter II\"\n  rewardText: text \"112\"\n  progressSlider: slider 0.50\n  nameText", screens[2]);
         }
 
         /// <summary>

@@ -255,6 +255,7 @@ namespace Game.Tests
             private int _status;
             private string _body;
             private TimeSpan _delay;
+            private readonly Dictionary<string, (int, string, TimeSpan)> _answers = new Dictionary<string, (int, string, TimeSpan)>();
 
             public Backend()
             {
@@ -299,6 +300,17 @@ namespace Game.Tests
                 }
             }
 
+            /// <summary>
+            /// The answer to the requests of one path, instead of the one set last.
+            /// </summary>
+            public void Answer(string path, int status, string body, TimeSpan delay = default(TimeSpan))
+            {
+                lock (_requests)
+                {
+                    _answers[path] = (status, body, delay);
+                }
+            }
+
             private void Serve()
             {
                 while (_listener.IsListening)
@@ -331,9 +343,7 @@ namespace Game.Tests
                             ContentType = context.Request.ContentType,
                             Body = new StreamReader(context.Request.InputStream, Encoding.UTF8).ReadToEnd()
                         });
-                        status = _status;
-                        body = _body;
-                        delay = _delay;
+                        (status, body, delay) = _answers.TryGetValue(context.Request.Url.AbsolutePath, out var answer) ? answer : (_status, _body, _delay);
                     }
 
                     Thread.Sleep(delay);

@@ -562,7 +562,8 @@ namespace Source.Game.UI.Menus
 
         protected virtual void OnBackButtonPressed()
         {
-            if (_isVisible)
+            // Only the screen in view pops: the screen that the pop shows is visible before the press reaches it
+            if (_isVisible && _inView)
             {
                 if (_requestActiveMenuSignal != null)
                 {

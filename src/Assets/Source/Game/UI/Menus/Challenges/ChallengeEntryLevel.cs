@@ -17,6 +17,7 @@ namespace Source.Game.UI.Menus.Challenges
         private static readonly int IsDrawerOpenParam = Animator.StringToHash("DrawerOpen");
 
         public Transform CollectButtonLocator => _collectButton.transform;
+        public ChallengeEntry Entry => _entry;
 
         private int _level = 0;
         private ChallengeEntry _entry = null;

@@ -180,8 +180,8 @@ namespace Source.Game.UI.Menus.Challenges
                 TelemetryService.CompleteChallenge(_collectingEntryLevel.ChallengeID);
             }
 
+            _collectingEntryLevel.Entry.Refresh();
             _collectingEntryLevel = null;
-            _selectedEntry.Refresh();
         }
 
         private void OnInitialParticleDeath(ParticleAttractor attractor)
