@@ -7,7 +7,7 @@ namespace NorviRio.Core
 	{
 		Invalid,
 		Kill,
-		Killed,
+		Killed = Kill,
 		Assist,
 		Suicide,
 		Avenger,

@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using Xunit;
 
@@ -160,6 +161,38 @@ namespace Game.Tests
                 "pad stick left -1 0", "frames 20", "pad stick left 0 0", "screen", "pad trigger right 1", "frames 10", "pad trigger right 0", "frames 5", "screen");
             Assert.True(PawnX(screens[2]) < PawnX(screens[1]) - 1f);
             Assert.Matches("fill 0\\.[0-9]+ fillSelectedSprite", screens[3]);
+        }
+
+        // The player's kills as the awards show them: the administrator's pad sweeps the floor, firing, through four still
+        // bots (god mode, quad damage), the screen printed every 25 frames
+        private static readonly Lazy<string> Kills = new Lazy<string>(() => string.Join("", AsAdministrator(false, "/sv_add_bot 3",
+            new[] { "frames 60", "type inputField /sv_bot_difficulty still", "frames 30", "click chatButton", "frames 10", "type inputField /sv_god 0 true",
+                "frames 30", "click chatButton", "frames 10", "type inputField /sv_quad_dmg 0 true", "frames 300", "pad connect", "frames 10",
+                "pad trigger right 1" }.Concat(Enumerable.Range(0, 8).SelectMany(sweep => new[] { $"pad stick right {1 - sweep % 2 * 2} 0", $"pad stick left {1 - sweep % 2 * 2} 0" }
+                .Concat(Enumerable.Repeat(new[] { "frames 25", "screen" }, 12).SelectMany(c => c)))).ToArray())));
+
+        // A kill by the player shows the victim's name (the regular kill the server gives), not "Invalid"
+        [Fact]
+        public void APlayersKillShowsKilledAndTheVictimsName()
+        {
+            Assert.Matches("description: text \"Killed Bot [1-4]\"", Kills.Value);
+            Assert.DoesNotContain("\"Invalid\"", Kills.Value);
+        }
+
+        // Kills in a row count up: the third shows its multiplier, and the medals name the Double and the Triple Kill
+        [Fact]
+        public void KillsInARowShowTheMultiplierAndTheDoubleAndTripleKillMedals()
+        {
+            Assert.Contains("killMultiplier: text \"3\"", Kills.Value);
+            Assert.Contains("title: text \"Double Kill\"", Kills.Value);
+            Assert.Contains("title: text \"Triple Kill\"", Kills.Value);
+        }
+
+        // The score popup counts up to the awards' score while they show
+        [Fact]
+        public void TheScorePopupShowsTheAwardsScore()
+        {
+            Assert.Matches("\ntext: text \"[1-9][0-9]*\"\n", Kills.Value);
         }
 
         /// <summary>

@@ -13,13 +13,13 @@ namespace Game.Tests
             "\"Store\":true,\"Profile\":true,\"Clan\":true,\"Settings\":true,\"OmniMenu\":true,\"CurrencyView\":true,\"HomeValor\":true}}";
 
         /// <summary>
-        /// A player wearing the Veteran badge (2), owning badges 1 and 2, with First Blood (1) x3 and Longshot (3) x1, an
+        /// A player wearing the Veteran badge (2), owning badges 1 and 2, with First Blood (1) x3 and Longshot (10) x1, an
         /// average kill/death ratio of 1 and the last five rounds' 2, 0.5, 1.5, 0.25 and 1.
         /// </summary>
         private const string Player = "{\"OfflineMode\":true,\"LastLoggedUserData\":{\"profile\":{\"user_id\":7,\"level_id\":2,\"badge_id\":2," +
             "\"avatar_id\":1,\"perk_id\":1,\"total_kills\":10,\"total_deaths\":10,\"kd_round1\":2.0,\"kd_round2\":0.5,\"kd_round3\":1.5," +
             "\"kd_round4\":0.25,\"kd_round5\":1.0},\"loadouts\":[{\"id\":0,\"primary_id\":1,\"secondary_id\":21}],\"weapons\":[{\"id\":1,\"amount\":1}]," +
-            "\"medals\":[{\"id\":1,\"amount\":3},{\"id\":3,\"amount\":1}],\"badges\":[{\"id\":1,\"is_owned\":true},{\"id\":2,\"is_owned\":true}],\"friends\":[],\"inbox\":[]}}";
+            "\"medals\":[{\"id\":1,\"amount\":3},{\"id\":10,\"amount\":1}],\"badges\":[{\"id\":1,\"is_owned\":true},{\"id\":2,\"is_owned\":true}],\"friends\":[],\"inbox\":[]}}";
 
         [Fact]
         public void TheOwnProfileGraphsTheRoundsBelowTheAverageBelowZeroAndOffersNoFriendRequestAnswer()

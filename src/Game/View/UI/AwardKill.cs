@@ -105,7 +105,7 @@ namespace Source.Game.UI.Gameplay.Awards
             Enter(startScale, endScale, time, type);
 
             // regular kill
-            if(killType == AwardKillType.Invalid)
+            if(killType == AwardKillType.Killed)
             {
                 // set the kill streak amount and enable if needed.
                 _killMultiplier.text = LUTUtility.GetIntStringFromLUT(kills);

@@ -38,7 +38,7 @@ namespace Source.Game.UI.Gameplay.Awards
         public override void Tick()
         {
             base.Tick();
-            if (_scoreTweener != null && _scoreTweener.State == TweenState.Delay)
+            if (_scoreTweener != null && _scoreTweener.State == TweenState.Running)
             {
                 _scoreTweener.Update();
                 _currentScore = _scoreTweener.Value;
