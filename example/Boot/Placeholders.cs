@@ -188,6 +188,11 @@ namespace Boot
 
             if (typeof(Component).IsAssignableFrom(type))
             {
+                if (scope != null && SceneObjects.TryGetValue(name, out string sceneView) && scope.Find(sceneView) != null)
+                {
+                    return scope.Find(sceneView).GetComponent(type);
+                }
+
                 return MakeComponent(Concrete(type), name, owner, scope, depth, prefab || owner == null, key);
             }
 
@@ -257,8 +262,9 @@ namespace Boot
                 return owner.GetComponent(type) ?? owner.AddComponent(type);
             }
 
-            GameObject gameObject = OnParentObject.Contains(key ?? string.Empty) && owner != null ? owner : Create(name, owner, prefab);
-            Component component = typeof(Transform).IsAssignableFrom(type) ? gameObject.transform : gameObject.AddComponent(type);
+            bool onParent = OnParentObject.Contains(key ?? string.Empty) && owner != null;
+            GameObject gameObject = onParent ? owner : Create(name, owner, prefab);
+            Component component = typeof(Transform).IsAssignableFrom(type) ? gameObject.transform : (onParent ? gameObject.GetComponent(type) : null) ?? gameObject.AddComponent(type);
             if (component is Animator animator)
             {
                 // An animator's controller holds its clips; a blank one holds one empty clip
@@ -631,12 +637,15 @@ namespace Boot
         /// <summary>
         /// "Type.field": the components that sit on the object of their Parents entry itself, not under it (what an
         /// animator's clips call is on the animator's object; a scroll carousel's scroll rect is on its object; the mod
-        /// screen's craft animation and its animator on the screen's object, whose weapon slam its clip calls).
+        /// screen's craft animation and its animator on the screen's object, whose weapon slam its clip calls; the camera
+        /// controller's game camera and its rig, the rig's boundaries and shake: those its object requires, one camera);
+        /// one that the object already holds is the one.
         /// </summary>
         private static readonly HashSet<string> OnParentObject = new HashSet<string>
         {
             "EndRoundRewardsView.sequenceDone", "WeaponCraftingAnimation.sequenceDone", "ScrollCarousel.scrollRect",
-            "ModSelection.craftingAnimation", "WeaponCraftingAnimation.animator"
+            "ModSelection.craftingAnimation", "WeaponCraftingAnimation.animator", "CameraController.camera",
+            "CameraController.proCamera", "CameraController.boundaries", "CameraController.shake"
         };
 
         /// <summary>
@@ -707,9 +716,14 @@ namespace Boot
         private static readonly HashSet<string> Disabled = new HashSet<string> { "NetworkMonitorGraphInstaller.graphComponent" };
 
         /// <summary>
-        /// A scene's GameObject field that names one of the scene's views, by field name.
+        /// A scene's GameObject or component field that names one of the scene's views, by field name (the camera
+        /// installer binds the scene's camera controller).
         /// </summary>
-        private static readonly Dictionary<string, string> SceneObjects = new Dictionary<string, string> { ["backButton"] = "MenusBackButton" };
+        private static readonly Dictionary<string, string> SceneObjects = new Dictionary<string, string>
+        {
+            ["backButton"] = "MenusBackButton",
+            ["cameraControllerPrefab"] = "CameraController"
+        };
 
         /// <summary>
         /// "Type.field": the length of the lists the code indexes (the leaderboard's three tabs, the kill/death graph's
@@ -744,13 +758,17 @@ namespace Boot
 
         /// <summary>
         /// "Type.field": values set in the scene (a rarity group's list holds up to all mods of one rarity of a weapon; the
-        /// audio's attenuation curve maps a volume of 0..1 to 0..1, from mute to full; the program's options set others,
-        /// as the editor's inspector would).
+        /// audio's attenuation curve maps a volume of 0..1 to 0..1, from mute to full; the edge indicators show teammates,
+        /// deaths, pickups and the bounty target; the program's options set others, as the editor's inspector would).
         /// </summary>
         internal static readonly Dictionary<string, object> Values = new Dictionary<string, object>
         {
             ["ModRarityGroup.elementsPerList"] = 20,
-            ["AudioServiceInstaller.attenuationCurve"] = AnimationCurve.Linear(0f, 0f, 1f, 1f)
+            ["AudioServiceInstaller.attenuationCurve"] = AnimationCurve.Linear(0f, 0f, 1f, 1f),
+            ["EdgeIndicatorInstaller.showPlayers"] = true,
+            ["EdgeIndicatorInstaller.showDeath"] = true,
+            ["EdgeIndicatorInstaller.showPickups"] = true,
+            ["EdgeIndicatorInstaller.showBounty"] = true
         };
 
         /// <summary>

@@ -11,7 +11,7 @@ namespace Boot
     /// What a scene sets once its objects are made: the fields of its objects that point at others of the scene (the
     /// in-game menu's tabs: the panel each shows, hidden until its tab is selected), values set on its objects (the
     /// HUD's primary weapon button), and the views whose canvas group starts transparent (hidden), as their state is
-    /// saved in the scene; the Gameplay scene's UI camera and the phone's joysticks where the scene places them.
+    /// saved in the scene; the Gameplay scene's game and UI cameras and the phone's joysticks where the scene places them.
     /// </summary>
     internal static class SceneStates
     {
@@ -76,6 +76,12 @@ namespace Boot
 
             if (scene == Scenes.Gameplay)
             {
+                // The game camera, the rig's, is orthographic
+                foreach (ICameraController game in all.OfType<ICameraController>())
+                {
+                    game.Camera.orthographic = true;
+                }
+
                 PlaceJoysticks(all);
             }
         }

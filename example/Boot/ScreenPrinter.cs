@@ -5,6 +5,7 @@ using System.Linq;
 using Com.LuisPedroFonseca.ProCamera2D;
 using SBM.DependencyInjection.Context;
 using Source.Game.UI.Menus;
+using Source.Game.UI.Overlay;
 using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -15,7 +16,7 @@ namespace Boot
 {
     /// <summary>
     /// Prints what the loaded scenes show: the active objects that display something (enabled texts, buttons, toggles,
-    /// sliders, input fields, filled images (a weapon's ammo), the camera's targets (and where they are), the game's views, menu screens, dialogs and entity facades), indented by their place in the
+    /// sliders, input fields, filled images (a weapon's ammo), the camera's targets (and where they are), the edge indicators (and where they are on the screen), the game's views, menu screens, dialogs and entity facades), indented by their place in the
     /// hierarchy; the objects under a disabled canvas or a transparent canvas group are hidden; then the labels the GUI drew.
     /// </summary>
     internal static class ScreenPrinter
@@ -90,6 +91,9 @@ namespace Boot
                     case ProCamera2D camera when camera.CameraTargets.Count > 0:
                         parts.Add("camera following " + string.Join(", ", camera.CameraTargets.Select(t => t.TargetTransform != null ? t.TargetTransform.name + At(t.TargetTransform) : "nothing")));
                         break;
+                    case EdgeIndicator indicator:
+                        parts.Add("edge indicator" + At(indicator.transform));
+                        break;
                     case MonoBehaviour behaviour when IsView(behaviour):
                         parts.Add(behaviour.GetType().Name);
                         break;
@@ -100,7 +104,7 @@ namespace Boot
         }
 
         /// <summary>
-        /// Where a followed object is in the world (x, y).
+        /// Where a followed object is in the world, or an edge indicator on the screen (x, y).
         /// </summary>
         private static string At(Transform target)
         {

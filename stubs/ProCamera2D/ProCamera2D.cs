@@ -1,7 +1,7 @@
 // Stand-in for ProCamera2D's Com.LuisPedroFonseca.ProCamera2D.ProCamera2D: the 2-D camera rig. It keeps
 // its targets (with their influences), its screen size (zoom), its post movers and size-delta changers,
 // and each frame (LateUpdate, called by the host) moves its transform towards the weighted position of
-// its targets plus the influences applied to it, plays a running cinematic, keeps the view inside the
+// its targets plus the influences applied to it (but those that are not a number), plays a running cinematic, keeps the view inside the
 // numeric boundaries and adds the running shake. It sits on the game's Camera (its GameCamera), whose
 // orthographic size it sets. Nothing is rendered.
 using System;
@@ -161,8 +161,14 @@ namespace Com.LuisPedroFonseca.ProCamera2D
             WritePosition(_position);
         }
 
+        // An influence that is not a number (the enemy scan's, in a free for all, where the local pawn is among
+        // the enemies at distance 0) moves nothing.
         public void ApplyInfluence(Vector2 influence)
         {
+            if (float.IsNaN(influence.x) || float.IsNaN(influence.y))
+            {
+                return;
+            }
             _influenceSum += influence;
         }
 

@@ -195,6 +195,22 @@ namespace Game.Tests
             Assert.Matches("\ntext: text \"[1-9][0-9]*\"\n", Kills.Value);
         }
 
+        // In a team round (the map vote's second candidate: team deathmatch or the nuke), a pickup out of the camera's view has
+        // an edge indicator at the screen's border (the screen rect's edge, 8.89 x 5, less the indicator's offset, 1.5), and
+        // those in view (the view is 28 of the arena's 42 units wide; the pickups lie along the floor) have none
+        [Fact]
+        public void APickupOutOfViewInATeamRoundHasAnEdgeIndicatorAtTheBorderAndThoseInViewNone()
+        {
+            string screen = AsAdministrator(false, "/sv_end_game", "frames 600", "click MapVoteButton:1/button", "frames 2700",
+                "click JoinButtonView/pressedButton", "frames 60", "click LoadoutSlotView/slotButton", "frames 1500", "screen")[^1];
+
+            Assert.Matches("gameMode: text \"(TEAM DEATHMATCH|THE NUKE)\"", screen);
+            var indicators = System.Text.RegularExpressions.Regex.Matches(screen, "edge indicator at \\((-?[0-9.]+), (-?[0-9.]+)\\)");
+            Assert.NotEmpty(indicators);
+            Assert.All(indicators, i => Assert.True(i.Groups[1].Value.TrimStart('-') == "7.39" || i.Groups[2].Value.TrimStart('-') == "3.50", i.Value));
+            Assert.True(indicators.Count < screen.Split("PickupFacade(Clone)").Length - 1, screen);
+        }
+
         /// <summary>
         /// Where the pawn that the camera follows is in the world (x).
         /// </summary>
