@@ -266,6 +266,112 @@ namespace Game.Tests
             }
         }
 
+        // Online, example/Boot on the override server in another process: once that process is killed and started again within
+        // the token's time, the client is back in a new room, whose join button shows; the player joins it, picks a loadout and
+        // plays there, its mode on the scoreboard's header
+        [Fact]
+        public void AfterTheServerIsKilledAndStartedAgainThePlayerJoinsTheNewRoomPicksALoadoutAndPlays()
+        {
+            // The server's and the client's resources: the build's files and settings, and build settings naming the backend and
+            // the server's address (a free port), which the client overrides for quick play
+            string folder = Directory.CreateTempSubdirectory("NorviRio.Reconnect").FullName;
+            foreach (string file in Directory.GetFiles(AppContext.BaseDirectory, "*", SearchOption.AllDirectories).Where(f => f.Contains("/Data/") ||
+                f.Contains("/StreamingAssets/") || f.Contains("/VisualData/") || Path.GetDirectoryName(f) == AppContext.BaseDirectory.TrimEnd('/') &&
+                f.EndsWith(".json") && !f.Contains(".deps.") && !f.Contains(".runtimeconfig.") && !f.Contains("xunit")))
+            {
+                string copy = Path.Combine(folder, Path.GetRelativePath(AppContext.BaseDirectory, file));
+                Directory.CreateDirectory(Path.GetDirectoryName(copy));
+                File.Copy(file, copy);
+            }
+            var listener = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            using var backend = new WebServiceTests.Backend();
+            File.WriteAllText(Path.Combine(folder, "BuildSettings.json"), "{\"APISettings\":{\"ServerURL\":\"" + backend.URL + "\",\"ServerKey\":\"k\",\"GameVersion\":1},"
+                + "\"ServerSettings\":{\"ServerIPv4\":\"127.0.0.1\",\"ServerPort\":" + port + ",\"OverrideServer\":true},"
+                + "\"FeatureSettings\":{\"PlayButton\":true,\"QuickPlay\":true}}");
+            string data = Path.Combine(folder, "device");
+            Directory.CreateDirectory(data);
+            File.WriteAllText(Path.Combine(data, "UserSettings.dat"), "{\"OfflineMode\":true,\"LastLoggedUserData\":{\"profile\":{\"user_id\":7,\"alias\":\"Ann\"," +
+                "\"avatar_id\":1,\"perk_id\":1,\"badge_id\":1},\"loadouts\":[{\"id\":0,\"primary_id\":1,\"secondary_id\":21}],\"weapons\":[{\"id\":1,\"amount\":1}," +
+                "{\"id\":21,\"amount\":1}],\"weapon_types\":[],\"friends\":[],\"inbox\":[]}}");
+
+            System.Diagnostics.Process server = StartServer(backend, folder);
+            var start = new System.Diagnostics.ProcessStartInfo("dotnet") { RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true };
+            foreach (string argument in new[] { Path.Combine(AppContext.BaseDirectory, "Boot.dll"), "--data", data, "--resources", folder })
+                start.ArgumentList.Add(argument);
+            using var boot = System.Diagnostics.Process.Start(start);
+            var output = boot.StandardOutput.ReadToEndAsync();
+            var errors = boot.StandardError.ReadToEndAsync();
+            try
+            {
+                // Quick play, the join button and a loadout, each given real time; then the server's process is killed
+                Live(boot, 10, "frames 60", "click guestLoginButton");
+                Live(boot, 30, "click quickplayButton");
+                Live(boot, 4, "click JoinButtonView/pressedButton");
+                Live(boot, 24, "click LoadoutSlotView/slotButton");
+                Live(boot, 0, "screen");
+                server.Kill();
+                server.WaitForExit();
+                server.Dispose();
+                server = StartServer(backend, folder);
+                Live(boot, 20);
+                Live(boot, 4, "screen", "click JoinButtonView/pressedButton");
+                Live(boot, 30, "click LoadoutSlotView/slotButton");
+                Live(boot, 0, "screen", "quit");
+                Assert.True(boot.WaitForExit(60000));
+                string[] screens = output.Result.Split("--- screen");
+
+                Assert.Contains("camera following PawnFacade(Clone)", screens[1]);
+                Assert.Matches("JoinButtonView: JoinButtonView\n  pressedButton: button\n", screens[2]);
+                Assert.Contains("camera following PawnFacade(Clone)", screens[3]);
+                Assert.Matches("clockText: text \"7:[0-9]{2}\"", screens[3]);
+                Assert.Contains("gameMode: text \"FREE FOR ALL\"", screens[3]);
+                Assert.DoesNotContain("No local player assigned", errors.Result);
+                Assert.DoesNotContain("[Exception]", errors.Result);
+            }
+            finally
+            {
+                if (!boot.HasExited)
+                    boot.Kill();
+                if (!server.HasExited)
+                    server.Kill();
+                server.Dispose();
+                Directory.Delete(folder, true);
+            }
+        }
+
+        // example/Server on the resources folder: unauthenticated (the backend is down as it starts), then the backend knows user 7
+        private static System.Diagnostics.Process StartServer(WebServiceTests.Backend backend, string folder)
+        {
+            backend.Answer(503, "{\"success\":false,\"error\":{\"code\":503,\"message\":\"down\"}}");
+            var start = new System.Diagnostics.ProcessStartInfo("dotnet") { RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true };
+            start.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "Server.dll"));
+            start.ArgumentList.Add("--resources");
+            start.ArgumentList.Add(folder);
+            var server = System.Diagnostics.Process.Start(start);
+            Assert.True(SpinWait.SpinUntil(() => server.StandardOutput.ReadLine()?.Contains("Server started!") != false, 30000));
+            backend.Answer(200, "{\"success\":true,\"data\":[{\"user_id\":7,\"alias\":\"Ann\",\"level_id\":1,\"avatar_id\":1,\"perk_id\":1,\"badge_id\":1,"
+                + "\"directive_ids\":[0,0,0],\"loadout\":[{\"id\":0,\"primary_id\":1,\"secondary_id\":21},{\"id\":1,\"primary_id\":1,\"secondary_id\":21},"
+                + "{\"id\":2,\"primary_id\":1,\"secondary_id\":21}]}]}");
+            _ = server.StandardOutput.ReadToEndAsync();
+            _ = server.StandardError.ReadToEndAsync();
+            return server;
+        }
+
+        // Sends example/Boot the commands, then half-second steps of 30 frames, so that real time passes as the frames run
+        private static void Live(System.Diagnostics.Process boot, int steps, params string[] commands)
+        {
+            foreach (string command in commands.Concat(Enumerable.Repeat("frames 30", steps)))
+            {
+                boot.StandardInput.WriteLine(command);
+                boot.StandardInput.Flush();
+                if (command == "frames 30")
+                    Thread.Sleep(500);
+            }
+        }
+
         [Fact]
         public void TheReconnectDialogShowsWhileTheClientReconnectsAndIsGoneOnceItIsBack()
         {

@@ -46,6 +46,7 @@ namespace Source.Game.UI.Gameplay
         private RoundEndStats _roundEndStats = null;
         private ShowImmersionModeSignal _showImmersionModeSignal = null;
         private bool _immersionMode = false;
+        private PostJoinRoomSignal _postJoinRoomSignal = null;
 
         public GameplayUIStateService(ISBMLog logger,
             GameplayUIStateChangeSignal gameplayUIStateChangeSignal,
@@ -67,7 +68,8 @@ namespace Source.Game.UI.Gameplay
             ICoroutine coroutineService,
             BuildSettings buildSettings,
             RoundEndStats roundEndStats,
-            ShowImmersionModeSignal showImmersionModeSignal)
+            ShowImmersionModeSignal showImmersionModeSignal,
+            PostJoinRoomSignal postJoinRoomSignal)
         {
             _logger = logger;
             _stateChangedSignal = gameplayUIStateChangeSignal;
@@ -90,6 +92,7 @@ namespace Source.Game.UI.Gameplay
             _buildSettings = buildSettings;
             _roundEndStats = roundEndStats;
             _showImmersionModeSignal = showImmersionModeSignal;
+            _postJoinRoomSignal = postJoinRoomSignal;
 
             if (_stateChangedSignal == null)
             {
@@ -202,6 +205,12 @@ namespace Source.Game.UI.Gameplay
             {
                 _logger.LogError("Show immersion mode signal not injected!");
             }
+
+            if (_postJoinRoomSignal != null)
+            {
+                // A room joined again (after a reconnect) starts as a room joined from the menus does
+                _postJoinRoomSignal.Register(LateInitialize);
+            }
         }
 
         public void LateInitialize()
@@ -289,6 +298,11 @@ namespace Source.Game.UI.Gameplay
                 _showImmersionModeSignal.Event -= OnImmersionMode;
             }
 
+            if (_postJoinRoomSignal != null)
+            {
+                _postJoinRoomSignal.UnRegister(LateInitialize);
+            }
+
             _logger = null;
             _stateChangedSignal = null;
             _localPlayerCreatedSignal = null;
@@ -309,6 +323,7 @@ namespace Source.Game.UI.Gameplay
             _buildSettings = null;
             _roundEndStats = null;
             _showImmersionModeSignal = null;
+            _postJoinRoomSignal = null;
         }
 
         private void ChangeUIState(GameplayUIState state)
