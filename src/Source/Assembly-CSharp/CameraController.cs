@@ -1037,7 +1037,7 @@ namespace Source.Game.Cameras
                     for (int i = 0; i < pawnFacades.Count; i++)
                     {
                         PawnFacade pawnFacade = pawnFacades[i];
-                        if (pawnFacade.IsAlive && !pawnFacade.IsGhosted && !pawnFacade.CompareTeam(_localPlayer))
+                        if (pawnFacade != _localPlayer && pawnFacade.IsAlive && !pawnFacade.IsGhosted && !pawnFacade.CompareTeam(_localPlayer))
                         {
                             Vector3 enemyPosition = pawnFacade.Position - _localPlayer.Position;
                             float enemyDistanceSquared = enemyPosition.sqrMagnitude;
