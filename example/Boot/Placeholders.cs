@@ -322,6 +322,10 @@ namespace Boot
             {
                 NameScreen(component);
                 Fill(component, gameObject, null, depth + 1);
+                if (HeldValues.TryGetValue(key ?? string.Empty, out (string Field, object Value) held))
+                {
+                    Fields(type).First(f => f.Name.TrimStart('_') == held.Field).SetValue(component, held.Value);
+                }
             }
 
             if (component is ScrollCarousel)
@@ -691,6 +695,15 @@ namespace Boot
         /// skinned mesh renderer, as its ragdoll and its batching read it).
         /// </summary>
         private static readonly Dictionary<string, Type> ComponentTypes = new Dictionary<string, Type> { ["PawnView.renderer"] = typeof(SkinnedMeshRenderer) };
+
+        /// <summary>
+        /// "Type.field": a value set in the scene on the object of that field, its field and value (the custom game's create
+        /// screen's invite list toggles the friends, whom the screen invites once its game is created).
+        /// </summary>
+        private static readonly Dictionary<string, (string, object)> HeldValues = new Dictionary<string, (string, object)>
+        {
+            ["CreateCustomGameController.inviteList"] = ("isInviteToggle", true)
+        };
 
         /// <summary>
         /// "Type.field": the GameObject fields whose object holds a blank text (the controls settings' controller header

@@ -37,7 +37,7 @@ namespace Backend
         public int[] BadgeIDs = new int[0];
         public int DirectiveMinutes;
         public int DirectiveSkipMinutes;
-        public int ChromaGold;
+        public int ChromaWeaponID;
 
         /// <summary>
         /// The challenges and directives a new account has, with their progress (the client's shapes).

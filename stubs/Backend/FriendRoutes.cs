@@ -35,6 +35,7 @@ namespace Backend
                 call.User.Friends.Remove(other.UserID);
                 other.Friends.Remove(call.User.UserID);
                 call.Backend.Push.Send(other.UserID, InviteType.FriendRemoved, new FriendRemovedData { UserID = call.User.UserID });
+                call.Backend.Push.Send(call.User.UserID, InviteType.FriendRemoved, new FriendRemovedData { UserID = other.UserID });
                 return Answer(other);
             });
             routes.User("/friend/game/invite", GameInvite);

@@ -3,6 +3,7 @@
 using System;
 using System.Linq;
 using Newtonsoft.Json.Linq;
+using SBM.WebServices.Data;
 using Source.Core.WebServices.Data;
 using Source.Core.WebServices.Responses.User;
 
@@ -29,7 +30,10 @@ namespace Backend
                 }
 
                 call.User.ChromaCollected = true;
-                return new CollectChromaResponse { InventoryUpdates = call.Backend.Updates(call.User).Gold(call.Backend.Settings.NewAccount.ChromaGold).ToArray() };
+                // The promotion's weapon, given as the store gives one
+                Updates updates = call.Backend.Updates(call.User);
+                StoreRoutes.Give(call, updates, StoreBundleItemType.WeaponMod, call.Backend.Settings.NewAccount.ChromaWeaponID, 1);
+                return new CollectChromaResponse { InventoryUpdates = updates.ToArray() };
             });
         }
 

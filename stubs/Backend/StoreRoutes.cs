@@ -54,7 +54,7 @@ namespace Backend
             };
         }
 
-        private static void Give(Call call, Updates updates, StoreBundleItemType type, int id, int amount)
+        internal static void Give(Call call, Updates updates, StoreBundleItemType type, int id, int amount)
         {
             var data = call.User.Data;
             switch (type)

@@ -1,4 +1,13 @@
+using System;
+using System.Collections.Concurrent;
+using System.Diagnostics;
+using System.IO;
 using System.Linq;
+using System.Net.Http;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+using Newtonsoft.Json.Linq;
 using Xunit;
 using static Game.Tests.WebServiceTests;
 
@@ -6,7 +15,8 @@ namespace Game.Tests
 {
     /// <summary>
     /// The Clan screen, the friends list and deep links, driven from the start: example/Boot, offline with the last
-    /// player's data (or online with a local backend's answer), the guest login, then commands as a player's (and the OS's).
+    /// player's data (or online with a local backend's answer, or with the backend stand-in and another player whom the
+    /// test plays), the guest login, then commands as a player's (and the OS's).
     /// </summary>
     public class MenuPiecesJobTests
     {
@@ -140,6 +150,85 @@ namespace Game.Tests
             Assert.Contains("collectButton: button\ncancelButton: button\ncard: CardView\n  name: text \"Razer Chroma Blaster\"", screen);
         }
 
+        [Fact]
+        public void ASearchedPlayersProfileButtonOpensThatPlayersProfile()
+        {
+            // The one answer also holds the player found, Bo
+            (string output, string[] paths) = RunOnline(Player(0, "\"user\":" + Bo + ","), "click OmniNavButton:Friends", "frames 60",
+                "click FriendList/addFriendButton", "frames 5", "type inputField Bo", "click searchButton", "frames 300", "click friendEntry/profileButton",
+                "frames 300", "screen");
+
+            Assert.Contains("ProfileView(Clone): ProfileView", output.Split("--- screen")[1]);
+            Assert.Contains("/user/9/data", paths);
+        }
+
+        [Fact]
+        public void AfterARemoveTheRemoversFriendsListDropsTheFriendToo()
+        {
+            // Ann asks Bo, whom the test plays, to be friends; Bo accepts; Ann removes Bo from Bo's profile
+            using var backend = new StandIn();
+            JObject bo = backend.NewPlayer("bo", "Bobby");
+            Task<string> game = RunLive(backend, null, "click OmniNavButton:Friends", "frames 60", "click FriendList/addFriendButton", "frames 5",
+                "type inputField Bobby", "click searchButton", "frames 300", "click friendEntry/addFriendButton", "frames 3000", "click backButton",
+                "frames 60", "screen", "click profileButton", "frames 300", "click removeFriendButton", "frames 5", "click okButton", "frames 1000",
+                "click OmniNavButton:Friends", "frames 60", "screen");
+            backend.WaitFor("POST /friend/1/add");
+            backend.Post("/friend/2/request/accept", new JObject { ["auth"] = bo });
+            string[] screens = game.Result.Split("--- screen");
+
+            Assert.Contains("prefab(Clone): OmniMenu\n  nameText: text \"Bobby\"\n", screens[1]);
+            Assert.Matches("prefab\\(Clone\\): OmniMenu\n  addFriendButton: button\n  headerText: text \"FRIENDS\"\n", screens[2]);
+        }
+
+        [Fact]
+        public void TheCreateScreensInviteButtonsToggleTheFriendsToInviteOnceTheGameIsCreated()
+        {
+            using var backend = new Backend();
+            backend.Answer(200, "{\"success\":true,\"data\":{\"auth\":{\"user_id\":7,\"user_token\":\"tok-7\"},\"current_time\":1700000000," +
+                "\"profile\":{\"user_id\":7,\"alias\":\"Ace\",\"avatar_id\":1,\"perk_id\":1,\"badge_id\":1},\"friends\":[{\"user_id\":9,\"alias\":\"Bo\"}," +
+                "{\"user_id\":11,\"alias\":\"Cy\"}],\"loadouts\":[{\"id\":0,\"primary_id\":1,\"secondary_id\":21}],\"weapons\":[{\"id\":1,\"amount\":1}]," +
+                "\"weapon_types\":[],\"friend_presence\":[{\"user_id\":9},{\"user_id\":11}],\"clan_member_presence\":[],\"inbox\":[]}}");
+            string features = Features.Insert(1, "\"APISettings\":{\"APIURL\":\"" + backend.URL + "\",\"GameVersion\":1},").Replace("}}", ",\"CustomGames\":true}}");
+            string output = BootProgram.Run(null, features, false, "frames 60", "click guestLoginButton", "frames 600", "click customGamesButton",
+                "frames 60", "click inviteButton#1", "frames 300", "click inviteButton#2", "frames 300", "screen", "quit").Output;
+            string screen = output.Substring(output.LastIndexOf("--- screen"));
+
+            Assert.Matches("  nameText: text \"Bo\"\n(.*\n){2}  inviteText: text \"INVITED\"\n  nameText: text \"Cy\"\n(.*\n){2}  inviteText: text \"INVITED\"\n", screen);
+            Assert.DoesNotContain(backend.Requests, request => request.Path == "/friend/game/invite");
+        }
+
+        [Fact]
+        public void AKickedMembersOpenClanPageOffersTheJoinAgainAndNoLeave()
+        {
+            // Ann joins the open clan of Bo, whom the test plays, from its page; Bo kicks Ann while the page is open
+            using var backend = new StandIn();
+            JObject bo = backend.NewPlayer("bo", "Bobby");
+            backend.Post("/clan/create", new JObject { ["auth"] = bo, ["data"] = new JObject { ["name"] = "Hawks", ["motto"] = "Fly high", ["tag"] = "HWK", ["type"] = 1 } });
+            Task<string> game = RunLive(backend, null, "click MenusNavButton:Clan", "frames 300", "click viewClanButton", "frames 300", "click joinButton",
+                "frames 3000", "screen");
+            // The page fetched the clan after the join; its answer reaches the page before the kick does
+            backend.WaitFor("POST /clan/1/data");
+            Thread.Sleep(2000);
+            backend.Post("/clan/members/2/remove", new JObject { ["auth"] = bo });
+            string page = game.Result.Split("--- screen")[1];
+
+            Assert.Contains("  nameText: text \"Hawks\"\n  mottoText: text \"Fly high\"\n  text: text \"HWK\"\n  joinButton: button\n", page);
+            Assert.DoesNotContain("leaveButton", page);
+        }
+
+        [Fact]
+        public void TheCollectedRazerPromotionIsTheBlastersOwnedModAndItsLinkOffersItNoMore()
+        {
+            using var backend = new StandIn();
+            string[] screens = RunLive(backend, "norvirio://razer", "click collectButton", "frames 1000", "click MenusNavButton:Armory", "frames 60",
+                "click primaryButton", "frames 60", "click editModButton", "frames 60", "screen", "link norvirio://razer", "click MenusNavButton:Home",
+                "frames 300", "screen").Result.Split("--- screen");
+
+            Assert.Contains("    weaponModName: text \"Razer Chroma Blaster\"\n    cardView: CardView\n      name: text \"Razer Chroma Blaster\"\n    modGain: text \"\"\n    modBalance: text \"1\"\n", screens[1]);
+            Assert.Contains("HomeView(Clone): HomeView", screens[2]);
+            Assert.DoesNotContain("collectButton", screens[2]);
+        }
+
         private const string Bo = "{\"user_id\":9,\"alias\":\"Bo\",\"valor\":900,\"clan_id\":8}";
 
         private static string Hawks(int ownerID)
@@ -177,6 +266,89 @@ namespace Game.Tests
             string[] start = { "frames 60", "click guestLoginButton", "frames 600" };
             string output = BootProgram.Run(null, features, false, start.Concat(commands).Append("quit").ToArray()).Output;
             return (output, backend.Requests.Select(request => request.Path).ToArray());
+        }
+
+        /// <summary>
+        /// Runs the game against the backend stand-in, the OS opening the link (if any) before the login: the guest login
+        /// of a new player, named Ann, then the commands; what it prints, once it ends.
+        /// </summary>
+        private static Task<string> RunLive(StandIn backend, string link, params string[] commands)
+        {
+            string features = Features.Insert(1, "\"APISettings\":{\"APIURL\":\"" + backend.URL + "\",\"GameVersion\":1},");
+            string[] start = { "frames 60", link == null ? "" : "link " + link, "click guestLoginButton", "frames 3000", "type aliasInput Ann",
+                "click confirmButton", "frames 600" };
+            return Task.Run(() => BootProgram.Run(null, features, false, start.Concat(commands).Append("quit").ToArray()).Output);
+        }
+
+        /// <summary>
+        /// The backend stand-in (stubs/Backend) as its own process on a free port, with its console's lines as they come;
+        /// the test plays other players by posting to it as their game would.
+        /// </summary>
+        private sealed class StandIn : IDisposable
+        {
+            private readonly Process _process;
+            private readonly BlockingCollection<string> _lines = new BlockingCollection<string>();
+            private readonly HttpClient _http = new HttpClient();
+
+            public StandIn()
+            {
+                var start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false };
+                start.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "Backend.dll"));
+                start.ArgumentList.Add("--port");
+                start.ArgumentList.Add("0");
+                _process = Process.Start(start);
+                URL = _process.StandardOutput.ReadLine().Substring("Backend listening on ".Length);
+                _ = _process.StandardError.ReadToEndAsync();
+                Task.Run(() =>
+                {
+                    for (string line; (line = _process.StandardOutput.ReadLine()) != null;)
+                    {
+                        _lines.Add(line);
+                    }
+                });
+            }
+
+            public string URL { get; }
+
+            /// <summary>
+            /// A new player (the guest account of a device) with the alias: the "auth" of its requests.
+            /// </summary>
+            public JObject NewPlayer(string device, string alias)
+            {
+                var data = new JObject { ["device_type"] = "Device", ["device_id"] = device, ["game_version"] = 1 };
+                var auth = (JObject)Post("/account/access", new JObject { ["data"] = data })["data"]["auth"];
+                Post("/user/edit/alias", new JObject { ["auth"] = auth, ["data"] = new JObject { ["alias"] = alias } });
+                return auth;
+            }
+
+            public JObject Post(string path, JObject body)
+            {
+                var content = new StringContent(body.ToString(), Encoding.UTF8, "application/json");
+                return JObject.Parse(_http.PostAsync(URL + path, content).Result.Content.ReadAsStringAsync().Result);
+            }
+
+            /// <summary>
+            /// Waits (up to a minute) for the console's line that holds the text, e.g. a request the game made.
+            /// </summary>
+            public void WaitFor(string text)
+            {
+                while (_lines.TryTake(out string line, 60000))
+                {
+                    if (line.Contains(text))
+                    {
+                        return;
+                    }
+                }
+
+                Assert.Fail("The backend logged no " + text);
+            }
+
+            public void Dispose()
+            {
+                _process.Kill();
+                _process.WaitForExit();
+                _http.Dispose();
+            }
         }
 
         /// <summary>

@@ -60,6 +60,7 @@ namespace Source.Game.UI.CozyBar
             container.BindSelf<CoinFountainStartedSignal>();
             container.BindSelf<CoinFountainEndedSignal>();
             container.BindSelf<NavSelectedSignal>();
+            container.BindSelf<OmniMenuStateSignal>();
         }
 
         #endregion // Installer

@@ -12,7 +12,6 @@ namespace Source.Game.UI.OmniMenu
     
         public override void InstallBindings(IContainer container)
         {
-            container.BindSelf<OmniMenuStateSignal>();
             container.Bind<OmniMenu>().AsPrefab(_prefab).NonLazy();
         
             container.Bind<FriendEntryFactory>().AsSingle().WithArguments(_friendEntry, 0);

@@ -72,6 +72,8 @@ namespace Source.Game.UI.Menus.Clan
         public void Initialize()
         {
             _initialized = true;
+            RemoteCache.ClanJoined += OnMembershipChanged;
+            RemoteCache.ClanLeft += OnMembershipChanged;
 
             if (_clanID != 0)
             {
@@ -101,6 +103,12 @@ namespace Source.Game.UI.Menus.Clan
             if (_editButton != null)
             {
                 _editButton.onClick.RemoveListener(OnEditPressed);
+            }
+
+            if (RemoteCache != null)
+            {
+                RemoteCache.ClanJoined -= OnMembershipChanged;
+                RemoteCache.ClanLeft -= OnMembershipChanged;
             }
 
             RemoteCache = null;
@@ -189,6 +197,17 @@ namespace Source.Game.UI.Menus.Clan
             Show(_requestButton, canJoin && data.Clan.ClanType == ClanType.InviteOnly && !hasRequested);
             Show(_leaveButton, isMember);
             Show(_editButton, isMember && data.Clan.OwnerID == player.UserID);
+        }
+
+        /// <summary>
+        /// The player joined a clan or left theirs (or was kicked): what the player can do here changes.
+        /// </summary>
+        private void OnMembershipChanged()
+        {
+            if (_clan != null)
+            {
+                PopulateActions(RemoteCache.GetClan(_clanID));
+            }
         }
 
         private static void Show(PressedButton button, bool visible)
