@@ -15,7 +15,7 @@ namespace Game.Tests
 
         // The offline player as an administrator
         private const string Administrator = "{\"OfflineMode\":true,\"LastLoggedUserData\":{\"profile\":{\"user_id\":7,\"alias\":\"Ace\",\"avatar_id\":1," +
-            "\"perk_id\":1,\"badge_id\":1,\"is_admin\":true},\"loadouts\":[{\"id\":0,\"primary_id\":1,\"secondary_id\":21}],\"weapons\":[{\"id\":1," +
+            "\"perk_id\":1,\"badge_id\":1,\"is_admin\":true},\"bounty_slots\":[],\"loadouts\":[{\"id\":0,\"primary_id\":1,\"secondary_id\":21}],\"weapons\":[{\"id\":1," +
             "\"amount\":1},{\"id\":21,\"amount\":1}],\"weapon_types\":[{\"id\":1,\"is_owned\":true,\"weapon_selected\":1},{\"id\":3,\"is_owned\":true," +
             "\"weapon_selected\":21}],\"friends\":[],\"inbox\":[]}}";
 
@@ -216,12 +216,14 @@ namespace Game.Tests
 
         // In a team round (the map vote's second candidate: team deathmatch or the nuke), a pickup out of the camera's view has
         // an edge indicator at the screen's border (the screen rect's edge, 8.89 x 5, less the indicator's offset, 1.5), and
-        // those in view (the view is 28 of the arena's 42 units wide; the pickups lie along the floor) have none
+        // those in view (the view is 28 of the arena's 42 units wide; the pickups lie along the floor) have none: the player
+        // walks to the left wall, so that the far right's pickup is out of view wherever the pawn spawned
         [Fact]
         public void APickupOutOfViewInATeamRoundHasAnEdgeIndicatorAtTheBorderAndThoseInViewNone()
         {
             string screen = AsAdministrator(false, "/sv_end_game", "frames 600", "click MapVoteButton:1/button", "frames 2700",
-                "click JoinButtonView/pressedButton", "frames 60", "click LoadoutSlotView/slotButton", "frames 1500", "screen")[^1];
+                "click JoinButtonView/pressedButton", "frames 60", "click LoadoutSlotView/slotButton", "pad connect", "pad stick left -1 0", "frames 1500",
+                "screen")[^1];
 
             Assert.Matches("gameMode: text \"(TEAM DEATHMATCH|THE NUKE)\"", screen);
             var indicators = System.Text.RegularExpressions.Regex.Matches(screen, "edge indicator at \\((-?[0-9.]+), (-?[0-9.]+)\\)");
