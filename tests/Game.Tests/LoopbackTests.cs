@@ -190,38 +190,17 @@ namespace Game.Tests
             // example/Server and the client read one resources folder: the build's data, the Neon settings, and
             // build settings naming the backend and the server's address (a free port), which the client overrides
             string resources = Host.ResourcesFolder, persistent = Host.PersistentDataPath;
-            string folder = Directory.CreateTempSubdirectory("NorviRio.DedicatedServer").FullName;
-            foreach (string file in Directory.GetFiles(AppContext.BaseDirectory, "*", SearchOption.AllDirectories).Where(f => f.Contains("/Data/") || f.Contains("/StreamingAssets/") || f.EndsWith("NeonSettings.json")))
-            {
-                string copy = Path.Combine(folder, Path.GetRelativePath(AppContext.BaseDirectory, file));
-                Directory.CreateDirectory(Path.GetDirectoryName(copy));
-                File.Copy(file, copy);
-            }
-            var listener = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
+            (string folder, int port) = ServerResources("NorviRio.DedicatedServer");
             using var backend = new WebServiceTests.Backend();
-            backend.Answer(503, "{\"success\":false,\"error\":{\"code\":503,\"message\":\"down\"}}");
             File.WriteAllText(Path.Combine(folder, "BuildSettings.json"), "{\"APISettings\":{\"ServerURL\":\"" + backend.URL + "\",\"ServerKey\":\"k\",\"GameVersion\":1},"
                 + "\"ServerSettings\":{\"ServerIPv4\":\"127.0.0.1\",\"ServerPort\":" + port + ",\"OverrideServer\":true}}");
             Host.ResourcesFolder = folder;
             Host.PersistentDataPath = Path.Combine(folder, "persistent");
 
-            var start = new System.Diagnostics.ProcessStartInfo("dotnet") { RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true };
-            start.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "Server.dll"));
-            start.ArgumentList.Add("--resources");
-            start.ArgumentList.Add(folder);
-            using var server = System.Diagnostics.Process.Start(start);
+            // The server runs unauthenticated (the backend is down), then the backend knows the user
+            using var server = StartServer(backend, folder);
             try
             {
-                // The server runs unauthenticated (the backend is down), then the backend knows the user
-                Assert.True(SpinWait.SpinUntil(() => server.StandardOutput.ReadLine()?.Contains("Server started!") != false, 30000));
-                backend.Answer(200, "{\"success\":true,\"data\":[{\"user_id\":7,\"alias\":\"Ann\",\"level_id\":1,\"avatar_id\":1,\"perk_id\":1,\"badge_id\":1,"
-                    + "\"directive_ids\":[0,0,0],\"loadout\":[{\"id\":0,\"primary_id\":1,\"secondary_id\":21}]}]}");
-                _ = server.StandardOutput.ReadToEndAsync();
-                _ = server.StandardError.ReadToEndAsync();
-
                 SceneContext project = null;
                 LoadScene("DedicatedServer.Project", () =>
                 {
@@ -274,19 +253,7 @@ namespace Game.Tests
         {
             // The server's and the client's resources: the build's files and settings, and build settings naming the backend and
             // the server's address (a free port), which the client overrides for quick play
-            string folder = Directory.CreateTempSubdirectory("NorviRio.Reconnect").FullName;
-            foreach (string file in Directory.GetFiles(AppContext.BaseDirectory, "*", SearchOption.AllDirectories).Where(f => f.Contains("/Data/") ||
-                f.Contains("/StreamingAssets/") || f.Contains("/VisualData/") || Path.GetDirectoryName(f) == AppContext.BaseDirectory.TrimEnd('/') &&
-                f.EndsWith(".json") && !f.Contains(".deps.") && !f.Contains(".runtimeconfig.") && !f.Contains("xunit")))
-            {
-                string copy = Path.Combine(folder, Path.GetRelativePath(AppContext.BaseDirectory, file));
-                Directory.CreateDirectory(Path.GetDirectoryName(copy));
-                File.Copy(file, copy);
-            }
-            var listener = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
+            (string folder, int port) = ServerResources("NorviRio.Reconnect");
             using var backend = new WebServiceTests.Backend();
             File.WriteAllText(Path.Combine(folder, "BuildSettings.json"), "{\"APISettings\":{\"ServerURL\":\"" + backend.URL + "\",\"ServerKey\":\"k\",\"GameVersion\":1},"
                 + "\"ServerSettings\":{\"ServerIPv4\":\"127.0.0.1\",\"ServerPort\":" + port + ",\"OverrideServer\":true},"
@@ -340,6 +307,26 @@ namespace Game.Tests
                 server.Dispose();
                 Directory.Delete(folder, true);
             }
+        }
+
+        // A resources folder for example/Server and the client: the build's data, arenas, visual data and settings assets; and
+        // a free port for the server
+        private static (string Folder, int Port) ServerResources(string name)
+        {
+            string folder = Directory.CreateTempSubdirectory(name).FullName;
+            foreach (string file in Directory.GetFiles(AppContext.BaseDirectory, "*", SearchOption.AllDirectories).Where(f => f.Contains("/Data/") ||
+                f.Contains("/StreamingAssets/") || f.Contains("/VisualData/") || Path.GetDirectoryName(f) == AppContext.BaseDirectory.TrimEnd('/') &&
+                f.EndsWith(".json") && !f.Contains(".deps.") && !f.Contains(".runtimeconfig.") && !f.Contains("xunit")))
+            {
+                string copy = Path.Combine(folder, Path.GetRelativePath(AppContext.BaseDirectory, file));
+                Directory.CreateDirectory(Path.GetDirectoryName(copy));
+                File.Copy(file, copy);
+            }
+            var listener = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return (folder, port);
         }
 
         // example/Server on the resources folder: unauthenticated (the backend is down as it starts), then the backend knows user 7
