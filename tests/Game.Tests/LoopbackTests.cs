@@ -268,7 +268,7 @@ namespace Game.Tests
 
         // Online, example/Boot on the override server in another process: once that process is killed and started again within
         // the token's time, the client is back in a new room, whose join button shows; the player joins it, picks a loadout and
-        // plays there, its mode on the scoreboard's header
+        // plays there (the pad moves the pawn), its mode on the scoreboard's header
         [Fact]
         public void AfterTheServerIsKilledAndStartedAgainThePlayerJoinsTheNewRoomPicksALoadoutAndPlays()
         {
@@ -319,7 +319,7 @@ namespace Game.Tests
                 Live(boot, 20);
                 Live(boot, 4, "screen", "click JoinButtonView/pressedButton");
                 Live(boot, 30, "click LoadoutSlotView/slotButton");
-                Live(boot, 0, "screen", "quit");
+                Live(boot, 0, "screen", "pad connect", "pad stick left -1 0", "frames 60", "pad stick left 0 0", "screen", "quit");
                 Assert.True(boot.WaitForExit(60000));
                 string[] screens = output.Result.Split("--- screen");
 
@@ -328,6 +328,7 @@ namespace Game.Tests
                 Assert.Contains("camera following PawnFacade(Clone)", screens[3]);
                 Assert.Matches("clockText: text \"7:[0-9]{2}\"", screens[3]);
                 Assert.Contains("gameMode: text \"FREE FOR ALL\"", screens[3]);
+                Assert.True(PawnX(screens[4]) < PawnX(screens[3]) - 1f);
                 Assert.DoesNotContain("No local player assigned", errors.Result);
                 Assert.DoesNotContain("[Exception]", errors.Result);
             }
@@ -340,6 +341,12 @@ namespace Game.Tests
                 server.Dispose();
                 Directory.Delete(folder, true);
             }
+        }
+
+        // The x of the first pawn that the camera follows (the player's)
+        private static float PawnX(string screen)
+        {
+            return float.Parse(System.Text.RegularExpressions.Regex.Match(screen, "camera following PawnFacade\\(Clone\\) at \\((-?[0-9.]+),").Groups[1].Value, System.Globalization.CultureInfo.InvariantCulture);
         }
 
         // example/Server on the resources folder: unauthenticated (the backend is down as it starts), then the backend knows user 7

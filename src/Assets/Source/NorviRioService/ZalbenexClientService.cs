@@ -827,7 +827,7 @@ namespace Source.Core.ZalbenexClientService
 
         void OnJoinedRoom(DataReader.ReaderState state, DataReader reader)
         {
-            _game = new NorviRioCore(_dataService, _storageService, _client, null, _logger, new UnityDebugDrawer());
+            _game = new NorviRioCore(_dataService, _storageService, _client, InputDevice, _logger, new UnityDebugDrawer());
 
             _game.OnPredictedProjectileCreated += OnPredictedProjectileCreated;
             _game.OnPredictedProjectileDestroyed += OnPredictedProjectileDestroyed;
