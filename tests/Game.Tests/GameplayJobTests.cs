@@ -217,12 +217,13 @@ namespace Game.Tests
         // In a team round (the map vote's second candidate: team deathmatch or the nuke), a pickup out of the camera's view has
         // an edge indicator at the screen's border (the screen rect's edge, 8.89 x 5, less the indicator's offset, 1.5), and
         // those in view (the view is 28 of the arena's 42 units wide; the pickups lie along the floor) have none: the player
-        // walks to the left wall, so that the far right's pickup is out of view wherever the pawn spawned
+        // walks to the right wall, so that the left's health pickup, where no pawn spawns (a still bot spawned on a pickup
+        // takes it), is out of view
         [Fact]
         public void APickupOutOfViewInATeamRoundHasAnEdgeIndicatorAtTheBorderAndThoseInViewNone()
         {
             string screen = AsAdministrator(false, "/sv_end_game", "frames 600", "click MapVoteButton:1/button", "frames 2700",
-                "click JoinButtonView/pressedButton", "frames 60", "click LoadoutSlotView/slotButton", "pad connect", "pad stick left -1 0", "frames 1500",
+                "click JoinButtonView/pressedButton", "frames 60", "click LoadoutSlotView/slotButton", "pad connect", "pad stick left 1 0", "frames 1500",
                 "screen")[^1];
 
             Assert.Matches("gameMode: text \"(TEAM DEATHMATCH|THE NUKE)\"", screen);

@@ -286,7 +286,8 @@ namespace Game.Tests
                 Live(boot, 20);
                 Live(boot, 4, "screen", "click JoinButtonView/pressedButton");
                 Live(boot, 30, "click LoadoutSlotView/slotButton");
-                Live(boot, 0, "screen", "pad connect", "pad stick left -1 0", "frames 60", "pad stick left 0 0", "screen", "quit");
+                Live(boot, 4, "screen", "pad connect", "pad stick left -1 0");
+                Live(boot, 0, "pad stick left 0 0", "screen", "quit");
                 Assert.True(boot.WaitForExit(60000));
                 string[] screens = output.Result.Split("--- screen");
 
@@ -295,7 +296,7 @@ namespace Game.Tests
                 Assert.Contains("camera following PawnFacade(Clone)", screens[3]);
                 Assert.Matches("clockText: text \"7:[0-9]{2}\"", screens[3]);
                 Assert.Contains("gameMode: text \"FREE FOR ALL\"", screens[3]);
-                Assert.True(PawnX(screens[4]) < PawnX(screens[3]) - 1f);
+                Assert.True(PawnX(screens[4]) < PawnX(screens[3]) - 1f, screens[3] + screens[4]);
                 Assert.DoesNotContain("No local player assigned", errors.Result);
                 Assert.DoesNotContain("[Exception]", errors.Result);
             }

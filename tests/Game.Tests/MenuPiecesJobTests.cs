@@ -321,7 +321,8 @@ namespace Game.Tests
         {
             private readonly Process _process;
             private readonly BlockingCollection<string> _lines = new BlockingCollection<string>();
-            private readonly HttpClient _http = new HttpClient();
+            // A connection each request: one kept idle while the game runs may be closed by the stand-in as it is reused
+            private readonly HttpClient _http = new HttpClient { DefaultRequestHeaders = { ConnectionClose = true } };
 
             public StandIn()
             {
