@@ -173,12 +173,7 @@ namespace Game.Tests
                 connections.Add(new LocalConnection(null, null, 0));
                 var client = new ServerClient(id, new byte[256], null, connections[^1]);
                 room.AddClient(client);
-                ByteBuffer buffer = ByteBuffer.Get();
-                using (DataWriter writer = DataWriter.Get(buffer))
-                    writer.WriteBits((byte)GameTeam.None, 4);
-                using (DataReader reader = DataReader.Get(buffer))
-                    room.DispatchMessage(client, MsgType.MsgJoinRequest, reader);
-                players.Add(room.GetPlayer(client));
+                players.Add(SimulationTests.Join(room, client));
                 players[^1].EquippedPerk = data.GetPerk(1); // as a user's player has
                 players[^1].Loadouts.Add(new LoadoutInfo(data.GetWeapon(1), data.GetWeapon(21)));
             }
@@ -528,12 +523,7 @@ namespace Game.Tests
                 dispatcher.Update();
                 gameServer.Update(0f);
                 var room = (ZalbenexRoom)approval.Client.Room;
-                ByteBuffer buffer = ByteBuffer.Get();
-                using (DataWriter writer = DataWriter.Get(buffer))
-                    writer.WriteBits((byte)GameTeam.None, 4);
-                using (DataReader reader = DataReader.Get(buffer))
-                    room.DispatchMessage(approval.Client, MsgType.MsgJoinRequest, reader);
-                BasePlayerController alice = room.GetPlayer(approval.Client);
+                BasePlayerController alice = SimulationTests.Join(room, approval.Client);
                 room.GameInstance.Engine.ExecuteCommand("/sv_start_game");
                 SimulationTests.RunUntil(room, () => room.GameInstance.GameMode.State == GameState.Progress, 30 * 15);
                 room.GameInstance.Engine.ExecuteCommand("/sv_end_game");
@@ -593,12 +583,7 @@ namespace Game.Tests
                     dispatcher.Update();
                     gameServer.Update(0f);
                     var room = (ZalbenexRoom)approval.Client.Room;
-                    ByteBuffer buffer = ByteBuffer.Get();
-                    using (DataWriter writer = DataWriter.Get(buffer))
-                        writer.WriteBits((byte)GameTeam.None, 4);
-                    using (DataReader reader = DataReader.Get(buffer))
-                        room.DispatchMessage(approval.Client, MsgType.MsgJoinRequest, reader);
-                    players.Add(room.GetPlayer(approval.Client));
+                    players.Add(SimulationTests.Join(room, approval.Client));
                 }
                 BasePlayerController alice = players[0], mallory = players[1];
 
@@ -683,12 +668,7 @@ namespace Game.Tests
         // A client on its own connection in the room, joined as a player
         private static (BasePlayerController, LocalConnection) JoinOnConnection(ZalbenexRoom room, IServerClient client)
         {
-            ByteBuffer buffer = ByteBuffer.Get();
-            using (DataWriter writer = DataWriter.Get(buffer))
-                writer.WriteBits((byte)GameTeam.None, 4);
-            using (DataReader reader = DataReader.Get(buffer))
-                room.DispatchMessage(client, MsgType.MsgJoinRequest, reader);
-            return (room.GetPlayer(client), ((ServerClient)client).Connection);
+            return (SimulationTests.Join(room, client), ((ServerClient)client).Connection);
         }
 
         // The backend's user data holds a bounty and its time (seconds since the epoch): Alice's is due, so once the round is played

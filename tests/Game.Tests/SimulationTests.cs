@@ -170,6 +170,12 @@ namespace Game.Tests
         {
             var client = new ServerClient(clientID, new byte[256]);
             room.AddClient(client);
+            return Join(room, client);
+        }
+
+        // A client of the room asks to join the match.
+        internal static BasePlayerController Join(ZalbenexRoom room, IServerClient client)
+        {
             ByteBuffer buffer = ByteBuffer.Get();
             using (DataWriter writer = DataWriter.Get(buffer))
                 writer.WriteBits((byte)GameTeam.None, 4);
