@@ -62,14 +62,16 @@ namespace Game.Tests
         }
 
         // Free for all: the round state bar shows the player's kill score against the best other player's (the bots'
-        // kills), and the standing (its turn comes every 12 seconds) while a bot leads. Four more bots (an administrator's
-        // cheat line, offline) fight each other too, so that kills come soon
+        // kills), and the standing (its turn comes every 12 seconds) while a bot leads, and the round's end panel the defeat with
+        // the same scores. Four more bots (an administrator's cheat line, offline) fight each other too, so that kills come soon
         [Fact]
         public void RoundStateBarShowsTheBotsKillsAgainstThePlayersInFreeForAll()
         {
-            string[] screens = AsAdministrator(false, "/sv_add_bot 4", "frames 5000", "screen", "frames 800", "screen");
+            string[] screens = AsAdministrator(false, "/sv_add_bot 4", "frames 5000", "screen", "frames 800", "screen", "click chatButton", "frames 10",
+                "type inputField /sv_end_game", "frames 30", "screen");
             Assert.Matches("friendlyScore: text \"0\"\n  enemyScore: text \"[1-9][0-9]*\"", screens[1]);
             Assert.Matches("friendlyScore: text \"0\"\n  enemyScore: text \"[1-9][0-9]*\"\n  statusText: text \"YOU'RE LOSING\"", screens[2]);
+            Assert.Matches("\nfriendlyScore: text \"0\"\nenemyScore: text \"[1-9][0-9]*\"\nmodeText: text \"\"\nresultText: text \"DEFEAT\"", screens[3]);
         }
 
         // A death while jetpacking (forced by the administrator's cheat line, offline, in a fight of five bots) explodes the
@@ -188,7 +190,8 @@ namespace Game.Tests
             new[] { "frames 60", "type inputField /sv_bot_difficulty still", "frames 30", "click chatButton", "frames 10", "type inputField /sv_god 0 true",
                 "frames 30", "click chatButton", "frames 10", "type inputField /sv_quad_dmg 0 true", "frames 300", "pad connect", "frames 10",
                 "pad trigger right 1" }.Concat(Enumerable.Range(0, 8).SelectMany(sweep => new[] { $"pad stick right {1 - sweep % 2 * 2} 0", $"pad stick left {1 - sweep % 2 * 2} 0" }
-                .Concat(Enumerable.Repeat(new[] { "frames 25", "screen" }, 12).SelectMany(c => c)))).ToArray())));
+                .Concat(Enumerable.Repeat(new[] { "frames 25", "screen" }, 12).SelectMany(c => c))))
+                .Concat(new[] { "click chatButton", "frames 10", "type inputField /sv_end_game", "frames 30", "screen" }).ToArray())));
 
         // A kill by the player shows the victim's name (the regular kill the server gives), not "Invalid"
         [Fact]
@@ -205,6 +208,13 @@ namespace Game.Tests
             Assert.Contains("killMultiplier: text \"3\"", Kills.Value);
             Assert.Contains("title: text \"Double Kill\"", Kills.Value);
             Assert.Contains("title: text \"Triple Kill\"", Kills.Value);
+        }
+
+        // A free-for-all round won ends on VICTORY, with the player's score against the best other's (the still bots': none)
+        [Fact]
+        public void AFreeForAllRoundWonEndsOnVictoryWithThePlayersScoreAgainstTheBestOthers()
+        {
+            Assert.Matches("\nfriendlyScore: text \"[1-9][0-9]*\"\nenemyScore: text \"0\"\nmodeText: text \"\"\nresultText: text \"VICTORY\"", Kills.Value);
         }
 
         // The score popup counts up to the awards' score while they show

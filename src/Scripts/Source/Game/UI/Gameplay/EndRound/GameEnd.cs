@@ -5,6 +5,7 @@ using SBM.Utility;
 using Source.Core.ZalbenexClientService;
 using Source.Core.Audio;
 using Source.Game.Objects.GameMode;
+using Source.Game.UI.Signals;
 using System.Collections;
 using TMPro;
 using UnityEngine;
@@ -32,6 +33,7 @@ namespace Source.Game.UI.Gameplay.EndRound
         private GameModeFacade _gameModeFacade;
         private IZalbenexClientService _clientService;
         private IAudioService _audioService;
+        private SetScoreDisplaySignal _setScoreDisplaySignal;
 
         #endregion
 
@@ -56,6 +58,10 @@ namespace Source.Game.UI.Gameplay.EndRound
         private const string Defeat = "DEFEAT";
         private const string Draw = "DRAW";
         private const float AnimationTime = 3f;
+
+        // Outside team modes: the local player's score and the best other's, as the round bar shows them
+        private int _playerScore;
+        private int _bestOtherScore;
 
         /// <summary>
         /// _gameStateChanged.
@@ -83,11 +89,17 @@ namespace Source.Game.UI.Gameplay.EndRound
         [Inject] public IAudioService AudioService { set => _audioService = value; }
 
         /// <summary>
+        /// _setScoreDisplaySignal.
+        /// </summary>
+        [Inject] public SetScoreDisplaySignal SetScoreDisplaySignal { set => _setScoreDisplaySignal = value; }
+
+        /// <summary>
         /// Init.
         /// </summary>
         public void Initialize()
         {
             if (_gameStateChanged != null) _gameStateChanged.Event += OnGameStateChanged;
+            if (_setScoreDisplaySignal != null) _setScoreDisplaySignal.Event += OnSetScoreDisplay;
         }
 
         /// <summary>
@@ -97,6 +109,13 @@ namespace Source.Game.UI.Gameplay.EndRound
         {
             base.OnDestroy();
             if (_gameStateChanged != null) _gameStateChanged.Event -= OnGameStateChanged;
+            if (_setScoreDisplaySignal != null) _setScoreDisplaySignal.Event -= OnSetScoreDisplay;
+        }
+
+        private void OnSetScoreDisplay(int playerScore, int bestOtherScore)
+        {
+            _playerScore = playerScore;
+            _bestOtherScore = bestOtherScore;
         }
 
         /// <summary>
@@ -114,8 +133,9 @@ namespace Source.Game.UI.Gameplay.EndRound
                     if (localPlayer != null && localPlayer.Team != GameTeam.Spectator)
                     {
                         bool friendlyRed = localPlayer.CompareTeam(GameTeam.Team1);
-                        int friendlyScore = friendlyRed ? _gameModeFacade.TeamOneScore : _gameModeFacade.TeamTwoScore;
-                        int enemyScore = friendlyRed ? _gameModeFacade.TeamTwoScore : _gameModeFacade.TeamOneScore;
+                        bool teamBased = _clientService.GameInstance?.GameMode?.IsTeamBased != false;
+                        int friendlyScore = !teamBased ? _playerScore : friendlyRed ? _gameModeFacade.TeamOneScore : _gameModeFacade.TeamTwoScore;
+                        int enemyScore = !teamBased ? _bestOtherScore : friendlyRed ? _gameModeFacade.TeamTwoScore : _gameModeFacade.TeamOneScore;
 
                         _friendlyScore.text = LUTUtility.GetIntStringFromLUT(friendlyScore);
                         _enemyScore.text = LUTUtility.GetIntStringFromLUT(enemyScore);
