@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using SBM.DependencyInjection;
 using SBM.DependencyInjection.Containers;
 using SBM.DependencyInjection.Context;
@@ -158,6 +159,10 @@ namespace Game.Tests
             Assert.NotSame(second, third);
             Assert.Equal(3, factory.PoolSize);
             Assert.Equal(3, factory.Objects.Count);
+
+            // The objects handed out stay in front of those released (the scoreboard reads the first GetTotalActive)
+            factory.Despawn(first);
+            Assert.Equal(new[] { second, third }, factory.Objects.Take(factory.GetTotalActive()));
             UnloadScene("SbmTests.Pool");
         }
 

@@ -96,6 +96,9 @@ namespace SBM.DependencyInjection.Factories
             if (value != null)
             {
                 value.Release();
+                // The copies handed out stay in front of those released
+                _objects.Remove(value);
+                _objects.Insert(GetTotalActive(), value);
             }
         }
 
