@@ -250,6 +250,28 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void AKickedMembersOpenClanPageListsThemAgainOnceTheOwnerAcceptsTheirNewRequest()
+        {
+            // Ann asks to join the invite-only clan of Bo, whom the test plays, and Bo accepts: the Clan screen shows Ann's clan;
+            // Bo kicks Ann while that page is open, Ann asks again from it, and Bo accepts again
+            using var backend = new StandIn();
+            JObject bo = backend.NewPlayer("bo", "Bobby");
+            backend.Post("/clan/create", new JObject { ["auth"] = bo, ["data"] = new JObject { ["name"] = "Hawks", ["motto"] = "Fly high", ["tag"] = "HWK", ["type"] = 2 } });
+            Task<string> game = RunLive(backend, null, "click MenusNavButton:Clan", "frames 300", "click viewClanButton", "frames 300", "click requestButton",
+                "frames 6000", "click requestButton", "frames 3000", "screen");
+            backend.WaitFor("POST /clan/1/join");
+            backend.Post("/clan/members/2/accept", new JObject { ["auth"] = bo });
+            Thread.Sleep(3000);
+            backend.Post("/clan/members/2/remove", new JObject { ["auth"] = bo });
+            backend.WaitFor("POST /clan/1/join");
+            backend.Post("/clan/members/2/accept", new JObject { ["auth"] = bo });
+            string page = game.Result.Split("--- screen")[1];
+
+            Assert.Contains("  nameText: text \"Ann\"\n", page);
+            Assert.Contains("  nameText: text \"Hawks\"\n  mottoText: text \"Fly high\"\n  text: text \"HWK\"\n  leaveButton: button\n", page);
+        }
+
+        [Fact]
         public void TheCollectedRazerPromotionIsTheBlastersOwnedModAndItsLinkOffersItNoMore()
         {
             using var backend = new StandIn();

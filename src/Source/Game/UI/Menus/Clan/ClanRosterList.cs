@@ -50,6 +50,7 @@ namespace Source.Game.UI.Menus.Clan
             {
                 RemoteCache.UserUpdated += OnUserUpdated;
                 RemoteCache.ClanMemberAdded += OnClanMemberAdded;
+                RemoteCache.ClanJoined += OnClanJoined;
                 RemoteCache.ClanMemberRemoved += OnClanMemberRemoved;
             }
         }
@@ -62,6 +63,7 @@ namespace Source.Game.UI.Menus.Clan
             {
                 RemoteCache.UserUpdated -= OnUserUpdated;
                 RemoteCache.ClanMemberAdded -= OnClanMemberAdded;
+                RemoteCache.ClanJoined -= OnClanJoined;
                 RemoteCache.ClanMemberRemoved -= OnClanMemberRemoved;
             }
 
@@ -266,6 +268,12 @@ namespace Source.Game.UI.Menus.Clan
                 SpawnEntry(user.Profile.UserID);
                 Sort();
             }
+        }
+
+        // The player's own join fires ClanJoined, not ClanMemberAdded
+        private void OnClanJoined()
+        {
+            OnClanMemberAdded(RemoteCache.GetCachedUser(PlayerCache.UserData.Profile.UserID));
         }
 
         private void OnClanMemberRemoved(int userID)
