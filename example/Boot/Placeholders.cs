@@ -650,6 +650,12 @@ namespace Boot
             ["WeaponEntry.editModButtonAlt"] = "unlockedLayout",
             ["WeaponEntry.equipButton"] = "unlockedLayout",
             ["PerkEntry.equipButton"] = "unlockedLayout",
+            ["FlightSuitEntry.lockedDetailText"] = "lockedLayout",
+            ["FlightSuitEntry.lockedCardView"] = "lockedLayout",
+            ["FlightSuitEntry.buyButton"] = "lockedLayout",
+            ["FlightSuitEntry.unlockedDetailText"] = "unlockedLayout",
+            ["FlightSuitEntry.unlockedCardView"] = "unlockedLayout",
+            ["FlightSuitEntry.equipButton"] = "unlockedLayout",
             ["DirectiveEntry.*"] = "directiveInfoRoot",
             ["DirectiveEntry.replaceConfirmationRoot"] = "replaceConfirmationRoot",
             ["DirectiveEntry.skipConfirmButton"] = "replaceConfirmationRoot",
@@ -784,11 +790,13 @@ namespace Boot
 
         /// <summary>
         /// "Type.field": a value set in the scene on the object of that field, its field and value (the custom game's create
-        /// screen's invite list toggles the friends, whom the screen invites once its game is created).
+        /// screen's invite list toggles the friends, whom the screen invites once its game is created, and so does each of its
+        /// entries, the menus' entry prefab).
         /// </summary>
         private static readonly Dictionary<string, (string, object)> HeldValues = new Dictionary<string, (string, object)>
         {
-            ["CreateCustomGameController.inviteList"] = ("isInviteToggle", true)
+            ["CreateCustomGameController.inviteList"] = ("isInviteToggle", true),
+            ["FriendInviteFactoryInstaller.friendInviteEntry"] = ("isToggle", true)
         };
 
         /// <summary>

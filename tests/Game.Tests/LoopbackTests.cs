@@ -10,6 +10,8 @@ using Neon.Core.Client;
 using Neon.Core.Entities;
 using Neon.Core.Server;
 using NeonUnityClient;
+using NetcodeIO.NET;
+using NetcodeIO.NET.Utils.IO;
 using Newtonsoft.Json.Linq;
 using NorviRio.Core;
 using NorviRio.Data;
@@ -265,10 +267,7 @@ namespace Game.Tests
                 "{\"id\":21,\"amount\":1}],\"weapon_types\":[],\"friends\":[],\"inbox\":[]}}");
 
             System.Diagnostics.Process server = StartServer(backend, folder);
-            var start = new System.Diagnostics.ProcessStartInfo("dotnet") { RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true };
-            foreach (string argument in new[] { Path.Combine(AppContext.BaseDirectory, "Boot.dll"), "--data", data, "--resources", folder })
-                start.ArgumentList.Add(argument);
-            using var boot = System.Diagnostics.Process.Start(start);
+            using var boot = StartBoot(data, folder);
             var output = boot.StandardOutput.ReadToEndAsync();
             var errors = boot.StandardError.ReadToEndAsync();
             try
@@ -311,6 +310,75 @@ namespace Game.Tests
             }
         }
 
+        // Online, the custom game create screen: the backend's connect token for a new custom game names the server in another
+        // process; once the game is created, the friend toggled on is invited and the one toggled on and off again is not
+        [Fact]
+        public void TheCreateScreenInvitesOnlyTheFriendsStillToggledOnceItsGameIsCreated()
+        {
+            (string folder, int port) = ServerResources("NorviRio.Invites");
+            using var backend = new WebServiceTests.Backend();
+            File.WriteAllText(Path.Combine(folder, "BuildSettings.json"), "{\"APISettings\":{\"APIURL\":\"" + backend.URL + "\",\"ServerURL\":\"" + backend.URL
+                + "\",\"ServerKey\":\"k\",\"GameVersion\":1},\"ServerSettings\":{\"ServerIPv4\":\"127.0.0.1\",\"ServerPort\":" + port + "},"
+                + "\"FeatureSettings\":{\"PlayButton\":true,\"CustomGames\":true}}");
+            string data = Path.Combine(folder, "device");
+            Directory.CreateDirectory(data);
+
+            using System.Diagnostics.Process server = StartServer(backend, folder);
+            // The player's login and data (friends Bo and Cy, online) answer the client's requests; the server's, the user check;
+            // the game's creation, a token for a new custom game (room -2: free for all on Foundry, two players, spectators)
+            backend.Answer("/server/users/authenticate", 200, ServerUsers);
+            backend.Answer(200, "{\"success\":true,\"data\":{\"auth\":{\"user_id\":7,\"user_token\":\"tok-7\"},\"current_time\":1700000000," +
+                "\"profile\":{\"user_id\":7,\"alias\":\"Ann\",\"avatar_id\":1,\"perk_id\":1,\"badge_id\":1},\"friends\":[{\"user_id\":9,\"alias\":\"Bo\"}," +
+                "{\"user_id\":11,\"alias\":\"Cy\"}],\"loadouts\":[{\"id\":0,\"primary_id\":1,\"secondary_id\":21}],\"weapons\":[{\"id\":1,\"amount\":1}]," +
+                "\"weapon_types\":[],\"friend_presence\":[{\"user_id\":9},{\"user_id\":11}],\"clan_member_presence\":[],\"inbox\":[]}}");
+            byte[] userData = new byte[TokenFactory.UserDataBytes];
+            using (ByteArrayReaderWriter writer = ByteArrayReaderWriter.Get(userData))
+            {
+                writer.Write(7);
+                writer.Write(5);
+                writer.Write(System.Text.Encoding.UTF8.GetBytes("tok-7"));
+                writer.Write((ushort)0);
+                writer.Write(-2);
+                writer.Write(new byte[] { 1, 1, 2, 0, 1 });
+            }
+            JObject neon = JObject.Parse(File.ReadAllText(Path.Combine(folder, "NeonSettings.json")));
+            byte[] token = new TokenFactory((ulong)neon["_protocolID"], Convert.FromBase64String((string)neon["_loopbackPrivateKey"]))
+                .GenerateConnectToken(new[] { new IPEndPoint(IPAddress.Loopback, port) }, -1, 10, 7UL, 7UL, userData);
+            backend.Answer("/game/create", 200, "{\"success\":true,\"data\":\"" + Convert.ToBase64String(token) + "\"}");
+            using var boot = StartBoot(data, folder);
+            var output = boot.StandardOutput.ReadToEndAsync();
+            try
+            {
+                Live(boot, 10, "frames 60", "click guestLoginButton");
+                Live(boot, 2, "click customGamesButton", "frames 60", "click inviteButton#1", "frames 10", "click inviteButton#1", "frames 10", "click inviteButton#2",
+                    "frames 10", "screen");
+                Live(boot, 30, "click createGameButton");
+                Live(boot, 0, "quit");
+                Assert.True(boot.WaitForExit(60000));
+
+                Assert.Matches("  nameText: text \"Bo\"\n.*\n  inviteButton: button\n", output.Result);
+                JObject invite = JObject.Parse(backend.Requests.Single(r => r.Path == "/friend/game/invite").Body);
+                Assert.Equal(new[] { 11 }, invite["data"]["friend_ids"].Values<int>());
+            }
+            finally
+            {
+                if (!boot.HasExited)
+                    boot.Kill();
+                if (!server.HasExited)
+                    server.Kill();
+                Directory.Delete(folder, true);
+            }
+        }
+
+        // example/Boot on the data and resources folders, its input and output redirected
+        private static System.Diagnostics.Process StartBoot(string data, string folder)
+        {
+            var start = new System.Diagnostics.ProcessStartInfo("dotnet") { RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true };
+            foreach (string argument in new[] { Path.Combine(AppContext.BaseDirectory, "Boot.dll"), "--data", data, "--resources", folder })
+                start.ArgumentList.Add(argument);
+            return System.Diagnostics.Process.Start(start);
+        }
+
         // The x of the first pawn that the camera follows (the player's)
         private static float PawnX(string screen)
         {
@@ -337,6 +405,11 @@ namespace Game.Tests
             return (folder, port);
         }
 
+        // The backend's user check: user 7
+        private const string ServerUsers = "{\"success\":true,\"data\":[{\"user_id\":7,\"alias\":\"Ann\",\"level_id\":1,\"avatar_id\":1,\"perk_id\":1,\"badge_id\":1,"
+            + "\"directive_ids\":[0,0,0],\"loadout\":[{\"id\":0,\"primary_id\":1,\"secondary_id\":21},{\"id\":1,\"primary_id\":1,\"secondary_id\":21},"
+            + "{\"id\":2,\"primary_id\":1,\"secondary_id\":21}]}]}";
+
         // example/Server on the resources folder: unauthenticated (the backend is down as it starts), then the backend knows user 7
         private static System.Diagnostics.Process StartServer(WebServiceTests.Backend backend, string folder)
         {
@@ -347,9 +420,7 @@ namespace Game.Tests
             start.ArgumentList.Add(folder);
             var server = System.Diagnostics.Process.Start(start);
             Assert.True(SpinWait.SpinUntil(() => server.StandardOutput.ReadLine()?.Contains("Server started!") != false, 30000));
-            backend.Answer(200, "{\"success\":true,\"data\":[{\"user_id\":7,\"alias\":\"Ann\",\"level_id\":1,\"avatar_id\":1,\"perk_id\":1,\"badge_id\":1,"
-                + "\"directive_ids\":[0,0,0],\"loadout\":[{\"id\":0,\"primary_id\":1,\"secondary_id\":21},{\"id\":1,\"primary_id\":1,\"secondary_id\":21},"
-                + "{\"id\":2,\"primary_id\":1,\"secondary_id\":21}]}]}");
+            backend.Answer(200, ServerUsers);
             _ = server.StandardOutput.ReadToEndAsync();
             _ = server.StandardError.ReadToEndAsync();
             return server;

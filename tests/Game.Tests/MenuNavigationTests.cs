@@ -141,6 +141,8 @@ namespace Game.Tests
             Assert.Contains("FlightSuitSelection(Clone): FlightSuitSelection", screens[1]);
             Assert.Matches("name: text \"Recruit\"\\nequipButton: button \\(disabled\\)\\n.*\\n  text: text \"Equipped\"", screens[1]);
             Assert.Matches("name: text \"Vanguard\"\\nequipButton: button\\n.*\\n  text: text \"Equip\"", screens[1]);
+            Assert.DoesNotContain("buyButton", screens[1]);
+            Assert.DoesNotContain("lockedCardView", screens[1]);
             Assert.Contains("titleText: text \"EQUIP FAILED\"", screens[2]);
             Assert.Matches("name: text \"Recruit\"\\nequipButton: button \\(disabled\\)", screens[2]);
             Assert.Contains("\"avatar_id\":1,", saved);

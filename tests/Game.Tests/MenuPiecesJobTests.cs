@@ -214,23 +214,6 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void TheCreateScreensInviteButtonsToggleTheFriendsToInviteOnceTheGameIsCreated()
-        {
-            using var backend = new Backend();
-            backend.Answer(200, "{\"success\":true,\"data\":{\"auth\":{\"user_id\":7,\"user_token\":\"tok-7\"},\"current_time\":1700000000," +
-                "\"profile\":{\"user_id\":7,\"alias\":\"Ace\",\"avatar_id\":1,\"perk_id\":1,\"badge_id\":1},\"friends\":[{\"user_id\":9,\"alias\":\"Bo\"}," +
-                "{\"user_id\":11,\"alias\":\"Cy\"}],\"loadouts\":[{\"id\":0,\"primary_id\":1,\"secondary_id\":21}],\"weapons\":[{\"id\":1,\"amount\":1}]," +
-                "\"weapon_types\":[],\"friend_presence\":[{\"user_id\":9},{\"user_id\":11}],\"clan_member_presence\":[],\"inbox\":[]}}");
-            string features = Features.Insert(1, "\"APISettings\":{\"APIURL\":\"" + backend.URL + "\",\"GameVersion\":1},").Replace("}}", ",\"CustomGames\":true}}");
-            string output = BootProgram.Run(null, features, false, "frames 60", "click guestLoginButton", "frames 600", "click customGamesButton",
-                "frames 60", "click inviteButton#1", "frames 300", "click inviteButton#2", "frames 300", "screen", "quit").Output;
-            string screen = output.Substring(output.LastIndexOf("--- screen"));
-
-            Assert.Matches("  nameText: text \"Bo\"\n(.*\n){2}  inviteText: text \"INVITED\"\n  nameText: text \"Cy\"\n(.*\n){2}  inviteText: text \"INVITED\"\n", screen);
-            Assert.DoesNotContain(backend.Requests, request => request.Path == "/friend/game/invite");
-        }
-
-        [Fact]
         public void AKickedMembersOpenClanPageOffersTheJoinAgainAndNoLeave()
         {
             // Ann joins the open clan of Bo, whom the test plays, from its page; Bo kicks Ann while the page is open
