@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using Neon.Core;
 using Neon.Core.IO;
 using Neon.Core.Server;
@@ -217,11 +218,13 @@ namespace NorviRio.Server
 		/// <summary>
 		/// Tells each player how the round went for them: won or tied, kills, deaths, assists, suicides, medals,
 		/// score, accuracy (percent), best streak, valor and bounty. Online, the backend first takes each authenticated
-		/// player's round (with the playlist, which says whether it is ranked) and its answer, the player's valor change
-		/// and inventory updates, goes out with the stats; offline they go out at once, with no inventory updates.
+		/// player's round (with the playlist, which says whether it is ranked, the seconds played and the directives' progress,
+		/// the round's win counted) and its answer, the player's valor change and inventory updates, goes out with the stats;
+		/// offline they go out at once, with no inventory updates.
 		/// </summary>
 		private void SendRoundStats()
 		{
+			DirectiveManager.OnRoundOver(_game);
 			IGameMode mode = _game.GameMode;
 			bool tie;
 			GameTeam winningTeam = GameTeam.None;
@@ -254,7 +257,10 @@ namespace NorviRio.Server
 					Accuracy = (int)(player.Accuracy * 100f),
 					BestKillStreak = player.BestKillSpree,
 					HasBounty = player.BountyResult.HasValue,
-					KilledBounty = player.BountyResult.HasValue && player.BountyResult.Value.WonBounty
+					KilledBounty = player.BountyResult.HasValue && player.BountyResult.Value.WonBounty,
+					TimePlayed = (int)player.TimePlaying,
+					Directives = player.RoundDirectiveProgresses.Where(p => p.DirectiveID > 0)
+						.Select(p => new AssignedDirectiveData { ID = p.DirectiveID, ProgressAmount = p.Progress }).ToArray()
 				};
 				results[pair.Key] = result;
 				ServerUser user = GameServer != null ? GameServer.GetUserData(pair.Key) : null;

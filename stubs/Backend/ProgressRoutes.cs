@@ -70,7 +70,8 @@ namespace Backend
 
         /// <summary>
         /// Opens a decrypted box, or a decrypting one for paragon (the pack's cost for each interval left). The box
-        /// gives a blueprint of a weapon type or perk the player doesn't own yet, else one more of a mod.
+        /// gives a blueprint of a weapon type or perk the player doesn't own yet, else one more of a mod; a perk or mod
+        /// first owned is one more armory unlock.
         /// </summary>
         private static object CollectBounty(Call call, bool withCurrency)
         {
@@ -138,7 +139,7 @@ namespace Backend
                     updates.Set("perks(" + perkID + ").blueprints_collected", collected);
                     if (collected >= needed)
                     {
-                        updates.Set("perks(" + perkID + ").is_owned", true);
+                        updates.Set("perks(" + perkID + ").is_owned", true).ArmoryUnlock();
                     }
 
                     return;
@@ -148,12 +149,17 @@ namespace Backend
             // Every blueprint is in: one more of the first mod (a weapon that isn't stock)
             JObject mod = call.Backend.Catalog.All("weapons").First(w => (int)w["rarity_id"] > 0 && (int)w["weapon_type_id"] > 0);
             int modID = (int)mod["id"];
+            if (data.Weapons.All(w => w.ID != modID))
+            {
+                updates.ArmoryUnlock();
+            }
+
             updates.Set("weapons(" + modID + ").amount", (data.Weapons.FirstOrDefault(w => w.ID == modID)?.Amount ?? 0) + 1);
         }
 
         /// <summary>
         /// Collects the active level of a challenge (the level after the last collected one), when its progress
-        /// reaches the level's target; pays the level's gold.
+        /// reaches the level's target; pays the level's gold and counts the level in the profile's challenge unlocks.
         /// </summary>
         private static object CollectChallenge(Call call)
         {
@@ -171,6 +177,7 @@ namespace Backend
             Updates updates = call.Backend.Updates(call.User)
                 .Set("challenges(" + challengeID + ").last_level_collected", level)
                 .Set("challenges(" + challengeID + ").current_level", level + 1)
+                .Set("profile.total_challenge_unlocks", call.User.Data.Profile.TotalChallengeUnlocks + 1)
                 .Gold(reward);
             return new CollectChallengeResponse { InventoryUpdates = updates.ToArray() };
         }

@@ -157,8 +157,10 @@ namespace Backend
         /// <summary>
         /// Each user's round, applied as the profile's fields name it: the score to the XP (with the level of the catalog's
         /// levels that the XP reaches), valor in a ranked playlist's round (won or lost), the totals, bests and averages, the
-        /// round's K/D as the newest of kd_round1..5, the win/loss history (newest first), and a bounty won: a box of the
-        /// bounty's pack (the full box's) in the first empty slot. Answers each user's valor change and inventory updates.
+        /// round's K/D as the newest of kd_round1..5, the win/loss history (newest first), the seconds played to the total time,
+        /// each directive's progress in the round to the user's active directive of that id (completed once it reaches the
+        /// catalog's amount for its difficulty), and a bounty won: a box of the bounty's pack (the full box's) in the first
+        /// empty slot. Answers each user's valor change and inventory updates.
         /// </summary>
         private static object Results(Call call)
         {
@@ -184,6 +186,7 @@ namespace Backend
                 }
 
                 updates.Set("profile.total_games", games)
+                    .Set("profile.total_time", profile.TotalTime + result.TimePlayed)
                     .Set("profile.total_score", profile.TotalScore + result.Score)
                     .Set("profile.total_wins", profile.TotalWins + (result.Won ? 1 : 0))
                     .Set("profile.total_losses", profile.TotalLosses + (!result.Won && !result.Tie ? 1 : 0))
@@ -214,6 +217,17 @@ namespace Backend
                     .Set("profile.kd_round3", profile.KillDeathRound2)
                     .Set("profile.kd_round2", profile.KillDeathRound1)
                     .Set("profile.kd_round1", kd);
+
+                foreach (AssignedDirectiveData progress in result.Directives.Where(d => d.ProgressAmount > 0))
+                {
+                    AssignedDirectiveData directive = user.Data.Directives.FirstOrDefault(d => d.ID == progress.ID && d.IsActive);
+                    if (directive != null)
+                    {
+                        string path = "directives(" + directive.ID + ")";
+                        updates.Set(path + ".progress_amount", directive.ProgressAmount + progress.ProgressAmount)
+                            .Set(path + ".completed", directive.ProgressAmount >= call.Backend.DirectiveGoal(directive));
+                    }
+                }
 
                 BountySlot box = user.Data.BountySlots.FirstOrDefault(s => s.IsFull);
                 BountySlot empty = user.Data.BountySlots.FirstOrDefault(s => !s.IsFull);

@@ -255,6 +255,14 @@ namespace Backend
             return Set("profile.paragon", _account.Data.Profile.Paragon + change);
         }
 
+        /// <summary>
+        /// A weapon mod, perk or flight suit first owned: one more of the profile's armory unlocks (its armory completion).
+        /// </summary>
+        public Updates ArmoryUnlock()
+        {
+            return Set("profile.total_armory_unlocks", _account.Data.Profile.TotalArmoryUnlocks + 1);
+        }
+
         public InventoryUpdate[] ToArray()
         {
             return _list.ToArray();

@@ -68,6 +68,10 @@ namespace Backend
                     updates.Paragon(amount);
                     break;
                 case StoreBundleItemType.WeaponMod:
+                    if (data.Weapons.All(w => w.ID != id))
+                    {
+                        updates.ArmoryUnlock();
+                    }
                     updates.Set("weapons(" + id + ").amount", (data.Weapons.FirstOrDefault(w => w.ID == id)?.Amount ?? 0) + amount);
                     int typeID = (int)call.Backend.Catalog.Get("weapons", id)["weapon_type_id"];
                     if (!data.WeaponTypes.Any(t => t.ID == typeID && t.IsOwned))
@@ -79,9 +83,17 @@ namespace Backend
                     updates.Set("weapon_types(" + id + ").blueprints_collected", (data.WeaponTypes.FirstOrDefault(t => t.ID == id)?.BluePrintsCollected ?? 0) + amount);
                     break;
                 case StoreBundleItemType.Perk:
+                    if (!data.Perks.Any(p => p.ID == id && p.IsOwned))
+                    {
+                        updates.ArmoryUnlock();
+                    }
                     updates.Set("perks(" + id + ").is_owned", true);
                     break;
                 case StoreBundleItemType.Avatar:
+                    if (!data.Avatars.Any(a => a.ID == id && a.IsOwned))
+                    {
+                        updates.ArmoryUnlock();
+                    }
                     updates.Set("avatars(" + id + ").is_owned", true);
                     break;
                 case StoreBundleItemType.Badge:

@@ -129,7 +129,8 @@ namespace Backend
         }
 
         /// <summary>
-        /// Crafts one of the weapon from the ingredients and currencies of its recipe.
+        /// Crafts one of the weapon from the ingredients and currencies of its recipe; a weapon first owned is one more
+        /// armory unlock.
         /// </summary>
         private static object Craft(Call call)
         {
@@ -151,6 +152,11 @@ namespace Backend
             {
                 int id = (int)ingredient["id"];
                 updates.Set("weapons(" + id + ").amount", Amount(call.User, id) - (int)ingredient["amount"]);
+            }
+
+            if (call.User.Data.Weapons.All(w => w.ID != weaponID))
+            {
+                updates.ArmoryUnlock();
             }
 
             updates.Set("weapons(" + weaponID + ").amount", Amount(call.User, weaponID) + 1);

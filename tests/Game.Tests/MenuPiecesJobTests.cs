@@ -262,6 +262,30 @@ namespace Game.Tests
             Assert.DoesNotContain("collectButton", screens[2]);
         }
 
+        // The game server (the test) reports Ann's round: the answer, which the server sends her with the round's stats, adds its
+        // seconds to her time played and the directive's progress to her directive, complete at its amount; the Razer promotion's
+        // mod, first owned, and Sharpshooter's first level, collected, count in the profile's armory (1 of 14) and challenge
+        // (1 of 10) completion
+        [Fact]
+        public void TheRoundsAnswerAddsItsTimeAndDirectiveProgressAndTheProfileCountsTheFirstOwnedModAndTheCollectedChallengeLevel()
+        {
+            using var backend = new StandIn();
+            Task<string> game = RunLive(backend, "norvirio://razer", "click collectButton", "frames 1000", "click MenusNavButton:Profile", "frames 60",
+                "click challengesButton", "frames 60", "click challengeEntry(Clone)/selectionButton", "frames 5", "click collectButton", "frames 600",
+                "click MenusNavButton:Home", "frames 60", "click MenusNavButton:Profile", "frames 600", "screen");
+            backend.WaitFor("POST /user/edit/alias");
+            JObject server = (JObject)backend.Post("/server/authenticate", new JObject { ["data"] = new JObject { ["server_key"] = "local-server-key" } })["data"];
+            JObject round = backend.Post("/server/users/results", new JObject { ["auth"] = server, ["data"] = JArray.Parse(
+                "[{\"user_id\":1,\"playlist_id\":1,\"time_played\":95,\"directives\":[{\"id\":3,\"progress_amount\":5}]}]") });
+            string screen = game.Result.Split("--- screen")[1];
+
+            string updates = round["data"][0]["inventory"].ToString(Newtonsoft.Json.Formatting.None);
+            Assert.Contains("{\"path\":\"profile.total_time\",\"amount\":95}", updates);
+            Assert.Contains("{\"path\":\"directives(3).progress_amount\",\"amount\":5},{\"path\":\"directives(3).completed\",\"amount\":true}", updates);
+            Assert.Contains("challengesCompletionPercentageText: text \"10%\"", screen);
+            Assert.Contains("armoryCompletionPercentageText: text \"7%\"", screen);
+        }
+
         private const string Bo = "{\"user_id\":9,\"alias\":\"Bo\",\"valor\":900,\"clan_id\":8}";
 
         private static string Hawks(int ownerID)

@@ -502,7 +502,7 @@ namespace Game.Tests
                 posted.Add((url, json));
                 string answer = url.EndsWith("/server/authenticate") ? "{\"server_id\":3,\"server_token\":\"st\"}"
                     : url.EndsWith("/rooms/create") ? "[{\"room_id\":5,\"playlist_id\":2,\"game_mode_id\":2,\"map_id\":2}]"
-                    : url.EndsWith("/users/authenticate") ? "[{\"user_id\":7,\"alias\":\"Alice\",\"perk_id\":1,\"directive_ids\":[],"
+                    : url.EndsWith("/users/authenticate") ? "[{\"user_id\":7,\"alias\":\"Alice\",\"perk_id\":1,\"directive_ids\":[1,3],"
                         + "\"loadout\":[{\"id\":0,\"primary_id\":1,\"secondary_id\":21}]}]"
                     : url.EndsWith("/users/results") ? "[{\"user_id\":7,\"valor_delta\":-15,\"inventory\":[{\"path\":\"profile.xp\",\"amount\":1150},"
                         + "{\"path\":\"profile.kd_round1\",\"amount\":0.5},{\"path\":\"profile.winloss_history\",\"amount\":\"LW\"},{\"path\":\"bounty_slots(2).is_full\",\"amount\":true}]}]"
@@ -526,13 +526,19 @@ namespace Game.Tests
                 BasePlayerController alice = SimulationTests.Join(room, approval.Client);
                 room.GameInstance.Engine.ExecuteCommand("/sv_start_game");
                 SimulationTests.RunUntil(room, () => room.GameInstance.GameMode.State == GameState.Progress, 30 * 15);
+                // Alice kills the enemy bot, which wins her team the team deathmatch
+                BasePlayerController bot = room.GameInstance.Players.Single(p => !p.IsHuman && !p.CompareTeam(alice));
+                room.GameInstance.NotifyPlayerDeath(new PlayerDeathInfo { Victim = bot, Instigator = alice, WeaponInfo = data.GetWeapon(1) });
                 room.GameInstance.Engine.ExecuteCommand("/sv_end_game");
                 ((ServerClient)approval.Client).Flush();
 
-                // What the backend was told: the user's round in the ranked playlist, with the server's credentials
+                // What the backend was told: the user's round in the ranked playlist, with the server's credentials, the seconds
+                // played, and her directives' progress: the kill (directive 1) and the won team deathmatch (directive 3)
                 JObject results = JObject.Parse(posted.Single(p => p.Url == "https://backend/server/users/results").Json);
                 Assert.Equal("st", (string)results["auth"]["server_token"]);
-                Assert.Equal((7, 2, 0), ((int)results["data"][0]["user_id"], (int)results["data"][0]["playlist_id"], (int)results["data"][0]["kills"]));
+                Assert.Equal((7, 2, 1), ((int)results["data"][0]["user_id"], (int)results["data"][0]["playlist_id"], (int)results["data"][0]["kills"]));
+                Assert.InRange((int)results["data"][0]["time_played"], 10, 11); // the countdown's ten seconds, and the round's first tick
+                Assert.Equal(new[] { (1, 1), (3, 1) }, results["data"][0]["directives"].Select(d => ((int)d["id"], (int)d["progress_amount"])));
 
                 // The round stats, as ZalbenexClientService.OnRoundStatsReceived reads them, carry the backend's answer
                 Packet packet;

@@ -1,10 +1,12 @@
 using Newtonsoft.Json;
+using Source.Core.WebServices.Data;
 
 namespace Source.Core.WebServices.Payloads.Server
 {
     /// <summary>
-    /// A user's round as the game server reports it at the round's end: the playlist it was played in, and what the
-    /// player's round stats tell the player (accuracy in percent).
+    /// A user's round as the game server reports it at the round's end: the playlist it was played in, what the
+    /// player's round stats tell the player (accuracy in percent), the seconds played and each active directive's progress
+    /// in the round (id and progress_amount).
     /// </summary>
     public sealed class ServerUserResultInfo
     {
@@ -49,5 +51,11 @@ namespace Source.Core.WebServices.Payloads.Server
 
         [JsonProperty("killed_bounty")]
         public bool KilledBounty { get; set; }
+
+        [JsonProperty("time_played")]
+        public int TimePlayed { get; set; }
+
+        [JsonProperty("directives")]
+        public AssignedDirectiveData[] Directives { get; set; }
     }
 }
