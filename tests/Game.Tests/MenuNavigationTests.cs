@@ -135,14 +135,14 @@ namespace Game.Tests
                 "\"perk_id\":1},\"loadouts\":[{\"id\":0,\"primary_id\":1,\"secondary_id\":21}],\"weapons\":[{\"id\":1,\"amount\":1}]," +
                 "\"avatars\":[{\"id\":1,\"is_owned\":true},{\"id\":2,\"is_owned\":true}],\"friends\":[],\"inbox\":[]}}";
             (string output, string saved) = Run(settings, "click MenusNavButton:Armory", "frames 60", "click flightSuitParent/perkFlightSuitPrefab(Clone)/button",
-                "frames 60", "screen", "click flightSuitEntryPrefab(Clone)/equipButton", "frames 60", "screen");
+                "frames 60", "screen", "click flightSuitEntryPrefab(Clone)/unlockedLayout/equipButton", "frames 60", "screen");
             string[] screens = output.Split("--- screen");
 
             Assert.Contains("FlightSuitSelection(Clone): FlightSuitSelection", screens[1]);
             Assert.Matches("name: text \"Recruit\"\\nequipButton: button \\(disabled\\)\\n.*\\n  text: text \"Equipped\"", screens[1]);
             Assert.Matches("name: text \"Vanguard\"\\nequipButton: button\\n.*\\n  text: text \"Equip\"", screens[1]);
             Assert.DoesNotContain("buyButton", screens[1]);
-            Assert.DoesNotContain("lockedCardView", screens[1]);
+            Assert.DoesNotContain("\nlockedCardView", screens[1]);
             Assert.Contains("titleText: text \"EQUIP FAILED\"", screens[2]);
             Assert.Matches("name: text \"Recruit\"\\nequipButton: button \\(disabled\\)", screens[2]);
             Assert.Contains("\"avatar_id\":1,", saved);
