@@ -269,7 +269,8 @@ namespace Boot
             }
 
             // A view's canvas and canvas group, and a selection button's button (it looks there), are on its own object
-            if ((type == typeof(Canvas) || type == typeof(CanvasGroup) || type == typeof(Button) && owner?.GetComponent<SelectionButton>() != null) && owner != null)
+            if ((type == typeof(Canvas) || type == typeof(CanvasGroup) || type == typeof(Button) && owner?.GetComponent<SelectionButton>() != null) && owner != null &&
+                !OwnObjects.Contains(key ?? string.Empty))
             {
                 return owner.GetComponent(type) ?? owner.AddComponent(type);
             }
@@ -664,6 +665,7 @@ namespace Boot
             ["Spinner.inactiveParent"] = "..",
             ["ScoreboardView.gameOverLocation"] = "..",
             ["OmniTray.*"] = "tray",
+            ["ChatMenuView.inputField"] = "chatMenu",
             ["InputDeviceInstaller.left"] = "virtualController",
             ["InputDeviceInstaller.right"] = "virtualController",
             ["ProfileView.friendAcceptButton"] = "friendRequestedButtonGroup",
@@ -772,9 +774,9 @@ namespace Boot
 
         /// <summary>
         /// "Type.field": the fields that get their own object, not the one of their type that the scope holds (the phone's
-        /// two joysticks).
+        /// two joysticks) nor their view's own (the chat's input panel, which closes while the chat's lines stay).
         /// </summary>
-        private static readonly HashSet<string> OwnObjects = new HashSet<string> { "InputDeviceInstaller.left", "InputDeviceInstaller.right" };
+        private static readonly HashSet<string> OwnObjects = new HashSet<string> { "InputDeviceInstaller.left", "InputDeviceInstaller.right", "ChatMenuView.chatMenu" };
 
         /// <summary>
         /// "Type.field": the component a prefab holds where the field names its base type (the pawn's model is drawn by a

@@ -138,6 +138,16 @@ namespace Game.Tests
             Assert.Contains("chatText: text \"Player0: hello there\"", screens[1]);
         }
 
+        // The lobby's chat: once the round is over, a line sent from it shows there under the sender's name, the chat closed
+        [Fact]
+        public void ALineSentFromTheLobbysChatShowsThere()
+        {
+            string screen = AsAdministrator(true, "/sv_end_game", "frames 600", "click chatButton", "frames 10", "type inputField hello from the lobby",
+                "frames 300", "screen")[^1];
+            Assert.Contains("LobbyView(Clone): LobbyView", screen);
+            Assert.Contains("chatText: text \"Player7: hello from the lobby\"", screen);
+        }
+
         // The pawn as the player sees it: once it spawns, both pawns' views, the HUD's weapon buttons and health, the
         // camera on the local pawn, the loadout choice gone; the fire key drains the primary's ammo with a projectile;
         // the switch key selects the other weapon
