@@ -10,8 +10,6 @@ using Neon.Core.Client;
 using Neon.Core.Entities;
 using Neon.Core.Server;
 using NeonUnityClient;
-using NetcodeIO.NET;
-using NetcodeIO.NET.Utils.IO;
 using Newtonsoft.Json.Linq;
 using NorviRio.Core;
 using NorviRio.Data;
@@ -331,19 +329,9 @@ namespace Game.Tests
                 "\"profile\":{\"user_id\":7,\"alias\":\"Ann\",\"avatar_id\":1,\"perk_id\":1,\"badge_id\":1},\"friends\":[{\"user_id\":9,\"alias\":\"Bo\"}," +
                 "{\"user_id\":11,\"alias\":\"Cy\"}],\"loadouts\":[{\"id\":0,\"primary_id\":1,\"secondary_id\":21}],\"weapons\":[{\"id\":1,\"amount\":1}]," +
                 "\"weapon_types\":[],\"friend_presence\":[{\"user_id\":9},{\"user_id\":11}],\"clan_member_presence\":[],\"inbox\":[]}}");
-            byte[] userData = new byte[TokenFactory.UserDataBytes];
-            using (ByteArrayReaderWriter writer = ByteArrayReaderWriter.Get(userData))
-            {
-                writer.Write(7);
-                writer.Write(5);
-                writer.Write(System.Text.Encoding.UTF8.GetBytes("tok-7"));
-                writer.Write((ushort)0);
-                writer.Write(-2);
-                writer.Write(new byte[] { 1, 1, 2, 0, 1 });
-            }
             JObject neon = JObject.Parse(File.ReadAllText(Path.Combine(folder, "NeonSettings.json")));
-            byte[] token = new TokenFactory((ulong)neon["_protocolID"], Convert.FromBase64String((string)neon["_loopbackPrivateKey"]))
-                .GenerateConnectToken(new[] { new IPEndPoint(IPAddress.Loopback, port) }, -1, 10, 7UL, 7UL, userData);
+            byte[] token = ServerJobTests.ConnectToken((ulong)neon["_protocolID"], Convert.FromBase64String((string)neon["_loopbackPrivateKey"]), 7, "tok-7", port, -2,
+                1, 1, 2, 0, 1);
             backend.Answer("/game/create", 200, "{\"success\":true,\"data\":\"" + Convert.ToBase64String(token) + "\"}");
             using var boot = StartBoot(data, folder);
             var output = boot.StandardOutput.ReadToEndAsync();

@@ -218,8 +218,7 @@ namespace Game.Tests
         {
             // Ann joins the open clan of Bo, whom the test plays, from its page; Bo kicks Ann while the page is open
             using var backend = new StandIn();
-            JObject bo = backend.NewPlayer("bo", "Bobby");
-            backend.Post("/clan/create", new JObject { ["auth"] = bo, ["data"] = new JObject { ["name"] = "Hawks", ["motto"] = "Fly high", ["tag"] = "HWK", ["type"] = 1 } });
+            JObject bo = BoOwnsHawks(backend, 1);
             Task<string> game = RunLive(backend, null, "click MenusNavButton:Clan", "frames 300", "click viewClanButton", "frames 300", "click joinButton",
                 "frames 3000", "screen");
             // The page fetched the clan after the join; its answer reaches the page before the kick does
@@ -238,8 +237,7 @@ namespace Game.Tests
             // Ann asks to join the invite-only clan of Bo, whom the test plays, and Bo accepts: the Clan screen shows Ann's clan;
             // Bo kicks Ann while that page is open, Ann asks again from it, and Bo accepts again
             using var backend = new StandIn();
-            JObject bo = backend.NewPlayer("bo", "Bobby");
-            backend.Post("/clan/create", new JObject { ["auth"] = bo, ["data"] = new JObject { ["name"] = "Hawks", ["motto"] = "Fly high", ["tag"] = "HWK", ["type"] = 2 } });
+            JObject bo = BoOwnsHawks(backend, 2);
             Task<string> game = RunLive(backend, null, "click MenusNavButton:Clan", "frames 300", "click viewClanButton", "frames 300", "click requestButton",
                 "frames 6000", "click requestButton", "frames 3000", "screen");
             backend.WaitFor("POST /clan/1/join");
@@ -289,6 +287,16 @@ namespace Game.Tests
             Assert.Contains("{\"path\":\"directives(3).progress_amount\",\"amount\":5},{\"path\":\"directives(3).completed\",\"amount\":true}", updates);
             Assert.Contains("challengesCompletionPercentageText: text \"10%\"", screen);
             Assert.Contains("armoryCompletionPercentageText: text \"7%\"", screen);
+        }
+
+        /// <summary>
+        /// On the backend stand-in, Bobby (a new player) creates Hawks, open (1) or invite-only (2): the "auth" of Bobby's requests.
+        /// </summary>
+        private static JObject BoOwnsHawks(StandIn backend, int type)
+        {
+            JObject bo = backend.NewPlayer("bo", "Bobby");
+            backend.Post("/clan/create", new JObject { ["auth"] = bo, ["data"] = new JObject { ["name"] = "Hawks", ["motto"] = "Fly high", ["tag"] = "HWK", ["type"] = type } });
+            return bo;
         }
 
         private const string Bo = "{\"user_id\":9,\"alias\":\"Bo\",\"valor\":900,\"clan_id\":8}";

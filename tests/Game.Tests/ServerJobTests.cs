@@ -29,8 +29,9 @@ namespace Game.Tests
     [Collection("SBM scenes")]
     public class ServerJobTests
     {
-        // A connect token as a client gets one: user id, user token, join as player, any room (-1).
-        private static byte[] ConnectToken(ulong protocolID, byte[] key, int userID, string userToken)
+        // A connect token as a client gets one: user id, user token, join as player, any room (-1), or the room given (-2, a new
+        // custom game: then its mode, map, size, privacy and spectators), for the server at the port.
+        internal static byte[] ConnectToken(ulong protocolID, byte[] key, int userID, string userToken, int port = 0, int roomID = -1, params byte[] custom)
         {
             byte[] token = Encoding.UTF8.GetBytes(userToken);
             byte[] userData = new byte[256];
@@ -40,9 +41,10 @@ namespace Game.Tests
                 w.Write(token.Length);
                 w.Write(token);
                 w.Write((ushort)0);
-                w.Write(-1);
+                w.Write(roomID);
+                w.Write(custom);
             }
-            var endpoints = new[] { new IPEndPoint(IPAddress.Loopback, 0) };
+            var endpoints = new[] { new IPEndPoint(IPAddress.Loopback, port) };
             return new TokenFactory(protocolID, key).GenerateConnectToken(endpoints, -1, 10, (ulong)userID, (ulong)userID, userData);
         }
 
