@@ -30,7 +30,7 @@ namespace Boot
             "OtherMenuInstaller", "SignalInstaller", "DebugMenuInstaller", "NetworkMonitorGraphInstaller",
             "CozyBarInstaller", "ProjectAtlasInstaller", "VisualDataInstaller", "CurrencyInstaller",
             "CustomColorInstaller", "EventSystemInstaller", "BitMaskInstaller",
-            "MenuGameplayContextInstaller", "VisualEffectInstaller"
+            "MenuGameplayContextInstaller", "ChatMenuInstaller", "VisualEffectInstaller"
         };
 
         private static readonly Dictionary<string, string[]> SceneInstallers = new Dictionary<string, string[]>
@@ -39,7 +39,7 @@ namespace Boot
             [Menus] = new[]
             {
                 "MenusInstaller", "MenuContextInstaller", "MenuEventInstaller", "PlayPanelInstaller", "OmniMenuInstaller",
-                "ChatMenuInstaller", "LobbyInstaller", "ClanEntryFactoryInstaller", "ClanRosterEntryFactoryInstaller",
+                "LobbyInstaller", "ClanEntryFactoryInstaller", "ClanRosterEntryFactoryInstaller",
                 "FriendInviteFactoryInstaller", "CoinFactoryInstaller", "ValidRenderAreaInstaller", "SettingsUIInstaller",
                 "PhotographerInstaller"
             },
@@ -53,7 +53,7 @@ namespace Boot
                 "DamageNumberInstaller", "TextPopupFactoryInstaller", "GlobalNotificationInstaller",
                 "AwardManagerInstaller", "CountdownTimerInstaller", "BountyIndicatorInstaller", "XPCoinInstaller",
                 "EdgeIndicatorInstaller", "PlayerCardInstaller", "InGameMenuInstaller", "InGameRespawnInstaller",
-                "ReconnectInstaller", "GameplayAtlasInstaller", "GamePhotographerInstaller", "ChatMenuInstaller"
+                "ReconnectInstaller", "GameplayAtlasInstaller", "GamePhotographerInstaller"
             },
             [Transition] = new string[0]
         };

@@ -74,6 +74,19 @@ namespace Game.Tests
             Assert.Matches("\nfriendlyScore: text \"0\"\nenemyScore: text \"[1-9][0-9]*\"\nmodeText: text \"\"\nresultText: text \"DEFEAT\"", screens[3]);
         }
 
+        // Players who leave count no more: once the bots (the leader among them) have left, the bar and the round's end panel
+        // show no kills but the player's
+        [Fact]
+        public void BotsWhoLeftCountNoMoreOnTheBarOrTheEndPanel()
+        {
+            string[] screens = AsAdministrator(false, "/sv_add_bot 4", "frames 5000", "screen", "click chatButton", "frames 10",
+                "type inputField /sv_remove_bot 100", "frames 30", "click chatButton", "frames 30", "screen", "click chatButton", "frames 10",
+                "type inputField /sv_end_game", "frames 30", "screen");
+            Assert.Matches("friendlyScore: text \"0\"\n  enemyScore: text \"[1-9][0-9]*\"", screens[1]);
+            Assert.Matches("friendlyScore: text \"0\"\n  enemyScore: text \"0\"", screens[2]);
+            Assert.Matches("\nfriendlyScore: text \"0\"\nenemyScore: text \"0\"\nmodeText: text \"\"\nresultText: text \"DRAW\"", screens[3]);
+        }
+
         // A death while jetpacking (forced by the administrator's cheat line, offline, in a fight of five bots) explodes the
         // pawn's ragdoll with its jetpack, with no exception
         [Fact]

@@ -208,6 +208,27 @@ namespace Game.Tests
             Assert.True(stats[0].Score > 2 * (int)game.Config.XPBase);
         }
 
+        // Free for all is won by kills, as its goal and the end panel count them: first blood's points break no tie of a kill each
+        [Fact]
+        public void AFreeForAllRoundIsWonByKillsNotPoints()
+        {
+            IDataService data = new DataService();
+            ZalbenexRoom room = CreateRoom(data, data.GetPlaylist(1), data.GetGameMode(1), Floor());
+            NorviRioCore game = room.GameInstance;
+            BasePlayerController alice = SimulationTests.Join(room, 1), bob = SimulationTests.Join(room, 2), carol = SimulationTests.Join(room, 3);
+            SimulationTests.RunUntil(room, () => game.GameMode.State == GameState.Progress, 30 * 60);
+            Weapon blaster = data.GetWeapon(1);
+            game.NotifyPlayerDeath(new PlayerDeathInfo { Victim = carol, Instigator = alice, WeaponInfo = blaster });
+            game.NotifyPlayerDeath(new PlayerDeathInfo { Victim = carol, Instigator = bob, WeaponInfo = blaster });
+            Assert.True(alice.Score > bob.Score);
+            Assert.Null(game.GameMode.GetWinningPlayer(out bool tie));
+            Assert.True(tie);
+
+            game.NotifyPlayerDeath(new PlayerDeathInfo { Victim = alice, Instigator = bob, WeaponInfo = blaster });
+            Assert.Same(bob, game.GameMode.GetWinningPlayer(out tie));
+            Assert.False(tie);
+        }
+
         [Fact]
         public void ANukeGrabbedAndCarriedToTheCapturePointScoresForTheCarriersTeam()
         {
@@ -482,6 +503,14 @@ namespace Game.Tests
                 Assert.Equal(ApprovalState.Denied, mallory.State);
                 Assert.Null(mallory.Client.Room);
                 Assert.Null(server.GetUserData(mallory.Client));
+
+                // A custom game's host (room -2: free for all on map 1, four players) is as authenticated, in the new room
+                ServerClientApproval host = gameServer.RequestConnection(ConnectToken(protocolID, key, 7, "tok-7", 0, -2, 1, 1, 4, 0, 0));
+                dispatcher.Update();
+                gameServer.Update(0f);
+                Assert.Equal(ApprovalState.Approved, host.State);
+                Assert.DoesNotContain(host.Client.Room, rooms);
+                Assert.True(server.GetUserData(host.Client).IsAuthenticated);
             }
             finally
             {

@@ -1102,7 +1102,7 @@ namespace NorviRio.Server
 				IServerClient user          = approval.Client;
 				lock (_userData)
 				{
-					_userData.Add(user, new ServerUser(data, false));
+					_userData.Add(user, new ServerUser(data, true));
 					_userID.Add(user, userID);
 				}
 

@@ -53,5 +53,21 @@ namespace NorviRio.Core
             return highestScore > 0;
         }
 
+        /// <summary>
+        /// The player with the most kills, as the goal and the tie count them (null on a tie).
+        /// </summary>
+        public override BasePlayerController GetWinningPlayer(out bool isTie)
+        {
+            BasePlayerController highest = null;
+            for (int i = 0; i < GameInstance.Players.Count; i++)
+            {
+                if (highest == null || GameInstance.Players[i].KillScore > highest.KillScore)
+                    highest = GameInstance.Players[i];
+            }
+
+            isTie = IsTied();
+            return isTie ? null : highest;
+        }
+
     }
 }

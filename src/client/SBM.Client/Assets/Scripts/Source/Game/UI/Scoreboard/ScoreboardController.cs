@@ -763,6 +763,9 @@ namespace Source.Game.UI.Scoreboard
 
                 binding.Dispose();
                 _bindings.Remove(binding);
+
+                // The round bar no longer counts the player who left
+                OnPlayerScoreChanged(binding, 0);
             }
             else
             {
