@@ -263,6 +263,17 @@ namespace Backend
             return Set("profile.total_armory_unlocks", _account.Data.Profile.TotalArmoryUnlocks + 1);
         }
 
+        /// <summary>
+        /// XP to a weapon type, with the level of the catalog's weapon_goals (xp_required) that its XP reaches.
+        /// </summary>
+        public Updates WeaponXP(int typeID, int xp)
+        {
+            int total = (_account.Data.WeaponTypes.FirstOrDefault(t => t.ID == typeID)?.XP ?? 0) + xp;
+            JObject goals = (JObject)_service.Catalog.Get("weapon_types", typeID)["weapon_goals"];
+            return Set("weapon_types(" + typeID + ").xp", total)
+                .Set("weapon_types(" + typeID + ").level_id", goals.Properties().Where(g => (int)g.Value["xp_required"] <= total).Max(g => int.Parse(g.Name)));
+        }
+
         public InventoryUpdate[] ToArray()
         {
             return _list.ToArray();

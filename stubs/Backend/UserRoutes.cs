@@ -170,7 +170,7 @@ namespace Backend
         }
 
         /// <summary>
-        /// Recycles one of the weapon: its recycle cost is paid and its reward goes to the weapon type's XP.
+        /// Recycles one of the weapon: its recycle cost is paid and its reward goes to the weapon type's XP (and level).
         /// </summary>
         private static object Recycle(Call call)
         {
@@ -185,9 +185,7 @@ namespace Backend
             Updates updates = call.Backend.Updates(call.User);
             Pay(updates, call.User, recipe["recycle_cost"]["currencies"]);
             updates.Set("weapons(" + weaponID + ").amount", Amount(call.User, weaponID) - 1);
-            int typeID = (int)weapon["weapon_type_id"];
-            int xp = call.User.Data.WeaponTypes.FirstOrDefault(t => t.ID == typeID)?.XP ?? 0;
-            updates.Set("weapon_types(" + typeID + ").xp", xp + (int)recipe["recycle_reward"]);
+            updates.WeaponXP((int)weapon["weapon_type_id"], (int)recipe["recycle_reward"]);
             return new WeaponRecycledResponse { Data = new PlayerRecycledChangeData { InventoryUpdates = updates.ToArray() } };
         }
     }

@@ -265,6 +265,21 @@ namespace Game.Tests
             Assert.DoesNotContain("collectButton", screens[2]);
         }
 
+        // Ann, who starts with three Blasters and ten Blaster Mk IIs, recycles the Mk IIs (150 XP each): the tenth brings the Blaster to
+        // its level 3 goal (1500 XP), so that the Mk II (level 3) which she crafts from the Blasters is then equipped
+        [Fact]
+        public void RecyclesThatBringTheBlasterToItsLevel3GoalRaiseItsLevelAndACraftedMkIIIsThenEquipped()
+        {
+            using var backend = new StandIn("{\"Gold\":1000,\"WeaponIDs\":[1,1,1,2,2,2,2,2,2,2,2,2,2,3,21]}");
+            string[] screens = RunLive(backend, null, new[] { "click MenusNavButton:Armory", "frames 60", "click primaryButton", "frames 60", "click editModButton",
+                "frames 60", "click entryButton#2", "frames 60" }.Concat(Enumerable.Repeat(new[] { "click recycleButton", "frames 300" }, 10).SelectMany(c => c))
+                .Concat(new[] { "screen", "click craftButton", "frames 600", "click equipButton", "frames 600", "screen" }).ToArray()).Result.Split("--- screen");
+
+            Assert.Contains("xpText: text \"0/1500\"\n    levelText: text \"LVL 3\"\n", screens[1]);
+            Assert.Contains("weaponModName: text \"Blaster Mk II\"\n", screens[2]);
+            Assert.Contains("equipButton: button (disabled)\n      levelLockText: text \"LEVEL 3\"\n      text: text \"Equipped\"\n", screens[2]);
+        }
+
         // The game server (the test) reports Ann's round: the answer, which the server sends her with the round's stats, adds its
         // seconds to her time played and the directive's progress to her directive, complete at its amount; the Razer promotion's
         // mod, first owned, and Sharpshooter's first level, collected, count in the profile's armory (1 of 14) and challenge
@@ -361,12 +376,23 @@ namespace Game.Tests
             // A connection each request: one kept idle while the game runs may be closed by the stand-in as it is reused
             private readonly HttpClient _http = new HttpClient { DefaultRequestHeaders = { ConnectionClose = true } };
 
-            public StandIn()
+            /// <summary>
+            /// The stand-in, a new account starting as its settings say with the changes given (e.g. {"Gold":1000}).
+            /// </summary>
+            public StandIn(string newAccount = null)
             {
                 var start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false };
                 start.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "Backend.dll"));
                 start.ArgumentList.Add("--port");
                 start.ArgumentList.Add("0");
+                if (newAccount != null)
+                {
+                    JObject settings = JObject.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "BackendSettings.json")));
+                    ((JObject)settings["NewAccount"]).Merge(JObject.Parse(newAccount), new JsonMergeSettings { MergeArrayHandling = MergeArrayHandling.Replace });
+                    start.ArgumentList.Add("--settings");
+                    start.ArgumentList.Add(Path.GetTempFileName());
+                    File.WriteAllText(start.ArgumentList[^1], settings.ToString());
+                }
                 _process = Process.Start(start);
                 URL = _process.StandardOutput.ReadLine().Substring("Backend listening on ".Length);
                 _ = _process.StandardError.ReadToEndAsync();
