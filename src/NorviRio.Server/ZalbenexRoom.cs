@@ -219,8 +219,8 @@ namespace NorviRio.Server
 		/// Tells each player how the round went for them: won or tied, kills, deaths, assists, suicides, medals,
 		/// score, accuracy (percent), best streak, valor and bounty. Online, the backend first takes each authenticated
 		/// player's round (with the playlist, which says whether it is ranked, the seconds played and the directives' progress,
-		/// the round's win counted) and its answer, the player's valor change and inventory updates, goes out with the stats;
-		/// offline they go out at once, with no inventory updates.
+		/// the round's win counted, and its medals by medal and kills by weapon) and its answer, the player's valor change and
+		/// inventory updates, goes out with the stats; offline they go out at once, with no inventory updates.
 		/// </summary>
 		private void SendRoundStats()
 		{
@@ -260,7 +260,9 @@ namespace NorviRio.Server
 					KilledBounty = player.BountyResult.HasValue && player.BountyResult.Value.WonBounty,
 					TimePlayed = (int)player.TimePlaying,
 					Directives = player.RoundDirectiveProgresses.Where(p => p.DirectiveID > 0)
-						.Select(p => new AssignedDirectiveData { ID = p.DirectiveID, ProgressAmount = p.Progress }).ToArray()
+						.Select(p => new AssignedDirectiveData { ID = p.DirectiveID, ProgressAmount = p.Progress }).ToArray(),
+					MedalAmounts = player.RoundMedals.Select(m => new UserMedalData { ID = m.Key, Amount = m.Value }).ToArray(),
+					WeaponKills = player.RoundWeaponKills.Select(w => new PlayerWeaponData { ID = w.Key, WeaponKills = w.Value }).ToArray()
 				};
 				results[pair.Key] = result;
 				ServerUser user = GameServer != null ? GameServer.GetUserData(pair.Key) : null;

@@ -159,8 +159,12 @@ namespace Backend
         /// levels that the XP reaches), valor in a ranked playlist's round (won or lost), the totals, bests and averages, the
         /// round's K/D as the newest of kd_round1..5, the win/loss history (newest first), the seconds played to the total time,
         /// each directive's progress in the round to the user's active directive of that id (completed once it reaches the
-        /// catalog's amount for its difficulty), and a bounty won: a box of the bounty's pack (the full box's) in the first
-        /// empty slot. Answers each user's valor change and inventory updates.
+        /// catalog's amount for its difficulty), each challenge's progress by what it counts (its asset names the round's field:
+        /// challenge_kills, challenge_assists), the round's medals to the user's medals (the most earned the top medal), the kills
+        /// to the user's weapons that made them (the one with the most kills the top weapon), each kill's score (the playlist's
+        /// room config's xp_base) to the XP of the weapon's type (with the level of its weapon_goals that the XP reaches), and
+        /// a bounty won: a box of the bounty's pack (the full box's) in the first empty slot. Answers each user's valor change and
+        /// inventory updates.
         /// </summary>
         private static object Results(Call call)
         {
@@ -227,6 +231,39 @@ namespace Backend
                         updates.Set(path + ".progress_amount", directive.ProgressAmount + progress.ProgressAmount)
                             .Set(path + ".completed", directive.ProgressAmount >= call.Backend.DirectiveGoal(directive));
                     }
+                }
+
+                foreach (UserChallengeData challenge in user.Data.Challenges)
+                {
+                    string counts = ((string)call.Backend.Catalog.Get("challenges", challenge.ID)["asset"]).Substring("challenge_".Length);
+                    updates.Set("challenges(" + challenge.ID + ").progress_amount", challenge.ProgressAmount + ((int?)entry[counts] ?? 0));
+                }
+
+                foreach (UserMedalData earned in result.MedalAmounts)
+                {
+                    updates.Set("medals(" + earned.ID + ").amount", (user.Data.Medals.FirstOrDefault(m => m.ID == earned.ID)?.Amount ?? 0) + earned.Amount);
+                }
+
+                if (result.MedalAmounts.Length > 0)
+                {
+                    updates.Set("profile.top_medal", user.Data.Medals.OrderByDescending(m => m.Amount).First().ID);
+                }
+
+                int xpPerKill = playlist != null ? (int)call.Backend.Catalog.Get("room_configs", (int)playlist["config_id"])["xp_base"] : 0;
+                foreach (PlayerWeaponData kills in result.WeaponKills)
+                {
+                    PlayerWeaponData weapon = user.Data.Weapons.FirstOrDefault(w => w.ID == kills.ID);
+                    if (weapon != null)
+                    {
+                        updates.Set("weapons(" + weapon.ID + ").weapon_kills", weapon.WeaponKills + kills.WeaponKills)
+                            .WeaponXP((int)call.Backend.Catalog.Get("weapons", weapon.ID)["weapon_type_id"], kills.WeaponKills * xpPerKill);
+                    }
+                }
+
+                PlayerWeaponData top = user.Data.Weapons.OrderByDescending(w => w.WeaponKills).FirstOrDefault();
+                if (top != null && top.WeaponKills > profile.TopWeaponKills)
+                {
+                    updates.Set("profile.top_weapon", top.ID).Set("profile.top_weapon_kills", top.WeaponKills);
                 }
 
                 BountySlot box = user.Data.BountySlots.FirstOrDefault(s => s.IsFull);

@@ -281,7 +281,10 @@ namespace Game.Tests
         }
 
         // The game server (the test) reports Ann's round: the answer, which the server sends her with the round's stats, adds its
-        // seconds to her time played and the directive's progress to her directive, complete at its amount; the Razer promotion's
+        // seconds to her time played, the directive's progress to her directive, complete at its amount, the kills and assists to
+        // the challenges that count them (Sharpshooter was at 20), the medal to her medals (the top medal), and the Blaster's six
+        // kills to the Blaster (the top weapon) and, at the Quick Play config's 100 points a kill, to its type's XP, past its level 2
+        // goal (500); the Razer promotion's
         // mod, first owned, and Sharpshooter's first level, collected, count in the profile's armory (1 of 14) and challenge
         // (1 of 10) completion
         [Fact]
@@ -294,12 +297,17 @@ namespace Game.Tests
             backend.WaitFor("POST /user/edit/alias");
             JObject server = (JObject)backend.Post("/server/authenticate", new JObject { ["data"] = new JObject { ["server_key"] = "local-server-key" } })["data"];
             JObject round = backend.Post("/server/users/results", new JObject { ["auth"] = server, ["data"] = JArray.Parse(
-                "[{\"user_id\":1,\"playlist_id\":1,\"time_played\":95,\"directives\":[{\"id\":3,\"progress_amount\":5}]}]") });
+                "[{\"user_id\":1,\"playlist_id\":1,\"time_played\":95,\"directives\":[{\"id\":3,\"progress_amount\":5}],\"kills\":6,\"assists\":2,"
+                + "\"medal_amounts\":[{\"id\":2,\"amount\":1}],\"weapon_kills\":[{\"id\":1,\"weapon_kills\":6}]}]") });
             string screen = game.Result.Split("--- screen")[1];
 
             string updates = round["data"][0]["inventory"].ToString(Newtonsoft.Json.Formatting.None);
             Assert.Contains("{\"path\":\"profile.total_time\",\"amount\":95}", updates);
             Assert.Contains("{\"path\":\"directives(3).progress_amount\",\"amount\":5},{\"path\":\"directives(3).completed\",\"amount\":true}", updates);
+            Assert.Contains("{\"path\":\"challenges(1).progress_amount\",\"amount\":26},{\"path\":\"challenges(2).progress_amount\",\"amount\":2},"
+                + "{\"path\":\"medals(2).amount\",\"amount\":1},{\"path\":\"profile.top_medal\",\"amount\":2},{\"path\":\"weapons(1).weapon_kills\",\"amount\":6},"
+                + "{\"path\":\"weapon_types(1).xp\",\"amount\":600},{\"path\":\"weapon_types(1).level_id\",\"amount\":2},{\"path\":\"profile.top_weapon\",\"amount\":1},"
+                + "{\"path\":\"profile.top_weapon_kills\",\"amount\":6}", updates);
             Assert.Contains("challengesCompletionPercentageText: text \"10%\"", screen);
             Assert.Contains("armoryCompletionPercentageText: text \"7%\"", screen);
         }

@@ -535,12 +535,15 @@ namespace Game.Tests
                 ((ServerClient)approval.Client).Flush();
 
                 // What the backend was told: the user's round in the ranked playlist, with the server's credentials, the seconds
-                // played, and her directives' progress: the kill (directive 1) and the won team deathmatch (directive 3)
+                // played, her directives' progress: the kill (directive 1) and the won team deathmatch (directive 3), the kill's medal
+                // (First Blood, 1) and the kill by her weapon (the Blaster, 1)
                 JObject results = JObject.Parse(posted.Single(p => p.Url == "https://backend/server/users/results").Json);
                 Assert.Equal("st", (string)results["auth"]["server_token"]);
                 Assert.Equal((7, 2, 1), ((int)results["data"][0]["user_id"], (int)results["data"][0]["playlist_id"], (int)results["data"][0]["kills"]));
                 Assert.InRange((int)results["data"][0]["time_played"], 10, 11); // the countdown's ten seconds, and the round's first tick
                 Assert.Equal(new[] { (1, 1), (3, 1) }, results["data"][0]["directives"].Select(d => ((int)d["id"], (int)d["progress_amount"])));
+                Assert.Equal(new[] { (1, 1) }, results["data"][0]["medal_amounts"].Select(m => ((int)m["id"], (int)m["amount"])));
+                Assert.Equal(new[] { (1, 1) }, results["data"][0]["weapon_kills"].Select(w => ((int)w["id"], (int)w["weapon_kills"])));
 
                 // The round stats, as ZalbenexClientService.OnRoundStatsReceived reads them, carry the backend's answer
                 Packet packet;

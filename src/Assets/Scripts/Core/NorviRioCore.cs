@@ -265,6 +265,8 @@ namespace NorviRio.Core
 
                     // Add kill and grant perk charge
                     info.Instigator.AddKill();
+                    info.Instigator.RoundWeaponKills.TryGetValue(info.WeaponInfo.ID, out int weaponKills);
+                    info.Instigator.RoundWeaponKills[info.WeaponInfo.ID] = weaponKills + 1;
                     info.Instigator.AddPerkCharge(
                         this.Config.PerkChargeMultiplier
                         * this.Config.XPBase);
@@ -684,6 +686,8 @@ namespace NorviRio.Core
             int points = (int)(medalMeta.XPMultiplier * this.Config.XPBase);
             player.Score += points;
             player.MedalsEarned++;
+            player.RoundMedals.TryGetValue((int)medal, out int earned);
+            player.RoundMedals[(int)medal] = earned + 1;
 
             if (player.OwnerClient == null)
                 return; // Ignore AI players

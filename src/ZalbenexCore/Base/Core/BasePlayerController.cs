@@ -101,6 +101,10 @@ namespace NorviRio.Core
 
         public readonly RoundDirectiveProgress[] RoundDirectiveProgresses;
 
+        // The round's medals by medal ID and kills by weapon ID
+        public readonly Dictionary<int, int> RoundMedals = new Dictionary<int, int>();
+        public readonly Dictionary<int, int> RoundWeaponKills = new Dictionary<int, int>();
+
         #endregion
 
 
@@ -1013,6 +1017,8 @@ namespace NorviRio.Core
             BountyTarget = null;
 
             ResetDirectiveCounts();
+            RoundMedals.Clear();
+            RoundWeaponKills.Clear();
 
             ClearDamageList();
             ClearKillList();

@@ -5,8 +5,8 @@ namespace Source.Core.WebServices.Payloads.Server
 {
     /// <summary>
     /// A user's round as the game server reports it at the round's end: the playlist it was played in, what the
-    /// player's round stats tell the player (accuracy in percent), the seconds played and each active directive's progress
-    /// in the round (id and progress_amount).
+    /// player's round stats tell the player (accuracy in percent), the seconds played, each active directive's progress
+    /// in the round (id and progress_amount), and the round's medals by medal (id, amount) and kills by weapon (id, weapon_kills).
     /// </summary>
     public sealed class ServerUserResultInfo
     {
@@ -57,5 +57,11 @@ namespace Source.Core.WebServices.Payloads.Server
 
         [JsonProperty("directives")]
         public AssignedDirectiveData[] Directives { get; set; }
+
+        [JsonProperty("medal_amounts")]
+        public UserMedalData[] MedalAmounts { get; set; }
+
+        [JsonProperty("weapon_kills")]
+        public PlayerWeaponData[] WeaponKills { get; set; }
     }
 }
