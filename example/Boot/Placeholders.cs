@@ -850,6 +850,7 @@ namespace Boot
             ["VerifyCode.fields"] = 6,
             ["ChallengeEntry.challengeLevels"] = 5,
             ["BountyCollection.entries"] = 3,
+            ["LoadoutContentsView.entries"] = 3,
             ["WeaponEntry.weaponInventoryIcons"] = 1,
             ["WeaponEntry.inventoryItems"] = 2,
             ["HealthHudView.healthDisplays"] = 5,

@@ -386,6 +386,22 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void TheEndOfRoundRewardsShowTheXPThatALoadoutsWeaponGainedInTheRound()
+        {
+            StartAs("{\"user_id\":42,\"alias\":\"Ace\"}");
+            var rewards = Prefab<EndRoundRewardsView>("EndRoundRewardsView");
+            var loadouts = Field<LoadoutContentsView>(rewards, "_loadoutContentsView");
+            _container.Inject(loadouts);
+            IDataService data = _container.Resolve<IDataService>();
+
+            // The Blaster went from 100 XP to 500 in the round, as the round stats' old weapon types and the updated ones say
+            loadouts.Populate(new[] { new NorviRio.Core.LoadoutInfo(data.GetWeapon(1), data.GetWeapon(21)) },
+                new Dictionary<int, PlayerWeaponType> { [1] = new PlayerWeaponType { ID = 1, XP = 100 } }, new[] { new PlayerWeaponType { ID = 1, XP = 500, LevelID = 2 } }, 1);
+            var blaster = Field<LoadoutWeaponEntry>(Field<LoadoutEntry[]>(loadouts, "_entries")[0], "_primary");
+            Assert.Equal(("Blaster", "+400"), (Field<TMP_Text>(blaster, "_weaponText").text, Field<TMP_Text>(blaster, "_xpGainedText").text));
+        }
+
+        [Fact]
         public void QuickPlayAndThePlayButtonAskTheBackendForAGameAndAFailedRequestGivesTheButtonsBack()
         {
             StartAs("{\"user_id\":42,\"alias\":\"Ace\",\"region\":\"EU\"}");
