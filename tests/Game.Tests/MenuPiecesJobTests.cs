@@ -265,8 +265,26 @@ namespace Game.Tests
             Assert.DoesNotContain("collectButton", screens[2]);
         }
 
+        // Ann, who starts with three Blasters and ten Blaster Mk IIs, recycles the Mk IIs (150 XP each): the tenth brings the Blaster to
+        // its level 3 goal (1500 XP), so that the Mk II (level 3) which she crafts from the Blasters is then equipped
+        [Fact]
+        public void RecyclesThatBringTheBlasterToItsLevel3GoalRaiseItsLevelAndACraftedMkIIIsThenEquipped()
+        {
+            using var backend = new StandIn("{\"Gold\":1000,\"WeaponIDs\":[1,1,1,2,2,2,2,2,2,2,2,2,2,3,21]}");
+            string[] screens = RunLive(backend, null, new[] { "click MenusNavButton:Armory", "frames 60", "click primaryButton", "frames 60", "click editModButton",
+                "frames 60", "click entryButton#2", "frames 60" }.Concat(Enumerable.Repeat(new[] { "click recycleButton", "frames 300" }, 10).SelectMany(c => c))
+                .Concat(new[] { "screen", "click craftButton", "frames 600", "click equipButton", "frames 600", "screen" }).ToArray()).Result.Split("--- screen");
+
+            Assert.Contains("xpText: text \"0/1500\"\n    levelText: text \"LVL 3\"\n", screens[1]);
+            Assert.Contains("weaponModName: text \"Blaster Mk II\"\n", screens[2]);
+            Assert.Contains("equipButton: button (disabled)\n      levelLockText: text \"LEVEL 3\"\n      text: text \"Equipped\"\n", screens[2]);
+        }
+
         // The game server (the test) reports Ann's round: the answer, which the server sends her with the round's stats, adds its
-        // seconds to her time played and the directive's progress to her directive, complete at its amount; the Razer promotion's
+        // seconds to her time played, the directive's progress to her directive, complete at its amount, the kills and assists to
+        // the challenges that count them (Sharpshooter was at 20), the medal to her medals (the top medal), and the Blaster's six
+        // kills to the Blaster (the top weapon) and, at the Quick Play config's 100 points a kill, to its type's XP, past its level 2
+        // goal (500); the Razer promotion's
         // mod, first owned, and Sharpshooter's first level, collected, count in the profile's armory (1 of 14) and challenge
         // (1 of 10) completion
         [Fact]
@@ -279,12 +297,17 @@ namespace Game.Tests
             backend.WaitFor("POST /user/edit/alias");
             JObject server = (JObject)backend.Post("/server/authenticate", new JObject { ["data"] = new JObject { ["server_key"] = "local-server-key" } })["data"];
             JObject round = backend.Post("/server/users/results", new JObject { ["auth"] = server, ["data"] = JArray.Parse(
-                "[{\"user_id\":1,\"playlist_id\":1,\"time_played\":95,\"directives\":[{\"id\":3,\"progress_amount\":5}]}]") });
+                "[{\"user_id\":1,\"playlist_id\":1,\"time_played\":95,\"directives\":[{\"id\":3,\"progress_amount\":5}],\"kills\":6,\"assists\":2,"
+                + "\"medal_amounts\":[{\"id\":2,\"amount\":1}],\"weapon_kills\":[{\"id\":1,\"weapon_kills\":6}]}]") });
             string screen = game.Result.Split("--- screen")[1];
 
             string updates = round["data"][0]["inventory"].ToString(Newtonsoft.Json.Formatting.None);
             Assert.Contains("{\"path\":\"profile.total_time\",\"amount\":95}", updates);
             Assert.Contains("{\"path\":\"directives(3).progress_amount\",\"amount\":5},{\"path\":\"directives(3).completed\",\"amount\":true}", updates);
+            Assert.Contains("{\"path\":\"challenges(1).progress_amount\",\"amount\":26},{\"path\":\"challenges(2).progress_amount\",\"amount\":2},"
+                + "{\"path\":\"medals(2).amount\",\"amount\":1},{\"path\":\"profile.top_medal\",\"amount\":2},{\"path\":\"weapons(1).weapon_kills\",\"amount\":6},"
+                + "{\"path\":\"weapon_types(1).xp\",\"amount\":600},{\"path\":\"weapon_types(1).level_id\",\"amount\":2},{\"path\":\"profile.top_weapon\",\"amount\":1},"
+                + "{\"path\":\"profile.top_weapon_kills\",\"amount\":6}", updates);
             Assert.Contains("challengesCompletionPercentageText: text \"10%\"", screen);
             Assert.Contains("armoryCompletionPercentageText: text \"7%\"", screen);
         }
@@ -361,12 +384,23 @@ namespace Game.Tests
             // A connection each request: one kept idle while the game runs may be closed by the stand-in as it is reused
             private readonly HttpClient _http = new HttpClient { DefaultRequestHeaders = { ConnectionClose = true } };
 
-            public StandIn()
+            /// <summary>
+            /// The stand-in, a new account starting as its settings say with the changes given (e.g. {"Gold":1000}).
+            /// </summary>
+            public StandIn(string newAccount = null)
             {
                 var start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false };
                 start.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "Backend.dll"));
                 start.ArgumentList.Add("--port");
                 start.ArgumentList.Add("0");
+                if (newAccount != null)
+                {
+                    JObject settings = JObject.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "BackendSettings.json")));
+                    ((JObject)settings["NewAccount"]).Merge(JObject.Parse(newAccount), new JsonMergeSettings { MergeArrayHandling = MergeArrayHandling.Replace });
+                    start.ArgumentList.Add("--settings");
+                    start.ArgumentList.Add(Path.GetTempFileName());
+                    File.WriteAllText(start.ArgumentList[^1], settings.ToString());
+                }
                 _process = Process.Start(start);
                 URL = _process.StandardOutput.ReadLine().Substring("Backend listening on ".Length);
                 _ = _process.StandardError.ReadToEndAsync();
