@@ -23,6 +23,12 @@ namespace Backend
         public Dictionary<int, RoomRecord> Rooms = new Dictionary<int, RoomRecord>();
 
         /// <summary>
+        /// The room of each user whom a game server approved and has not disconnected (0 while it names none: a new
+        /// custom game's, until the room of its host is created).
+        /// </summary>
+        public Dictionary<int, int> UserRooms = new Dictionary<int, int>();
+
+        /// <summary>
         /// The guest account of each device ("device_type:device_id").
         /// </summary>
         public Dictionary<string, int> Devices = new Dictionary<string, int>();

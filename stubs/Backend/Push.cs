@@ -2,7 +2,8 @@
 // push library connects to (stubs/Pusher, whose wire protocol this is: JSON text frames {"event", "channel", "data"}),
 // the signature /user/pusher-auth gives a user for the user's private channel and a socket id (checked on subscribe),
 // and the events the backend sends on a user's channel. A user with a subscribed socket is online: the friends and
-// clan members hear of it (friend-/member-online, and -offline when the last socket closes), and a second socket of
+// clan members hear of it (friend-/member-online, and -offline when the last socket closes; -online again with the room
+// that a game server approves the user for, and without it once the server disconnects the user), and a second socket of
 // the same user (another device) makes the first ones hear self-online.
 using System;
 using System.Collections.Generic;
@@ -74,11 +75,47 @@ namespace Backend
         }
 
         /// <summary>
-        /// The user's presence while online (in the menus), else null.
+        /// The user's presence while online (in the menus, or in the room the user plays in, with its game mode and flags), else null.
         /// </summary>
         public UserPresenceData Presence(int userID)
         {
-            return _connections.Any(c => c.UserID == userID) ? new UserPresenceData { UserID = userID } : null;
+            if (!_connections.Any(c => c.UserID == userID))
+            {
+                return null;
+            }
+
+            var presence = new UserPresenceData { UserID = userID };
+            if (_backend.State.UserRooms.TryGetValue(userID, out int roomID) && _backend.State.Rooms.TryGetValue(roomID, out RoomRecord room))
+            {
+                presence.RoomID = roomID;
+                presence.GameModeID = room.GameModeID;
+                presence.IsCustom = room.IsCustom;
+                presence.IsPrivate = room.IsPrivate;
+            }
+
+            return presence;
+        }
+
+        /// <summary>
+        /// The user plays in the room (0: one the game server names later), or in none (null): the friends and clan members
+        /// of an online user hear the change as they hear the user coming online.
+        /// </summary>
+        public void Play(int userID, int? roomID)
+        {
+            UserPresenceData before = Presence(userID);
+            if (roomID == null)
+            {
+                _backend.State.UserRooms.Remove(userID);
+            }
+            else
+            {
+                _backend.State.UserRooms[userID] = roomID.Value;
+            }
+
+            if (before != null && before.RoomID != Presence(userID).RoomID)
+            {
+                Announce(userID, true);
+            }
         }
 
         /// <summary>
@@ -112,8 +149,8 @@ namespace Backend
         private void Announce(int userID, bool online)
         {
             Account user = _backend.User(userID);
-            var update = new UserPresenceUpdate { Presence = new UserPresenceData { UserID = userID } };
-            Console.WriteLine("  user {0} is {1}", userID, online ? "online" : "offline");
+            var update = new UserPresenceUpdate { Presence = online ? Presence(userID) : new UserPresenceData { UserID = userID } };
+            Console.WriteLine("  user {0} is {1}", userID, !online ? "offline" : update.Presence.RoomID != 0 ? "in room " + update.Presence.RoomID : "online");
             foreach (int friendID in user.Friends)
             {
                 Send(friendID, online ? InviteType.FriendOnline : InviteType.FriendOffline, update);

@@ -52,6 +52,7 @@ namespace Backend
 
                     users.Add(ServerData(call, user));
                     Console.WriteLine("  user {0} ({1}) approved for room {2}", user.UserID, user.Data.Profile.Alias, entry["room_id"]);
+                    call.Backend.Push.Play(user.UserID, (int)entry["room_id"]);
                 }
 
                 return new ServerAuthenticateUsersResponse { Data = users };
@@ -59,7 +60,13 @@ namespace Backend
             routes.Open("/server/users/disconnect", call =>
             {
                 Server(call);
-                Console.WriteLine("  users disconnected: {0}", string.Join(", ", call.Body["data"]?.ToObject<int[]>() ?? new int[0]));
+                int[] userIDs = call.Body["data"]?.ToObject<int[]>() ?? new int[0];
+                Console.WriteLine("  users disconnected: {0}", string.Join(", ", userIDs));
+                foreach (int userID in userIDs)
+                {
+                    call.Backend.Push.Play(userID, null);
+                }
+
                 return new Response();
             });
             routes.Open("/server/users/results", Results);
@@ -143,6 +150,12 @@ namespace Backend
                 };
                 call.State.Rooms[roomID] = room;
                 Console.WriteLine("  room {0} (code {1}) of server {2}: playlist {3}, mode {4}, map {5}", roomID, room.Code, serverID, info.PlaylistID, info.GameModeID, info.MapID);
+                if (call.State.UserRooms.ContainsKey(info.HostID))
+                {
+                    // The new custom game's host, approved before its room was created
+                    call.Backend.Push.Play(info.HostID, roomID);
+                }
+
                 created.Add(new ServerRoomInfo
                 {
                     RoomID = roomID, RoomName = info.RoomName, RoomCode = room.Code, PlaylistID = info.PlaylistID, GameModeID = info.GameModeID,

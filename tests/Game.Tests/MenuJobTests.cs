@@ -465,14 +465,14 @@ namespace Game.Tests
             Pusher.Fire(type, new InboxData { ID = inboxID, Type = type, Profile = new ProfileData { UserID = 51, Alias = "Eve" } });
         }
 
-        private static async Task<string> Receive(WebSocket socket)
+        internal static async Task<string> Receive(WebSocket socket)
         {
             var buffer = new byte[4096];
             WebSocketReceiveResult result = await socket.ReceiveAsync(new ArraySegment<byte>(buffer), CancellationToken.None);
             return Encoding.UTF8.GetString(buffer, 0, result.Count);
         }
 
-        private static Task Send(WebSocket socket, string text)
+        internal static Task Send(WebSocket socket, string text)
         {
             return socket.SendAsync(Encoding.UTF8.GetBytes(text), WebSocketMessageType.Text, true, CancellationToken.None);
         }

@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
+using System.Net.WebSockets;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
@@ -201,16 +202,37 @@ namespace Game.Tests
             // Ann asks Bo, whom the test plays, to be friends; Bo accepts; Ann removes Bo from Bo's profile
             using var backend = new StandIn();
             JObject bo = backend.NewPlayer("bo", "Bobby");
-            Task<string> game = RunLive(backend, null, "click OmniNavButton:Friends", "frames 60", "click FriendList/addFriendButton", "frames 5",
-                "type inputField Bobby", "click searchButton", "frames 300", "click friendEntry/addFriendButton", "frames 3000", "click backButton",
-                "frames 60", "screen", "click profileButton", "frames 300", "click removeFriendButton", "frames 5", "click okButton", "frames 1000",
-                "click OmniNavButton:Friends", "frames 60", "screen");
+            Task<string> game = RunLive(backend, null, AsksBobby.Concat(new[] { "screen", "click profileButton", "frames 300", "click removeFriendButton",
+                "frames 5", "click okButton", "frames 1000", "click OmniNavButton:Friends", "frames 60", "screen" }).ToArray());
             backend.WaitFor("POST /friend/1/add");
             backend.Post("/friend/2/request/accept", new JObject { ["auth"] = bo });
             string[] screens = game.Result.Split("--- screen");
 
             Assert.Contains("prefab(Clone): OmniMenu\n  nameText: text \"Bobby\"\n", screens[1]);
             Assert.Matches("prefab\\(Clone\\): OmniMenu\n  addFriendButton: button\n  headerText: text \"FRIENDS\"\n", screens[2]);
+        }
+
+        // Ann asks Bo, whom the test plays, online, to be friends; Bo accepts and then creates a custom game on the game server (the
+        // test): Ann's friends list and Bo's profile show Bo playing, and the profile's join asks the backend for Bo's room
+        [Fact]
+        public void AFriendInACustomGameShowsPlayingAndTheProfilesJoinJoinsTheirRoom()
+        {
+            using var backend = new StandIn();
+            JObject bo = backend.NewPlayer("bo", "Bobby");
+            using ClientWebSocket online = backend.Online(bo);
+            Task<string> game = RunLive(backend, null, AsksBobby.Concat(new[] { "frames 600", "screen", "click profileButton", "frames 300", "screen",
+                "click ProfileView(Clone)/joinButton", "frames 600" }).ToArray());
+            backend.WaitFor("POST /friend/1/add");
+            backend.Post("/friend/2/request/accept", new JObject { ["auth"] = bo });
+            JObject server = (JObject)backend.Post("/server/authenticate", new JObject { ["data"] = new JObject { ["server_key"] = "local-server-key" } })["data"];
+            backend.Post("/server/users/authenticate", new JObject { ["auth"] = server, ["data"] = new JArray(new JObject { ["auth"] = bo, ["room_id"] = 0 }) });
+            backend.Post("/server/rooms/create", new JObject { ["auth"] = server, ["data"] = JArray.Parse(
+                "[{\"host_id\":1,\"game_mode_id\":1,\"map_id\":1,\"max_players\":4,\"is_custom\":true,\"is_private\":false}]") });
+            backend.WaitFor("user 2 joins room 1");
+            string[] screens = game.Result.Split("--- screen");
+
+            Assert.Contains("  nameText: text \"Bobby\"\n  statusText: text \"PLAYING A CUSTOM MATCH\"\n", screens[1]);
+            Assert.Contains("  nameText: text \"Bobby\"\n  onlineStatusText: text \"PLAYING A CUSTOM MATCH\"\n  removeFriendButton: button\n  joinButton: button\n", screens[2]);
         }
 
         [Fact]
@@ -339,6 +361,12 @@ namespace Game.Tests
         }
 
         /// <summary>
+        /// From Home, Ann asks Bobby, found by the friends list's search, to be friends, and goes back to the list.
+        /// </summary>
+        private static readonly string[] AsksBobby = { "click OmniNavButton:Friends", "frames 60", "click FriendList/addFriendButton", "frames 5",
+            "type inputField Bobby", "click searchButton", "frames 300", "click friendEntry/addFriendButton", "frames 3000", "click backButton", "frames 60" };
+
+        /// <summary>
         /// Runs the game against the backend stand-in, the OS opening the link (if any) before the login: the guest login
         /// of a new player, named Ann, then the commands; what it prints, once it ends.
         /// </summary>
@@ -390,6 +418,21 @@ namespace Game.Tests
                 var auth = (JObject)Post("/account/access", new JObject { ["data"] = data })["data"]["auth"];
                 Post("/user/edit/alias", new JObject { ["auth"] = auth, ["data"] = new JObject { ["alias"] = alias } });
                 return auth;
+            }
+
+            /// <summary>
+            /// The player online: a push socket subscribed to the player's channel, as the game's push service subscribes.
+            /// </summary>
+            public ClientWebSocket Online(JObject auth)
+            {
+                var socket = new ClientWebSocket();
+                socket.ConnectAsync(new Uri(URL.Replace("http:", "ws:") + "/pusher"), CancellationToken.None).Wait();
+                MenuJobTests.Send(socket, "{\"event\":\"connect\"}").Wait();
+                var data = new JObject { ["socket_id"] = JObject.Parse(MenuJobTests.Receive(socket).Result)["data"]["socket_id"], ["channel_name"] = "private-user-" + auth["user_id"] };
+                data["auth"] = Post("/user/pusher-auth", new JObject { ["auth"] = auth, ["data"] = data })["data"]["auth"];
+                MenuJobTests.Send(socket, new JObject { ["event"] = "subscribe", ["data"] = new JObject { ["channel"] = data["channel_name"], ["auth"] = data["auth"] } }.ToString()).Wait();
+                WaitFor("subscribed to " + data["channel_name"]);
+                return socket;
             }
 
             public JObject Post(string path, JObject body)
