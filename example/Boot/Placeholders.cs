@@ -651,6 +651,8 @@ namespace Boot
             ["WeaponEntry.editModButtonAlt"] = "unlockedLayout",
             ["WeaponEntry.equipButton"] = "unlockedLayout",
             ["PerkEntry.equipButton"] = "unlockedLayout",
+            ["EquipButton.levelLockText"] = "levelLayout",
+            ["CraftingEquipButton.levelLockText"] = "levelLayout",
             ["FlightSuitEntry.lockedDetailText"] = "lockedLayout",
             ["FlightSuitEntry.lockedCardView"] = "lockedLayout",
             ["FlightSuitEntry.buyButton"] = "lockedLayout",
@@ -889,15 +891,16 @@ namespace Boot
 
         /// <summary>
         /// The blank sprites an atlas holds, by field name: those the code asks for (the clan tag's blank, its
-        /// standard symbol 0 and the 60 symbols to choose from; the HUD's: the phone's joysticks' knobs; the directives'
-        /// and the challenges' icons, by their assets in the game's data).
+        /// standard symbol 0 and the 60 symbols to choose from; the HUD's: the phone's joysticks' knobs; the directives',
+        /// the challenges' and the medals' icons, by their assets in the game's data, and the unknown medal's).
         /// </summary>
         private static readonly Dictionary<string, string[]> AtlasSprites = new Dictionary<string, string[]>
         {
             ["clanAtlas"] = new[] { "ClanTagBlank" }.Concat(Enumerable.Range(0, 61).Select(i => "ClanTagSymbol" + i)).ToArray(),
             ["uiHUDAtlas"] = new[] { "TouchPadShootOn", "TouchPadShootOff", "TouchPadMoveOn", "TouchPadMoveOff" },
             ["directivesAtlas"] = new[] { "directive_kills", "directive_primary", "directive_tdm" },
-            ["challengesAtlas"] = new[] { "challenge_kills", "challenge_assists" }
+            ["challengesAtlas"] = new[] { "challenge_kills", "challenge_assists" },
+            ["medalsAtlas"] = new[] { "MedalMissing" }.Concat(Data.Value.Medals.Select(m => m.Asset)).ToArray()
         };
 
         /// <summary>

@@ -22,7 +22,7 @@ namespace Boot
     ///   drag NAME DX DY   press the pointer on the active object NAME (or PARENT/NAME), move it by DX, DY pixels over
     ///                     a few frames and let go (a swipe)
     ///   pause, resume     the OS sends the player to the background and back (OnApplicationPause, OnApplicationFocus)
-    ///   key KEY           hold the key (a KeyCode name) for one frame
+    ///   key KEY           hold the key (a KeyCode name) through one of the client's ticks (two frames)
     ///   screen            print what the loaded scenes show
     ///   link URL          the OS opens the game's URL (a deep link)
     ///   quit              stop (as does the end of the input); the player ends as Unity's does
@@ -36,6 +36,8 @@ namespace Boot
     public static class Program
     {
         private const float FrameTime = 1f / 60f;
+        // The client reads its input on its 30 Hz tick: one of them in every two frames
+        private const int KeyFrames = 2;
 
         public static int Main(string[] args)
         {
@@ -125,7 +127,7 @@ namespace Boot
                     break;
                 case "key" when parts.Length > 1 && Enum.TryParse(parts[1], true, out KeyCode key):
                     Host.PressKey(key);
-                    RunFrames(1);
+                    RunFrames(KeyFrames);
                     Host.ReleaseKey(key);
                     RunFrames(1);
                     break;

@@ -16,7 +16,7 @@ namespace Boot
 {
     /// <summary>
     /// Prints what the loaded scenes show: the active objects that display something (enabled texts, buttons, toggles,
-    /// sliders, input fields, filled images (a weapon's ammo), an animator's states that its bools turn on, the camera's targets (and where they are), the edge indicators (and where they are on the screen), the game's views, menu screens, dialogs and entity facades), indented by their place in the
+    /// sliders, input fields, filled images (a weapon's ammo), the sprites of plain images, an animator's states that its bools turn on, the camera's targets (and where they are), the edge indicators (and where they are on the screen), the game's views, menu screens, dialogs and entity facades), indented by their place in the
     /// hierarchy; the objects under a disabled canvas or a transparent canvas group are hidden; then the labels the GUI drew.
     /// </summary>
     internal static class ScreenPrinter
@@ -87,6 +87,9 @@ namespace Boot
                         break;
                     case Image image when image.type == Image.Type.Filled:
                         parts.Add("fill " + image.fillAmount.ToString("0.00", CultureInfo.InvariantCulture) + (image.sprite != null ? " " + image.sprite.name : ""));
+                        break;
+                    case Image image when image.enabled && image.sprite != null:
+                        parts.Add("image " + image.sprite.name);
                         break;
                     case Animator animator when animator.isActiveAndEnabled && animator.runtimeAnimatorController != null &&
                                                 animator.runtimeAnimatorController.animationClips.Any(c => animator.GetBool(Animator.StringToHash(c.name))):

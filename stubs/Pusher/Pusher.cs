@@ -26,7 +26,6 @@ namespace PusherClient
             _socket.Log.Output = (data, file) => { };
             _socket.OnMessage += (sender, e) => OnMessage(e.Data);
             _socket.OnError += (sender, e) => Error?.Invoke(e.Message);
-            _socket.OnOpen += (sender, e) => _socket.Send(JsonConvert.SerializeObject(new { @event = "connect" }));
             _socket.OnClose += (sender, e) => Disconnected?.Invoke();
         }
 
@@ -42,7 +41,15 @@ namespace PusherClient
 
         public void Connect()
         {
-            Task.Run(() => _socket.Connect());
+            Task.Run(() =>
+            {
+                _socket.Connect();
+                // Once the socket's open() has returned: an answer that came while it ran would be lost
+                if (_socket.ReadyState == WebSocketState.Open)
+                {
+                    _socket.Send(JsonConvert.SerializeObject(new { @event = "connect" }));
+                }
+            });
         }
 
         public void Disconnect()

@@ -1,6 +1,11 @@
 using System;
 using System.Linq;
+using NorviRio.Core;
+using NorviRio.Data;
+using Source.Game.Objects.Players.Client;
+using Source.Game.UI.Scoreboard;
 using Xunit;
+using static Game.Tests.TestFields;
 
 namespace Game.Tests
 {
@@ -85,6 +90,44 @@ namespace Game.Tests
             Assert.Matches("friendlyScore: text \"0\"\n  enemyScore: text \"[1-9][0-9]*\"", screens[1]);
             Assert.Matches("friendlyScore: text \"0\"\n  enemyScore: text \"0\"", screens[2]);
             Assert.Matches("\nfriendlyScore: text \"0\"\nenemyScore: text \"0\"\nmodeText: text \"\"\nresultText: text \"DRAW\"", screens[3]);
+        }
+
+        // A player who joins a room whose first player came before (a bot that the administrator adds, player 0) takes
+        // that player's loadouts for no one's: the player joins, picks a loadout and plays beside the bot, with no exception
+        [Fact]
+        public void APlayerWhoJoinsAfterTheRoomsFirstPlayerPicksALoadoutAndPlays()
+        {
+            string[] screens = BootProgram.Run(Administrator, null, true, ToTheMatch.Concat(new[] { "click chatButton", "frames 10",
+                "type inputField /sv_add_bot 1", "frames 300", "click chatButton", "frames 30", "click JoinButtonView/pressedButton", "frames 60",
+                "click LoadoutSlotView/slotButton", "frames 900", "screen" }).ToArray()).Output.Split("--- screen");
+            Assert.Equal(2, screens[1].Split("PawnView(Clone): PawnView").Length - 1);
+            Assert.DoesNotContain("LoadoutSlotView", screens[1]);
+            Assert.Contains("camera following PawnFacade(Clone)", screens[1]);
+        }
+
+        // A death by the world (no instigator) gives no points but a suicide, which lowers the kill score that the bar shows:
+        // the player's scoreboard row, which the bar's scores follow, hears of it from the snapshot as it does of points
+        [Fact]
+        public void ASuicideThatGivesNoPointsStillReachesThePlayersScoreboardRow()
+        {
+            var bot = new BotPlayerController();
+            var facade = new UnityEngine.GameObject("PlayerFacade").AddComponent<PlayerFacade>();
+            facade.SetEntity(bot);
+            SetField(bot, "_kills", 3);
+            SetField(bot, "_score", 300);
+            facade.OnPreSnapshotReceived(null, null);
+            facade.OnSnapshotReceived();
+            var row = new ScoreboardPlayerBinding(facade, null, false, false);
+            row.SetStatRefresh(true);
+            var kills = new System.Collections.Generic.List<int>();
+            row.ScoreChanged += (binding, score) => kills.Add(binding.Player.KillScore);
+
+            SetField(bot, "_suicides", 1);
+            facade.OnPreSnapshotReceived(new PlayerControllerNetState { Kills = 3, Score = 300 }, null);
+            facade.OnSnapshotReceived();
+
+            Assert.Equal(new[] { 2 }, kills);
+            UnityEngine.Object.Destroy(facade.gameObject);
         }
 
         // A death while jetpacking (forced by the administrator's cheat line, offline, in a fight of five bots) explodes the
@@ -174,14 +217,26 @@ namespace Game.Tests
             Assert.DoesNotContain("[Exception]", screens[0]);
             Assert.DoesNotContain("Unable to load bundle! AssetBundle: perks", screens[0]);
             Assert.Equal(2, screens[1].Split("PawnView(Clone): PawnView").Length - 1);
-            Assert.Contains("HUDView: HUDView\n  pressedButton: button\n  pressedButton: button", screens[1]);
+            Assert.Contains("HUDView: HUDView\n  pressedButton: button\n  fillImage: image fillSelectedSprite\n  weaponImage: image BlankSprite\n  pressedButton: button", screens[1]);
             Assert.Contains("HealthHudView: HealthHudView", screens[1]);
             Assert.Contains("AmmoCircle", screens[1]);
             Assert.Contains("camera following PawnFacade(Clone)", screens[1]);
             Assert.DoesNotContain("LoadoutSlotView", screens[1]);
             Assert.Matches("fill 0\\.9[0-9] fillSelectedSprite", screens[2]);
             Assert.Contains("ProjectileFacade", screens[2]);
-            Assert.Contains("fillUnselectedSprite", screens[3]);
+            Assert.Matches("fill [0-9.]+ fillUnselectedSprite\n(.*\n){2}  fillImage: image fillSelectedSprite", screens[3]);
+        }
+
+        // The desktop keys: each press of the move-right key moves the pawn, whichever frame the client's 30 Hz tick, which
+        // reads the keys, comes in (the presses after one frame more come in the other)
+        [Fact]
+        public void EachPressOfTheMoveRightKeyMovesThePawn()
+        {
+            string[] presses = Enumerable.Repeat("key D", 5).Append("frames 60").Append("screen").ToArray();
+            string[] screens = Joined(new[] { "click LoadoutSlotView/slotButton", "frames 900", "screen" }.Concat(presses).Append("frames 1")
+                .Concat(presses).ToArray());
+            Assert.True(PawnX(screens[2]) > PawnX(screens[1]) + 0.5f);
+            Assert.True(PawnX(screens[3]) > PawnX(screens[2]) + 0.5f);
         }
 
         // Job 67 on a phone: its input device's left joystick, under a finger dragged to the right, moves the pawn right
@@ -193,7 +248,7 @@ namespace Game.Tests
                 "touch down 0 400 300", "touch move 0 650 300", "frames 20", "touch up 0", "frames 10", "screen",
                 "touch down 1 1400 300", "touch move 1 1500 400", "frames 20", "touch up 1", "frames 5", "screen");
             Assert.True(PawnX(screens[2]) > PawnX(screens[1]) + 1f);
-            Assert.DoesNotContain("fillSelectedSprite", screens[2]);
+            Assert.DoesNotMatch("fill [0-9.]+ fillSelectedSprite", screens[2]);
             Assert.Matches("fill 0\\.[0-9]+ fillSelectedSprite", screens[3]);
         }
 

@@ -143,6 +143,9 @@ namespace Game.Tests
                 RunFrames(() => spawned.Any(e => e is CharacterEntity c && c.Owner == bot), 30);
                 Assert.Contains(spawned, e => e is CharacterEntity c && c.Owner == bot && !c.IsOwner);
 
+                // The bot stands still (the debug menu's line): its shots would push the pawn
+                container.Resolve<SendChatMessageSignal>().Fire("/sv_bot_difficulty still");
+
                 // Standing, then running right: the server moves the pawn, and the snapshots bring it back
                 var serverPawn = (CharacterEntity)room.GameInstance.Engine.FindByID(pawn.NetworkID);
                 RunFrames(() => false, 60);
@@ -344,7 +347,7 @@ namespace Game.Tests
                 Live(boot, 0, "quit");
                 Assert.True(boot.WaitForExit(60000));
 
-                Assert.Matches("  nameText: text \"Bo\"\n.*\n  inviteButton: button\n", output.Result);
+                Assert.Matches("  nameText: text \"Bo\"\n(.*\n){2}  inviteButton: button\n", output.Result);
                 JObject invite = JObject.Parse(backend.Requests.Single(r => r.Path == "/friend/game/invite").Body);
                 Assert.Equal(new[] { 11 }, invite["data"]["friend_ids"].Values<int>());
             }

@@ -88,13 +88,13 @@ namespace Game.Tests
             string[] screens = output.Split("--- screen");
             string equipped = "equipButton: button \\(disabled\\)\\n((?!equipButton).*\\n)*?  name: text ";
 
-            Assert.Matches("LoadoutSlotView: LoadoutSlotView\\n.*\\n    primaryButton: button\\n(.*\\n){3}        name: text \"Blaster\"", screens[1]);
+            Assert.Matches("LoadoutSlotView: LoadoutSlotView\\n.*\\n    primaryButton: button\\n(.*\\n){5}        name: text \"Blaster\"", screens[1]);
             Assert.Contains("WeaponSelection(Clone): WeaponSelection", screens[2]);
             Assert.Matches(equipped + "\"Blaster\"", screens[2]);
             Assert.Matches("weaponName: text \"Blaster\"\n((?!weaponName).*\n)*inventoryItems0: text \"1/1\"\ninventoryItems1: text \"0/2\"", screens[2]);
             Assert.DoesNotMatch(equipped + "\"Scattergun\"", screens[2]);
             Assert.Matches(equipped + "\"Scattergun\"", screens[3]);
-            Assert.Matches("LoadoutSlotView: LoadoutSlotView\\n.*\\n    primaryButton: button\\n(.*\\n){3}        name: text \"Scattergun\"", screens[4]);
+            Assert.Matches("LoadoutSlotView: LoadoutSlotView\\n.*\\n    primaryButton: button\\n(.*\\n){5}        name: text \"Scattergun\"", screens[4]);
             Assert.Contains("\"primary_id\":3,", saved);
         }
 
@@ -116,7 +116,7 @@ namespace Game.Tests
                 "\"perks\":[{\"id\":1,\"is_owned\":true},{\"id\":2,\"is_owned\":true}],\"friends\":[],\"inbox\":[]}}";
             string[] screens = Run(settings, "click MenusNavButton:Armory", "frames 60", "click perkParent/perkFlightSuitPrefab(Clone)/button",
                 "frames 60", "screen", "click perkEntryPrefab(Clone)/unlockedLayout/equipButton", "frames 60", "screen").Output.Split("--- screen");
-            string entry = "equipButton: button{0}\\n.*\\n  text: text \"{1}\"\\nmaximizeToggleButton: button\\n(.*\\n){{4}}  name: text \"{2}\"";
+            string entry = "equipButton: button{0}\\n  text: text \"{1}\"\\nmaximizeToggleButton: button\\n(.*\\n){{6}}  name: text \"{2}\"";
 
             Assert.Contains("PerkSelection(Clone): PerkSelection", screens[1]);
             Assert.Matches(string.Format(entry, " \\(disabled\\)", "Equipped", "Trigger Happy"), screens[1]);
@@ -139,8 +139,8 @@ namespace Game.Tests
             string[] screens = output.Split("--- screen");
 
             Assert.Contains("FlightSuitSelection(Clone): FlightSuitSelection", screens[1]);
-            Assert.Matches("name: text \"Recruit\"\\nequipButton: button \\(disabled\\)\\n.*\\n  text: text \"Equipped\"", screens[1]);
-            Assert.Matches("name: text \"Vanguard\"\\nequipButton: button\\n.*\\n  text: text \"Equip\"", screens[1]);
+            Assert.Matches("name: text \"Recruit\"\\nequipButton: button \\(disabled\\)\\n  text: text \"Equipped\"", screens[1]);
+            Assert.Matches("name: text \"Vanguard\"\\nequipButton: button\\n  text: text \"Equip\"", screens[1]);
             Assert.DoesNotContain("buyButton", screens[1]);
             Assert.DoesNotContain("\nlockedCardView", screens[1]);
             Assert.Contains("titleText: text \"EQUIP FAILED\"", screens[2]);
@@ -203,7 +203,7 @@ namespace Game.Tests
                 "screen", "click tagCustomizeButton", "frames 60", "screen");
 
             Assert.Contains("messageText: text \"Please enter a clan name\"", screens[0]);
-            Assert.Contains("ClanTagEditMenu(Clone): ClanTagEditMenu\n  text: text \"CLAN\"", screens[1]);
+            Assert.Matches("ClanTagEditMenu\\(Clone\\): ClanTagEditMenu\n  icon: image ClanTagSymbol[0-9]+\n  text: text \"CLAN\"", screens[1]);
         }
 
         [Fact]

@@ -50,9 +50,9 @@ namespace Game.Tests
                 "frames 60", "screen", "quit").Output;
             string screen = output.Substring(output.LastIndexOf("--- screen"));
 
-            Assert.Matches("ClanMenu\\(Clone\\): ClanMenu\n  placeText: text \"1\"\n.*\n  nameText: text \"Ace\"\n(.*\n){2}  roleText: text \"FOUNDER\"\n", screen);
-            Assert.Matches("  placeText: text \"2\"\n.*\n  nameText: text \"Bo\"\n(.*\n){2}  roleText: text \"MEMBER\"\n  valorText: text \"900\"\n", screen);
-            Assert.Contains("  nameText: text \"Hawks\"\n  mottoText: text \"Fly high\"\n  text: text \"HWK\"\n", screen);
+            Assert.Matches("ClanMenu\\(Clone\\): ClanMenu\n  placeText: text \"1\"\n.*\n  nameText: text \"Ace\"\n(.*\n){3}  roleText: text \"FOUNDER\"\n", screen);
+            Assert.Matches("  placeText: text \"2\"\n.*\n  nameText: text \"Bo\"\n(.*\n){3}  roleText: text \"MEMBER\"\n  valorText: text \"900\"\n", screen);
+            Assert.Contains("  nameText: text \"Hawks\"\n  mottoText: text \"Fly high\"\n  icon: image ClanTagSymbol0\n  text: text \"HWK\"\n", screen);
             Assert.DoesNotContain("createButton", screen);
         }
 
@@ -63,7 +63,7 @@ namespace Game.Tests
                 "click MenusNavButton:Clan", "frames 60", "click viewClanButton", "frames 60", "screen", "click joinButton", "frames 60");
             string page = output.Split("--- screen")[1];
 
-            Assert.Contains("  mottoText: text \"Fly high\"\n  text: text \"HWK\"\n  joinButton: button\n", page);
+            Assert.Contains("  mottoText: text \"Fly high\"\n  icon: image ClanTagSymbol0\n  text: text \"HWK\"\n  joinButton: button\n", page);
             Assert.DoesNotContain("leaveButton", page);
             Assert.Equal(new[] { "/clan/8/join", "/clan/8/data" }, paths.SkipWhile(path => path != "/clan/8/join"));
         }
@@ -134,8 +134,8 @@ namespace Game.Tests
                 "\"weapons\":[{\"id\":1,\"amount\":1}]}}";
             string screen = Run(player, null, "click OmniNavButton:Friends", "frames 60", "click FriendList/addFriendButton", "frames 5", "screen");
 
-            Assert.Contains("  nameText: text \"Bo\"\n  statusText: text \"IN MENUS\"\n", screen);
-            Assert.Contains("  nameText: text \"Cy\"\n  statusText: text \"OFFLINE\"\n", screen);
+            Assert.Contains("  nameText: text \"Bo\"\n  background: image ClanTagBlank\n  statusText: text \"IN MENUS\"\n", screen);
+            Assert.Contains("  nameText: text \"Cy\"\n  background: image ClanTagBlank\n  statusText: text \"OFFLINE\"\n", screen);
             Assert.Contains("headerText: text \"FRIENDS\"", screen);
             Assert.Contains("inputField: input \"\"\nmessageText: text \"\"\nbackButton: button\nsearchButton: button\n", screen);
         }
@@ -165,7 +165,7 @@ namespace Game.Tests
                 "frames 60", "screen", "quit").Output;
             string screen = output.Substring(output.LastIndexOf("--- screen"));
 
-            Assert.Matches("  nameText: text \"Bo\"\n(.*\n){1}  inviteButton: button\n", screen);
+            Assert.Matches("  nameText: text \"Bo\"\n(.*\n){2}  inviteButton: button\n", screen);
         }
 
         [Fact]
@@ -181,7 +181,7 @@ namespace Game.Tests
         {
             string screen = Run(Guest, "norvirio://razer", "screen");
 
-            Assert.Contains("collectButton: button\ncancelButton: button\ncard: CardView\n  name: text \"Razer Chroma Blaster\"", screen);
+            Assert.Contains("collectButton: button\ncancelButton: button\ncard: CardView\n  background: image BlankSprite\n  image: image BlankSprite\n  name: text \"Razer Chroma Blaster\"", screen);
         }
 
         [Fact]
@@ -212,18 +212,21 @@ namespace Game.Tests
             Assert.Matches("prefab\\(Clone\\): OmniMenu\n  addFriendButton: button\n  headerText: text \"FRIENDS\"\n", screens[2]);
         }
 
-        // Ann asks Bo, whom the test plays, online, to be friends; Bo accepts and then creates a custom game on the game server (the
-        // test): Ann's friends list and Bo's profile show Bo playing, and the profile's join asks the backend for Bo's room
+        // Ann asks Bo, whom the test plays, online, to be friends; Bo accepts, and creates a custom game on the game server (the
+        // test) while Ann has his profile open: the open profile follows him to the game, with its join, and so does Ann's friends
+        // list; the profile's join asks the backend for Bo's room
         [Fact]
-        public void AFriendInACustomGameShowsPlayingAndTheProfilesJoinJoinsTheirRoom()
+        public void AFriendInACustomGameShowsPlayingOnTheOpenProfileAndTheFriendsListAndTheProfilesJoinJoinsTheirRoom()
         {
             using var backend = new StandIn();
             JObject bo = backend.NewPlayer("bo", "Bobby");
             using ClientWebSocket online = backend.Online(bo);
-            Task<string> game = RunLive(backend, null, AsksBobby.Concat(new[] { "frames 600", "screen", "click profileButton", "frames 300", "screen",
-                "click ProfileView(Clone)/joinButton", "frames 600" }).ToArray());
+            Task<string> game = RunLive(backend, null, AsksBobby.Concat(new[] { "click profileButton", "frames 3000", "screen", "click OmniNavButton:Friends",
+                "frames 60", "screen", "click ProfileView(Clone)/joinButton", "frames 600" }).ToArray());
             backend.WaitFor("POST /friend/1/add");
             backend.Post("/friend/2/request/accept", new JObject { ["auth"] = bo });
+            // Once the profile has Bo's data
+            backend.WaitFor("POST /user/1/data");
             JObject server = (JObject)backend.Post("/server/authenticate", new JObject { ["data"] = new JObject { ["server_key"] = "local-server-key" } })["data"];
             backend.Post("/server/users/authenticate", new JObject { ["auth"] = server, ["data"] = new JArray(new JObject { ["auth"] = bo, ["room_id"] = 0 }) });
             backend.Post("/server/rooms/create", new JObject { ["auth"] = server, ["data"] = JArray.Parse(
@@ -231,8 +234,8 @@ namespace Game.Tests
             backend.WaitFor("user 2 joins room 1");
             string[] screens = game.Result.Split("--- screen");
 
-            Assert.Contains("  nameText: text \"Bobby\"\n  statusText: text \"PLAYING A CUSTOM MATCH\"\n", screens[1]);
-            Assert.Contains("  nameText: text \"Bobby\"\n  onlineStatusText: text \"PLAYING A CUSTOM MATCH\"\n  removeFriendButton: button\n  joinButton: button\n", screens[2]);
+            Assert.Contains("  nameText: text \"Bobby\"\n  background: image ClanTagBlank\n  onlineStatusText: text \"PLAYING A CUSTOM MATCH\"\n  removeFriendButton: button\n  joinButton: button\n", screens[1]);
+            Assert.Contains("  nameText: text \"Bobby\"\n  background: image ClanTagBlank\n  statusText: text \"PLAYING A CUSTOM MATCH\"\n", screens[2]);
         }
 
         [Fact]
@@ -249,7 +252,7 @@ namespace Game.Tests
             backend.Post("/clan/members/2/remove", new JObject { ["auth"] = bo });
             string page = game.Result.Split("--- screen")[1];
 
-            Assert.Contains("  nameText: text \"Hawks\"\n  mottoText: text \"Fly high\"\n  text: text \"HWK\"\n  joinButton: button\n", page);
+            Assert.Contains("  nameText: text \"Hawks\"\n  mottoText: text \"Fly high\"\n  icon: image ClanTagSymbol0\n  text: text \"HWK\"\n  joinButton: button\n", page);
             Assert.DoesNotContain("leaveButton", page);
         }
 
@@ -271,7 +274,7 @@ namespace Game.Tests
             string page = game.Result.Split("--- screen")[1];
 
             Assert.Contains("  nameText: text \"Ann\"\n", page);
-            Assert.Contains("  nameText: text \"Hawks\"\n  mottoText: text \"Fly high\"\n  text: text \"HWK\"\n  leaveButton: button\n", page);
+            Assert.Contains("  nameText: text \"Hawks\"\n  mottoText: text \"Fly high\"\n  icon: image ClanTagSymbol0\n  text: text \"HWK\"\n  leaveButton: button\n", page);
         }
 
         [Fact]
@@ -282,13 +285,13 @@ namespace Game.Tests
                 "click primaryButton", "frames 60", "click editModButton", "frames 60", "screen", "link norvirio://razer", "click MenusNavButton:Home",
                 "frames 300", "screen").Result.Split("--- screen");
 
-            Assert.Contains("    weaponModName: text \"Razer Chroma Blaster\"\n    cardView: CardView\n      name: text \"Razer Chroma Blaster\"\n    modGain: text \"\"\n    modBalance: text \"1\"\n", screens[1]);
+            Assert.Contains("    weaponModName: text \"Razer Chroma Blaster\"\n    cardView: CardView\n      background: image BlankSprite\n      image: image BlankSprite\n      name: text \"Razer Chroma Blaster\"\n    modGain: text \"\"\n    modBalance: text \"1\"\n", screens[1]);
             Assert.Contains("HomeView(Clone): HomeView", screens[2]);
             Assert.DoesNotContain("collectButton", screens[2]);
         }
 
         // Ann, who starts with three Blasters and ten Blaster Mk IIs, recycles the Mk IIs (150 XP each): the tenth brings the Blaster to
-        // its level 3 goal (1500 XP), so that the Mk II (level 3) which she crafts from the Blasters is then equipped
+        // its level 3 goal (1500 XP), so that the Mk II (level 3) which she crafts from the Blasters is then equipped, its level lock gone
         [Fact]
         public void RecyclesThatBringTheBlasterToItsLevel3GoalRaiseItsLevelAndACraftedMkIIIsThenEquipped()
         {
@@ -299,7 +302,7 @@ namespace Game.Tests
 
             Assert.Contains("xpText: text \"0/1500\"\n    levelText: text \"LVL 3\"\n", screens[1]);
             Assert.Contains("weaponModName: text \"Blaster Mk II\"\n", screens[2]);
-            Assert.Contains("equipButton: button (disabled)\n      levelLockText: text \"LEVEL 3\"\n      text: text \"Equipped\"\n", screens[2]);
+            Assert.Contains("equipButton: button (disabled)\n      text: text \"Equipped\"\n", screens[2]);
         }
 
         // The game server (the test) reports Ann's round: the answer, which the server sends her with the round's stats, adds its

@@ -14,18 +14,21 @@ namespace Game.Tests
             "\"Store\":true,\"Profile\":true,\"Clan\":true,\"Settings\":true,\"OmniMenu\":true,\"CurrencyView\":true,\"HomeValor\":true}}";
 
         /// <summary>
-        /// A player wearing the Veteran badge (2), owning badges 1 and 2, with First Blood (1) x3 and Longshot (10) x1, an
+        /// A player wearing the Veteran badge (2), owning badges 1 and 2, with First Blood (1) x3, the top medal, and Longshot (10) x1, an
         /// average kill/death ratio of 1 and the last five rounds' 2, 0.5, 1.5, 0.25 and 1.
         /// </summary>
         private const string Player = "{\"OfflineMode\":true,\"LastLoggedUserData\":{\"profile\":{\"user_id\":7,\"level_id\":2,\"badge_id\":2," +
-            "\"avatar_id\":1,\"perk_id\":1,\"total_kills\":10,\"total_deaths\":10,\"kd_round1\":2.0,\"kd_round2\":0.5,\"kd_round3\":1.5," +
+            "\"avatar_id\":1,\"perk_id\":1,\"top_medal\":1,\"total_kills\":10,\"total_deaths\":10,\"kd_round1\":2.0,\"kd_round2\":0.5,\"kd_round3\":1.5," +
             "\"kd_round4\":0.25,\"kd_round5\":1.0},\"loadouts\":[{\"id\":0,\"primary_id\":1,\"secondary_id\":21}],\"weapons\":[{\"id\":1,\"amount\":1}]," +
             "\"medals\":[{\"id\":1,\"amount\":3},{\"id\":10,\"amount\":1}],\"badges\":[{\"id\":1,\"is_owned\":true},{\"id\":2,\"is_owned\":true}],\"friends\":[],\"inbox\":[]}}";
 
         [Fact]
-        public void TheOwnProfileGraphsTheRoundsBelowTheAverageBelowZeroAndOffersNoFriendRequestAnswer()
+        public void TheOwnProfileShowsItsTopMedalGraphsTheRoundsBelowTheAverageBelowZeroAndOffersNoFriendRequestAnswer()
         {
             string screen = Run("screen").Output;
+
+            // The top medal's sprite, from the medals' atlas
+            Assert.Contains("bestMedalImage: image medal_first_blood", screen);
 
             // The graph's nodes run from the fifth round back to the first
             Assert.Contains("graphNodeSliders0: slider 0.00\n  graphNodeSliders1: slider -0.75\n  graphNodeSliders2: slider 0.50\n" +
@@ -40,9 +43,11 @@ namespace Game.Tests
             string screen = Run("click medalsButton", "frames 60", "click medalCategoryViews1/entryListTransform/medalEntryPrefab(Clone)/button",
                 "frames 5", "screen").Output;
 
-            Assert.Contains("nameText: text \"Kills\"\n    button: button\n    unlockCountText: text \"x3\"\n    button: button\n    button: button", screen);
-            Assert.Contains("nameText: text \"Style\"\n    button: button\n    unlockCountText: text \"x1\"\n    button: button\n    button: button", screen);
-            Assert.Contains("selectedMedalTitleText: text \"Longshot\"", screen);
+            Assert.Contains("nameText: text \"Kills\"\n    button: button\n    unlockCountText: text \"x3\"\n    medalImage: image medal_first_blood\n    button: button\n" +
+                "    medalImage: image medal_double_kill\n    button: button", screen);
+            Assert.Contains("nameText: text \"Style\"\n    button: button\n    unlockCountText: text \"x1\"\n    medalImage: image medal_longshot\n    button: button\n" +
+                "    medalImage: image medal_trick_shot\n    button: button", screen);
+            Assert.Contains("selectedMedalImage: image medal_longshot\n  selectedMedalTitleText: text \"Longshot\"", screen);
             Assert.Contains("selectedMedalCountText: text \"x1\"", screen);
             Assert.Contains("medalCompletionText: text \"2 / 33\"", screen);
         }
@@ -83,8 +88,8 @@ namespace Game.Tests
             Assert.Contains("goldText: text \"675\"", screens[2]);
             Assert.Contains("challengeCompletionText: text \"1 / 10\"", screens[2]);
             // Sharpshooter's first level collected, its second the one to play for
-            Assert.Contains("nameText: text \"Sharpshooter I\"\n  rewardText: text \"75\"\n  progressSlider: slider 1.00\n  levelText", screens[2]);
-            Assert.Contains("nameText: text \"Sharpshooter II\"\n  rewardText: text \"112\"\n  progressSlider: slider 0.50\n  nameText", screens[2]);
+            Assert.Contains("nameText: text \"Sharpshooter I\"\n  challengeIconImage: image challenge_kills\n  rewardText: text \"75\"\n  progressSlider: slider 1.00\n  levelText", screens[2]);
+            Assert.Contains("nameText: text \"Sharpshooter II\"\n  challengeIconImage: image challenge_kills\n  rewardText: text \"112\"\n  progressSlider: slider 0.50\n  nameText", screens[2]);
         }
 
         /// <summary>

@@ -194,7 +194,8 @@ namespace Game.Tests
         }
 
         // A prefab copy that a view's Awake makes with a plain Instantiate (LoadoutSlotView's weapon cards) is
-        // injected and initialized before the scene's LateInitialize (MenuController's start screen)
+        // injected and initialized before the scene's LateInitialize (MenuController's start screen), and so is a lazy
+        // binding of the scene's that its context first takes (the Menus scene's profile view model)
         [Fact]
         public void PlainCopiesAreInitializedBeforeTheSceneLateInitializes()
         {
@@ -208,7 +209,7 @@ namespace Game.Tests
                 new GameObject("View").AddComponent<CopyingView>();
             });
 
-            Assert.Equal(new[] { "copy inject", "copy Initialize", "LateInitialize" }, log.GetRange(log.IndexOf("copy inject"), 3));
+            Assert.Equal(new[] { "copy inject", "copy Initialize", "lazy Initialize", "LateInitialize" }, log.GetRange(log.IndexOf("copy inject"), 4));
             UnloadScene("SbmTests.Copies");
         }
 
@@ -337,6 +338,12 @@ namespace Game.Tests
 
             public void Initialize() => Log.Add("copy Initialize");
 
+            [Inject]
+            private LazyProbe Lazy
+            {
+                set { }
+            }
+
             public static GameObject Prefab()
             {
                 GameObject prefab = Host.CreatePrefab("Copy");
@@ -354,7 +361,21 @@ namespace Game.Tests
             {
                 Log.Add("install");
                 container.Bind<LifecycleProbe>().AsSingle().WithArguments(Log).NonLazy();
+                container.Bind<LazyProbe>().AsSingle().WithArguments(Log);
             }
+        }
+
+        /// <summary>Bound lazily: built when first taken.</summary>
+        public sealed class LazyProbe : IInitialize
+        {
+            private readonly List<string> _log;
+
+            public LazyProbe(List<string> log)
+            {
+                _log = log;
+            }
+
+            public void Initialize() => _log.Add("lazy Initialize");
         }
 
         public sealed class CycleTelemetry

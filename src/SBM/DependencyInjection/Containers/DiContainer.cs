@@ -251,7 +251,17 @@ namespace SBM.DependencyInjection.Containers
                 }
             }
 
+            // What the nested contexts build here is initialized before the late pass, as what was built before
+            int initialized = _initQueue.Count;
             beforeLate?.Invoke();
+            for (int i = initialized; i < _initQueue.Count; i++)
+            {
+                if (_initQueue[i] is IInitialize initialize)
+                {
+                    Safe(initialize.Initialize);
+                }
+            }
+
             _state = State.LateInitializing;
             for (int i = 0; i < _initQueue.Count; i++)
             {

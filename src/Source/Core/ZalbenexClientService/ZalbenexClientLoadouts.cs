@@ -32,7 +32,7 @@ namespace Source.Core.ZalbenexClientService
         private JoinRequestGrantedSignal _joinRequestGrantedSignal;
 
         // local player id
-        private int _localPlayerID;
+        private int _localPlayerID = -1;
 
         // entity despawned signals
         private EntityDespawnedSignal _entityDespawnedSignal;

@@ -164,7 +164,7 @@ namespace Source.Game.Objects.Players.Client
             var oldState = _prevState as PlayerControllerNetState;
             bool initialState = _prevState == null;
 
-            if (initialState || oldState.Score != _entity.Score)
+            if (initialState || oldState.Score != _entity.Score || oldState.Kills - oldState.Suicides != _entity.KillScore)
             {
                 PlayerScoreChanged?.Invoke(_entity.Score);
             }

@@ -564,7 +564,7 @@ namespace Source.Game.UI.Menus.Profile
 
     void OnUserUpdated(RemoteUserData userData)
     {
-      if (userData != null && isActiveAndEnabled && userData.Profile.UserID == ViewModel.GetProfile().UserID)
+      if (userData != null && isActiveAndEnabled && userData.Profile.UserID == ViewModel.GetProfile()?.UserID)
       {
         RefreshAll();
       }
