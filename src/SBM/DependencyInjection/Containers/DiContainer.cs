@@ -243,24 +243,10 @@ namespace SBM.DependencyInjection.Containers
             }
 
             _state = State.Initializing;
-            for (int i = 0; i < _initQueue.Count; i++)
-            {
-                if (_initQueue[i] is IInitialize initialize)
-                {
-                    Safe(initialize.Initialize);
-                }
-            }
-
-            // What the nested contexts build here is initialized before the late pass, as what was built before
-            int initialized = _initQueue.Count;
+            int initialized = InitializeQueued(0);
             beforeLate?.Invoke();
-            for (int i = initialized; i < _initQueue.Count; i++)
-            {
-                if (_initQueue[i] is IInitialize initialize)
-                {
-                    Safe(initialize.Initialize);
-                }
-            }
+            // What the nested contexts built here is initialized before the late pass, as what was built before
+            InitializeQueued(initialized);
 
             _state = State.LateInitializing;
             for (int i = 0; i < _initQueue.Count; i++)
@@ -289,6 +275,22 @@ namespace SBM.DependencyInjection.Containers
                     }
                 }
             }
+        }
+
+        /// <summary>
+        /// Calls Initialize on the queued objects from <paramref name="from"/> on (those queued meanwhile too); where it ended.
+        /// </summary>
+        private int InitializeQueued(int from)
+        {
+            for (; from < _initQueue.Count; from++)
+            {
+                if (_initQueue[from] is IInitialize initialize)
+                {
+                    Safe(initialize.Initialize);
+                }
+            }
+
+            return from;
         }
 
         public void Tick()
