@@ -202,7 +202,6 @@ namespace UnityStandIn
 
         static void DestroyTree(GameObject go)
         {
-            foreach (var child in go.m_Transform.m_Children.ToArray()) DestroyTree(child.gameObject);
             foreach (var c in go.m_Components.ToArray())
                 if (c is MonoBehaviour mb)
                 {
@@ -210,6 +209,7 @@ namespace UnityStandIn
                     if (mb.m_Awoken) SendMessage(mb, "OnDestroy");
                     s_Behaviours.Remove(mb);
                 }
+            foreach (var child in go.m_Transform.m_Children.ToArray()) DestroyTree(child.gameObject);
             foreach (var c in go.m_Components) c.m_Destroyed = true;
             go.m_Destroyed = true;
             s_Objects.Remove(go);

@@ -1387,6 +1387,51 @@ namespace NorviRio.Core
             }
         }
 
+        [Command("sv_kill", CommandContext.Server)]
+        public void CmdKill(ushort playerID)
+        {
+            var pawn = FindPlayerByID(playerID)?.ControlledEntity as CharacterEntity;
+            if (pawn != null)
+                pawn.ReceiveMessage(new DamageMessage(9999, 0f, 0f, false, null, null, null, Vector2D.Zero));
+        }
+
+        [Command("sv_max_perk_charge", CommandContext.Server)]
+        public void CmdMaxPerkCharge(ushort playerID)
+        {
+            var player = FindPlayerByID(playerID);
+            if (player != null)
+                player.AddPerkCharge(Config.PerkChargeMax);
+        }
+
+        [Command("sv_give_weapon", CommandContext.Server)]
+        public void CmdGiveWeapon(ushort playerID, int weaponID)
+        {
+            var weapon = _data.GetWeapon(weaponID);
+            if (weapon?.WeaponType == null)
+            {
+                Engine.Logger?.LogWarning("Could not find weapon ID: {0}", weaponID);
+                return;
+            }
+
+            var pawn = FindPlayerByID(playerID)?.ControlledEntity as CharacterEntity;
+            if (pawn != null)
+                pawn.SetWeapon(weapon, weapon.WeaponType.IsPrimary);
+        }
+
+        [Command("sv_change_perk", CommandContext.Server)]
+        public void CmdChangePerk(ushort playerID, int perkID)
+        {
+            if (_data.GetPerk(perkID) == null)
+            {
+                Engine.Logger?.LogWarning("Could not find perk ID: {0}", perkID);
+                return;
+            }
+
+            var player = FindPlayerByID(playerID);
+            if (player != null)
+                player.ChangePerk((PerkType)perkID);
+        }
+
         [Command("sv_force_jetpackdeath", CommandContext.Server)]
         public void CmdForceJetpackDeath()
         {
