@@ -193,6 +193,8 @@ namespace Boot
                     {
                         MakeView(view, made);
                     }
+
+                    SceneStates.Apply(name, made.transform);
                 }
 
                 return made;
@@ -603,7 +605,7 @@ namespace Boot
 
         /// <summary>
         /// The views that the prefabs hold, by the name of their GameObject field (the settings screen's panel: its
-        /// tabs' views; under a context; the clan search screen's panel), of their behaviour (the omni menu: its tray and nav buttons; the armory's
+        /// tabs' views, and its tab row's buttons; under a context; the clan search screen's panel), of their behaviour (the omni menu: its tray and nav buttons; the armory's
         /// loadouts: a slot for each of the player's three; the in-game nav bar: its scoreboard, invite and settings tabs;
         /// the kill log: its rows; the lobby's map vote: a button for each of its three
         /// candidates) or of their transform or GameObject field (the tray's contents; the HUD's weapon
@@ -613,6 +615,7 @@ namespace Boot
         {
             ["settingsPanelPrefab"] = new[] { "SettingsScrollView", "AudioSettingsView", "GameplaySettingsOptionsView", "SettingsControlsView", "AccountSettingsView" },
             ["settingsViewPrefab"] = new[] { "SettingsScrollView", "AudioSettingsView", "GameplaySettingsOptionsView", "SettingsControlsView", "AccountSettingsView" },
+            ["SettingsScrollView"] = new[] { "SettingsTabButton:Gameplay", "SettingsTabButton:Controls", "SettingsTabButton:Audio", "SettingsTabButton:Account" },
             ["OmniMenu"] = new[] { "OmniTray", "OmniNavButton:GuidedPlay", "OmniNavButton:Inbox", "OmniNavButton:Friends" },
             ["LoadoutCollection"] = new[] { "LoadoutSlotView", "LoadoutSlotView", "LoadoutSlotView" },
             ["OtherMenuSystem"] = new[] { "Spinner", "BlockingMessage" },
@@ -650,6 +653,10 @@ namespace Boot
             ["WeaponEntry.editModButton"] = "unlockedLayout",
             ["WeaponEntry.editModButtonAlt"] = "unlockedLayout",
             ["WeaponEntry.equipButton"] = "unlockedLayout",
+            ["PerkEntry.lockedDetailText"] = "lockedLayout",
+            ["PerkEntry.lockedName"] = "lockedLayout",
+            ["PerkEntry.blueprintSlider"] = "lockedLayout",
+            ["PerkEntry.name"] = "unlockedLayout",
             ["PerkEntry.equipButton"] = "unlockedLayout",
             ["EquipButton.levelLockText"] = "levelLayout",
             ["CraftingEquipButton.levelLockText"] = "levelLayout",
@@ -892,7 +899,8 @@ namespace Boot
         /// <summary>
         /// The blank sprites an atlas holds, by field name: those the code asks for (the clan tag's blank, its
         /// standard symbol 0 and the 60 symbols to choose from; the HUD's: the phone's joysticks' knobs; the directives',
-        /// the challenges' and the medals' icons, by their assets in the game's data, and the unknown medal's).
+        /// the challenges', the medals' and the badges' icons, by their assets in the game's data, and the unknown medal's
+        /// and badge's).
         /// </summary>
         private static readonly Dictionary<string, string[]> AtlasSprites = new Dictionary<string, string[]>
         {
@@ -900,7 +908,8 @@ namespace Boot
             ["uiHUDAtlas"] = new[] { "TouchPadShootOn", "TouchPadShootOff", "TouchPadMoveOn", "TouchPadMoveOff" },
             ["directivesAtlas"] = new[] { "directive_kills", "directive_primary", "directive_tdm" },
             ["challengesAtlas"] = new[] { "challenge_kills", "challenge_assists" },
-            ["medalsAtlas"] = new[] { "MedalMissing" }.Concat(Data.Value.Medals.Select(m => m.Asset)).ToArray()
+            ["medalsAtlas"] = new[] { "MedalMissing" }.Concat(Data.Value.Medals.Select(m => m.Asset)).ToArray(),
+            ["badgesAtlas"] = new[] { "BadgeMissing" }.Concat(Data.Value.Badges.Select(b => b.Asset)).ToArray()
         };
 
         /// <summary>

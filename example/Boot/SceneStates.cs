@@ -9,14 +9,25 @@ namespace Boot
 {
     /// <summary>
     /// What a scene sets once its objects are made: the fields of its objects that point at others of the scene (the
-    /// in-game menu's tabs: the panel each shows, hidden until its tab is selected), values set on its objects (the
+    /// in-game menu's tabs, and a settings prefab's: the panel each shows, hidden until its tab is selected), values set on its objects (the
     /// HUD's primary weapon button), and the views whose canvas group starts transparent (hidden), as their state is
     /// saved in the scene; the Gameplay scene's game and UI cameras and the phone's joysticks where the scene places them.
     /// </summary>
     internal static class SceneStates
     {
         /// <summary>
-        /// (object, its field, the view of the scene it points at)
+        /// The settings screen's tabs: the panel each shows alone.
+        /// </summary>
+        private static readonly (string, string, string)[] SettingsTabs =
+        {
+            ("SettingsTabButton:Gameplay", "_panel", "GameplaySettingsOptionsView"),
+            ("SettingsTabButton:Controls", "_panel", "SettingsControlsView"),
+            ("SettingsTabButton:Audio", "_panel", "AudioSettingsView"),
+            ("SettingsTabButton:Account", "_panel", "AccountSettingsView")
+        };
+
+        /// <summary>
+        /// (object, its field, the view of the scene it points at), by scene or by the prefab's field
         /// </summary>
         private static readonly Dictionary<string, (string Holder, string Field, string Target)[]> Links =
             new Dictionary<string, (string, string, string)[]>
@@ -26,7 +37,9 @@ namespace Boot
                     ("TabButton:Scoreboard", "_panel", "ScoreboardView"),
                     ("TabButton:InviteFriend", "_panel", "FriendInviteList"),
                     ("TabButton:Settings", "_panel", "GameplaySettingsView")
-                }
+                },
+                ["settingsPanelPrefab"] = SettingsTabs,
+                ["settingsViewPrefab"] = SettingsTabs
             };
 
         /// <summary>

@@ -1,4 +1,6 @@
+using System;
 using System.Linq;
+using System.Text.RegularExpressions;
 using Xunit;
 
 namespace Game.Tests
@@ -109,23 +111,28 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void ThePerkScreenListsThePerksWithTheEquippedAndLockedOnesAndOfflineCannotEquip()
+        public void ThePerkScreenListsThePerksWithTheEquippedAndLockedOnesOnEachVisitAndOfflineCannotEquip()
         {
             string settings = "{\"OfflineMode\":true,\"LastLoggedUserData\":{\"profile\":{\"user_id\":7,\"level_id\":1,\"badge_id\":1,\"avatar_id\":1," +
                 "\"perk_id\":1},\"loadouts\":[{\"id\":0,\"primary_id\":1,\"secondary_id\":21}],\"weapons\":[{\"id\":1,\"amount\":1}]," +
                 "\"perks\":[{\"id\":1,\"is_owned\":true},{\"id\":2,\"is_owned\":true}],\"friends\":[],\"inbox\":[]}}";
             string[] screens = Run(settings, "click MenusNavButton:Armory", "frames 60", "click perkParent/perkFlightSuitPrefab(Clone)/button",
-                "frames 60", "screen", "click perkEntryPrefab(Clone)/unlockedLayout/equipButton", "frames 60", "screen").Output.Split("--- screen");
-            string entry = "equipButton: button{0}\\n  text: text \"{1}\"\\nmaximizeToggleButton: button\\n(.*\\n){{6}}  name: text \"{2}\"";
+                "frames 60", "screen", "click perkEntryPrefab(Clone)/unlockedLayout/equipButton", "frames 60", "screen", "click okButton", "frames 30",
+                "click MenusBackButton", "frames 60", "click perkParent/perkFlightSuitPrefab(Clone)/button", "frames 60", "screen").Output.Split("--- screen");
+            string entry = "name: text \"{2}\"\\nequipButton: button{0}\\n  text: text \"{1}\"\\nmaximizeToggleButton: button";
 
             Assert.Contains("PerkSelection(Clone): PerkSelection", screens[1]);
             Assert.Matches(string.Format(entry, " \\(disabled\\)", "Equipped", "Trigger Happy"), screens[1]);
             Assert.Matches(string.Format(entry, "", "Equip", "Super Speed"), screens[1]);
             // A locked perk shows no Equip: the blueprints still missing, else the level it needs
-            Assert.Matches("name: text \"Super Speed\"\\nmaximizeToggleButton: button\\nlockedDetailText: text \"0/5 BLUEPRINTS\"\\nlockedName: text \"Sentry Machine Gun\"", screens[1]);
+            Assert.Contains("lockedDetailText: text \"0/5 BLUEPRINTS\"\nlockedName: text \"Sentry Machine Gun\"", screens[1]);
             Assert.Contains("lockedDetailText: text \"LEVEL 2 REQUIRED\"\nlockedName: text \"Super Shield\"", screens[1]);
             Assert.Contains("titleText: text \"EQUIP FAILED\"", screens[2]);
             Assert.Matches(string.Format(entry, " \\(disabled\\)", "Equipped", "Trigger Happy"), screens[2]);
+            // The next visit: the same entries in the same order, each with its own texts only
+            Func<string, string[]> texts = screen => screen.Split('\n').Where(line => Regex.IsMatch(line, "^(name|lockedName|lockedDetailText): ")).ToArray();
+            Assert.Equal(texts(screens[1]), texts(screens[3]));
+            Assert.Equal(new[] { "name: text \"Trigger Happy\"", "name: text \"Super Speed\"" }, texts(screens[3]).Take(2));
         }
 
         [Fact]
@@ -135,7 +142,8 @@ namespace Game.Tests
                 "\"perk_id\":1},\"loadouts\":[{\"id\":0,\"primary_id\":1,\"secondary_id\":21}],\"weapons\":[{\"id\":1,\"amount\":1}]," +
                 "\"avatars\":[{\"id\":1,\"is_owned\":true},{\"id\":2,\"is_owned\":true}],\"friends\":[],\"inbox\":[]}}";
             (string output, string saved) = Run(settings, "click MenusNavButton:Armory", "frames 60", "click flightSuitParent/perkFlightSuitPrefab(Clone)/button",
-                "frames 60", "screen", "click flightSuitEntryPrefab(Clone)/unlockedLayout/equipButton", "frames 60", "screen");
+                "frames 60", "screen", "click flightSuitEntryPrefab(Clone)/unlockedLayout/equipButton", "frames 60", "screen", "click okButton", "frames 30",
+                "click MenusBackButton", "frames 60", "click flightSuitParent/perkFlightSuitPrefab(Clone)/button", "frames 60", "screen");
             string[] screens = output.Split("--- screen");
 
             Assert.Contains("FlightSuitSelection(Clone): FlightSuitSelection", screens[1]);
@@ -146,6 +154,7 @@ namespace Game.Tests
             Assert.Contains("titleText: text \"EQUIP FAILED\"", screens[2]);
             Assert.Matches("name: text \"Recruit\"\\nequipButton: button \\(disabled\\)", screens[2]);
             Assert.Contains("\"avatar_id\":1,", saved);
+            Assert.Matches("(?s)name: text \"Recruit\".*name: text \"Vanguard\"", screens[3]); // in the same order on the next visit
         }
 
         [Fact]
@@ -190,7 +199,7 @@ namespace Game.Tests
         [Fact]
         public void TheMidatorLoginTakesAnEmail()
         {
-            string screen = Screens("click MenusNavButton:Settings", "frames 60", "click AccountSettingsView/loginButton", "frames 30",
+            string screen = Screens("click MenusNavButton:Settings", "frames 60", "click SettingsTabButton:Account", "click AccountSettingsView/loginButton", "frames 30",
                 "click DORLANIXUpsell(Clone)/loginButton", "frames 30", "type loginEmail/entryButton ace@example.com", "frames 5", "screen")[0];
 
             Assert.Contains("entryButton: input \"ace@example.com\"", screen);
@@ -207,23 +216,29 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void TheSettingsScreenShowsTheSavedAudioVolumes()
+        public void TheSettingsScreenShowsTheSavedAudioVolumesOnItsAudioTabAlone()
         {
             string settings = "{\"OfflineMode\":true,\"AudioSettingsData\":{\"MusicVolume\":25.0,\"SFXVolume\":40.0,\"VOVolume\":60.0}}";
-            string screen = Run(settings, "click MenusNavButton:Settings", "frames 60", "screen").Output;
+            string[] screens = Run(settings, "click MenusNavButton:Settings", "frames 60", "screen", "click SettingsTabButton:Audio", "frames 5", "screen")
+                .Output.Split("--- screen");
 
-            Assert.Contains("MenuSetingsView(Clone): MenuSetingsView", screen);
-            Assert.DoesNotContain("HomeView", screen);
-            string audio = screen.Substring(screen.IndexOf("AudioSettingsView:"));
-            Assert.Matches("(?s)^AudioSettingsView: AudioSettingsView\\n.*\"25\".*\"60\".*\"40\".*GameplaySettingsOptionsView", audio);
-            Assert.DoesNotContain("virtualJoystickOption", screen); // a phone's options
+            Assert.Contains("MenuSetingsView(Clone): MenuSetingsView", screens[1]);
+            Assert.DoesNotContain("HomeView", screens[1]);
+            // The first tab's panel alone, then the audio tab's
+            Assert.Contains("GameplaySettingsOptionsView", screens[1]);
+            Assert.DoesNotContain("AudioSettingsView", screens[1]);
+            string audio = screens[2].Substring(screens[2].IndexOf("AudioSettingsView:"));
+            Assert.Matches("(?s)^AudioSettingsView: AudioSettingsView\\n.*\"25\".*\"60\".*\"40\"", audio);
+            Assert.DoesNotContain("GameplaySettingsOptionsView", screens[2]);
+            Assert.DoesNotContain("SettingsControlsView", screens[2]);
+            Assert.DoesNotContain("virtualJoystickOption", screens[2]); // a phone's options
         }
 
         [Fact]
         public void OnAPhoneTheControlsSettingsShowItsJoystickAndHapticsOptions()
         {
             string screen = BootProgram.RunWith(new[] { "--platform", "IPhonePlayer" }, "{\"OfflineMode\":true}", Features, false,
-                "frames 60", "click guestLoginButton", "frames 300", "click MenusNavButton:Settings", "frames 60", "screen", "quit").Output;
+                "frames 60", "click guestLoginButton", "frames 300", "click MenusNavButton:Settings", "frames 60", "click SettingsTabButton:Controls", "frames 5", "screen", "quit").Output;
 
             Assert.Matches("virtualJoystickOption: IteratingListView\n(.*\n){2} +text: text \"ADAPTIVE\"", screen);
             Assert.Contains("hapticsOption: IteratingListView", screen);
@@ -232,7 +247,7 @@ namespace Game.Tests
         [Fact]
         public void AConnectedPadShowsTheControllerLayoutInTheControlsSettings()
         {
-            string[] screens = Screens("click MenusNavButton:Settings", "frames 60", "screen", "pad connect", "frames 60", "screen");
+            string[] screens = Screens("click MenusNavButton:Settings", "frames 60", "click SettingsTabButton:Controls", "frames 5", "screen", "pad connect", "frames 60", "screen");
 
             Assert.DoesNotContain("controllerLayout", screens[0]);
             Assert.Contains("controllerDisplayHeader: text \"\"\n    controllerLayout: text \"\"", screens[1]);
@@ -241,7 +256,7 @@ namespace Game.Tests
         [Fact]
         public void TheMusicSliderSetsAndSavesTheMusicVolume()
         {
-            (string output, string settings) = Run("{\"OfflineMode\":true}", "click MenusNavButton:Settings", "frames 60", "slide musicSlider/slider 25",
+            (string output, string settings) = Run("{\"OfflineMode\":true}", "click MenusNavButton:Settings", "frames 60", "click SettingsTabButton:Audio", "slide musicSlider/slider 25",
                 "frames 5", "screen");
 
             Assert.Contains("AudioSettingsView: AudioSettingsView\n    slider: slider 25.00\n    valueText: text \"25\"", output);
@@ -252,9 +267,9 @@ namespace Game.Tests
         public void TheMouseSensitivitySliderSavesTheSensitivityInTheControlsRange()
         {
             (string output, string settings) = Run("{\"OfflineMode\":true}", "click MenusNavButton:Settings", "frames 60",
-                "slide SettingsControlsView/mouseXSensitivity/slider 75", "frames 5", "screen");
+                "click SettingsTabButton:Controls", "slide SettingsControlsView/mouseXSensitivity/slider 75", "frames 5", "screen");
 
-            Assert.Contains("    slider: slider 75.00\n    valueText: text \"75\"\n  AccountSettingsView", output);
+            Assert.Contains("    slider: slider 75.00\n    valueText: text \"75\"\n", output);
             Assert.Contains("\"MouseSensitivity\":75.0", settings);
         }
 
@@ -283,7 +298,7 @@ namespace Game.Tests
         public void AKeyPressedAtTheBindPromptBindsTheActionAndIsSaved()
         {
             (string output, string settings) = Run("{\"OfflineMode\":true}", "click MenusNavButton:Settings", "frames 60",
-                "click SettingsControlsView/fire/button", "frames 5", "screen", "key K", "frames 5", "screen");
+                "click SettingsTabButton:Controls", "click SettingsControlsView/fire/button", "frames 5", "screen", "key K", "frames 5", "screen");
             string[] screens = output.Split("--- screen");
 
             Assert.Contains("boundButtonText: text \"W\"", screens[1]); // the default bindings

@@ -50,7 +50,7 @@ namespace Game.Tests
                 "frames 60", "screen", "quit").Output;
             string screen = output.Substring(output.LastIndexOf("--- screen"));
 
-            Assert.Matches("ClanMenu\\(Clone\\): ClanMenu\n  placeText: text \"1\"\n.*\n  nameText: text \"Ace\"\n(.*\n){3}  roleText: text \"FOUNDER\"\n", screen);
+            Assert.Matches("ClanMenu\\(Clone\\): ClanMenu\n  placeText: text \"1\"\n.*\n  badgeImage: image badge_rookie\n  nameText: text \"Ace\"\n(.*\n){3}  roleText: text \"FOUNDER\"\n", screen);
             Assert.Matches("  placeText: text \"2\"\n.*\n  nameText: text \"Bo\"\n(.*\n){3}  roleText: text \"MEMBER\"\n  valorText: text \"900\"\n", screen);
             Assert.Contains("  nameText: text \"Hawks\"\n  mottoText: text \"Fly high\"\n  icon: image ClanTagSymbol0\n  text: text \"HWK\"\n", screen);
             Assert.DoesNotContain("createButton", screen);
@@ -208,7 +208,7 @@ namespace Game.Tests
             backend.Post("/friend/2/request/accept", new JObject { ["auth"] = bo });
             string[] screens = game.Result.Split("--- screen");
 
-            Assert.Contains("prefab(Clone): OmniMenu\n  nameText: text \"Bobby\"\n", screens[1]);
+            Assert.Contains("prefab(Clone): OmniMenu\n  badgeImage: image badge_rookie\n  nameText: text \"Bobby\"\n", screens[1]);
             Assert.Matches("prefab\\(Clone\\): OmniMenu\n  addFriendButton: button\n  headerText: text \"FRIENDS\"\n", screens[2]);
         }
 

@@ -53,7 +53,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void TheBadgesScreenOpensOnTheEquippedBadgeAndAnUnearnedOneIsAMysteryNotEquipped()
+        public void TheBadgesScreenOpensOnTheEquippedBadgeWithTheirImagesAndAnUnearnedOneIsAMysteryNotEquipped()
         {
             (string output, string saved) = Run("click editBadgeButton", "frames 60", "screen",
                 "click badgeCategoryViews1/entryListTransform/badgeEntryPrefab(Clone)/button", "frames 5", "screen");
@@ -61,7 +61,10 @@ namespace Game.Tests
 
             Assert.Contains("selectedBadgeTitleText: text \"Veteran\"\n  selectedBadgeRarityText: text \"Played 100 matches.\"", screens[1]);
             Assert.Contains("badgeCompletionText: text \"2 / 3\"", screens[1]);
-            Assert.Contains("nameText: text \"Service\"\n    button: button\n    button: button\n    equippedText", screens[1]);
+            Assert.Contains("nameText: text \"Service\"\n    button: button\n    badgeImage: image badge_rookie\n    button: button\n" +
+                "    badgeImage: image badge_veteran\n    equippedText", screens[1]);
+            Assert.Contains("nameText: text \"Honours\"\n    button: button\n    badgeImage: image BadgeMissing", screens[1]);
+            Assert.Contains("selectedBadgeImage: image badge_veteran", screens[1]);
             Assert.Single(screens[1].Split('\n'), line => line.Contains("equippedText")); // on the equipped badge only
             Assert.Contains("selectedBadgeTitleText: text \"MYSTERY BADGE\"", screens[2]);
             Assert.Contains("\"badge_id\":2,", saved);

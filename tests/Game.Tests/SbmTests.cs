@@ -163,6 +163,10 @@ namespace Game.Tests
             // The objects handed out stay in front of those released (the scoreboard reads the first GetTotalActive)
             factory.Despawn(first);
             Assert.Equal(new[] { second, third }, factory.Objects.Take(factory.GetTotalActive()));
+            // and those released keep their order in the hierarchy (a list released whole is handed out again in its order)
+            factory.Despawn(second);
+            factory.Despawn(third);
+            Assert.Equal(new[] { first, second, third }, factory.Objects);
             UnloadScene("SbmTests.Pool");
         }
 

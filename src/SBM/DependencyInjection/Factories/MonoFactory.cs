@@ -96,9 +96,15 @@ namespace SBM.DependencyInjection.Factories
             if (value != null)
             {
                 value.Release();
-                // The copies handed out stay in front of those released
+                // The copies handed out stay in front of those released, which keep their order in the hierarchy
                 _objects.Remove(value);
-                _objects.Insert(GetTotalActive(), value);
+                int index = GetTotalActive();
+                while (index < _objects.Count && _objects[index] != null && _objects[index].transform.GetSiblingIndex() < value.transform.GetSiblingIndex())
+                {
+                    index++;
+                }
+
+                _objects.Insert(index, value);
             }
         }
 
