@@ -152,6 +152,38 @@ namespace Game.Tests
             Assert.Contains("PawnView(Clone): PawnView\n    effectAnimator: animator Bounty\n  aliasNamePrefab(Clone): text \"Bot 1\"", screens[1]);
         }
 
+        // The debug menu's Die kills the player's pawn: the kill log's suicide and the score it costs, the camera off the pawn
+        [Fact]
+        public void TheDebugMenusDieKillsThePlayersPawn()
+        {
+            string screen = Debugging("Die", "frames 60", "screen")[1];
+            Assert.Contains("victimName: text \"Player7\"", screen);
+            Assert.Contains("description: text \"Suicide\"", screen);
+            Assert.Contains("friendlyScore: text \"-1\"", screen);
+            Assert.DoesNotContain("camera following PawnFacade", screen);
+        }
+
+        // A Give button of a weapon in the catalog puts it in the pawn's hands (the Scattergun: its pellets, a quarter of
+        // its ammo a shot); one that the catalog lacks (Locust, 17) is warned about
+        [Fact]
+        public void TheDebugMenusGiveButtonsGiveTheCatalogsWeaponAndWarnOfAnother()
+        {
+            string[] screens = Debugging("GiveIronbark", "GiveLocust", "frames 60", "key Mouse0", "frames 10", "screen");
+            Assert.Contains("[Warning] Could not find weapon ID: 17", BootProgram.Log);
+            Assert.Contains("fill 0.75 fillSelectedSprite", screens[1]);
+            Assert.True(screens[1].Split("ProjectileFacade(Clone)(Clone)").Length > 6);
+        }
+
+        // A perk button of a perk in the catalog changes the perk used next, and Max Perk Charge makes it ready: the perk
+        // button deploys the sentry; a perk that the catalog lacks (RocketDrone, 7) is warned about
+        [Fact]
+        public void TheDebugMenusPerkAndMaxPerkChargeMakeTheChosenPerkReady()
+        {
+            string[] screens = Debugging("SentryMachineGunPerk", "RocketDronePerk", "MaxPerkCharge", "click perkButton", "frames 60", "screen");
+            Assert.Contains("[Warning] Could not find perk ID: 7", BootProgram.Log);
+            Assert.Contains("RobotFacade(Clone): NeonRobotFacade", screens[1]);
+        }
+
         // Job 62: the loadout choice shows the player's loadouts' weapons, and a slot picks the loadout to spawn with
         [Fact]
         public void LoadoutChoiceShowsTheLoadoutsAndPicksOne()
@@ -343,6 +375,15 @@ namespace Game.Tests
             return BootProgram.Run(Administrator, null, noLoggedExceptions, ToTheMatch.Concat(new[] { "click JoinButtonView/pressedButton", "frames 60",
                 "click LoadoutSlotView/slotButton", "frames 300", "click chatButton", "frames 10", "type inputField " + cheat, "frames 30",
                 "click chatButton" }).Concat(commands).ToArray()).Output.Split("--- screen");
+        }
+
+        // In a match as an administrator: each debug menu item named (capitalized; the others are commands) run from the debug menu
+        private static string[] Debugging(params string[] items)
+        {
+            string[] commands = items.SelectMany(item => !char.IsUpper(item[0]) ? new[] { item } : new[] { "key BackQuote", "frames 10",
+                "type searchInput " + item, "frames 10", "click debugMenuItem(Clone)/button", "frames 30", "key BackQuote", "frames 10" }).ToArray();
+            return BootProgram.Run(Administrator, null, true, ToTheMatch.Concat(new[] { "click JoinButtonView/pressedButton", "frames 60",
+                "click LoadoutSlotView/slotButton", "frames 900" }).Concat(commands).ToArray()).Output.Split("--- screen");
         }
 
         private static string[] Joined(params string[] commands)

@@ -361,6 +361,64 @@ namespace Game.Tests
             }
         }
 
+        // Online (the backend stand-in), Ann opens the inbox, asks Bobby to be friends, and plays a custom game on example/Server (her
+        // build makes its connect tokens), which she quits; back in the menus, with the inbox open again, Bobby accepts: the inbox
+        // shows it as it comes, and no exception is logged
+        [Fact]
+        public void AFriendsAcceptShowsLiveInTheInboxAfterACustomGamePlayedAndQuit()
+        {
+            (string folder, int port) = ServerResources("NorviRio.Inbox");
+            using var backend = new MenuPiecesJobTests.StandIn();
+            JObject bo = backend.NewPlayer("bo", "Bobby");
+            File.WriteAllText(Path.Combine(folder, "BuildSettings.json"), "{\"APISettings\":{\"APIURL\":\"" + backend.URL + "\",\"ServerURL\":\"" + backend.URL
+                + "\",\"ServerKey\":\"local-server-key\",\"GameVersion\":1},\"ServerSettings\":{\"ServerIPv4\":\"127.0.0.1\",\"ServerPort\":" + port
+                + ",\"OverrideServer\":true},\"FeatureSettings\":{\"PlayButton\":true,\"OmniMenu\":true,\"CustomGames\":true}}");
+            string data = Path.Combine(folder, "device");
+            Directory.CreateDirectory(data);
+            var start = new System.Diagnostics.ProcessStartInfo("dotnet") { RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true };
+            foreach (string argument in new[] { Path.Combine(AppContext.BaseDirectory, "Server.dll"), "--resources", folder })
+                start.ArgumentList.Add(argument);
+            using var server = System.Diagnostics.Process.Start(start);
+            Assert.True(SpinWait.SpinUntil(() => server.StandardOutput.ReadLine()?.Contains("Server started!") != false, 30000));
+            _ = server.StandardOutput.ReadToEndAsync();
+            _ = server.StandardError.ReadToEndAsync();
+            using var boot = StartBoot(data, folder);
+            var output = boot.StandardOutput.ReadToEndAsync();
+            var log = boot.StandardError.ReadToEndAsync();
+            try
+            {
+                Live(boot, 0, "frames 60", "click guestLoginButton", "frames 3000", "type aliasInput Ann", "click confirmButton", "frames 600",
+                    "click OmniNavButton:Inbox", "frames 30", "click OmniNavButton:Friends", "frames 60", "click FriendList/addFriendButton", "frames 5",
+                    "type inputField Bobby", "click searchButton", "frames 300", "click friendEntry/addFriendButton", "frames 3000", "click backButton",
+                    "frames 60", "click OmniNavButton:Inbox", "frames 30", "click customGamesButton", "frames 60");
+                backend.WaitFor("POST /friend/1/add");
+                Live(boot, 30, "click createGameButton");
+                Live(boot, 4, "click JoinButtonView/pressedButton");
+                Live(boot, 20, "click LoadoutSlotView/slotButton");
+                Live(boot, 20, "click scoreboardButton", "frames 10", "click quitButton", "frames 10", "click okButton");
+                backend.WaitFor("POST /server/users/disconnect");
+                Live(boot, 2, "click OmniNavButton:Inbox", "frames 30");
+                backend.Post("/friend/2/request/accept", new JObject { ["auth"] = bo });
+                Live(boot, 10);
+                Live(boot, 0, "screen", "quit");
+                Assert.True(boot.WaitForExit(60000));
+
+                Assert.Contains("Requesting loadout: 0", output.Result);
+                Assert.Contains("Switched scenes: Old: Gameplay New: Menus", output.Result);
+                string inbox = output.Result.Substring(output.Result.LastIndexOf("--- screen"));
+                Assert.Contains("messageText: text \"Bobby accepted your friend request\"", inbox);
+                Assert.DoesNotContain("[Exception]", log.Result);
+            }
+            finally
+            {
+                if (!boot.HasExited)
+                    boot.Kill();
+                if (!server.HasExited)
+                    server.Kill();
+                Directory.Delete(folder, true);
+            }
+        }
+
         // example/Boot on the data and resources folders, its input and output redirected
         private static System.Diagnostics.Process StartBoot(string data, string folder)
         {

@@ -408,7 +408,7 @@ namespace Game.Tests
         /// The backend stand-in (stubs/Backend) as its own process on a free port, with its console's lines as they come;
         /// the test plays other players by posting to it as their game would.
         /// </summary>
-        private sealed class StandIn : IDisposable
+        internal sealed class StandIn : IDisposable
         {
             private readonly Process _process;
             private readonly BlockingCollection<string> _lines = new BlockingCollection<string>();
