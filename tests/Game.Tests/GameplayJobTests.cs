@@ -152,12 +152,14 @@ namespace Game.Tests
             Assert.Contains("PawnView(Clone): PawnView\n    effectAnimator: animator Bounty\n  aliasNamePrefab(Clone): text \"Bot 1\"", screens[1]);
         }
 
-        // The debug menu's Die kills the player's pawn: the kill log's suicide and the score it costs, the camera off the pawn
+        // The debug menu's Die kills the player's pawn: the kill log's suicide, the score it costs and the scoreboard's death,
+        // the camera off the pawn
         [Fact]
         public void TheDebugMenusDieKillsThePlayersPawn()
         {
-            string screen = Debugging("Die", "frames 60", "screen")[1];
+            string screen = Debugging("Die", "frames 60", "click scoreboardButton", "frames 10", "screen")[1];
             Assert.Contains("victimName: text \"Player7\"", screen);
+            Assert.Contains("name: text \"Player7\"\n    score: text \"0\"\n    kills: text \"0\"\n    deaths: text \"1\"", screen);
             Assert.Contains("description: text \"Suicide\"", screen);
             Assert.Contains("friendlyScore: text \"-1\"", screen);
             Assert.DoesNotContain("camera following PawnFacade", screen);
