@@ -144,9 +144,7 @@ namespace Game.Tests
         [Fact]
         public void TheDebugMenusForceBountyShowsTheBountyAndItsTargetsIndicator()
         {
-            string[] screens = BootProgram.Run(Administrator, null, true, ToTheMatch.Concat(new[] { "click JoinButtonView/pressedButton", "frames 60",
-                "click LoadoutSlotView/slotButton", "frames 900", "key BackQuote", "frames 10", "type searchInput ForceBounty", "frames 10",
-                "click debugMenuItem(Clone)/button", "frames 30", "screen" }).ToArray()).Output.Split("--- screen");
+            string[] screens = Debugging("ForceBounty", "screen");
             Assert.Contains("text: text \"BOUNTY <color=#00FF00FF>ACTIVE</color>\"", screens[1]);
             Assert.Contains("counterText: text \"0:59\"", screens[1]);
             Assert.Contains("PawnView(Clone): PawnView\n    effectAnimator: animator Bounty\n  aliasNamePrefab(Clone): text \"Bot 1\"", screens[1]);

@@ -375,13 +375,7 @@ namespace Game.Tests
                 + ",\"OverrideServer\":true},\"FeatureSettings\":{\"PlayButton\":true,\"OmniMenu\":true,\"CustomGames\":true}}");
             string data = Path.Combine(folder, "device");
             Directory.CreateDirectory(data);
-            var start = new System.Diagnostics.ProcessStartInfo("dotnet") { RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true };
-            foreach (string argument in new[] { Path.Combine(AppContext.BaseDirectory, "Server.dll"), "--resources", folder })
-                start.ArgumentList.Add(argument);
-            using var server = System.Diagnostics.Process.Start(start);
-            Assert.True(SpinWait.SpinUntil(() => server.StandardOutput.ReadLine()?.Contains("Server started!") != false, 30000));
-            _ = server.StandardOutput.ReadToEndAsync();
-            _ = server.StandardError.ReadToEndAsync();
+            using System.Diagnostics.Process server = StartServer(folder);
             using var boot = StartBoot(data, folder);
             var output = boot.StandardOutput.ReadToEndAsync();
             var log = boot.StandardError.ReadToEndAsync();
@@ -463,13 +457,20 @@ namespace Game.Tests
         private static System.Diagnostics.Process StartServer(WebServiceTests.Backend backend, string folder)
         {
             backend.Answer(503, "{\"success\":false,\"error\":{\"code\":503,\"message\":\"down\"}}");
+            System.Diagnostics.Process server = StartServer(folder);
+            backend.Answer(200, ServerUsers);
+            return server;
+        }
+
+        // example/Server on the resources folder, once it has started
+        private static System.Diagnostics.Process StartServer(string folder)
+        {
             var start = new System.Diagnostics.ProcessStartInfo("dotnet") { RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true };
             start.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "Server.dll"));
             start.ArgumentList.Add("--resources");
             start.ArgumentList.Add(folder);
             var server = System.Diagnostics.Process.Start(start);
             Assert.True(SpinWait.SpinUntil(() => server.StandardOutput.ReadLine()?.Contains("Server started!") != false, 30000));
-            backend.Answer(200, ServerUsers);
             _ = server.StandardOutput.ReadToEndAsync();
             _ = server.StandardError.ReadToEndAsync();
             return server;

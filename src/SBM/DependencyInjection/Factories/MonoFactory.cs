@@ -99,7 +99,8 @@ namespace SBM.DependencyInjection.Factories
                 // The copies handed out stay in front of those released, which keep their order in the hierarchy
                 _objects.Remove(value);
                 int index = GetTotalActive();
-                while (index < _objects.Count && _objects[index] != null && _objects[index].transform.GetSiblingIndex() < value.transform.GetSiblingIndex())
+                int place = value.transform.GetSiblingIndex();
+                while (index < _objects.Count && _objects[index] != null && _objects[index].transform.GetSiblingIndex() < place)
                 {
                     index++;
                 }
