@@ -341,7 +341,7 @@ namespace Boot
             if (component is Slider || ButtonImages.Contains(key ?? string.Empty))
             {
                 // A slider's handle, a tab button's image: its target graphic
-                ((Selectable)component).targetGraphic = gameObject.AddComponent<Image>();
+                ((Selectable)component).targetGraphic = gameObject.GetComponent<Image>() ?? gameObject.AddComponent<Image>();
             }
 
             if (game)
