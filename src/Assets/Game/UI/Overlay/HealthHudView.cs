@@ -83,6 +83,7 @@ namespace Assets.Source.Game.UI.Overlay
         {
             if (_currentRoutine != null)
                 _currentRoutine.Stop();
+            _presentingDeath = false;
             
             if (_healthDisplays == null || _healthDisplays.Length <= 0)
                 return;
@@ -162,6 +163,7 @@ namespace Assets.Source.Game.UI.Overlay
                 if (_currentRoutine != null && _currentRoutine.IsRunning)
                 {
                     _currentRoutine.Stop();
+                    _presentingDeath = false;
                 }
 
                 if (!_presentingDeath)
