@@ -73,6 +73,10 @@ namespace Source.Game.UI.Overlay
             {
                 GameplayUIStateChangeSignal.UnRegister(OnGameplayUIStateChanged);
             }
+            if (GameStateChangedSignal != null)
+            {
+                GameStateChangedSignal.UnRegister(OnGameStateChanged);
+            }
             
             ClanAtlas = null;
             BadgeAtlas = null;
