@@ -42,6 +42,7 @@ namespace Source.Game.UI.Overlay
 
         private void OnDisable()
         {
+            _visible = false;
             Hide();
         }
 
