@@ -346,7 +346,7 @@ namespace Source.Game.UI.Menus.Armory
                     int primaryID = _context.IsPrimary ? selectedEntry.WeaponID : 0;
                     int secondaryID = !_context.IsPrimary ? selectedEntry.WeaponID : 0;
 
-                    _apiService.EditLoadout(loadout.ID, primaryID, secondaryID, null);
+                    _apiService.EditLoadout(loadout.ID, primaryID, secondaryID, OnLoadoutConfirmed);
 
                     if (_context.IsPrimary)
                     {
