@@ -44,7 +44,7 @@ namespace Game.Tests
 
             WeaponUtils.CalculateDisplayXPForLevel(blaster, 2, 800, out int numerator, out int denominator);
             Assert.Equal(300, numerator);
-            Assert.Equal(1500, denominator);
+            Assert.Equal(1000, denominator);
             Assert.Equal(5000, WeaponUtils.GetXPToCompleteLevel(blaster, 5));
 
             WeaponUtils.CalculateDisplayXPForLevel(_data.GetWeaponType(99), 2, 800, out numerator, out denominator);

@@ -36,7 +36,7 @@ namespace Source.Game.UI.Menus.Armory
                 }
 
                 numeratorXP = weaponTypeXP - currentLevelXPTarget;
-                denominatorXP = maxLevelXPTarget;
+                denominatorXP = maxLevelXPTarget - currentLevelXPTarget;
             }
             else
             {
