@@ -333,6 +333,7 @@ namespace NorviRio.Core
                 _input.Angle = 0f;
                 _wasAlive = false;
 
+                _activeTask?.ExitState?.Invoke();
                 _activeTask = null;
                 return;
             }
@@ -1222,14 +1223,14 @@ namespace NorviRio.Core
                 TargetAggro targetAggro = _aggro[i];
                 if (!(_aggro[i].Target as IDamageable).IsAlive ||
                     (_aggro[i].Target as GameEntity).IsDestroyed ||
-                    (_aggro[i].Target is IOwnableEntity && (_aggro[i].Target as IOwnableEntity).Owner.CompareTeam(this)) ||
+                    (_aggro[i].Target is IOwnableEntity && (_aggro[i].Target as IOwnableEntity).Owner != null && (_aggro[i].Target as IOwnableEntity).Owner.CompareTeam(this)) ||
                     (_aggro[i].Target is CharacterEntity && (_aggro[i].Target as CharacterEntity).IsInvisible))
                 {
                     _aggro.RemoveAt(i);
                 }
                 else
                 {
-                    UpdateAggro(_aggro[i], MathUtils.Max(0f, targetAggro.Aggro - dt));
+                    UpdateAggro(_aggro[i], MathUtils.Max(0f, targetAggro.Aggro - dt) - targetAggro.Aggro);
                 }
             }
 
@@ -1388,6 +1389,15 @@ namespace NorviRio.Core
                 if (targetAggro.Target is ITargetable)
                 {
                     (targetAggro.Target as ITargetable).TotalAggro += targetAggro.Aggro;
+                }
+
+                for (int i = 0; i < _aggro.Count; ++i)
+                {
+                    if (_aggro[i].Target == targetAggro.Target)
+                    {
+                        _aggro[i] = targetAggro;
+                        break;
+                    }
                 }
             }
         }
@@ -1736,7 +1746,7 @@ namespace NorviRio.Core
                 offsetTarget = offsetTarget + (targetDelta * timeToIntercept);
 
                 // This method is just the same as from player aiming
-                Vector2D deltaNormal = (targetPosition - start).Normalized;
+                Vector2D deltaNormal = (offsetTarget - start).Normalized;
                 launchAngle = MathUtils.Atan2(deltaNormal.Y, deltaNormal.X) * MathUtils.ToDegrees;
 
                 return true;
@@ -1749,7 +1759,7 @@ namespace NorviRio.Core
             }
 
             float distX = offsetTarget.X - start.X;
-            float flightTime = MathUtils.Abs(distX) / (projectileVelocity * MathUtils.Cos(launchAngle * MathUtils.ToRadians));
+            float flightTime = MathUtils.Abs(distX) / MathUtils.Abs(projectileVelocity * MathUtils.Cos(launchAngle * MathUtils.ToRadians));
             offsetTarget = offsetTarget + (targetDelta * flightTime);
 
             if (!GetLaunchAngle(offsetTarget, projectileVelocity, projectileGravity, out float newLaunchAngle))
