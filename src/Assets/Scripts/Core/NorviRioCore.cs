@@ -1215,10 +1215,10 @@ namespace NorviRio.Core
                 float pushY = reader.ReadSingle(0.01f);
                 var push = new Vector2D(pushX, pushY);
                 ushort pusherID = reader.ReadUInt16();
-                // Apply velocity to local player
+                // Apply velocity to victim player
                 if(push.SquareMagnitude > float.Epsilon)
                 {
-                    var victimPlayer = this.FindPlayerByID(instigatorID);
+                    var victimPlayer = this.FindPlayerByID(victimID);
                     if (victimPlayer == null) // ID mismatch?
                         return;
 
