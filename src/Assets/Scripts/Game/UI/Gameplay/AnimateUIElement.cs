@@ -139,9 +139,10 @@ namespace Source.Game.UI.Gameplay
 
         public void Enter(Vector3 startScale, Vector3 endScale, float time = 1.0f, EasingTypes type = EasingTypes.CubicOut)
         {
+            StopTweens();
             _canvasGroup.alpha = 1;
             Activate();
-            _transform.localPosition = _startingPosition;
+            _rectTransform.anchoredPosition = _startingPosition;
             Scale(startScale, endScale, time, type);
         }
         public void Exit(Vector3 position, Vector3 scale, float time = 1.0f, EasingTypes type = EasingTypes.CubicOut)
