@@ -83,10 +83,7 @@ namespace Source.Game.UI.PhotoStudio
             int width = _renderTexture.width;
             int height = _renderTexture.height;
 
-            if (_texture == null)
-            {
-                _texture = new Texture2D(width, height, TextureFormat.RGBAHalf, false);
-            }
+            _texture = new Texture2D(width, height, TextureFormat.RGBAHalf, false);
 
             _texture.ReadPixels(new Rect(0, 0, width, height), 0, 0);
             _texture.Apply();
@@ -149,6 +146,7 @@ namespace Source.Game.UI.PhotoStudio
 
             for (int i = 0; i < _subjectRootTransform.childCount; i++)
             {
+                _subjectRootTransform.GetChild(i).gameObject.SetActive(false);
                 Destroy((_subjectRootTransform.GetChild(i).gameObject));
             }
 
