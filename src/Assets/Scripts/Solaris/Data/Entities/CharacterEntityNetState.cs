@@ -97,6 +97,7 @@ namespace NorviRio.Data
             n._Angle = this._Angle;
             n.OwnerID = this.OwnerID;
             n.IsOwner = this.IsOwner;
+            n.LastProcessedInputSequence = this.LastProcessedInputSequence;
             n.VisualID = this.VisualID;
             n.Health = this.Health;
             n.IsGibbed = this.IsGibbed;
@@ -125,6 +126,18 @@ namespace NorviRio.Data
             n.IsJetpackDeath = this.IsJetpackDeath;
             n._VelX = this._VelX;
             n._VelY = this._VelY;
+            n.RespawnTime = this.RespawnTime;
+            n.StunRemoveTime = this.StunRemoveTime;
+            n.SuperspeedEndTime = this.SuperspeedEndTime;
+            n.PrimaryAmmo = this.PrimaryAmmo;
+            n.SecondaryAmmo = this.SecondaryAmmo;
+            n._Fuel = this._Fuel;
+            n._CorrectionPosX = this._CorrectionPosX;
+            n._CorrectionPosY = this._CorrectionPosY;
+            n._CorrectionVelX = this._CorrectionVelX;
+            n._CorrectionVelY = this._CorrectionVelY;
+            n.WasSliding = this.WasSliding;
+            n.WasTouchingJumper = this.WasTouchingJumper;
             return n;
         }
 
