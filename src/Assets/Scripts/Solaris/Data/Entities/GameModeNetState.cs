@@ -25,6 +25,8 @@ namespace NorviRio.Data
             n.GameTime = this.GameTime;
             n.MapID = this.MapID;
             n.IsTeamBased = this.IsTeamBased;
+            n.Team1Score = this.Team1Score;
+            n.Team2Score = this.Team2Score;
             return n;
         }
 
