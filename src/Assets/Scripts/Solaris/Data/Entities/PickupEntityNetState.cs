@@ -29,6 +29,8 @@ namespace NorviRio.Data
             n._PosY = this._PosY;
             n._Angle = this._Angle;
             n.IsDropped = this.IsDropped;
+            n._VelX = this._VelX;
+            n._VelY = this._VelY;
 
             return n;
         }
