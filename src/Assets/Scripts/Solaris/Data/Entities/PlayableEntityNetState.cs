@@ -22,6 +22,7 @@ namespace NorviRio.Data
 
             n.OwnerID = this.OwnerID;
             n.IsOwner = this.IsOwner;
+            n.LastProcessedInputSequence = this.LastProcessedInputSequence;
 
             return n;
         }
