@@ -421,7 +421,7 @@ namespace Source.Game.UI.Menus.Clan
             
             if (_context != null && _context.WorkingClan != null)
             {
-                _context.WorkingClan.tag = text;
+                _context.WorkingClan.tag = text.ToUpper();
             }
             
             RefreshClanTag();
