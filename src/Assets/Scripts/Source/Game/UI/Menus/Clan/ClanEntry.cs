@@ -210,7 +210,7 @@ namespace Source.Game.UI.Menus.Clan
 
         private void SetRankColor(Color color, bool enableGradients)
         {
-            Color colorA = new Color(color.r, color.g, color.b, _backgroundImage.color.a);
+            Color colorA = _backgroundImage != null ? new Color(color.r, color.g, color.b, _backgroundImage.color.a) : color;
             if (_backgroundImage != null)
             {
                 _backgroundImage.color = colorA;
