@@ -50,6 +50,7 @@ namespace Source.Game.Weapons.Trails
             if (_flakTrailRoutine != null && _flakTrailRoutine.IsRunning)
             {
                 _flakTrailRoutine.Stop();
+                _fading = false;
             }
 
             // A coroutine can't be started on a deactivated GameObject.
