@@ -16,6 +16,7 @@ public class LightningTrail : Source.Game.Weapons.Trails.MultiTexturedTrail
     private RaycastHit2D[] _hits;
     private List<Vector3> _pathPoints;
     private bool _firing;
+    private Coroutine _fadeRoutine;
 
 
     private Vector2 _destinationPoint;
@@ -102,8 +103,11 @@ public class LightningTrail : Source.Game.Weapons.Trails.MultiTexturedTrail
     {
         Vector2 p = Vector2.zero;
 
-        p.x = sourcePoint.x * MathUtility.Cos(angle) - sourcePoint.y * MathUtility.Sin(angle);
-        p.y = sourcePoint.x * MathUtility.Sin(angle) + sourcePoint.y * MathUtility.Cos(angle);
+        Vector2 origin = new Vector2(_startPosition.x, _startPosition.y);
+        Vector2 offset = sourcePoint - origin;
+
+        p.x = origin.x + offset.x * MathUtility.Cos(angle) - offset.y * MathUtility.Sin(angle);
+        p.y = origin.y + offset.x * MathUtility.Sin(angle) + offset.y * MathUtility.Cos(angle);
 
         return p;
     }
@@ -144,7 +148,7 @@ public class LightningTrail : Source.Game.Weapons.Trails.MultiTexturedTrail
     {
         if (!_fading && _firing)
         {
-            StartCoroutine(FadeRoutine());
+            _fadeRoutine = StartCoroutine(FadeRoutine());
         }
     }
 
@@ -201,8 +205,20 @@ public class LightningTrail : Source.Game.Weapons.Trails.MultiTexturedTrail
 
     protected override void SetTrailStateImplementation(bool enable)
     {
+        if (enable && _fadeRoutine != null)
+        {
+            StopCoroutine(_fadeRoutine);
+            _fadeRoutine = null;
+            _fading = false;
+        }
+
         if (_lineRenderer != null)
         {
+            if (enable)
+            {
+                _lineRenderer.startColor = Color.white;
+                _lineRenderer.endColor = Color.white;
+            }
             _lineRenderer.enabled = enable;
         }
         
