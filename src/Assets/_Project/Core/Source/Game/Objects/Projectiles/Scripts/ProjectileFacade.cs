@@ -374,6 +374,8 @@ namespace Source.Game.Objects.Projectiles
 				_pawnStuckChangedSignal.Fire(this, (int)_stuckVictim.Owner.PlayerID, false);
 			}
 
+			_stuckVictim = null;
+
 			_entity = null;
 
 			if (_projectileRenderer != null)
