@@ -97,7 +97,7 @@ namespace Source.Game.VisualEffects
 				                    type: Source.Core.Tweens.EasingTypes.LinearIn,
 				                    duration: RoutineDuration);
 
-				float angle = MathUtility.Atan2(y: normal.y, x: normal.x) * Mathf.Rad2Deg - 90f - (22.5f * Mathf.Deg2Rad);
+				float angle = MathUtility.Atan2(y: normal.y, x: normal.x) * Mathf.Rad2Deg - 90f - 22.5f;
 
 				var rotationVector = new Vector3(x: 0, 
 				                                 y: 0, 
