@@ -242,6 +242,9 @@ namespace Source.Game.UI.Menus.BountyBoxOpen
                 _visualDataService.ReleaseMenuWeapon(_menuAvatarWeapon, _equippableVisualData, isBlueprint);
             }
 
+            _menuAvatarWeapon = null;
+            _equippableVisualData = null;
+
             if (_badgeCard != null)
             {
                 Destroy(_badgeCard.gameObject);
