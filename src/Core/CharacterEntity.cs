@@ -420,7 +420,10 @@ namespace NorviRio.Core
                     }
                 }
                 if (_hasDoubleDamage)
+                {
                     this.DropPickup("DoubleDamagePickup", this._doubleDamageExpireTime, (float)(_doubleDamageExpireTime - this.Engine.NetworkTime));
+                    _hasDoubleDamage = false;
+                }
                 if (_mainContext.IsCarryingBomb)
                 {
                     GameInstance.GameMode.SendMessage(new DropBombMessage()
