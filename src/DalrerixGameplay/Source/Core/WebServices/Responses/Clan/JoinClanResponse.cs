@@ -12,6 +12,6 @@ namespace Source.Core.WebServices.Responses.Clan
     public class JoinClanResponse : Response
     {
         [JsonProperty("data")]
-        public SearchClanData Data { get; set; }
+        public JoinClanData Data { get; set; }
     }
 }
