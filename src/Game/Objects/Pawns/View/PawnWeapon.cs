@@ -171,6 +171,8 @@ namespace Source.Game.Objects.Pawns.View
                 {
                     _resourceService.ReleaseAsset(_visualData.InGamePrefab, _visualWeapon);
                     _resourceService.ReleaseAsset(_visualData.MaterialLowRes, _weaponMaterial);
+                    _visualWeapon = null;
+                    _weaponMaterial = null;
                 }
 
                 _visualData = visualData;
