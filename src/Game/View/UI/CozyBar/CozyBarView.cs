@@ -235,7 +235,7 @@ namespace Source.Game.UI.CozyBar
             }
 
             // dont stop if we are already visible
-            if (_panel.gameObject.activeSelf)
+            if (_panel.gameObject.activeSelf && (_hideCoroutine == null || !_hideCoroutine.IsRunning))
             {
                 return;
             }
