@@ -9,6 +9,7 @@ namespace Source.Game.InputDevices
         public static readonly string MouseScroll = "Mouse ScrollWheel";
         private bool _mouseScrollWheel;
         private bool _mouseScrollUpDirection;
+        private bool _mouseScrollWasActive;
 
         [SerializeField] private KeyCode _button;
 
@@ -88,8 +89,9 @@ namespace Source.Game.InputDevices
 
             if (_mouseScrollWheel == true)
             {
-                float value = Input.GetAxis(MouseScroll);
-                result = value == 0;
+                bool scrolling = GetMouseScrollDown();
+                result = _mouseScrollWasActive && !scrolling;
+                _mouseScrollWasActive = scrolling;
             }
 
             return result;
