@@ -97,6 +97,7 @@ namespace Source.Game.InputDevices
                                         null));
                                 break;
                             case TouchPhase.Ended when _touchDowns[touch.fingerId] == true:
+                            case TouchPhase.Canceled when _touchDowns[touch.fingerId] == true:
                                 _touchDowns[touch.fingerId] = false;
                                 
                                 TouchUp?.Invoke(
