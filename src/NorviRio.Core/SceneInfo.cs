@@ -139,10 +139,18 @@ namespace NorviRio.Core
 
 				foreach (var asm in asms)
 				{
-					var assemblyTypes = asm.GetTypes();
+					Type[] assemblyTypes;
+					try
+					{
+						assemblyTypes = asm.GetTypes();
+					}
+					catch (ReflectionTypeLoadException e)
+					{
+						assemblyTypes = e.Types;
+					}
 					foreach (var type in assemblyTypes)
 					{
-						if (anchorType.IsAssignableFrom(type) || shapeInfoType.IsAssignableFrom(type))
+						if (type != null && (anchorType.IsAssignableFrom(type) || shapeInfoType.IsAssignableFrom(type)))
 						{
 							_cachedTypes.Add(type.FullName, type);
 						}
