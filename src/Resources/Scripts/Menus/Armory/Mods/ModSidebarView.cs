@@ -98,7 +98,7 @@ namespace Source.Game.UI.Menus.Armory
                 }
             }
 
-            if (_longDescriptionText != null)
+            if (_longDescriptionText != null && weapon.WeaponType != null)
             {
                 _longDescriptionText.text = weapon.WeaponType.Description;
             }
