@@ -260,6 +260,7 @@ namespace SBM.DependencyInjection.Containers
             _initQueue.Clear();
             _state = State.Running;
 
+            _listeners.RemoveAll(IsDestroyed);
             foreach (object listener in _listeners.ToArray())
             {
                 DelayInject(listener, this, null, true);
@@ -269,6 +270,7 @@ namespace SBM.DependencyInjection.Containers
             {
                 if (other != this && other.IsRunning)
                 {
+                    other._listeners.RemoveAll(IsDestroyed);
                     foreach (object listener in other._listeners.ToArray())
                     {
                         DelayInject(listener, this, other, false);
