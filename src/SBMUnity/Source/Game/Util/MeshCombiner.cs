@@ -248,7 +248,7 @@ namespace Source.Game.Util
                     }
 
                     combine.mesh = mesh;
-                    combine.transform = renderer.transform.localToWorldMatrix;
+                    combine.transform = dummyObject.transform.worldToLocalMatrix * renderer.transform.localToWorldMatrix;
                     // POSSIBLE PROBLEMS DUE TO THE PARENT OFFSET CHANGING FROM TOP TO BOTTOM
                     
                     combineInstances.Add(new CombineMeshData(r, combine));
@@ -293,7 +293,10 @@ namespace Source.Game.Util
                 renderer.enabled = false;
                 Transform root = renderer.transform.parent.parent;
                 Animator anim = root.GetComponent<Animator>();
-                anim.enabled = false;
+                if (anim != null)
+                {
+                    anim.enabled = false;
+                }
                 List<CombineInstance> combineInstances = new List<CombineInstance>();
                 
                 for (int j = 0; j < combinedMesh._meshData.Count; j++)
