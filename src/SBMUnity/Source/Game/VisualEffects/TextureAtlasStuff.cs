@@ -46,6 +46,7 @@ namespace Source.Game.Util
         private int _currentWriteHeight;
         private int _currentMaxWidth;
         private int _currentMaxHeight;
+        private int _currentRowHeight;
         private string _currentShaderId;
 
 		public TexturePacker()
@@ -83,7 +84,7 @@ namespace Source.Game.Util
          {
              _currentMaxWidth = width;
              _currentMaxHeight = height;
-             _currentWriteHeight = _currentWriteWidth = 0;
+             _currentWriteHeight = _currentWriteWidth = _currentRowHeight = 0;
              _repackedTextures.Add(shaderName, new Texture2D(width, height));
              _currentShaderId = shaderName;
 
@@ -115,6 +116,13 @@ namespace Source.Game.Util
 
                 if (repackedTexture != null)
                 {
+                    if (_currentWriteWidth + textureWidth > _currentMaxWidth)
+                    {
+                        _currentWriteHeight += _currentRowHeight;
+                        _currentWriteWidth = 0;
+                        _currentRowHeight = 0;
+                    }
+
                     repackedTexture.SetPixels32(_currentWriteWidth, _currentWriteHeight, textureWidth, textureHeight, sourceColorData);
 
                     if (_atlasRegions != null)
@@ -124,27 +132,30 @@ namespace Source.Game.Util
                         {
                             List<RegionAtlas> newRegionAtlases = new List<RegionAtlas>();
                             newRegionAtlases.Add(new RegionAtlas(_currentWriteWidth, _currentWriteHeight, textureWidth, textureHeight,
-                                _currentWriteWidth / (float)_currentMaxWidth, _currentWriteHeight / (float)_currentMaxHeight, textureWidth / (float)_currentMaxWidth,
-                                textureHeight / (float)_currentMaxHeight, regionId));
+                                _currentWriteWidth / (float)_currentMaxWidth, _currentWriteHeight / (float)_currentMaxHeight, (_currentWriteWidth + textureWidth) / (float)_currentMaxWidth,
+                                (_currentWriteHeight + textureHeight) / (float)_currentMaxHeight, regionId));
                             _atlasRegions.Add(_currentShaderId, newRegionAtlases);
                         }
 
                         else
                         {
                             _atlasRegions[_currentShaderId].Add(new RegionAtlas(_currentWriteWidth, _currentWriteHeight, textureWidth, textureHeight,
-                                _currentWriteWidth / (float)_currentMaxWidth, _currentWriteHeight / (float)_currentMaxHeight, textureWidth / (float)_currentMaxWidth,
-                                textureHeight / (float)_currentMaxHeight, regionId));
+                                _currentWriteWidth / (float)_currentMaxWidth, _currentWriteHeight / (float)_currentMaxHeight, (_currentWriteWidth + textureWidth) / (float)_currentMaxWidth,
+                                (_currentWriteHeight + textureHeight) / (float)_currentMaxHeight, regionId));
                         }
                     }
 
-                    if (_currentWriteWidth < _currentMaxWidth)
+                    _currentRowHeight = Mathf.Max(_currentRowHeight, textureHeight);
+
+                    if (_currentWriteWidth + textureWidth < _currentMaxWidth)
                     {
                         _currentWriteWidth += textureWidth;
                     }
                     else
                     {
-                        _currentWriteHeight += textureHeight;
+                        _currentWriteHeight += _currentRowHeight;
                         _currentWriteWidth = 0;
+                        _currentRowHeight = 0;
                     }
                 }
             }
