@@ -159,7 +159,8 @@ namespace Source.Game.UI.Menus.Badges
             else if (isBadgeUnlocked) // user earned badge
             {
                 _selectedEntry.SetSpinner(Spinner, true);
-                ClientAPIService.EditBadge(badgeID, _onEditBadge);
+                BadgeEntry requestedEntry = _selectedEntry;
+                ClientAPIService.EditBadge(badgeID, response => OnEditBadgeForEntry(requestedEntry, response));
             }
         }
 
@@ -190,6 +191,23 @@ namespace Source.Game.UI.Menus.Badges
             }
 
             _selectedEntry.SetSpinner(Spinner, false);
+        }
+
+        private void OnEditBadgeForEntry(BadgeEntry entry, EditBadgeResponse response)
+        {
+            if (response.Success)
+            {
+                if (_equippedEntry != null)
+                {
+                    _equippedEntry.SetEquipped(false);
+                }
+
+                _equippedEntry = entry;
+                entry.SetEquipped(true);
+                PlayerCache.UserData.Profile.BadgeID = response.BadgeData.BadgeID;
+            }
+
+            entry.SetSpinner(Spinner, false);
         }
     }
 }
