@@ -41,7 +41,8 @@ namespace NorviRio.Core
                 if (this.Context == GameContext.Client)
                     return this._isOwner;
 
-                return this.Owner.OwnerClient == null;
+                BasePlayerController owner = this.Owner;
+                return owner != null && owner.OwnerClient == null;
             }
         }
 
@@ -71,6 +72,8 @@ namespace NorviRio.Core
         {
             base.Reset();
             this._cachedOwner = null;
+            this._ownerID = 0;
+            this._isOwner = false;
         }
         
         public override StateType GetEntityState<StateType>(IServerClient targetClient, bool isInitialState)
