@@ -195,7 +195,7 @@ namespace Source.Game.UI.Menus
                 }
                 else if(type == ScreenTransitionType.Scroll)
                 {
-                    ScreenId rootScreen = _menuStack[0].ScreenID;
+                    ScreenId rootScreen = _menuStack.Count > 0 ? _menuStack[0].ScreenID : _currentScreen;
                     MenuView rootMenu = GetMenuById(rootScreen);
                     if(rootMenu != null)
                     {
