@@ -245,8 +245,8 @@ public class AE_AnimateSlider : SBMBehaviour, IInitialize, IDisposable
         int currentLevelXP = getXPRequired(level + 0);
         int maxLevelXP = getXPRequired(level + 1);
 
-        int startXPClamped = Mathf.Clamp(totalStartXP, previousLevelXP, currentLevelXP);
-        int endXPClamped = Mathf.Clamp(totalEndXP, previousLevelXP, currentLevelXP);
+        int startXPClamped = Mathf.Clamp(totalStartXP, previousLevelXP, Mathf.Max(previousLevelXP, currentLevelXP));
+        int endXPClamped = Mathf.Clamp(totalEndXP, previousLevelXP, Mathf.Max(previousLevelXP, currentLevelXP));
 
         data.Level = level;
 
