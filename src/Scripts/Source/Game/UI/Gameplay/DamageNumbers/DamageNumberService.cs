@@ -121,7 +121,7 @@ namespace Source.Game.UI.Gameplay.DamageNumbers
                     _startPosition.y += _randomOffset.y;
                     _randomOffset.x = 0;
                     _randomOffset.y = DamageNumberYEndOffSet;
-                    instigatorNumber.ShowDamage(_startPosition, _startPosition + _randomOffset, damage, victimIsLocal ? _customColours.DamageDealt : _customColours.DamagedRecieved);
+                    instigatorNumber.ShowDamage(_startPosition, _startPosition + _randomOffset, damage, victimIsLocal ? _customColours.DamagedRecieved : _customColours.DamageDealt);
 
                     if (instigator != null && instigator.IsOwner && !victim.CompareTeam(instigator))
                     {
