@@ -179,6 +179,7 @@ namespace Source.Game.UI.Gameplay.EndRound
                     else
                     {
                         Complete();
+                        return;
                     }
 
                     StartCoroutine(CompleteAfterAnimation());
