@@ -55,6 +55,7 @@ namespace Source.Game.UI.Gameplay
             }
 
             if(_gameStateChangeSignal != null) _gameStateChangeSignal.Event -= OnGameStateChanged;
+            if (_showImmersionModeSignal != null) _showImmersionModeSignal.Event -= OnShowImmersionMode;
             _eventQueue = null;
         }
 
