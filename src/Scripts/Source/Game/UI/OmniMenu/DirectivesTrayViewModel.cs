@@ -127,6 +127,10 @@ namespace Source.Game.UI.OmniMenu
 
         public AssignedDirectiveData GetAssignedDirective(int difficulty)
         {
+            if (_playerCache.UserData.Directives == null)
+            {
+                return null;
+            }
             foreach (AssignedDirectiveData directiveData in _playerCache.UserData.Directives)
             {
                 if (directiveData.IsActive && directiveData.Difficulty == difficulty)
@@ -145,19 +149,19 @@ namespace Source.Game.UI.OmniMenu
         public void RefreshDirectives(ResponseHandler<DirectiveResponse> onResponse)
         {
             _onAPIResponse = onResponse;
-            _clientAPIService.RefreshDirectives(_onRefreshDirectiveResponse);
+            _clientAPIService.RefreshDirectives(response => { _onAPIResponse = onResponse; _onRefreshDirectiveResponse(response); });
         }
 
         public void CollectDirective(int directiveID, ResponseHandler<DirectiveResponse> onResponse)
         {
             _onAPIResponse = onResponse;
-            _clientAPIService.CollectDirective(directiveID, _onDirectiveResponse);
+            _clientAPIService.CollectDirective(directiveID, response => { _onAPIResponse = onResponse; _onDirectiveResponse(response); });
         }
 
         public void SkipDirective(int directiveID, ResponseHandler<DirectiveResponse> onResponse)
         {
             _onAPIResponse = onResponse;
-            _clientAPIService.SkipDirective(directiveID, _onDirectiveResponse);
+            _clientAPIService.SkipDirective(directiveID, response => { _onAPIResponse = onResponse; _onDirectiveResponse(response); });
         }
 
         private void OnDirectiveResponse(DirectiveResponse response)
@@ -176,7 +180,7 @@ namespace Source.Game.UI.OmniMenu
             if (response.Success)
             {
                 AssignedDirectiveData[] assignedDirectives = _playerCache.UserData.Directives;
-                for (int i = 0; i < assignedDirectives.Length; ++i)
+                for (int i = 0; assignedDirectives != null && i < assignedDirectives.Length; ++i)
                 {
                     assignedDirectives[i].IsActive = false;
                 }
