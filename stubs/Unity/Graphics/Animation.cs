@@ -36,6 +36,8 @@ namespace UnityEngine
 
         public float length { get; set; }
 
+        public AnimationEvent[] events => m_Events.ToArray();
+
         public void AddEvent(AnimationEvent evt) => m_Events.Add(evt);
 
         /// <summary>A curve of the float field or property of the component of that type at the path (from the animator's object).</summary>

@@ -54,7 +54,10 @@ namespace Source.Game.VisualEffects
                 _event.time = _clip.length;
                 _event.functionName = "ToggleSprite";
 
-                _clip.AddEvent(_event);
+                if (!System.Array.Exists(_clip.events, existing => existing.functionName == _event.functionName))
+                {
+                    _clip.AddEvent(_event);
+                }
             }
         }
 
@@ -81,6 +84,11 @@ namespace Source.Game.VisualEffects
                     _animationTimer += Time.deltaTime;
                 }
             }
+        }
+
+        // Receiver for the clip-end animation event; completion is handled in Update.
+        private void ToggleSprite(int value)
+        {
         }
 
         public void ShowEffect(ParticleEffectType effectType)
