@@ -374,7 +374,7 @@ namespace Source.Game.UI.Gameplay.HUD
                 _cooldownTimer = 0;
                 _fillImage.color = _customColours.White;
             }
-            if (_gameObject.activeInHierarchy)
+            if (_gameObject.transform.parent == null || _gameObject.transform.parent.gameObject.activeInHierarchy)
             {
                 _visible = (state == GameplayUIState.Spawned);
                 this.gameObject.SetActive(_visible);
