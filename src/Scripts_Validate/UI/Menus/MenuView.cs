@@ -121,6 +121,10 @@ namespace Source.Game.UI.Menus
 
             _rectTransform = _transform as RectTransform;
             _cached3dPositions = new List<Vector3>();
+            for (int i = 0; i < _registered3d.Count; i++)
+            {
+                _cached3dPositions.Add(_registered3d[i].transform.position);
+            }
 
             if (_rectTransform == null)
             {
