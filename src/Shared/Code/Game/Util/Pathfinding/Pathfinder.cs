@@ -241,7 +241,7 @@ namespace NorviRio.Core.Pathfinding
 
                 if (node.Position.X > maxX)
                     maxX = node.Position.X;
-                if (node.Position.Y < maxY)
+                if (node.Position.Y > maxY)
                     maxY = node.Position.Y;
             }
 
@@ -375,7 +375,7 @@ namespace NorviRio.Core.Pathfinding
                 if (!found) throw new InvalidOperationException();
 
                 _items[index] = item;
-                BubbleUp(index, ref _items[index]);
+                BubbleUp(index, ref item);
             }
 
             private void BubbleUp(int index, ref PathNode item)
