@@ -150,14 +150,15 @@ namespace NorviRio.Core
 
         protected void FireProjectile(bool isServer, Weapon weaponInfo)
         {
-            if (isServer == true)
+            CharacterEntity holder = _lastHolder.Get();
+            if (isServer == true && holder != null)
             {
                 ProjectileEntity projectile = GameInstance.Instantiate(_projectileTemplate) as ProjectileEntity;
                 Vector2D vec = this.Position;
                 projectile.Position = vec;
                 projectile.SetWeaponInfo(weaponInfo);
                 projectile.IsDoubleDamage = false;
-                projectile.Fire(_lastHolder.Get().Owner, Angle, 1.0f, false, false);
+                projectile.Fire(holder.Owner, Angle, 1.0f, false, false);
             }
         }
     }
