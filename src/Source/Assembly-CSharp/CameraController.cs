@@ -587,6 +587,7 @@ namespace Source.Game.Cameras
             _zalbenexClientService = null;
             _disconnectSignal = null;
             _entityFacadeRemovedSignal = null;
+            DisableSpectateModePlayerFollow();
             _touchDownHandler = null;
             _touchUpHandler = null;
             _touchDragHandler = null;
