@@ -282,7 +282,7 @@ namespace Source.Core.Caches
 
                     if (isArray)
                     {
-                        Array arr = (Array) value.GetValue(instance);
+                        Array arr = (Array) value.GetValue(instance) ?? Array.CreateInstance(value.PropertyType.GetElementType(), 0);
 
                         for (int i = 0; i < arr.Length; i++)
                         {
@@ -350,6 +350,7 @@ namespace Source.Core.Caches
             PropertyInfo[] properties = type.GetProperties(BindingFlags.Instance | BindingFlags.Public);
 
             Dictionary<string, PropertyInfo> lut = new Dictionary<string, PropertyInfo>();
+            _cachedTypes[type] = lut;
 
             for (int i = 0; i < properties.Length; i++)
             {
