@@ -389,7 +389,11 @@ namespace Source.Core.Caches
             }
             else
             {
-                _apiService.GetUserData(userID, OnRemoteUserDataReceived);
+                _apiService.GetUserData(userID, response =>
+                {
+                    _requestUserCallback = callback;
+                    OnRemoteUserDataReceived(response);
+                });
             }
         }
 
@@ -411,7 +415,11 @@ namespace Source.Core.Caches
             }
             else
             {
-                _apiService.GetClanData(clanID, OnRemoteClanDataReceived);
+                _apiService.GetClanData(clanID, response =>
+                {
+                    _requestClanCallback = callback;
+                    OnRemoteClanDataReceived(response);
+                });
             }
         }
 
@@ -765,12 +773,12 @@ namespace Source.Core.Caches
                     // going into offline mode.
                     if (initialUpdate)
                     {
-                        // This should always exist since we make it above if we did not get the profile in the response.
-                        var user = GetOrCreateUser(otherProfile.UserID);
+                        // This only exists if the response included a profile, since we make it above in that case.
+                        var user = otherProfile != null ? GetOrCreateUser(otherProfile.UserID) : null;
                         var userSettings = GetOrCreateSettings();
                         var read = userSettings.ReadMessages.Contains(data.ID);
                         
-                        if (data.Type == Message.GameInviteReceived && user.Presence == null && !read)
+                        if (data.Type == Message.GameInviteReceived && (user == null || user.Presence == null) && !read)
                         {
                             MarkAsReadInternal(data);
                         }
@@ -787,7 +795,7 @@ namespace Source.Core.Caches
 
             if (!initialUpdate)
             {
-                if (data.Presence != null)
+                if (data.Presence != null && otherProfile != null)
                 {
                     var isFriend = _friends.Contains(otherProfile.UserID);
                     var isClanMember = false;
