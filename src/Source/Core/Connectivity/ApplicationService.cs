@@ -240,6 +240,11 @@ namespace Source.Core.Connectivity
                 _sceneLoader.SceneChanged -= OnSceneChanged;
             }
 
+            if (_connectionFailedSignal != null)
+            {
+                _connectionFailedSignal.Event -= OnConnectionFailed;
+            }
+
             _disconnectedSignal = null;
             _messageBox = null;
             _sceneLoader = null;
