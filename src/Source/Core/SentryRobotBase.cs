@@ -391,7 +391,7 @@ namespace NorviRio.Core
             }
 
             // Rescan for targets
-            if ((_target != null) && (Engine.NetworkTime >= (_lastScan + 0.5)))
+            if ((_target != null) && (Engine.NetworkTime < (_lastScan + 0.5)))
                 return;
 
             _lastScan = Engine.NetworkTime;
@@ -528,7 +528,7 @@ namespace NorviRio.Core
                 float myTime = myDist / projectileVelocity;
                 adjustedTargetPos += targetDelta * myTime;
 
-                Vector2D diff = (targetPosition - myPos).Normalized;
+                Vector2D diff = (adjustedTargetPos - myPos).Normalized;
                 launchAngle = MathUtils.Atan2(diff.Y, diff.X) * MathUtils.DegPerRad;
                 return true;
             }
@@ -538,7 +538,7 @@ namespace NorviRio.Core
 
             // iterative twice
             float deltaX = adjustedTargetPos.X - myPos.X;
-            float deltaT = MathUtils.Abs(deltaX) / ((projectileVelocity) * MathUtils.Cos(launchAngle * MathUtils.DegreeToRadian));
+            float deltaT = MathUtils.Abs(deltaX) / MathUtils.Abs((projectileVelocity) * MathUtils.Cos(launchAngle * MathUtils.DegreeToRadian));
             adjustedTargetPos += targetDelta * deltaT;
             if (!GetLaunchAngle(adjustedTargetPos, projectileVelocity, projectileGravity, out float newLaunchAngle))
                 return true;
