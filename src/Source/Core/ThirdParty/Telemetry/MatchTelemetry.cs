@@ -181,6 +181,7 @@ namespace Source.Core.ThirdParty.Telemetry
             TimeLeftEnd = -1d;
             AvgKillTime = -1f;
             Spawns = -1;
+            PerkKills = 0;
 
             LoadoutOne?.Reset();
             LoadoutTwo?.Reset();
@@ -264,6 +265,8 @@ namespace Source.Core.ThirdParty.Telemetry
 
         public void Reset() {
             Kills = 0;
+            Picks = 0;
+            Deaths = 0;
         }
     }
 
