@@ -23,6 +23,15 @@ namespace UnityEngine.UI
         public virtual Material materialForRendering => material;
 
         public virtual void SetAllDirty() { }
+
+        /// <summary>Unity fills the graphic's mesh here; nothing is drawn in the stand-in.</summary>
+        protected virtual void OnPopulateMesh(VertexHelper vh) { }
+    }
+
+    /// <summary>The vertices a graphic draws; the stand-in keeps none.</summary>
+    public class VertexHelper
+    {
+        public void Clear() { }
     }
 
     public abstract class MaskableGraphic : Graphic

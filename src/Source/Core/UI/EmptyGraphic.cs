@@ -8,5 +8,9 @@ namespace Source.Core.UI
     /// </summary>
     public class EmptyGraphic : Graphic
     {
+        protected override void OnPopulateMesh(VertexHelper vh)
+        {
+            vh.Clear();
+        }
     }
 }
