@@ -52,7 +52,7 @@ namespace Source.Game.Graphics
                     {
                         base.Update();
 
-                        if (_colorTweener.State != TweenState.Running)
+                        if (_flameLightCurrentState == FlameLightState.Enter && _colorTweener.State != TweenState.Running)
                         {
                             _flameLightCurrentState = FlameLightState.Flickering;
                         }
