@@ -315,6 +315,9 @@ namespace UnityEngine
     {
         /// <summary>Unity draws source into dest through mat; nothing is drawn here.</summary>
         public static void Blit(Texture source, RenderTexture dest, Material mat) { }
+
+        /// <summary>Unity copies source into dest; nothing is drawn here.</summary>
+        public static void Blit(Texture source, RenderTexture dest) { }
     }
 }
 

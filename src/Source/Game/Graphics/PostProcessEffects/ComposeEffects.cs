@@ -88,6 +88,7 @@ namespace Source.Game.Graphics.PostProcessEffects {
 
         private void OnRenderImage(RenderTexture source, RenderTexture destination) {
             if (_renderCamera == null || _commandBuffer == null || _effectTargets == null || _effectTargets.Count == 0) {
+                UnityEngine.Graphics.Blit(source, destination);
                 return;
             }
 
