@@ -125,19 +125,19 @@ namespace Source.Game.Graphics {
 
                                 int freeIndex = -1;
                                 bool failed = false;
-                                for(int i = 0; i < facades.Count; i++) {
-                                    PawnFacade facade = facades[i];
-                                    for(int j = 0; j < _instanceColors.Count; j++) {
-                                        int test = j + 1;
+                                for(int j = 0; j < _instanceColors.Count; j++) {
+                                    int test = j + 1;
+                                    failed = false;
+                                    for(int i = 0; i < facades.Count; i++) {
+                                        PawnFacade facade = facades[i];
                                         if(facade.BatchInstanceID == test) {
-                                            break;
-                                        } else {
                                             failed = true;
-                                            freeIndex = test;
+                                            break;
                                         }
                                     }
 
-                                    if(failed) {
+                                    if(!failed) {
+                                        freeIndex = test;
                                         break;
                                     }
                                 }
