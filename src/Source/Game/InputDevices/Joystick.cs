@@ -233,7 +233,7 @@ namespace Source.Game.InputDevices
                     Reset();
                     SetAlpha(_adaptiveControls ? 0f : 1f);
                 }
-                else
+                else if (!_toggleOffScreenDelay)
                 {
                     _isOffScreen = false;
                     Reset();
@@ -288,7 +288,9 @@ namespace Source.Game.InputDevices
                 if (!_adaptiveControls)
                 {
                     ComputeFixedJoystickOffset();
-                    _startPosition = _joystickCenter;
+                    var center = _uiCamera != null ? _uiCamera.ScreenToWorldPoint(_joystickCenter) : (Vector3)_joystickCenter;
+                    center.z = 0f;
+                    _startPosition = center;
                     if (_touchPadArea != null)
                     {
                         _touchPadArea.position = _startPosition + _offset;
