@@ -22,6 +22,7 @@ namespace Source.Game.Objects
         private bool _despawning;
 
         private int _hashId;
+        private MaterialPropertyBlock _propBlock;
         private Transform[] _particleSystemTransforms;
 
         /// <summary>
@@ -138,7 +139,7 @@ namespace Source.Game.Objects
             while (_fadeTimer <= GibFadeTime)
             {
                 var color = Vector4.Lerp(startColor, endColor, _fadeTimer / GibFadeTime);
-                _renderer.sharedMaterial.SetColor(ColorID, color);
+                SetColor(color);
                 _fadeTimer += Time.deltaTime;
 
                 yield return null;
@@ -160,6 +161,7 @@ namespace Source.Game.Objects
         /// <param name="spin">The direction to apply spin</param>
         public void ApplyForce(Vector3 force, Vector3 spin)
         {
+            SetColor(Color.white);
             if (_particleSystems != null)
             {
                 for (int i = 0; i < _particleSystems.Length; i++)
@@ -167,7 +169,6 @@ namespace Source.Game.Objects
                     var particleSystem = _particleSystems[i];
                     if (particleSystem != null)
                     {
-                        _renderer.sharedMaterial.SetColor(ColorID, Color.white);
                         _particleSystemTransforms[i].SetParent(_transform, false);
                         particleSystem.Play();
                     }
@@ -185,6 +186,18 @@ namespace Source.Game.Objects
                 _rigidBody.AddForce(force, ForceMode.Impulse);
                 _rigidBody.angularVelocity = spin;
             }
+        }
+
+        private void SetColor(Color color)
+        {
+            if (_propBlock == null)
+            {
+                _propBlock = new MaterialPropertyBlock();
+            }
+
+            _renderer.GetPropertyBlock(_propBlock);
+            _propBlock.SetColor(ColorID, color);
+            _renderer.SetPropertyBlock(_propBlock);
         }
     }
 }
