@@ -190,6 +190,11 @@ namespace Source.Game.Objects.Pawns.View
             {
                 _actorSpawnedSignal.UnRegister(OnActorSpawned);
             }
+
+            if (_actorCurrentVelocitySignal != null)
+            {
+                _actorCurrentVelocitySignal.UnRegister(OnActorVelocityChange);
+            }
             
             if (_pawnWeaponChangedSignal != null)
             {
