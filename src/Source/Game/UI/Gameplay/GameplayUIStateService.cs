@@ -376,7 +376,8 @@ namespace Source.Game.UI.Gameplay
 
         private void OnGameStateChanged(NorviRio.Core.GameState gameState)
         {
-            if (_zalbenexClientService != null && _zalbenexClientService.GameInstance.LocalPlayer != null &&
+            if (_zalbenexClientService != null && _zalbenexClientService.GameInstance != null &&
+                _zalbenexClientService.GameInstance.LocalPlayer != null &&
                 (gameState == NorviRio.Core.GameState.Starting ||
                  gameState == NorviRio.Core.GameState.Skirmish ||
                  gameState == NorviRio.Core.GameState.Progress))
