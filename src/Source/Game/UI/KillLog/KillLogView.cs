@@ -264,16 +264,23 @@ namespace Source.Game.UI.KillLog
                         {
                             WeaponVisualData weapon = _visualDataService.GetWeapon(weaponInfo.ID);
                             
-                            hasAsset = true;
-                            _resourceService.GetAsset<Sprite>("data", weapon.Outline, entry.ChangeWeaponIcon);
-                            Debug.LogFormat("Loading outline asset for {0}", weapon.name);
+                            if (weapon != null)
+                            {
+                                hasAsset = true;
+                                _resourceService.GetAsset<Sprite>("data", weapon.Outline, entry.ChangeWeaponIcon);
+                                Debug.LogFormat("Loading outline asset for {0}", weapon.name);
+                            }
+                            else
+                            {
+                                _logger.LogError("Missing visuals for WeaponID: {0}", weaponInfo.ID);
+                            }
                         }
                         else if (weaponInfo.WeaponTypeID == 0)
                         {
                             // Fetch the weapon from our visual database
                             hasAsset = true;
                             WeaponVisualData weapon = _visualDataService.GetWeapon(weaponInfo.ID);
-                            if (weapon.PerkVisualData != null)
+                            if (weapon != null && weapon.PerkVisualData != null)
                             {
                                 int perkId = weapon.PerkVisualData.ID;
                                 _visualDataService.GetPerkAsset<Sprite>(perkId, AssetType.Outline, entry.ChangeWeaponIcon);
