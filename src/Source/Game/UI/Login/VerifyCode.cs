@@ -127,10 +127,10 @@ namespace Source.Game.UI.Login
 
             if (evt.keyCode == KeyCode.Delete)
             {
-                if (this.InRange(_chars, _index))
+                if (this.InRange(_chars, _index - 1))
                 {
-                    _chars[_index] = ' ';
                     _index--;
+                    _chars[_index] = ' ';
                     updated = true;
                 }
             }
@@ -302,14 +302,14 @@ namespace Source.Game.UI.Login
             bool foundOnOtherEntry = false;
             for (int i = 0; i < _fields.Length; ++i)
             {
-                if (pointer.selectedObject == _fields[i])
+                if (pointer != null && pointer.selectedObject == _fields[i])
                 {
                     foundOnOtherEntry = true;
                     break;
                 }
             }
 
-            if (!foundOnOtherEntry && pointer.pointerPress != gameObject)
+            if (!foundOnOtherEntry && (pointer == null || pointer.pointerPress != gameObject))
             {
                 Deselect();
             }
