@@ -163,7 +163,7 @@ namespace Source.Game.UI.Menus.Armory
             if (isVisible != _isVisible)
             {
                 _isVisible = isVisible;
-                gameObject.SetActive(_isVisible);
+                gameObject.SetActive(_isVisible && BuildSettings.FeatureSettings.CurrencyView);
             }
         }
 
