@@ -733,7 +733,7 @@ namespace Source.Game.UI.Menus.Armory
                 {
                     bool ownsMod = _playerCache.GetWeaponIngredient(selectedMod.ID) > 0;
                     _craftEntry.SetGlow(hasEnoughToCraft ? _customColors.GreenModStat : _customColors.RedModStat);
-                    bool isWeaponOwned = _playerCache.GetWeaponType(entry.Card.Weapon.ID) != null;
+                    bool isWeaponOwned = _playerCache.GetPlayerWeaponData(entry.Card.Weapon.ID) != null;
                     _craftEntry.SetWeaponOwnedState(isWeaponOwned);
                     if (!weaponLevelMet)
                     {
@@ -1050,6 +1050,11 @@ namespace Source.Game.UI.Menus.Armory
             }
             else
             {
+                if (_craftEntry != null)
+                {
+                    _craftEntry.SetCraftSpinner(Spinner, false, false);
+                }
+
                 string message = "Unable to craft this weapon at this time.";
                 if (craftedResponse != null && craftedResponse.Error != null)
                 {
@@ -1203,6 +1208,10 @@ namespace Source.Game.UI.Menus.Armory
                     }
                 }
             }
+
+            bool hasEnoughToCraft = hasEnoughDependencies && hasEnoughCrafting;
+            _craftEntry.SetCraftButton(hasEnoughToCraft);
+            _craftEntry.SetCraftCost(craftResultingCost, hasEnoughToCraft);
         }
 
         private void RefreshModEntries()
