@@ -399,7 +399,7 @@ namespace Source.Game.UI.Menus.Armory
 
             if (_perkVisualData != null)
             {
-                if (!_isBlueprintLocked)
+                if (!_isBlueprintLocked || _isOwned || _isLevelLocked)
                 {
                     _resourceService.ReleaseAsset<Material>(_perkVisualData.MaterialHighResIBL, _perkMaterial);
                     _resourceService.ReleaseAsset<MenuAvatarWeapon>(_perkVisualData.MenuPrefab, _perkModel);
