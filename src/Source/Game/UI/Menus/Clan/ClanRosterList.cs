@@ -191,9 +191,11 @@ namespace Source.Game.UI.Menus.Clan
         private void OnAddFriendPressed(ClanRosterEntry entry)
         {
             // Stored since we will re-populate this entry after our refresh from the server (necessary to get isFriend == true)
-            _pendingEntry = entry;
-
-            APIService.AddFriend(entry.ProfileData.UserID, OnFriendAdded);
+            APIService.AddFriend(entry.ProfileData.UserID, response =>
+            {
+                _pendingEntry = entry;
+                OnFriendAdded(response);
+            });
         }
 
         private void OnFriendAdded(RequestFriendResponse response)
