@@ -21,6 +21,7 @@ namespace Source.Game.UI.Menus.CustomGames
         private const int DuelGameModeID = 5;
 
         private List<string> _cachedGameMapStrings;
+        private List<int> _cachedGameMapIDs;
         private List<string> _gameTypeStrings;
         private List<string> _teamBasedPlayerCountStrings;
         private List<string> _nonTeamBasedPlayerCountStrings;
@@ -53,6 +54,7 @@ namespace Source.Game.UI.Menus.CustomGames
             base.Awake();
 
             _cachedGameMapStrings = new List<string>();
+            _cachedGameMapIDs = new List<int>();
             _gameTypeStrings = new List<string> { "PUBLIC", "PRIVATE" };
             _teamBasedPlayerCountStrings = new List<string> { "1 VS 1", "2 VS 2", "3 VS 3", "4 VS 4" };
             _nonTeamBasedPlayerCountStrings = new List<string> { "2", "4", "6", "8" };
@@ -150,12 +152,14 @@ namespace Source.Game.UI.Menus.CustomGames
             }
 
             _cachedGameMapStrings.Clear();
+            _cachedGameMapIDs.Clear();
             foreach (int mapID in gameMode.ParsedMapIDs)
             {
                 Map map = DataService.GetMap(mapID);
                 if (map != null && map.IsVisible)
                 {
                     _cachedGameMapStrings.Add(map.Name);
+                    _cachedGameMapIDs.Add(mapID);
                 }
                 else
                 {
@@ -184,7 +188,7 @@ namespace Source.Game.UI.Menus.CustomGames
             var parameters = new CustomGameParameters
             {
                 GameModeID = (byte)gameMode.ID,
-                MapID = (byte)gameMode.ParsedMapIDs[_gameMapView.Iterator],
+                MapID = (byte)_cachedGameMapIDs[_gameMapView.Iterator],
                 MaxPlayerCount = (byte)((_playerCountView.Iterator + 1) * 2),
                 IsPrivate = _gameTypeView.Iterator == 1, // The list's index determines if the game type is Public or Private
                 AllowSpectators = _allowSpectatorsButton.IsToggled,
