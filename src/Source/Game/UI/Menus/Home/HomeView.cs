@@ -246,6 +246,7 @@ namespace Source.Game.UI.Menus.Home
         /// </summary>
         private System.Collections.IEnumerator LoadMenuAvatar()
         {
+            SceneLoader.SceneLoaded -= OnSceneLoaded;
             SceneLoader.SceneLoaded += OnSceneLoaded;
 
             // wait one frame to ensure the owning menu has registered its 3d roots
