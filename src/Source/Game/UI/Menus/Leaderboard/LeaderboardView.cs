@@ -102,6 +102,7 @@ namespace Source.Game.UI.Menus.Leaderboard
         private LeaderboardPlayerEntryFactory _leaderboardPlayerEntryFactory = null;
         private List<LeaderboardPlayerEntry> _leaderboardPlayerEntries = null;
         private long _seasonStartDate;
+        private ProfileData[] _shownUsers;
 
         private LeaderboardPlayerEntry _pendingProfileEntry = null;
         private int _tabIndex = 0;
@@ -359,12 +360,13 @@ namespace Source.Game.UI.Menus.Leaderboard
 
         private void OnSeasonDataReceived(LeaderboardContextData leaderboardData)
         {
-            if (leaderboardData == null || leaderboardData.SeasonData == null || leaderboardData.SeasonData.StartDate == _seasonStartDate)
+            if (leaderboardData == null || leaderboardData.SeasonData == null || leaderboardData.Users == _shownUsers)
             {
                 return;
             }
 
             _leaderboardData = leaderboardData;
+            _shownUsers = leaderboardData.Users;
             _seasonStartDate = leaderboardData.SeasonData.StartDate;
             PopulateTab(_tabIndex);
         }
@@ -460,7 +462,7 @@ namespace Source.Game.UI.Menus.Leaderboard
 
         private void OnFriendUpdated(RemoteUserData friend)
         {
-            if (friend == null || friend.Presence == null)
+            if (friend == null)
             {
                 return;
             }
