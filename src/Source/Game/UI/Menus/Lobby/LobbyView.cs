@@ -39,6 +39,7 @@ namespace Source.Game.UI.Menus.Lobby
         private bool _init;
         private LobbyButtonType _state;
         private List<BasePlayerController> _joinQueue;
+        private readonly HashSet<LobbyPlayer> _reservedSlots = new HashSet<LobbyPlayer>();
         
         [SerializeField] 
         private LobbyScrollView _lobbyNavigation;
@@ -456,6 +457,7 @@ namespace Source.Game.UI.Menus.Lobby
             var weaponData = DataService.GetWeapon(weaponID);
             var weaponVisualData = VisualDataService.GetWeapon(weaponID);
             
+            _reservedSlots.Add(lobbyPlayer);
             CoroutineService.StartCoroutine(
                 LoadLobbyAvatar(basePlayer, lobbyPlayer, avatarVisualData, weaponData, weaponVisualData)
             );
@@ -478,6 +480,7 @@ namespace Source.Game.UI.Menus.Lobby
             
             menuAvatarView.ShowInLobby(lobbyPlayerLocator, placement);
             lobbyPlayer.Display(basePlayer, menuAvatarView, avatarVisualData);
+            _reservedSlots.Remove(lobbyPlayer);
         
             yield return menuAvatarView.LoadWeapon(weaponData, weaponVisualData);
             
@@ -500,7 +503,7 @@ namespace Source.Game.UI.Menus.Lobby
             for (int i = 0; i < lobbyPlayersCount; i++)
             {
                 LobbyPlayer lobbyPlayer = lobbyPlayers[i];
-                if (lobbyPlayer.Player != null)
+                if (lobbyPlayer.Player != null || _reservedSlots.Contains(lobbyPlayer))
                 {
                     continue;
                 }
