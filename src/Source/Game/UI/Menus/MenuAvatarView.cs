@@ -167,7 +167,7 @@ namespace Source.Game.UI.Menus
             {
                 if (_effectAnimator != null)
                 {
-                    _effectAnimator.SetBool(LoadingAvatarHash, true);
+                    _effectAnimator.SetBool(LoadingAvatarHash, false);
                 }
 
                 if (_menuPawnWeapon != null)
