@@ -522,7 +522,7 @@ namespace NorviRio.Core
 				{
 					if(this._weapon.IsSticky)
 					{
-						if(this.Owner.IsOwner)
+						if(this.Owner != null && this.Owner.IsOwner)
 						{
 							this._stickExplodeTime = this.Engine.NetworkTime + this.WeaponInfo.StickExplodeTime * 0.001f;
 							this.Stick(this._tempCheckDamageList[0] as IMoveableEntity);
@@ -865,14 +865,14 @@ namespace NorviRio.Core
 			bool damaged = false;
 			this._tempCheckDamageList.Clear();
 
-			if(this.Owner.ControlledEntity != null)
+			if(this.Owner != null && this.Owner.ControlledEntity != null)
 			{
 				this.Owner.ControlledEntity.DisableRewinding = true;
 			}
 
-			if(this.Owner.OwnerClient != null)
+			if(this.Owner != null && this.Owner.OwnerClient != null)
 			{
-				float inputQueueDelay = this.Owner.ControlledEntity.InputQueueCount * GameInstance.Timestep;
+				float inputQueueDelay = (this.Owner.ControlledEntity != null ? this.Owner.ControlledEntity.InputQueueCount : 0) * GameInstance.Timestep;
 				float k_serverLatencyEstimate = this.Owner.OwnerClient.RTT * 0.001f + 0.15f;
 				float totalLatencyEstimate = k_serverLatencyEstimate + inputQueueDelay;
 
@@ -909,13 +909,13 @@ namespace NorviRio.Core
 				}
 			}
 
-			if(this.Owner.OwnerClient != null)
+			if(this.Owner != null && this.Owner.OwnerClient != null)
 			{
 				this.Engine.Restore();
 			}
 
 
-			if(this.Owner.ControlledEntity != null)
+			if(this.Owner != null && this.Owner.ControlledEntity != null)
 			{
 				this.Owner.ControlledEntity.DisableRewinding = false;
 			}
