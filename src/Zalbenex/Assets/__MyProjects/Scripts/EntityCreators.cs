@@ -77,6 +77,7 @@ namespace NorviRio.Data
 			Result.PerkID = PerkID;
 			Result.IsReady = IsReady;
 			Result.IsOwner = IsOwner;
+			Result._PerkCharge = _PerkCharge;
 			return Result;
 		}
 		
@@ -331,6 +332,9 @@ namespace NorviRio.Data
 			Result.HasInstigator = HasInstigator;
 			Result.IsOwner = IsOwner;
 			Result.IsStuck = IsStuck;
+			Result.InstigatorID = InstigatorID;
+			Result.ShotSequence = ShotSequence;
+			Result.StuckToID = StuckToID;
 			return Result;
 		}
 		
