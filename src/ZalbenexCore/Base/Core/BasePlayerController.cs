@@ -475,7 +475,7 @@ namespace NorviRio.Core
                 // If on the server, get the weapon from the player's selected loadout
                 if (Context == GameContext.Server)
                 {
-                    return _availableLoadouts[_selectedLoadout].PrimaryWeapon.ID;
+                    return ((_selectedLoadout >= 0) ? _availableLoadouts[_selectedLoadout] : _availableLoadouts[0]).PrimaryWeapon.ID;
                 }
                 return _weaponID;
             }
