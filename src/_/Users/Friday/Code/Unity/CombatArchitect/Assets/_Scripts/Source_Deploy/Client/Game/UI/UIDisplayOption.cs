@@ -10,7 +10,10 @@ namespace Source.Game.UI.Menus.Settings {
         protected override void Awake() {
             base.Awake();
 
-            if (!this._platform.HasFlag(SupportedPlatform.Android)) {
+            SupportedPlatform current = Application.platform == RuntimePlatform.Android ? SupportedPlatform.Android
+                : Application.platform == RuntimePlatform.IPhonePlayer || Application.platform == RuntimePlatform.tvOS ? SupportedPlatform.iOS
+                : SupportedPlatform.Desktop;
+            if (!this._platform.HasFlag(current)) {
                 this.gameObject.SetActive(false);
             }
         }
