@@ -713,7 +713,7 @@ namespace Source.Core.Audio
 
             _removeAudioEventHashList.Clear();
 
-            if (location == SceneLocation.MainMenu)
+            if (location == SceneLocation.MainMenu && _internalEvents.Count == 0)
             {
                 _udidGenerator = 0;
             }
