@@ -503,6 +503,8 @@ namespace Source.Game.UI
             if (_weaponVisualData != null)
             {
                 _visualDataService.ReleaseCardEffect(_weaponVisualData, _specialEffect);
+                _weaponVisualData = null;
+                _specialEffect = null;
             }
 
             if (_cardView != null)
