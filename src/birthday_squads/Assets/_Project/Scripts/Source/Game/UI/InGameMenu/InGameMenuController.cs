@@ -159,6 +159,7 @@ namespace Source.Game.UI.InGameMenu
 			{
 				if (_menuButtonPressedSignal != null)
 				{
+					_menuButtonPressedSignal.Event -= OnMenuButtonPressed;
 					_menuButtonPressedSignal.Event += OnMenuButtonPressed;
 				}
 				else
@@ -167,6 +168,7 @@ namespace Source.Game.UI.InGameMenu
 				}
 				if (_view != null)
 				{
+					_view.ScoreboardButtonPressed -= OnScoreboardButtonPressed;
 					_view.ScoreboardButtonPressed += OnScoreboardButtonPressed;
 				}
 			}
