@@ -384,6 +384,16 @@ namespace Source.Game.UI.Scoreboard
             {
                 _gameModeChangedSignal.UnRegister(OnGameModeChanged);
             }
+
+            if (_applicationReloadSignal != null)
+            {
+                _applicationReloadSignal.UnRegister(OnApplicationReloaded);
+            }
+
+            if (_gameEndCompletedSignal != null)
+            {
+                _gameEndCompletedSignal.UnRegister(OnGameCompleted);
+            }
             
             for (int i = 0; i < _bindings.Count; i++)
             {
