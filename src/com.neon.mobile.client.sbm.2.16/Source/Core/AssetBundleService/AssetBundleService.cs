@@ -305,6 +305,8 @@ namespace Source.Core.AssetBundleServices
 			var bundle = GetLoadedAssetBundle(assetbundleName);
 			if (bundle != null)
 			{
+				// the lookup above added a reference of its own
+				bundle.ReferenceCount--;
 				UnloadAssetBundle(bundle);
 			}
 			else
@@ -325,7 +327,7 @@ namespace Source.Core.AssetBundleServices
 					assetBundle.Unload(false);
 					if (_loadedAssetBundles != null)
 					{
-						_loadedAssetBundles.Remove(assetBundle.name);
+						_loadedAssetBundles.Remove(StripBundleName(assetBundle.name));
 					}
 				}
 			}
@@ -667,6 +669,11 @@ namespace Source.Core.AssetBundleServices
 				{
 					requests[i].Dispose();
 				}
+			}
+			else
+			{
+				_hasFailed = true;
+				_logger.LogError("Internet reachability not verified, asset bundles were not downloaded");
 			}
 		}
 
