@@ -1181,6 +1181,14 @@ namespace Source.Game.Objects.Pawns.View
             if (myRenderer != null)
             {
                 var mesh = myRenderer.sharedMesh;
+                var cache = OptimizerService.MeshCache;
+
+                if (!cache.ContainsKey(mesh.GetInstanceID()))
+                {
+                    mesh = Instantiate(mesh);
+                    cache.Add(mesh.GetInstanceID(), mesh);
+                }
+
                 var newUV = new Vector2[mesh.vertexCount];
                 var uv = mesh.uv2;
 
