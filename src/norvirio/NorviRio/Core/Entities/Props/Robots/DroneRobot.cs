@@ -102,6 +102,8 @@ namespace NorviRio.Core
                 _currentPathIdx = 0;
                 if (_path.Count > 0)
                     _lastMoveDir = (_path[_currentPathIdx].Position - Position).Normalized;
+                else
+                    _pathTarget = null;
 
                 _lastNodeVisibleTime = Engine.NetworkTime;
             }
