@@ -402,6 +402,8 @@ namespace Source.Game.UI.Menus.Armory
             {
                 _animator.SetBool(MaximizedParam, false);
                 _animator.SetBool(WeaponInfoToggleParam, false);
+                _animator.SetBool(LevelLockedParam, false);
+                _animator.SetBool(BlueprintLockedParam, false);
             }
         }
 
@@ -412,7 +414,7 @@ namespace Source.Game.UI.Menus.Armory
             if (_weaponVisualData != null)
             {
                 // Weapon model and material
-                if (!_isBlueprintLocked)
+                if (_isOwned || !_isBlueprintLocked || _isLevelLocked)
                 {
                     _resourceService.ReleaseAsset<Material>(_weaponVisualData.MaterialHighResIBL, _weaponMaterial);
                     _resourceService.ReleaseAsset<MenuAvatarWeapon>(_weaponVisualData.MenuPrefab, _weaponModel);
