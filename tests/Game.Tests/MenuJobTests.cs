@@ -417,6 +417,21 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void DirectivesTrayOfAUserWithNoDirectivesYetTakesTheFirstOnesARefreshSends()
+        {
+            StartAs("{\"user_id\":42,\"alias\":\"Ace\"}");
+            _container.Bind<IDirectivesTrayViewModel>().AsSingle<DirectivesTrayViewModel>();
+            var tray = _container.Resolve<IDirectivesTrayViewModel>();
+            Assert.Null(tray.GetAssignedDirective(1));
+
+            Answer("{\"success\":true,\"data\":[{\"path\":\"directives(9).is_active\",\"amount\":true},{\"path\":\"directives(9).difficulty\",\"amount\":2}]}");
+            DirectiveResponse refreshed = null;
+            tray.RefreshDirectives(r => refreshed = r);
+            RunFramesUntil(() => refreshed != null);
+            Assert.Equal(9, tray.GetAssignedDirective(2).ID);
+        }
+
+        [Fact]
         public void ProfileOfAPlayerAskingToBeFriendsLoadsTheFullProfileAndAnswersTheRequest()
         {
             StartAs("{\"user_id\":42,\"alias\":\"Ace\"}",
