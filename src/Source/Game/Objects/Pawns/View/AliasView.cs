@@ -16,7 +16,7 @@ namespace Source.Game.Objects.Pawns.View
 
         [Inject] LocalPawnCreatedSignal LocalPlayerCreated { set => _localPawnCreatedSignal = value; }
         [Inject] SpectateRequestGrantedSignal SpectateRequestGrantedSignal { set => _spectateRequestGrantedSignal = value; }
-        [Inject] IZalbenexClientService ZalbeNexClientService { set => _zalbeNexClientService = value; }
+        [Inject] IZalbenexClientService ZalbenexClientService { set => _zalbenexClientService = value; }
         [Inject] IDataService DataService { set => _dataService = value; }
 
         #endregion
@@ -25,7 +25,7 @@ namespace Source.Game.Objects.Pawns.View
 
         private LocalPawnCreatedSignal _localPawnCreatedSignal;
         private SpectateRequestGrantedSignal _spectateRequestGrantedSignal;
-        private IZalbenexClientService _zalbeNexClientService;
+        private IZalbenexClientService _zalbenexClientService;
         private IDataService _dataService;
 
         #endregion
@@ -66,7 +66,7 @@ namespace Source.Game.Objects.Pawns.View
                 _spectateRequestGrantedSignal.UnRegister(OnSpectateGranted);
             }
 
-            _zalbeNexClientService = null;
+            _zalbenexClientService = null;
             _localPawnCreatedSignal = null;
             _dataService = null;
             _spectateRequestGrantedSignal = null;
@@ -79,17 +79,17 @@ namespace Source.Game.Objects.Pawns.View
         // Set the Player Names to the Team colors
         private void UpdateTeamColors(GameTeam localPlayerTeam, bool isLocalPlayerSpectating)
         {
-            var playerCount = _zalbeNexClientService.PawnFacades.Count;
+            var playerCount = _zalbenexClientService.PawnFacades.Count;
             for (int i = 0; i < playerCount; i++)
             {
-                PawnFacade facade = _zalbeNexClientService.PawnFacades[i];
+                PawnFacade facade = _zalbenexClientService.PawnFacades[i];
                 facade.SetTeamColor(facade.Team, localPlayerTeam, isLocalPlayerSpectating);
             }
 
-            var robotCount = _zalbeNexClientService.RobotFacades.Count;
+            var robotCount = _zalbenexClientService.RobotFacades.Count;
             for (int i = 0; i < robotCount; i++)
             {
-                NeonRobotFacade facade = _zalbeNexClientService.RobotFacades[i];
+                NeonRobotFacade facade = _zalbenexClientService.RobotFacades[i];
                 facade.SetTeamColor(facade.Team, localPlayerTeam);
             }
         }
