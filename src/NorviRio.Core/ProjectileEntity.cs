@@ -785,7 +785,7 @@ namespace NorviRio.Core
 				// will cause curves
 				if(MathUtils.NonZero(this._weapon.ForceCurve))
 				{
-					this.Angle += (this._spinTwist.Sin() * this._weapon.ForceCurve) * 57.29578f * 60f * dt;
+					this.Angle += (this._spinTwist.Sin() * this._weapon.ForceCurve) * MathUtils.ToDegrees * 60f * dt;
 					this._spinTwist += dt * this._spinTwist;
 				}
 				else
@@ -1448,7 +1448,7 @@ namespace NorviRio.Core
 
 		public void Fire(BasePlayerController instigator, Vector2D velocity, float spin, bool predicted, bool firedByCharacter)
 		{
-			float angle = MathUtils.Atan2(velocity.Y, velocity.X) * 57.29578f;
+			float angle = MathUtils.Atan2(velocity.Y, velocity.X) * MathUtils.ToDegrees;
 			this.Fire(instigator, angle, velocity.Magnitude * 64f, spin, predicted, firedByCharacter); // we need to do this to maintain network accuracy
 		}
 	}

@@ -1266,8 +1266,8 @@ namespace Source.Game.Objects.Pawns.View
                         }
                         else
                         {
-                            laserEnd.x = (float)(laserStart.x + Math.Cos(angle * 0.017453292f) * _laserLength);
-                            laserEnd.y = (float)(laserStart.y + Math.Sin(angle * 0.017453292f) * _laserLength);
+                            laserEnd.x = (float)(laserStart.x + Math.Cos(angle * Mathf.Deg2Rad) * _laserLength);
+                            laserEnd.y = (float)(laserStart.y + Math.Sin(angle * Mathf.Deg2Rad) * _laserLength);
                         }
 
                         _laserSight.ToggleLaserSight(true);
