@@ -16,7 +16,6 @@ namespace Source.Game.UI.Menus.Badges
     {
         private BadgeEntry _selectedEntry;
         private BadgeEntry _equippedEntry;
-        private ResponseHandler<EditBadgeResponse> _onEditBadge;
         
         [Inject]
         private BadgeEntryFactory BadgeEntryFactory { get; set; }
@@ -53,12 +52,6 @@ namespace Source.Game.UI.Menus.Badges
         
         [SerializeField]
         private TextMeshProUGUI _badgeCompletionText;
-
-        protected override void Awake()
-        {
-            base.Awake();
-            _onEditBadge = OnEditBadge;
-        }
 
         public override void Initialize()
         {
@@ -154,25 +147,25 @@ namespace Source.Game.UI.Menus.Badges
             
             if (_selectedEntry.BadgeID == equippedBadgeID)
             {
-                SetSelectedBadgeAsEquipped();
+                SetBadgeAsEquipped(_selectedEntry);
             }
             else if (isBadgeUnlocked) // user earned badge
             {
                 _selectedEntry.SetSpinner(Spinner, true);
                 BadgeEntry requestedEntry = _selectedEntry;
-                ClientAPIService.EditBadge(badgeID, response => OnEditBadgeForEntry(requestedEntry, response));
+                ClientAPIService.EditBadge(badgeID, response => OnEditBadge(requestedEntry, response));
             }
         }
 
-        private void SetSelectedBadgeAsEquipped()
+        private void SetBadgeAsEquipped(BadgeEntry entry)
         {
             if (_equippedEntry != null)
             {
                 _equippedEntry.SetEquipped(false);
             }
 
-            _equippedEntry = _selectedEntry;
-            _selectedEntry.SetEquipped(true);
+            _equippedEntry = entry;
+            entry.SetEquipped(true);
         }
 
         private void SelectEquippedBadge(int equippedBadgeID)
@@ -182,28 +175,11 @@ namespace Source.Game.UI.Menus.Badges
             _badgeCategoryViews[categoryIndex].Equip(equippedBadgeID);
         }
 
-        private void OnEditBadge(EditBadgeResponse response)
+        private void OnEditBadge(BadgeEntry entry, EditBadgeResponse response)
         {
             if (response.Success)
             {
-                SetSelectedBadgeAsEquipped();
-                PlayerCache.UserData.Profile.BadgeID = response.BadgeData.BadgeID;
-            }
-
-            _selectedEntry.SetSpinner(Spinner, false);
-        }
-
-        private void OnEditBadgeForEntry(BadgeEntry entry, EditBadgeResponse response)
-        {
-            if (response.Success)
-            {
-                if (_equippedEntry != null)
-                {
-                    _equippedEntry.SetEquipped(false);
-                }
-
-                _equippedEntry = entry;
-                entry.SetEquipped(true);
+                SetBadgeAsEquipped(entry);
                 PlayerCache.UserData.Profile.BadgeID = response.BadgeData.BadgeID;
             }
 

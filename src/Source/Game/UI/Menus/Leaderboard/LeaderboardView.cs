@@ -101,7 +101,6 @@ namespace Source.Game.UI.Menus.Leaderboard
         private ILeaderboardContext _leaderboardContext = null;
         private LeaderboardPlayerEntryFactory _leaderboardPlayerEntryFactory = null;
         private List<LeaderboardPlayerEntry> _leaderboardPlayerEntries = null;
-        private long _seasonStartDate;
         private ProfileData[] _shownUsers;
 
         private LeaderboardPlayerEntry _pendingProfileEntry = null;
@@ -367,7 +366,6 @@ namespace Source.Game.UI.Menus.Leaderboard
 
             _leaderboardData = leaderboardData;
             _shownUsers = leaderboardData.Users;
-            _seasonStartDate = leaderboardData.SeasonData.StartDate;
             PopulateTab(_tabIndex);
         }
 
