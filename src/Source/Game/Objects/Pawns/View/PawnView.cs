@@ -1139,23 +1139,10 @@ namespace Source.Game.Objects.Pawns.View
         private void EncodeTeamColorIntoMeshData(int valueToEncode)
         {
             var myRenderer = _renderer as SkinnedMeshRenderer;
-            var cache = OptimizerService.MeshCache;
 
             if (myRenderer != null)
             {
-                Mesh mesh = null;
-                var myRendererId = myRenderer.sharedMesh.GetInstanceID();
-
-                if (cache.ContainsKey(myRendererId))
-                {
-                    mesh = cache[myRendererId];
-                }
-                else
-                {
-                    mesh = Instantiate(myRenderer.sharedMesh);
-                    cache.Add(mesh.GetInstanceID(), mesh);
-                }
-
+                Mesh mesh = GetOwnMesh(myRenderer);
                 var newUV = new Vector2[mesh.vertexCount];
                 var uv = mesh.uv2;
 
@@ -1180,15 +1167,7 @@ namespace Source.Game.Objects.Pawns.View
 
             if (myRenderer != null)
             {
-                var mesh = myRenderer.sharedMesh;
-                var cache = OptimizerService.MeshCache;
-
-                if (!cache.ContainsKey(mesh.GetInstanceID()))
-                {
-                    mesh = Instantiate(mesh);
-                    cache.Add(mesh.GetInstanceID(), mesh);
-                }
-
+                Mesh mesh = GetOwnMesh(myRenderer);
                 var newUV = new Vector2[mesh.vertexCount];
                 var uv = mesh.uv2;
 
@@ -1204,6 +1183,22 @@ namespace Source.Game.Objects.Pawns.View
                 mesh.uv2 = newUV;
                 myRenderer.sharedMesh = mesh;
             }
+        }
+
+        // The renderer's own copy of its mesh, made once and kept in OptimizerService's cache, which destroys it
+        private static Mesh GetOwnMesh(SkinnedMeshRenderer myRenderer)
+        {
+            var cache = OptimizerService.MeshCache;
+            var myRendererId = myRenderer.sharedMesh.GetInstanceID();
+
+            if (cache.ContainsKey(myRendererId))
+            {
+                return cache[myRendererId];
+            }
+
+            Mesh mesh = Instantiate(myRenderer.sharedMesh);
+            cache.Add(mesh.GetInstanceID(), mesh);
+            return mesh;
         }
 
         public void EndJetpackDeath(Vector3 position)
