@@ -163,14 +163,15 @@ namespace Game.Tests
             Assert.DoesNotContain("camera following PawnFacade", screen);
         }
 
-        // A Give button of a weapon in the catalog puts it in the pawn's hands (the Scattergun: its pellets, a quarter of
-        // its ammo a shot); one that the catalog lacks (Locust, 17) is warned about
+        // A Give button of a weapon in the catalog puts it in the pawn's hands (the Scattergun: its pellets, seen a frame
+        // after the shot, before one meets a wall near the spawn; a quarter of its ammo a shot); one that the catalog lacks
+        // (Locust, 17) is warned about
         [Fact]
         public void TheDebugMenusGiveButtonsGiveTheCatalogsWeaponAndWarnOfAnother()
         {
-            string[] screens = Debugging("GiveIronbark", "GiveLocust", "frames 60", "key Mouse0", "frames 10", "screen");
+            string[] screens = Debugging("GiveIronbark", "GiveLocust", "frames 60", "key Mouse0", "frames 1", "screen", "frames 9", "screen");
             Assert.Contains("[Warning] Could not find weapon ID: 17", BootProgram.Log);
-            Assert.Contains("fill 0.75 fillSelectedSprite", screens[1]);
+            Assert.Contains("fill 0.75 fillSelectedSprite", screens[2]);
             Assert.True(screens[1].Split("ProjectileFacade(Clone)(Clone)").Length > 6);
         }
 
