@@ -381,8 +381,6 @@ namespace Source.Core.Caches
         /// </summary>
         public void RequestFullUser(int userID, RequestFullHandler callback)
         {
-            _requestUserCallback = callback;
-            
             if (_users.ContainsKey(userID) && _users[userID].IsFullProfile)
             {
                 callback?.Invoke(_users[userID]);
@@ -402,8 +400,6 @@ namespace Source.Core.Caches
         /// </summary>
         public void RequestFullClanWithMembers(int clanID, RequestFullClanHandler callback)
         {
-            _requestClanCallback = callback;
-
             _clans.TryGetValue(clanID, out var cachedClan);
 
             if (cachedClan != null

@@ -148,19 +148,16 @@ namespace Source.Game.UI.OmniMenu
 
         public void RefreshDirectives(ResponseHandler<DirectiveResponse> onResponse)
         {
-            _onAPIResponse = onResponse;
             _clientAPIService.RefreshDirectives(response => { _onAPIResponse = onResponse; _onRefreshDirectiveResponse(response); });
         }
 
         public void CollectDirective(int directiveID, ResponseHandler<DirectiveResponse> onResponse)
         {
-            _onAPIResponse = onResponse;
             _clientAPIService.CollectDirective(directiveID, response => { _onAPIResponse = onResponse; _onDirectiveResponse(response); });
         }
 
         public void SkipDirective(int directiveID, ResponseHandler<DirectiveResponse> onResponse)
         {
-            _onAPIResponse = onResponse;
             _clientAPIService.SkipDirective(directiveID, response => { _onAPIResponse = onResponse; _onDirectiveResponse(response); });
         }
 
