@@ -146,17 +146,7 @@ namespace Source.Game.Util
                     }
 
                     _currentRowHeight = Mathf.Max(_currentRowHeight, textureHeight);
-
-                    if (_currentWriteWidth + textureWidth < _currentMaxWidth)
-                    {
-                        _currentWriteWidth += textureWidth;
-                    }
-                    else
-                    {
-                        _currentWriteHeight += _currentRowHeight;
-                        _currentWriteWidth = 0;
-                        _currentRowHeight = 0;
-                    }
+                    _currentWriteWidth += textureWidth;
                 }
             }
         }
