@@ -65,7 +65,7 @@ namespace NorviRio.Core
         {
             get
             {
-                if (Context == GameContext.Client)
+                if (Context == GameContext.Server)
                     return _spawnAnchor == null;
 
                 return _wasDropped;
@@ -134,7 +134,7 @@ namespace NorviRio.Core
 
                 _velocity.Y -= GRAVITY * dt;
 
-                if ((posB - posA).SquareMagnitude <= float.Epsilon)
+                if ((Position - posA).SquareMagnitude <= float.Epsilon)
                 {
                     _sleepTimer += dt;
                     if (_sleepTimer > BOUNCE)

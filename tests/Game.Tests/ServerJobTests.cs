@@ -6,6 +6,7 @@ using System.Net;
 using System.Security.Cryptography;
 using System.Text;
 using Neon.Core;
+using Neon.Core.Client;
 using Neon.Core.IO;
 using Neon.Core.Server;
 using Neon.Core.Utils;
@@ -399,6 +400,41 @@ namespace Game.Tests
             Assert.InRange(changes[1] - changes[0], 2.0, 2.1);
             Assert.InRange(changes[2] - changes[0], 4.0, 4.1);
             Assert.False(other.DoubleDamageEnabled);
+        }
+
+        // The double damage of a pawn killed with it falls, comes to rest on the floor and sleeps there; it says that it was
+        // dropped, on the server and on a client given its state, and one that spawned at its anchor says that it was not
+        [Fact]
+        public void ADroppedPickupComesToRestAndSleepsAndOnlyItSaysThatItWasDropped()
+        {
+            IDataService data = new DataService();
+            var spawner = new ItemSpawnAnchor { ItemType = SpawnItemType.DoubleDamage, Position = new Vector2D(0f, 0.6f), MinInitialSpawnTime = 0f, MaxInitialSpawnTime = 0f, RespawnTime = 4f };
+            ZalbenexRoom room = CreateRoom(data, data.GetPlaylist(1), data.GetGameMode(1), Floor(spawner));
+            NorviRioCore game = room.GameInstance;
+            BasePlayerController alice = SimulationTests.Join(room, 1);
+            StartRound(room, data, alice, SimulationTests.Join(room, 2));
+            var pawn = (CharacterEntity)alice.ControlledEntity;
+            pawn.SendMessage(new DoubleDamageMessage { Duration = 10f });
+            // Killed once no longer invincible after the spawn
+            for (int i = 0; i < 30 * 3; i++)
+                Step(room);
+            pawn.SendMessage(new DamageMessage(1000, 0f, false, null, null, null, Vector2D.Zero));
+            var pickups = new List<DoubleDamagePickup>();
+            game.GetEntitiesOfType(pickups);
+            PickupBase dropped = pickups.Single(p => !p.Sleeping), anchored = pickups.Single(p => p.Sleeping);
+
+            for (int i = 0; i < 30 * 4; i++)
+                Step(room);
+            Assert.True(dropped.Sleeping);
+            var client = new NorviRioCore(data, null, new GameClient(false), null, null, null);
+            foreach (PickupBase pickup in new[] { dropped, anchored })
+            {
+                var copy = (PickupBase)pickup.Clone();
+                client.Register(copy);
+                copy.ApplyState(pickup.CaptureState(null, true), game.Engine.NetworkTime);
+                Assert.Equal(pickup == dropped, pickup.WasDropped);
+                Assert.Equal(pickup == dropped, copy.WasDropped);
+            }
         }
 
         [Fact]
