@@ -27,9 +27,12 @@ using Source.Core.WebServices;
 using Source.Core.WebServices.Data;
 using Source.Core.ZalbenexClientService;
 using Source.Game.Data;
+using Source.Game.Graphics;
 using Source.Game.InputDevices;
+using Source.Game.Installers;
 using Source.Game.Objects;
 using Source.Game.Settings;
+using Source.Game.Signals;
 using Source.Game.UI;
 using Source.Game.UI.Gameplay;
 using Source.Game.UI.Gameplay.InGameRespawn;
@@ -380,6 +383,26 @@ namespace Game.Tests
             Assert.True(weapon == null);
             Assert.False(studio.GetComponent<Camera>().enabled);
             UnloadScene("PhotoStudio");
+        }
+
+        // The gameplay scene's directional light joins the scene's lights once the scene shows, as the directional light it is
+        [Fact]
+        public void TheDirectionalLightJoinsTheLightsAsDirectionalOnceTheGameplaySceneShows()
+        {
+            SBMDirectionalLight sun = null;
+            SceneContext context = LoadScene("Lights", contextObject =>
+            {
+                contextObject.AddComponent<GameplaySceneSignalInstaller>();
+                var light = new GameObject("sun");
+                light.AddComponent<Light>().type = LightType.Directional;
+                sun = light.AddComponent<SBMDirectionalLight>();
+                SetField(sun, "_light", light.GetComponent<Light>());
+            });
+
+            context.Container.Resolve<GameplaySceneVisibleSignal>().Fire();
+
+            Assert.Equal(LightType.Directional, sun.LightType);
+            UnloadScene("Lights");
         }
 
         [Fact]

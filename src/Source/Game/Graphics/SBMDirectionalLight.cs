@@ -43,6 +43,7 @@ namespace Source.Game.Graphics
             if (_light != null)
             {
                 _light.enabled = false;
+                LightType = _light.type;
             }
 
             LightController.AddLight(this);
