@@ -288,6 +288,7 @@ namespace Game.Tests
             UnloadScene("GameplayInput");
         }
 
+        // On the desktop, a click of the mouse is the tap
         [Fact]
         public void AfterTheLocalPlayersDeathATapOnTheScreenOpensTheLoadoutChoice()
         {
@@ -295,7 +296,9 @@ namespace Game.Tests
             SetField(gameSettings, "_gameplayUISettings", new GameplayUISettings());
             LoadScene("RespawnProject", contextObject =>
             {
-                SetField(contextObject.AddComponent<ProjectInstaller>(), "_gameSettings", gameSettings);
+                var project = contextObject.AddComponent<ProjectInstaller>();
+                SetField(project, "_gameSettings", gameSettings);
+                SetField(project, "_inputDeviceSettings", ScriptableObject.CreateInstance<InputDeviceSettings>());
                 contextObject.AddComponent<ApplicationStateInstaller>();
                 contextObject.AddComponent<SignalInstaller>();
                 SetField(contextObject.AddComponent<EventSystemInstaller>(), "_eventSystem", contextObject.AddComponent<EventSystem>());
@@ -425,13 +428,13 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// A finger down on the screen and lifted, a frame each (with two frames after).
+        /// The mouse's button pressed on the screen and let go, a frame each (with two frames after).
         /// </summary>
         private static void Tap()
         {
-            Host.TouchDown(0, new Vector2(500f, 400f));
+            Host.PressKey(KeyCode.Mouse0);
             Frames(1);
-            Host.TouchUp(0);
+            Host.ReleaseKey(KeyCode.Mouse0);
             Frames(2);
         }
 

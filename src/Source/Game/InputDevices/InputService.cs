@@ -43,7 +43,7 @@ namespace Source.Game.InputDevices
 
         public void Tick()
         {
-            bool mobileInput = true;
+            bool mobileInput = Application.isMobilePlatform;
 
             if (mobileInput == true)
             {
