@@ -25,9 +25,6 @@ namespace Source.Game.UI.Menus.Clan
             {
                 _searchButton.onClick.AddListener(OnSearchPressed);
             }
-
-            RemoteCache = null;
-            Message = null;
         }
 
         protected override void OnDestroy()
@@ -38,6 +35,9 @@ namespace Source.Game.UI.Menus.Clan
             {
                 _searchButton.onClick.RemoveListener(OnSearchPressed);
             }
+
+            RemoteCache = null;
+            Message = null;
         }
 
         private void OnSearchPressed()
