@@ -36,6 +36,7 @@ public class ParticleAttractor : MonoPoolable
 
     private readonly List<float> _particleAges = new List<float>();
     private ParticleType _particleType;
+    private Vector3 _destination;
     private int _particlesToEmit;
     private float _emissionInterval;
     private float _emissionTimer;
@@ -45,11 +46,13 @@ public class ParticleAttractor : MonoPoolable
     /// <summary>
     /// Starts emitting up to <paramref name="emissionRate"/> particles (at most the serialized maximum) at
     /// <paramref name="sourcePos"/>, each arriving at <paramref name="destPosition"/> after the travel time
-    /// (the flight is timed here; drawing it is the particle system's part).
+    /// (the flight is timed here; each particle is handed to the particle system with the velocity that takes it there in
+    /// that time, and drawing it is the particle system's part).
     /// </summary>
     public void StartCoinFountain(Vector3 sourcePos, Vector3 destPosition, int emissionRate, ParticleType particleType)
     {
         _particleType = particleType;
+        _destination = destPosition;
         _particleAges.Clear();
         _particlesToEmit = Mathf.Clamp(emissionRate, 1, Mathf.Max(1, _maxParticles));
         _emissionInterval = _emissionDuration / _particlesToEmit;
@@ -165,7 +168,7 @@ public class ParticleAttractor : MonoPoolable
 
         if (_particleSystem != null)
         {
-            _particleSystem.Emit(1);
+            _particleSystem.Emit(new ParticleSystem.EmitParams { velocity = (_destination - transform.position) / _travelTime }, 1);
         }
     }
 

@@ -46,6 +46,7 @@ namespace UnityEngine
         public struct EmitParams
         {
             public Vector3 position { get; set; }
+            public Vector3 velocity { get; set; }
         }
 
         public MainModule main => new MainModule(this);
