@@ -15,7 +15,8 @@ namespace UnityEngine
         public static float time { get; private set; }
         public static float unscaledTime { get; private set; }
         public static float timeSinceLevelLoad => time - s_LevelLoadTime;
-        public static float realtimeSinceStartup => (float)s_Clock.Elapsed.TotalSeconds;
+        // Never behind the frames' time, as in Unity (a host may run frames faster than real time)
+        public static float realtimeSinceStartup => Math.Max((float)s_Clock.Elapsed.TotalSeconds, unscaledTime);
         public static int frameCount { get; private set; }
         public static float timeScale { get; set; } = 1f;
         public static float fixedDeltaTime { get; set; } = 0.02f;
